@@ -1,0 +1,10 @@
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace RALRENOR.AI
+{
+	[ExecuteInEditMode]
+	public class TestStatusAreaBehaviour : SerializedMonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+namespace RALRENOR.Util
+{
+    [CreateAssetMenu(menuName = "RALRENOR/Util/LocalizationSettings")]
+    public class LocalizationSettings : ScriptableObject
+    {
+        public bool ColorUnlocalized;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RALRENOR
+{
+	public class PrefabTest : MonoBehaviour
+	{
+	}
+}

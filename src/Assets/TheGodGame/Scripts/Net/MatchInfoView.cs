@@ -1,0 +1,7 @@
+using RALRENOR;
+using RALRENOR.GameStates;
+using UnityEngine;
+
+public class MatchInfoView : Photon.PunBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AnimInstBoneInfo : MonoBehaviour
+{
+    public string[] BonesToExtract;
+}

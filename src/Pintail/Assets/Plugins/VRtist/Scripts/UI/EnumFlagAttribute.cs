@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RALRENOR
+{
+    public class EnumFlagAttribute : PropertyAttribute
+    {
+        public EnumFlagAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RALRENOR.GameModes.Trials
+{
+	public class KillTheKingMatchData : IMatchModeData
+	{
+		public int[] Towers;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AnimFuncBehaviour : MonoBehaviour
+{
+    public void AnimFunc(AnimEventFunc so)
+    {
+        so.Invoke(gameObject);
+    }
+}

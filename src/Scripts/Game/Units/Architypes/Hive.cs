@@ -1,0 +1,15 @@
+using RALRENOR.Units.Goals;
+using RALRENOR.Util.Extensions;
+using UnityEngine;
+
+namespace RALRENOR.Units {
+  public class Hive : Unit {
+    public override void Awake() {
+      base.Awake();
+    }
+
+    public override void Update() {
+      base.Update();
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using RALRENOR.Units.Goals;
+using RALRENOR.Util.Extensions;
+using UnityEngine;
+
+namespace RALRENOR.Units
+{
+  public class Leecher : Unit {
+    public override void Awake() {
+      base.Awake();
+    }
+
+    public override void Update() {
+      base.Update();
+    }
+  }
+}

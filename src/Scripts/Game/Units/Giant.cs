@@ -1,0 +1,38 @@
+using RALRENOR.Entities.AI;
+using RALRENOR.Units.Goals;
+
+namespace RALRENOR.Units
+{
+    public class Giant : Unit
+    {
+        #region public variables
+        #endregion
+
+        #region public functions
+        /// <summary>
+        /// On instantiation
+        /// </summary>
+        public override void Awake ()
+        {
+            if (PreInstantiate.IsPreInstantiating)
+            {
+                return;
+            }
+
+            base.Awake();
+            _setType(EntityType.Giant);
+
+            m_goalSelector = new GoalSelector();
+            m_goalSelector.AddGoal(new DieGoal(this));
+            m_goalSelector.AddGoal(new RestGoal(this));
+            m_goalSelector.AddGoal(new HeadToEnemyTowerGoal(this));
+            m_goalSelector.AddGoal(new AttackEntityGoal(this, EntityType.Tower));
+            m_goalSelector.AddGoal(new EngageUnitGoal(this));
+            m_goalSelector.AddGoal(new AttackEntityGoal(this, EntityType.Unit));
+            m_goalSelector.AddGoal(new CelebrateVictoryGoal(this));
+            m_goalSelector.AddGoal(new HandleDefeatGoal(this));
+            m_goalSelector.AddGoal(new SpawnGoal(this));
+        }
+        #endregion
+    }
+}

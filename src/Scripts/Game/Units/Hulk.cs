@@ -1,0 +1,32 @@
+using RALRENOR.Entities.AI;
+using RALRENOR.Units.Goals;
+
+namespace RALRENOR.Units
+{
+    public class Hulk : Unit
+    {
+
+        #region public variables
+        #endregion
+
+        #region public functions
+        /// <summary>
+        /// On instantiation
+        /// </summary>
+        public override void Awake ()
+        {
+            base.Awake();
+            _setType(EntityType.Hulk);
+
+            m_goalSelector = new GoalSelector();
+            m_goalSelector.AddGoal(new DieGoal(this));
+            m_goalSelector.AddGoal(new RestGoal(this));
+            m_goalSelector.AddGoal(new HeadToEnemyTowerGoal(this));
+            m_goalSelector.AddGoal(new AttackEntityGoal(this, EntityType.Tower));
+            m_goalSelector.AddGoal(new CelebrateVictoryGoal(this));
+            m_goalSelector.AddGoal(new HandleDefeatGoal(this));
+            m_goalSelector.AddGoal(new SpawnGoal(this));
+        }
+        #endregion
+    }
+}

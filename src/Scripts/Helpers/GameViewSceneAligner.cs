@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class GameViewSceneAligner : MonoBehaviour
+{
+	private Camera m_sceneViewCamera;
+
+	private void Update()
+	{
+
+	}
+}

@@ -1,0 +1,10 @@
+namespace RALRENOR {
+public class CoffinCannon : ProjectileTower
+{
+        public override void Awake()
+        {
+                base.Awake();
+                _setType(EntityType.CoffinCannon);
+        }
+}
+}

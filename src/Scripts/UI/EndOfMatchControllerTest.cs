@@ -1,0 +1,14 @@
+using UnityEngine;
+using RALRENOR.UI.Controllers;
+using UnityEngine.UI;
+using Unity.Collections;
+using Battle;
+
+namespace RALRENOR.UI
+{
+    public class EndOfMatchControllerTester : MonoBehaviour
+    {
+        public EndOfMatchController.MenuSetup Setup;
+        public EndOfMatchController Controller;
+    }
+}

@@ -1,0 +1,28 @@
+using RALRENOR.Entities;
+using RALRENOR.Entities.AI;
+using RALRENOR.Units.Goals;
+
+namespace RALRENOR.Units
+{
+    public class Warrior : Unit
+    {
+        public override void Awake()
+        {
+            base.Awake();
+
+            _setType(EntityType.Warrior);
+
+            m_goalSelector = new GoalSelector();
+            m_goalSelector.AddGoal(new DieGoal(this));
+            m_goalSelector.AddGoal(new RestGoal(this));
+            m_goalSelector.AddGoal(new HeadToEnemyTowerGoal(this));
+            m_goalSelector.AddGoal(new AttackEntityGoal(this, EntityType.Tower));
+            m_goalSelector.AddGoal(new EngageUnitGoal(this));
+            m_goalSelector.AddGoal(new ChargeEntityGoal(this));
+            m_goalSelector.AddGoal(new AttackEntityGoal(this, EntityType.Unit));
+            m_goalSelector.AddGoal(new CelebrateVictoryGoal(this));
+            m_goalSelector.AddGoal(new HandleDefeatGoal(this));
+            m_goalSelector.AddGoal(new SpawnGoal(this));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace RALRENOR
+{
+    public class TowerDestroyer : ProjectileTower
+    {
+        public override void Awake()
+        {
+            base.Awake();
+            _setType(EntityType.TowerDestroyer);
+        }
+    }
+}
