@@ -1,0 +1,281 @@
+// Stand-in for the Unity engine: Component, Behaviour, MonoBehaviour and ScriptableObject.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject m_gameObject;
+
+        public GameObject gameObject
+        {
+            get { return m_gameObject; }
+        }
+
+        public Transform transform
+        {
+            get { return m_gameObject == null ? null : m_gameObject.transform; }
+        }
+
+        public override string name
+        {
+            get { return m_gameObject == null ? base.name : m_gameObject.name; }
+            set
+            {
+                if (m_gameObject != null)
+                    m_gameObject.name = value;
+                else
+                    base.name = value;
+            }
+        }
+
+        public string tag
+        {
+            get { return m_gameObject.tag; }
+            set { m_gameObject.tag = value; }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_gameObject.CompareTag(tag);
+        }
+
+        public T GetComponent<T>()
+        {
+            return m_gameObject.GetComponent<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return m_gameObject.GetComponent(type);
+        }
+
+        public Component GetComponent(string type)
+        {
+            return m_gameObject.GetComponent(type);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return m_gameObject.GetComponents<T>();
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            m_gameObject.GetComponents(results);
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            return m_gameObject.GetComponents(type);
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return m_gameObject.GetComponentInChildren<T>();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return m_gameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return m_gameObject.GetComponentInChildren(type);
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return m_gameObject.GetComponentsInChildren<T>();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            return m_gameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            m_gameObject.GetComponentsInChildren(results);
+        }
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            m_gameObject.GetComponentsInChildren(includeInactive, results);
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            return m_gameObject.GetComponentsInChildren(type, includeInactive);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return m_gameObject.GetComponentInParent<T>();
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            return m_gameObject.GetComponentInParent(type);
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            return m_gameObject.GetComponentsInParent<T>(includeInactive);
+        }
+
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            m_gameObject.SendMessage(methodName, value, options);
+        }
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            m_gameObject.SendMessageUpwards(methodName, value, options);
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            m_gameObject.BroadcastMessage(methodName, parameter, options);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool m_enabled = true;
+        internal bool m_awoken;
+        internal bool m_started;
+        internal bool m_live;
+
+        public bool enabled
+        {
+            get { return m_enabled; }
+            set
+            {
+                if (m_enabled == value)
+                    return;
+                m_enabled = value;
+                if (m_gameObject == null || !m_gameObject.activeInHierarchy || !m_awoken)
+                    return;
+                if (value)
+                    Engine.EnableBehaviour(this);
+                else
+                    Engine.DisableBehaviour(this);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public bool useGUILayout { get; set; }
+
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            return Engine.StartCoroutine(this, routine, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            return StartCoroutine(methodName, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var routine = Engine.InvokeByName(this, methodName, value) as IEnumerator;
+            return routine == null ? null : Engine.StartCoroutine(this, routine, methodName);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            Engine.StopCoroutines(this, c => c == routine);
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Engine.StopCoroutines(this, c => c.m_root == routine);
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            Engine.StopCoroutines(this, c => c.m_methodName == methodName);
+        }
+
+        public void StopAllCoroutines()
+        {
+            Engine.StopCoroutines(this, c => true);
+        }
+
+        public void Invoke(string methodName, float time)
+        {
+            Engine.AddInvoke(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            Engine.AddInvoke(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke()
+        {
+            Engine.CancelInvokes(this, null);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Engine.CancelInvokes(this, methodName);
+        }
+
+        public bool IsInvoking()
+        {
+            return Engine.IsInvoking(this, null);
+        }
+
+        public bool IsInvoking(string methodName)
+        {
+            return Engine.IsInvoking(this, methodName);
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            return (T)CreateInstance(typeof(T));
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.RegisterAsset(so);
+            Engine.InvokeMessage(so, "Awake", null);
+            Engine.InvokeMessage(so, "OnEnable", null);
+            return so;
+        }
+
+        public static ScriptableObject CreateInstance(string className)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (var t in asm.GetTypes())
+                {
+                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t))
+                        return CreateInstance(t);
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,430 @@
+// Stand-in for the Unity engine: UnityEngine.GameObject — components, hierarchy activation and lookups.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
+    }
+
+    public sealed partial class GameObject : Object
+    {
+        internal readonly List<Component> m_components = new List<Component>();
+        internal Transform m_transform;
+        internal bool m_activeSelf = true;
+        internal bool m_dontDestroyOnLoad;
+        private string m_tag = "Untagged";
+        private int m_layer;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, new Type[0])
+        {
+        }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            bool rect = false;
+            foreach (var t in components)
+                rect |= typeof(Transform).IsAssignableFrom(t);
+            m_transform = rect ? (Transform)Activator.CreateInstance(Array.Find(components, t => typeof(Transform).IsAssignableFrom(t)), true) : new Transform();
+            m_transform.m_gameObject = this;
+            m_components.Add(m_transform);
+            Engine.Register(this);
+            foreach (var t in components)
+            {
+                if (!typeof(Transform).IsAssignableFrom(t))
+                    AddComponent(t);
+            }
+        }
+
+        // Used by the cloner: a GameObject whose callbacks wait until the whole copy is built.
+        internal GameObject(string name, Type transformType, bool activeSelf)
+        {
+            this.name = name;
+            m_activeSelf = activeSelf;
+            m_transform = (Transform)Activator.CreateInstance(transformType, true);
+            m_transform.m_gameObject = this;
+            m_components.Add(m_transform);
+            Engine.Register(this);
+        }
+
+        public Transform transform
+        {
+            get { return m_transform; }
+        }
+
+        public GameObject gameObject
+        {
+            get { return this; }
+        }
+
+        public bool activeSelf
+        {
+            get { return m_activeSelf; }
+        }
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (m_destroyed || !m_activeSelf)
+                    return false;
+                var p = m_transform.m_parent;
+                return p == null || p.m_gameObject.activeInHierarchy;
+            }
+        }
+
+        [Obsolete]
+        public bool active
+        {
+            get { return activeInHierarchy; }
+            set { SetActive(value); }
+        }
+
+        public bool isStatic { get; set; }
+
+        public string tag
+        {
+            get { return m_tag; }
+            set { m_tag = value; }
+        }
+
+        public int layer
+        {
+            get { return m_layer; }
+            set { m_layer = value; }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_tag == tag;
+        }
+
+        public void SetActive(bool value)
+        {
+            if (m_activeSelf == value)
+                return;
+            bool was = activeInHierarchy;
+            m_activeSelf = value;
+            bool now = activeInHierarchy;
+            if (was != now)
+                Engine.PropagateActivation(this, now);
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)AddComponent(typeof(T));
+        }
+
+        public Component AddComponent(Type componentType)
+        {
+            if (typeof(Transform).IsAssignableFrom(componentType))
+                return ReplaceTransform(componentType);
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            c.m_gameObject = this;
+            m_components.Add(c);
+            Engine.RegisterComponent(c);
+            if (activeInHierarchy)
+                Engine.ActivateComponent(c);
+            return c;
+        }
+
+        internal Component AddComponentSilently(Type componentType)
+        {
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            c.m_gameObject = this;
+            m_components.Add(c);
+            Engine.RegisterComponent(c);
+            return c;
+        }
+
+        private Transform ReplaceTransform(Type transformType)
+        {
+            if (m_transform.GetType() == transformType)
+                return m_transform;
+            var old = m_transform;
+            var t = (Transform)Activator.CreateInstance(transformType, true);
+            t.m_gameObject = this;
+            t.CopyFrom(old);
+            m_components[m_components.IndexOf(old)] = t;
+            m_transform = t;
+            old.m_destroyed = true;
+            return t;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in m_components)
+            {
+                if (c is T)
+                    return (T)(object)c;
+            }
+            return default(T);
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in m_components)
+            {
+                if (type.IsInstanceOfType(c))
+                    return c;
+            }
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (var c in m_components)
+            {
+                if (c.GetType().Name == type || c.GetType().FullName == type)
+                    return c;
+            }
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var list = new List<T>();
+            GetComponents(list);
+            return list.ToArray();
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            foreach (var c in m_components)
+            {
+                if (c is T)
+                    results.Add((T)(object)c);
+            }
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            return m_components.FindAll(c => type.IsInstanceOfType(c)).ToArray();
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return GetComponentInChildren<T>(false);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var c = FindInChildren(this, typeof(T), includeInactive);
+            return c == null ? default(T) : (T)(object)c;
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return FindInChildren(this, type, false);
+        }
+
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            return FindInChildren(this, type, includeInactive);
+        }
+
+        private static Component FindInChildren(GameObject go, Type type, bool includeInactive)
+        {
+            if (includeInactive || go.activeInHierarchy)
+            {
+                var c = go.GetComponent(type);
+                if (c != null)
+                    return c;
+            }
+            foreach (var child in go.m_transform.m_children)
+            {
+                var c = FindInChildren(child.m_gameObject, type, includeInactive);
+                if (c != null)
+                    return c;
+            }
+            return null;
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return GetComponentsInChildren<T>(false);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            var list = new List<T>();
+            GetComponentsInChildren(includeInactive, list);
+            return list.ToArray();
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            GetComponentsInChildren(false, results);
+        }
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            CollectInChildren(this, includeInactive, results);
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            var list = new List<Component>();
+            CollectInChildren(this, includeInactive, list);
+            return list.FindAll(c => type.IsInstanceOfType(c)).ToArray();
+        }
+
+        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
+        {
+            if (!includeInactive && !go.activeInHierarchy)
+                return;
+            foreach (var c in go.m_components)
+            {
+                if (c is T)
+                    results.Add((T)(object)c);
+            }
+            foreach (var child in go.m_transform.m_children)
+                CollectInChildren(child.m_gameObject, includeInactive, results);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            var c = GetComponentInParent(typeof(T));
+            return c == null ? default(T) : (T)(object)c;
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            for (var t = m_transform; t != null; t = t.m_parent)
+            {
+                if (!t.m_gameObject.activeInHierarchy)
+                    continue;
+                var c = t.m_gameObject.GetComponent(type);
+                if (c != null)
+                    return c;
+            }
+            return null;
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            for (var t = m_transform; t != null; t = t.m_parent)
+            {
+                if (!includeInactive && !t.m_gameObject.activeInHierarchy)
+                    continue;
+                foreach (var c in t.m_gameObject.m_components)
+                {
+                    if (c is T)
+                        list.Add((T)(object)c);
+                }
+            }
+            return list.ToArray();
+        }
+
+        public void SendMessage(string methodName)
+        {
+            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            SendMessage(methodName, null, options);
+        }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (var c in m_components.ToArray())
+            {
+                if (c is Behaviour && !((Behaviour)c).enabled)
+                    continue;
+                received |= Engine.InvokeMessage(c, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            for (var t = m_transform; t != null; t = t.m_parent)
+                t.m_gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            if (!activeInHierarchy)
+                return;
+            SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+            foreach (var child in m_transform.m_children.ToArray())
+                child.m_gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+        }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options)
+        {
+            BroadcastMessage(methodName, null, options);
+        }
+
+        public static GameObject Find(string name)
+        {
+            foreach (var go in Engine.LiveGameObjects())
+            {
+                if (!go.activeInHierarchy)
+                    continue;
+                if (name.Contains("/"))
+                {
+                    var path = name.TrimStart('/');
+                    var first = path.Split('/')[0];
+                    if (go.transform.m_parent == null && go.name == first)
+                    {
+                        var t = path == first ? go.transform : go.transform.Find(path.Substring(first.Length + 1));
+                        if (t != null && t.gameObject.activeInHierarchy)
+                            return t.gameObject;
+                    }
+                }
+                else if (go.name == name)
+                {
+                    return go;
+                }
+            }
+            return null;
+        }
+
+        public static GameObject FindWithTag(string tag)
+        {
+            return FindGameObjectWithTag(tag);
+        }
+
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            foreach (var go in Engine.LiveGameObjects())
+            {
+                if (go.activeInHierarchy && go.m_tag == tag)
+                    return go;
+            }
+            return null;
+        }
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            var list = new List<GameObject>();
+            foreach (var go in Engine.LiveGameObjects())
+            {
+                if (go.activeInHierarchy && go.m_tag == tag)
+                    list.Add(go);
+            }
+            return list.ToArray();
+        }
+    }
+}
