@@ -1,0 +1,196 @@
+// Stand-in for the Unity engine: UnityEngine.Ray and Plane, as Unity documents them.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    // A half-line: the direction is always normalized.
+    [Serializable]
+    public struct Ray : IFormattable
+    {
+        private Vector3 m_Origin;
+        private Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_Origin = origin;
+            m_Direction = direction.normalized;
+        }
+
+        public Vector3 origin
+        {
+            get { return m_Origin; }
+            set { m_Origin = value; }
+        }
+
+        public Vector3 direction
+        {
+            get { return m_Direction; }
+            set { m_Direction = value.normalized; }
+        }
+
+        public Vector3 GetPoint(float distance)
+        {
+            return m_Origin + m_Direction * distance;
+        }
+
+        public override string ToString()
+        {
+            return ToString(null, null);
+        }
+
+        public string ToString(string format)
+        {
+            return ToString(format, null);
+        }
+
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format))
+            {
+                format = "F2";
+            }
+            if (formatProvider == null)
+            {
+                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            }
+            return string.Format("Origin: {0}, Dir: {1}", m_Origin.ToString(format, formatProvider), m_Direction.ToString(format, formatProvider));
+        }
+    }
+
+    // The plane of points p with Dot(normal, p) + distance == 0.
+    [Serializable]
+    public struct Plane : IFormattable
+    {
+        internal const int size = 16;
+
+        private Vector3 m_Normal;
+        private float m_Distance;
+
+        public Vector3 normal
+        {
+            get { return m_Normal; }
+            set { m_Normal = value; }
+        }
+
+        public float distance
+        {
+            get { return m_Distance; }
+            set { m_Distance = value; }
+        }
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+        }
+
+        public Plane(Vector3 inNormal, float d)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = d;
+        }
+
+        // The plane through three points, facing the side from which they run clockwise.
+        public Plane(Vector3 a, Vector3 b, Vector3 c)
+        {
+            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
+            m_Distance = -Vector3.Dot(m_Normal, a);
+        }
+
+        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+        }
+
+        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
+        {
+            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
+            m_Distance = -Vector3.Dot(m_Normal, a);
+        }
+
+        public void Flip()
+        {
+            m_Normal = -m_Normal;
+            m_Distance = -m_Distance;
+        }
+
+        public Plane flipped
+        {
+            get { return new Plane(-m_Normal, -m_Distance); }
+        }
+
+        public void Translate(Vector3 translation)
+        {
+            m_Distance += Vector3.Dot(m_Normal, translation);
+        }
+
+        public static Plane Translate(Plane plane, Vector3 translation)
+        {
+            return new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
+        }
+
+        public Vector3 ClosestPointOnPlane(Vector3 point)
+        {
+            float pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
+            return point - (m_Normal * pointToPlaneDistance);
+        }
+
+        // Signed: positive on the side the normal points to.
+        public float GetDistanceToPoint(Vector3 point)
+        {
+            return Vector3.Dot(m_Normal, point) + m_Distance;
+        }
+
+        public bool GetSide(Vector3 point)
+        {
+            return Vector3.Dot(m_Normal, point) + m_Distance > 0.0F;
+        }
+
+        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
+        {
+            float d0 = GetDistanceToPoint(inPt0);
+            float d1 = GetDistanceToPoint(inPt1);
+            return (d0 > 0.0f && d1 > 0.0f) || (d0 <= 0.0f && d1 <= 0.0f);
+        }
+
+        // True when the ray meets the plane in front of its origin; enter is the distance along the ray
+        // (negative when the plane is behind, 0 when the ray runs parallel to it).
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_Normal);
+            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(vdot, 0.0f))
+            {
+                enter = 0.0F;
+                return false;
+            }
+            enter = ndot / vdot;
+            return enter > 0.0F;
+        }
+
+        public override string ToString()
+        {
+            return ToString(null, null);
+        }
+
+        public string ToString(string format)
+        {
+            return ToString(format, null);
+        }
+
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format))
+            {
+                format = "F2";
+            }
+            if (formatProvider == null)
+            {
+                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            }
+            return string.Format("(normal:{0}, distance:{1})", m_Normal.ToString(format, formatProvider), m_Distance.ToString(format, formatProvider));
+        }
+    }
+}
