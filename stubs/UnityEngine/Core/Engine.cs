@@ -391,7 +391,7 @@ namespace UnityEngine
             if (Time.frameCount <= c.m_waitFrame)
                 return false;
             if (w is WaitForSeconds)
-                return Time.time >= c.m_resumeTime;
+                return Time.time + 1e-4f >= c.m_resumeTime;
             var other = w as Coroutine;
             if (other != null)
                 return other.m_done;
@@ -479,7 +479,7 @@ namespace UnityEngine
                     s_invokes.Remove(e);
                     continue;
                 }
-                if (Time.time < e.Time)
+                if (Time.time + 1e-4f < e.Time)
                     continue;
                 if (e.Repeat > 0f)
                     e.Time += e.Repeat;
@@ -503,8 +503,8 @@ namespace UnityEngine
 
         private static void RunDestroyQueue()
         {
-            var due = s_destroyQueue.FindAll(p => p.Value <= Time.time);
-            s_destroyQueue.RemoveAll(p => p.Value <= Time.time);
+            var due = s_destroyQueue.FindAll(p => p.Value <= Time.time + 1e-4f);
+            s_destroyQueue.RemoveAll(p => p.Value <= Time.time + 1e-4f);
             foreach (var p in due)
                 DestroyNow(p.Key);
         }
