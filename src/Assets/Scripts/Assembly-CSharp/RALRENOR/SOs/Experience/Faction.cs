@@ -1,0 +1,19 @@
+namespace RALRENOR
+{
+	/// <summary>
+	/// A deck, a god's faction, and a map or arena. Initium is the Human faction's other name and Jedi marks the
+	/// last playable faction.
+	/// </summary>
+	public enum Faction
+	{
+		Human = 0,
+		Undead = 1,
+		Demon = 2,
+		Neutral = 3,
+		Realm = 4,
+		Invalid = 255,
+
+		Initium = Human,
+		Jedi = Demon
+	}
+}
