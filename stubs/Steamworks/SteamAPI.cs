@@ -1,0 +1,303 @@
+// Stand-in for Steamworks.NET (SteamAPI, Callback<T>, SteamUserStats, SteamUser, SteamFriends, SteamUtils):
+// there is no Steam client here, so SteamAPI.Init() returns false and the user is not signed in (invalid
+// SteamID, invalid auth tickets, no friends). Stats and achievements are kept in this process: what is set
+// is read back, and the calls that Steam answers asynchronously queue their callbacks, which are delivered
+// to the handlers made with Callback<T>.Create when SteamAPI.RunCallbacks() runs.
+using System;
+using System.Collections.Generic;
+
+namespace Steamworks
+{
+    public static class SteamAPI
+    {
+        private static bool m_initialized;
+
+        // No Steam client runs here: initialisation always fails, as it does when Steam is not started.
+        public static bool Init()
+        {
+            m_initialized = false;
+            return false;
+        }
+
+        public static bool IsSteamRunning()
+        {
+            return false;
+        }
+
+        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
+        {
+            return false;
+        }
+
+        public static void Shutdown()
+        {
+            m_initialized = false;
+        }
+
+        // Delivers the queued callbacks to their registered handlers, in the order they were queued.
+        public static void RunCallbacks()
+        {
+            CallbackDispatcher.RunCallbacks();
+        }
+
+        internal static bool IsInitialized
+        {
+            get { return m_initialized; }
+        }
+    }
+
+    // The queue of pending callbacks and the handlers registered per callback type.
+    internal static class CallbackDispatcher
+    {
+        private static readonly Queue<object> m_pending = new Queue<object>();
+        private static readonly Dictionary<Type, List<Callback>> m_registered = new Dictionary<Type, List<Callback>>();
+
+        internal static void Enqueue(object data)
+        {
+            lock (m_pending)
+            {
+                m_pending.Enqueue(data);
+            }
+        }
+
+        internal static void Register(Callback callback, Type dataType)
+        {
+            List<Callback> list;
+            if (!m_registered.TryGetValue(dataType, out list))
+            {
+                list = new List<Callback>();
+                m_registered[dataType] = list;
+            }
+            if (!list.Contains(callback))
+            {
+                list.Add(callback);
+            }
+        }
+
+        internal static void Unregister(Callback callback, Type dataType)
+        {
+            List<Callback> list;
+            if (m_registered.TryGetValue(dataType, out list))
+            {
+                list.Remove(callback);
+            }
+        }
+
+        internal static void RunCallbacks()
+        {
+            // Only what was queued before this call is delivered; handlers may queue more for the next run.
+            object[] batch;
+            lock (m_pending)
+            {
+                batch = m_pending.ToArray();
+                m_pending.Clear();
+            }
+
+            foreach (object data in batch)
+            {
+                List<Callback> list;
+                if (!m_registered.TryGetValue(data.GetType(), out list))
+                {
+                    continue;
+                }
+                foreach (Callback callback in list.ToArray())
+                {
+                    try
+                    {
+                        callback.Dispatch(data);
+                    }
+                    catch (Exception ex)
+                    {
+                        UnityEngine.Debug.LogException(ex);
+                    }
+                }
+            }
+        }
+    }
+
+    public abstract class Callback
+    {
+        public abstract bool IsGameServer { get; }
+
+        internal abstract void Dispatch(object data);
+    }
+
+    public sealed class Callback<T> : Callback, IDisposable where T : struct
+    {
+        public delegate void DispatchDelegate(T param);
+
+        private event DispatchDelegate m_Func;
+        private bool m_registered;
+        private readonly bool m_isGameServer;
+
+        public Callback(DispatchDelegate func, bool bGameServer = false)
+        {
+            m_isGameServer = bGameServer;
+            Register(func);
+        }
+
+        public static Callback<T> Create(DispatchDelegate func)
+        {
+            return new Callback<T>(func, false);
+        }
+
+        public static Callback<T> CreateGameServer(DispatchDelegate func)
+        {
+            return new Callback<T>(func, true);
+        }
+
+        public override bool IsGameServer
+        {
+            get { return m_isGameServer; }
+        }
+
+        public void Register(DispatchDelegate func)
+        {
+            if (func == null)
+            {
+                throw new ArgumentNullException("func");
+            }
+            if (m_registered)
+            {
+                Unregister();
+            }
+            m_Func = func;
+            CallbackDispatcher.Register(this, typeof(T));
+            m_registered = true;
+        }
+
+        public void Unregister()
+        {
+            CallbackDispatcher.Unregister(this, typeof(T));
+            m_registered = false;
+        }
+
+        public void Dispose()
+        {
+            Unregister();
+        }
+
+        internal override void Dispatch(object data)
+        {
+            DispatchDelegate func = m_Func;
+            if (func != null)
+            {
+                func((T)data);
+            }
+        }
+    }
+
+    public static class SteamUtils
+    {
+        private static AppId_t m_appId = AppId_t.Invalid;
+
+        public static AppId_t GetAppID()
+        {
+            return m_appId;
+        }
+
+        // Driver: the start may name the game's Steam app id (zero by default).
+        public static void SetAppID(AppId_t appId)
+        {
+            m_appId = appId;
+        }
+
+        public static uint GetServerRealTime()
+        {
+            return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        public static bool IsOverlayEnabled()
+        {
+            return false;
+        }
+
+        public static bool IsSteamRunningInVR()
+        {
+            return false;
+        }
+    }
+
+    public static class SteamUser
+    {
+        // Nobody is signed in to Steam here: the id is invalid.
+        public static CSteamID GetSteamID()
+        {
+            return CSteamID.Nil;
+        }
+
+        public static bool BLoggedOn()
+        {
+            return false;
+        }
+
+        // No ticket can be made without Steam: the ticket is empty and its handle invalid.
+        public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
+        {
+            pcbTicket = 0;
+            return HAuthTicket.Invalid;
+        }
+
+        public static void CancelAuthTicket(HAuthTicket hAuthTicket)
+        {
+        }
+    }
+
+    public static class SteamFriends
+    {
+        private static readonly Dictionary<string, string> m_richPresence = new Dictionary<string, string>();
+
+        public static string GetPersonaName()
+        {
+            return "";
+        }
+
+        public static bool SetRichPresence(string pchKey, string pchValue)
+        {
+            if (pchKey == null)
+            {
+                return false;
+            }
+            if (string.IsNullOrEmpty(pchValue))
+            {
+                m_richPresence.Remove(pchKey);
+            }
+            else
+            {
+                m_richPresence[pchKey] = pchValue;
+            }
+            return true;
+        }
+
+        public static void ClearRichPresence()
+        {
+            m_richPresence.Clear();
+        }
+
+        // The local user's rich presence reads back what was set; nobody else is known.
+        public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey)
+        {
+            string value;
+            if (steamIDFriend == SteamUser.GetSteamID() && pchKey != null && m_richPresence.TryGetValue(pchKey, out value))
+            {
+                return value;
+            }
+            return "";
+        }
+
+        public static int GetFriendCount(EFriendFlags iFriendFlags)
+        {
+            return 0;
+        }
+
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
+        {
+            return CSteamID.Nil;
+        }
+
+        public static string GetFriendPersonaName(CSteamID steamIDFriend)
+        {
+            return "";
+        }
+    }
+}
