@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.AnimationCurve with Keyframe, WrapMode and WeightedMode, as Unity
 // documents them: a curve through keys, cubic between neighbours using their tangents (and weights, when weighted).
 using System;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,15 +25,24 @@ namespace UnityEngine
     }
 
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Keyframe
     {
+        [JsonProperty("time")]
         private float m_Time;
+        [JsonProperty("value")]
         private float m_Value;
+        [JsonProperty("inSlope")]
         private float m_InTangent;
+        [JsonProperty("outSlope")]
         private float m_OutTangent;
+        [JsonProperty("tangentMode")]
         private int m_TangentMode;
+        [JsonProperty("weightedMode")]
         private int m_WeightedMode;
+        [JsonProperty("inWeight")]
         private float m_InWeight;
+        [JsonProperty("outWeight")]
         private float m_OutWeight;
 
         public Keyframe(float time, float value)
@@ -115,12 +125,16 @@ namespace UnityEngine
     }
 
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public class AnimationCurve : IEquatable<AnimationCurve>
     {
         private const float kDefaultWeight = 1F / 3F;
 
+        [JsonProperty("m_Curve")]
         private List<Keyframe> m_keys = new List<Keyframe>();
+        [JsonProperty("m_PreInfinity")]
         private WrapMode m_preWrapMode = WrapMode.ClampForever;
+        [JsonProperty("m_PostInfinity")]
         private WrapMode m_postWrapMode = WrapMode.ClampForever;
 
         public AnimationCurve(params Keyframe[] keys)

@@ -1,14 +1,18 @@
 // Stand-in for the Unity engine: UnityEngine.Bounds, an axis-aligned box given by centre and extents, as Unity
 // documents it.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Bounds : IEquatable<Bounds>, IFormattable
     {
+        [JsonProperty("m_Center")]
         private Vector3 m_Center;
+        [JsonProperty("m_Extent")]
         private Vector3 m_Extents;
 
         public Bounds(Vector3 center, Vector3 size)

@@ -1,11 +1,13 @@
 // Stand-in for the Unity engine: UnityEngine.Color (floats 0..1) and Color32 (bytes), as Unity documents them.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Color : IEquatable<Color>, IFormattable
     {
         public float r;
@@ -258,21 +260,26 @@ namespace UnityEngine
 
     [Serializable]
     [StructLayout(LayoutKind.Explicit)]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Color32 : IFormattable
     {
         [FieldOffset(0)]
         private int rgba;
 
         [FieldOffset(0)]
+        [JsonProperty]
         public byte r;
 
         [FieldOffset(1)]
+        [JsonProperty]
         public byte g;
 
         [FieldOffset(2)]
+        [JsonProperty]
         public byte b;
 
         [FieldOffset(3)]
+        [JsonProperty]
         public byte a;
 
         public Color32(byte r, byte g, byte b, byte a)

@@ -1,11 +1,13 @@
 // Stand-in for the Unity engine: UnityEngine.Matrix4x4, a 4x4 transform matrix (column vectors, mRowColumn fields),
 // as Unity documents it.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
     {
         public float m00;

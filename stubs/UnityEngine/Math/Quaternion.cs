@@ -1,11 +1,13 @@
 // Stand-in for the Unity engine: UnityEngine.Quaternion, rotations, as Unity documents them. Euler angles are in
 // degrees and applied in Unity's order: z about the z axis, then x about the x axis, then y about the y axis.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
         public const float kEpsilon = 0.000001F;

@@ -7,6 +7,7 @@ namespace UnityEngine
     public static class Random
     {
         [Serializable]
+        [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
         public struct State
         {
             private int s0;

@@ -1,14 +1,18 @@
 // Stand-in for the Unity engine: UnityEngine.Ray and Plane, as Unity documents them.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     // A half-line: the direction is always normalized.
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Ray : IFormattable
     {
+        [JsonProperty("m_Origin")]
         private Vector3 m_Origin;
+        [JsonProperty("m_Direction")]
         private Vector3 m_Direction;
 
         public Ray(Vector3 origin, Vector3 direction)
@@ -60,11 +64,14 @@ namespace UnityEngine
 
     // The plane of points p with Dot(normal, p) + distance == 0.
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Plane : IFormattable
     {
         internal const int size = 16;
 
+        [JsonProperty("m_Normal")]
         private Vector3 m_Normal;
+        [JsonProperty("m_Distance")]
         private float m_Distance;
 
         public Vector3 normal

@@ -1,15 +1,21 @@
 // Stand-in for the Unity engine: UnityEngine.Rect, a 2D rectangle given by position and size, as Unity documents it.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
     public struct Rect : IEquatable<Rect>, IFormattable
     {
+        [JsonProperty("x")]
         private float m_XMin;
+        [JsonProperty("y")]
         private float m_YMin;
+        [JsonProperty("width")]
         private float m_Width;
+        [JsonProperty("height")]
         private float m_Height;
 
         public Rect(float x, float y, float width, float height)

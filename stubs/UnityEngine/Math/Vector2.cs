@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine: UnityEngine.Vector2, a 2D vector of floats, as Unity documents it.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector2 : IEquatable<Vector2>, IFormattable
     {
         public const float kEpsilon = 0.00001F;

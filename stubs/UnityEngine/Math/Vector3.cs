@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine: UnityEngine.Vector3, a 3D vector of floats, as Unity documents it.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector3 : IEquatable<Vector3>, IFormattable
     {
         public const float kEpsilon = 0.00001F;

@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine: UnityEngine.Vector2Int and Vector3Int, integer vectors, as Unity documents them.
 using System;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector2Int : IEquatable<Vector2Int>, IFormattable
     {
         public int x;
@@ -126,6 +128,7 @@ namespace UnityEngine
     }
 
     [Serializable]
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector3Int : IEquatable<Vector3Int>, IFormattable
     {
         public int x;
