@@ -1,0 +1,209 @@
+// Stand-in for UnityEngine.PlayerPrefs: the preferences are kept in a JSON file (PlayerPrefs.json) under
+// Application.persistentDataPath; read on first use, written by Save() and when the application quits.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public class PlayerPrefsException : Exception
+    {
+        public PlayerPrefsException(string error) : base(error)
+        {
+        }
+    }
+
+    public class PlayerPrefs
+    {
+        private const string k_FileName = "PlayerPrefs.json";
+
+        private static Dictionary<string, object> s_values;
+        private static bool s_dirty;
+
+        private static string FilePath
+        {
+            get { return Path.Combine(Application.persistentDataPath, k_FileName); }
+        }
+
+        private static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (s_values == null)
+                {
+                    s_values = ReadFile();
+                    s_dirty = false;
+                }
+                return s_values;
+            }
+        }
+
+        public static void SetInt(string key, int value)
+        {
+            Set(key, value);
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            Set(key, value);
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Set(key, value ?? string.Empty);
+        }
+
+        public static int GetInt(string key)
+        {
+            return GetInt(key, 0);
+        }
+
+        public static int GetInt(string key, int defaultValue)
+        {
+            object value;
+            return Values.TryGetValue(key ?? string.Empty, out value) && value is int ? (int)value : defaultValue;
+        }
+
+        public static float GetFloat(string key)
+        {
+            return GetFloat(key, 0f);
+        }
+
+        public static float GetFloat(string key, float defaultValue)
+        {
+            object value;
+            return Values.TryGetValue(key ?? string.Empty, out value) && value is float ? (float)value : defaultValue;
+        }
+
+        public static string GetString(string key)
+        {
+            return GetString(key, string.Empty);
+        }
+
+        public static string GetString(string key, string defaultValue)
+        {
+            object value;
+            return Values.TryGetValue(key ?? string.Empty, out value) && value is string ? (string)value : defaultValue;
+        }
+
+        public static bool HasKey(string key)
+        {
+            return Values.ContainsKey(key ?? string.Empty);
+        }
+
+        public static void DeleteKey(string key)
+        {
+            if (Values.Remove(key ?? string.Empty))
+            {
+                s_dirty = true;
+            }
+        }
+
+        public static void DeleteAll()
+        {
+            Values.Clear();
+            s_dirty = true;
+        }
+
+        public static void Save()
+        {
+            var root = new JObject();
+            foreach (KeyValuePair<string, object> pair in Values)
+            {
+                var entry = new JObject();
+                if (pair.Value is int)
+                {
+                    entry["type"] = "int";
+                    entry["value"] = (int)pair.Value;
+                }
+                else if (pair.Value is float)
+                {
+                    entry["type"] = "float";
+                    entry["value"] = (float)pair.Value;
+                }
+                else
+                {
+                    entry["type"] = "string";
+                    entry["value"] = (string)pair.Value;
+                }
+                root[pair.Key] = entry;
+            }
+            string path = FilePath;
+            string temp = path + ".tmp";
+            File.WriteAllText(temp, root.ToString(Formatting.Indented));
+            File.Copy(temp, path, true);
+            File.Delete(temp);
+            s_dirty = false;
+        }
+
+        /// <summary>Writes the file if something changed since it was read or saved (Application.Quit).</summary>
+        internal static void SaveIfChanged()
+        {
+            if (s_values != null && s_dirty)
+            {
+                Save();
+            }
+        }
+
+        /// <summary>Forgets what is in memory; the next call reads the file again (a new persistentDataPath).</summary>
+        internal static void Reload()
+        {
+            s_values = null;
+            s_dirty = false;
+        }
+
+        private static void Set(string key, object value)
+        {
+            if (key == null)
+            {
+                throw new ArgumentNullException("key");
+            }
+            Values[key] = value;
+            s_dirty = true;
+        }
+
+        private static Dictionary<string, object> ReadFile()
+        {
+            var values = new Dictionary<string, object>(StringComparer.Ordinal);
+            string path = FilePath;
+            if (!File.Exists(path))
+            {
+                return values;
+            }
+            JObject root;
+            try
+            {
+                root = JObject.Parse(File.ReadAllText(path));
+            }
+            catch (JsonException e)
+            {
+                Debug.LogWarning("PlayerPrefs: " + path + " could not be read (" + e.Message + "); starting empty.");
+                return values;
+            }
+            foreach (KeyValuePair<string, JToken> pair in root)
+            {
+                JObject entry = pair.Value as JObject;
+                if (entry == null || entry["value"] == null)
+                {
+                    continue;
+                }
+                string type = (string)entry["type"];
+                switch (type)
+                {
+                    case "int":
+                        values[pair.Key] = (int)entry["value"];
+                        break;
+                    case "float":
+                        values[pair.Key] = (float)entry["value"];
+                        break;
+                    default:
+                        values[pair.Key] = (string)entry["value"];
+                        break;
+                }
+            }
+            return values;
+        }
+    }
+}
