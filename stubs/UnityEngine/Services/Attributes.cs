@@ -15,7 +15,7 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+    // Unity does not limit where it goes (the game puts it on a property too).
     public class HideInInspector : Attribute
     {
     }
