@@ -11,12 +11,10 @@ using SSTP;
 using RALRENOR.AI;
 using RALRENOR.Achievement;
 using RALRENOR.Audio;
-using RALRENOR.Dev;
 using RALRENOR.Entities;
 using RALRENOR.GameModes;
 using RALRENOR.GameModes.Trials;
 using RALRENOR.GameStates;
-using RALRENOR.Level;
 using RALRENOR.OptNet;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
@@ -1625,7 +1623,7 @@ namespace RALRENOR.Net
                 _resetTimeWaitingInQueue(god);
                 god.OnDecidedToPlay();
 
-                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == RALRENOR.GameModes.MatchSettings.MatchScroll.Faction) // don't auto-assign faction in AI games or UnitViewer
+                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == InitialScrollOptions.ShowOnSeatAssignment) // don't auto-assign faction in AI games or UnitViewer
                 {
                     if (AIPlayerPresent)
                     {

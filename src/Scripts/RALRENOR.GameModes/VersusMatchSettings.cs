@@ -1,6 +1,6 @@
 using RALRENOR.AI;
 using RALRENOR.GameModes.Trials;
-using RALRENOR.GameModes.Trials.TrialOpponents;
+using static RALRENOR.GameModes.Trials.TrialOpponents;
 using UnityEngine;
 
 namespace RALRENOR.GameModes

@@ -55,14 +55,14 @@ public class SpectatorControllerLogic : ControllerLogic
             return;
 
         if (!m_player.GetIsSeatAssigned()
-            && m_player.State != PlayerState.InGame
+            && m_player.State != Player.PlayerState.MainGameplay
             && m_player.CameraLock == null)
         {
             flyCam.enabled = true;
             return;
         }
 
-        if ((m_player.State == PlayerState.InGame || IsTransitioning()))
+        if ((m_player.State == Player.PlayerState.MainGameplay || IsTransitioning()))
         {
             flyCam.enabled = false;
         }

@@ -32,7 +32,7 @@ namespace RALRENOR
 			m_pos = transform.position;
 			m_view = transform.forward;
 
-			if (Player.LocalPlayer.State == PlayerState.Network)
+			if (Player.LocalPlayer.State == Player.PlayerState.InRealm)
 			{
 				var scrollDistance = MainUI.Instance.PaperScroll.transform.position - m_pos;
 				float scrollRatio = Mathf.Min(Mathf.Max(Vector3.Angle(m_view, scrollDistance) - ScrollStartAngle, 0f)*(ScrollEndAngle/ScrollStartAngle), 180)/180;

@@ -114,7 +114,7 @@ public class QuickMatchState : GameState
         
         if (inRealmState != null)
         {
-            inRealmState.SwitchToActiveRoomState( new RALRENOR.Net.Room(options), new VersusMatchSettings(0.5f, aiFaction.Faction, true));
+            inRealmState.SwitchToActiveRoomState( new RALRENOR.Net.Room(options), new VersusMatchSettings(0.5f, aiFaction.Faction, true), false, false);
         }
     }
 

@@ -170,7 +170,7 @@ namespace RALRENOR.UI.Controllers
                 }
             }
 
-            if (Player.LocalPlayer.State == Player.PlayerState.Lobby || Player.LocalPlayer.State == Player.PlayerState.Spectating)
+            if (Player.LocalPlayer.State == Player.PlayerState.InRealm || Player.LocalPlayer.State == Player.PlayerState.Spectating)
             {
                 SaveOrbitPositionButton.gameObject.SetActive(false);
             }

@@ -1,7 +1,6 @@
 using Sirenix.OdinInspector;
 using RALRENOR;
 using UnityEngine;
-using RALRENOR.Networking.RC;
 
 namespace RALRENOR.Maps
 {
@@ -63,7 +62,7 @@ namespace RALRENOR.Maps
 			InvokeRepeating("SpawnMPCrystals", 5, 60);
 		}
 
-		public void SpawnMpCrystals()
+		public void SpawnMPCrystals()
 		{
 		}
 	}

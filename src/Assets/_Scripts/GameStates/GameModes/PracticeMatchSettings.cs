@@ -1,7 +1,5 @@
 using RALRENOR.AI;
-using RALRENOR.GameModes.Trials.TrialOpponents;
-using RALRENOR.Leaderboards;
-using RALRENOR.P2P;
+using static RALRENOR.GameModes.Trials.TrialOpponents;
 using UnityEngine;
 
 namespace RALRENOR.GameModes

@@ -159,8 +159,8 @@ namespace RALRENOR.UI
 			UpdateMinimapPosition();
 
 			bool shouldHide = false;
-			if ((int)GameManager.Instance.GameState >= (int)GameManager.State.Aiming &&
-				(int)GameManager.Instance.GameState <= (int)GameManager.State.Prophecy ||
+			if ((int)GameManager.Instance.GameState >= (int)GameManager.State.PrepareForWar &&
+				(int)GameManager.Instance.GameState <= (int)GameManager.State.SuddenDeath ||
 				GameManager.Instance.GameState == GameManager.State.UnitViewer)
 			{
 				if (needToRefresh)

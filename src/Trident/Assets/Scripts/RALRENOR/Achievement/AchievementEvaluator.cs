@@ -125,7 +125,7 @@ namespace RALRENOR.Achievement
 
                 if (trials != null)
                 {
-                    var trial = trials.Trials.Find(t => t.TrialData.GameMode == GameModes.GameMode.Conflict &&
+                    var trial = trials.Trials.Find(t => t.TrialData.GameMode == GameModes.GameMode.War &&
                                                         t.TrialData.Chapter == 1);
                     _updateTrialStats(trial, EStatId.trialsWarCh1MatchesCompleted, EStatId.trialsWarCh1StarsGained);
 
@@ -137,7 +137,7 @@ namespace RALRENOR.Achievement
                                                     t.TrialData.Chapter == 1);
                     _updateTrialStats(trial, EStatId.trialsOrderlyDestructionCh1MatchesCompleted, EStatId.trialsOrderlyDestructionCh1StarsGained);
 
-                    trial = trials.Trials.Find(t => t.TrialData.GameMode == GameModes.GameMode.Conflict &&
+                    trial = trials.Trials.Find(t => t.TrialData.GameMode == GameModes.GameMode.War &&
                                                     t.TrialData.Chapter == 2);
                     _updateTrialStats(trial, EStatId.trialsWarCh2MatchesCompleted, EStatId.trialsWarCh2StarsGained);
                 }
