@@ -8,7 +8,7 @@ using RALRENOR.AI.Sim;
 using static RALRENOR.Util.StringExtensions;
 using RALRENOR.Entities;
 using RALRENOR.Util;
-using static RALRENOR.Util.MathUtil;
+using static MathUtil;
 using RALRENOR.Units;
 using RALRENOR.Pathfinding;
 using Debug = UnityEngine.Debug;

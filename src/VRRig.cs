@@ -1,7 +1,5 @@
-using StatsRest;
 using System;
 using RALRENOR.UI.Controllers;
-using RALRENOR.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;

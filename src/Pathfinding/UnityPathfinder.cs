@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using RALRENOR.Interaction;
 
 namespace RALRENOR.Pathfinding
 {

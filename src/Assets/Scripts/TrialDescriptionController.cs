@@ -1,4 +1,3 @@
-using I2.Loc.Extensions;
 using System;
 using TMPro;
 using RALRENOR.GameModes.Trials;

@@ -1,6 +1,5 @@
 using System;
 using I2.Loc;
-using I2.Loc.Extensions;
 using TMPro;
 using RALRENOR.GameModes.Trials;
 using UnityEngine;

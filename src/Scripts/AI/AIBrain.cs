@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using JetBrains.Annotations;
-using Leapfrog.Pools;
 using Steamworks;
 using Tayx.Graphy.Graph_Management;
 using RALRENOR.AI.Sim;

@@ -3,7 +3,6 @@ using System.Linq;
 using Sirenix.Serialization;
 using RALRENOR;
 using RALRENOR.AI;
-using RALRENOR.Components.StateMachine;
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
 using RALRENOR.Units;
@@ -11,8 +10,6 @@ using RALRENOR.Util;
 using UnityEngine;
 using JetBrains.Annotations;
 using RALRENOR.Net;
-using RALRENOR.Rep;
-using RALRENOR.Rep.Service;
 using static UnityEngine.Rendering.PostProcessing.SubpixelMorphologicalAntialiasing;
 
 namespace RALRENOR

@@ -1,9 +1,7 @@
 using UnityEngine;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
-using RALRENOR.AudioSystem;
 using RALRENOR.Net;
-using RALRENOR.Input;
 using Text = RALRENOR.Localize.Text;
 
 namespace RALRENOR.GameStates

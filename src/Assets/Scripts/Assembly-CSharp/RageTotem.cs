@@ -3,7 +3,6 @@ using System;
 using TMPro;
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
-using RALRENOR.Towers;
 using RALRENOR.Units;
 using RALRENOR.Util;
 using UnityEngine;

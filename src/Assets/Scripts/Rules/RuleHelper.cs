@@ -22,7 +22,7 @@ namespace RALRENOR.Rules
 			return CardType.Unknown;
 		}
 
-		public static IEnumerable<ChooserWidgetElementData> GetChooserWidgetElementDatas( CommonData data, List<CardName> cards )
+		public static IEnumerable<ChooserWidgetElementData> GetChooserWidgetElementDatas( this CommonData data, List<CardName> cards )
 		{
 			return cards.Select( ( c ) => AIUtil.GetCardData( data, c ) );
 		}

@@ -10,6 +10,7 @@ using PlayFab.ClientModels;
 using UnityEngine.Audio;
 using RALRENOR.GameModes.Trials;
 using RALRENOR.Pathfinding;
+using RALRENOR.Util;
 using UnityEngine.SceneManagement;
 
 namespace RALRENOR.GameStates
@@ -24,6 +25,7 @@ namespace RALRENOR.GameStates
 	public class SplashScreenState : GameState
 	{
 		public SystemObjectsInstantiator DelayedSystemObjects;
+		public Color BackgroundColour = Color.black;
 		public GameState StateToLoad;
         public GameState IntroCutsceneState;
         public int DistFromScroll = 25;

@@ -10,7 +10,6 @@ using RALRENOR.Projectiles;
 using RALRENOR.Pathfinding;
 using RALRENOR.Units;
 using RALRENOR.Units.Data;
-using RALRENOR.VR;
 using RALRENOR.Maps;
 using RALRENOR.OptNet;
 using Sirenix.OdinInspector;

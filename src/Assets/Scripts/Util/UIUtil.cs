@@ -8,19 +8,19 @@ namespace RALRENOR
 		private const float LOCK_ALPHA = 0.8f;
 		private const string BUTTON_IMAGE_NAME = "Image";
 
-		public static void EnableSelectable(Selectable selectable, bool enabled)
+		public static void EnableSelectable(this Selectable selectable, bool enabled)
 		{
 			selectable.interactable = enabled;
 			float alpha = enabled ? 1f : LOCK_ALPHA;
 			SetAllGraphicsAlpha(selectable, alpha);
 		}
 
-		public static void DisableSelectable(Selectable selectable)
+		public static void DisableSelectable(this Selectable selectable)
 		{
 			EnableSelectable(selectable, false);
 		}
 
-		public static GameObject LockButton(Selectable button, GameObject lockOverlay, string textKey = null, params object[] param)
+		public static GameObject LockButton(this Selectable button, GameObject lockOverlay, string textKey = null, params object[] param)
 		{
 			// Signals that this button cannot be selected
 			Image buttonBG = _findComponent<Image>(button.gameObject, BUTTON_IMAGE_NAME);
@@ -39,7 +39,7 @@ namespace RALRENOR
 			return overlay;
 		}
 
-		public static void SetAllGraphicsColorEnabled(Component selectable, bool enabled)
+		public static void SetAllGraphicsColorEnabled(this Component selectable, bool enabled)
 		{
 			SetAllGraphicsAlpha(selectable, enabled ? 1f : LOCK_ALPHA);
 		}

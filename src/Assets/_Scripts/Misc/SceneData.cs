@@ -1,5 +1,4 @@
 using RALRENOR.Maps;
-using RALRENOR.PersistentObjects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Audio;

@@ -1,6 +1,5 @@
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Entities.Status_Effects;
 using RALRENOR.Gfx;
 using RALRENOR.OptNet;
 using RALRENOR.Projectiles;

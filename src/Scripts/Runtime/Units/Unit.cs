@@ -11,7 +11,6 @@ using RALRENOR.OptNet;
 using RALRENOR.Pathfinding;
 using RALRENOR.Projectiles;
 using RALRENOR.UI;
-using RALRENOR.UI.Towers;
 using RALRENOR.Units.Data;
 using RALRENOR.Units.Goals;
 using RALRENOR.Units.Renderers;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PlayFab;
 using RALRENOR.AI;
-using RALRENOR.Battle;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;

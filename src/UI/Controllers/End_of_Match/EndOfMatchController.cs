@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Data;
-using Data.CardData;
 using TMPro;
 using RALRENOR.AI;
 using RALRENOR.GameModes.Trials;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
 using RALRENOR.Shop;
-using RALRENOR_Playfab;
 using RALRENOR.Util;
 using UnityEngine.Events;
 using TMPro;

@@ -180,7 +180,7 @@ internal class ProcessPrizeManager : SingletonBehaviour<ProcessPrizeManager>
 
     private void _getPrizesError(PlayFabError error)
     {
-        RALRENORLog.Error($"#PRIZES# {__FUNCTION__} error {error.GenerateErrorReport()} Run the Routine again.");
+        RALRENORLog.Error($"#PRIZES# {__FUNCTION_._} error {error.GenerateErrorReport()} Run the Routine again.");
         m_readyToAdvance = true;
     }
     private void _setPrizesResult(ExecuteCloudScriptResult result, string playFabID)
@@ -200,7 +200,7 @@ internal class ProcessPrizeManager : SingletonBehaviour<ProcessPrizeManager>
 
     private void _setPrizesError(PlayFabError error)
     {
-        RALRENORLog.Error($"#PRIZES# {__FUNCTION__} error {error.GenerateErrorReport()}");
+        RALRENORLog.Error($"#PRIZES# {__FUNCTION_._} error {error.GenerateErrorReport()}");
     }
 
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
-using RALRENOR.AI.Utilities;
 using RALRENOR.Entities;
-using RALRENOR.Map;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using Vector3 = UnityEngine.Vector3;

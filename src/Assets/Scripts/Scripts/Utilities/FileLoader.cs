@@ -1,10 +1,8 @@
-using DevOnly;
 using Sirenix.OdinInspector;
 using System;
 using System.Diagnostics;
 using System.Linq;
 using RALRENOR.Entities;
-using RALRENOR.Map;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

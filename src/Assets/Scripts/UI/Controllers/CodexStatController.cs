@@ -1,5 +1,4 @@
 using TMPro;
-using RALRENOR.Utility;
 using UnityEngine;
 
 namespace RALRENOR.UI.Controllers

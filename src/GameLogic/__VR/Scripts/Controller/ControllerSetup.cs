@@ -10,7 +10,9 @@ public class ControllerSetup : MonoBehaviour
         NonVRJoypad,
         Oculus,
         SteamVR,
-        Simulator
+        Simulator,
+        VRSteam,
+        NonVRMouseKeyboard,
     }
 
     public enum PointerMode
@@ -20,6 +22,9 @@ public class ControllerSetup : MonoBehaviour
         RightHand,
         LeftHandBezier,
         RightHandBezier,
+        LaserRight,
+        Unset,
+        Normal,
     }
 
     public ControllerPlatform controllerPlatform;

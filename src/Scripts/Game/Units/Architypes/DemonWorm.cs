@@ -3,7 +3,6 @@ using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Towers.Channeling_Visuals;
 using RALRENOR.Util;
-using RALRENOR.Util.Extensions;
 using UnityEngine;
 
 namespace RALRENOR.Units

@@ -6,13 +6,11 @@ using RALRENOR.Entities.AI;
 using RALRENOR.Units.Data;
 using RALRENOR.Units.Goals;
 using RALRENOR.Util;
-using RALRENOR.Util.Extensions;
 using JetBrains.Annotations;
 using Sirenix.OdinInspector;
 using RALRENOR.OptNet;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Envi;
 
 namespace RALRENOR.Units {
   public class FortifyAttacker : Unit {

@@ -1,5 +1,4 @@
 using RALRENOR.Units.Goals;
-using RALRENOR.Util.Extensions;
 using UnityEngine;
 
 namespace RALRENOR.Units

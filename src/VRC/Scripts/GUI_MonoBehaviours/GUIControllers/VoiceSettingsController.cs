@@ -6,7 +6,6 @@ using RALRENOR.GameModes;
 using RALRENOR.Net;
 using TMPro;
 using SSTP;
-using RemoteConfigExtensions;
 
 
 namespace RALRENOR.UI.Controllers

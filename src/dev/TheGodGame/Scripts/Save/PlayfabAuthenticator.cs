@@ -4,7 +4,6 @@ using PlayFab.ClientModels;
 using RSG;
 using Steamworks;
 using System;
-using Decrees.ServiceResponses;
 
 public class PlayfabAuthenticator
 {

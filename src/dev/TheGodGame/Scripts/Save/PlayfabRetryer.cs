@@ -1,4 +1,3 @@
-using Decrees.ServiceResponses;
 using PlayFab;
 using System;
 using System.Collections.Generic;

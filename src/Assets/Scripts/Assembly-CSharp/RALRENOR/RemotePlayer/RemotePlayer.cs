@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RALRENOR.Net;
-using RALRENOR.Net.Photon;
 using UnityEngine;
 
 namespace RALRENOR

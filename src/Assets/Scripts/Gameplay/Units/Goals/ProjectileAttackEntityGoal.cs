@@ -2,8 +2,6 @@ using Sirenix.Utilities;
 using System;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Entities.Pooling;
-using RALRENOR.Managers;
 using RALRENOR.Pathfinding;
 using RALRENOR.Projectiles;
 using RALRENOR.Units.Renderers;

@@ -232,7 +232,7 @@ namespace RALRENOR.AI
 			return value;
 		}
 
-		public static T GetMinRef<T>(IList<T> list, Func<T, float> weight) where T : class
+		public static T GetMinRef<T>(this IList<T> list, Func<T, float> weight) where T : class
 		{
 			float min = float.MaxValue;
 			T value = default(T);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SSTPGame.Scripts.RuntimeServices;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using RALRENOR.UI.Controllers;
 using RALRENOR.OptNet;
 using RALRENOR.Entities;
 using RALRENOR.UI;
-using RALRENOR.Effects;
 
 namespace RALRENOR
 {

@@ -8,7 +8,7 @@ using System.Linq;
 using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.Entities;
-using RALRENOR.Algorithms.Flow;
+using RALRENOR.Util;
 using RALRENOR.Pathfinding;
 
 

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public static class GameObjectExtensions
+{
+	/// <summary>The object's own active flag (activeSelf).</summary>
+	public static bool GetActive(this GameObject go)
+	{
+		return go.activeSelf;
+	}
+
+	/// <summary>Puts every descendant on the object's own layer.</summary>
+	public static void UpdateLayerRecursively(this GameObject go)
+	{
+		go.UpdateLayerRecursively(go.layer);
+	}
+}
