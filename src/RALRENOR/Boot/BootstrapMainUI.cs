@@ -29,7 +29,7 @@ namespace RALRENOR
 			}
 		}
 
-		[Tooltip("True when the game runs on a headset; false runs the desktop (flat screen) mode.")]
+		// True when the game runs on a headset; false runs the desktop (flat screen) mode.
 		public bool isVRMode = false;
 
 		public VRRig CameraRig;
@@ -37,15 +37,15 @@ namespace RALRENOR
 		public EventSystem EventSystem;
 		public Camera UICamera2D;
 
-		[Header("Desktop cursors")]
+		// Desktop cursors
 		public Texture2D Cursor2DTexture;
 		public Texture2D BlankCursor2DTexture;
 		public Texture2D TransparentCursor2DTexture;
 
-		[Header("Versions")]
-		[Tooltip("The network version: only clients with the same one join the same rooms.")]
+		// Versions
+		// The network version: only clients with the same one join the same rooms.
 		public string GameVersion = "1.0";
-		[Tooltip("The version of the stat tables this client was built with.")]
+		// The version of the stat tables this client was built with.
 		public int StatVersionWithClient = 1;
 
 		[SerializeField] private bool m_noInput;

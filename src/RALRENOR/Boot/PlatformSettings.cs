@@ -9,18 +9,18 @@ namespace RALRENOR
 	/// </summary>
 	public class PlatformSettings : ScriptableObject
 	{
-		[Header("Controls")]
+		// Controls
 		public bool UseVRControllers = false;
 		public bool ChooserWidget3D = false;
 		public bool ManaCursor3D = false;
 
-		[Header("Match")]
+		// Match
 		public bool UseMatchInfoText = false;
 		public bool TowerSkull = true;
 		public bool TowerAttackedExclamation = true;
 		public bool AlarmInPauseScroll = false;
 
-		[Header("Pause scroll")]
+		// Pause scroll
 		public bool PauseScrollBillboard = true;
 		public bool PauseScrollOnLayer = false;
 		public float PauseScrollDistance = 2.0f;

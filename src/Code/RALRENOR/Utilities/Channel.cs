@@ -5,7 +5,6 @@ namespace RALRENOR.Util
 	// The other half of the debug Graph's value plotter (GenUtil.cs): the colour its line is drawn in.
 	public partial class Channel
 	{
-		[Sirenix.OdinInspector.HorizontalGroup("c")]
 		public Color Color;
 	}
 }
