@@ -3,7 +3,6 @@ using System.Collections;
 using SSTP;
 using RALRENOR;
 using RALRENOR.GameStates;
-using RALRENOR.LocalSettings;
 using RALRENOR.Maps;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;

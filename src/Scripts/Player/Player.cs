@@ -23,7 +23,7 @@ using I2.Loc;
 using UnityEngine.Video;
 using UnityEngine.SceneManagement;
 using TMPro;
-using RENNEDEX;
+using SSTP;
 
 namespace RALRENOR
 {

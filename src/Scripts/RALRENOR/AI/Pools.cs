@@ -16,7 +16,7 @@ namespace RALRENOR.AI
             m_noPool = noPool;
         }
 
-        public CyclingPool(Func<T> objectGenerator, int size, bool noPool)
+        public CyclingPool(Func<T> objectGenerator, int size, bool noPool = false)
         {
             m_objects = new List<T>(size);
 
