@@ -1,4 +1,4 @@
-using RALRENOR.AI.AITactics;
+using static RALRENOR.AI.AITactics;
 using UnityEngine;
 using Sirenix.OdinInspector;
 

@@ -5,13 +5,6 @@ using Debug = UnityEngine.Debug;
 using Sirenix.OdinInspector;
 
 using Object = UnityEngine.Object;
-using RALRENOR.Abilities;
-using RALRENOR.AI.AITactics;
-using RALRENOR.AI.Utilities;
-using RALRENOR.Cards;
-using RALRENOR.Map;
-using RALRENOR.Networking;
-using RALRENOR.Reagents.Tutorial;
 using RALRENOR.Units;
 
 namespace RALRENOR.Util
