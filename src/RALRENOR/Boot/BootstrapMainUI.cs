@@ -48,7 +48,7 @@ namespace RALRENOR
 		// The version of the stat tables this client was built with.
 		public int StatVersionWithClient = 1;
 
-		[SerializeField] private bool m_noInput;
+		private bool m_noInput;
 
 		public bool VRMode { get { return isVRMode; } }
 

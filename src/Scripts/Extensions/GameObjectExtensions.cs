@@ -11,6 +11,13 @@ public static class GameObjectExtensions
 	/// <summary>Puts every descendant on the object's own layer.</summary>
 	public static void UpdateLayerRecursively(this GameObject go)
 	{
-		go.UpdateLayerRecursively(go.layer);
+		int layer = go.layer;
+		Transform root = go.transform;
+		for (int i = 0; i < root.childCount; i++)
+		{
+			GameObject child = root.GetChild(i).gameObject;
+			child.layer = layer;
+			child.UpdateLayerRecursively();
+		}
 	}
 }

@@ -25,12 +25,14 @@ public static class VectorExtentions
 
 	public static bool WithinDistanceXZ(this Vector3 v1, Vector3 v2, float radius)
 	{
-		return MathUtil.WithinDistanceXZ(v1, v2, radius);
+		float dx = v1.x - v2.x;
+		float dz = v1.z - v2.z;
+		return dx * dx + dz * dz <= radius * radius;
 	}
 
 	public static bool WithinDistance(this Vector3 v1, Vector3 v2, float radius)
 	{
-		return MathUtil.WithinDistance(v1, v2, radius);
+		return (v1 - v2).sqrMagnitude <= radius * radius;
 	}
 
 	/// <summary>Orders vectors by x, then y, then z.</summary>

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace Utilities
 {
@@ -10,9 +9,7 @@ namespace Utilities
 	[Serializable]
 	public class SceneField
 	{
-		[SerializeField] private string m_SceneName = "";
-
-		public string SceneName { get { return m_SceneName; } }
+		public string SceneName = "";
 
 		public static implicit operator string(SceneField sceneField)
 		{
