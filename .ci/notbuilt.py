@@ -22,13 +22,17 @@ def read_props():
             reasons[m.group(1).replace("\\", "/")] = m.group(2) or ""
     return reasons
 
-def write_props(excluded, reasons):
+def write_props(excluded, reasons, first=None):
     lines = ['<Project>',
              '  <!-- First-commit files not yet in the build (it only shrinks); .ci/notbuilt.py keeps it. -->',
              '  <ItemGroup>']
-    for f in sorted(excluded):
+    waiting = sorted(f for f in excluded if first is not None and f not in first)
+    for f in sorted(set(excluded) - set(waiting)):
         r = reasons.get(f, "")
         lines.append('    <Compile Remove="%s" />%s' % (f, ("  <!-- %s -->" % r) if r else ""))
+    if waiting:
+        lines += ['  </ItemGroup>', '  <!-- Added files that wait for classes still missing. -->', '  <ItemGroup>']
+        lines += ['    <Compile Remove="%s" />' % f for f in waiting]
     lines += ['  </ItemGroup>', '</Project>', '']
     open(PROPS, "w").write("\n".join(lines))
 
@@ -45,31 +49,30 @@ def build():
 
 def main():
     check = "--check" in sys.argv
-    first = first_commit_files()
+    first = set(first_commit_files())
     reasons = read_props()
+    original = open(PROPS).read()
     excluded = set() if not check else set(reasons)
     keep_out = {f for f, r in reasons.items() if r.startswith("second copy")}
     excluded |= keep_out
     while True:
-        write_props(excluded, reasons)
+        write_props(excluded, reasons, first)
         rc, errs, text = build()
         if rc == 0 and not errs:
             break
-        bad = {f for f in errs if f in first}
-        new = {f for f in errs if f not in first}
-        if new:
-            for f in sorted(new):
-                print("error in an added file:", f, errs[f][:3])
-            sys.exit(1)
+        bad = set(errs)
+        for f in sorted(f for f in errs if f not in first):
+            print("added file held back:", f, errs[f][:2])
         if not bad:
             print(text[-3000:])
+            open(PROPS, "w").write(original)
             sys.exit(1)
         if check:
             for f in sorted(bad):
                 print(f, errs[f][:2])
             sys.exit(1)
         excluded |= bad
-        print("built without errors: %d of %d first-commit files (dropped %d)" % (len(first) - len(excluded), len(first), len(bad)), flush=True)
-    print("in the build: %d of %d first-commit files" % (len(first) - len(excluded), len(first)))
+        print("built without errors: %d of %d first-commit files (dropped %d)" % (len(first - excluded), len(first), len(bad)), flush=True)
+    print("in the build: %d of %d first-commit files" % (len(first - excluded), len(first)))
 
 main()

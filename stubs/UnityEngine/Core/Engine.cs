@@ -291,7 +291,7 @@ namespace UnityEngine
             var type = target.GetType();
             var m = FindMethod(type, name, 0);
             object[] args = null;
-            if (arg != null || m == null)
+            if (arg != null)
             {
                 var m1 = FindMethod(type, name, 1);
                 if (m1 != null)
