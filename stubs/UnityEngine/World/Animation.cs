@@ -1,0 +1,1333 @@
+// Stand-in for the Unity engine's animation (Mecanim Animator, legacy Animation): no pose is animated.
+// Animator parameters are stored and read back; Play/CrossFade record the current state, whose time advances
+// each frame; a controller may list states (with their length, clip and StateMachineBehaviours) and
+// transitions on parameters, which the Animator follows, calling the behaviours' OnStateEnter/Update/Exit.
+// Legacy Animation plays its clips for their length and sends their AnimationEvents.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType
+    {
+        Float = 1,
+        Int = 3,
+        Bool = 4,
+        Trigger = 9
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2
+    }
+
+    // How a controller transition tests a parameter.
+    public enum AnimatorConditionMode
+    {
+        If = 1,
+        IfNot = 2,
+        Greater = 3,
+        Less = 4,
+        Equals = 6,
+        NotEqual = 7
+    }
+
+    public enum PlayMode
+    {
+        StopSameLayer = 0,
+        StopAll = 4
+    }
+
+    public enum AnimationBlendMode
+    {
+        Blend = 0,
+        Additive = 1
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int m_fullPathHash;
+        internal int m_shortNameHash;
+        internal int m_tagHash;
+        internal float m_normalizedTime;
+        internal float m_length;
+        internal float m_speed;
+        internal bool m_loop;
+
+        public int fullPathHash { get { return m_fullPathHash; } }
+        public int shortNameHash { get { return m_shortNameHash; } }
+        public int nameHash { get { return m_fullPathHash; } }
+        public int tagHash { get { return m_tagHash; } }
+        public float normalizedTime { get { return m_normalizedTime; } }
+        public float length { get { return m_length; } }
+        public float speed { get { return m_speed; } }
+        public float speedMultiplier { get { return 1f; } }
+        public bool loop { get { return m_loop; } }
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == m_fullPathHash || hash == m_shortNameHash;
+        }
+
+        public bool IsTag(string tag)
+        {
+            return Animator.StringToHash(tag) == m_tagHash;
+        }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        internal AnimationClip m_clip;
+        internal float m_weight;
+
+        public AnimationClip clip { get { return m_clip; } }
+        public float weight { get { return m_weight; } }
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public int nameHash { get { return Animator.StringToHash(name); } }
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public class AnimationEvent
+    {
+        public AnimationEvent()
+        {
+            functionName = "";
+            stringParameter = "";
+        }
+
+        public string functionName { get; set; }
+        public string stringParameter { get; set; }
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+        public float time { get; set; }
+        public AnimatorStateInfo animatorStateInfo { get; internal set; }
+        public AnimatorClipInfo animatorClipInfo { get; internal set; }
+    }
+
+    public class AnimationClip : Object
+    {
+        private readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        private float m_length = 1f;
+        private float m_frameRate = 60f;
+
+        public AnimationClip()
+        {
+            name = "";
+        }
+
+        // Stand-in: clips have no curves, so their length is set directly.
+        public float length
+        {
+            get { return m_length; }
+            set { m_length = value; }
+        }
+
+        public float frameRate
+        {
+            get { return m_frameRate; }
+            set { m_frameRate = value; }
+        }
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool legacy { get; set; }
+
+        public bool isLooping
+        {
+            get { return wrapMode == WrapMode.Loop; }
+        }
+
+        public Bounds localBounds { get; set; }
+
+        public AnimationEvent[] events
+        {
+            get { return m_events.ToArray(); }
+            set
+            {
+                m_events.Clear();
+                if (value != null)
+                    m_events.AddRange(value);
+                m_events.Sort((a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            if (evt == null)
+                return;
+            m_events.Add(evt);
+            m_events.Sort((a, b) => a.time.CompareTo(b.time));
+        }
+
+        // Sends the events with time in (from, to] (from the very start: [0, to]) to the GameObject.
+        internal void SendEvents(GameObject go, float from, float to, AnimatorStateInfo stateInfo)
+        {
+            if (go == null)
+                return;
+            foreach (AnimationEvent e in m_events.ToArray())
+            {
+                if ((e.time > from || (from <= 0f && e.time >= 0f)) && e.time <= to)
+                {
+                    e.animatorStateInfo = stateInfo;
+                    AnimatorClipInfo info = new AnimatorClipInfo();
+                    info.m_clip = this;
+                    info.m_weight = 1f;
+                    e.animatorClipInfo = info;
+                    object arg = EventArgument(go, e);
+                    go.SendMessage(e.functionName, arg, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+        }
+
+        // The argument of the receiving method: the event itself, or its one parameter of the right type.
+        private static object EventArgument(GameObject go, AnimationEvent e)
+        {
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                if (c == null)
+                    continue;
+                foreach (System.Reflection.MethodInfo m in c.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    if (m.Name != e.functionName)
+                        continue;
+                    System.Reflection.ParameterInfo[] ps = m.GetParameters();
+                    if (ps.Length == 0)
+                        return null;
+                    Type t = ps[0].ParameterType;
+                    if (t == typeof(AnimationEvent)) return e;
+                    if (t == typeof(string)) return e.stringParameter;
+                    if (t == typeof(float)) return e.floatParameter;
+                    if (t == typeof(int)) return e.intParameter;
+                    if (t.IsEnum) return Enum.ToObject(t, e.intParameter);
+                    return e.objectReferenceParameter;
+                }
+            }
+            return e;
+        }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        // A state of the stand-in state machine.
+        internal class State
+        {
+            public string Name;
+            public int ShortHash;
+            public int FullHash;
+            public int TagHash;
+            public float Length = 1f;
+            public bool Loop;
+            public float Speed = 1f;
+            public AnimationClip Clip;
+            public readonly List<StateMachineBehaviour> Behaviours = new List<StateMachineBehaviour>();
+        }
+
+        internal class Condition
+        {
+            public string Parameter;
+            public AnimatorConditionMode Mode;
+            public float Threshold;
+        }
+
+        internal class Transition
+        {
+            public string From;
+            public string To;
+            public bool HasExitTime;
+            public float ExitTime = 1f;
+            public readonly List<Condition> Conditions = new List<Condition>();
+        }
+
+        internal readonly List<State> m_states = new List<State>();
+        internal readonly List<Transition> m_transitions = new List<Transition>();
+        internal readonly List<AnimatorControllerParameter> m_parameters = new List<AnimatorControllerParameter>();
+        private readonly List<AnimationClip> m_clips = new List<AnimationClip>();
+
+        public RuntimeAnimatorController()
+        {
+            name = "";
+        }
+
+        public AnimationClip[] animationClips
+        {
+            get
+            {
+                List<AnimationClip> clips = new List<AnimationClip>(m_clips);
+                foreach (State s in m_states)
+                {
+                    if (s.Clip != null && !clips.Contains(s.Clip))
+                        clips.Add(s.Clip);
+                }
+                return clips.ToArray();
+            }
+        }
+
+        // Stand-in only: adds a clip the controller uses.
+        public void AddClip(AnimationClip clip)
+        {
+            if (clip != null && !m_clips.Contains(clip))
+                m_clips.Add(clip);
+        }
+
+        // Stand-in only: declares a parameter with its default value.
+        public void AddParameter(string parameterName, AnimatorControllerParameterType type, float defaultValue = 0f)
+        {
+            AnimatorControllerParameter p = new AnimatorControllerParameter();
+            p.name = parameterName;
+            p.type = type;
+            p.defaultFloat = defaultValue;
+            p.defaultInt = (int)defaultValue;
+            p.defaultBool = defaultValue != 0f;
+            m_parameters.Add(p);
+        }
+
+        // Stand-in only: adds a state (the first added is the default state). Its clip, if given, sets the length.
+        public void AddState(string stateName, float length = 1f, bool loop = false, AnimationClip clip = null, string tag = null, params StateMachineBehaviour[] behaviours)
+        {
+            State s = new State();
+            s.Name = stateName;
+            s.ShortHash = Animator.StringToHash(stateName);
+            s.FullHash = Animator.StringToHash("Base Layer." + stateName);
+            s.TagHash = Animator.StringToHash(tag ?? "");
+            s.Clip = clip;
+            s.Length = clip != null ? clip.length : length;
+            s.Loop = loop;
+            if (behaviours != null)
+            {
+                foreach (StateMachineBehaviour b in behaviours)
+                {
+                    if (b != null)
+                        s.Behaviours.Add(b);
+                }
+            }
+            m_states.Add(s);
+        }
+
+        // Stand-in only: a transition from a state (null: from any state) to another, taken when all conditions
+        // hold (each is "parameter", AnimatorConditionMode, threshold) and, with exitTime >= 0, once the
+        // state's normalized time reaches exitTime.
+        public void AddTransition(string fromState, string toState, float exitTime = -1f, params object[] conditions)
+        {
+            Transition t = new Transition();
+            t.From = fromState;
+            t.To = toState;
+            t.HasExitTime = exitTime >= 0f;
+            t.ExitTime = exitTime;
+            if (conditions != null)
+            {
+                for (int i = 0; i + 2 < conditions.Length; i += 3)
+                {
+                    Condition c = new Condition();
+                    c.Parameter = (string)conditions[i];
+                    c.Mode = (AnimatorConditionMode)conditions[i + 1];
+                    c.Threshold = Convert.ToSingle(conditions[i + 2]);
+                    t.Conditions.Add(c);
+                }
+            }
+            m_transitions.Add(t);
+        }
+
+        internal virtual RuntimeAnimatorController Source
+        {
+            get { return this; }
+        }
+
+        internal State FindState(int hash)
+        {
+            RuntimeAnimatorController src = Source;
+            if (src == null)
+                return null;
+            foreach (State s in src.m_states)
+            {
+                if (s.ShortHash == hash || s.FullHash == hash)
+                    return s;
+            }
+            return null;
+        }
+
+        internal virtual AnimationClip MapClip(AnimationClip clip)
+        {
+            return clip;
+        }
+    }
+
+    // A controller that plays another controller's states with some clips replaced.
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        private readonly Dictionary<string, AnimationClip> m_overrides = new Dictionary<string, AnimationClip>();
+
+        public AnimatorOverrideController()
+        {
+        }
+
+        public AnimatorOverrideController(RuntimeAnimatorController controller)
+        {
+            runtimeAnimatorController = controller;
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public int overridesCount
+        {
+            get { return runtimeAnimatorController != null ? runtimeAnimatorController.animationClips.Length : 0; }
+        }
+
+        public AnimationClip this[string name]
+        {
+            get
+            {
+                AnimationClip clip;
+                if (m_overrides.TryGetValue(name, out clip))
+                    return clip;
+                if (runtimeAnimatorController != null)
+                {
+                    foreach (AnimationClip c in runtimeAnimatorController.animationClips)
+                    {
+                        if (c != null && c.name == name)
+                            return c;
+                    }
+                }
+                return null;
+            }
+            set { m_overrides[name] = value; }
+        }
+
+        public AnimationClip this[AnimationClip clip]
+        {
+            get { return clip != null ? this[clip.name] : null; }
+            set
+            {
+                if (clip != null)
+                    m_overrides[clip.name] = value;
+            }
+        }
+
+        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            if (overrides == null)
+                return;
+            overrides.Clear();
+            if (runtimeAnimatorController == null)
+                return;
+            foreach (AnimationClip c in runtimeAnimatorController.animationClips)
+            {
+                AnimationClip o;
+                m_overrides.TryGetValue(c.name, out o);
+                overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, o));
+            }
+        }
+
+        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            if (overrides == null)
+                return;
+            foreach (KeyValuePair<AnimationClip, AnimationClip> p in overrides)
+            {
+                if (p.Key != null)
+                    m_overrides[p.Key.name] = p.Value;
+            }
+        }
+
+        internal override RuntimeAnimatorController Source
+        {
+            get { return runtimeAnimatorController != null ? runtimeAnimatorController.Source : null; }
+        }
+
+        internal override AnimationClip MapClip(AnimationClip clip)
+        {
+            if (clip == null)
+                return null;
+            AnimationClip o;
+            if (m_overrides.TryGetValue(clip.name, out o) && o != null)
+                return o;
+            return runtimeAnimatorController != null ? runtimeAnimatorController.MapClip(clip) : clip;
+        }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+    }
+
+    public partial class Animator
+    {
+        private static readonly Dictionary<int, string> s_hashNames = new Dictionary<int, string>();
+        private static readonly uint[] s_crcTable = CreateCrcTable();
+
+        private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
+        private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
+        private readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
+        private readonly HashSet<int> m_triggers = new HashSet<int>();
+        private readonly Dictionary<int, float> m_layerWeights = new Dictionary<int, float>();
+        private RuntimeAnimatorController m_controller;
+        private float m_speed = 1f;
+        private bool m_hasState;
+        private int m_stateShortHash;
+        private int m_stateFullHash;
+        private float m_stateTime;
+        private bool m_enteredCurrent;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_controller; }
+            set
+            {
+                if (ReferenceEquals(m_controller, value))
+                    return;
+                m_controller = value;
+                Rebind();
+            }
+        }
+
+        public float speed
+        {
+            get { return m_speed; }
+            set { m_speed = value; }
+        }
+
+        public bool isInitialized
+        {
+            get { return m_controller != null; }
+        }
+
+        public bool hasBoundPlayables
+        {
+            get { return m_controller != null; }
+        }
+
+        public Avatar avatar { get; set; }
+
+        public bool applyRootMotion { get; set; }
+
+        public AnimatorCullingMode cullingMode { get; set; }
+
+        public AnimatorUpdateMode updateMode { get; set; }
+
+        public bool keepAnimatorControllerStateOnDisable { get; set; }
+
+        public bool fireEvents { get; set; } = true;
+
+        public int layerCount
+        {
+            get { return 1; }
+        }
+
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
+                return src != null ? src.m_parameters.ToArray() : new AnimatorControllerParameter[0];
+            }
+        }
+
+        public int parameterCount
+        {
+            get { return parameters.Length; }
+        }
+
+        // Unity's hash of a name: the CRC-32 of its characters.
+        public static int StringToHash(string name)
+        {
+            if (name == null)
+                name = "";
+            uint crc = 0xFFFFFFFFu;
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(name);
+            foreach (byte b in bytes)
+                crc = s_crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            int hash = (int)(crc ^ 0xFFFFFFFFu);
+            lock (s_hashNames)
+                s_hashNames[hash] = name;
+            return hash;
+        }
+
+        private static uint[] CreateCrcTable()
+        {
+            uint[] table = new uint[256];
+            for (uint i = 0; i < 256; i++)
+            {
+                uint c = i;
+                for (int k = 0; k < 8; k++)
+                    c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+                table[i] = c;
+            }
+            return table;
+        }
+
+        // ---- Parameters ----
+
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id) { m_triggers.Add(id); }
+        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
+        public void ResetTrigger(int id) { m_triggers.Remove(id); }
+
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetBool(int id, bool value) { m_bools[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+
+        public bool GetBool(int id)
+        {
+            bool b;
+            if (m_bools.TryGetValue(id, out b))
+                return b;
+            return m_triggers.Contains(id);
+        }
+
+        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+        public void SetFloat(int id, float value) { m_floats[id] = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(StringToHash(name), value); }
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+
+        public float GetFloat(int id)
+        {
+            float f;
+            return m_floats.TryGetValue(id, out f) ? f : 0f;
+        }
+
+        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
+        public void SetInteger(int id, int value) { m_ints[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+
+        public int GetInteger(int id)
+        {
+            int i;
+            return m_ints.TryGetValue(id, out i) ? i : 0;
+        }
+
+        public void SetLayerWeight(int layerIndex, float weight)
+        {
+            m_layerWeights[layerIndex] = weight;
+        }
+
+        public float GetLayerWeight(int layerIndex)
+        {
+            float w;
+            if (m_layerWeights.TryGetValue(layerIndex, out w))
+                return w;
+            return layerIndex == 0 ? 1f : 0f;
+        }
+
+        public string GetLayerName(int layerIndex)
+        {
+            return layerIndex == 0 ? "Base Layer" : "";
+        }
+
+        public int GetLayerIndex(string layerName)
+        {
+            return layerName == "Base Layer" ? 0 : -1;
+        }
+
+        // ---- States ----
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            Play(StringToHash(stateName), layer, normalizedTime);
+        }
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            EnterState(stateNameHash, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
+        }
+
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
+        {
+            PlayInFixedTime(StringToHash(stateName), layer, fixedTime);
+        }
+
+        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
+        {
+            RuntimeAnimatorController.State s = m_controller != null ? m_controller.FindState(stateNameHash) : null;
+            float length = s != null && s.Length > 0f ? s.Length : 1f;
+            EnterState(stateNameHash, float.IsNegativeInfinity(fixedTime) ? 0f : fixedTime / length);
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+        {
+            Play(stateName, layer, normalizedTimeOffset);
+        }
+
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+        {
+            Play(stateHashName, layer, normalizedTimeOffset);
+        }
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
+        {
+            PlayInFixedTime(stateName, layer, fixedTimeOffset);
+        }
+
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
+        {
+            PlayInFixedTime(stateHashName, layer, fixedTimeOffset);
+        }
+
+        public bool HasState(int layerIndex, int stateID)
+        {
+            return m_controller != null && m_controller.FindState(stateID) != null;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            EnsureDefaultState();
+            return CurrentInfo();
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo();
+        }
+
+        public bool IsInTransition(int layerIndex)
+        {
+            return false;
+        }
+
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            EnsureDefaultState();
+            AnimationClip clip = CurrentClip();
+            if (clip == null)
+                return new AnimatorClipInfo[0];
+            AnimatorClipInfo info = new AnimatorClipInfo();
+            info.m_clip = clip;
+            info.m_weight = 1f;
+            return new AnimatorClipInfo[] { info };
+        }
+
+        public int GetCurrentAnimatorClipInfoCount(int layerIndex)
+        {
+            return GetCurrentAnimatorClipInfo(layerIndex).Length;
+        }
+
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
+        {
+            return new AnimatorClipInfo[0];
+        }
+
+        public T GetBehaviour<T>() where T : StateMachineBehaviour
+        {
+            T[] all = GetBehaviours<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+        {
+            List<T> result = new List<T>();
+            RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
+            if (src != null)
+            {
+                foreach (RuntimeAnimatorController.State s in src.m_states)
+                {
+                    foreach (StateMachineBehaviour b in s.Behaviours)
+                    {
+                        T t = b as T;
+                        if (t != null && !result.Contains(t))
+                            result.Add(t);
+                    }
+                }
+            }
+            return result.ToArray();
+        }
+
+        // Back to the controller's defaults: parameters reset and the default state entered anew.
+        public void Rebind()
+        {
+            m_floats.Clear();
+            m_ints.Clear();
+            m_bools.Clear();
+            m_triggers.Clear();
+            RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
+            if (src != null)
+            {
+                foreach (AnimatorControllerParameter p in src.m_parameters)
+                {
+                    int id = StringToHash(p.name);
+                    switch (p.type)
+                    {
+                        case AnimatorControllerParameterType.Float: m_floats[id] = p.defaultFloat; break;
+                        case AnimatorControllerParameterType.Int: m_ints[id] = p.defaultInt; break;
+                        case AnimatorControllerParameterType.Bool: m_bools[id] = p.defaultBool; break;
+                    }
+                }
+            }
+            m_hasState = false;
+            m_stateTime = 0f;
+            m_enteredCurrent = false;
+        }
+
+        public void StopPlayback()
+        {
+        }
+
+        public void StartPlayback()
+        {
+        }
+
+        public void WriteDefaultValues()
+        {
+        }
+
+        // Advances the current state by deltaTime (scaled by speed), follows transitions and sends events.
+        public void Update(float deltaTime)
+        {
+            Step(deltaTime * m_speed);
+        }
+
+        // Called each frame by the engine's frame loop.
+        private void Update()
+        {
+            Step(Time.deltaTime * m_speed);
+        }
+
+        private void Step(float dt)
+        {
+            if (m_controller == null)
+                return;
+            EnsureDefaultState();
+            if (!m_hasState)
+                return;
+            if (!m_enteredCurrent)
+            {
+                m_enteredCurrent = true;
+                CallBehaviours(CurrentState(), 0);
+            }
+
+            RuntimeAnimatorController.State state = CurrentState();
+            float length = state != null && state.Length > 0f ? state.Length : 1f;
+            float before = m_stateTime;
+            m_stateTime += dt * (state != null ? state.Speed : 1f) / length;
+
+            AnimationClip clip = CurrentClip();
+            if (clip != null && fireEvents && dt > 0f)
+                SendClipEvents(clip, before, m_stateTime, length);
+
+            CallBehaviours(state, 1);
+            FollowTransitions();
+        }
+
+        private void FollowTransitions()
+        {
+            RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
+            if (src == null)
+                return;
+            // At most a few transitions per step, so that a cycle of transitions cannot loop forever.
+            for (int guard = 0; guard < 4; guard++)
+            {
+                RuntimeAnimatorController.Transition taken = null;
+                RuntimeAnimatorController.State current = CurrentState();
+                foreach (RuntimeAnimatorController.Transition t in src.m_transitions)
+                {
+                    if (t.From != null && (current == null || current.Name != t.From))
+                        continue;
+                    if (t.From == null && current != null && current.Name == t.To)
+                        continue;
+                    if (t.HasExitTime && m_stateTime < t.ExitTime)
+                        continue;
+                    if (!t.HasExitTime && t.Conditions.Count == 0)
+                        continue;
+                    if (!ConditionsHold(t))
+                        continue;
+                    taken = t;
+                    break;
+                }
+                if (taken == null)
+                    return;
+                foreach (RuntimeAnimatorController.Condition c in taken.Conditions)
+                {
+                    int id = StringToHash(c.Parameter);
+                    if (m_triggers.Contains(id))
+                        m_triggers.Remove(id);
+                }
+                EnterState(StringToHash(taken.To), 0f);
+                m_enteredCurrent = true;
+                CallBehaviours(CurrentState(), 0);
+            }
+        }
+
+        private bool ConditionsHold(RuntimeAnimatorController.Transition t)
+        {
+            foreach (RuntimeAnimatorController.Condition c in t.Conditions)
+            {
+                int id = StringToHash(c.Parameter);
+                switch (c.Mode)
+                {
+                    case AnimatorConditionMode.If:
+                        if (!(m_triggers.Contains(id) || GetBool(id)))
+                            return false;
+                        break;
+                    case AnimatorConditionMode.IfNot:
+                        if (GetBool(id))
+                            return false;
+                        break;
+                    case AnimatorConditionMode.Greater:
+                        if (!(NumberOf(id) > c.Threshold))
+                            return false;
+                        break;
+                    case AnimatorConditionMode.Less:
+                        if (!(NumberOf(id) < c.Threshold))
+                            return false;
+                        break;
+                    case AnimatorConditionMode.Equals:
+                        if (NumberOf(id) != c.Threshold)
+                            return false;
+                        break;
+                    case AnimatorConditionMode.NotEqual:
+                        if (NumberOf(id) == c.Threshold)
+                            return false;
+                        break;
+                }
+            }
+            return true;
+        }
+
+        private float NumberOf(int id)
+        {
+            int i;
+            if (m_ints.TryGetValue(id, out i))
+                return i;
+            return GetFloat(id);
+        }
+
+        private void EnterState(int hash, float normalizedTime)
+        {
+            if (m_hasState && m_enteredCurrent)
+                CallBehaviours(CurrentState(), 2);
+            RuntimeAnimatorController.State s = m_controller != null ? m_controller.FindState(hash) : null;
+            m_hasState = true;
+            if (s != null)
+            {
+                m_stateShortHash = s.ShortHash;
+                m_stateFullHash = s.FullHash;
+            }
+            else
+            {
+                string name;
+                bool known;
+                lock (s_hashNames)
+                    known = s_hashNames.TryGetValue(hash, out name);
+                if (known && !name.Contains("."))
+                {
+                    m_stateShortHash = hash;
+                    m_stateFullHash = StringToHash("Base Layer." + name);
+                }
+                else
+                {
+                    m_stateFullHash = hash;
+                    m_stateShortHash = known ? StringToHash(name.Substring(name.LastIndexOf('.') + 1)) : hash;
+                }
+            }
+            m_stateTime = normalizedTime;
+            // Behaviours hear of the new state on the next step, as Unity calls OnStateEnter on its next update.
+            m_enteredCurrent = false;
+        }
+
+        private void EnsureDefaultState()
+        {
+            if (m_hasState || m_controller == null)
+                return;
+            RuntimeAnimatorController src = m_controller.Source;
+            if (src == null || src.m_states.Count == 0)
+                return;
+            m_hasState = true;
+            m_stateShortHash = src.m_states[0].ShortHash;
+            m_stateFullHash = src.m_states[0].FullHash;
+            m_stateTime = 0f;
+            m_enteredCurrent = false;
+        }
+
+        private RuntimeAnimatorController.State CurrentState()
+        {
+            return m_hasState && m_controller != null ? m_controller.FindState(m_stateShortHash) : null;
+        }
+
+        private AnimationClip CurrentClip()
+        {
+            RuntimeAnimatorController.State s = CurrentState();
+            if (s == null || s.Clip == null)
+                return null;
+            return m_controller.MapClip(s.Clip);
+        }
+
+        private AnimatorStateInfo CurrentInfo()
+        {
+            AnimatorStateInfo info = new AnimatorStateInfo();
+            if (!m_hasState)
+                return info;
+            RuntimeAnimatorController.State s = CurrentState();
+            info.m_shortNameHash = m_stateShortHash;
+            info.m_fullPathHash = m_stateFullHash;
+            info.m_normalizedTime = m_stateTime;
+            info.m_speed = s != null ? s.Speed : 1f;
+            info.m_loop = s != null && s.Loop;
+            info.m_tagHash = s != null ? s.TagHash : 0;
+            AnimationClip clip = CurrentClip();
+            info.m_length = clip != null ? clip.length : (s != null ? s.Length : 1f);
+            return info;
+        }
+
+        // which: 0 enter, 1 update, 2 exit.
+        private void CallBehaviours(RuntimeAnimatorController.State state, int which)
+        {
+            if (state == null)
+                return;
+            AnimatorStateInfo info = CurrentInfo();
+            foreach (StateMachineBehaviour b in state.Behaviours.ToArray())
+            {
+                if (b == null)
+                    continue;
+                switch (which)
+                {
+                    case 0: b.OnStateEnter(this, info, 0); break;
+                    case 1: b.OnStateUpdate(this, info, 0); break;
+                    default: b.OnStateExit(this, info, 0); break;
+                }
+            }
+        }
+
+        private void SendClipEvents(AnimationClip clip, float fromNormalized, float toNormalized, float length)
+        {
+            AnimatorStateInfo info = CurrentInfo();
+            RuntimeAnimatorController.State s = CurrentState();
+            bool loop = s != null && s.Loop;
+            float from = fromNormalized * length;
+            float to = toNormalized * length;
+            if (!loop)
+            {
+                clip.SendEvents(gameObject, from, Mathf.Min(to, length), info);
+                return;
+            }
+            // A looping state sends each cycle's events.
+            float clipLength = clip.length > 0f ? clip.length : length;
+            float start = from;
+            while (start < to)
+            {
+                float cycleStart = Mathf.Floor(start / clipLength) * clipLength;
+                float end = Mathf.Min(to, cycleStart + clipLength);
+                clip.SendEvents(gameObject, start - cycleStart, end - cycleStart, info);
+                if (end <= start)
+                    break;
+                start = end;
+            }
+        }
+    }
+
+    public class Avatar : Object
+    {
+        public bool isValid
+        {
+            get { return true; }
+        }
+
+        public bool isHuman { get; set; }
+    }
+
+    public class AnimationState
+    {
+        internal AnimationClip m_clip;
+        private float m_speed = 1f;
+        private float m_weight = 1f;
+
+        public string name { get; set; }
+
+        public AnimationClip clip
+        {
+            get { return m_clip; }
+        }
+
+        public bool enabled { get; set; }
+
+        public float time { get; set; }
+
+        public float speed
+        {
+            get { return m_speed; }
+            set { m_speed = value; }
+        }
+
+        public float weight
+        {
+            get { return m_weight; }
+            set { m_weight = value; }
+        }
+
+        public float length
+        {
+            get { return m_clip != null ? m_clip.length : 0f; }
+        }
+
+        public float normalizedTime
+        {
+            get { return length > 0f ? time / length : 0f; }
+            set { time = value * length; }
+        }
+
+        public WrapMode wrapMode { get; set; }
+
+        public int layer { get; set; }
+
+        public AnimationBlendMode blendMode { get; set; }
+    }
+
+    // Legacy animation: plays its clips for their length (looping by wrap mode) and sends their events.
+    public class Animation : Behaviour
+    {
+        private readonly List<AnimationState> m_states = new List<AnimationState>();
+        private bool m_playAutomatically = true;
+
+        public AnimationClip clip { get; set; }
+
+        public bool playAutomatically
+        {
+            get { return m_playAutomatically; }
+            set { m_playAutomatically = value; }
+        }
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool animatePhysics { get; set; }
+
+        public AnimationCullingType cullingType { get; set; }
+
+        public bool isPlaying
+        {
+            get
+            {
+                foreach (AnimationState s in m_states)
+                {
+                    if (s.enabled)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        public AnimationState this[string name]
+        {
+            get { return GetState(name); }
+        }
+
+        public int GetClipCount()
+        {
+            return m_states.Count;
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            if (clip == null)
+                return;
+            AnimationState s = GetState(newName);
+            if (s == null)
+            {
+                s = new AnimationState();
+                s.name = newName;
+                m_states.Add(s);
+            }
+            s.m_clip = clip;
+            s.wrapMode = clip.wrapMode;
+        }
+
+        public void RemoveClip(string clipName)
+        {
+            m_states.RemoveAll(s => s.name == clipName);
+        }
+
+        public void RemoveClip(AnimationClip clip)
+        {
+            m_states.RemoveAll(s => s.m_clip == clip);
+        }
+
+        public AnimationClip GetClip(string name)
+        {
+            AnimationState s = GetState(name);
+            return s != null ? s.m_clip : null;
+        }
+
+        public bool Play()
+        {
+            return Play(PlayMode.StopSameLayer);
+        }
+
+        public bool Play(PlayMode mode)
+        {
+            if (clip == null)
+                return false;
+            AnimationState s = null;
+            foreach (AnimationState st in m_states)
+            {
+                if (st.m_clip == clip)
+                {
+                    s = st;
+                    break;
+                }
+            }
+            if (s == null)
+            {
+                AddClip(clip, clip.name);
+                s = GetState(clip.name);
+            }
+            return Start(s);
+        }
+
+        public bool Play(string animation)
+        {
+            return Play(animation, PlayMode.StopSameLayer);
+        }
+
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState s = GetState(animation);
+            if (s == null)
+                return false;
+            return Start(s);
+        }
+
+        public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
+        {
+            Play(animation, mode);
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState s in m_states)
+            {
+                s.enabled = false;
+                s.time = 0f;
+            }
+        }
+
+        public void Stop(string name)
+        {
+            AnimationState s = GetState(name);
+            if (s != null)
+            {
+                s.enabled = false;
+                s.time = 0f;
+            }
+        }
+
+        public bool IsPlaying(string name)
+        {
+            AnimationState s = GetState(name);
+            return s != null && s.enabled;
+        }
+
+        public void Rewind()
+        {
+            foreach (AnimationState s in m_states)
+                s.time = 0f;
+        }
+
+        public void Sample()
+        {
+        }
+
+        private bool Start(AnimationState s)
+        {
+            foreach (AnimationState other in m_states)
+            {
+                if (other != s && other.layer == s.layer)
+                {
+                    other.enabled = false;
+                    other.time = 0f;
+                }
+            }
+            s.enabled = true;
+            s.time = 0f;
+            return true;
+        }
+
+        private AnimationState GetState(string name)
+        {
+            foreach (AnimationState s in m_states)
+            {
+                if (s.name == name)
+                    return s;
+            }
+            return null;
+        }
+
+        // Called each frame by the engine's frame loop.
+        private void Update()
+        {
+            float dt = Time.deltaTime;
+            foreach (AnimationState s in m_states.ToArray())
+            {
+                if (!s.enabled || s.m_clip == null)
+                    continue;
+                float length = s.m_clip.length;
+                float before = s.time;
+                s.time += dt * s.speed;
+                WrapMode mode = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
+                bool loops = mode == WrapMode.Loop || mode == WrapMode.PingPong;
+                AnimatorStateInfo none = new AnimatorStateInfo();
+                if (loops && length > 0f)
+                {
+                    float t = before;
+                    float to = s.time;
+                    while (t < to)
+                    {
+                        float cycleStart = Mathf.Floor(t / length) * length;
+                        float end = Mathf.Min(to, cycleStart + length);
+                        s.m_clip.SendEvents(gameObject, t - cycleStart, end - cycleStart, none);
+                        if (end <= t)
+                            break;
+                        t = end;
+                    }
+                    s.time %= length;
+                }
+                else
+                {
+                    s.m_clip.SendEvents(gameObject, before, Mathf.Min(s.time, length), none);
+                    if (s.time >= length && mode != WrapMode.ClampForever)
+                    {
+                        s.enabled = false;
+                        s.time = 0f;
+                    }
+                }
+            }
+        }
+    }
+
+    public enum AnimationCullingType
+    {
+        AlwaysAnimate = 0,
+        BasedOnRenderers = 1
+    }
+}
