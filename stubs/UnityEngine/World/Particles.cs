@@ -284,8 +284,6 @@ namespace UnityEngine
                 set { m_system.m_loop = value; }
             }
 
-            public bool prewarm { get; set; }
-
             public MinMaxCurve startDelay
             {
                 get { return m_system.m_startDelay; }
@@ -392,7 +390,6 @@ namespace UnityEngine
                 set { m_system.m_rateOverTime = new MinMaxCurve(value); }
             }
 
-            public MinMaxCurve rateOverDistance { get; set; }
         }
 
         private enum PlayState
