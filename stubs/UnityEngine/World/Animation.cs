@@ -1331,3 +1331,13 @@ namespace UnityEngine
         BasedOnRenderers = 1
     }
 }
+
+namespace UnityEngine.Animations
+{
+    // A source of an animation constraint (imported by the chooser-widget visuals).
+    public struct ConstraintSource
+    {
+        public Transform sourceTransform { get; set; }
+        public float weight { get; set; }
+    }
+}

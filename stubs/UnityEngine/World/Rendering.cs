@@ -629,6 +629,7 @@ namespace UnityEngine
         private Color[] m_colors = new Color[0];
         private List<int[]> m_subMeshes = new List<int[]> { new int[0] };
         private Bounds m_bounds;
+        private Matrix4x4[] m_bindposes = new Matrix4x4[0];
 
         public Mesh()
         {
@@ -648,6 +649,12 @@ namespace UnityEngine
                 m_vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
                 RecalculateBounds();
             }
+        }
+
+        public Matrix4x4[] bindposes
+        {
+            get { return (Matrix4x4[])m_bindposes.Clone(); }
+            set { m_bindposes = value != null ? (Matrix4x4[])value.Clone() : new Matrix4x4[0]; }
         }
 
         public int vertexCount
@@ -882,6 +889,7 @@ namespace UnityEngine
             foreach (int[] sub in source.m_subMeshes)
                 m_subMeshes.Add((int[])sub.Clone());
             m_bounds = source.m_bounds;
+            m_bindposes = (Matrix4x4[])source.m_bindposes.Clone();
         }
     }
 
