@@ -590,7 +590,7 @@ namespace UnityEngine
                 m_particles.Clear();
                 m_time = 0f;
             }
-            Advance(t, true);
+            AdvanceInSteps(t, true);
             m_state = PlayState.Paused;
         }
 
@@ -662,7 +662,21 @@ namespace UnityEngine
             float dt = now - m_lastUpdate;
             m_lastUpdate = now;
             if (dt > 0f && m_state == PlayState.Playing)
-                Advance(dt * m_simulationSpeed, false);
+                AdvanceInSteps(dt * m_simulationSpeed, false);
+        }
+
+        // Advances in short steps, so that particles emitted during a long interval are born at their own times.
+        private void AdvanceInSteps(float dt, bool force)
+        {
+            float step = Mathf.Max(0.05f, dt / 10000f);
+            while (dt > 0f)
+            {
+                float h = Mathf.Min(step, dt);
+                Advance(h, force);
+                dt -= h;
+                if (m_state != PlayState.Playing && !force)
+                    break;
+            }
         }
 
         private void Advance(float dt, bool force)
@@ -685,7 +699,11 @@ namespace UnityEngine
 
             // Emit for the time that passed, until the duration ends (when not looping).
             if (!m_emitting && !force)
+            {
+                if (m_particles.Count == 0 && m_state == PlayState.Playing)
+                    m_state = PlayState.Stopped;
                 return;
+            }
             float emitTime = dt;
             if (!m_loop)
             {
