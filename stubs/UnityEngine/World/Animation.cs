@@ -1202,7 +1202,7 @@ namespace UnityEngine
                 AddClip(clip, clip.name);
                 s = GetState(clip.name);
             }
-            return Start(s);
+            return StartState(s);
         }
 
         public bool Play(string animation)
@@ -1215,7 +1215,7 @@ namespace UnityEngine
             AnimationState s = GetState(animation);
             if (s == null)
                 return false;
-            return Start(s);
+            return StartState(s);
         }
 
         public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
@@ -1258,7 +1258,7 @@ namespace UnityEngine
         {
         }
 
-        private bool Start(AnimationState s)
+        private bool StartState(AnimationState s)
         {
             foreach (AnimationState other in m_states)
             {
