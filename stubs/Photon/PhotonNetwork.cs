@@ -634,9 +634,9 @@ public static class PhotonNetwork
             {
                 FriendInfo info = new FriendInfo();
                 info.UserId = ids[i];
-                bool isLocalUser = !string.IsNullOrEmpty(ids[i]) && ids[i] == s_player.UserId && connected && !s_offlineMode;
-                info.IsOnline = isLocalUser;
-                info.Room = isLocalUser && s_room != null ? s_room.Name : string.Empty;
+                string roomName;
+                info.IsOnline = Server.FindUser(ids[i], out roomName);
+                info.Room = roomName;
                 list.Add(info);
             }
             Friends = list;
@@ -830,6 +830,30 @@ public static class PhotonNetwork
     }
 
     // ---- internals ----
+
+    /// <summary>Back to a fresh client and an empty server (for tests: no rooms, nothing queued, disconnected).</summary>
+    internal static void ResetState()
+    {
+        Server.ClearPending();
+        Server.Rooms.Clear();
+        s_offlineMode = false;
+        s_state = ClientState.PeerCreated;
+        s_room = null;
+        s_lobby = TypedLobby.Default;
+        s_insideLobby = false;
+        s_player.ChangeLocalID(-1);
+        s_player.UserId = null;
+        s_player.SetNickNameFromServer(string.Empty);
+        s_player.CustomProperties.Clear();
+        s_sendRate = 20;
+        s_sendRateOnSerialize = 10;
+        s_isMessageQueueRunning = true;
+        s_serverSettings = null;
+        s_instantiated.Clear();
+        AuthValues = null;
+        Friends = new List<FriendInfo>();
+        gameVersion = null;
+    }
 
     private static bool CanCallMasterOperation(string operation)
     {
