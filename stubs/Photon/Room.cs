@@ -54,8 +54,6 @@ public class RoomInfo
         get { return visibleField; }
     }
 
-    public bool IsLocalClientInside { get; set; }
-
     internal void CopyFlags(byte maxPlayers, bool open, bool visible)
     {
         maxPlayersField = maxPlayers;
