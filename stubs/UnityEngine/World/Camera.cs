@@ -274,15 +274,14 @@ namespace UnityEngine
     // The screen size used by cameras.
     internal static class WorldScreen
     {
-        // Until the engine helper's Screen is merged, the default desktop resolution.
         public static int Width
         {
-            get { return 1920; }
+            get { return Screen.width; }
         }
 
         public static int Height
         {
-            get { return 1080; }
+            get { return Screen.height; }
         }
     }
 }

@@ -1414,23 +1414,6 @@ namespace UnityEngine
         }
     }
 
-    public static class GL
-    {
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-        }
-
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth)
-        {
-        }
-
-        public static void Flush()
-        {
-        }
-
-        public static bool sRGBWrite { get; set; }
-    }
-
     public static class RenderSettings
     {
         private static FogMode s_fogMode = FogMode.ExponentialSquared;
