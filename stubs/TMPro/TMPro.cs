@@ -596,13 +596,33 @@ namespace TMPro
             if (!string.IsNullOrEmpty(precisionPart) &&
                 int.TryParse(precisionPart, NumberStyles.None, CultureInfo.InvariantCulture, out decimals))
             {
-                return value.ToString("F" + decimals, CultureInfo.InvariantCulture);
+                return FormatFixed(value, decimals);
             }
             if (!string.IsNullOrEmpty(precisionPart))
             {
                 return value.ToString(precisionPart, CultureInfo.InvariantCulture);
             }
             return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        // Rounds half away from zero in float arithmetic, as TMP does (6.345f with 2 places gives 6.35).
+        private static string FormatFixed(float value, int decimals)
+        {
+            decimals = Math.Min(decimals, 9);
+            float pow = 1f;
+            for (int i = 0; i < decimals; ++i)
+            {
+                pow *= 10f;
+            }
+            float scaled = (float)(Math.Abs(value) * pow);
+            double rounded = Math.Floor((double)(float)(scaled + 0.5f));
+            string digits = rounded.ToString("F0", CultureInfo.InvariantCulture);
+            if (decimals > 0)
+            {
+                digits = digits.PadLeft(decimals + 1, '0');
+                digits = digits.Substring(0, digits.Length - decimals) + "." + digits.Substring(digits.Length - decimals);
+            }
+            return (value < 0f && rounded != 0) ? "-" + digits : digits;
         }
 
         // The text without rich-text tags, as it would be shown.
@@ -1157,6 +1177,13 @@ namespace TMPro
                 default:
                     return true;
             }
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            m_AllowInput = false;
+            m_ShouldActivateNextUpdate = false;
         }
 
         protected override void OnEnable()

@@ -836,8 +836,22 @@ namespace UnityEngine.UI
             base.OnEnable();
         }
 
+        // The registered toggles that still belong to this group (a copied group may hold stale entries).
+        private void PruneToggles()
+        {
+            for (int i = m_Toggles.Count - 1; i >= 0; --i)
+            {
+                Toggle t = m_Toggles[i];
+                if (t == null || t.group != this || !t.IsActive())
+                {
+                    m_Toggles.RemoveAt(i);
+                }
+            }
+        }
+
         private void ValidateToggleIsInGroup(Toggle toggle)
         {
+            PruneToggles();
             if (toggle == null || !m_Toggles.Contains(toggle))
             {
                 throw new ArgumentException(string.Format("Toggle {0} is not part of ToggleGroup {1}", new object[] { toggle, this }));
@@ -886,6 +900,7 @@ namespace UnityEngine.UI
         // Without switch-off, one toggle of the group is on: the first one on, or the first one.
         public void EnsureValidState()
         {
+            PruneToggles();
             if (!m_AllowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
             {
                 m_Toggles[0].isOn = true;
@@ -912,6 +927,7 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn()
         {
+            PruneToggles();
             for (int i = 0; i < m_Toggles.Count; ++i)
             {
                 if (m_Toggles[i].isOn)
@@ -924,6 +940,7 @@ namespace UnityEngine.UI
 
         public IEnumerable<Toggle> ActiveToggles()
         {
+            PruneToggles();
             List<Toggle> result = new List<Toggle>();
             for (int i = 0; i < m_Toggles.Count; ++i)
             {
@@ -937,6 +954,7 @@ namespace UnityEngine.UI
 
         public Toggle GetFirstActiveToggle()
         {
+            PruneToggles();
             for (int i = 0; i < m_Toggles.Count; ++i)
             {
                 if (m_Toggles[i].isOn)
@@ -954,6 +972,7 @@ namespace UnityEngine.UI
 
         public void SetAllTogglesOff(bool sendCallback)
         {
+            PruneToggles();
             bool oldAllowSwitchOff = m_AllowSwitchOff;
             m_AllowSwitchOff = true;
             List<Toggle> snapshot = new List<Toggle>(m_Toggles);
