@@ -47,6 +47,8 @@ namespace UnityEngine
         [SerializeField]
         private int m_SortingLayerID;
         [SerializeField]
+        private string m_SortingLayerName = "Default";
+        [SerializeField]
         private int m_TargetDisplay;
         [SerializeField]
         private float m_ScaleFactor = 1f;
@@ -107,8 +109,8 @@ namespace UnityEngine
 
         public string sortingLayerName
         {
-            get { return m_SortingLayerID == 0 ? "Default" : m_SortingLayerID.ToString(); }
-            set { m_SortingLayerID = (string.IsNullOrEmpty(value) || value == "Default") ? 0 : value.GetHashCode(); }
+            get { return m_SortingLayerName; }
+            set { m_SortingLayerName = string.IsNullOrEmpty(value) ? "Default" : value; }
         }
 
         public int targetDisplay
