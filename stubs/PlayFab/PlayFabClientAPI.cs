@@ -576,13 +576,13 @@ namespace PlayFab
         public static void GetFriendsList(GetFriendsListRequest request, Action<GetFriendsListResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
             PlayFabLocalService.Player self = _requireLogin();
-            List<FriendInfo> friends = new List<FriendInfo>();
+            List<ClientModels.FriendInfo> friends = new List<ClientModels.FriendInfo>();
             foreach (string friendId in self.Friends)
             {
                 PlayFabLocalService.Player friend = PlayFabLocalService.FindById(friendId);
                 if (friend != null)
                 {
-                    friends.Add(new FriendInfo { FriendPlayFabId = friend.Id, TitleDisplayName = friend.DisplayName, Username = friend.Username });
+                    friends.Add(new ClientModels.FriendInfo { FriendPlayFabId = friend.Id, TitleDisplayName = friend.DisplayName, Username = friend.Username });
                 }
             }
             _succeed("GetFriendsList", request, new GetFriendsListResult { Friends = friends }, resultCallback, errorCallback, customData, null);
