@@ -48,6 +48,11 @@ public class SimpleMeshCombine : MonoBehaviour
             {
                 continue;
             }
+            Renderer renderer = combinedGameOjects[i].GetComponent<Renderer>();
+            if (renderer != null)
+            {
+                renderer.enabled = e;
+            }
         }
     }
 }

@@ -102,13 +102,17 @@ namespace VRTK
 
         protected virtual bool ValidDestination()
         {
-            return false;
+            return destinationHit.collider != null;
         }
 
         protected virtual void CheckRayMiss(bool rayHit, RaycastHit pointerCollidedWith)
         {
-            if (!rayHit)
+            if (!rayHit || (destinationHit.collider != null && destinationHit.collider != pointerCollidedWith.collider))
             {
+                if (destinationHit.collider != null)
+                {
+                    PointerExit(destinationHit);
+                }
                 destinationHit = new RaycastHit();
                 ChangeColor(invalidCollisionColor);
             }
@@ -178,10 +182,15 @@ namespace VRTK
         /// <summary>Casts the pointer ray forward from the origin; returns the length of the beam.</summary>
         protected virtual float CastRayForward()
         {
-            RaycastHit pointerCollidedWith = new RaycastHit();
-            CheckRayMiss(false, pointerCollidedWith);
-            CheckRayHit(false, pointerCollidedWith);
-            return maximumLength;
+            Transform origin = GetOrigin();
+            Ray pointerRaycast = new Ray(origin.position, origin.forward);
+            RaycastHit pointerCollidedWith;
+            bool rayHit = Physics.Raycast(pointerRaycast, out pointerCollidedWith, maximumLength);
+
+            CheckRayMiss(rayHit, pointerCollidedWith);
+            CheckRayHit(rayHit, pointerCollidedWith);
+
+            return rayHit ? pointerCollidedWith.distance : maximumLength;
         }
     }
 
