@@ -1,8 +1,9 @@
-namespace RALRENOR.Achievement
+namespace RALRENOR
 {
 	/// <summary>
 	/// The kind of a finished match, for telemetry and the achievement counters: multiplayer, single-player
-	/// practice, or single-player Trials in one of the four game modes.
+	/// practice, or single-player Trials in one of the four game modes. It sits in RALRENOR itself so that GameManager
+	/// (RALRENOR.Net) finds it before System.IO.MatchType, which its `using System.IO` brings in.
 	/// </summary>
 	public enum MatchType
 	{

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RALRENOR.Audio;
 using RALRENOR.UI;
-using RALRENOREngine.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 
