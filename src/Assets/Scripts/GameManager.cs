@@ -631,15 +631,17 @@ namespace RALRENOR.Net
 
         public bool IsGameInProgress()
         {
-            return m_currState switch
+            switch (m_currState)
             {
-                State.WaitingForArenaChoices             => false,
-                State.ChangingArenas                     => false,
-                State.TheTrialsChooseMatch               => false,
-                State.WaitingForFactionChoices           => false,
-                State.Results                            => false,
-                _                                        => true
-            };
+                case State.WaitingForArenaChoices:
+                case State.ChangingArenas:
+                case State.TheTrialsChooseMatch:
+                case State.WaitingForFactionChoices:
+                case State.Results:
+                    return false;
+                default:
+                    return true;
+            }
         }
 
         public void RemoveGodFromQueue( God god )
@@ -1659,7 +1661,7 @@ namespace RALRENOR.Net
             if (god != null)
             {
                 god.VacateSeat();
-                god.CancelInvite();
+                god.CancelInvite(!leavingQueue);
             }
 
             if (ms != null)
@@ -3622,7 +3624,7 @@ namespace RALRENOR.Net
                     {
                         if ( !god.IsLocalPlayer() || ScrollManager.Instance.Peek() == m_seats[i].Scroll )
                         {
-                            m_seats[i].Scroll.Close( startImmediate: false);
+                            m_seats[i].Scroll.Close();
                         }
                     }
                 }

@@ -157,7 +157,7 @@ namespace RALRENOR.UI.Controllers
 				var matchData = trialData.Matches[j];
 				var btn = Instantiate(MatchInfoButtonTemplate, parent);
 
-				MatchResult matchInstance = trialInstance.GetMatchInstance(matchData);
+				GameModes.Trials.MatchResult matchInstance = trialInstance.GetMatchInstance(matchData);
 				int matchNumber = j + 1;
 
 				btn.name = matchData.Name;
@@ -226,7 +226,7 @@ namespace RALRENOR.UI.Controllers
 
 				if (won)
 				{
-					MatchResult matchResult = trialInstance.MatchResults[j];
+					GameModes.Trials.MatchResult matchResult = trialInstance.MatchResults[j];
 
 					if (trialInstance.GameMode == GameMode.OrderlyDestruction || trialInstance.GameMode == GameMode.KillTheKing)
 						m_btn.Score.text = TimeUtil.GetMinutesSecondsString(matchResult.T);

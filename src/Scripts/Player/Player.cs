@@ -974,7 +974,7 @@ namespace RALRENOR
             {
                 if (lockCamera)
                 {
-                    CameraLock = new CameraLock(dest.transform);
+                    CameraLock = new CameraLock(dest.transform, 0.0f);
                 }
 
                 if (transistionCompleteCallback != null) { transistionCompleteCallback(); }
@@ -1070,7 +1070,7 @@ namespace RALRENOR
             return m_chooserWidget;
         }
 
-        public void LockCameraTo(Transform target, float dist, bool immediate)
+        public void LockCameraTo(Transform target, float dist, bool immediate = false)
         {
             if (BootstrapMainUI.Instance.isVRMode)
             {

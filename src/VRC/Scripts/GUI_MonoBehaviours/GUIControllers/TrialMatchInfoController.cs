@@ -35,7 +35,7 @@ namespace RALRENOR.UI.Controllers
 		private TheTrialsInstance m_theTrials;
 
 		public void Init(
-			MatchResult matchResult,
+			GameModes.Trials.MatchResult matchResult,
 			MatchData matchData,
 			int matchNumber)
 		{
@@ -74,7 +74,7 @@ namespace RALRENOR.UI.Controllers
 				m_theTrials.CurrentTrial = m_theTrials.Trials[TrialTestIndex];
 
 				MatchData matchData = m_theTrials.CurrentTrial.TrialData.Matches[MatchTestIndex];
-				Init(new MatchResult( matchData, 0, 0, 1, 123f ), matchData, MatchTestIndex + 1 );
+				Init(new GameModes.Trials.MatchResult( matchData, 0, 0, 1, 123f ), matchData, MatchTestIndex + 1 );
 			}
 		}
 
