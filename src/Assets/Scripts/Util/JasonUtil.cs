@@ -13,7 +13,7 @@ namespace RALRENOR
 		/// </summary>
 		/// <param name="toSerialize">Instance to serialize to JSON</param>
 		/// <param name="pretty">Should line breaks and extra formatting applied to the output?</param>
-		public static string Serialize<T>(T toSerialize, bool pretty)
+		public static string Serialize<T>(T toSerialize, bool pretty = false)
 		{
 			fsData data;
 			_serializer.TrySerialize(toSerialize, out data).AssertSuccessWithoutWarnings();

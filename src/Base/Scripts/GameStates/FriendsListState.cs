@@ -54,7 +54,7 @@ namespace RALRENOR.GameStates
             if (m_refreshFriendsTimer > FriendRefreshTime)
             {
                 m_refreshFriendsTimer = 0;
-                FriendsManager.Instance.GetFriends(_onGetFriendsCallback, reportErrors:false, includeAchievements: true);
+                FriendsManager.Instance.GetFriends(_onGetFriendsCallback, includeFaceBook: false, includeSteam: true);
             }
         }
 
@@ -63,7 +63,7 @@ namespace RALRENOR.GameStates
             if (state == false)
             {
                 m_refreshFriendsTimer = 0;
-                PlayfabRetryer.Instance.Retry(() => FriendsManager.Instance.GetFriends(_onGetFriendsCallback, reportErrors: false, includeAchievements: true));
+                PlayfabRetryer.Instance.Retry(() => FriendsManager.Instance.GetFriends(_onGetFriendsCallback, includeFaceBook: false, includeSteam: true));
             }
             else
             {

@@ -111,7 +111,7 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Player Profile")]
 	public void CalibrateMic()
 	{
-		SingletonBehaviour<RENNEDEX.PUNVoiceController>.Instance.Calibrate();
+		SingletonBehaviour<SSTP.PUNVoiceController>.Instance.Calibrate();
 	}
 
 	[Button]
@@ -227,7 +227,7 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Friends")]
 	public void GetSteamFriends()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.GetFriends(null, false, true);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.GetFriends(null, false, true);
 	}
 
 	[Button]
@@ -240,7 +240,7 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Friends")]
 	public void GetOnlineFriends()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.GetOnlineFriends(onUpdateFriendList);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.GetOnlineFriends(onUpdateFriendList);
 	}
 
 	private void onUpdateFriendList()
@@ -328,14 +328,14 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Render")]
 	public void FXQualityHigh()
 	{
-		RALRENOR.LocalSettings.GraphicsData.fxQlty = RENNEDEX.GraphicsSettingsData.FXQuality.high;
+		RALRENOR.LocalSettings.GraphicsData.fxQlty = SSTP.GraphicsSettingsData.FXQuality.high;
 	}
 
 	[Button]
 	[FoldoutGroup("Render")]
 	public void FXQualityLow()
 	{
-		RALRENOR.LocalSettings.GraphicsData.fxQlty = RENNEDEX.GraphicsSettingsData.FXQuality.low;
+		RALRENOR.LocalSettings.GraphicsData.fxQlty = SSTP.GraphicsSettingsData.FXQuality.low;
 	}
 
 	[System.Diagnostics.Conditional("DEBUG")]
@@ -347,35 +347,35 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Friends")]
 	public void InviteFriend()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.InviteFriend(FriendID, null, null);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.InviteFriend(FriendID, null, null);
 	}
 
 	[Button]
 	[FoldoutGroup("Friends")]
 	public void AcceptInvite()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.AcceptInvite(FriendID, null, null);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.AcceptInvite(FriendID, null, null);
 	}
 
 	[Button]
 	[FoldoutGroup("Friends")]
 	public void UnFriend()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.UnFriend(FriendID, null, null);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.UnFriend(FriendID, null, null);
 	}
 
 	[Button]
 	[FoldoutGroup("Friends")]
 	public void GetFriendStatus()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.GetStatus(FriendID, _onGetStatusSuccess, null);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.GetStatus(FriendID, _onGetStatusSuccess, null);
 	}
 
 	[Button]
 	[FoldoutGroup("Friends")]
 	public void SetFriendStatus()
 	{
-		SingletonBehaviour<RENNEDEX.FriendsManager>.Instance.SetStatus(RENNEDEX.FriendStatus.eStatus.InRealm, null, null, null, null, null);
+		SingletonBehaviour<SSTP.FriendsManager>.Instance.SetStatus(SSTP.FriendStatus.eStatus.InRealm, null, null, null, null, null);
 	}
 
 	[Button]
@@ -384,9 +384,9 @@ public class DebugCommands : ScriptableObject
 	{
 	}
 
-	public void _onGetStatusSuccess(RENNEDEX.CloudScriptFriendResponse response)
+	public void _onGetStatusSuccess(SSTP.CloudScriptFriendResponse response)
 	{
-		RENNEDEX.FriendStatus status = JsonUtility.FromJson<RENNEDEX.FriendStatus>(response.data.ToString());
+		SSTP.FriendStatus status = JsonUtility.FromJson<SSTP.FriendStatus>(response.data.ToString());
 		Debug.Log("#DEV#" + __FUNCTION_._ + "status: " + status.ToString());
 	}
 
@@ -394,14 +394,14 @@ public class DebugCommands : ScriptableObject
 	[FoldoutGroup("Audio")]
 	public void IncreaseThreshold()
 	{
-		SingletonBehaviour<RENNEDEX.PUNVoiceController>.Instance.IncreaseThreshold(false);
+		SingletonBehaviour<SSTP.PUNVoiceController>.Instance.IncreaseThreshold(false);
 	}
 
 	[Button]
 	[FoldoutGroup("Audio")]
 	public void DecreaseThreshold()
 	{
-		SingletonBehaviour<RENNEDEX.PUNVoiceController>.Instance.DecreaseThreshold(false);
+		SingletonBehaviour<SSTP.PUNVoiceController>.Instance.DecreaseThreshold(false);
 	}
 
 	[Button]
@@ -441,8 +441,8 @@ public class DebugCommands : ScriptableObject
 	{
 		string connectString = "{\"Status\":\"InArena\",\"RoomName\":\"" + roomName + "\",\"Map\":\"" + map + "\",\"SV\":" + statVersion + ",\"TimeStamp\":1556210279}";
 		Debug.Log("#DEBUG# JOINGAME argument found - connectString: " + connectString);
-		RENNEDEX.FriendStatus friendStatus = new RENNEDEX.FriendStatus();
-		RALRENOR.JsonUtil.Deserialize<RENNEDEX.FriendStatus>(connectString, ref friendStatus);
+		SSTP.FriendStatus friendStatus = new SSTP.FriendStatus();
+		RALRENOR.JsonUtil.Deserialize<SSTP.FriendStatus>(connectString, ref friendStatus);
 		RALRENOR.BootstrapMainUI.Instance.FriendStatus = friendStatus;
 	}
 
