@@ -44,6 +44,9 @@ namespace VRTK
             {
                 return;
             }
+            tmpText.text = displayText == null ? "" : displayText.Replace("\\n", "\n");
+            tmpText.color = fontColor;
+            tmpText.fontSize = fontSize;
         }
     }
 
