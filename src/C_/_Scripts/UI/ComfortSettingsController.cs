@@ -278,7 +278,7 @@ namespace RALRENOR.UI.Controllers
             {
                 UIUtil.DisableSelectable(ForwardDirLeftButton);
                 UIUtil.DisableSelectable(ForwardDirRightButton);
-                SpectatorControllerLogic.ForwardDirControl forwardDir = PlayerProfile.CurrentPlayer.ComfortSettings.ForwardMovementControl;
+                SpectatorControllerLogic.ForwardDirControl forwardDir = (SpectatorControllerLogic.ForwardDirControl)PlayerProfile.CurrentPlayer.ComfortSettings.ForwardMovementControl;
                 if (forwardDir == SpectatorControllerLogic.ForwardDirControl.LeftHand ||
                     forwardDir == SpectatorControllerLogic.ForwardDirControl.RightHand)
                 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace I2.Loc
+namespace SSTP
 {
 	[Serializable]
 	public class ProximityFadeType

@@ -1,4 +1,5 @@
 using SSTP;
+using PlayFab;
 using System;
 using I2.Loc;
 using TMPro;
