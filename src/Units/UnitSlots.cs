@@ -1,5 +1,4 @@
 using System;
-using AI;
 using System.Collections.Generic;
 using System.Linq;
 using RALRENOR.Entities;

@@ -184,6 +184,11 @@ namespace RALRENOR.AI
                 return Gods[1].MagicPool;
             }
 
+            public bool WarBegun()
+            {
+                return Gods[1].WarBegun();
+            }
+
             public CardInstanceList GetCardInstanceList()
             {
                 return Gods[1].GetCardInstanceList();

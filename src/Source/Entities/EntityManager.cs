@@ -799,7 +799,7 @@ namespace RALRENOR.Entities
                     if (withinRangeParams.AgentType == PathUtil.FilterSmallWalkable.agentTypeID && withinRangeParams.Pathfinder == null)
                     {
                         float distantSample = pathFinder.PathLength(pos, entity.Position);
-                        if (distantSample == RALRENOR.Pathfinding.StaticPathFinder.InfiniteDist)
+                        if (distantSample == StaticPathFinder.InfiniteDist)
                         {
                             distance = _pathLength(pos, entity.Position, withinRangeParams.AgentType, null);
                         }

@@ -76,7 +76,7 @@ namespace RALRENOR.AI
 				var a = m_actions[i];
 				var card = a.Card;
 				string cardName = cardInstanceList.GetCardInstance(card).GetData().GoogleSheetsName;
-				var maxPop = provider.GetMaxPopulation(card);
+				var maxPop = provider.GetMaxPopulation(card, m_god.IsAI);
 				var curpop = chooserProvider.GetUnitCount(cardName);
 				var thisMultiple = _cardsRequired(card);
 				if (curpop + thisMultiple > maxPop)

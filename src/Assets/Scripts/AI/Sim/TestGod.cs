@@ -3,7 +3,7 @@ using UnityEngine;
 
 using RALRENOR.AI;
 
-using IChooserWidgetProvider = RALRENOR.AI.IChooserWidgetProvider;
+using IChooserWidgetProvider = RALRENOR.IChooserWidgetProvider;
 
 namespace RALRENOR.AI
 {

@@ -30,7 +30,7 @@ namespace RALRENOR.AI
 			return m_entityManager.CountEntitiesOfGod(m_god, cardName);
 		}
 
-		public RALRENOR.GameModes.CardInstanceList GetCardInstanceList()
+		public CardInstanceList GetCardInstanceList()
 		{
 			return m_god.GetCardInstanceList();
 		}

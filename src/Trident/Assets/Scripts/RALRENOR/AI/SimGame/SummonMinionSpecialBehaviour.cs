@@ -49,7 +49,7 @@ namespace RALRENOR.AI.Sim
                 if (numToCast > 0)
                 {
                     m_tactics.CastUnitCard(m_sim, m_minion, m_owner.Position, m_owner.OwnerGod,
-                        numToCast, objectPool: s_entityPool);
+                        numToCast, pool: s_entityPool);
                 }
 
                 m_timer = m_timer - m_properties.summonTimer;
