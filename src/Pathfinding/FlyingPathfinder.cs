@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using RALRENOR.Interaction;
-using RALRENOR.Decals;
 using Sirenix.OdinInspector;
 using RALRENOR.Units;
 

@@ -30,7 +30,7 @@ namespace RALRENOR.AI
             {
                 if (m_god.WarBegun())
                 {
-                    m_pos = m_tactics.GetAttTowerRangedPos(m_god);
+                    m_pos = m_tactics.GetAttTowerRangedPos(m_god, EntityType.Tower);
                     if (m_pos.HasValue == false) return 0f;
 
                     return 1.1f;

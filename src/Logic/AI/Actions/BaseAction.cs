@@ -1,6 +1,5 @@
 using System;
 using RALRENOR.Entities;
-using RALRENOR.Game;
 using RALRENOR.Util;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RALRENOR.AI.Sim;
 using RALRENOR.Entities;
-using RALRENOR.Game;
 using RALRENOR.Util;
 using UnityEngine;
 

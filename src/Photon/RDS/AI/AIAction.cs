@@ -3,7 +3,6 @@ using UnityEngine;
 using RALRENOR.Pathfinding;
 using RALRENOR.Units;
 using UnityEngine.AI;
-using RALRENOR.GameLogic;
 
 namespace RALRENOR.AI
 {

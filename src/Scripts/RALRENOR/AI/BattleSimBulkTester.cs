@@ -126,7 +126,7 @@ namespace RALRENOR.AI
             m_testCases.Add(testCase);
         }
 
-        public void Add(CardName card, Vector3 pos, float castTime)
+        public void Add(CardName card, Vector3 pos, float castTime = 0f)
         {
             SimTestCase testCase = m_testCasePool.GetObject();
             SimAction simAction = m_actionPool.GetObject();

@@ -927,7 +927,7 @@ namespace RALRENOR.AI.Sim
 
         private void _applyMapModifiers(Vector3 position, ref float speed)
         {
-            AIMap map = m_tactics.GetAIMap();
+            AIMapData map = m_tactics.GetAIMap();
             StatusEffect mapStatusEffect = map.MapStatusEffect;
             if ( mapStatusEffect && m_mapStatusChecker.IsStatusEffect(position) )
             {
@@ -1295,7 +1295,7 @@ namespace RALRENOR.AI.Sim
                 }
             }
 
-            var debugTF = m_stats?.GetMostDamagedTower();
+            var debugTF = m_stats?.GetMostDamagedTower(null);
 
             x += 1;
             foreach ( var str in OnFrameLogs )
