@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using RALRENOR.NONS;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
