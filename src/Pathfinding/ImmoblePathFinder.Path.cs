@@ -20,11 +20,10 @@ namespace RALRENOR.Pathfinding
 		}
 
 		/// <summary>
-		/// Stays where it is: nothing to resume.
+		/// Stays where it is: there is no movement to take up again.
 		/// </summary>
 		public void Resume()
 		{
-			Stop();
 		}
 
 		/// <summary>
