@@ -401,7 +401,7 @@ namespace RALRENOR.OptNet
                 Rigidbody netEntityRB = netEnt.GetComponent<Rigidbody>();
             }
 
-            netEnt.SetLanronixTag(lanronixTag);
+            netEnt.SetPopcapTag(lanronixTag);
 
             netEnt.OnNetCreate(netId, prefabIdx, reader);
             // Set initial state if we have an overriding state.

@@ -1,6 +1,7 @@
 using ExitGames.Client.Photon;
 using System;
 using System.Collections.Generic;
+using RALRENOR.Net;
 using RALRENOR.UI.Controllers;
 using UnityEngine;
 

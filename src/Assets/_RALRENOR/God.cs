@@ -14,8 +14,6 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 using ReadOnly = Sirenix.OdinInspector.ReadOnlyAttribute;
 using ShowInInspector = Sirenix.OdinInspector.ShowInInspectorAttribute;
-using MatchmakingManager = RALRENOR.GameModes.MatchmakingManager;
-using PlayerData = RALRENOR.Net.PlayerData;
 using RALRENOR.AI;
 
 namespace RALRENOR

@@ -127,7 +127,7 @@ namespace RALRENOR.Units
 
         public void SignalStartAttack(RALRENOR.Entities.Entity target)
         {
-            PooledBitStream bitStream = _getRPCWriter((byte)WarBot.WarbotRPC.AttackStart);
+            GameNetWriter bitStream = _getRPCWriter((byte)WarBot.WarbotRPC.AttackStart);
             bitStream.WriteNetId(target.NetId);
             _sendRPC((byte)WarBot.WarbotRPC.AttackStart);
         }

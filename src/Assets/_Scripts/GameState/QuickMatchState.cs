@@ -102,7 +102,7 @@ public class QuickMatchState : GameState
     {
         m_hasJoinedRoom = true;
 
-        string roomName = RALRENOR.Net.Room.GetRandomRoomName();
+        string roomName = RALRENOR.Room.GetRandomRoomName();
         var faction = FactionInfoList.GetRandomFactionMap(Faction.Invalid, Faction.Invalid, false);
         var aiFaction = FactionInfoList.GetRandomFactionMap(Faction.Invalid, Faction.Invalid, false);
 
@@ -114,7 +114,7 @@ public class QuickMatchState : GameState
         
         if (inRealmState != null)
         {
-            inRealmState.SwitchToActiveRoomState( new RALRENOR.Net.Room(options), new VersusMatchSettings(0.5f, aiFaction.Faction, true));
+            inRealmState.SwitchToActiveRoomState( new RALRENOR.Room(options), new VersusMatchSettings(0.5f, aiFaction.Faction, true));
         }
     }
 
@@ -160,7 +160,7 @@ public class QuickMatchState : GameState
                 int mpRating = (int)m_remoteRoom.CustomProperties["C0"];
                 int numPlayers = (int)m_remoteRoom.CustomProperties["C1"];
                 Debug.Log("#MM# Found Room " + m_remoteRoom.Name + "with MPRating: " + mpRating + " and " + numPlayers + " in queue.");
-                RALRENOR.Net.Room room = new RALRENOR.Net.Room(new RoomCreationOptions(m_remoteRoom.Name, (Faction)m_remoteRoom.CustomProperties["map"]));
+                RALRENOR.Room room = new RALRENOR.Room(new RoomCreationOptions(m_remoteRoom.Name, (Faction)m_remoteRoom.CustomProperties["map"]));
                 inRealmState.SwitchToActiveRoomState(room, new VersusMatchSettings(0.5f), true, false, true);
             }
         }
@@ -285,7 +285,7 @@ public class QuickMatchState : GameState
 
             Telemetry.Instance.SetParam("outcome", "success");
 
-            RALRENOR.Net.Room room = new RALRENOR.Net.Room(new RoomCreationOptions(m_remoteRoom.Name, (Faction)m_remoteRoom.CustomProperties["map"]));
+            RALRENOR.Room room = new RALRENOR.Room(new RoomCreationOptions(m_remoteRoom.Name, (Faction)m_remoteRoom.CustomProperties["map"]));
             inRealmState.SwitchToActiveRoomState(room, new VersusMatchSettings(0.5f), true, false, true);
         }
     }

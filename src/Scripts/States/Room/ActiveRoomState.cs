@@ -33,7 +33,7 @@ namespace RALRENOR.GameStates {
 
 		public static ActiveRoomState Instance { get; private set; }
 
-		public RALRENOR.Net.Room Room {  get; set; }
+		public RALRENOR.Room Room {  get; set; }
 		public bool RoomExists { get; set; }
 		public bool JoinedAsSpectator { get; set; }
 		public bool AlreadyJoinedRoom { get; set; }

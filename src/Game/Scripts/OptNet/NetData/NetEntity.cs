@@ -70,7 +70,7 @@ public class NetEntity : MonoBehaviour {
         return _onNetDeserialize(reader);
     }
     
-    public virtual void SetLanronixTag(string lanronixTag) {}
+    public virtual void SetPopcapTag(string popcapTag) {}
 
     public bool OnNetCreate(int netId, int prefabIdx, GameNetReader reader) {
         NetId = netId;

@@ -1,4 +1,3 @@
-using RALRENOR.Net.Photon;
 using UnityEngine;
 
 namespace RALRENOR

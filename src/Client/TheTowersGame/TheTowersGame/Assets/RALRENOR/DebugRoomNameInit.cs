@@ -6,7 +6,7 @@ public class DebugRoomNameInit : MonoBehaviour
 
 	void Awake()
 	{
-		RALRENOR.Net.Room.SetRoomNameAdjectives(RoomNameData.RoomAdjectives);
-		RALRENOR.Net.Room.SetRoomNameNouns(RoomNameData.RoomNouns);
+		RALRENOR.Room.SetRoomNameAdjectives(RoomNameData.RoomAdjectives);
+		RALRENOR.Room.SetRoomNameNouns(RoomNameData.RoomNouns);
 	}
 }
