@@ -85,12 +85,12 @@ namespace RALRENOR.OptNet
         //
         // Instance members
         //
-        public InPlaceBinaryReader(byte[] data, int initialOffset)
+        public InPlaceBinaryReader(byte[] data = null, int initialOffset = 0)
         {
             Init(data, initialOffset);
         }
 
-        public void Init(byte[] data, int initialOffset)
+        public void Init(byte[] data, int initialOffset = 0)
         {
             if (data == null)
             {

@@ -21,7 +21,7 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 
 	private PUNVoiceSettingsData m_voiceSettings;
 	private bool m_isOculus;
-	private float m_threshold;
+	private float m_currentThreshold = PUNVoiceSettingsData.DEFAULT_THRESHOLD;
 
 	private PhotonVoiceRecorder m_recorder;
 
@@ -33,14 +33,14 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 	{
 		m_voiceSettings = voiceSettings;
 		m_isOculus = isOculus;
-		m_threshold = GetThreshold(voiceSettings);
+		m_currentThreshold = GetThreshold(voiceSettings);
 		m_calibrationTimeLeft = -1f;
 
 		m_recorder = null;
 		_findLocalRecorder();
 
 		Debug.Log("#VOICE# Init - muted: " + _isMuted() + ", push-to-talk: " + _isPushToTalk()
-			+ ", threshold: " + m_threshold + (m_isOculus ? ", Oculus/SteamVR mic" : ""));
+			+ ", threshold: " + m_currentThreshold + (m_isOculus ? ", Oculus/SteamVR mic" : ""));
 	}
 
 	/// <summary>The activation threshold the settings hold, within the threshold range.</summary>
@@ -48,9 +48,9 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 	{
 		if (voiceSettings == null)
 		{
-			return m_threshold;
+			return m_currentThreshold;
 		}
-		return Mathf.Clamp(voiceSettings.m_voiceThreshold, MinThreshold, MaxThreshold);
+		return Mathf.Clamp(voiceSettings.m_threshold, MinThreshold, MaxThreshold);
 	}
 
 	/// <summary>Maps a level or threshold from the threshold range onto [min, max].</summary>
@@ -73,19 +73,19 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 		{
 			return true;
 		}
-		return recorder.LevelMeter.OOCurrentPeakAmp >= m_threshold;
+		return recorder.LevelMeter.OOCurrentPeakAmp >= m_currentThreshold;
 	}
 
 	/// <summary>Raises the threshold a step; saveToSettings keeps it in the player's voice settings. Returns it mapped onto 0-1.</summary>
 	public float IncreaseThreshold(bool saveToSettings)
 	{
-		return _setThreshold(m_threshold + ThresholdStep, saveToSettings);
+		return _setThreshold(m_currentThreshold + ThresholdStep, saveToSettings);
 	}
 
 	/// <summary>Lowers the threshold a step; saveToSettings keeps it in the player's voice settings. Returns it mapped onto 0-1.</summary>
 	public float DecreaseThreshold(bool saveToSettings)
 	{
-		return _setThreshold(m_threshold - ThresholdStep, saveToSettings);
+		return _setThreshold(m_currentThreshold - ThresholdStep, saveToSettings);
 	}
 
 	/// <summary>Listens to the microphone for CalibrationTime seconds, then sets the threshold just above the loudest peak heard.</summary>
@@ -110,19 +110,19 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 			if (m_calibrationTimeLeft < 0f)
 			{
 				_setThreshold(m_calibrationPeak * CalibrationMargin, true);
-				Debug.Log("#VOICE# Calibrated - ambient peak: " + m_calibrationPeak + ", threshold: " + m_threshold);
+				Debug.Log("#VOICE# Calibrated - ambient peak: " + m_calibrationPeak + ", threshold: " + m_currentThreshold);
 			}
 		}
 	}
 
 	private float _setThreshold(float threshold, bool saveToSettings)
 	{
-		m_threshold = Mathf.Clamp(threshold, MinThreshold, MaxThreshold);
+		m_currentThreshold = Mathf.Clamp(threshold, MinThreshold, MaxThreshold);
 		if (saveToSettings && m_voiceSettings != null)
 		{
-			m_voiceSettings.m_voiceThreshold = m_threshold;
+			m_voiceSettings.m_threshold = m_currentThreshold;
 		}
-		return GetMappedThreshold(m_threshold, 0f, 1f);
+		return GetMappedThreshold(m_currentThreshold, 0f, 1f);
 	}
 
 	private bool _isMuted()
