@@ -17,6 +17,7 @@ namespace RALRENOR.Shop
         private bool m_selected;
 
         private Vector3 m_originalScale;
+        private Color m_originalColor;
 
         public void Awake()
         {

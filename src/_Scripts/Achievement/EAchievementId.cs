@@ -1,0 +1,51 @@
+namespace RALRENOR.Achievement
+{
+    // The platform-neutral achievement ids, used for presentation, toasts, popups and icons.
+    // Values run from 0 in icon order (AchievementIconSetter maps icon file AchievementNN onto value NN - 1);
+    // each storage maps its platform's own ids onto these.
+    public enum EAchievementId
+    {
+        SoldierOfTheKingdom,
+        CommanderOfTheKingdom,
+        MinionOfTheRestless,
+        MasterOfTheRestless,
+        GruntOfTheGovernance,
+        WarlordOfTheGovernance,
+        SerfOfTheWorld,
+        ProtectorOfTheWorld,
+        DwellerOfTheNetherrealm,
+        DominatorOfTheNetherrealm,
+        PeasantOfTheDomain,
+        HighLordOfTheDomain,
+        Rookie,
+        Expert,
+        Master,
+        ChampionRising,
+        ANewGod,
+        LongLiveTheGodKing,
+        FindHim,
+        NoSpaceIsSafe,
+        AllAccordingToPlan,
+        EveryoneInALine,
+        ThroughFireAndIce,
+        TheGodKingIsEternal,
+        ChangeYourFace,
+        HangingOutWithTheGuys,
+        GettingComfortable,
+        NowhereElseToGo,
+        PassThePopcorn,
+        NumberOneFanboi,
+        LikeTheFistOfAnAngryGod,
+        SeeYourEnemiesDrivenBeforeYou,
+        OnTheEdgeOfAKnife,
+        HonoraryMemberOfTheBrotherhood,
+        DeathByAThousandCuts,
+        AnUndyingHorde,
+        BearlyAProblem,
+        VictoryFromAbove,
+        Zap,
+        MoreMana,
+        Acupunctured,
+        YouAreAlreadyDefeated,
+    }
+}
