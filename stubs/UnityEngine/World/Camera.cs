@@ -98,6 +98,8 @@ namespace UnityEngine
 
         public bool orthographic { get; set; }
 
+        public bool allowMSAA { get; set; } = true;
+
         public float orthographicSize
         {
             get { return m_orthographicSize; }
