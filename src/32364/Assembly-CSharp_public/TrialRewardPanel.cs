@@ -24,6 +24,7 @@ public class TrialRewardPanel : SerializedMonoBehaviour
     public GameObject LevelUpPFXPrefab;
     public string WwiseLevelUp;
     public UIColorPalette Palette;
+    private static Color ClearColor { get { return Color.clear; } }
     public AnimationClip StarInAnimation;
     public AnimationClip StarOutAnimation;
 

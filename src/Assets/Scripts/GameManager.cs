@@ -1623,7 +1623,7 @@ namespace RALRENOR.Net
                 _resetTimeWaitingInQueue(god);
                 god.OnDecidedToPlay();
 
-                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == RALRENOR.GameModes.MatchSettings.MatchScroll.Faction) // don't auto-assign faction in AI games or UnitViewer
+                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == RALRENOR.GameModes.InitialScrollOptions.ShowOnSeatAssignment) // don't auto-assign faction in AI games or UnitViewer
                 {
                     if (AIPlayerPresent)
                     {

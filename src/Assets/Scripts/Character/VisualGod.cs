@@ -1,4 +1,3 @@
-using CA.Unity;
 using RALRENOR;
 using UnityEngine;
 

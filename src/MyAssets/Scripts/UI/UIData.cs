@@ -13,6 +13,7 @@ namespace RALRENOR.UI
         public UIColorPalette Palette;
         public Color RedColor { get { return Palette.FindClosest ( Color.red ); } }
         public Color BlackColor { get { return Palette.FindClosest ( Color.black ); } }
+        public Color ClearColor { get { return Color.clear; } }
 
         [Tooltip("Opacity of disabled elements, e.g. UI Choice Button green prototypes")]
         public float DisabledAlpha;

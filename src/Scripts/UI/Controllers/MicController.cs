@@ -11,6 +11,8 @@ namespace RALRENOR.UI.Controllers
 		public Image MicSpeakLines;
 		public Image MicBackground;
 		public Image MicMutedTick;
+		public Color MicBackgroundPushingColor = Color.green;
+		public Color MicBackgroundUnpushedColor = Color.gray;
 		public float MicBarFallSpeed = 0.25f;
 
 		[Header("Sliders")]

@@ -17,6 +17,9 @@ namespace RALRENOR.UI.Controllers
         public Image				ChangeButtonImage;
         public TextMeshProUGUI		KeyTextField;
         public GameObject			Exclamation;
+        public Color				SelectedColor = Color.yellow;
+
+        Color						m_originalColor;
 
         string						m_previousKeyString;
 

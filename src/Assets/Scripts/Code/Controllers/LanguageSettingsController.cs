@@ -23,6 +23,8 @@ namespace RALRENOR.UI.Controllers
 
         public ScrollbarIncrementer ScrollbarIncrementer; 
         public Button BackButton;
+        public Color CurrLanguageColor = Color.white;
+        public Color UnselectedLanguageColor = Color.gray;
 
         // NOTE: each button's name *must* be the name of the language in English (e.g. French)
         // When lanugages are added externally separate from this, this can be moved to code (searching through

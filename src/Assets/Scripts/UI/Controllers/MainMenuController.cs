@@ -32,6 +32,7 @@ namespace RALRENOR.UI.Controllers
 		public TextMeshProUGUI PlayerRankText;
 		public TextMeshProUGUI PlayerTotalXPText;
 		public PlayerXpBar PlayerXPBar;
+		public Color XPBarColour = Color.red;
 		public GodLevels GodLevels;
 		public MaskData MaskList;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RALRENOR;
 using RALRENOR.GameStates;
 using System.Collections.Generic;
 

@@ -93,7 +93,7 @@ namespace RALRENOR {
             get {return _getMinVisualizerRange();}
         }
         
-        public float MatchSpawnCost(bool isAI) {
+        public float MatchSpawnCost(bool isAI = false) {
             return ActiveRoomState.Instance.GetSpawnCost(this, isAI);
         }
 

@@ -17,6 +17,9 @@ namespace RALRENOR
 
         public Image CharacterArt;
         public float TooltipAppearTime;
+        public Color DisableSwapColor = Color.gray;
+
+        private Color m_initialCharacterColor = Color.white;
 
         private GameObject m_spriteObject;
         private bool m_mouseOverVisual;

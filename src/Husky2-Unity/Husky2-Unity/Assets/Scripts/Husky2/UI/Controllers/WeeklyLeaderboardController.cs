@@ -38,8 +38,8 @@ namespace RALRENOR.UI.Controllers
 
 		private string m_lastTimeLeftTextKey;
 
-		public List<Controllers.LeaderBoardEntryController> CurrentLeaderboardEntries;
-		public List<Controllers.LeaderBoardEntryController> MyLeaderboardEntries;
+		public List<LeaderBoardEntryController> CurrentLeaderboardEntries;
+		public List<LeaderBoardEntryController> MyLeaderboardEntries;
 
 		private System.Action m_ReturnAction;
 
