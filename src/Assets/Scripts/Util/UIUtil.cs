@@ -8,7 +8,7 @@ namespace RALRENOR
 		private const float LOCK_ALPHA = 0.8f;
 		private const string BUTTON_IMAGE_NAME = "Image";
 
-		public static void EnableSelectable(this Selectable selectable, bool enabled)
+		public static void EnableSelectable(this Selectable selectable, bool enabled = true)
 		{
 			selectable.interactable = enabled;
 			float alpha = enabled ? 1f : LOCK_ALPHA;

@@ -712,7 +712,7 @@ namespace RALRENOR
 
         public bool IsCardLocked()
         {
-            MatchSettings match = ActiveRoomState.Instance.MatchSettings;
+            var match = ActiveRoomState.Instance.MatchSettings;
             TheTrialsMatchSettings trialsMatchSettings = match as TheTrialsMatchSettings;
             if (trialsMatchSettings != null)
                 return trialsMatchSettings.IsLocked(Data.CardName);
