@@ -24,7 +24,7 @@ namespace RALRENOR.Units
 			m_goalSelector.AddGoal(new DieGoal(this, WitchDeath, 0f));
 			m_goalSelector.AddGoal(new RestGoal(this));
 			m_goalSelector.AddGoal(new WitchHeadToFriendlyTowerGoal(this, EntityType.FlagTower, CackleMinTime, CackleMaxTime));
-			m_goalSelector.AddGoal(new WitchEngageGoal(this, CackleMinTime, CackleMaxTime, criteria: DoesNotHaveStatusEffect));
+			m_goalSelector.AddGoal(new WitchEngageGoal(this, CackleMinTime, CackleMaxTime, filterToUse: DoesNotHaveStatusEffect));
 			m_goalSelector.AddGoal(new WitchAttackEntityGoal(this, EntityType.Unit));
 			m_goalSelector.AddGoal(new CelebrateVictoryGoal(this));
 			m_goalSelector.AddGoal(new HandleDefeatGoal(this));

@@ -17,7 +17,7 @@ namespace RALRENOR.Units
       m_goalSelector.AddGoal(new RestGoal(this));
       m_goalSelector.AddGoal(new HeadToEnemyTowerGoal(this));
       m_goalSelector.AddGoal(new ProjectileAttackEntityGoal(this, EntityType.Tower));
-      m_goalSelector.AddGoal(new EngageUnitGoal(this, criteria: _canAttack));
+      m_goalSelector.AddGoal(new EngageUnitGoal(this, filter: _canAttack));
       m_goalSelector.AddGoal(new ProjectileAttackEntityGoal(this, EntityType.Unit));
       m_goalSelector.AddGoal(new CelebrateVictoryGoal(this));
       m_goalSelector.AddGoal(new HandleDefeatGoal(this));

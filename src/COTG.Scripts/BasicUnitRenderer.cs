@@ -43,6 +43,7 @@ namespace RALRENOR.Units.Renderers
         private HealthBarBuilder.HealthBar m_healthBar;
         private Renderer[] m_meshRenderers;
         private float m_flashTimer;
+        private Color m_godColor;
 
         MaterialSwapper m_swapper = new MaterialSwapper();
         MaterialSwapper m_sinkSwapper = new MaterialSwapper();
@@ -134,7 +135,7 @@ namespace RALRENOR.Units.Renderers
             if (!s_bHashesCalculated)
             {
                 _cacheHashes();
-                s_bHashesCalculated = false;
+                s_bHashesCalculated = true;
             }
         }
 

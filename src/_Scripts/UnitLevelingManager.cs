@@ -256,7 +256,7 @@ namespace RALRENOR
                 }
                 else
                 {
-                    Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.LegionLevelUp : NarratorAudioPlayer.Hook.CovenLevelUp);
+                    Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
                 }
 
                 _getDesiredLevelAndProgress(isClientsGod == true ? localGod : localGod.GetOpponent(), type).Level++;
@@ -699,7 +699,7 @@ namespace RALRENOR
                     }
                     else
                     {
-                        Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.LegionLevelUp : NarratorAudioPlayer.Hook.CovenLevelUp);
+                        Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
                     }
                 }
 

@@ -2112,7 +2112,7 @@ namespace RALRENOR.Net
 
             if (!godsAgree)
             {
-                FactionID randomArena = FactionInfoList.GetRandomFactionMap((Faction)finalMapChoice, godsMismatchMapChosen , true);
+                FactionInfoList.FactionMap randomArena = FactionInfoList.GetRandomFactionMap((Faction)finalMapChoice, godsMismatchMapChosen , true);
                 finalMapChoice = (byte)randomArena.Faction;
             }
 
@@ -3364,7 +3364,7 @@ namespace RALRENOR.Net
                     if (m_playingGods[i].HasGod())
                     {
                         God god = _findGodWithGUID(m_playingGods[i].GodID);
-                        if (god && god.State != God.EGodState.NONE)
+                        if (god && god.State != God.GodState.NONE)
                         {
                             godsReadyCount++;
                         }

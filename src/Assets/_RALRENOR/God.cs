@@ -1001,7 +1001,7 @@ namespace RALRENOR
 						entity.ShouldInitiallyHide = false;
 						entity.gameObject.SetActive( true );
 
-					}, match: e => e.ShouldInitiallyHide );
+					}, filter: e => e.ShouldInitiallyHide );
 
 					m_hasntShownHiddenEntities = false;
 				}
@@ -1109,7 +1109,7 @@ namespace RALRENOR
 			}
 		}
 
-		public void ClientSpawnSpecialUnits(int netID, string prefabName, Vector3 pos, int num, string formationPrefab)
+		public void ClientSpawnSpecialUnits(int netID, string prefabName, Vector3 pos, int num, string formationPrefab = null)
 		{
 			int prefabIndex = NetManager.Instance.GetPrefabIndex( prefabName );
 			photonView.RPC( "RpcSpawnUnits", PhotonTargets.MasterClient, prefabIndex, pos, num, true, formationPrefab, netID );
@@ -1336,6 +1336,7 @@ namespace RALRENOR
 			War,
 			RoundOver,
 			SuddenDeath,
+			NONE,
 		}
 
 		public enum AudioHook

@@ -38,7 +38,7 @@ namespace RALRENOR
 
                     entity.TakeDamage( OwnerGod, GetPos(), damage, DealsExplosive(), m_radius, CurrentBattleStats.ExplosiveForce, GetSpecificEntityType() );
                 }
-            }, EntityType.Unit, unitTrapFilter: _unitTrapFilter );
+            }, EntityType.Unit, filter: _unitTrapFilter );
 
             _createLightningStrike();
         }

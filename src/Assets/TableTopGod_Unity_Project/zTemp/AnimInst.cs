@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using Sirenix.OdinInspector;
 using Debug = UnityEngine.Debug;
-using SimpleAnimator;
 
 namespace RALRENOR.Gfx {
 
@@ -208,7 +207,7 @@ namespace RALRENOR.Gfx {
 			VertexCache.receiveShadow = ReceiveShadow;
 			VertexCache.layer = Layer;
 	
-			m_simpleAnimator = new SimpleAnimator.SimpleAnimator(SimpleAnimator.SimpleAnimator.GetAnimator(DataFile), this, this);
+			m_simpleAnimator = new SimpleAnimator(SimpleAnimator.GetAnimator(DataFile), this, this);
 			m_simpleAnimator.SetAnimationSpeed(m_pendingInitialSpeed);
 		
 			AnimationTextureIndex = PreAniTextureIndex = anims[0].textureIndex;
@@ -299,7 +298,7 @@ namespace RALRENOR.Gfx {
 		[FoldoutGroup("Internal")]
 		public GameObject SkinnedOriginalPrefab;
 
-		private SimpleAnimator.SimpleAnimator m_simpleAnimator;
+		private SimpleAnimator m_simpleAnimator;
 
 		private bool m_queuedBoolVal;
 		private int m_queuedBoolHash = -1;

@@ -284,8 +284,8 @@ namespace RALRENOR.Entities
                 sourceTower.CurrentBattleStats.UnitAttackMinRange,
                 -1,
                 filter,
-                withinSightCheckHeight: sourceTower.SightCheckHeight,
-                traveler: sourceTower.ProjectilePrefab.GetComponent<Projectile>()
+                sightCheckMidHeight: sourceTower.SightCheckHeight,
+                projectileToFire: sourceTower.ProjectilePrefab.GetComponent<Projectile>()
             );
 
             Entity theUnitToAttack = null;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using RALRENOR.Entities;
+using RALRENOR.Entities.AI;
 
 namespace RALRENOR.Units.Goals
 {

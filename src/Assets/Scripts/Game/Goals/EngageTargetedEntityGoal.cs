@@ -9,7 +9,7 @@ namespace RALRENOR.Units.Goals
     {
         private static int s_walkHash = 765711723;
         public Entity Target { get; set; }
-        private RALRENOR.UnitSlots.SlotToken m_slot;
+        private UnitSlots.SlotToken m_slot;
 
         public EngageTargetedEntityGoal(Entity owner) : base(owner, false)
         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.UnitSlots;
 using RALRENOR.Util;
 using System;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RALRENOR.Entities;
 using RALRENOR.Projectiles;
+using RALRENOR.Entities.AI;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals
@@ -46,7 +47,7 @@ namespace RALRENOR.Units.Goals
 			Transform pivotBone, // Transform for the legs
 			IEventListener listener = null, bool useNavmeshRaycast = false,
 			Func<Entity, bool> unitDefinedFilter = null) : base(owner, eligibleCategories,
-			cachedListener: listener, useNavmeshRaycast: useNavmeshRaycast, unitDefinedFilter: unitDefinedFilter) {
+			listener: listener, useNavmeshRaycast: useNavmeshRaycast, unitDefinedFilter: unitDefinedFilter) {
 			//Inits
 			m_attackParam = new ProjectileAttackParam();
 			m_warbot = owner;

@@ -17,7 +17,7 @@ namespace RALRENOR.Units.Goals {
 		private WarCleric m_cleric;
 		private int m_prevPriority;
 
-		public WarClericFollowUnitGoal(WarCleric owner) : base(owner, preventMoveTo: false) {
+		public WarClericFollowUnitGoal(WarCleric owner) : base(owner, canRunWhenDead: false) {
 			m_cleric = owner;
 		}
 

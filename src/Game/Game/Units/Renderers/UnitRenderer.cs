@@ -29,6 +29,7 @@ namespace RALRENOR.Units.Renderers
 
         public abstract void ManuallyTriggerAnimationEvent(string eventName);
 
+        public abstract void Flash(Color color, float time);
         public abstract void ClearFlashes();
 
         public abstract Renderer[] GetRenderersToSwap();

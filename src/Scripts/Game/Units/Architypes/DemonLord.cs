@@ -144,7 +144,8 @@ namespace RALRENOR.Units {
     public enum LaunchState {
       JUMPING,
       STOPPED,
-      INVALID
+      INVALID,
+      RISING
     }
 
     public bool CanLaunchIntoAir() {

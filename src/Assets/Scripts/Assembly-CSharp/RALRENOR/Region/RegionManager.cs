@@ -15,6 +15,7 @@ namespace RALRENOR
 		public float TransitionTime;
 
 		public float RegionFadeInTime; // Determines how fast a newly claimed region will gain a faction colour from 0 opacity 
+		public Color NeutralColour = Color.grey;
 
 		private RegionList m_regionList = new RegionList();
 		private Region[] m_regions => m_regionList.m_regions;

@@ -1,6 +1,7 @@
 using System;
 using RALRENOR.OptNet;
 using RALRENOR.Units.Renderers;
+using RALRENOR.Entities.AI;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals

@@ -65,7 +65,7 @@ namespace RALRENOR.Entities
 		public abstract bool IsDestroyed();
 		public abstract void TakeDamage( God attackingGod, Vector3 pos, float damage, bool isExplosive, float explosionRange = 0.0f, float explosionForce = 0.0f, EntityType specificEntityType = EntityType.Invalid, bool ignoreInvulnerability = false, UnitKeywordStats attackerKeywordStats = null, bool ignoreArmor = false );
 		public abstract void TakeDamageOverTime( God attackingGod, Vector3 pos, float damage, EntityType entityType );
-		public abstract void Heal( God fromGod, float healthBack, EntityType byType );
+		public abstract void Heal( God fromGod, float healthBack, EntityType byType = EntityType.Invalid );
 
 		public abstract DamageableMaterial GetDamageableMaterial();
 		public abstract Vector3 PredictPositionAfterTime( float time );

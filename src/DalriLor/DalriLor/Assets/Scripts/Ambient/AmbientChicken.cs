@@ -14,6 +14,7 @@ public class AmbientChicken : AmbientEntity
     public GameObject SkinnedRoot;
 
     public string RoastedWwiseEvent;
+    public Color Color = Color.white;
 
     public enum ChickenBehaviour
     {

@@ -76,7 +76,7 @@ namespace RALRENOR.Units
 					m_currHealTimeCheck = 0f;
 
 					List<Entity> entitiesInRange = EntityManager.Instance.GetEntitiesOfGodWithinRange(OwnerGod, GetPos(), PulseVisual.CurrentRadius,
-						EntityType.Unit, criteria: _normalUnitIsInjured);
+						EntityType.Unit, filter: _normalUnitIsInjured);
 
 					for(int i = 0; i < entitiesInRange.Count; i++)
 					{

@@ -100,8 +100,8 @@ namespace RALRENOR.Units.Goals
                     requiresLineOfSight: m_requiresLineOfSight,
                     usePathDistance: m_usePathDistance,
                     filter: m_combinedFilter,
-                    maxDistance: m_maxUnitRange,
-                    minDistance: m_minUnitRange,
+                    overwriteMaxRange: m_maxUnitRange,
+                    overwriteMinRange: m_minUnitRange,
                     accountForRadius: m_accountForRadius);
             }
 
@@ -112,8 +112,8 @@ namespace RALRENOR.Units.Goals
                     requiresLineOfSight: m_requiresLineOfSight,
                     usePathDistance: m_usePathDistance,
                     filter: m_combinedFilter,
-                    maxDistance: m_maxTowerRange,
-                    minDistance: m_minTowerRange,
+                    overwriteMaxRange: m_maxTowerRange,
+                    overwriteMinRange: m_minTowerRange,
                     accountForRadius: m_accountForRadius);
 
                 if (candidateEntity == null)
@@ -153,7 +153,7 @@ namespace RALRENOR.Units.Goals
                 float minDist = entityIsTower ? m_minTowerRange : m_minUnitRange;
                 
                 if (m_unit.IsEntityWithinAttackRange(m_bestEntityToAttack, false, true, accountForRadius: m_accountForRadius,
-                    minDist: minDist, maxDist: maxDist))
+                    overwriteMinRange: minDist, overwriteMaxRange: maxDist))
                 {
                     //This entity is always eligible
                     return _canAttack(m_bestEntityToAttack);

@@ -13,6 +13,7 @@ namespace RALRENOR
     public abstract class Tower : Entity, IEntityHealth
     {
         public float DamageNumberOffset = 1.5f;
+        public Color BrickColor = new Color(0.55f, 0.5f, 0.45f);
 
         public float Health;
         public float Height;
@@ -372,7 +373,7 @@ namespace RALRENOR
             Health = 0f;
         }
 
-        public override void TakeDamage(God attackerGod, Vector3 pos, float damage, bool isExplosive, float explosionRange = 0.0f, float explosionForce = 0.0f, Entity.EntityType entityType = EntityType.Invalid, bool ignoreInvulnerability = false, UnitKeywordStats attackerKeywordStats = null, bool ignoreArmor = false)
+        public override void TakeDamage(God attackerGod, Vector3 pos, float damage, bool isExplosive, float explosionRange = 0.0f, float explosionForce = 0.0f, EntityType entityType = EntityType.Invalid, bool ignoreInvulnerability = false, UnitKeywordStats attackerKeywordStats = null, bool ignoreArmor = false)
         {
             if (!OwnerIsFighting || Modifiers.Invulnerable)
                 return;

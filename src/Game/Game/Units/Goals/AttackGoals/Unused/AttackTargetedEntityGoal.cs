@@ -27,7 +27,7 @@ namespace RALRENOR.Units.Goals
         public override bool CanBegin()
         {
             return base.CanBegin() && Target != null && !Target.IsDestroyed() &&
-                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, minDist: -1, maxDist: -1);
+                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, overwriteMinRange: -1, overwriteMaxRange: -1);
         }
 
         public override void Begin(ref GoalContext context)
@@ -52,7 +52,7 @@ namespace RALRENOR.Units.Goals
         {
             //Attacking goal uses different logic, so call up early
             return base.CanStillBeUsed() && Target != null && !Target.IsDestroyed() &&
-                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, minDist: -1, maxDist: -1);
+                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, overwriteMinRange: -1, overwriteMaxRange: -1);
         }
 
         public override void Update(float delta)
@@ -144,7 +144,7 @@ namespace RALRENOR.Units.Goals
         protected bool _verifyTargetIsValid()
         {
             return Target != null && !Target.IsDestroyed() &&
-                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, minDist: -1, maxDist: -1);
+                   m_unit.IsEntityWithinAttackRange(Target, false, false, accountForRadius: false, overwriteMinRange: -1, overwriteMaxRange: -1);
         }
 
         private void _directAttackLanded()

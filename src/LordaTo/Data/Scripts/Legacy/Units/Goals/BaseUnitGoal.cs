@@ -24,7 +24,7 @@ namespace RALRENOR.Units.Goals
 
 		private const float MAX_ALLOWED_DISTANCE_TO_PATH = 0.1f;
 
-		protected BaseUnitGoal(Entity owner, bool canRunWhenDead)
+		protected BaseUnitGoal(Entity owner, bool canRunWhenDead = false)
 			: base(owner)
 		{
 			if (!owner.IsA(EntityType.Unit))
