@@ -225,7 +225,7 @@ public class AttributeModifier : IComparable
     {
         if (PhotonNetwork.isMasterClient)
         {
-            int ownerGodId = entity.OwnerGod.GodID;
+            string ownerGodId = entity.OwnerGod.GodID;
             if (!s_blossomCallbacks.ContainsKey(StatusEffectName))
             {
                 s_blossomCallbacks[StatusEffectName] = new RALRENOR.Entities.EntityCallback(RALRENOR.Entities.Entity.EntityCallbackType.DEATH, (dyingEntity, f) =>

@@ -68,7 +68,7 @@ namespace RALRENOR {
 			// first update ticking Status effects
 			if (m_opponentGod != null && !m_waitingOnDestroy && !m_hasEnded ) {
 				var entities = EntityManager.Instance.GetEntitiesOfGodWithinRange(m_opponentGod,
-					m_pos, Radius, EntityType.Unit | EntityType.Tower, isValidCb: _isValidEntity, excludeFlying: false );
+					m_pos, Radius, EntityType.Unit | EntityType.Tower, filter: _isValidEntity );
 
 				for (int i = 0; i < entities.Count; i++) {
 					if (!m_prevEntities.Contains(entities[i]) || !entities[i].HasStatusEffect(m_effect)) {
@@ -144,7 +144,7 @@ namespace RALRENOR {
 			// no need to check status
 			if (m_opponentGod != null) {
 				var entities = EntityManager.Instance.GetEntitiesOfGodWithinRange(m_opponentGod,
-					m_pos, Radius, EntityType.Unit | EntityType.Tower, isValidCb: _isValidEntity, excludeFlying: false);
+					m_pos, Radius, EntityType.Unit | EntityType.Tower, filter: _isValidEntity);
 
 				for (int i = 0; i < entities.Count; i++) {
 					entities[i].AddStatusEffect(m_effect, m_entityType );

@@ -73,7 +73,7 @@ public class ElectricityTower : Tower {
         if (PhotonNetwork.isMasterClient && !IsDestroyed () && OwnerGod.IsFighting && OwnerGod.GetOpponent ()) {
             if (m_thingLockedOnto == null || m_thingLockedOnto.IsDestroyed()) {
                 if (Target == TargetType.Unit) {
-                    EntityManager.WithinRangeParams withinRangeParams = new EntityManager.WithinRangeParams (false, GetAttackMinRangeAgainst (EntityType.Unit), includeStructures: false);
+                    EntityManager.WithinRangeParams withinRangeParams = new EntityManager.WithinRangeParams (false, GetAttackMinRangeAgainst (EntityType.Unit), alsoCheckTowerBase: false);
                     Entity closestEnemy = EntityManager.Instance.GetAnyEntityOfGodWithinRange (OwnerGod.GetOpponent(), transform.position, GetAttackMaxRangeAgainst (EntityType.Unit), withinRangeParams, EntityType.Unit);
                     if (closestEnemy != null) {
                         m_thingLockedOnto = closestEnemy;
@@ -84,7 +84,7 @@ public class ElectricityTower : Tower {
                         OwnerGod.GetOpponent(),
                         GetPos(),
                         float.PositiveInfinity,
-                        EntityType.Tower);
+                        EntityType.Tower, new EntityManager.WithinRangeParams(false));
                         
                     if (closestTower != null)
                         m_thingLockedOnto = closestTower;

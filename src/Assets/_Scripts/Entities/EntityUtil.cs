@@ -240,7 +240,7 @@ namespace RALRENOR.Entities
                 true
             );
 
-            if (sourceTower.Target == ProjectileTower.TargetType.Minion)
+            if (sourceTower.Target == ProjectileTower.TargetType.Unit)
             {
                 SortedList<KeyValuePair<float, Entity>, Entity> entityList =
                     EntityManager.Instance.GetEntitiesWithinRangeSorted(
@@ -290,7 +290,7 @@ namespace RALRENOR.Entities
 
             Entity theUnitToAttack = null;
 
-            if (sourceTower.Target == ProjectileTower.TargetType.Minion)
+            if (sourceTower.Target == ProjectileTower.TargetType.Unit)
             {
                 theUnitToAttack =
                     EntityManager.Instance.GetClosestEntityWithinRange(

@@ -782,7 +782,7 @@ namespace RALRENOR.Units
 			filter = _combinePredicateAND(filter, entity => entity.Targetable);
 
 			float projRadius = GetProjectileRadius();
-			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(requiresLineOfSight, minRange, -1, filter, useProjectileRadius: projRadius != NO_PROJECTILE_RAD, projectileRadius: projRadius, accountForRadius: accountForRadius);
+			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(requiresLineOfSight, minRange, -1, filter, sphereCast: projRadius != NO_PROJECTILE_RAD, sphereRadius: projRadius, accountForRadius: accountForRadius);
 			if (this is ProjectileUnit projUnit)
 			{
 				rangeParams.ProjectileToFire = projUnit.ProjectilePrefab.GetComponent<Projectile>();
@@ -814,7 +814,7 @@ namespace RALRENOR.Units
 			float range = overwriteRange == -1f ? float.PositiveInfinity : overwriteRange;
 
 			float projRadius = GetProjectileRadius();
-			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(minRange: overwriteMinRange, weighting: agentType, filter: entity => entity.Targetable, useProjectileRadius: projRadius != NO_PROJECTILE_RAD, projectileRadius: projRadius);
+			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(minRange: overwriteMinRange, agentType: agentType, filter: entity => entity.Targetable, sphereCast: projRadius != NO_PROJECTILE_RAD, sphereRadius: projRadius);
 			if (this is ProjectileUnit projUnit)
 			{
 				rangeParams.ProjectileToFire = projUnit.ProjectilePrefab.GetComponent<Projectile>();
@@ -830,7 +830,7 @@ namespace RALRENOR.Units
 				return null;
 			}
 
-			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(weighting: agentType);
+			EntityManager.WithinRangeParams rangeParams = new EntityManager.WithinRangeParams(agentType: agentType);
 
 			return (Tower)EntMan.GetClosestEntityWithinRange(OwnerGod, GetPos(), float.PositiveInfinity, type, rangeParams);
 		}
@@ -1237,7 +1237,7 @@ namespace RALRENOR.Units
 
 		#region Audio Functions
 
-		public void SetAnimationSpeed(float speed, bool freeze = false)
+		public void SetAnimationSpeed(float speed = 1.0f, bool freeze = false)
 		{
 			m_pendingAnimFreeze = freeze;
 			m_pendingAnimSpeed = speed;
@@ -1729,8 +1729,8 @@ namespace RALRENOR.Units
 																							minRange,
 																							agentType,
 																							_targetableFilter,
-																							useProjectileRadius: projRadius != NO_PROJECTILE_RAD,
-																							projectileRadius: projRadius,
+																							sphereCast: projRadius != NO_PROJECTILE_RAD,
+																							sphereRadius: projRadius,
 																							accountForRadius: accountForRadius);
 			if (this is ProjectileUnit projUnit)
 			{

@@ -261,7 +261,7 @@ namespace RALRENOR.Units.Goals
 				var shot = ProjectileManager.Instance.FireProjectile(m_warbot.GetProjectileLaunchPoint(),
 					victimPosition, m_attackParam.Time, m_bestEntityToAttack ? m_bestEntityToAttack.NetId : -1, OnProjectileHit,
 					m_warbot.ProjectilePrefab.name,
-					enableHoming: enableHoming, excludeOwner: enableHoming);
+					trackTarget: enableHoming);
 
 				m_activeLaser = shot as Laser;
 

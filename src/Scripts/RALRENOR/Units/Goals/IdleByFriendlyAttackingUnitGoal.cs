@@ -74,7 +74,7 @@ namespace RALRENOR.Units.Goals
             if (m_unitToIdleAround == null || m_unitToIdleAround.IsDestroyed() || (currentGoal != null && !currentGoal.CanFollow()))
             {
                 // The std unit to idle around doesn't exist (or the unit we're supposed to idle around no longer wants to follow us), so find a new one
-                m_unitToIdleAround = m_unit.GetBestUnitToFollow(GetCachedAgentType());
+                m_unitToIdleAround = m_unit.GetBestUnitToFollow(GetCachedAgentType(), null, m_unit.CurrentBattleStats.UnitChargeRange);
             }
 
             // If we are supposed to prefer idling around mobile units, swap over to them if we can, but don't do this every frame

@@ -60,7 +60,7 @@ namespace RALRENOR.Units.Goals
 
         public override void Update(float delta)
         {
-            m_target = m_unit.GetBestUnitToAttack(GetCachedAgentType(), null, attackAir: false, rebuildPath: true);
+            m_target = m_unit.GetBestUnitToAttack(GetCachedAgentType(), null, requiresLineOfSight: false, usePathDistance: true);
             if (m_target == null)
             {
                 m_target = m_unit.GetBestTowerToAttack(GetCachedAgentType(), false, true);
