@@ -1659,7 +1659,7 @@ namespace RALRENOR.Net
             if (god != null)
             {
                 god.VacateSeat();
-                god.CancelInvite();
+                god.CancelInvite(!leavingQueue);
             }
 
             if (ms != null)

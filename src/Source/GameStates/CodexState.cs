@@ -215,7 +215,7 @@ namespace RALRENOR.GameStates
                     Entity unitEntity = minionEntity;
                     if (unitEntity == null)
                     {
-                        unitEntity = unitData.EntityPrefabs[0];
+                        unitEntity = (Entity)unitData.EntityPrefabs[0];
                     }
                     if (unitEntity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax + unitEntity.PrimaryAttackAnimationOffset) * statsToTakeFrom.UnitAttackStrengthMax * HEALTH_MULTIPLIER;                        
@@ -224,7 +224,7 @@ namespace RALRENOR.GameStates
                     Entity towerentity = minionEntity;
                     if (towerentity == null)
                     {
-                        towerentity = unitData.EntityPrefabs[0];
+                        towerentity = (Entity)unitData.EntityPrefabs[0];
                     }
                      if (towerentity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax) * statsToTakeFrom.TowerAttackStrengthMax * HEALTH_MULTIPLIER;
@@ -234,7 +234,7 @@ namespace RALRENOR.GameStates
                     Entity secondaryEntity = minionEntity;
                     if (secondaryEntity == null)
                     {
-                        secondaryEntity = unitData.EntityPrefabs[0];
+                        secondaryEntity = (Entity)unitData.EntityPrefabs[0];
                     }
                     if (secondaryEntity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax + secondaryEntity.SecondaryAttackAnimationOffset) * statsToTakeFrom.TowerAttackStrengthMax * HEALTH_MULTIPLIER;

@@ -6,7 +6,7 @@ using RALRENOR.Projectiles;
 using RALRENOR.Units.Goals;
 using UnityEngine;
 
-using GraphicsData = RENNEDEX.GraphicsSettingsData;
+using GraphicsData = SSTP.GraphicsSettingsData;
 
 namespace RALRENOR.Units
 {
@@ -105,7 +105,7 @@ namespace RALRENOR.Units
 
         private void _setupEffects()
         {
-            RENNEDEX.GraphicsSettingsData.FXQuality effectsQuality = LocalSettings.GraphicsData.fxQlty;
+            GraphicsData.FXQuality effectsQuality = LocalSettings.GraphicsData.fxQlty;
             switch (effectsQuality)
             {
                 case GraphicsData.FXQuality.high:
