@@ -12,7 +12,7 @@ namespace RALRENOR.Units.Renderers
         int GetCurrentAnim();
         int GetCurrentStateHash();
 
-        void SetAnim(int animNameHashCode, float speed = 1, bool crossFade = false);
+        void SetAnim(int animNameHashCode, float speed = 1, bool shouldForce = false);
         void InternalSetAnim(int animNameHashCode, float speed, bool shouldForce, float normalizedStartTime = 0);
         void InternalOverrideAnim(int animNameHashCode, float animStartTime = 0, float speed = 1);
 

@@ -19,7 +19,7 @@ namespace RALRENOR.Units.Goals
         public override void Begin(ref GoalContext context)
         {
             base.Begin(ref context);
-            m_unit.Renderer.SetAnim(s_idleHash, 1f, crossFade: false);
+            m_unit.Renderer.SetAnim(s_idleHash, 1f, shouldForce: false);
             m_unit.PathStop();
         }
 

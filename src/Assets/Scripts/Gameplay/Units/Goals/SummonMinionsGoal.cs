@@ -45,7 +45,7 @@ namespace RALRENOR.Units.Goals
             base.Begin(ref context);
 
             m_hasFinishedSummon = false;
-            m_unit.Renderer.SetAnim(SUMMON_HASH, 1f, crossFade: false);
+            m_unit.Renderer.SetAnim(SUMMON_HASH, 1f, shouldForce: false);
             m_unit.PathStop();
             m_unit.PathDisable();
             m_unit.Renderer.AddAnimEventListener("summonStarted", this);

@@ -156,7 +156,7 @@ namespace RALRENOR.Units.Goals
                 m_undyingHorror.DripEffect.gameObject.SetActive(true);
                 m_undyingHorror.CurrentBattleStats.MaxHealth = m_undyingHorrorMaxHealth;
                 m_undyingHorror.Health = m_undyingHorrorMaxHealth;
-                m_undyingHorror.Renderer.SetAnim(s_spawnHash, 1f, crossFade: false);
+                m_undyingHorror.Renderer.SetAnim(s_spawnHash, 1f, shouldForce: false);
                 m_undyingHorror.SetCocooned(false);
                 m_currTime = 0f;
                 m_risingDripSystem.Play();
