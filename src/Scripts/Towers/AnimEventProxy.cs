@@ -1,9 +1,7 @@
 using UnityEngine;
 using RALRENOR.Audio;
 using RALRENOR.Entities;
-using RALRENOR.Battle;
 using RALRENOR.OptNet;
-using RALRENOR.Graphics.UI;
 
 namespace RALRENOR {
 /// <summary>

@@ -1,10 +1,8 @@
 using UnityEngine;
 using RALRENOR.Audio;
-using RALRENOR.Battle;
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
 using RALRENOR.Units;
-using RALRENOR.Graphics.UI;
 using Sirenix.Utilities;
 
 namespace RALRENOR {

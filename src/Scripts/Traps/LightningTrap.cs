@@ -1,9 +1,7 @@
 using UnityEngine;
-using RALRENOR.Environment;
 using RALRENOR.Entities;
 using DigitalRuby.ThunderAndLightning;
 using RALRENOR;
-using RALRENOR.GameStateManagement;
 using RALRENOR.Achievement;
 using Sirenix.OdinInspector;
 using RALRENOR.Units;

@@ -1,5 +1,4 @@
 using RALRENOR.Entities;
-using RALRENOR.Environment;
 using UnityEngine;
 
 namespace RALRENOR

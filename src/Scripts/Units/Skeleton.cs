@@ -1,19 +1,14 @@
 using UnityEngine;
 using RALRENOR.Audio;
-using RALRENOR.Gameplay.Squads;
 using RALRENOR.Net;
 using RALRENOR.OptNet;
 using RALRENOR.Util;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Units;
-using RALRENOR.Units.AI;
-using RALRENOR.Units.Behaviors;
 using RALRENOR.Units.Data;
 using RALRENOR.Units.Goals;
-using RALRENOR.Units.Modifiers;
 using RALRENOR.Units.Renderers;
-using RALRENOR.Units.Targeting;
 
 namespace RALRENOR.Units
 {

@@ -1,6 +1,5 @@
 using RALRENOR.Entities.AI;
 using RALRENOR.Audio;
-using RALRENOR.Towers;
 using UnityEngine;
 using RALRENOR.Units.Goals;
 

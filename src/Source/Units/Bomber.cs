@@ -1,5 +1,4 @@
 using RALRENOR.Entities.AI;
-using RALRENOR.Towers;
 using RALRENOR.Units.Goals;
 using RALRENOR.Util;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using RALRENOR.ArenaControl;
 using RALRENOR.Projectiles;
-using RALRENOR.Renderers;
 using RALRENOR.Util;
 using UnityEngine;
 using UnityEngine.UI;

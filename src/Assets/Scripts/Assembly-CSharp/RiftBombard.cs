@@ -1,6 +1,5 @@
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
-using RALRENOR.Towers;
 using RALRENOR.Units;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using RALRENOR.Pathfinding;
 using RALRENOR.Projectiles;
 using RALRENOR.Audio;
 using RALRENOR.Units.Renderers;
-using RALRENOR.Extensions;
 
 namespace RALRENOR.Units.Goals
 {

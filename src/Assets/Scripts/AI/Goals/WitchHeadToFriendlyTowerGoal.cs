@@ -7,7 +7,6 @@ using RALRENOR.Entities;
 using RALRENOR.Pathfinding;
 using RALRENOR.Audio;
 using RALRENOR.Units.Renderers;
-using RALRENOR.Extensions;
 
 namespace RALRENOR.Units.Goals
 {

@@ -3,7 +3,6 @@ using RALRENOR.AI;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Pathfinding;
-using RALRENOR.TowerDefense;
 using RALRENOR.Units;
 using RALRENOR.Util;
 using UnityEngine;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Projectiles;
-using RALRENOR.Util.SFX;
-using RALRENOR.Worlds;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals {

@@ -5,7 +5,6 @@ using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Maps;
 using RALRENOR.OptNet;
-using RALRENOR.Towers.Channeling_Visuals;
 using RALRENOR.Units.Renderers;
 using UnityEngine;
 using Random = UnityEngine.Random;

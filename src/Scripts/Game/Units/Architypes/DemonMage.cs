@@ -1,6 +1,5 @@
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Towers.Channeling_Visuals;
 using RALRENOR.Units.Renderers;
 using UnityEngine;
 

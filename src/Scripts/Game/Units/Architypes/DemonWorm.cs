@@ -1,7 +1,6 @@
 using RALRENOR.Audio;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Towers.Channeling_Visuals;
 using RALRENOR.Util;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ namespace RALRENOR.Projectiles
     using System;
     using System.Collections.Generic;
     using Entities;
-    using Settings;
     using Units;
     using UnityEngine;
 

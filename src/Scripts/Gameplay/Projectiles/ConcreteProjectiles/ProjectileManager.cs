@@ -2,7 +2,6 @@ namespace RALRENOR.Projectiles
 {
     using System.Collections.Generic;
     using Entities;
-    using Settings;
     using UnityEngine;
     using Net;
 

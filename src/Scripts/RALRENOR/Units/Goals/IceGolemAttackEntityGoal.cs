@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RALRENOR.Attribute;
-using RALRENOR.Config;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Entities.Pathfinding;
 using RALRENOR.Pathfinding;
 using RALRENOR.Units.Renderers;
 

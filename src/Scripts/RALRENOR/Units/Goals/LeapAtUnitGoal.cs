@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.AI;
-using RALRENOR.Attribute;
-using RALRENOR.Config;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Entities.Pathfinding;
 using RALRENOR.Net;
 using RALRENOR.Pathfinding;
 using RALRENOR.Projectiles;

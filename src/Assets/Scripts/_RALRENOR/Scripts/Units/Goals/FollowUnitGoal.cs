@@ -1,7 +1,6 @@
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Net;
-using RALRENOR.Units.Signposting;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals

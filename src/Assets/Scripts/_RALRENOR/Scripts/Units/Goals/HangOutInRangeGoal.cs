@@ -3,8 +3,6 @@ using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using UnityEngine;
 using RALRENOR.Net;
-using RALRENOR.Units.Signposting;
-using RALRENOR.Util.Pool;
 using UnityEngine.Assertions;
 using Object = UnityEngine.Object;
 

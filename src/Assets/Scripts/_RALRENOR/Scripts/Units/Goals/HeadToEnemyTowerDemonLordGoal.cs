@@ -1,7 +1,6 @@
 using System;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Units.Signposting;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -7,7 +7,6 @@ using UnityEngine.AI;
 using RALRENOR.Util;
 using UnityEngine.UI;
 using RALRENOR.Net;
-using RALRENOR.Testing;
 
 namespace RALRENOR.Units.Goals
 {

@@ -6,7 +6,6 @@ using UnityEngine.AI;
 using RALRENOR.Util;
 using UnityEngine.UI;
 using RALRENOR.Net;
-using RALRENOR.Testing;
 using RALRENOR.Units.Renderers;
 
 namespace RALRENOR.Units.Goals
