@@ -105,7 +105,7 @@ namespace RALRENOR.Units
 
         private void _setupEffects()
         {
-            GraphicsData.FXQuality effectsQuality = LocalSettings.GraphicsData.fxQlty;
+            SSTP.GraphicsSettingsData.FXQuality effectsQuality = LocalSettings.GraphicsData.fxQlty;
             switch (effectsQuality)
             {
                 case GraphicsData.FXQuality.high:
