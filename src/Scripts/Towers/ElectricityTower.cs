@@ -1,10 +1,8 @@
 using UnityEngine;
 using RALRENOR.Audio;
-using RALRENOR.Battle;
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
 using RALRENOR.Units;
-using RALRENOR.Graphics.UI;
 using Sirenix.Utilities;
 
 namespace RALRENOR {
@@ -73,7 +71,7 @@ public class ElectricityTower : Tower {
         if (PhotonNetwork.isMasterClient && !IsDestroyed () && OwnerGod.IsFighting && OwnerGod.GetOpponent ()) {
             if (m_thingLockedOnto == null || m_thingLockedOnto.IsDestroyed()) {
                 if (Target == TargetType.Unit) {
-                    EntityManager.WithinRangeParams withinRangeParams = new EntityManager.WithinRangeParams (false, GetAttackMinRangeAgainst (EntityType.Unit), includeStructures: false);
+                    EntityManager.WithinRangeParams withinRangeParams = new EntityManager.WithinRangeParams (false, GetAttackMinRangeAgainst (EntityType.Unit), alsoCheckTowerBase: false);
                     Entity closestEnemy = EntityManager.Instance.GetAnyEntityOfGodWithinRange (OwnerGod.GetOpponent(), transform.position, GetAttackMaxRangeAgainst (EntityType.Unit), withinRangeParams, EntityType.Unit);
                     if (closestEnemy != null) {
                         m_thingLockedOnto = closestEnemy;
@@ -84,7 +82,7 @@ public class ElectricityTower : Tower {
                         OwnerGod.GetOpponent(),
                         GetPos(),
                         float.PositiveInfinity,
-                        EntityType.Tower);
+                        EntityType.Tower, new EntityManager.WithinRangeParams(false));
                         
                     if (closestTower != null)
                         m_thingLockedOnto = closestTower;

@@ -240,7 +240,7 @@ namespace RALRENOR.Entities
                 true
             );
 
-            if (sourceTower.Target == ProjectileTower.TargetType.Minion)
+            if (sourceTower.Target == ProjectileTower.TargetType.Unit)
             {
                 SortedList<KeyValuePair<float, Entity>, Entity> entityList =
                     EntityManager.Instance.GetEntitiesWithinRangeSorted(
@@ -284,13 +284,13 @@ namespace RALRENOR.Entities
                 sourceTower.CurrentBattleStats.UnitAttackMinRange,
                 -1,
                 filter,
-                withinSightCheckHeight: sourceTower.SightCheckHeight,
-                traveler: sourceTower.ProjectilePrefab.GetComponent<Projectile>()
+                sightCheckMidHeight: sourceTower.SightCheckHeight,
+                projectileToFire: sourceTower.ProjectilePrefab.GetComponent<Projectile>()
             );
 
             Entity theUnitToAttack = null;
 
-            if (sourceTower.Target == ProjectileTower.TargetType.Minion)
+            if (sourceTower.Target == ProjectileTower.TargetType.Unit)
             {
                 theUnitToAttack =
                     EntityManager.Instance.GetClosestEntityWithinRange(

@@ -45,7 +45,7 @@ namespace RALRENOR.Units.Goals
             base.Begin(ref context);
 
             m_hasFinishedSummon = false;
-            m_unit.Renderer.SetAnim(SUMMON_HASH, 1f, crossFade: false);
+            m_unit.Renderer.SetAnim(SUMMON_HASH, 1f, shouldForce: false);
             m_unit.PathStop();
             m_unit.PathDisable();
             m_unit.Renderer.AddAnimEventListener("summonStarted", this);
@@ -60,7 +60,7 @@ namespace RALRENOR.Units.Goals
 
         public override void Update(float delta)
         {
-            m_target = m_unit.GetBestUnitToAttack(GetCachedAgentType(), null, attackAir: false, rebuildPath: true);
+            m_target = m_unit.GetBestUnitToAttack(GetCachedAgentType(), null, requiresLineOfSight: false, usePathDistance: true);
             if (m_target == null)
             {
                 m_target = m_unit.GetBestTowerToAttack(GetCachedAgentType(), false, true);

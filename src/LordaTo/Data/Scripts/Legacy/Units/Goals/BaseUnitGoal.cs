@@ -7,7 +7,6 @@ using UnityEngine.AI;
 using RALRENOR.Util;
 using UnityEngine.UI;
 using RALRENOR.Net;
-using RALRENOR.Testing;
 
 namespace RALRENOR.Units.Goals
 {
@@ -24,7 +23,7 @@ namespace RALRENOR.Units.Goals
 
 		private const float MAX_ALLOWED_DISTANCE_TO_PATH = 0.1f;
 
-		protected BaseUnitGoal(Entity owner, bool canRunWhenDead)
+		protected BaseUnitGoal(Entity owner, bool canRunWhenDead = false)
 			: base(owner)
 		{
 			if (!owner.IsA(EntityType.Unit))
