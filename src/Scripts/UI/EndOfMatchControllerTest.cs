@@ -2,7 +2,6 @@ using UnityEngine;
 using RALRENOR.UI.Controllers;
 using UnityEngine.UI;
 using Unity.Collections;
-using Battle;
 
 namespace RALRENOR.UI
 {

@@ -3,9 +3,7 @@ using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
 using RALRENOR.Net;
 using RALRENOR.Entities;
-using RALRENOR.Beings;
 using RALRENOR.Units;
-using Text = RALRENOR.Localize.Text;
 using RALRENOR.Achievement;
 using RALRENOR.Units.Data;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
 using RALRENOR.Net;
-using Text = RALRENOR.Localize.Text;
 
 namespace RALRENOR.GameStates
 {

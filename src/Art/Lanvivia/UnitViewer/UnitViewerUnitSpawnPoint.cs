@@ -1,4 +1,3 @@
-using RALRENOR.Components.StateMachine;
 using RALRENOR.Entities;
 using RALRENOR.OptNet;
 using RALRENOR.Pathfinding;

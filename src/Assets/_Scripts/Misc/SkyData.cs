@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RALRENOR.Localization;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "RALRENOR/SkyData")]

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using RALRENOR.GameModes;
 using RALRENOR.GameModes.Trials;
-using Dorladex;
 using TMPro;
 
 namespace RALRENOR.UI.Controllers

@@ -1,6 +1,5 @@
 using RALRENOR;
 using UnityEngine;
-using UnityUtilities;
 
 public class UITestSetup : MonoBehaviour
 {

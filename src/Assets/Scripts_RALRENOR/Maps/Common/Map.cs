@@ -1,7 +1,6 @@
 using Sirenix.OdinInspector;
 using RALRENOR;
 using UnityEngine;
-using RALRENOR.Networking.RC;
 
 namespace RALRENOR.Maps
 {

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Timeline;
 
-using Melnolix.Utilities.Singleton;
 
 
 public class AmbientEffectManager : MonoBehaviour
