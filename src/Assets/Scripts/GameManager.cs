@@ -1625,7 +1625,7 @@ namespace RALRENOR.Net
                 _resetTimeWaitingInQueue(god);
                 god.OnDecidedToPlay();
 
-                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == InitialScrollOptions.ShowOnSeatAssignment) // don't auto-assign faction in AI games or UnitViewer
+                if (god.IsLocalPlayer() && MatchSettings.InitialScrollOptions == RALRENOR.GameModes.InitialScrollOptions.ShowOnSeatAssignment) // don't auto-assign faction in AI games or UnitViewer
                 {
                     if (AIPlayerPresent)
                     {
@@ -2114,7 +2114,7 @@ namespace RALRENOR.Net
 
             if (!godsAgree)
             {
-                FactionID randomArena = FactionInfoList.GetRandomFactionMap((Faction)finalMapChoice, godsMismatchMapChosen , true);
+                FactionInfoList.FactionMap randomArena = FactionInfoList.GetRandomFactionMap((Faction)finalMapChoice, godsMismatchMapChosen , true);
                 finalMapChoice = (byte)randomArena.Faction;
             }
 
@@ -3366,7 +3366,7 @@ namespace RALRENOR.Net
                     if (m_playingGods[i].HasGod())
                     {
                         God god = _findGodWithGUID(m_playingGods[i].GodID);
-                        if (god && god.State != God.EGodState.NONE)
+                        if (god && god.State != God.GodState.NONE)
                         {
                             godsReadyCount++;
                         }

@@ -1,9 +1,7 @@
 using UnityEngine;
-using RALRENOR.Environment;
 using RALRENOR.Entities;
 using DigitalRuby.ThunderAndLightning;
 using RALRENOR;
-using RALRENOR.GameStateManagement;
 using RALRENOR.Achievement;
 using Sirenix.OdinInspector;
 using RALRENOR.Units;
@@ -38,7 +36,7 @@ namespace RALRENOR
 
                     entity.TakeDamage( OwnerGod, GetPos(), damage, DealsExplosive(), m_radius, CurrentBattleStats.ExplosiveForce, GetSpecificEntityType() );
                 }
-            }, EntityType.Unit, unitTrapFilter: _unitTrapFilter );
+            }, EntityType.Unit, filter: _unitTrapFilter );
 
             _createLightningStrike();
         }

@@ -3,9 +3,7 @@ using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
 using RALRENOR.Net;
 using RALRENOR.Entities;
-using RALRENOR.Beings;
 using RALRENOR.Units;
-using Text = RALRENOR.Localize.Text;
 using RALRENOR.Achievement;
 using RALRENOR.Units.Data;
 
@@ -215,7 +213,7 @@ namespace RALRENOR.GameStates
                     Entity unitEntity = minionEntity;
                     if (unitEntity == null)
                     {
-                        unitEntity = unitData.EntityPrefabs[0];
+                        unitEntity = (Entity)unitData.EntityPrefabs[0];
                     }
                     if (unitEntity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax + unitEntity.PrimaryAttackAnimationOffset) * statsToTakeFrom.UnitAttackStrengthMax * HEALTH_MULTIPLIER;                        
@@ -224,7 +222,7 @@ namespace RALRENOR.GameStates
                     Entity towerentity = minionEntity;
                     if (towerentity == null)
                     {
-                        towerentity = unitData.EntityPrefabs[0];
+                        towerentity = (Entity)unitData.EntityPrefabs[0];
                     }
                      if (towerentity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax) * statsToTakeFrom.TowerAttackStrengthMax * HEALTH_MULTIPLIER;
@@ -234,7 +232,7 @@ namespace RALRENOR.GameStates
                     Entity secondaryEntity = minionEntity;
                     if (secondaryEntity == null)
                     {
-                        secondaryEntity = unitData.EntityPrefabs[0];
+                        secondaryEntity = (Entity)unitData.EntityPrefabs[0];
                     }
                     if (secondaryEntity)
                         return 1 / (statsToTakeFrom.TimeBetweenAttacksMax + secondaryEntity.SecondaryAttackAnimationOffset) * statsToTakeFrom.TowerAttackStrengthMax * HEALTH_MULTIPLIER;

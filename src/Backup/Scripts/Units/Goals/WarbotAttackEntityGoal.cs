@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RALRENOR.Entities;
 using RALRENOR.Projectiles;
+using RALRENOR.Entities.AI;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals
@@ -46,7 +47,7 @@ namespace RALRENOR.Units.Goals
 			Transform pivotBone, // Transform for the legs
 			IEventListener listener = null, bool useNavmeshRaycast = false,
 			Func<Entity, bool> unitDefinedFilter = null) : base(owner, eligibleCategories,
-			cachedListener: listener, useNavmeshRaycast: useNavmeshRaycast, unitDefinedFilter: unitDefinedFilter) {
+			listener: listener, useNavmeshRaycast: useNavmeshRaycast, unitDefinedFilter: unitDefinedFilter) {
 			//Inits
 			m_attackParam = new ProjectileAttackParam();
 			m_warbot = owner;
@@ -260,7 +261,7 @@ namespace RALRENOR.Units.Goals
 				var shot = ProjectileManager.Instance.FireProjectile(m_warbot.GetProjectileLaunchPoint(),
 					victimPosition, m_attackParam.Time, m_bestEntityToAttack ? m_bestEntityToAttack.NetId : -1, OnProjectileHit,
 					m_warbot.ProjectilePrefab.name,
-					enableHoming: enableHoming, excludeOwner: enableHoming);
+					trackTarget: enableHoming);
 
 				m_activeLaser = shot as Laser;
 

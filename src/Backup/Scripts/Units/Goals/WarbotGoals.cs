@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
 using RALRENOR.Projectiles;
-using RALRENOR.Util.SFX;
-using RALRENOR.Worlds;
 using UnityEngine;
 
 namespace RALRENOR.Units.Goals {
@@ -17,7 +15,7 @@ namespace RALRENOR.Units.Goals {
 		private WarCleric m_cleric;
 		private int m_prevPriority;
 
-		public WarClericFollowUnitGoal(WarCleric owner) : base(owner, preventMoveTo: false) {
+		public WarClericFollowUnitGoal(WarCleric owner) : base(owner, canRunWhenDead: false) {
 			m_cleric = owner;
 		}
 
