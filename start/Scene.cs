@@ -1,11 +1,212 @@
-// The start's first scene: the objects that Unity would load from the boot scene.
+// The start's first scene: the objects that Unity would load from the boot scene, made as the code expects
+// them. Root objects are made inactive, filled, then activated, so that Awake and OnEnable run with the whole
+// tree in place, as a scene load does. Prefabs are kept active under an inactive holder: like assets, they
+// don't wake until they are instantiated. Missing art is a blank placeholder.
+using System.Collections.Generic;
+using System.IO;
+using I2.Loc;
+using PlayFab;
+using RALRENOR;
+using RALRENOR.Achievement.StorageImpl;
+using RALRENOR.AI;
+using RALRENOR.GameModes.Trials;
+using RALRENOR.GameStates;
+using RALRENOR.Pathfinding;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using RALRENOR.Util;
+using SSTP;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Utilities;
+using VRStandardAssets.Utils;
 
 public static class Scene
 {
-    public static GameObject Build()
+    // The game's data that ships with it (src/**/Resources), copied beside the start by Start.csproj.
+    public static string DataFolder
     {
-        var root = new GameObject("Game");
+        get { return Path.Combine(System.AppContext.BaseDirectory, "data"); }
+    }
+
+    public static GameState Build()
+    {
+        Application.version = "1.0.0";
+        PlayFabSettings.TitleDataPath = Path.Combine(DataFolder, "TitleData.json");
+        LocalizationManager.LoadTermsFromCsv(Path.Combine(DataFolder, "I2Languages.csv"));
+
+        var prefabs = NewObject("Prefabs", null);
+        prefabs.SetActive(false);
+        var splashPrefab = NewObject("SplashScreen", prefabs.transform);
+        foreach (var textName in new[] { "ErrorContinueText", "VersionNumberText", "MessageOfTheDayText" })
+            Add<TextMeshProUGUI>(textName, splashPrefab.transform);
+        var godLevels = ScriptableObject.CreateInstance<GodLevels>();
+        var mainMenuPrefab = MainMenuPrefab(prefabs.transform, godLevels);
+        var firstTimeUserPrefab = Add<FirstTimeUserController>("FirstTimeUser", prefabs.transform);
+        firstTimeUserPrefab.YesButton = Add<Button>("YesButton", firstTimeUserPrefab.transform);
+        firstTimeUserPrefab.NoButton = Add<Button>("NoButton", firstTimeUserPrefab.transform);
+        var playerPrefab = Add<Player>("Player", prefabs.transform);
+        var introPrefab = NewObject("IntroCutscene", prefabs.transform);
+        Add<Canvas>("Canvas", introPrefab.transform);
+        Resources.Register("IntroCutscene", introPrefab);
+
+        var boot = NewObject("BootstrapMainUI", null);
+        boot.SetActive(false);
+        var bootstrap = boot.AddComponent<BootstrapMainUI>();
+        bootstrap.PlatformSettings = ScriptableObject.CreateInstance<PlatformSettings>();
+        bootstrap.EventSystem = Add<EventSystem>("EventSystem", boot.transform);
+        bootstrap.UICamera2D = Add<Camera>("UICamera2D", boot.transform);
+        bootstrap.Cursor2DTexture = new Texture2D(1, 1);
+        bootstrap.BlankCursor2DTexture = bootstrap.Cursor2DTexture;
+        bootstrap.TransparentCursor2DTexture = bootstrap.Cursor2DTexture;
+        var rig = NewObject("CameraRig", boot.transform);
+        rig.AddComponent<VRCameraFade>();
+        rig.AddComponent<VRControls>().m_controllerPlatform = ControllerSetup.ControllerPlatform.NonVRKeyboard;
+        bootstrap.CameraRig = rig.AddComponent<VRRig>();
+        bootstrap.CameraRig.DisableVR = true;
+        bootstrap.CameraRig.InitialSpawnPoint = NewObject("InitialSpawnPoint", rig.transform).transform;
+        var mainCamera = Add<Camera>("Main Camera", rig.transform);
+        mainCamera.tag = "MainCamera";
+        mainCamera.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+        rig.AddComponent<ControllerSetup>();
+        var sdkManager = rig.AddComponent<VRTK.VRTK_SDKManager>();
+        sdkManager.scriptAliasLeftController = Add<VRTK.VRTK_Pointer>("LeftController", rig.transform).gameObject;
+        sdkManager.scriptAliasRightController = Add<VRTK.VRTK_Pointer>("RightController", rig.transform).gameObject;
+
+        var ui = NewObject("MainUI", null);
+        ui.SetActive(false);
+        var mainUI = ui.AddComponent<MainUI>();
+        var paperScroll = NewObject("PaperScroll", ui.transform);
+        Add<Animator>("Model", paperScroll.transform);
+        Add<Canvas>("Canvas", paperScroll.transform);
+        mainUI.PaperScroll = paperScroll.AddComponent<PaperScroll>();
+        mainUI.LeftArrow = Add<Button>("LeftArrow", ui.transform);
+        mainUI.RightArrow = Add<Button>("RightArrow", ui.transform);
+        var canvas2D = Add<Canvas>("Main2DUICanvas", ui.transform);
+        var canvas3D = Add<Canvas>("Main3DUICanvas", ui.transform);
+
+        var systems = NewObject("Systems", null);
+        systems.SetActive(false);
+        var commonData = ScriptableObject.CreateInstance<CommonData>();
+        commonData.EntityData = new List<ChooserWidgetElementData>();
+        commonData.ExtraEntities = new List<RALRENOR.Entities.Entity>();
+        commonData.CardToEntityMap = new List<EntityType>();
+        commonData.AllCards = new List<ChooserWidgetElement>();
+        Add<GameplayDataManager>("GameplayDataManager", systems.transform).Data = commonData;
+        Add<StaticNavMesh>("StaticNavMesh", systems.transform).MapDatas = new AIMapData[0];
+        var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
+        controllerManager.VRControllers = ScriptableObject.CreateInstance<ControllerProviderSO>();
+        controllerManager.NonVRControllers = controllerManager.VRControllers;
+        controllerManager.VRUIHolder = Add<BoxCollider>("VRUIHolder", controllerManager.transform);
+        controllerManager.NonVRUICanvas = Add<Canvas>("NonVRUICanvas", controllerManager.transform);
+        Add<ScrollManager>("ScrollManager", systems.transform);
+        Add<MusicManager>("MusicManager", systems.transform);
+        Add<Narrator>("Narrator", systems.transform);
+        Add<Telemetry>("Telemetry", systems.transform);
+        Add<FriendsManager>("FriendsManager", systems.transform);
+        Add<LeaderboardManager>("LeaderboardManager", systems.transform);
+        Add<PlayfabRetryer>("PlayfabRetryer", systems.transform);
+        Add<RaycasterManager>("RaycasterManager", systems.transform);
+        var trialsData = ScriptableObject.CreateInstance<TheTrialsData>();
+        Add<TheTrialsBehaviour>("TheTrials", systems.transform).Data = trialsData;
+        Add<NullStatsAndAchievements>("StatStorage", systems.transform);
+        var delayedSystems = Add<SystemObjectsInstantiator>("DelayedSystemObjects", systems.transform);
+        delayedSystems.DelayInstantiation = true;
+        delayedSystems.SystemObjectPrefabs = new GameObject[0];
+
+        var statesObject = NewObject("GameStates", null);
+        statesObject.SetActive(false);
+        var root = statesObject.AddComponent<GameState>();
+        var splash = Add<SplashScreenState>("SplashScreenState", root.transform);
+        var intro = Add<IntroCutsceneState>("IntroCutsceneState", root.transform);
+        var realm = Add<InRealmState>("InRealmState", root.transform);
+        var room = Add<ActiveRoomState>("ActiveRoomState", root.transform);
+        var mainMenu = Add<MainMenuState>("MainMenuState", realm.transform);
+        var firstTimeUser = Add<FirstTimeUserState>("FirstTimeUserState", realm.transform);
+        var announcements = Add<AnnouncementsState>("AnnouncementsState", realm.transform);
+        var error = Add<ErrorState>("ErrorState", realm.transform);
+        var connecting = Add<ConnectingToNetworkState>("ConnectingToNetworkState", realm.transform);
+
+        root.InitialSubState = splash;
+        splash.SplashScreenPrefab = splashPrefab;
+        splash.StateToLoad = realm;
+        splash.IntroCutsceneState = intro;
+        splash.DelayedSystemObjects = delayedSystems;
+        splash.MainPaperScroll = paperScroll;
+        splash.Main2DUICanvas = canvas2D;
+        splash.Main3DUICanvas = canvas3D;
+        splash.GodLevels = godLevels;
+        splash.TheTrialsData = trialsData;
+        splash.ShadowPresetsData = ScriptableObject.CreateInstance<ShadowPresets>();
+        intro.InRealmState = realm;
+        intro.PlayerPrefab = playerPrefab;
+        intro.IntroScene = new SceneField { SceneName = "Intro" };
+        realm.ActiveRoomState = room;
+        realm.PlayerPrefab = playerPrefab;
+        realm.MainMenuState = mainMenu;
+        realm.AnnouncementsState = announcements;
+        realm.ErrorState = error;
+        realm.InRealmState = realm;
+        realm.StatesToNetworkErrorCheck = new List<GameState>();
+        realm.FactionInfoList = ScriptableObject.CreateInstance<FactionInfoList>();
+        mainMenu.ControllerPrefab = mainMenuPrefab;
+        mainMenu.ErrorState = error;
+        mainMenu.ConnectToNetworkState = connecting;
+        mainMenu.FirstTimeUserState = firstTimeUser;
+        mainMenu.AnnouncementsState = announcements;
+        firstTimeUser.ControllerPrefab = firstTimeUserPrefab;
+        firstTimeUser.NoState = mainMenu;
+        firstTimeUser.YesState = mainMenu;
+        firstTimeUser.AnnouncementsState = announcements;
+        announcements.MainMenuState = mainMenu;
+        error.InRealmState = realm;
+        error.MainMenuState = mainMenu;
+        connecting.ErrorState = error;
+        connecting.InRealmState = realm;
+        connecting.ReturnState = mainMenu;
+        room.ErrorState = error;
+        room.InRealmState = realm;
+
+        boot.SetActive(true);
+        ui.SetActive(true);
+        systems.SetActive(true);
+        statesObject.SetActive(true);
         return root;
+    }
+
+    private static MainMenuController MainMenuPrefab(Transform parent, GodLevels godLevels)
+    {
+        var menu = Add<MainMenuController>("MainMenu", parent);
+        menu.QuickMatchButton = Add<Button>("QuickMatchButton", menu.transform);
+        menu.ArenasButton = Add<Button>("ArenasButton", menu.transform);
+        menu.SinglePlayerButton = Add<Button>("SinglePlayerButton", menu.transform);
+        menu.CodexButton = Add<Button>("CodexButton", menu.transform);
+        menu.AchievementsButton = Add<Button>("AchievementsButton", menu.transform);
+        menu.FriendsButton = Add<Button>("FriendsButton", menu.transform);
+        menu.SettingsButton = Add<Button>("SettingsButton", menu.transform);
+        menu.BackButton = Add<Button>("BackButton", menu.transform);
+        menu.AnnouncementsButton = Add<Button>("AnnouncementsButton", menu.transform);
+        menu.PlayerNameText = Add<TextMeshProUGUI>("PlayerNameText", menu.transform);
+        menu.PlayerRankText = Add<TextMeshProUGUI>("PlayerRankText", menu.transform);
+        menu.PlayerTotalXPText = Add<TextMeshProUGUI>("PlayerTotalXPText", menu.transform);
+        menu.PlayerXPBar = Add<PlayerXpBar>("PlayerXPBar", menu.transform);
+        menu.GodLevels = godLevels;
+        menu.MaskList = ScriptableObject.CreateInstance<MaskData>();
+        return menu;
+    }
+
+    private static GameObject NewObject(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static T Add<T>(string name, Transform parent) where T : Component
+    {
+        return NewObject(name, parent).AddComponent<T>();
     }
 }
