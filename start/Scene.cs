@@ -31,6 +31,9 @@ public static class Scene
         get { return Path.Combine(System.AppContext.BaseDirectory, "data"); }
     }
 
+    // Seconds that the intro cutscene's timeline plays.
+    public const float IntroTimelineLength = 10f;
+
     public static GameState Build()
     {
         Application.version = "1.0.0";
@@ -79,9 +82,14 @@ public static class Scene
         ui.SetActive(false);
         var mainUI = ui.AddComponent<MainUI>();
         var paperScroll = NewObject("PaperScroll", ui.transform);
-        Add<Animator>("Model", paperScroll.transform);
-        Add<Canvas>("Canvas", paperScroll.transform);
         mainUI.PaperScroll = paperScroll.AddComponent<PaperScroll>();
+        mainUI.PaperScroll.PaperScrollAnimator = paperScroll.AddComponent<Animator>();
+        mainUI.PaperScroll.PaperScrollAnimator.runtimeAnimatorController = PaperScrollAnimations();
+        var scrollCanvas = Add<Canvas>("Canvas", paperScroll.transform);
+        mainUI.PaperScroll.CanvasGroup = scrollCanvas.gameObject.AddComponent<CanvasGroup>();
+        mainUI.PaperScroll.CurvedUISettings = scrollCanvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
+        mainUI.PaperScroll.RewardLocator = NewObject("RewardLocator", paperScroll.transform);
+        mainUI.PaperScroll.ScrollSnap = Add<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", scrollCanvas.transform);
         mainUI.LeftArrow = Add<Button>("LeftArrow", ui.transform);
         mainUI.RightArrow = Add<Button>("RightArrow", ui.transform);
         var canvas2D = Add<Canvas>("Main2DUICanvas", ui.transform);
@@ -143,6 +151,12 @@ public static class Scene
         intro.InRealmState = realm;
         intro.PlayerPrefab = playerPrefab;
         intro.IntroScene = new SceneField { SceneName = "Intro" };
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            // The intro scene's timeline: it signals its end after it has played.
+            if (scene.name == intro.IntroScene.SceneName)
+                intro.Invoke("SignalTimelineEnded", IntroTimelineLength);
+        };
         realm.ActiveRoomState = room;
         realm.PlayerPrefab = playerPrefab;
         realm.MainMenuState = mainMenu;
@@ -195,6 +209,32 @@ public static class Scene
         menu.GodLevels = godLevels;
         menu.MaskList = ScriptableObject.CreateInstance<MaskData>();
         return menu;
+    }
+
+    // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
+    private static RuntimeAnimatorController PaperScrollAnimations()
+    {
+        var controller = new RuntimeAnimatorController();
+        controller.AddParameter("Opened", AnimatorControllerParameterType.Bool);
+        controller.AddParameter("ScrollLeft", AnimatorControllerParameterType.Trigger);
+        controller.AddParameter("ScrollRight", AnimatorControllerParameterType.Trigger);
+        controller.AddState("Closed", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollClosed));
+        controller.AddState("Opening", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollStartedOpening));
+        controller.AddState("Opened", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollOpened));
+        controller.AddState("Closing", 0.5f);
+        controller.AddTransition("Closed", "Opening", -1f, "Opened", AnimatorConditionMode.If, 0f);
+        controller.AddTransition("Opening", "Opened", 1f);
+        controller.AddTransition("Opened", "Closing", -1f, "Opened", AnimatorConditionMode.IfNot, 0f);
+        controller.AddTransition("Closing", "Closed", 1f);
+        return controller;
+    }
+
+    private static PaperScrollAnimBehaviour ScrollEvent(PaperScrollAnimBehaviour.AnimEvent animEvent)
+    {
+        var behaviour = ScriptableObject.CreateInstance<PaperScrollAnimBehaviour>();
+        behaviour.Event = animEvent;
+        behaviour.OnEnter = true;
+        return behaviour;
     }
 
     private static GameObject NewObject(string name, Transform parent)

@@ -24,6 +24,7 @@ namespace UnityEngine
         Tangent = 16
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class Canvas
     {
         public delegate void WillRenderCanvases();

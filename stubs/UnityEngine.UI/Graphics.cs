@@ -18,6 +18,7 @@ namespace UnityEngine.UI
         MaxUpdateValue = 5
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class Graphic
     {
         [SerializeField]

@@ -128,6 +128,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return ReplaceTransform(componentType);
+            AddRequiredComponents(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
             m_components.Add(c);
@@ -135,6 +136,19 @@ namespace UnityEngine
             if (activeInHierarchy)
                 Engine.ActivateComponent(c);
             return c;
+        }
+
+        // [RequireComponent]: the components a type needs are added with it.
+        private void AddRequiredComponents(Type componentType)
+        {
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (var t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                {
+                    if (t != null && GetComponent(t) == null)
+                        AddComponent(t);
+                }
+            }
         }
 
         internal Component AddComponentSilently(Type componentType)
@@ -233,19 +247,20 @@ namespace UnityEngine
             return FindInChildren(this, type, includeInactive);
         }
 
+        // The object itself is searched whatever its state, as the engine does; its children only while active.
         private static Component FindInChildren(GameObject go, Type type, bool includeInactive)
         {
-            if (includeInactive || go.activeInHierarchy)
-            {
-                var c = go.GetComponent(type);
-                if (c != null)
-                    return c;
-            }
+            var own = go.GetComponent(type);
+            if (own != null)
+                return own;
             foreach (var child in go.m_transform.m_children)
             {
-                var c = FindInChildren(child.m_gameObject, type, includeInactive);
-                if (c != null)
-                    return c;
+                if (includeInactive || child.m_gameObject.m_activeSelf)
+                {
+                    var c = FindInChildren(child.m_gameObject, type, includeInactive);
+                    if (c != null)
+                        return c;
+                }
             }
             return null;
         }
