@@ -1,0 +1,240 @@
+// J35–J38, J57, J62: entities in a minimal arena — two seated gods, the managers the entities look up, towers spawned
+// through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Data;
+using RALRENOR.Entities;
+using RALRENOR.GameStates;
+using RALRENOR.Maps;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.Units.Data;
+using UnityEngine;
+using Xunit;
+
+// Card info as a match's settings give it: no cost, cap or health changes.
+internal class PlainCardInfo : RALRENOR.GameModes.ICardInfoProvider
+{
+    public float GetSpawnCost(CardName card, bool isAI) { return 0f; }
+    public int GetMaxPopulation(CardName card, bool isAI) { return 100; }
+    public int GetHealthDelta(CardName card, bool isAI) { return 0; }
+    public float GetWeightMult(CardName card) { return 1f; }
+}
+
+internal class Arena
+{
+    public God[] Gods = new God[2];
+    public NetEntityList Prefabs;
+    // Prefabs live under an inactive root, as assets outside the scene: their clones wake, they don't.
+    private GameObject m_prefabRoot;
+
+    private static readonly Type[] s_singletons =
+    {
+        typeof(NetManager), typeof(Map), typeof(ActiveRoomState), typeof(GameManager), typeof(EntityManager), typeof(RegionManager),
+        typeof(NetworkManager), typeof(UnitLevelingManager), typeof(RALRENOR.Audio.CombatImpactAudioManager)
+    };
+
+    public static void ClearSingletons()
+    {
+        foreach (Type t in s_singletons)
+        {
+            PropertyInfo p = t.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            p.GetSetMethod(true).Invoke(null, new object[] { null });
+        }
+    }
+
+    public static void SetPrivate(object target, string name, object value)
+    {
+        Type t = target.GetType();
+        while (t != null)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+            PropertyInfo p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (p != null) { p.GetSetMethod(true).Invoke(target, new[] { value }); return; }
+            t = t.BaseType;
+        }
+        throw new MissingMemberException(target.GetType().Name, name);
+    }
+
+    public static object GetPrivate(object target, string name)
+    {
+        Type t = target.GetType();
+        while (t != null)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null) { return f.GetValue(target); }
+            t = t.BaseType;
+        }
+        throw new MissingMemberException(target.GetType().Name, name);
+    }
+
+    public Arena()
+    {
+        Engine.Reset();
+        PhotonNetwork.ResetState();
+        ClearSingletons();
+        PhotonNetwork.offlineMode = true;
+        PhotonNetwork.CreateRoom("arena");
+
+        var cam = new GameObject("Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+
+        m_prefabRoot = new GameObject("Prefabs");
+        m_prefabRoot.SetActive(false);
+        Prefabs = ScriptableObject.CreateInstance<NetEntityList>();
+        Prefabs.EntityPrefabs = new NetEntity[0];
+        var net = new GameObject("NetManager");
+        net.SetActive(false);
+        net.AddComponent<PhotonView>();
+        net.AddComponent<NetManager>().Entities = Prefabs;
+        net.SetActive(true);
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        new GameObject("UnitLeveling").AddComponent<UnitLevelingManager>();
+        var audio = new GameObject("CombatAudio");
+        audio.SetActive(false);
+        audio.AddComponent<RALRENOR.Audio.CombatImpactAudioManager>().EntityTypes = new Dictionary<EntityType, RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair>();
+        audio.SetActive(true);
+
+        var room = new GameObject("ActiveRoom");
+        room.SetActive(false);
+        var roomState = room.AddComponent<ActiveRoomState>();
+        roomState.Room = new RALRENOR.Room(new RoomCreationOptions("arena", Faction.Human));
+        SetPrivate(roomState, "m_cardInfoProvider", new PlainCardInfo());
+        typeof(ActiveRoomState).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly).GetSetMethod(true).Invoke(null, new object[] { roomState });
+
+        var map = new GameObject("Map");
+        map.SetActive(false);
+        var config = ScriptableObject.CreateInstance<MapConfig>();
+        var indicator = new GameObject("RadiusIndicator");
+        indicator.AddComponent<RadiusIndicator>();
+        config.RadiusIndicatorPrefab = indicator;
+        config.UnitSpeedModifier = 1f;
+        map.AddComponent<Map>().Config = config;
+        map.SetActive(true);
+
+        for (int i = 0; i < 2; ++i)
+        {
+            var region = new GameObject("Region" + i).AddComponent<Region>();
+            region.ID = i;
+        }
+        var regions = new GameObject("Regions");
+        regions.AddComponent<RegionManager>();
+
+        new GameObject("EntityManager").AddComponent<EntityManager>();
+
+        var gm = new GameObject("GameManager");
+        gm.SetActive(false);
+        gm.AddComponent<GameManager>().FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
+        gm.SetActive(true);
+        GameManager.Instance.enabled = false;
+        SetPrivate(GameManager.Instance, "m_currState", GameManager.State.WaitingForArenaChoices);
+
+        for (int i = 0; i < 2; ++i)
+        {
+            var seatGo = new GameObject("Seat" + i);
+            seatGo.SetActive(false);
+            var seat = seatGo.AddComponent<Seat>();
+            seat.SeatNumber = i;
+            var godGo = new GameObject("God" + i);
+            God god = godGo.AddComponent<God>();
+            SetPrivate(god, "GodID", "god-" + i);
+            SetPrivate(god, "m_seat", seat);
+            roomState.Room.Gods.Add(god);
+            Array playing = (Array)GetPrivate(GameManager.Instance, "m_playingGods");
+            object state = playing.GetValue(i);
+            SetPrivate(state, "GodID", god.GodID);
+            Gods[i] = god;
+        }
+    }
+
+    public void StartFighting()
+    {
+        SetPrivate(GameManager.Instance, "FightingEnabled", true);
+    }
+
+    // As God.RpcSpawnTower does on the master: region id in the instance data, net ids from NetManager.
+    public T Spawn<T>(God god, T prefab, Vector3 pos, int regionId = -1) where T : Entity
+    {
+        var options = new EntitySpawnOptions(prefab, pos);
+        if (regionId >= 0)
+        {
+            options.InstanceParams.WriteRegionId(regionId);
+        }
+        options.NetId = NetManager.Instance.AssignNetIdForServer(options.NumToSpawn);
+        GameObject[] spawned = null;
+        EntityManager.Instance.SpawnEntities(god, options, objs => spawned = objs);
+        Engine.RunFrames(2);
+        return spawned[0].GetComponent<T>();
+    }
+
+    public static UnitKeywordStats Keywords()
+    {
+        var keywords = ScriptableObject.CreateInstance<UnitKeywordStats>();
+        keywords.LevelUpStats = new UnitLevelUpStats { Criteria = UnitLevelUpStats.CriteriaType.Kill, AmountPerLevel = new List<float> { 1f, 2f } };
+        return keywords;
+    }
+
+    public static BattleStatLevels Stats(float health, float damageReduction = 0f)
+    {
+        var levels = ScriptableObject.CreateInstance<BattleStatLevels>();
+        var stats = ScriptableObject.CreateInstance<UnitBattleStats>();
+        stats.MaxHealth = health;
+        levels.BattleStats.Add(stats);
+        return levels;
+    }
+
+    public T TowerPrefab<T>(string name, EntityType type, float health) where T : Tower
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(m_prefabRoot.transform, false);
+        var visuals = new GameObject("Visuals");
+        visuals.transform.SetParent(go.transform, false);
+        T tower = go.AddComponent<T>();
+        tower.m_entityType = EntityType.Tower | type;
+        tower.VisualsRoot = visuals.transform;
+        tower.Visuals = new Renderer[0];
+        tower.AllBattleStats = Stats(health);
+        tower.KeywordStats = Keywords();
+        var list = new List<NetEntity>(Prefabs.EntityPrefabs);
+        list.Add(tower);
+        Prefabs.EntityPrefabs = list.ToArray();
+        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+        return tower;
+    }
+}
+
+public class EntityTests
+{
+    private readonly Arena m_arena;
+
+    public EntityTests()
+    {
+        m_arena = new Arena();
+    }
+
+    [Fact]
+    public void TowerTakesDamageUntilItDiesAndLeavesTheRegistry()
+    {
+        var prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
+        m_arena.StartFighting();
+        God owner = m_arena.Gods[1];
+        StatusEffectTower tower = m_arena.Spawn(owner, prefab, new Vector3(0, 0, 5), 1);
+        var hits = new List<float>();
+        tower.AddCallback(Entity.EntityCallbackType.RECEIVED_DAMAGE, new EntityCallback(Entity.EntityCallbackType.RECEIVED_DAMAGE, (e, v) => hits.Add(v)));
+
+        Assert.Single(EntityManager.Instance.GetEntitiesOfGod(owner, EntityType.Tower));
+        tower.TakeDamage(m_arena.Gods[0], Vector3.zero, 30f, false);
+        Assert.Equal(70f, tower.Health, 3);
+        tower.TakeDamage(m_arena.Gods[0], Vector3.zero, 80f, false);
+        Engine.RunFrames(1);
+
+        Assert.True(tower.IsDestroyed());
+        Assert.Equal(2, hits.Count);
+        Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(owner, EntityType.Tower));
+    }
+}
