@@ -237,4 +237,71 @@ public class EntityTests
         Assert.Equal(2, hits.Count);
         Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(owner, EntityType.Tower));
     }
+
+    [Fact]
+    public void ArmorHealingAndPeaceRulesOfTowerDamage()
+    {
+        var prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
+        prefab.KeywordStats.DamageReduction = 5f;
+        StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[1], prefab, new Vector3(0, 0, 5), 1);
+        God attacker = m_arena.Gods[0];
+
+        tower.TakeDamage(attacker, Vector3.zero, 50f, false);
+        float beforeWar = tower.Health;
+        m_arena.StartFighting();
+        tower.TakeDamage(attacker, Vector3.zero, 20f, false);
+        float armored = tower.Health;
+        tower.TakeDamage(attacker, Vector3.zero, 3f, false);
+        float scratched = tower.Health;
+        tower.TakeDamage(attacker, Vector3.zero, 20f, false, ignoreArmor: true);
+        float pierced = tower.Health;
+        tower.Heal(attacker, 500f, EntityType.Invalid);
+
+        Assert.Equal(100f, beforeWar, 3);
+        Assert.Equal(85f, armored, 3);
+        Assert.Equal(85f, scratched, 3);
+        Assert.Equal(65f, pierced, 3);
+        Assert.Equal(100f, tower.Health, 3);
+    }
+
+    [Fact]
+    public void RangeQueriesSkipFarAndDestroyedEntitiesOfTheGod()
+    {
+        var prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
+        m_arena.StartFighting();
+        God owner = m_arena.Gods[1];
+        StatusEffectTower near = m_arena.Spawn(owner, prefab, new Vector3(1, 0, 0), 1);
+        StatusEffectTower far = m_arena.Spawn(owner, prefab, new Vector3(9, 0, 0), 1);
+        StatusEffectTower dead = m_arena.Spawn(owner, prefab, new Vector3(0, 0, 1), 1);
+        StatusEffectTower other = m_arena.Spawn(m_arena.Gods[0], prefab, new Vector3(0, 0, 0), 0);
+        dead.Die();
+
+        List<Entity> inRange = EntityManager.Instance.GetEntitiesOfGodWithinRange(owner, Vector3.zero, 3f, EntityType.Tower);
+        List<Entity> units = EntityManager.Instance.GetEntitiesOfGodWithinRange(owner, Vector3.zero, 3f, EntityType.Unit);
+
+        Assert.Equal(new Entity[] { near }, inRange.ToArray());
+        Assert.Empty(units);
+        Assert.Same(far, EntityManager.Instance.GetEntityWithId(far.NetId));
+        Assert.Same(other, Assert.Single(EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods[0])));
+    }
+
+    [Fact]
+    public void CallbacksForNewEntitiesAttachOnlyToTheGodsEntities()
+    {
+        var prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
+        m_arena.StartFighting();
+        var deaths = new List<Entity>();
+        var spawns = new List<Entity>();
+        God mine = m_arena.Gods[0];
+        EntityManager.Instance.AddToNewEntitiesCallback(new EntityCallback(Entity.EntityCallbackType.DEATH, (e, v) => deaths.Add(e), EntityType.Any, mine), EntityType.Tower);
+        EntityManager.Instance.AddEntityLifecycleCallback(new EntityCallback(Entity.EntityCallbackType.SPAWN, (e, v) => spawns.Add(e), EntityType.Any, mine), EntityType.CannonTower);
+
+        StatusEffectTower ours = m_arena.Spawn(mine, prefab, new Vector3(0, 0, -5), 0);
+        StatusEffectTower theirs = m_arena.Spawn(m_arena.Gods[1], prefab, new Vector3(0, 0, 5), 1);
+        ours.TakeDamage(m_arena.Gods[1], Vector3.zero, 200f, false);
+        theirs.TakeDamage(mine, Vector3.zero, 200f, false);
+
+        Assert.Equal(new Entity[] { ours }, deaths.ToArray());
+        Assert.Equal(new Entity[] { ours }, spawns.ToArray());
+    }
 }
