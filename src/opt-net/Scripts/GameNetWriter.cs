@@ -80,10 +80,10 @@ namespace RALRENOR.OptNet
             }
             else
             {
-                uint x = unchecked((uint)(q.x * 128));
-                uint y = unchecked((uint)(q.y * 128));
-                uint z = unchecked((uint)(q.z * 128));
-                uint w = unchecked((uint)(q.w * 64));
+                uint x = unchecked((uint)(int)(q.x * 128));
+                uint y = unchecked((uint)(int)(q.y * 128));
+                uint z = unchecked((uint)(int)(q.z * 128));
+                uint w = unchecked((uint)(int)(q.w * 64));
 
                 m_writer.Write(unchecked((byte)((w & 0xFF) | 0x80)));
                 m_writer.Write(unchecked((byte)(x & 0xFF)));
