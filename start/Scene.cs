@@ -45,7 +45,7 @@ public static class Scene
         var splashPrefab = NewObject("SplashScreen", prefabs.transform);
         foreach (var textName in new[] { "ErrorContinueText", "VersionNumberText", "MessageOfTheDayText" })
             Add<TextMeshProUGUI>(textName, splashPrefab.transform);
-        var godLevels = ScriptableObject.CreateInstance<GodLevels>();
+        var godLevels = Data<GodLevels>("GodLevels.json");
         var mainMenuPrefab = MainMenuPrefab(prefabs.transform, godLevels);
         var firstTimeUserPrefab = Add<FirstTimeUserController>("FirstTimeUser", prefabs.transform);
         firstTimeUserPrefab.YesButton = Add<Button>("YesButton", firstTimeUserPrefab.transform);
@@ -85,6 +85,7 @@ public static class Scene
         mainUI.PaperScroll = paperScroll.AddComponent<PaperScroll>();
         mainUI.PaperScroll.PaperScrollAnimator = paperScroll.AddComponent<Animator>();
         mainUI.PaperScroll.PaperScrollAnimator.runtimeAnimatorController = PaperScrollAnimations();
+        Add<SkinnedMeshRenderer>("ScrollMesh", paperScroll.transform).sharedMaterial = new Material(Shader.Find("Standard"));
         var scrollCanvas = Add<Canvas>("Canvas", paperScroll.transform);
         mainUI.PaperScroll.CanvasGroup = scrollCanvas.gameObject.AddComponent<CanvasGroup>();
         mainUI.PaperScroll.CurvedUISettings = scrollCanvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
@@ -92,6 +93,13 @@ public static class Scene
         mainUI.PaperScroll.ScrollSnap = Add<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", scrollCanvas.transform);
         mainUI.LeftArrow = Add<Button>("LeftArrow", ui.transform);
         mainUI.RightArrow = Add<Button>("RightArrow", ui.transform);
+        var chat = Add<ChatController>("Chat", ui.transform);
+        chat.ChatCanvas = Add<GraphicRaycaster>("ChatCanvas", chat.transform).gameObject;
+        chat.ButtonsPanel = Add<GraphicRaycaster>("ButtonsPanel", chat.transform).gameObject;
+        chat.SettingsPanel = NewObject("SettingsPanel", chat.transform);
+        chat.InputFieldChat = Add<TMP_InputField>("InputFieldChat", chat.transform);
+        chat.CurrentChannelText = Add<TextMeshProUGUI>("CurrentChannelText", chat.transform);
+        chat.ChannelToggleToInstantiate = Add<Toggle>("ChannelToggle", chat.transform);
         var canvas2D = Add<Canvas>("Main2DUICanvas", ui.transform);
         var canvas3D = Add<Canvas>("Main3DUICanvas", ui.transform);
 
@@ -102,6 +110,7 @@ public static class Scene
         commonData.ExtraEntities = new List<RALRENOR.Entities.Entity>();
         commonData.CardToEntityMap = new List<EntityType>();
         commonData.AllCards = new List<ChooserWidgetElement>();
+        commonData.LocalizationSettings = ScriptableObject.CreateInstance<LocalizationSettings>();
         Add<GameplayDataManager>("GameplayDataManager", systems.transform).Data = commonData;
         Add<StaticNavMesh>("StaticNavMesh", systems.transform).MapDatas = new AIMapData[0];
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
@@ -151,11 +160,21 @@ public static class Scene
         intro.InRealmState = realm;
         intro.PlayerPrefab = playerPrefab;
         intro.IntroScene = new SceneField { SceneName = "Intro" };
+        var realmScene = ScriptableObject.CreateInstance<SceneData>();
+        realmScene.ArenaScene = new SceneField { SceneName = "Realm" };
+        var realmContent = RealmContent();
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
         {
             // The intro scene's timeline: it signals its end after it has played.
             if (scene.name == intro.IntroScene.SceneName)
                 intro.Invoke("SignalTimelineEnded", IntroTimelineLength);
+            if (scene.name == realmScene.ArenaScene.SceneName)
+                realmContent.SetActive(true);
+        };
+        UnityEngine.SceneManagement.SceneManager.sceneUnloaded += scene =>
+        {
+            if (scene.name == realmScene.ArenaScene.SceneName)
+                realmContent.SetActive(false);
         };
         realm.ActiveRoomState = room;
         realm.PlayerPrefab = playerPrefab;
@@ -165,6 +184,8 @@ public static class Scene
         realm.InRealmState = realm;
         realm.StatesToNetworkErrorCheck = new List<GameState>();
         realm.FactionInfoList = ScriptableObject.CreateInstance<FactionInfoList>();
+        realm.RoomNameData = ScriptableObject.CreateInstance<RoomNameData>();
+        realm.FactionInfoList.FactionInfos[Faction.Invalid] = new FactionInfoList.FactionInfo { SceneData = realmScene };
         mainMenu.ControllerPrefab = mainMenuPrefab;
         mainMenu.ErrorState = error;
         mainMenu.ConnectToNetworkState = connecting;
@@ -207,8 +228,33 @@ public static class Scene
         menu.PlayerTotalXPText = Add<TextMeshProUGUI>("PlayerTotalXPText", menu.transform);
         menu.PlayerXPBar = Add<PlayerXpBar>("PlayerXPBar", menu.transform);
         menu.GodLevels = godLevels;
-        menu.MaskList = ScriptableObject.CreateInstance<MaskData>();
+        menu.MaskList = Data<MaskData>("MaskData.json");
         return menu;
+    }
+
+    // What the code looks up in the realm scene: the desktop camera's points of interest.
+    private static GameObject RealmContent()
+    {
+        var realm = NewObject("Realm", null);
+        realm.SetActive(false);
+        var pointsOfInterest = realm.AddComponent<PointsOfInterest>();
+        var home = Add<CameraPosition>("Home", realm.transform);
+        home.transform.position = new Vector3(0f, InRealmState.STARTING_REALM_HEIGHT, -10f);
+        var overlook = Add<CameraPosition>("Overlook", realm.transform);
+        overlook.transform.position = new Vector3(0f, InRealmState.STARTING_REALM_HEIGHT, 10f);
+        overlook.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        home.Next = overlook;
+        home.Prev = overlook;
+        overlook.Next = home;
+        overlook.Prev = home;
+        pointsOfInterest.HomePosition = home;
+        pointsOfInterest.TabTargetPosition = overlook;
+        var startingPositions = realm.AddComponent<StartingPositionsMap>();
+        startingPositions.FirstRealmEnterPosition = home;
+        startingPositions.ReturningToRealmPosition = home;
+        startingPositions.SpectateGamePosition = overlook;
+        startingPositions.NoGamePosition = home;
+        return realm;
     }
 
     // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
@@ -235,6 +281,14 @@ public static class Scene
         behaviour.Event = animEvent;
         behaviour.OnEnter = true;
         return behaviour;
+    }
+
+    // A data asset with the values its file in the game's data holds.
+    private static T Data<T>(string fileName) where T : ScriptableObject
+    {
+        var asset = ScriptableObject.CreateInstance<T>();
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(DataFolder, fileName)), asset);
+        return asset;
     }
 
     private static GameObject NewObject(string name, Transform parent)

@@ -125,6 +125,35 @@ namespace UnityEngine
             }
         }
 
+        // As the engine's serializer does for a new component or asset: fields it serializes hold an empty
+        // string, array or list, or a new instance of a [Serializable] class, never null.
+        public static void InitializeSerializedFields(object target, int depth = 0)
+        {
+            if (depth > 7)
+                return;
+            for (var t = target.GetType(); t != null && t != typeof(Object) && t.Assembly != s_standIns; t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || !IsSerialized(f, false) || !IsSerializableType(f.FieldType) || f.GetValue(target) != null)
+                        continue;
+                    var type = f.FieldType;
+                    if (type == typeof(string))
+                        f.SetValue(target, "");
+                    else if (type.IsArray)
+                        f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                        f.SetValue(target, Activator.CreateInstance(type));
+                    else if (!type.IsValueType && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        var value = Activator.CreateInstance(type);
+                        f.SetValue(target, value);
+                        InitializeSerializedFields(value, depth + 1);
+                    }
+                }
+            }
+        }
+
         private static bool IsSerialized(FieldInfo f, bool odin)
         {
             if (f.IsNotSerialized || f.IsDefined(typeof(CompilerGeneratedAttribute), false))

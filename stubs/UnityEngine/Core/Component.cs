@@ -259,6 +259,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.InitializeSerializedFields(so);
             Engine.RegisterAsset(so);
             Engine.InvokeMessage(so, "Awake", null);
             Engine.InvokeMessage(so, "OnEnable", null);

@@ -130,6 +130,7 @@ namespace UnityEngine
                 return ReplaceTransform(componentType);
             AddRequiredComponents(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.InitializeSerializedFields(c);
             c.m_gameObject = this;
             m_components.Add(c);
             Engine.RegisterComponent(c);
