@@ -115,6 +115,7 @@ public static class Scene
         Add<StaticNavMesh>("StaticNavMesh", systems.transform).MapDatas = new AIMapData[0];
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
         controllerManager.VRControllers = ScriptableObject.CreateInstance<ControllerProviderSO>();
+        controllerManager.VRControllers.QuitGameController = QuitGamePrefab(prefabs.transform);
         controllerManager.NonVRControllers = controllerManager.VRControllers;
         controllerManager.VRUIHolder = Add<BoxCollider>("VRUIHolder", controllerManager.transform);
         controllerManager.NonVRUICanvas = Add<Canvas>("NonVRUICanvas", controllerManager.transform);
@@ -209,6 +210,16 @@ public static class Scene
         systems.SetActive(true);
         statesObject.SetActive(true);
         return root;
+    }
+
+    private static QuitGameController QuitGamePrefab(Transform parent)
+    {
+        var quit = Add<QuitGameController>("QuitGame", parent);
+        quit.YesButton = Add<Button>("QuitYesButton", quit.transform);
+        quit.NoButton = Add<Button>("QuitNoButton", quit.transform);
+        quit.BackButton = Add<Button>("QuitBackButton", quit.transform);
+        quit.ExitingText = Add<TextMeshProUGUI>("ExitingText", quit.transform);
+        return quit;
     }
 
     private static MainMenuController MainMenuPrefab(Transform parent, GodLevels godLevels)
