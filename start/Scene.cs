@@ -47,7 +47,7 @@ public static class Scene
         var firstTimeUserPrefab = Add<FirstTimeUserController>("FirstTimeUser", prefabs.transform);
         firstTimeUserPrefab.YesButton = Add<Button>("YesButton", firstTimeUserPrefab.transform);
         firstTimeUserPrefab.NoButton = Add<Button>("NoButton", firstTimeUserPrefab.transform);
-        var playerPrefab = Add<Player>("Player", prefabs.transform);
+        var playerPrefab = PlayerPrefab.Build(prefabs.transform);
         var introPrefab = NewObject("IntroCutscene", prefabs.transform);
         Add<Canvas>("Canvas", introPrefab.transform);
         Resources.Register("IntroCutscene", introPrefab);
