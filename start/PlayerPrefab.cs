@@ -1,11 +1,13 @@
 // The local Player prefab that IntroCutsceneState and InRealmState instantiate, made as the code expects it in
-// desktop (non-VR) mode: the Player with its serialized settings, prefabs and child objects. Kept active under the
-// start's inactive prefab holder, like an asset. Missing art is a blank placeholder.
+// desktop (non-VR) mode: the Player with its non-VR camera settings, its mask list and pause scroll (prefabs
+// beside it under the start's inactive holder), and the scaled-view manager that its Update reads, as a child.
+// Missing art is a blank placeholder.
 using System.Collections.Generic;
 using RALRENOR;
 using RALRENOR.UI;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
+using UnityStandardAssets.ImageEffects;
 
 public static class PlayerPrefab
 {
@@ -15,14 +17,17 @@ public static class PlayerPrefab
         player.ControllerNonVRSettings = ScriptableObject.CreateInstance<ControllerNonVRSettings>();
         player.ControllerNonVRSettings.LerpCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
         player.MaskList = ScriptableObject.CreateInstance<MaskData>();
-        player.MaskList.MaskList = new List<MaskData.MaskAndLevel> { new MaskData.MaskAndLevel { MaskPrefab = NewObject("Mask", player.transform) } };
-        player.PaperScrollPrefab = Add<PaperScroll>("PausePaperScroll", player.transform);
-        player.PaperScrollPrefab.PaperScrollAnimator = Add<Animator>("Model", player.PaperScrollPrefab.transform);
-        player.PaperScrollPrefab.ScrollSnap = Add<HorizontalScrollSnap>("ScrollSnap", player.PaperScrollPrefab.transform);
+        var mask = new MaskData.MaskAndLevel { MaskPrefab = NewObject("Mask", parent) };
+        player.MaskList.MaskList = new List<MaskData.MaskAndLevel> { mask };
+        player.PaperScrollPrefab = Add<PaperScroll>("PausePaperScroll", parent);
         player.PaperScrollPrefab.gameObject.AddComponent<FollowObject>();
+        player.PaperScrollPrefab.PaperScrollAnimator = Add<Animator>("Model", player.PaperScrollPrefab.transform);
+        var scrollCanvas = Add<Canvas>("Canvas", player.PaperScrollPrefab.transform);
+        player.PaperScrollPrefab.CanvasGroup = scrollCanvas.gameObject.AddComponent<CanvasGroup>();
+        player.PaperScrollPrefab.ScrollSnap = Add<HorizontalScrollSnap>("Pages", scrollCanvas.transform);
         var scaledView = Add<ScaledViewManager>("ScaledViewManager", player.transform);
-        scaledView.NonVRDepthOfFieldComponent = scaledView.gameObject.AddComponent<UnityStandardAssets.ImageEffects.DepthOfField>();
-        Add<CameraPosition>("2DZoomOutPosition", scaledView.transform);
+        scaledView.NonVRDepthOfFieldComponent = scaledView.gameObject.AddComponent<DepthOfField>();
+        Add<CameraPosition>("ZoomOutPosition", scaledView.transform);
         return player;
     }
 
