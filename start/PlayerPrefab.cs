@@ -1,8 +1,8 @@
 // The local Player prefab that IntroCutsceneState and InRealmState instantiate, made as the code expects it in
-// desktop (non-VR) mode: the Player with its non-VR camera settings, its mask list and pause scroll (prefabs
+// desktop (non-VR) mode: the Player with its non-VR camera settings, the game's mask list (blank masks) and its pause scroll (prefabs
 // beside it under the start's inactive holder), and the scaled-view manager that its Update reads, as a child.
 // Missing art is a blank placeholder.
-using System.Collections.Generic;
+using System.IO;
 using RALRENOR;
 using RALRENOR.UI;
 using UnityEngine;
@@ -17,8 +17,10 @@ public static class PlayerPrefab
         player.ControllerNonVRSettings = ScriptableObject.CreateInstance<ControllerNonVRSettings>();
         player.ControllerNonVRSettings.LerpCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
         player.MaskList = ScriptableObject.CreateInstance<MaskData>();
-        var mask = new MaskData.MaskAndLevel { MaskPrefab = NewObject("Mask", parent) };
-        player.MaskList.MaskList = new List<MaskData.MaskAndLevel> { mask };
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "MaskData.json")), player.MaskList);
+        var maskPrefab = NewObject("Mask", parent);
+        foreach (var mask in player.MaskList.MaskList)
+            mask.MaskPrefab = maskPrefab;
         player.PaperScrollPrefab = Add<PaperScroll>("PausePaperScroll", parent);
         player.PaperScrollPrefab.gameObject.AddComponent<FollowObject>();
         player.PaperScrollPrefab.PaperScrollAnimator = Add<Animator>("Model", player.PaperScrollPrefab.transform);
