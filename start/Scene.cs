@@ -77,6 +77,9 @@ public static class Scene
         var sdkManager = rig.AddComponent<VRTK.VRTK_SDKManager>();
         sdkManager.scriptAliasLeftController = Add<VRTK.VRTK_Pointer>("LeftController", rig.transform).gameObject;
         sdkManager.scriptAliasRightController = Add<VRTK.VRTK_Pointer>("RightController", rig.transform).gameObject;
+        sdkManager.scriptAliasLeftController.AddComponent<VRTK.VRTK_ControllerEvents>();
+        sdkManager.scriptAliasRightController.AddComponent<VRTK.VRTK_ControllerEvents>();
+        rig.AddComponent<FlyCamController>();
 
         var ui = NewObject("MainUI", null);
         ui.SetActive(false);
