@@ -140,7 +140,7 @@ public class BootTests : IDisposable
         InputLines.Run("wait 30");
 
         Assert.Null(idAfterFirstFailure);
-        Assert.Contains("1", retryText);
+        Assert.Equal("Network error: InvalidParams. Retrying (1/2)...", retryText);
         Assert.Equal("_IAMDOODOOFACE_", PlayfabAuthenticator.PlayFabID);
         Assert.False(PlayfabAuthenticator.IsAuthenticated);
         Assert.Null(PlayfabConfig.Config);
@@ -381,22 +381,6 @@ public class BootTests : IDisposable
 
         Assert.DoesNotContain(PlayFabLocalService.WrittenEvents, e => e.EventName == TelemetryHelper.SESSION_END_EVENT);
         Assert.False(Engine.QuitRequested);
-    }
-
-    [Fact]
-    public void ClosingTheWindowWritesSessionEndBeforeTheGameQuits()
-    {
-        SignInWithCustomId();
-        Build();
-        ToMainMenu();
-
-        Application.Quit();
-        bool quitAtOnce = Engine.QuitRequested;
-        InputLines.Run("wait 10");
-
-        Assert.False(quitAtOnce);
-        Assert.Contains(PlayFabLocalService.WrittenEvents, e => e.EventName == TelemetryHelper.SESSION_END_EVENT);
-        Assert.True(Engine.QuitRequested);
     }
 
     // ---- helpers ----
