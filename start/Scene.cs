@@ -278,10 +278,10 @@ public static class Scene
         controller.AddParameter("Opened", AnimatorControllerParameterType.Bool);
         controller.AddParameter("ScrollLeft", AnimatorControllerParameterType.Trigger);
         controller.AddParameter("ScrollRight", AnimatorControllerParameterType.Trigger);
-        controller.AddState("Closed", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollClosed));
-        controller.AddState("Opening", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollStartedOpening));
-        controller.AddState("Opened", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollOpened));
-        controller.AddState("Closing", 0.5f);
+        controller.AddState("Closed", 0.5f);
+        controller.AddState("Opening", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollStartedOpening, true));
+        controller.AddState("Opened", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollOpened, true));
+        controller.AddState("Closing", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollClosed, false));
         controller.AddTransition("Closed", "Opening", -1f, "Opened", AnimatorConditionMode.If, 0f);
         controller.AddTransition("Opening", "Opened", 1f);
         controller.AddTransition("Opened", "Closing", -1f, "Opened", AnimatorConditionMode.IfNot, 0f);
@@ -289,11 +289,13 @@ public static class Scene
         return controller;
     }
 
-    private static PaperScrollAnimBehaviour ScrollEvent(PaperScrollAnimBehaviour.AnimEvent animEvent)
+    // The scroll has opened (or started to) when the state is entered, and has closed when "Closing" ends.
+    private static PaperScrollAnimBehaviour ScrollEvent(PaperScrollAnimBehaviour.AnimEvent animEvent, bool onEnter)
     {
         var behaviour = ScriptableObject.CreateInstance<PaperScrollAnimBehaviour>();
         behaviour.Event = animEvent;
-        behaviour.OnEnter = true;
+        behaviour.OnEnter = onEnter;
+        behaviour.OnExit = !onEnter;
         return behaviour;
     }
 
