@@ -105,6 +105,43 @@ public class MatchmakingTests : IDisposable
         Assert.Same(m_room, m_menus.CurrentSubState);
     }
 
+    // ---- J13: browse and join arenas ----
+
+    [Fact]
+    public void ArenaListShowsTheLobbysRoomsAndRefusesOneOfAnotherStatVersion()
+    {
+        Connect();
+        RemoteRoom("Alpha", 900, 1, 7);
+        RemoteRoom("Beta", 1000, 0, 6);
+        var joinRoom = MenuState<JoinRoomState>("JoinRoomState");
+        joinRoom.ControllerPrefab = Prefab<JoinRoomController>("JoinRoomMenu");
+        joinRoom.ControllerPrefab.RoomListControllerPrefab = Prefab<RoomListController>("RoomList").gameObject;
+        var roomList = joinRoom.ControllerPrefab.RoomListControllerPrefab.GetComponent<RoomListController>();
+        roomList.InfoPrefab = Prefab<RoomInfoController>("RoomInfo").gameObject;
+        roomList.InfoPrefab.AddComponent<RectTransform>();
+        joinRoom.ErrorScreen = Prefab<ErrorMenuController>("ErrorMenu");
+
+        Enter(joinRoom);
+        Engine.RunFrames(40);
+        var rows = UnityEngine.Object.FindObjectsOfType<RoomInfoController>().Where(r => r.Room != null).ToDictionary(r => r.Room.Name);
+        rows["Beta"].ActionButton.onClick.Invoke();
+        var pageAfterBeta = MainUI.Instance.PaperScroll.PeekPage();
+        Engine.RunFrames(2);
+        var stateAfterBeta = m_menus.CurrentSubState;
+        rows["Alpha"].ActionButton.onClick.Invoke();
+        Engine.Step();
+
+        Assert.Equal(new[] { "Alpha", "Beta" }, rows.Keys.OrderBy(k => k));
+        Assert.Equal(Color.black, rows["Alpha"].RoomNameTextField.color);
+        Assert.Equal(Color.red, rows["Beta"].RoomNameTextField.color);
+        Assert.IsType<ErrorMenuController>(pageAfterBeta);
+        Assert.Same(m_realm, stateAfterBeta);
+        Assert.Same(m_room, m_menus.CurrentSubState);
+        Assert.Equal("Alpha", m_room.Room.Name);
+        Assert.True(m_room.RoomExists);
+        Assert.False(m_room.AlreadyJoinedRoom);
+    }
+
     // ---- helpers ----
 
     private QuickMatchState QuickMatch()
@@ -194,11 +231,24 @@ public class MatchmakingTests : IDisposable
                 continue;
             var type = field.FieldType;
             if (type == typeof(Button) || type == typeof(TextMeshProUGUI) || type == typeof(Image) || type == typeof(Toggle)
-                || type == typeof(RectTransform) || type == typeof(TMP_InputField))
+                || type == typeof(RectTransform) || type == typeof(TMP_InputField) || type == typeof(Scrollbar) || type == typeof(ScrollRect)
+                || type == typeof(ScrollbarIncrementer) || type == typeof(I2.Loc.LocalizationParamsManager))
             {
                 var child = new GameObject(field.Name);
                 child.transform.SetParent(component.transform, false);
-                field.SetValue(component, child.AddComponent(type));
+                if (type != typeof(RectTransform))
+                    child.AddComponent<RectTransform>();
+                var part = child.GetComponent(type) ?? child.AddComponent(type);
+                field.SetValue(component, part);
+                FillUiFields(part);
+                if (part is Button)
+                    ((Button)part).targetGraphic = child.AddComponent<Image>();
+                if (part is ScrollRect)
+                    ((ScrollRect)part).content = new GameObject("Content").AddComponent<RectTransform>();
+            }
+            else if (type == typeof(UIColorPalette))
+            {
+                field.SetValue(component, ScriptableObject.CreateInstance<UIColorPalette>());
             }
         }
     }
