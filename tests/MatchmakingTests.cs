@@ -142,6 +142,38 @@ public class MatchmakingTests : IDisposable
         Assert.False(m_room.AlreadyJoinedRoom);
     }
 
+    // ---- J15: create the Photon room ----
+
+    [Fact]
+    public void ATakenRoomNameIsRetriedWithANumericSuffixAndAPrivateRoomIsHidden()
+    {
+        Connect();
+        RemoteRoom("STORM HALL", 1000, 0, 7);
+        BuildTree();
+        var creating = NewState<CreatingRoomState>("CreatingRoomState", m_room.transform);
+        m_room.InitialSubState = creating;
+        m_menus.gameObject.SetActive(true);
+        Engine.Step();
+        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, m_room); // as its entering does
+        var options = new RoomCreationOptions("STORM HALL", Faction.Human, 7, CreateRoomController.eArenaType.Private);
+
+        m_realm.SwitchToActiveRoomState(new RALRENOR.Room(options), new VersusMatchSettings(0.5f, Faction.Human, false), false, false);
+        Engine.RunFrames(10);
+        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, null);
+
+        var room = PhotonNetwork.room;
+        int suffix = int.Parse(room.Name.Substring("STORM HALL".Length));
+        Assert.InRange(suffix, 1, 98);
+        Assert.False(room.IsVisible);
+        Assert.Equal(8, room.MaxPlayers);
+        Assert.Equal(1000, room.CustomProperties["C0"]);
+        Assert.Equal(0, room.CustomProperties["C1"]);
+        Assert.Equal(7, room.CustomProperties["C2"]);
+        Assert.Equal(Faction.Human, room.CustomProperties["map"]);
+        Assert.Equal(32, ((string)room.CustomProperties["idr"]).Length);
+        Assert.True(m_room.Room.Joined);
+    }
+
     // ---- helpers ----
 
     private QuickMatchState QuickMatch()
@@ -175,6 +207,12 @@ public class MatchmakingTests : IDisposable
     // are added before it wakes.
     private T MenuState<T>(string name) where T : GameState
     {
+        BuildTree();
+        return NewState<T>(name, m_realm.transform);
+    }
+
+    private void BuildTree()
+    {
         if (m_menus == null)
         {
             var menus = new GameObject("Menus");
@@ -185,7 +223,6 @@ public class MatchmakingTests : IDisposable
             m_realm.ActiveRoomState = m_room;
             m_menus.InitialSubState = m_realm;
         }
-        return NewState<T>(name, m_realm.transform);
     }
 
     // Wakes the tree (the first time) and enters the state.
