@@ -54,6 +54,37 @@ public class MatchmakingTests : IDisposable
         m_dir.Dispose();
     }
 
+    // ---- J11: connect to Photon ----
+
+    [Fact]
+    public void ConnectingGoesOnlineAsThePlayerAndOnToTheChosenState()
+    {
+        var connecting = Connecting();
+
+        Enter(connecting);
+        bool pagePushed = MainUI.Instance.PaperScroll.PeekPage() is ConnectToNetworkMenuController;
+        Engine.RunFrames(60);
+
+        Assert.True(pagePushed);
+        Assert.True(PhotonNetwork.connected);
+        Assert.Equal(Player.LocalPlayer.PlayerGUID, PhotonNetwork.AuthValues.UserId);
+        Assert.Equal(40, PhotonNetwork.sendRate);
+        Assert.Equal("Lobby", m_realm.CurrentSubState.Name);
+    }
+
+    [Fact]
+    public void LosingTheConnectionWhileConnectingShowsTheErrorPage()
+    {
+        var connecting = Connecting();
+
+        Enter(connecting);
+        PhotonNetwork.Disconnect();
+        Engine.RunFrames(60);
+
+        Assert.Equal("ErrorState", m_realm.CurrentSubState.Name);
+        Assert.IsType<ErrorMenuController>(MainUI.Instance.PaperScroll.PeekPage());
+    }
+
     // ---- J12: quick match ----
 
     [Fact]
@@ -176,6 +207,22 @@ public class MatchmakingTests : IDisposable
 
     // ---- helpers ----
 
+    private ConnectingToNetworkState Connecting()
+    {
+        if (RALRENOR.OptNet.NetManager.Instance == null)
+            new GameObject("NetManager").AddComponent<RALRENOR.OptNet.NetManager>(); // one of the game's system objects; the start has none
+        var connecting = MenuState<ConnectingToNetworkState>("ConnectingToNetworkState");
+        var error = MenuState<ErrorState>("ErrorState");
+        error.ControllerPrefab = Prefab<ErrorMenuController>("ErrorMenu");
+        error.InRealmState = m_realm;
+        connecting.ControllerPrefab = Prefab<ConnectToNetworkMenuController>("ConnectMenu");
+        connecting.InRealmState = m_realm;
+        connecting.ErrorState = error;
+        connecting.SuccessState = MenuState<GameState>("Lobby");
+        connecting.ReturnState = MenuState<GameState>("Menu");
+        return connecting;
+    }
+
     private QuickMatchState QuickMatch()
     {
         var prefab = Prefab<QuickMatchMenuController>("QuickMatchMenu");
@@ -221,6 +268,7 @@ public class MatchmakingTests : IDisposable
             m_realm = NewState<MenuRealm>("Realm", menus.transform);
             m_room = NewState<RecordingRoomState>("Room", menus.transform);
             m_realm.ActiveRoomState = m_room;
+            m_realm.StatesToNetworkErrorCheck = new List<GameState>();
             m_menus.InitialSubState = m_realm;
         }
     }
