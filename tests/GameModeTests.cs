@@ -1,4 +1,4 @@
-// J87 trials match settings (per-round decks, exclusions and locks, magic multipliers, "name cX rY hZ wW" card
+// J85 practice match settings (the AI's magic multiplier and card overrides by difficulty), J87 trials match settings (per-round decks, exclusions and locks, magic multipliers, "name cX rY hZ wW" card
 // overrides through TheTrialsMatchSettings.CreateCardInfoGetter), J89 trials stars and progress
 // (TheTrialsMatchSettings.OnMatchOver → CalculateStars → TheTrialsInstance.AddMatchResult, the best result kept,
 // local and cloud progress merged by TheTrialsInstance.Merge, medals).
@@ -15,14 +15,14 @@ using UnityEngine;
 using Xunit;
 using TrialMatchResult = RALRENOR.GameModes.Trials.MatchResult;
 
-public class TrialsTests : IDisposable
+public class GameModeTests : IDisposable
 {
     private readonly ScratchDirectory m_dir = new ScratchDirectory();
     private readonly TheTrialsData m_data;
     private readonly GameModeData m_war;
     private readonly TheTrialsInstance m_trials;
 
-    public TrialsTests()
+    public GameModeTests()
     {
         new Arena(); // resets the engine; the GameManager whose RoundNumber picks the round
         m_war = ScriptableObject.CreateInstance<GameModeData>();
@@ -95,6 +95,34 @@ public class TrialsTests : IDisposable
         Assert.Equal(2f, settings.OppMagicMult);
         Assert.False(settings.DoChooseFaction);
         Assert.False(settings.IsUserFactionEnabled(Faction.Undead));
+    }
+
+    // ---- J85: practice ----
+
+    [Fact]
+    public void PracticeGivesTheAiItsDifficultysMagicAndCardOverridesOnly()
+    {
+        var easy = new DifficultyInfo { Difficulty = 0f };
+        var hard = new DifficultyInfo { Difficulty = 1f, MagicMult = 1.5f, CardModifiers = new List<MatchData.RoundData.CardInfo> { new MatchData.RoundData.CardInfo("Giant c-2 r2 h30") } };
+        var ai = new GameObject("AI");
+        ai.SetActive(false);
+        var aiPlayer = ai.AddComponent<AIPlayer>();
+        aiPlayer.DifficultyList = ScriptableObject.CreateInstance<DifficultyList>();
+        aiPlayer.DifficultyList.Infos = new[] { easy, hard };
+        aiPlayer.DynamicSkillLevel = 1f;
+        var settings = new PracticeMatchSettings(Faction.Undead, 1f) { AIPlayer = aiPlayer };
+
+        ICardInfoProvider cards = settings.CreateCardInfoGetter();
+
+        Assert.Equal(1.5f, settings.OppMagicMult);
+        Assert.Equal(1f, settings.UserMagicMult);
+        Assert.Same(m_war, settings.ModeData);
+        Assert.Equal(4f, cards.GetSpawnCost(CardName.Giant, true));
+        Assert.Equal(4, cards.GetMaxPopulation(CardName.Giant, true));
+        Assert.Equal(30, cards.GetHealthDelta(CardName.Giant, true));
+        Assert.Equal(6f, cards.GetSpawnCost(CardName.Giant, false));
+        Assert.Equal(0, cards.GetHealthDelta(CardName.Giant, false));
+        Assert.Equal(2f, cards.GetSpawnCost(CardName.Warrior, true));
     }
 
     // ---- J89: stars and progress ----
