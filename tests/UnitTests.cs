@@ -1,0 +1,175 @@
+// J39–J56: units in the minimal arena of EntityTests — unit prefabs spawned through EntityManager.SpawnEntities as a
+// cast card does, run by their own Awake goal lists on the master; agents move straight at their speed.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.Audio;
+using RALRENOR.Entities;
+using RALRENOR.Entities.AI;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.Pathfinding;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Renderers;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+internal class UnitArena
+{
+    public const int MediumAgent = -1372625422;
+    public readonly Arena Arena;
+    private readonly GameObject m_prefabRoot;
+
+    public UnitArena()
+    {
+        Arena = new Arena();
+        NetData.CreatePools();
+        // The project's navigation settings: the agent types and areas the pathfinders look up by name.
+        NavMesh.SetAgentType(0, "Small");
+        NavMesh.SetAgentType(MediumAgent, "Medium");
+        NavMesh.SetAgentType(-334000983, "MediumFormation");
+        NavMesh.SetAgentType(1, "LargeFormation");
+        NavMesh.SetAreaName(3, "Slow");
+        // The board: one flat walkable surface at y = 0.
+        NavMesh.RemoveAllNavMeshData();
+        NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(40f, 0f, 40f))));
+
+        var nav = new GameObject("StaticNavMesh");
+        nav.SetActive(false);
+        var staticNav = nav.AddComponent<StaticNavMesh>();
+        staticNav.MapDatas = new RALRENOR.AI.AIMapData[0];
+        nav.SetActive(true);
+        Arena.SetPrivate(staticNav, "m_pathFinders", new StaticPathFinder[1]);
+
+        // The seat-1 player is this machine's (the master's) player: only what the units read of it (its god). Towers of
+        // other gods are hidden on spawn, so the towers under attack are the local player's.
+        var playerGo = new GameObject("Player");
+        playerGo.SetActive(false);
+        var player = playerGo.AddComponent<Player>();
+        Arena.SetPrivate(player, "m_god", Arena.Gods[1]);
+        Arena.Gods[1].SetLocalPlayer();
+        typeof(Player).GetProperty("LocalPlayer").GetSetMethod(true).Invoke(null, new object[] { player });
+
+        // The impact-sound table, as the audio asset has it: a row for every kind of entity (no sounds here).
+        var impacts = (Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>)Arena.GetPrivate(CombatImpactAudioManager.Instance, "m_specificEntityTypes");
+        foreach (EntityType t in Enum.GetValues(typeof(EntityType)))
+        {
+            impacts[t & EntityType.TypeMask] = new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = CombatImpactAudioManager.EntityAudioType.Ignore };
+        }
+
+        m_prefabRoot = new GameObject("UnitPrefabs");
+        m_prefabRoot.SetActive(false);
+    }
+
+    public God Gods(int i) { return Arena.Gods[i]; }
+
+    public static UnitBattleStats Stats(float health, float speed)
+    {
+        var stats = ScriptableObject.CreateInstance<UnitBattleStats>();
+        stats.MaxHealth = health;
+        stats.MinSpeed = stats.MaxSpeed = speed;
+        stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 3f;
+        stats.TowerAttackStrengthMin = stats.TowerAttackStrengthMax = 5f;
+        stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.1f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.1f;
+        stats.TowerAttackMinRange = 0f;
+        stats.TowerAttackMaxRange = 0.5f;
+        return stats;
+    }
+
+    public StatusEffectTower TowerPrefab(float health)
+    {
+        var tower = Arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, health);
+        tower.AudioPlayer = Silent<TowerAudioPlayer>();
+        return tower;
+    }
+
+    private static T Silent<T>() where T : AudioPlayer
+    {
+        var audio = ScriptableObject.CreateInstance<T>();
+        Arena.SetPrivate(audio, "m_hooks", new int[0]);
+        Arena.SetPrivate(audio, "m_events", new AudioEvent[0]);
+        return audio;
+    }
+
+    public T UnitPrefab<T>(string name, UnitBattleStats stats) where T : Unit
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(m_prefabRoot.transform, false);
+        var agent = go.AddComponent<NavMeshAgent>();
+        agent.agentTypeID = MediumAgent;
+        go.AddComponent<UnityPathfinder>().Agent = agent;
+        var capsule = go.AddComponent<CapsuleCollider>();
+        capsule.radius = 0.05f;
+        capsule.height = 0.2f;
+        T unit = go.AddComponent<T>();
+        unit.m_entityType = EntityType.Unit;
+        var levels = ScriptableObject.CreateInstance<BattleStatLevels>();
+        levels.BattleStats.Add(stats);
+        unit.AllBattleStats = levels;
+        unit.KeywordStats = Arena.Keywords();
+        unit.AudioPlayer = Silent<UnitAudioPlayer>();
+        Arena.Prefabs.EntityPrefabs = Append(Arena.Prefabs.EntityPrefabs, unit);
+        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+        return unit;
+    }
+
+    private static NetEntity[] Append(NetEntity[] list, NetEntity e)
+    {
+        var l = new List<NetEntity>(list);
+        l.Add(e);
+        return l.ToArray();
+    }
+
+    // The animation event the unit's clip fires, delivered to the goal listening for it.
+    public static void AnimEvent(Unit unit, string eventName)
+    {
+        var listener = unit.GetGoalSelector().CurrentGoal as IAnimEventListener;
+        if (listener != null)
+        {
+            listener.EventTriggered(eventName);
+        }
+    }
+
+    public static bool RunUntil(Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames; ++i)
+        {
+            if (done()) { return true; }
+            Engine.Step();
+        }
+        return done();
+    }
+}
+
+public class UnitTests
+{
+    private readonly UnitArena m_arena;
+
+    public UnitTests()
+    {
+        m_arena = new UnitArena();
+    }
+
+    [Fact]
+    public void GiantWalksToTheEnemyTowerAndDamagesIt()
+    {
+        var towerPrefab = m_arena.TowerPrefab(100f);
+        var giantPrefab = m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 2f));
+        m_arena.Arena.StartFighting();
+        StatusEffectTower tower = m_arena.Arena.Spawn(m_arena.Gods(1), towerPrefab, new Vector3(0, 0, 3), 1);
+        Giant giant = m_arena.Arena.Spawn(m_arena.Gods(0), giantPrefab, new Vector3(0, 0, -3));
+
+        Assert.IsType<RALRENOR.Units.Goals.SpawnGoal>(giant.GetGoalSelector().CurrentGoal);
+        UnitArena.AnimEvent(giant, "SpawnComplete");
+        Assert.True(UnitArena.RunUntil(() => giant.GetGoalSelector().CurrentGoal is RALRENOR.Units.Goals.AttackEntityGoal, 300));
+        Assert.True(giant.GetPos().z > 2f);
+
+        Engine.RunFrames(10);
+        UnitArena.AnimEvent(giant, "meleeAttack");
+        Assert.Equal(95f, tower.Health, 3);
+    }
+}
