@@ -25,6 +25,7 @@ public class GameModeTests : IDisposable
     public GameModeTests()
     {
         new Arena(); // resets the engine; the GameManager whose RoundNumber picks the round
+        ProgressSignIn.SignIn("trials-player"); // results send telemetry, which needs a signed-in player
         m_war = ScriptableObject.CreateInstance<GameModeData>();
         m_war.GameMode = GameMode.War;
         m_war.StarCondition = GameModeData.StarConditionE.StrongholdsDiff;
