@@ -187,6 +187,42 @@ internal class TowerArena
         StartFighting();
     }
 
+    // The local player as the match scene holds it (spectating until seated), and the status-effect index the
+    // host sends effects by (filled from the decks' cards in the game; here from the effects a test uses).
+    public static void LocalPlayer()
+    {
+        var go = new GameObject("Player");
+        go.SetActive(false);
+        Player player = go.AddComponent<Player>();
+        typeof(Player).GetProperty("LocalPlayer", BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { player });
+    }
+
+    public static void StatusEffectIndex(params StatusEffect[] effects)
+    {
+        var go = new GameObject("StatusEffectClientManager");
+        go.SetActive(false);
+        StatusEffectClientManager manager = go.AddComponent<StatusEffectClientManager>();
+        typeof(StatusEffectClientManager).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { manager });
+        var index = new SortedList<string, StatusEffect>();
+        foreach (StatusEffect effect in effects)
+        {
+            index.Add(effect.EffectName, effect);
+        }
+        SetPrivate(manager, "m_statusEffects", index);
+    }
+
+    public static StatusEffect Effect(string name, float seconds, AttributeModifier.ModifierType type, float amount)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        StatusEffect effect = go.AddComponent<StatusEffect>();
+        effect.EffectName = name;
+        effect.Time = seconds;
+        effect.AttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        effect.TowerAttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        return effect;
+    }
+
     public void StartFighting()
     {
         SetPrivate(GameManager.Instance, "FightingEnabled", true);
@@ -317,5 +353,31 @@ public class TowerTests
 
         Assert.Equal(75f, near.Health, 3);
         Assert.Equal(100f, far.Health, 3);
+    }
+
+    [Fact]
+    public void StrongestArmorModifierHoldsAndTheNextTakesOverWhenItExpires()
+    {
+        StatusEffect granite = TowerArena.Effect("Granite", 1f, AttributeModifier.ModifierType.DamageReduction, 10f);
+        StatusEffect stone = TowerArena.Effect("Stone", 3f, AttributeModifier.ModifierType.DamageReduction, 4f);
+        TowerArena.LocalPlayer();
+        TowerArena.StatusEffectIndex(granite, stone);
+        TowerArena.SetPrivate(m_arena.Gods[0], "m_isLocalPlayer", true);
+        StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[0], PlainTowerPrefab("Tower_Armored"), new Vector3(0, 0, -5), 0);
+
+        tower.AddStatusEffect(stone, EntityType.Invalid);
+        tower.AddStatusEffect(granite, EntityType.Invalid);
+        tower.AddStatusEffect(stone, EntityType.Invalid);
+        float both = tower.CurrentKeywordStats.DamageReduction;
+        Engine.RunFrames(60);
+        float afterGranite = tower.CurrentKeywordStats.DamageReduction;
+        bool stoneLeft = tower.HasStatusEffect(stone) && !tower.HasStatusEffect(granite);
+        Engine.RunFrames(100);
+
+        Assert.Equal(10f, both, 3);
+        Assert.Equal(4f, afterGranite, 3);
+        Assert.True(stoneLeft);
+        Assert.Equal(0f, tower.CurrentKeywordStats.DamageReduction, 3);
+        Assert.Empty(tower.ActiveStatusEffects);
     }
 }
