@@ -143,7 +143,7 @@ internal class TowerArena
         GameManager manager = gm.AddComponent<GameManager>();
         manager.FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
         var players = ScriptableObject.CreateInstance<PlayerDataList>();
-        players.Colors = new List<TeamColors>();
+        players.Colors = new List<TeamColors> { new TeamColors { PrimaryColor = Color.blue }, new TeamColors { PrimaryColor = Color.red } };
         players.EntityLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
         players.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 13 };
         manager.PlayerDataList = players;
@@ -379,5 +379,34 @@ public class TowerTests
         Assert.True(stoneLeft);
         Assert.Equal(0f, tower.CurrentKeywordStats.DamageReduction, 3);
         Assert.Empty(tower.ActiveStatusEffects);
+    }
+
+    [Fact]
+    public void RegionsAreClaimedByNameFoundUnderAPointAndCountedPerGod()
+    {
+        Region[] regions = { RegionManager.Instance.GetRegionWithID(0), RegionManager.Instance.GetRegionWithID(1) };
+        regions[0].AdjacentRegions = new[] { regions[1] };
+        regions[1].AdjacentRegions = new[] { regions[0] };
+        var ground = new GameObject("Ground1");
+        ground.layer = 8;
+        ground.transform.SetParent(regions[1].transform, false);
+        ground.transform.position = new Vector3(0, 0, 5);
+        ground.AddComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+        RegionManager.Instance.RegionLayer = 1 << 8;
+        God god = m_arena.Gods[0];
+
+        RegionManager.Instance.ClaimRegionByName("Region0", god);
+        bool nextToOwn = RegionManager.Instance.IsRegionAdjacentToClaimedRegion(regions[1], god);
+        bool nextToOther = RegionManager.Instance.IsRegionAdjacentToClaimedRegion(regions[0], m_arena.Gods[1]);
+        int owned = RegionManager.Instance.NumRegionsOwnedByGod(god);
+        RegionManager.Instance.UnclaimRegionByName("Region0", god);
+
+        Assert.Same(regions[1], RegionManager.Instance.GetRegionUnderPoint(new Vector3(1, 0, 6)));
+        Assert.Null(RegionManager.Instance.GetRegionUnderPoint(new Vector3(0, 0, -5)));
+        Assert.True(nextToOwn);
+        Assert.False(nextToOther);
+        Assert.Equal(1, owned);
+        Assert.False(regions[0].IsClaimed());
+        Assert.Equal(0, RegionManager.Instance.NumRegionsOwnedByGod(god));
     }
 }
