@@ -1,0 +1,257 @@
+// J135/J138/J139: the friends service on the in-process PlayFab and Photon (the PlayFab stand-in has no cloud
+// scripts, so invites and accepts can only fail: their error path and debounce are what is reachable), text chat
+// between two chat windows connected to the in-process chat server, and the local player's voice settings.
+using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon.Chat;
+using PlayFab;
+using PlayFab.ClientModels;
+using RALRENOR;
+using RALRENOR.UI.Controllers;
+using SSTP;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SocialTests : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+
+    public SocialTests()
+    {
+        Engine.Reset();
+        Input.ResetInputAxes();
+        PhotonNetwork.ResetState();
+        PhotonVoiceNetwork.Disconnect();
+    }
+
+    public void Dispose()
+    {
+        PhotonNetwork.ResetState();
+        PhotonVoiceNetwork.Disconnect();
+        m_dir.Dispose();
+    }
+
+    // ---- J135: friends service ----
+
+    [Fact]
+    public void FriendsAreListedByNameWithTheirPhotonPresenceAndOwnStatusIsPublished()
+    {
+        string zed = SignIn("zed", "Zed", true);
+        string ann = SignIn("ann", "Ann", false);
+        string me = SignIn("me", "Thor", false);
+        AddFriend(zed);
+        AddFriend(ann);
+        var friends = new GameObject("FriendsManager").AddComponent<FriendsManager>();
+        PhotonNetwork.AuthValues = new AuthenticationValues { UserId = me };
+        PhotonNetwork.ConnectUsingSettings("1.0.0");
+        Engine.RunFrames(2);
+        PhotonNetwork.Server.CreateRemoteRoom("STORM HALL", new RoomOptions { MaxPlayers = 8 }, TypedLobby.Default, "Zed", zed);
+        bool? listed = null;
+        bool updated = false;
+
+        friends.GetFriends(ok => listed = ok);
+        Engine.RunFrames(3);
+        friends.GetOnlineFriends(() => updated = true);
+        Engine.RunFrames(3);
+        friends.SetStatus(FriendStatus.eStatus.InArena, "STORM HALL", Faction.Undead, 7);
+        Engine.RunFrames(3);
+
+        Assert.True(listed);
+        Assert.True(updated);
+        Assert.Equal(new[] { "Ann", "Zed" }, friends.FriendList.ConvertAll(f => f.PlayfabFriend.TitleDisplayName));
+        Assert.False(friends.GetFriend(ann).PhotonFriend.IsOnline);
+        Assert.True(friends.GetFriend(zed).PhotonFriend.IsOnline);
+        Assert.Equal("STORM HALL", friends.GetFriend(zed).PhotonFriend.Room);
+        var status = JsonUtility.FromJson<FriendStatus>(UserData("status"));
+        Assert.Equal("InArena", status.Status);
+        Assert.Equal("STORM HALL", status.RoomName);
+        Assert.Equal(7, status.SV);
+    }
+
+    [Fact]
+    public void AFailedInviteReportsItsErrorOnceAndFreesTheServiceForTheNextRequest()
+    {
+        string ann = SignIn("ann", "Ann", true);
+        SignIn("me", "Thor", false);
+        var friends = new GameObject("FriendsManager").AddComponent<FriendsManager>();
+        var errors = new List<PlayFabErrorCode>();
+        int answers = 0;
+
+        friends.InviteFriend(ann, r => answers++, e => errors.Add(e.Error));
+        friends.InviteFriend(ann, r => answers++, e => errors.Add(e.Error)); // a second click while it is busy
+        Engine.RunFrames(3);
+        friends.AcceptInvite(ann, r => answers++, e => errors.Add(e.Error));
+        Engine.RunFrames(3);
+
+        Assert.Equal(0, answers);
+        Assert.Equal(new[] { PlayFabErrorCode.CloudScriptNotFound, PlayFabErrorCode.CloudScriptNotFound }, errors);
+    }
+
+    // ---- J138: text chat ----
+
+    [Fact]
+    public void ChatReachesTheOtherWindowInGlobalAndArenaMessagesOnlyThoseInTheArena()
+    {
+        PhotonNetwork.PhotonServerSettings.ChatAppID = Guid.NewGuid().ToString();
+        LoadSettings();
+        var thor = Chat("Thor");
+        var freya = Chat("Freya");
+        Engine.RunFrames(5);
+
+        Say(thor, "hello");
+        string freyaGlobal = freya.CurrentChannelText.text;
+        var keyWhileTyping = LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward);
+        thor.ArenaJoined("STORM HALL");
+        Engine.RunFrames(2);
+        Say(thor, "good game");
+        string freyaAfterArenaMessage = freya.CurrentChannelText.text;
+        freya.ArenaJoined("STORM HALL");
+        Engine.RunFrames(2);
+        string freyaArena = freya.CurrentChannelText.text;
+        thor.ArenaLeft("STORM HALL");
+        Engine.RunFrames(2);
+        thor.InputFieldChat.DeactivateInputField();
+        Engine.RunFrames(2);
+
+        Assert.Contains("hello", freyaGlobal);
+        Assert.Contains("Thor", freyaGlobal);
+        Assert.Equal(KeyCode.None, keyWhileTyping);
+        Assert.DoesNotContain("good game", freyaAfterArenaMessage);
+        Assert.Contains("good game", freyaArena);
+        Assert.Contains("hello", thor.CurrentChannelText.text); // back on Global
+        Assert.DoesNotContain("good game", thor.CurrentChannelText.text);
+        Assert.Equal(KeyCode.W, LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward));
+    }
+
+    // ---- J139: voice chat ----
+
+    [Fact]
+    public void OpenMicSendsOnlyAboveTheThresholdAndPushToTalkOrMuteStartSilent()
+    {
+        PhotonNetwork.ConnectUsingSettings("1.0.0");
+        Engine.RunFrames(2);
+        PhotonNetwork.CreateRoom("STORM HALL");
+        Engine.RunFrames(2);
+        PhotonVoiceNetwork.Connect();
+        var recorder = new GameObject("God").AddComponent<PhotonVoiceRecorder>();
+        var voice = new GameObject("Voice").AddComponent<PUNVoiceController>();
+        var openMic = new PUNVoiceSettingsData { m_threshold = 0.1f };
+
+        voice.Init(openMic, false);
+        bool sentAboveSilence = voice.IsTransmitting();
+        float lowered = 1f;
+        for (int i = 0; i < 6; i++)
+            lowered = voice.DecreaseThreshold(true);
+        bool sentAtZero = voice.IsTransmitting();
+        float raised = voice.IncreaseThreshold(false);
+        bool sentAfterRaise = voice.IsTransmitting();
+        voice.Calibrate();
+        Engine.RunFrames((int)(2.1f / Engine.FrameTime));
+        bool sentAfterCalibration = voice.IsTransmitting();
+        voice.Init(new PUNVoiceSettingsData { m_useNonVRPushToTalk = true, m_threshold = 0f }, false);
+        bool pushToTalkTransmit = recorder.Transmit;
+        voice.Init(new PUNVoiceSettingsData { m_muteSelf = true, m_threshold = 0f }, false);
+        bool mutedTransmit = recorder.Transmit;
+
+        Assert.False(sentAboveSilence);
+        Assert.Equal(0f, lowered);
+        Assert.Equal(0f, openMic.m_threshold);
+        Assert.True(sentAtZero);
+        Assert.Equal(0.05f, raised, 4);
+        Assert.False(sentAfterRaise);
+        Assert.True(sentAfterCalibration); // silence calibrates the threshold down to nothing, and saves it
+        Assert.Equal(0f, openMic.m_threshold);
+        Assert.False(pushToTalkTransmit);
+        Assert.False(mutedTransmit);
+    }
+
+    // ---- helpers ----
+
+    // Signs a PlayFab account in by custom id (the first call starts a fresh service) and names it.
+    private static string SignIn(string customId, string displayName, bool fresh)
+    {
+        if (fresh)
+        {
+            ProgressSignIn.SignIn(customId);
+        }
+        else
+        {
+            PlayfabAuthenticator.PlayFabID = null;
+            PlayfabAuthenticator.IsAuthenticated = false;
+            UserInfo.Current.PlayFabCustomID = customId;
+            new PlayfabAuthenticator().Authenticate();
+            Engine.RunFrames(3);
+        }
+        PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = displayName }, r => { }, e => { });
+        Engine.RunFrames(2);
+        return PlayfabAuthenticator.PlayFabID;
+    }
+
+    private static void AddFriend(string playFabId)
+    {
+        PlayFabClientAPI.AddFriend(new AddFriendRequest { FriendPlayFabId = playFabId }, r => { }, e => { });
+        Engine.RunFrames(2);
+    }
+
+    private static string UserData(string key)
+    {
+        string value = null;
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => value = r.Data[key].Value, e => { });
+        Engine.RunFrames(2);
+        return value;
+    }
+
+    // A chat window as the HUD holds it, woken (it hides itself), then opened.
+    private static ChatController Chat(string userName)
+    {
+        var go = new GameObject("Chat " + userName);
+        go.SetActive(false);
+        var chat = go.AddComponent<ChatController>();
+        chat.UserName = userName;
+        chat.HistoryLengthToFetch = 10;
+        chat.ChatCanvas = Part<GraphicRaycaster>(go, "ChatCanvas").gameObject;
+        chat.ChatCanvas.SetActive(LocalSettings.ChatData.Enabled);
+        chat.ButtonsPanel = Part<GraphicRaycaster>(go, "ButtonsPanel").gameObject;
+        chat.SettingsPanel = Part<RectTransform>(go, "SettingsPanel").gameObject;
+        chat.InputFieldChat = Part<TMP_InputField>(go, "InputFieldChat");
+        chat.CurrentChannelText = Part<TextMeshProUGUI>(go, "CurrentChannelText");
+        chat.ChannelToggleToInstantiate = Part<Toggle>(go, "ChannelToggle");
+        chat.ChannelToggleToInstantiate.gameObject.AddComponent<ChannelSelector>();
+        chat.ChannelToggleToInstantiate.gameObject.SetActive(false);
+        go.SetActive(true);
+        go.SetActive(true);
+        return chat;
+    }
+
+    // The local settings as the splash screen loads them (their graphics go to the boot camera rig).
+    private static void LoadSettings()
+    {
+        var main = new GameObject("BootstrapMainUI").AddComponent<BootstrapMainUI>();
+        var rig = new GameObject("CameraRig");
+        rig.SetActive(false);
+        main.CameraRig = rig.AddComponent<VRRig>();
+        var eye = new GameObject("Camera");
+        eye.transform.SetParent(rig.transform);
+        eye.AddComponent<Camera>();
+        eye.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+        typeof(LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
+    }
+
+    private static void Say(ChatController chat, string text)
+    {
+        chat.InputFieldChat.text = text;
+        chat.OnClickSend();
+        Engine.RunFrames(3);
+    }
+
+    private static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.AddComponent<RectTransform>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+}
