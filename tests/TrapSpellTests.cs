@@ -214,4 +214,72 @@ public class TrapSpellTests
         Assert.Equal(new[] { 3f }, blasts.ToArray());
         Assert.Null(UnityEngine.Object.FindObjectOfType<FireFromSkySpell>());
     }
+
+    private FortifySpell FortifyPrefab(float radius, float heal)
+    {
+        // The pulse's look follows the graphics settings, loaded at boot.
+        FieldInfo settings = typeof(LocalSettings).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        if (settings.GetValue(null) == null)
+        {
+            settings.SetValue(null, System.Activator.CreateInstance(typeof(LocalSettings), true));
+        }
+        FortifySpell spell = SpellPrefab<FortifySpell>("Spell_Fortify", radius);
+        spell.SpellBattleStats.Heal = heal;
+        spell.DestroyDelay = 10f;
+        spell.PulseDelay = 0.1f;
+        GameObject ring = Child(spell.gameObject, "HealAOE");
+        ring.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        spell.PulseVisual = new PulseVisual
+        {
+            PulseSpeed = 5f,
+            LowQualityObject = ring,
+            SpeedSlowCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f),
+            FadeOutCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f)
+        };
+        UnitBattleStats beamStats = UnitArena.Stats(10f, 0f);
+        beamStats.TowerAttackStrengthMin = beamStats.TowerAttackStrengthMax = 0f;
+        beamStats.UnitAttackStrengthMin = beamStats.UnitAttackStrengthMax = 0f;
+        beamStats.HealthDrainTime = 100f;
+        FortifyAttacker beam = m_units.UnitPrefab<FortifyAttacker>("Unit_FortifyAttacker", beamStats);
+        beam.ChildParticles = new ParticleSystem[0];
+        spell.SpawnedEntity = beam;
+        Register(spell);
+        return spell;
+    }
+
+    [Fact]
+    public void FortifyPulseHealsTheCastersTowersItReachesAndGivesEachABeamThatDiesWithIt()
+    {
+        SpellManagerInScene();
+        FortifyPrefab(4f, 30f);
+        God caster = m_arena.Gods[0];
+        StatusEffectTower near = m_arena.Spawn(caster, m_tower, new Vector3(2, 0, 0), 0);
+        StatusEffectTower outside = m_arena.Spawn(caster, m_tower, new Vector3(0, 0, 6), 0);
+        StatusEffectTower enemy = m_arena.Spawn(m_arena.Gods[1], m_tower, new Vector3(-1, 0, 0), 1);
+        foreach (StatusEffectTower t in new[] { near, outside, enemy })
+        {
+            t.TakeDamage(t.OwnerGod.GetOpponent(), t.GetPos(), 50f, false);
+        }
+
+        SpellManager.Instance.InvokeSpellForGod(caster, NetManager.Instance.GetPrefabIndex("Spell_Fortify"), Vector3.zero);
+        Engine.RunFrames(10);
+        float beforeRingArrives = near.Health;
+        Engine.RunFrames(60);
+        FortifyAttacker beam = Assert.Single(UnityEngine.Object.FindObjectsOfType<FortifyAttacker>());
+        Entity beamTower = beam.Tower;
+        float healed = near.Health;
+        bool beamAlive = !beam.IsDead();
+        bool spellOver = UnityEngine.Object.FindObjectOfType<FortifySpell>() == null;
+        near.TakeDamage(m_arena.Gods[1], near.GetPos(), 500f, false);
+        Engine.RunFrames(5);
+
+        Assert.Equal(50f, beforeRingArrives, 3);
+        Assert.Equal(80f, healed, 3);
+        Assert.Same(near, beamTower);
+        Assert.True(beamAlive);
+        Assert.True(spellOver);
+        Assert.True(beam.IsDead());
+        Assert.Equal(50f, outside.Health, 3);
+        Assert.Equal(50f, enemy.Health, 3);
+    }
 }
