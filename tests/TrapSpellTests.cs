@@ -282,4 +282,53 @@ public class TrapSpellTests
         Assert.Equal(50f, outside.Health, 3);
         Assert.Equal(50f, enemy.Health, 3);
     }
+
+    private static void AssertNear(Vector3 expected, Vector3 actual)
+    {
+        Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
+    }
+
+    private Giant Attacker(float range, Vector3 pos)
+    {
+        UnitBattleStats stats = UnitArena.Stats(100f, 0f);
+        stats.TowerAttackMaxRange = range;
+        Giant prefab = m_units.UnitPrefab<Giant>("Giant_Range" + range + "_" + pos, stats);
+        // Still in its spawn goal: engaged with nothing.
+        return m_arena.Spawn(m_arena.Gods[0], prefab, pos);
+    }
+
+    [Fact]
+    public void AttackerClaimsTheNearestFreeSlotOfTheRingItsRangeFitsAndLosesItWhenNotEngaged()
+    {
+        StatusEffectTower prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Slotted", EntityType.CannonTower, 100f);
+        prefab.AudioPlayer = Silent<TowerAudioPlayer>();
+        var config = ScriptableObject.CreateInstance<UnitSlotConfig>();
+        config.Rings = new[]
+        {
+            new UnitSlotConfig.SlotRing { NumSlotsPerRing = 4, Radius = 1f, Noise = 0f, AgentType = "Medium" },
+            new UnitSlotConfig.SlotRing { NumSlotsPerRing = 4, Radius = 3f, Noise = 0f, AgentType = "Medium" }
+        };
+        prefab.gameObject.AddComponent<UnitSlots>().Config = config;
+        StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[1], prefab, Vector3.zero, 1);
+        UnitSlots slots = tower.GetComponent<UnitSlots>();
+        Giant first = Attacker(1.5f, new Vector3(0, 0, -5));
+        Giant second = Attacker(1.5f, new Vector3(0.5f, 0, -5));
+        Giant archer = Attacker(4f, new Vector3(0, 0, -6));
+
+        UnitSlots.SlotToken firstSlot = slots.GetAndClaimSlot(first);
+        UnitSlots.SlotToken secondSlot = slots.GetAndClaimSlot(second);
+        UnitSlots.SlotToken archerSlot = slots.GetAndClaimSlot(archer);
+        slots.GetAndClaimSlot(first);
+        slots.GetAndClaimSlot(first);
+        UnitSlots.SlotToken ringFull = slots.GetAndClaimSlot(first);
+        Engine.Step();
+        UnitSlots.SlotToken afterEject = slots.GetAndClaimSlot(second);
+
+        AssertNear(new Vector3(0, 0, -1), firstSlot.Position);
+        AssertNear(new Vector3(1, 0, 0), secondSlot.Position);
+        Assert.True(secondSlot.OccupiedBy(second));
+        AssertNear(new Vector3(0, 0, -3), archerSlot.Position);
+        Assert.Null(ringFull);
+        AssertNear(new Vector3(0, 0, -1), afterEject.Position);
+    }
 }
