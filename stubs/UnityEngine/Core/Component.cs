@@ -167,9 +167,10 @@ namespace UnityEngine
             }
         }
 
+        // As the engine has it: true from OnEnable until OnDisable.
         public bool isActiveAndEnabled
         {
-            get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; }
+            get { return m_live && m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; }
         }
     }
 

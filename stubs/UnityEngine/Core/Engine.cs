@@ -61,6 +61,7 @@ namespace UnityEngine
             s_destroyQueue.Clear();
             s_invokes.Clear();
             QuitRequested = false;
+            Input.ResetInputAxes();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
