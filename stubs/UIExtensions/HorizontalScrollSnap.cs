@@ -86,7 +86,7 @@ namespace UnityEngine.UI.Extensions
                 {
                     return m_ScrollRect.content;
                 }
-                return transform.childCount > 0 ? transform.GetChild(0) : transform;
+                return transform; // no ScrollRect content: the pages are the snap's own children
             }
         }
 

@@ -1,0 +1,443 @@
+// J116/J119/J131/J133/J134/J136/J137: realm screens reached from the menus. As MenuTests does, the start's boot
+// scene gives the menu scroll, the player and the systems, and each test builds the states it needs under a realm of
+// its own (a realm that doesn't load its scene), with page prefabs whose buttons, texts and images are filled in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.GameStates;
+using RALRENOR.OptNet;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using RALRENOR.Units.Data;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ScreenTests : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private GameState m_root;
+    private GameObject m_prefabs;
+    private GameState m_menus;
+    private MenuRealm m_realm;
+
+    public ScreenTests()
+    {
+        Engine.Reset();
+        Input.ResetInputAxes();
+        PlayFab.PlayFabLocalService.Reset();
+        PhotonNetwork.ResetState();
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        PlayfabConfig.Config = null;
+        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
+        UserInfo.Current.IgnorePlayfab = true;
+        UserInfo.Current.IgnoreSteam = true;
+        Application.SetPersistentDataPath(m_dir.Path);
+        BootToMainMenu();
+    }
+
+    public void Dispose()
+    {
+        PlayfabConfig.Config = null;
+        PhotonNetwork.ResetState();
+        Application.SetPersistentDataPath(m_previousDataPath);
+        m_dir.Dispose();
+    }
+
+    // ---- J133: title config and announcements ----
+
+    [Fact]
+    public void AnnouncementsPageShowsTheNewestAndOkAcknowledgesItAndGoesToTheMainMenu()
+    {
+        Config("{\"Announcements\":[{\"ID\":4,\"Body\":\"Season two\"},{\"ID\":3,\"Body\":\"Old news\"}]}");
+        var realm = m_root.GetSubStateWithName("InRealmState");
+        var announcements = (AnnouncementsState)realm.GetSubStateWithName("AnnouncementsState");
+        announcements.ControllerPrefab = Prefab<AnnouncementsController>("AnnouncementsPage");
+        bool unseenBefore = PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
+
+        realm.SwitchState(announcements);
+        Engine.RunFrames(60);
+        var page = (AnnouncementsController)MainUI.Instance.PaperScroll.PeekPage();
+        string shown = page.AnnouncementBody.text;
+        page.NextAndOkButton.onClick.Invoke();
+        Engine.RunFrames(60);
+
+        Assert.True(unseenBefore);
+        Assert.Equal("Season two", shown);
+        Assert.Equal(4, PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
+        Assert.False(PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen));
+        Assert.Equal("MainMenuState", realm.CurrentSubState.name);
+        Assert.IsType<MainMenuController>(MainUI.Instance.PaperScroll.PeekPage());
+    }
+
+    [Fact]
+    public void TitleConfigFlagsUnseenAnnouncementsAndFallsBackToFixedCompetitionDates()
+    {
+        var unseen = new List<bool>();
+        foreach (string announcements in new[] { "", ",\"Announcements\":[]", ",\"Announcements\":[{\"ID\":-1}]", ",\"Announcements\":[{\"ID\":2},{\"ID\":9}]" })
+        {
+            Config("{\"MinVersionForOnline\":\"1.0.0\"" + announcements + "}");
+            unseen.Add(PlayfabConfig.Config.HasUnseenAnnouncement(1));
+            unseen.Add(PlayfabConfig.Config.HasUnseenAnnouncement(2));
+        }
+        Config("{\"CompStart\":\"2026-03-01 10:00\",\"CompEnd\":\"soon\",\"Competitions\":[{\"MaskID\":7,\"TopX\":10}]}");
+        PlayerProfile.CurrentPlayer.AcknowledgeAnnouncement(5);
+        PlayerProfile.CurrentPlayer.AcknowledgeAnnouncement(3); // an older one read again
+
+        Assert.Equal(new[] { false, false, false, false, true, true, true, false }, unseen);
+        Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0), PlayfabConfig.Config.GetCompStartDate());
+        Assert.Equal(new DateTime(1981, 3, 26), PlayfabConfig.Config.GetCompEndDate());
+        Assert.Equal(7, PlayfabConfig.Config.Competitions[0].MaskID);
+        Assert.Equal(new DateTime(2031, 3, 26), new PlayfabConfig().GetCompStartDate());
+        Assert.Equal(5, PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
+    }
+
+    // ---- J134: codex ----
+
+    [Fact]
+    public void CodexOpensAUnitsStatPageWithItsLevelsAndItsInfoPageAndBackReturns()
+    {
+        var unit = UnitEntry();
+        var main = Navigation("CDX_Main", unit, Navigation("CDX_Spells"));
+        var codex = MenuState<CodexState>("CodexState");
+        codex.MainPageData = main;
+        codex.NavControllerPrefab = CodexNavPrefab();
+        codex.ReturnState = MenuState<GameState>("Menu");
+        codex.TutorialState = MenuState<GameState>("Tutorial");
+        CodexPagePrefabs();
+        var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
+
+        Enter(codex);
+        var nav = (CodexNavPageController)MainUI.Instance.PaperScroll.PeekPage();
+        var buttons = nav.NavButtonArea.GetComponentsInChildren<CodexNavButtonController>();
+        buttons[0].NavButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var statPage = (CodexStatPageController)MainUI.Instance.PaperScroll.PeekPage();
+        var stats = statPage.StatParent.GetComponentsInChildren<CodexStatController>();
+        statPage.InfoButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var infoPage = MainUI.Instance.PaperScroll.PeekPage() as CodexInfoPageController;
+        infoPage.BackButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var afterInfoBack = MainUI.Instance.PaperScroll.PeekPage();
+        statPage.BackButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var afterStatBack = MainUI.Instance.PaperScroll.PeekPage();
+        nav.BackButton.onClick.Invoke();
+        Engine.RunFrames(120);
+
+        Assert.Equal(2, buttons.Length);
+        Assert.Same(unit, buttons[0].CodexEntry);
+        Assert.Equal(new[] { "50", "0.67", "10/20", "3" }, stats.Select(s => s.StatNumber.text).ToArray());
+        Assert.Equal(new[] { "60", "75" }, stats[0].StarNumbers.Select(t => t.text).ToArray());
+        Assert.True(stats[0].LevelHighlight.activeSelf);
+        Assert.False(stats[1].LevelHighlight.activeSelf);
+        Assert.Equal(new[] { "", "" }, stats[3].StarNumbers.Select(t => t.text ?? "").ToArray()); // the reserve has no levels
+        Assert.NotNull(infoPage);
+        Assert.Same(statPage, afterInfoBack);
+        Assert.Same(nav, afterStatBack);
+        Assert.Equal("Menu", m_realm.CurrentSubState.name);
+        Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
+    }
+
+    [Fact]
+    public void CodexStatFormulasScaleHealthAndDistanceAndReadMinionsAndSpells()
+    {
+        var level = Stats("Warrior", 5f, 1.5f);
+        level.UnitAttackMaxRange = 0.4f;
+        level.EnrageDamageIncrease = 0.2f;
+        level.EnrageAttackSpeed = 0.5f;
+        var card = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+        card.MaxPopulation = 10;
+        card.NumUnits = 4;
+        var minionObject = new GameObject("Minion");
+        minionObject.SetActive(false); // a prefab: only its stats are read
+        var minion = minionObject.AddComponent<RALRENOR.Units.Unit>();
+        minion.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
+        minion.AllBattleStats.BattleStats.Add(Stats("Minion", 1f, 1f));
+        minion.AllBattleStats.BattleStats.Add(Stats("Minion", 2.5f, 1f));
+        var summoner = new GameObject("Summoner");
+        summoner.AddComponent<SummonProperties>().Minion = minion;
+        card.EntityPrefabs = new NetEntity[] { summoner.AddComponent<NetEntity>() };
+        var spell = new GameObject("Spell").AddComponent<Spell>();
+        spell.SpellBattleStats = ScriptableObject.CreateInstance<SpellBattleStats>();
+        spell.SpellBattleStats.Radius = 0.25f;
+        spell.SpellBattleStats.UnitDamage = 3f;
+        card.LimitedUsesNum = 2;
+
+        Assert.Equal(8f, CodexState.GetStatValue(CodexDataUnit.Stats.UnitAttackMaxRange, level, card), 3);
+        Assert.Equal(80f, CodexState.GetStatValue(CodexDataUnit.Stats.EnrageAttackIncrease, level, card), 3);
+        Assert.Equal(2f, CodexState.GetStatValue(CodexDataUnit.Stats.MaxReserve, level, card));
+        Assert.Equal(25f, CodexState.GetStatValue(CodexDataUnit.Stats.MinionHealth, level, card, 1), 3);
+        Assert.Equal(5f, CodexState.GetStatValue(CodexDataSpell.Stats.DamageRadius, spell, card), 3);
+        Assert.Equal(30f, CodexState.GetStatValue(CodexDataSpell.Stats.UnitDamageAmount, spell, card), 3);
+        Assert.Equal(2f, CodexState.GetStatValue(CodexDataSpell.Stats.Uses, spell, card));
+        Assert.Equal(new[] { "3", "2.5", "0.33" }, new[] { 2.999f, 2.5f, 1f / 3f }.Select(StringUtil.GetCodexFormattedNumber).ToArray());
+    }
+
+    // ---- J116: settings navigation ----
+
+    [Fact]
+    public void SettingsPagesOpenTheirStatesAndLeavingForGraphicsOrBackSavesTheProfileSettings()
+    {
+        var settings = MenuState<InRealmSettingsState>("InRealmSettingsState");
+        settings.NonVrControllerPrefab = Prefab<SettingsNavigationController>("SettingsMenu");
+        settings.VrControllerPrefab = settings.NonVrControllerPrefab;
+        settings.ControlsState = MenuState<GameState>("Controls");
+        settings.GraphicsState = MenuState<GameState>("Graphics");
+        settings.AudioState = MenuState<GameState>("Audio");
+        settings.LanguageState = MenuState<GameState>("Languages");
+        settings.ComfortSettingsState = MenuState<GameState>("Comfort");
+        settings.ReturnState = MenuState<GameState>("Menu");
+        var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
+        var visited = new List<string>();
+
+        Enter(settings);
+        var menu = (SettingsNavigationController)MainUI.Instance.PaperScroll.PeekPage();
+        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 2;
+        foreach (var button in new[] { menu.ControlsButton, menu.ComfortSettingsButton, menu.AudioButton, menu.LanguagesButton })
+        {
+            button.onClick.Invoke();
+            Engine.Step();
+            visited.Add(m_realm.CurrentSubState.name);
+            Enter(settings);
+        }
+        string savedComfortAfterAll = SavedProfile().ComfortSettingsData;
+        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 3;
+        menu.ControlsButton.onClick.Invoke();
+        Engine.Step();
+        string savedAfterControls = SavedProfile().ComfortSettingsData;
+        Enter(settings);
+        menu.GraphicsButton.onClick.Invoke();
+        Engine.Step();
+        visited.Add(m_realm.CurrentSubState.name);
+        Enter(settings);
+        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 1;
+        menu.BackButton.onClick.Invoke();
+        Engine.RunFrames(120);
+
+        Assert.Equal(new[] { "Controls", "Comfort", "Audio", "Languages", "Graphics" }, visited);
+        Assert.Contains("\"TableOrbitIndex\":2", savedComfortAfterAll);
+        Assert.Contains("\"TableOrbitIndex\":2", savedAfterControls); // Controls leaves without saving
+        Assert.Contains("\"TableOrbitIndex\":1", SavedProfile().ComfortSettingsData);
+        Assert.Equal("Menu", m_realm.CurrentSubState.name);
+        Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
+    }
+
+    // ---- helpers ----
+
+    private PlayerProfile SavedProfile()
+    {
+        return PlayerProfile.LoadFromFile(Path.Combine(m_dir.Path, "player.json"));
+    }
+
+    // The title config as the splash reads it from the title data.
+    private static void Config(string json)
+    {
+        PlayfabConfig.Create();
+        JsonUtil.Deserialize(json, ref PlayfabConfig.Config);
+    }
+
+    private static UnitBattleStats Stats(string name, float maxHealth, float timeBetweenAttacks)
+    {
+        var stats = ScriptableObject.CreateInstance<UnitBattleStats>();
+        stats.GoogleSheetUnitName = name;
+        stats.MaxHealth = maxHealth;
+        stats.TimeBetweenAttacksMax = timeBetweenAttacks;
+        stats.UnitAttackStrengthMin = 1f;
+        stats.UnitAttackStrengthMax = 2f;
+        return stats;
+    }
+
+    // A unit's codex entry with three levels, and its card in the game's data.
+    private static CodexDataUnit UnitEntry()
+    {
+        var unit = ScriptableObject.CreateInstance<CodexDataUnit>();
+        unit.PageTitle = "CDX_Warrior";
+        unit.HasInfoPage = true;
+        unit.InfoPageText = "CDX_WarriorInfo";
+        unit.UnitStats = ScriptableObject.CreateInstance<BattleStatLevels>();
+        unit.UnitStats.BattleStats.Add(Stats("Warrior", 5f, 1.5f));
+        unit.UnitStats.BattleStats.Add(Stats("Warrior", 6f, 1.5f));
+        unit.UnitStats.BattleStats.Add(Stats("Warrior", 7.5f, 1.5f));
+        unit.StatsToShow = new List<UnitStatAndTitle>
+        {
+            new UnitStatAndTitle { Title = "CDX_Health", Stat = CodexDataUnit.Stats.MaxHealth, ShowLevels = true },
+            new UnitStatAndTitle { Title = "CDX_AttackRate", Stat = CodexDataUnit.Stats.AttackSpeedMax },
+            new UnitStatAndTitle { Title = "CDX_Attack", Stat = CodexDataUnit.Stats.UnitAttackStrengthMin, SecondMixStat = CodexDataUnit.Stats.UnitAttackStrengthMax },
+            new UnitStatAndTitle { Title = "CDX_Reserve", Stat = CodexDataUnit.Stats.MaxReserve },
+        };
+        var card = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+        card.GoogleSheetsName = "Warrior";
+        card.MaxPopulation = 9;
+        card.NumUnits = 3;
+        card.EntityPrefabs = new NetEntity[0];
+        var element = new GameObject("human_warrior").AddComponent<ChooserWidgetElement>();
+        element.Data = card;
+        var common = GameplayDataManager.Instance.Data;
+        common.EntityData.Add(card);
+        common.AllCards.Add(element);
+        common.Init();
+        return unit;
+    }
+
+    private static CodexDataNavigation Navigation(string title, params CodexData[] links)
+    {
+        var nav = ScriptableObject.CreateInstance<CodexDataNavigation>();
+        nav.PageTitle = title;
+        nav.CodexLinks = links.ToList();
+        return nav;
+    }
+
+    private CodexNavPageController CodexNavPrefab()
+    {
+        var button = Prefab<CodexNavButtonController>("CodexNavButton");
+        button.gameObject.AddComponent<RectTransform>();
+        var nav = Prefab<CodexNavPageController>("CodexNav");
+        nav.NavButtonPrefab = button.gameObject;
+        nav.NavButtonArea = UiPart<RectTransform>(nav, "NavButtonArea");
+        nav.NavButtonLayouts = new List<MenuLayout> { Layout(nav, 2) };
+        return nav;
+    }
+
+    // The codex pages the handlers open, in the controller provider.
+    private void CodexPagePrefabs()
+    {
+        var stat = Prefab<CodexStatController>("CodexStat");
+        stat.gameObject.AddComponent<RectTransform>();
+        stat.StarNumbers = new TMP_Text[] { UiPart<TextMeshProUGUI>(stat, "Star1"), UiPart<TextMeshProUGUI>(stat, "Star2") };
+        stat.Stars = new GameObject[0];
+        stat.LevelHighlight = UiPart<RectTransform>(stat, "LevelHighlight").gameObject;
+        stat.LevelHighlight.SetActive(false);
+        var page = Prefab<CodexStatPageController>("CodexStatPage");
+        page.StatControllerPrefab = stat.gameObject;
+        page.StatParent = UiPart<RectTransform>(page, "StatParent");
+        page.StatLayouts = new List<MenuLayout> { Layout(page, 4) };
+        var controllers = ControllerManager.Instance.Controllers;
+        controllers.CodexNavController = CodexNavPrefab();
+        controllers.UnitStatController = page;
+        controllers.SpellTowerStatController = page;
+        controllers.CodexInfoPageController = Prefab<CodexInfoPageController>("CodexInfoPage");
+    }
+
+    private static MenuLayout Layout(Component page, int slots)
+    {
+        var layout = UiPart<MenuLayout>(page, "Layout" + slots);
+        layout.PrimarySlots = Enumerable.Range(0, slots).Select(i => (Transform)UiPart<RectTransform>(layout, "Slot" + i)).ToArray();
+        return layout;
+    }
+
+    private static T UiPart<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.AddComponent<RectTransform>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    private T MenuState<T>(string name) where T : GameState
+    {
+        if (m_menus == null)
+        {
+            var menus = new GameObject("Menus");
+            menus.SetActive(false);
+            m_menus = menus.AddComponent<GameState>();
+            m_realm = NewState<MenuRealm>("Realm", menus.transform);
+            m_realm.ActiveRoomState = NewState<ActiveRoomState>("Room", menus.transform);
+            m_realm.StatesToNetworkErrorCheck = new List<GameState>();
+            m_menus.InitialSubState = m_realm;
+        }
+        return NewState<T>(name, m_realm.transform);
+    }
+
+    private void Enter(GameState state)
+    {
+        if (!m_menus.gameObject.activeSelf)
+        {
+            m_menus.gameObject.SetActive(true);
+            Engine.Step();
+        }
+        m_realm.SwitchState(state);
+        Engine.RunFrames(60); // the page scrolls in
+    }
+
+    private static T NewState<T>(string name, Transform parent) where T : GameState
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    // A page prefab: the controller with a child for each of its buttons, texts and images, kept (active) under
+    // an inactive holder, as assets are.
+    private T Prefab<T>(string name) where T : Component
+    {
+        if (m_prefabs == null)
+        {
+            m_prefabs = new GameObject("TestPrefabs");
+            m_prefabs.SetActive(false);
+        }
+        var go = new GameObject(name);
+        go.transform.SetParent(m_prefabs.transform, false);
+        var controller = go.AddComponent<T>();
+        FillUiFields(controller);
+        return controller;
+    }
+
+    private static void FillUiFields(Component component)
+    {
+        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = field.GetValue(component);
+            if (value != null && !(value is UnityEngine.Object && !(UnityEngine.Object)value))
+                continue;
+            var type = field.FieldType;
+            if (type == typeof(TMP_Text))
+                type = typeof(TextMeshProUGUI);
+            if (type == typeof(Button) || type == typeof(TextMeshProUGUI) || type == typeof(Image) || type == typeof(RectTransform))
+            {
+                var part = UiPart<Component>(component, field.Name);
+                part = part.GetComponent(type) ?? part.gameObject.AddComponent(type);
+                field.SetValue(component, part);
+                if (part is Button)
+                    ((Button)part).targetGraphic = part.gameObject.AddComponent<Image>();
+            }
+        }
+    }
+
+    private void BootToMainMenu()
+    {
+        var profile = PlayerProfile.CreateNew();
+        profile.FirstTimeUser = false;
+        profile.Name = "Thor";
+        profile.saveToFile(Path.Combine(m_dir.Path, "player.json"));
+        m_root = Scene.Build();
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 400 && Program.StatePath(m_root) != "InRealmState/MainMenuState"; i++)
+            Engine.Step();
+        InputLines.Run("wait 100");
+    }
+
+    // The realm the menus belong to, without loading the realm's scene.
+    private class MenuRealm : InRealmState
+    {
+        protected override void _onEnterState()
+        {
+        }
+
+        protected override void _onUpdateState(float delta)
+        {
+        }
+
+        protected override void _onExitState()
+        {
+        }
+    }
+}
