@@ -25,6 +25,7 @@ public class ScreenTests : IDisposable
     private GameObject m_prefabs;
     private GameState m_menus;
     private MenuRealm m_realm;
+    private bool m_activeRoomSet;
 
     public ScreenTests()
     {
@@ -44,6 +45,8 @@ public class ScreenTests : IDisposable
 
     public void Dispose()
     {
+        if (m_activeRoomSet)
+            typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, null);
         PlayfabConfig.Config = null;
         PhotonNetwork.ResetState();
         Application.SetPersistentDataPath(m_previousDataPath);
@@ -230,7 +233,212 @@ public class ScreenTests : IDisposable
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
+    // ---- J119: comfort settings ----
+
+    [Fact]
+    public void ComfortChoicesAreHighlightedKeptInTheProfileAndGazeTurnsOffTheHandOnlyOptions()
+    {
+        var comfort = MenuState<RALRENOR.gameStates.InRealmComfortSettingsState>("ComfortState");
+        comfort.ComfortSettingsRealmNonVR = ComfortPrefab();
+        comfort.ReturnState = MenuState<GameState>("Settings");
+        var settings = PlayerProfile.CurrentPlayer.ComfortSettings;
+
+        Enter(comfort);
+        var page = (ComfortSettingsController)MainUI.Instance.PaperScroll.PeekPage();
+        bool saveOrbitShown = page.SaveOrbitPositionButton.gameObject.activeSelf;
+        page.FortyOrbitButton.onClick.Invoke();
+        page.VignetteOffButton.onClick.Invoke();
+        page.ForwardDirLeftButton.onClick.Invoke();
+        for (int i = 0; i < 8; i++)
+            page.DecreasePersonalSpaceButton.onClick.Invoke();
+        string metres = page.ParamManager.GetParameterValue("DISTANCE");
+        page.GazeButton.onClick.Invoke();
+        var afterGaze = new[] { page.WristWidgetOnButton.interactable, page.ForwardDirLeftButton.interactable, settings.AttachWristWidget };
+        page.BackButton.onClick.Invoke();
+        Engine.RunFrames(120);
+
+        Assert.False(saveOrbitShown); // no table to orbit in the realm
+        Assert.Equal(new[] { false, false, false, true }, page.OrbitImages.Select(i => i.enabled).ToArray());
+        Assert.Equal(new[] { true, false }, page.VignetteImages.Select(i => i.enabled).ToArray());
+        Assert.Equal(1.5f, SSTP.ProximityManager.Instance.GlobalRadius);
+        Assert.Equal((0.3f).ToString("N1"), metres);
+        Assert.False(page.DecreasePersonalSpaceButton.interactable);
+        Assert.True(page.IncreasePersonalSpaceButton.interactable);
+        Assert.Equal(new[] { false, true, false }, page.ControlMethodImages.Select(i => i.enabled).ToArray());
+        Assert.Equal(new[] { false, false, false }, afterGaze);
+        Assert.Equal((int)SpectatorControllerLogic.ForwardDirControl.FacingDirection, settings.ForwardMovementControl);
+        var saved = SavedProfile();
+        Assert.Contains("\"TableOrbitIndex\":3", saved.ComfortSettingsData);
+        Assert.Contains("\"ControlMethodIndex\":" + (int)ControllerSetup.PointerMode.Gaze, saved.ComfortSettingsData);
+        Assert.Contains("\"GlobalRadius\":1.5", saved.PersonalSpaceSettingsData);
+        Assert.Equal("Settings", m_realm.CurrentSubState.name);
+    }
+
+    // ---- J137: players in the arena ----
+
+    [Fact]
+    public void PlayersInTheArenaListsTheOthersWithFriendBadgesMutesThemAndDropsThoseWhoLeave()
+    {
+        var room = new RALRENOR.Room(new RoomCreationOptions("STORM HALL", Faction.Human));
+        var ann = RoomGod(room, "Ann", "pf-ann", true);
+        var bob = RoomGod(room, "Bob", "pf-bob", true);
+        RoomGod(room, "Cid", "pf-cid", false); // not yet speaking: no voice, not listed
+        SetActiveRoom(room);
+        var friends = SSTP.FriendsManager.Instance.FriendList;
+        friends.Add(new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = "pf-ann", Tags = new List<string> { SSTP.SSTPFriend.TAG_FRIENDED } }));
+        friends.Add(new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = "pf-bob", Tags = new List<string> { SSTP.SSTPFriend.TAG_INVITE_REQUESTED } }));
+        ControllerManager.Instance.Controllers.PlayersInArenaController = PlayersInArenaPrefab();
+
+        var page = UnityEngine.Object.Instantiate(ControllerManager.Instance.Controllers.PlayersInArenaController);
+        page.Init(MainUI.Instance.PaperScroll);
+        Engine.RunFrames(60);
+        var rows = page.PlayerListContainer.GetComponentsInChildren<PlayerInfoController>();
+        var names = rows.Select(r => r.PlayerNameTextField.text).ToArray();
+        var badges = rows.Select(r => r.FriendIcon.gameObject.activeSelf + "/" + r.NewFriendNotification.PlayFabID).ToArray();
+        rows[0].MuteButton.onClick.Invoke();
+        bool annMuted = !ann.VoiceSource.enabled && rows[0].MuteOn.enabled && !rows[1].MuteOn.enabled;
+        page.MuteAllButton.onClick.Invoke();
+        bool allMuted = !bob.VoiceSource.enabled && rows.All(r => r.MuteOn.enabled);
+        room.RemoveGodFromRoom(ann);
+        Engine.Step();
+        var afterLeaving = page.PlayerListContainer.GetComponentsInChildren<PlayerInfoController>().Select(r => r.PlayerNameTextField.text).ToArray();
+
+        Assert.Same(page, MainUI.Instance.PaperScroll.PeekPage());
+        Assert.Equal(new[] { "Ann", "Bob" }, names);
+        Assert.Equal(new[] { "True/", "False/pf-bob" }, badges);
+        Assert.True(annMuted);
+        Assert.True(allMuted);
+        Assert.Equal(new[] { "Bob" }, afterLeaving);
+    }
+
+    // ---- J136: friends screens ----
+
+    [Fact]
+    public void FriendsListPagesTheFriendsShowsInviteStatesAndBackReturns()
+    {
+        var friends = SSTP.FriendsManager.Instance.FriendList;
+        friends.Add(Friend("pf-ann", "Ann", SSTP.SSTPFriend.TAG_INVITE_SENT));
+        friends.Add(Friend("pf-bob", "", SSTP.SSTPFriend.TAG_INVITE_REQUESTED));
+        friends.Add(Friend("pf-cid", "Cid", SSTP.SSTPFriend.TAG_INVITE_SENT));
+        var state = MenuState<FriendsListState>("FriendsListState");
+        state.ControllerPrefab = FriendsListPrefab(2);
+        state.ReturnState = MenuState<GameState>("Social");
+        var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
+
+        Enter(state);
+        var page = (FriendsListController)MainUI.Instance.PaperScroll.PeekPage();
+        var viewport = page.FriendListContainer.GetComponentInChildren<FriendsListViewportController>();
+        var rows = viewport.ContentContainer.GetComponentsInChildren<FriendInfoController>(true);
+        var firstPage = rows.Select(Shown).ToArray();
+        var badges = new[] { rows[0].InviteSentNotification.PlayFabID, rows[1].NewFriendNotification.PlayFabID };
+        bool canGoBackAPage = viewport.PageLeft.interactable;
+        viewport.PageRight.onClick.Invoke();
+        var secondPage = rows.Select(Shown).ToArray();
+        page.BackButton.onClick.Invoke();
+        Engine.RunFrames(120);
+
+        string sent = I2.Loc.LocalizationManager.GetTranslation("MNU_FriendsStatusInviteSent");
+        string received = I2.Loc.LocalizationManager.GetTranslation("MNU_FriendsStatusInviteReceived");
+        string unknown = I2.Loc.LocalizationManager.GetTranslation("MNU_NameUnknown");
+        Assert.Equal(new[] { "Ann: " + sent, unknown + ": " + received }, firstPage);
+        Assert.Equal(new[] { "pf-ann", "pf-bob" }, badges);
+        Assert.False(canGoBackAPage);
+        Assert.Equal(new[] { "Cid: " + sent, "-" }, secondPage);
+        Assert.False(viewport.PageRight.interactable);
+        Assert.Equal("Social", m_realm.CurrentSubState.name);
+        Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
+    }
+
     // ---- helpers ----
+
+    private ComfortSettingsController ComfortPrefab()
+    {
+        var page = Prefab<ComfortSettingsController>("ComfortPage");
+        page.OrbitImages = Images(page, "Orbit", 4);
+        page.ControlMethodImages = Images(page, "ControlMethod", 3);
+        page.VignetteImages = Images(page, "Vignette", 2);
+        page.WristWidgetImages = Images(page, "WristWidget", 2);
+        page.ForwardDirImages = Images(page, "ForwardDir", 4);
+        page.ParamManager = page.MetresText.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+        page.SavedTextFadeTime = 1f;
+        return page;
+    }
+
+    private static List<Image> Images(Component page, string name, int count)
+    {
+        return Enumerable.Range(0, count).Select(i => UiPart<Image>(page, name + i)).ToList();
+    }
+
+    private PlayersInArenaController PlayersInArenaPrefab()
+    {
+        var row = Prefab<PlayerInfoController>("PlayerInfo");
+        row.NewFriendNotification = UiPart<NewFriendNotification>(row, "NewFriend");
+        row.InviteSentNotification = UiPart<InviteSentNotification>(row, "InviteSent");
+        var list = Prefab<PlayerListController>("PlayerList");
+        var page = Prefab<PlayersInArenaController>("PlayersInArena");
+        page.PlayerListControllerPrefab = list.gameObject;
+        page.PlayerInfoPrefab = row.gameObject;
+        return page;
+    }
+
+    // A god in the room, as a scene holds it (not woken: the list only reads it).
+    private static God RoomGod(RALRENOR.Room room, string name, string id, bool speaking)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var god = go.AddComponent<God>();
+        typeof(God).GetProperty("GodID").SetValue(god, id);
+        typeof(God).GetProperty("Name").SetValue(god, name);
+        if (speaking)
+            god.VoiceSource = go.AddComponent<AudioSource>();
+        room.Gods.Add(god);
+        return god;
+    }
+
+    // The arena's room as the active room state holds it once it has been entered.
+    private void SetActiveRoom(RALRENOR.Room room)
+    {
+        var state = MenuState<ActiveRoomState>("ArenaRoom");
+        state.Room = room;
+        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, state);
+        m_activeRoomSet = true;
+    }
+
+    private static string Shown(FriendInfoController row)
+    {
+        return row.gameObject.activeSelf ? row.PlayerName.text + ": " + row.PlayerStatus.text : "-";
+    }
+
+    private static SSTP.SSTPFriend Friend(string id, string name, string tag)
+    {
+        return new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = id, TitleDisplayName = name, Tags = new List<string> { tag } });
+    }
+
+    private FriendsListController FriendsListPrefab(int perPage)
+    {
+        var row = Prefab<FriendInfoController>("FriendInfo");
+        row.gameObject.AddComponent<RectTransform>();
+        row.NewFriendNotification = UiPart<NewFriendNotification>(row, "NewFriend");
+        row.InviteSentNotification = UiPart<InviteSentNotification>(row, "InviteSent");
+        var viewport = Prefab<FriendsListViewportController>("FriendsViewport");
+        viewport.ItemsPerPage = perPage;
+        viewport.InfoPrefab = row.gameObject;
+        viewport.ScrollbarIncrementer = Scrollbar(viewport);
+        var page = Prefab<FriendsListController>("FriendsList");
+        page.FriendListViewportControllerPrefab = viewport.gameObject;
+        return page;
+    }
+
+    private static ScrollbarIncrementer Scrollbar(Component list)
+    {
+        var incrementer = UiPart<ScrollbarIncrementer>(list, "Scrollbar");
+        incrementer.Scrollbar = UiPart<Scrollbar>(incrementer, "Bar");
+        incrementer.ScrollRect = UiPart<ScrollRect>(incrementer, "ScrollRect");
+        incrementer.ScrollRect.content = UiPart<RectTransform>(incrementer.ScrollRect, "Content");
+        incrementer.IncrementButton = UiPart<Button>(incrementer, "Up");
+        incrementer.DecrementButton = UiPart<Button>(incrementer, "Down");
+        return incrementer;
+    }
 
     private PlayerProfile SavedProfile()
     {
