@@ -220,6 +220,7 @@ public class ScreenTests : IDisposable
         menu.GraphicsButton.onClick.Invoke();
         Engine.Step();
         visited.Add(m_realm.CurrentSubState.name);
+        string savedAfterGraphics = SavedProfile().ComfortSettingsData;
         Enter(settings);
         PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 1;
         menu.BackButton.onClick.Invoke();
@@ -228,6 +229,7 @@ public class ScreenTests : IDisposable
         Assert.Equal(new[] { "Controls", "Comfort", "Audio", "Languages", "Graphics" }, visited);
         Assert.Contains("\"TableOrbitIndex\":2", savedComfortAfterAll);
         Assert.Contains("\"TableOrbitIndex\":2", savedAfterControls); // Controls leaves without saving
+        Assert.Contains("\"TableOrbitIndex\":3", savedAfterGraphics);
         Assert.Contains("\"TableOrbitIndex\":1", SavedProfile().ComfortSettingsData);
         Assert.Equal("Menu", m_realm.CurrentSubState.name);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
