@@ -11,7 +11,7 @@ namespace RALRENOR
 		Demon = 2,
 		Neutral = 3,
 		Realm = 4,
-		Invalid = 255,
+		Invalid = -1,
 
 		Initium = Human,
 		Jedi = Demon
