@@ -436,7 +436,7 @@ namespace RALRENOR.OptNet {
             }
 
             public bool HasMatchParameters() { return m_MatchParameters != null; }
-            public Guid GetMatchGuid() { return m_MatchParameters.MatchId; }
+            public Guid GetMatchGuid() { return m_MatchParameters != null ? m_MatchParameters.MatchId : Guid.Empty; }
 
             public void OnEntityCreated(int initDataLength) {
                 m_EntityCount.Increment();
