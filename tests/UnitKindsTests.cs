@@ -1,0 +1,171 @@
+// J44–J55: the special units (ranged, cleric, necromancer, bomber, formations) in UnitTests' UnitArena — spawned
+// through EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the
+// animation events their clips would fire are handed to the current goal, as UnitTests does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.Entities;
+using RALRENOR.Entities.AI;
+using RALRENOR.Projectiles;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Goals;
+using UnityEngine;
+using Xunit;
+
+// A unit renderer with no model or clips, for units whose code needs a UnitRenderer component (the War Cleric
+// watches its animation changes): it keeps the current animation and tells the watchers of a change.
+public class PlainUnitRenderer : RALRENOR.Units.Renderers.UnitRenderer
+{
+    private int m_anim = -1;
+    private readonly List<AnimChangeHandler> m_handlers = new List<AnimChangeHandler>();
+    public override int GetCurrentAnim() { return m_anim; }
+    public override int GetCurrentStateHash() { return m_anim; }
+    public override void SetAnim(int animNameHashCode, float speed = 1, bool shouldForce = false) { InternalSetAnim(animNameHashCode, speed, shouldForce); }
+    public override void InternalSetAnim(int animNameHashCode, float speed, bool shouldForce, float normalizedStartTime = 0)
+    {
+        int old = m_anim;
+        m_anim = animNameHashCode;
+        foreach (AnimChangeHandler h in m_handlers) { h(m_anim, old); }
+    }
+    public override void InternalOverrideAnim(int animNameHashCode, float animStartTime = 0, float speed = 1) { InternalSetAnim(animNameHashCode, speed, true); }
+    public override void RegisterForAnimationChange(AnimChangeHandler handler) { m_handlers.Add(handler); }
+    public override void AddAnimEventListener(string eventName, RALRENOR.Units.Renderers.IAnimEventListener listener) { }
+    public override void RemoveAnimEventListener(string eventName, RALRENOR.Units.Renderers.IAnimEventListener listener) { }
+    public override void HideHealthBar() { }
+    public override void ShowHealthBar() { }
+    public override void HideVisuals() { }
+    public override void HideUnit() { }
+    public override void ShowUnit() { }
+    public override void SetLevel(int level) { }
+    public override void ConfigureForGod(God god) { }
+    public override void ManuallyTriggerAnimationEvent(string eventName) { }
+    public override void Flash(Color color, float time) { }
+    public override void ClearFlashes() { }
+    public override Renderer[] GetRenderersToSwap() { return new Renderer[0]; }
+    public override void PreventYClipSet() { }
+    public override void CreateYClipMaterialInstance() { }
+    public override void SetYClipMaterial(string shaderName) { }
+    public override void ClearYClipMaterial() { }
+    public override bool UsesYClip() { return false; }
+    public override bool IsScalingOut() { return false; }
+    public override void RevertColor() { }
+    public override void PopOut(float time, AnimationCurve curve) { }
+    public override string GetExplosionName() { return null; }
+    public override float GetMovementAnimationOffset(float overrideSpeed = 0) { return 0f; }
+    public override float GetExplosionScale() { return 1f; }
+    public override bool HasExplosionPrefab() { return false; }
+    public override void SetAnimationSpeed(float speed, bool freeze = false) { }
+    public override float GetAnimationSpeed() { return 1f; }
+    public override void ShowSpawnEffect() { }
+    public override void Freeze(bool freeze) { }
+    public override void TriggerSmallBloodSplatter(Vector3 fromPos, bool isLaunched, Vector3 oldPos) { }
+    public override void TriggerLargeBloodSplatter(Vector3 fromPos, bool isLaunched, Vector3 oldPos) { }
+    public override Material GetSharedMaterial() { return null; }
+    public override void LockFlashes(bool locked) { }
+    public override float GetDurationOfCurrentAnim() { return 1f; }
+    public override float GetCurrentAnimationTime() { return 0f; }
+}
+
+public class UnitKindsTests
+{
+    private readonly UnitArena m_arena;
+
+    public UnitKindsTests()
+    {
+        m_arena = new UnitArena();
+        // The scene's pools, as the match scene holds them (the registry is static: last test's pools are gone).
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        var poolGo = new GameObject("DamageNumbers");
+        poolGo.SetActive(false);
+        var pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = new GameObject("DamageNumber");
+        pool.InitialPoolSize = 4;
+        poolGo.SetActive(true);
+        Engine.RunFrames(2);
+    }
+
+    // The scene's ProjectileManager and a projectile prefab under Resources, as the unit prefabs name them.
+    private GameObject ProjectilePrefab<T>(string name) where T : Projectile
+    {
+        typeof(ProjectileManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
+        new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+        var root = new GameObject("ProjectilePrefabs");
+        root.SetActive(false);
+        var go = new GameObject(name);
+        go.transform.SetParent(root.transform, false);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = 0.05f;
+        Resources.Register(name, go.AddComponent<T>());
+        return go;
+    }
+
+    [Fact]
+    public void ArcherShootsAnArrowThatDamagesTheEnemyUnitInRange()
+    {
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.UnitAttackMaxRange = 4f;
+        stats.UnitEngagementRange = 4f;
+        var archerPrefab = m_arena.UnitPrefab<Archer>("Archer_Test", stats);
+        archerPrefab.ProjectilePrefab = ProjectilePrefab<Arrow>("Arrow_Test");
+        archerPrefab.ProjectileLaunchPoint = archerPrefab.transform;
+        var giantPrefab = m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f));
+        m_arena.Arena.StartFighting();
+        Giant near = m_arena.Spawned(1, giantPrefab, new Vector3(0, 0, 3));
+        Giant far = m_arena.Spawned(1, giantPrefab, new Vector3(3, 0, 8));
+        Archer archer = m_arena.Spawned(0, archerPrefab, new Vector3(0, 0, 0));
+
+        Assert.True(UnitArena.RunUntil(() => archer.GetGoalSelector().CurrentGoal is ProjectileAttackEntityGoal, 60));
+        Engine.RunFrames(20);
+        UnitArena.AnimEvent(archer, "projectileReleased");
+        Arrow arrow = UnityEngine.Object.FindObjectOfType<Arrow>();
+        // No physics simulation here: the arrow lands on the target, as its flight would end.
+        arrow.transform.position = near.GetPos();
+        arrow.OnCollisionEnter(new Collision(near.GetComponent<Collider>(), Vector3.down, null));
+
+        Assert.Equal(17f, near.Health, 3);
+        Assert.Equal(20f, far.Health, 3);
+    }
+
+    [Fact]
+    public void WarClericPulseHealsEachInjuredFriendInItsRadiusOnce()
+    {
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.UnitAttackMaxRange = 2f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 5f;
+        var clericPrefab = m_arena.UnitPrefab<WarCleric>("WarCleric_Test", stats);
+        clericPrefab.gameObject.AddComponent<PlainUnitRenderer>();
+        // Graphics settings as loaded at boot (low-quality effects: the pulse's disc, not a projector).
+        FieldInfo settings = typeof(LocalSettings).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        settings.SetValue(null, Activator.CreateInstance(typeof(LocalSettings), true));
+        var aoe = new GameObject("HealAOE");
+        aoe.transform.SetParent(clericPrefab.transform, false);
+        aoe.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        AnimationCurve flat = AnimationCurve.Constant(0f, 1f, 1f);
+        clericPrefab.PulseVisual = new PulseVisual { LowQualityObject = aoe, PulseSpeed = 4f, FadeOutCurve = flat, SpeedSlowCurve = flat };
+        clericPrefab.WarClericHeal = new GameObject("HealEffect");
+        var giantPrefab = m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f));
+        m_arena.Arena.StartFighting();
+        // The cleric's side is this machine's player (seat 1); the enemy is on the board first, as its towers would be.
+        Giant enemy = m_arena.Spawned(0, giantPrefab, new Vector3(-1, 0, 0));
+        Giant near = m_arena.Spawned(1, giantPrefab, new Vector3(0, 0, 1.5f));
+        Giant far = m_arena.Spawned(1, giantPrefab, new Vector3(0, 0, 3f));
+        Giant whole = m_arena.Spawned(1, giantPrefab, new Vector3(1, 0, 0));
+        foreach (Giant g in new[] { near, far, enemy })
+        {
+            g.TakeDamage(g == enemy ? m_arena.Gods(1) : m_arena.Gods(0), Vector3.zero, 10f, false);
+        }
+        WarCleric cleric = m_arena.Spawned(1, clericPrefab, new Vector3(0, 0, 0));
+        cleric.TakeDamage(m_arena.Gods(0), Vector3.zero, 10f, false);
+
+        Engine.RunFrames(60);
+
+        Assert.Equal(13f, near.Health, 3);
+        Assert.Equal(10f, far.Health, 3);
+        Assert.Equal(20f, whole.Health, 3);
+        Assert.Equal(10f, enemy.Health, 3);
+        Assert.Equal(13f, cleric.Health, 3);
+    }
+}
