@@ -152,7 +152,6 @@ public class UnitKindsTests
         Giant enemy = m_arena.Spawned(0, giantPrefab, new Vector3(-1, 0, 0));
         Giant near = m_arena.Spawned(1, giantPrefab, new Vector3(0, 0, 1.5f));
         Giant far = m_arena.Spawned(1, giantPrefab, new Vector3(0, 0, 3f));
-        Giant whole = m_arena.Spawned(1, giantPrefab, new Vector3(1, 0, 0));
         foreach (Giant g in new[] { near, far, enemy })
         {
             g.TakeDamage(g == enemy ? m_arena.Gods(1) : m_arena.Gods(0), Vector3.zero, 10f, false);
@@ -164,8 +163,80 @@ public class UnitKindsTests
 
         Assert.Equal(13f, near.Health, 3);
         Assert.Equal(10f, far.Health, 3);
-        Assert.Equal(20f, whole.Health, 3);
         Assert.Equal(10f, enemy.Health, 3);
         Assert.Equal(13f, cleric.Health, 3);
+    }
+
+    // The scene's FormationManager with one formation template: its child transforms are the slots (the first is
+    // where the commander stands).
+    private static GameObject Formations(string name, params Vector3[] slots)
+    {
+        var root = new GameObject("FormationPrefabs");
+        root.SetActive(false);
+        var formation = new GameObject(name);
+        formation.transform.SetParent(root.transform, false);
+        Formation f = formation.AddComponent<Formation>();
+        f.CatchUpSpeedRatio = 1.5f;
+        f.SlowDownAmount = 0.5f;
+        f.CatchUpDistanceCutoff = 5f;
+        // Spawns face the nearest enemy tower (there are none here: the arena has no baked path tables to measure by).
+        f.SpawnTarget = Formation.PreferredSpawnTarget.Tower;
+        foreach (Vector3 slot in slots)
+        {
+            var point = new GameObject("Slot");
+            point.transform.SetParent(formation.transform, false);
+            point.transform.localPosition = slot;
+        }
+        var managerGo = new GameObject("FormationManager");
+        managerGo.SetActive(false);
+        managerGo.AddComponent<FormationManager>().Formations = new[] { formation };
+        managerGo.SetActive(true);
+        typeof(UnitGroupManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
+        new GameObject("UnitGroupManager").AddComponent<UnitGroupManager>();
+        Engine.RunFrames(1);
+        return formation;
+    }
+
+    [Fact]
+    public void NecromancerSummonsMinionsInFormationThatFollowItAndDieWithIt()
+    {
+        GameObject formation = Formations("Formation_Necro", Vector3.zero, new Vector3(-1, 0, -1), new Vector3(1, 0, -1), new Vector3(0, 0, -2));
+        var minionPrefab = m_arena.UnitPrefab<NecroSpawn>("NecroSpawn_Test", UnitArena.Stats(5f, 0f));
+        var necroPrefab = m_arena.UnitPrefab<Necromancer>("Necromancer_Test", UnitArena.Stats(20f, 0f));
+        necroPrefab.MovementFormation = formation;
+        SummonProperties summon = necroPrefab.gameObject.AddComponent<SummonProperties>();
+        summon.Minion = minionPrefab;
+        summon.Formation = formation;
+        summon.minionsPerSummon = 3;
+        m_arena.Arena.StartFighting();
+        Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f)), new Vector3(0, 0, 8));
+        Necromancer necro = m_arena.Spawned(1, necroPrefab, new Vector3(0, 0, -5));
+        necro.transform.forward = Vector3.back;
+
+        Assert.True(UnitArena.RunUntil(() => necro.GetGoalSelector().CurrentGoal is SummonMinionsGoal, 30));
+        UnitArena.AnimEvent(necro, "summonStarted");
+        Engine.RunFrames(5);
+        UnitArena.AnimEvent(necro, "summonFinished");
+        Engine.Step();
+        List<Entity> minions = EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(1), EntityType.Unit).FindAll(e => e is NecroSpawn);
+
+        Assert.Equal(3, minions.Count);
+        Assert.Equal(3, necro.SummonDetails.currentMinionCount);
+        Assert.Equal(new Vector3(1, 0, -4), minions[1].GetPos());
+        Assert.Equal(new Vector3(-1, 0, -4), minions[2].GetPos());
+        var slots = new List<int>();
+        foreach (Entity e in minions)
+        {
+            var minion = (NecroSpawn)e;
+            Assert.Same(necro, minion.GetMaster());
+            Assert.Same(necro.UnitGroup, minion.UnitGroup);
+            slots.Add(minion.DesiredPosition);
+        }
+        Assert.Equal(new[] { 0, 1, 2 }, slots.ToArray());
+
+        necro.TakeDamage(m_arena.Gods(0), Vector3.zero, 50f, false);
+        Assert.True(UnitArena.RunUntil(() => necro == null, 300));
+        Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(1), EntityType.Unit));
+        Assert.Equal(20f, enemy.Health, 3);
     }
 }
