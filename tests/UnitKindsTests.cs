@@ -18,6 +18,7 @@ using Xunit;
 // watches its animation changes): it keeps the current animation and tells the watchers of a change.
 public class PlainUnitRenderer : RALRENOR.Units.Renderers.UnitRenderer
 {
+    public string ExplosionName;
     private int m_anim = -1;
     private readonly List<AnimChangeHandler> m_handlers = new List<AnimChangeHandler>();
     public override int GetCurrentAnim() { return m_anim; }
@@ -52,10 +53,10 @@ public class PlainUnitRenderer : RALRENOR.Units.Renderers.UnitRenderer
     public override bool IsScalingOut() { return false; }
     public override void RevertColor() { }
     public override void PopOut(float time, AnimationCurve curve) { }
-    public override string GetExplosionName() { return null; }
+    public override string GetExplosionName() { return ExplosionName; }
     public override float GetMovementAnimationOffset(float overrideSpeed = 0) { return 0f; }
     public override float GetExplosionScale() { return 1f; }
-    public override bool HasExplosionPrefab() { return false; }
+    public override bool HasExplosionPrefab() { return ExplosionName != null; }
     public override void SetAnimationSpeed(float speed, bool freeze = false) { }
     public override float GetAnimationSpeed() { return 1f; }
     public override void ShowSpawnEffect() { }
@@ -238,5 +239,32 @@ public class UnitKindsTests
         Assert.True(UnitArena.RunUntil(() => necro == null, 300));
         Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(1), EntityType.Unit));
         Assert.Equal(20f, enemy.Health, 3);
+    }
+
+    [Fact]
+    public void BomberWalksToTheEnemyTowerAndBlowsItselfUpOnce()
+    {
+        var towerPrefab = m_arena.TowerPrefab(100f);
+        var bomberPrefab = m_arena.UnitPrefab<Bomber>("Bomber_Test", UnitArena.Stats(20f, 2f));
+        bomberPrefab.BomberDeath = new GameObject("BomberDeath_Test");
+        bomberPrefab.gameObject.AddComponent<PlainUnitRenderer>().ExplosionName = "BomberBlast";
+        ExplosionManager.Instance.ExplosionPrefabs.Add(new GameObject("BomberBlast"));
+        m_arena.Arena.StartFighting();
+        StatusEffectTower tower = m_arena.Arena.Spawn(m_arena.Gods(1), towerPrefab, new Vector3(0, 0, 3), 1);
+        Bomber bomber = m_arena.Spawned(0, bomberPrefab, new Vector3(0, 0, -3));
+
+        Assert.True(UnitArena.RunUntil(() => bomber.IsDead(), 300));
+        Vector3 blast = bomber.GetPos();
+        int blasts = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "BomberBlast" && g.transform.position == blast).Length;
+        Assert.True(UnitArena.RunUntil(() => bomber == null, 300));
+
+        Assert.True(blast.z > 2f);
+        Assert.True(bomber.NotReallyDead);
+        Assert.Equal(95f, tower.Health, 3);
+        GameObject parachute = GameObject.Find("BomberDeath_Test(Clone)");
+        Assert.NotNull(parachute);
+        Assert.Equal(blast, parachute.transform.position);
+        Assert.Equal(1, blasts);
+        Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(0), EntityType.Unit));
     }
 }
