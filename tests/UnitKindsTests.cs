@@ -7,6 +7,7 @@ using System.Reflection;
 using RALRENOR;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
+using RALRENOR.OptNet;
 using RALRENOR.Projectiles;
 using RALRENOR.Units;
 using RALRENOR.Units.Data;
@@ -180,6 +181,8 @@ public class UnitKindsTests
         f.CatchUpSpeedRatio = 1.5f;
         f.SlowDownAmount = 0.5f;
         f.CatchUpDistanceCutoff = 5f;
+        f.PrefferedAgentType = -334000983;
+        f.FallbackAgentType = UnitArena.MediumAgent;
         // Spawns face the nearest enemy tower (there are none here: the arena has no baked path tables to measure by).
         f.SpawnTarget = Formation.PreferredSpawnTarget.Tower;
         foreach (Vector3 slot in slots)
@@ -266,5 +269,48 @@ public class UnitKindsTests
         Assert.Equal(blast, parachute.transform.position);
         Assert.Equal(1, blasts);
         Assert.Empty(EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(0), EntityType.Unit));
+    }
+
+    [Fact]
+    public void CastGroupTakesSlotsByItsSideOfTheCommanderAndTheDeadLeaveIt()
+    {
+        GameObject formation = Formations("Formation_Trio", Vector3.zero, new Vector3(-1, 0, -1), new Vector3(1, 0, -1));
+        var towerPrefab = m_arena.TowerPrefab(100f);
+        var giantPrefab = m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 1f));
+        giantPrefab.MovementFormation = formation;
+        m_arena.Arena.StartFighting();
+        m_arena.Arena.Spawn(m_arena.Gods(1), towerPrefab, new Vector3(0, 0, 12), 1);
+
+        // A card of three giants, cast as a group in the giants' formation; the god sits behind its half.
+        m_arena.Gods(0).transform.position = new Vector3(0, 0, -20);
+        var options = new EntitySpawnOptions(giantPrefab, new Vector3(0, 0, -9));
+        options.NumToSpawn = 3;
+        options.NeedsFormation = true;
+        options.FormationOrient = EntitySpawnOptions.FormationOrientation.Specified;
+        options.FormationDirection = Vector3.forward;
+        options.NetId = NetManager.Instance.AssignNetIdForServer(3);
+        GameObject[] spawned = null;
+        EntityManager.Instance.SpawnEntities(m_arena.Gods(0), options, objs => spawned = objs);
+        Engine.RunFrames(5);
+        Giant commander = spawned[0].GetComponent<Giant>(), left = spawned[1].GetComponent<Giant>(), right = spawned[2].GetComponent<Giant>();
+        Vector3 leftSpawn = left.GetPos();
+        foreach (GameObject go in spawned)
+        {
+            UnitArena.AnimEvent(go.GetComponent<Giant>(), "SpawnComplete");
+        }
+        Engine.RunFrames(40);
+        UnitGroup group = commander.UnitGroup;
+        int leftSlot = left.DesiredPosition, rightSlot = right.DesiredPosition;
+
+        left.TakeDamage(m_arena.Gods(1), Vector3.zero, 50f, false);
+        commander.TakeDamage(m_arena.Gods(1), Vector3.zero, 50f, false);
+
+        Assert.Equal(new Vector3(-1, 0, -10), leftSpawn);
+        Assert.Same(group, right.UnitGroup);
+        Assert.Equal(0, leftSlot);
+        Assert.Equal(1, rightSlot);
+        Assert.Equal(new Unit[] { right }, group.Units.ToArray());
+        Assert.Same(right, group.GetCommander());
+        Assert.True(right.IsCommander());
     }
 }
