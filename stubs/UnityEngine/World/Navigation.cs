@@ -834,6 +834,8 @@ namespace UnityEngine.AI
             m_destination = corners[corners.Length - 1];
             m_nextCorner = corners.Length > 1 ? 1 : 0;
             m_hasPath = true;
+            // A path assigned successfully resumes the agent's movement.
+            m_isStopped = false;
             return true;
         }
 
