@@ -1,0 +1,178 @@
+// J58, J61: flag towers and special towers in TowerTests' TowerArena — towers spawned through
+// EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.Entities;
+using RALRENOR.Net;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using UnityEngine;
+using Xunit;
+
+public class FlagTowerTests
+{
+    private readonly TowerArena m_arena;
+
+    public FlagTowerTests()
+    {
+        m_arena = new TowerArena();
+        GameManager.Instance.MaxMagic = 50f;
+        // The seats the match scene holds, as GameManager finds them at the start.
+        var seats = new List<Seat>();
+        foreach (God god in m_arena.Gods)
+        {
+            seats.Add((Seat)TowerArena.GetPrivate(god, "m_seat"));
+        }
+        TowerArena.SetPrivate(GameManager.Instance, "m_seats", seats.ToArray());
+        // The scene's damage-number pool (the registry is static: last test's pools are gone).
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        var poolGo = new GameObject("DamageNumbers");
+        poolGo.SetActive(false);
+        var pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = new GameObject("DamageNumber");
+        pool.InitialPoolSize = 4;
+        poolGo.SetActive(true);
+    }
+
+    // The match scene's HUD (its tower trackers) and the boot UI's platform settings.
+    private static HUDController Hud()
+    {
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        HUDController controller = hud.AddComponent<HUDController>();
+        controller.Seat0Towers = new[] { Tracker(hud) };
+        controller.Seat1Towers = new[] { Tracker(hud) };
+        typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, controller);
+        return controller;
+    }
+
+    private static TowerTrackerUI Tracker(GameObject hud)
+    {
+        var go = new GameObject("Tracker");
+        go.transform.SetParent(hud.transform, false);
+        TowerTrackerUI tracker = go.AddComponent<TowerTrackerUI>();
+        tracker.TowerBG = new GameObject("BG").AddComponent<UnityEngine.UI.Image>();
+        tracker.TowerFG = new GameObject("FG").AddComponent<UnityEngine.UI.Image>();
+        tracker.TowerDestroyed = new GameObject("Destroyed").AddComponent<UnityEngine.UI.Image>();
+        tracker.TowerDestroyed.gameObject.SetActive(false);
+        return tracker;
+    }
+
+    private static void BootUi(bool skull)
+    {
+        var boot = new GameObject("BootstrapMainUI");
+        boot.SetActive(false);
+        BootstrapMainUI ui = boot.AddComponent<BootstrapMainUI>();
+        ui.PlatformSettings = ScriptableObject.CreateInstance<PlatformSettings>();
+        ui.PlatformSettings.TowerSkull = skull;
+        typeof(BootstrapMainUI).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { ui });
+    }
+
+    // This machine's player sits as god 0; its mana flies to the camera as loot.
+    private static void LocalPlayer(God god)
+    {
+        TowerArena.LocalPlayer();
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", god);
+        god.ManaFloatingEffect = new GameObject("Mana");
+        god.ManaFloatingEffect.SetActive(false);
+        var flight = ScriptableObject.CreateInstance<LootShooterData>();
+        AnimationCurve flat = AnimationCurve.Constant(0f, 1f, 0f);
+        flight.MinTime = flight.MaxTime = 1f;
+        flight.SpeedCurve = flight.XOffsetCurve = flight.YOffsetCurve = flight.ZOffsetCurve = new List<AnimationCurve> { flat };
+        flight.ScaleOutCurve = flat;
+        god.ManaFloatingData = flight;
+    }
+
+    private FlagTower FlagPrefab()
+    {
+        FlagTower prefab = m_arena.TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
+        prefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        foreach (string locator in new[] { "CrownLocator", "NumberLocator", "ShieldLocator" })
+        {
+            var t = new GameObject(locator).transform;
+            t.SetParent(prefab.transform, false);
+            TowerArena.SetPrivate(prefab, locator, t);
+        }
+        var exclamation = new GameObject("Exclamation");
+        exclamation.transform.SetParent(prefab.transform, false);
+        exclamation.AddComponent<Animator>();
+        prefab.Exclamation = exclamation.AddComponent<Exclamation>();
+        var bar = new GameObject("HealthBar");
+        bar.transform.SetParent(prefab.transform, false);
+        prefab.HealthBar = bar.AddComponent<TowerHealthBar>();
+        prefab.HealthBar.HealthBarGUI = bar.AddComponent<UnityEngine.UI.Image>();
+        prefab.ExplosionPrefab = new GameObject("FlagBlast");
+        prefab.ExplosionPrefab.transform.SetParent(m_arena.PrefabRoot.transform, false);
+        ExplosionManager.Instance.ExplosionPrefabs.Add(prefab.ExplosionPrefab);
+        prefab.DamagePFXPrefab = new GameObject("Dust");
+        var ruins = new GameObject("Ruins");
+        ruins.transform.SetParent(m_arena.PrefabRoot.transform, false);
+        var skull = new GameObject("Skull");
+        skull.transform.SetParent(ruins.transform, false);
+        skull.AddComponent<TowerSkull>();
+        prefab.DestroyedVisualsPrefab = ruins.transform;
+        UnitBattleStatsOf(prefab).DeathExplosionRange = 3f;
+        UnitBattleStatsOf(prefab).DeathExplosionDamage = 20f;
+        return prefab;
+    }
+
+    private static RALRENOR.Units.Data.UnitBattleStats UnitBattleStatsOf(Tower t)
+    {
+        return t.AllBattleStats.BattleStats[0];
+    }
+
+    private StatusEffectTower PlainPrefab()
+    {
+        StatusEffectTower prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
+        prefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.DamagePFXPrefab = new GameObject("Dust");
+        return prefab;
+    }
+
+    [Fact]
+    public void FlagTowerClaimsItsRegionShowsUnderAttackAndOnDeathBlastsNearbyEnemiesAndScores()
+    {
+        HUDController hud = Hud();
+        BootUi(false);
+        LocalPlayer(m_arena.Gods[0]);
+        FlagTower flag = m_arena.Spawn(m_arena.Gods[0], FlagPrefab(), new Vector3(0, 0, 0), 0);
+        StatusEffectTower plain = PlainPrefab();
+        StatusEffectTower near = m_arena.Spawn(m_arena.Gods[1], plain, new Vector3(2, 0, 0), 1);
+        StatusEffectTower far = m_arena.Spawn(m_arena.Gods[1], plain, new Vector3(8, 0, 0), 1);
+        m_arena.StartWar();
+        Engine.RunFrames(2);
+        Region region = RegionManager.Instance.GetRegionWithID(0);
+        bool claimed = region.IsClaimed();
+
+        flag.TakeDamage(m_arena.Gods[1], Vector3.zero, 10f, false);
+        Engine.RunFrames(10);
+        bool warned = flag.IsTakingDamage && flag.Exclamation.Visible;
+        Engine.RunFrames(150); // the warning stays 2 s + 0.15 s per damage point = 3.5 s
+        bool warnedLate = flag.IsTakingDamage;
+        Engine.RunFrames(30);
+        bool calm = !flag.IsTakingDamage && !flag.Exclamation.Visible;
+        float magic = m_arena.Gods[0].MagicPool;
+
+        flag.TakeDamage(m_arena.Gods[1], Vector3.zero, 200f, false);
+        Engine.RunFrames(10);
+
+        Assert.True(claimed);
+        Assert.True(warned);
+        Assert.True(warnedLate);
+        Assert.True(calm);
+        Assert.True(flag.IsDestroyed());
+        Assert.Equal(80f, near.Health, 3);
+        Assert.Equal(100f, far.Health, 3);
+        Assert.Equal(magic + 12f, m_arena.Gods[0].MagicPool, 3);
+        Assert.False(region.IsClaimed());
+        Array playing = (Array)TowerArena.GetPrivate(GameManager.Instance, "m_playingGods");
+        Assert.Equal(1, (int)TowerArena.GetPrivate(playing.GetValue(1), "Score"));
+        Assert.Equal(0, (int)TowerArena.GetPrivate(playing.GetValue(0), "Score"));
+        Assert.Single(Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "FlagBlast"));
+        Assert.True(hud.Seat0Towers[0].TowerDestroyed.gameObject.activeSelf);
+        Assert.False(hud.Seat1Towers[0].TowerDestroyed.gameObject.activeSelf);
+    }
+}
