@@ -11,11 +11,11 @@ using RALRENOR.UI.Controllers;
 using UnityEngine;
 using Xunit;
 
-public class FlagTowerTests
+public class TowerKindsTests
 {
     private readonly TowerArena m_arena;
 
-    public FlagTowerTests()
+    public TowerKindsTests()
     {
         m_arena = new TowerArena();
         GameManager.Instance.MaxMagic = 50f;
@@ -174,5 +174,39 @@ public class FlagTowerTests
         Assert.Single(Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "FlagBlast"));
         Assert.True(hud.Seat0Towers[0].TowerDestroyed.gameObject.activeSelf);
         Assert.False(hud.Seat1Towers[0].TowerDestroyed.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ElectricityTowerZapsTheNearestEnemyTowerEachAttackTimeAndNeverOneOutOfRange()
+    {
+        ElectricityTower prefab = m_arena.TowerPrefab<ElectricityTower>("Tower_Electric", EntityType.CannonTower, 100f);
+        prefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.Target = ElectricityTower.TargetType.Tower;
+        var emitter = new GameObject("Emitter").transform;
+        emitter.SetParent(prefab.transform, false);
+        prefab.LightningEmitters = new[] { emitter };
+        prefab.LightningPrefab = new GameObject("Lightning");
+        prefab.LightningPrefab.AddComponent<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>();
+        RALRENOR.Units.Data.UnitBattleStats stats = UnitBattleStatsOf(prefab);
+        stats.TowerAttackMaxRange = 6f;
+        stats.TowerAttackStrengthMin = stats.TowerAttackStrengthMax = 25f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.5f;
+        StatusEffectTower plain = PlainPrefab();
+        ElectricityTower tower = m_arena.Spawn(m_arena.Gods[0], prefab, Vector3.zero, 0);
+        StatusEffectTower near = m_arena.Spawn(m_arena.Gods[1], plain, new Vector3(0, 0, 4), 1);
+        StatusEffectTower far = m_arena.Spawn(m_arena.Gods[1], plain, new Vector3(0, 0, 9), 1);
+        m_arena.StartWar();
+
+        Engine.RunFrames(60); // 1.2 s: two zaps
+        float nearAfterTwo = near.Health;
+        var bolt = tower.GetComponentInChildren<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>();
+        int bolts = bolt.TriggerCount;
+        Engine.RunFrames(120);
+
+        Assert.Equal(50f, nearAfterTwo, 3);
+        Assert.Equal(2, bolts);
+        Assert.Equal(near.GetPos(), bolt.LastEnd);
+        Assert.True(near.IsDestroyed());
+        Assert.Equal(100f, far.Health, 3);
     }
 }

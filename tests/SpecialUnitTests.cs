@@ -1,0 +1,77 @@
+// J45, J50, J52, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — spawned
+// through EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the
+// animation events their clips would fire are handed to the current goal, as UnitTests does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.Entities;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Goals;
+using UnityEngine;
+using Xunit;
+
+public class SpecialUnitTests
+{
+    private readonly UnitArena m_arena;
+
+    public SpecialUnitTests()
+    {
+        m_arena = new UnitArena();
+        // The scene's damage-number pool (the registry is static: last test's pools are gone).
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        var poolGo = new GameObject("DamageNumbers");
+        poolGo.SetActive(false);
+        var pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = new GameObject("DamageNumber");
+        pool.InitialPoolSize = 4;
+        poolGo.SetActive(true);
+        Engine.RunFrames(2);
+    }
+
+    private List<Entity> UnitsOf(int god)
+    {
+        return EntityManager.Instance.GetEntitiesOfGod(m_arena.Gods(god), EntityType.Unit);
+    }
+
+    [Fact]
+    public void RisenCryptRaisesASkeletonEverySpawnTimeUpToItsCapAndReplacesTheDead()
+    {
+        var skeleton = m_arena.UnitPrefab<Skeleton>("Skeleton_Test", UnitArena.Stats(5f, 0f));
+        skeleton.SpreadsheetName = "skeleton";
+        RisenCrypt crypt = m_arena.Arena.TowerPrefab<RisenCrypt>("Tower_Crypt", EntityType.CannonTower, 100f);
+        crypt.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        crypt.UnitToSpawn = skeleton;
+        crypt.SpawnPositions = new List<Transform> { crypt.transform };
+        crypt.EffectToScale = new GameObject("Glow");
+        crypt.EffectToScale.transform.SetParent(crypt.transform, false);
+        UnitBattleStats stats = crypt.AllBattleStats.BattleStats[0];
+        stats.MinionSpawnTime = 1f;
+        stats.MinionSpawnCap = 2;
+        StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
+        m_arena.Arena.StartFighting();
+        m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(0, 0, -15), 0);
+        m_arena.Arena.Spawn(m_arena.Gods(1), crypt, new Vector3(0, 0, 5), 1);
+
+        Engine.RunFrames(45); // 0.9 s
+        int early = UnitsOf(1).Count;
+        Engine.RunFrames(20);
+        int first = UnitsOf(1).Count;
+        Engine.RunFrames(200); // 4 s more: capped at two
+        int capped = UnitsOf(1).Count;
+        foreach (Entity e in UnitsOf(1)) { UnitArena.AnimEvent((Unit)e, "SpawnComplete"); }
+        Engine.Step();
+        Entity dead = UnitsOf(1)[0];
+        dead.TakeDamage(m_arena.Gods(0), Vector3.zero, 50f, false);
+        Assert.True(UnitArena.RunUntil(() => dead == null, 400));
+        Engine.RunFrames(60);
+
+        Assert.Equal(0, early);
+        Assert.Equal(1, first);
+        Assert.Equal(2, capped);
+        Assert.Equal(2, UnitsOf(1).Count);
+        Assert.Empty(UnitsOf(0));
+    }
+}
