@@ -74,4 +74,45 @@ public class SpecialUnitTests
         Assert.Equal(2, UnitsOf(1).Count);
         Assert.Empty(UnitsOf(0));
     }
+
+    [Fact]
+    public void LichChannelsItsBeamIntoTheEnemyInRangeEachTickAndEndsTheChannelWhenItDies()
+    {
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.UnitAttackMaxRange = stats.UnitEngagementRange = stats.DamageRadius = 3f;
+        stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 4f;
+        stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.5f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.5f;
+        stats.MaxTargets = 1;
+        Lich prefab = m_arena.UnitPrefab<Lich>("Lich_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        var beam = new GameObject("LichBeam");
+        beam.transform.SetParent(prefab.transform, false);
+        prefab.LichBeam = beam.AddComponent<ArcReactor_Arc>();
+        prefab.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        prefab.ParticleAttractPoint = prefab.transform;
+        StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
+        m_arena.Arena.StartFighting();
+        m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);
+        m_arena.Arena.Spawn(m_arena.Gods(1), enemyTower, new Vector3(15, 0, 15), 1);
+        Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(10f, 0f)), new Vector3(0, 0, 2));
+        Lich lich = m_arena.Spawned(1, prefab, Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal, 60));
+        UnitArena.AnimEvent(lich, "onChannelStart");
+        Engine.RunFrames(30); // 0.6 s: the first tick
+        float afterFirst = enemy.Health;
+        Engine.RunFrames(25);
+        float afterSecond = enemy.Health;
+        Engine.RunFrames(50);
+        bool stillChannelling = lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal;
+        UnitArena.AnimEvent(lich, "onChannelEnd");
+        Engine.RunFrames(2);
+
+        Assert.Equal(6f, afterFirst, 3);
+        Assert.Equal(2f, afterSecond, 3);
+        Assert.True(enemy.IsDead());
+        Assert.True(stillChannelling);
+        Assert.False(lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal);
+    }
 }

@@ -47,11 +47,11 @@ namespace RALRENOR.Units.Goals
 					false,
 					false,
 					m_channelingUnit.CanAttack,
-					m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
+					overwriteMinRange: m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
 			}
 			if (bestEntityToAttack == null && (m_eligibleCategories & EntityType.Tower) == EntityType.Tower)
 			{
-				bestEntityToAttack = m_channelingUnit.GetBestTowerToAttack(GetCachedAgentType(), true, false, m_channelingUnit.CanAttack, false, m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
+				bestEntityToAttack = m_channelingUnit.GetBestTowerToAttack(GetCachedAgentType(), true, false, m_channelingUnit.CanAttack, false, overwriteMinRange: m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
 			}
 
 			m_bestEntityToAttack = bestEntityToAttack;
@@ -263,11 +263,11 @@ namespace RALRENOR.Units.Goals
 						false,
 						false,
 						m_channelingUnit.CanAttack,
-						m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
+						overwriteMinRange: m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
 				}
 				if (bestEntityToAttack == null && (m_eligibleCategories & EntityType.Tower) == EntityType.Tower)
 				{
-					bestEntityToAttack = m_channelingUnit.GetBestTowerToAttack(GetCachedAgentType(), true, false, m_channelingUnit.CanAttack, false, m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
+					bestEntityToAttack = m_channelingUnit.GetBestTowerToAttack(GetCachedAgentType(), true, false, m_channelingUnit.CanAttack, false, overwriteMinRange: m_channelingUnit.CurrentBattleStats.UnitAttackMinRange);
 				}
 				if (bestEntityToAttack != m_bestEntityToAttack)
 				{
