@@ -209,4 +209,41 @@ public class TowerKindsTests
         Assert.True(near.IsDestroyed());
         Assert.Equal(100f, far.Health, 3);
     }
+
+    [Fact]
+    public void PooledProjectileFliesOnTheAttackersLayerHitsOnceAndGoesBackToItsPoolForTheNextShot()
+    {
+        var prefab = new GameObject("Bolt");
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<SphereCollider>().radius = 0.1f;
+        prefab.AddComponent<RALRENOR.Projectiles.Arrow>().OnHitLifetime = 0.1f;
+        var poolGo = new GameObject("BoltPool");
+        poolGo.SetActive(false);
+        ObjectPool pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = prefab;
+        pool.InitialPoolSize = 1;
+        poolGo.SetActive(true);
+        StatusEffectTower target = m_arena.Spawn(m_arena.Gods[1], PlainPrefab(), new Vector3(0, 0, 5), 1);
+        m_arena.Gods[0].AttackLayer = 12; // as seating gives each god its attack layer
+        var hits = new List<string>();
+
+        RALRENOR.Projectiles.Projectile first = RALRENOR.Projectiles.ProjectileManager.Instance.FireProjectile(Vector3.zero, target.GetPos(), 1f, target.NetId,
+            (p, e) => hits.Add("first " + (e == target)), pool.Name);
+        int layer = first.gameObject.layer;
+        var hit = new Collision(target.gameObject.AddComponent<BoxCollider>(), Vector3.back, null);
+        first.OnCollisionEnter(hit);
+        first.OnCollisionEnter(hit);
+        bool heldAfterHit = first.gameObject.activeSelf;
+        Engine.RunFrames(10);
+        bool pooled = !first.gameObject.activeSelf;
+        RALRENOR.Projectiles.Projectile second = RALRENOR.Projectiles.ProjectileManager.Instance.FireProjectile(Vector3.zero, target.GetPos(), 1f, -1,
+            (p, e) => hits.Add("second " + (e == target)), pool.Name);
+        second.OnCollisionEnter(hit);
+
+        Assert.Equal(12, layer);
+        Assert.True(heldAfterHit);
+        Assert.True(pooled);
+        Assert.Same(first, second);
+        Assert.Equal(new[] { "first True", "second True" }, hits.ToArray());
+    }
 }
