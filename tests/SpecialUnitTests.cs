@@ -115,4 +115,67 @@ public class SpecialUnitTests
         Assert.True(stillChannelling);
         Assert.False(lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal);
     }
+
+    // The gameplay data the leap's landing reads (the auto-gib distance off the NavMesh), as the boot scene loads it.
+    private static void GameplayData()
+    {
+        PropertyInfo instance = typeof(GameplayDataManager).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
+        var go = new GameObject("GameplayData");
+        go.SetActive(false);
+        GameplayDataManager manager = go.AddComponent<GameplayDataManager>();
+        manager.Data = ScriptableObject.CreateInstance<RALRENOR.CommonData>();
+        manager.Data.GameData = ScriptableObject.CreateInstance<RALRENOR.GameData>();
+        manager.Data.GameData.AutoGibDamage = new RALRENOR.GameData.TakeDamageInfo();
+        instance.GetSetMethod(true).Invoke(null, new object[] { manager });
+        var players = ScriptableObject.CreateInstance<PlayerDataList>();
+        players.EntityLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
+        players.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 13 };
+        RALRENOR.Net.GameManager.Instance.PlayerDataList = players;
+    }
+
+    private Skeleton Leaper()
+    {
+        UnitBattleStats stats = UnitArena.Stats(10f, 1f);
+        stats.UnitChargeRange = 3f;
+        stats.UnitChargeRangeMin = 1f;
+        stats.ChargeModifier = 2f;
+        stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 6f;
+        stats.UnitAttackMaxRange = 0.5f;
+        Skeleton prefab = m_arena.UnitPrefab<Skeleton>("Skeleton_Leaper", stats);
+        prefab.KeywordStats.Charger = true;
+        prefab.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        return prefab;
+    }
+
+    [Fact]
+    public void SkeletonLeapsAtTheEnemyInChargeRangeHitsItAndIsGibbedWhenItLandsOffTheNavMesh()
+    {
+        GameplayData();
+        Skeleton prefab = Leaper();
+        StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
+        m_arena.Arena.StartFighting();
+        m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);
+        m_arena.Arena.Spawn(m_arena.Gods(1), enemyTower, new Vector3(15, 0, 15), 1);
+        Giant target = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f)), new Vector3(0, 0, 2f));
+        Skeleton skeleton = m_arena.Spawned(1, prefab, Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => skeleton.GetGoalSelector().CurrentGoal is LeapAtUnitGoal, 60));
+        Vector3 launch = skeleton.GetComponent<Rigidbody>().velocity;
+        bool flying = !skeleton.GetComponent<Rigidbody>().isKinematic;
+        // No physics here: the leap carries it to its target, then (overshooting) off the board's edge.
+        skeleton.transform.position = new Vector3(0, 0, 1.6f);
+        Engine.Step();
+        UnitArena.AnimEvent(skeleton, "meleeAttack");
+        float hit = target.Health;
+        skeleton.transform.position = new Vector3(0, 0, 30);
+        Engine.Step();
+        UnitArena.AnimEvent(skeleton, "attackFinished");
+        Engine.RunFrames(60); // the leap's time (distance / charge speed = 1 s) runs out
+
+        Assert.True(flying);
+        Assert.True(launch.z > 0f && launch.y > 0f);
+        Assert.Equal(14f, hit, 3);
+        Assert.True(skeleton.IsDead());
+    }
 }
