@@ -91,6 +91,37 @@ public class PlayerTests : IDisposable
         Assert.True(Vector3.Distance(rig.position, home) < 0.5f, rig.position + " vs " + home);
     }
 
+    // ---- J95: controllers and gamepad (desktop joypad, gaze pointer) ----
+
+    [Fact]
+    public void WithAJoypadTheRightTriggerSubmitsTheSelectedButtonOncePerPull()
+    {
+        UserInfo.Current.IgnorePlayfab = true;
+        Build();
+        var setup = UnityEngine.Object.FindObjectOfType<ControllerSetup>();
+        setup.controllerPlatform = ControllerSetup.ControllerPlatform.NonVRJoypad;
+        setup.LeftController = new GameObject("LeftHand");
+        setup.RightController = new GameObject("RightHand");
+        ToRealm(false);
+        setup.SwitchPointerMode(ControllerSetup.PointerMode.Gaze); // as the comfort settings' control method does
+        int clicks = 0;
+        var button = new GameObject("JoypadButton").AddComponent<Button>();
+        button.onClick.AddListener(() => clicks++);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button.gameObject);
+
+        Input.SimulateAxis("RightTrigger", 1f);
+        Engine.RunFrames(10);
+        int afterHold = clicks;
+        Input.SimulateAxis("RightTrigger", 0f);
+        Engine.RunFrames(2);
+        Input.SimulateAxis("RightTrigger", 1f);
+        Engine.RunFrames(2);
+        Input.SimulateAxis("RightTrigger", 0f);
+
+        Assert.Equal(1, afterHold);
+        Assert.Equal(2, clicks);
+    }
+
     // ---- J98: VR rig fades ----
 
     [Fact]
@@ -186,9 +217,9 @@ public class PlayerTests : IDisposable
     }
 
     // The boot scene, the splash, the intro, the first-time prompt answered No: the realm's main menu.
-    private void ToRealm()
+    private void ToRealm(bool build = true)
     {
-        Build();
+        if (build) Build();
         InputLines.Run("wait 10");
         InputLines.Run("key space");
         for (int i = 0; i < 3000 && Program.StatePath(m_root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
