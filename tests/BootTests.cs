@@ -27,6 +27,7 @@ public class BootTests : IDisposable
     public BootTests()
     {
         Engine.Reset();
+        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
         PlayfabAuthenticator.PlayFabID = null;

@@ -16,6 +16,7 @@ public class DesktopCameraTests : IDisposable
     public DesktopCameraTests()
     {
         Engine.Reset();
+        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFab.PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
         PlayfabAuthenticator.PlayFabID = null;

@@ -31,6 +31,7 @@ public class MatchmakingTests : IDisposable
     public MatchmakingTests()
     {
         Engine.Reset();
+        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
         PlayfabAuthenticator.PlayFabID = null;

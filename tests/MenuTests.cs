@@ -31,6 +31,7 @@ public class MenuTests : IDisposable
     {
         Engine.Reset();
         Input.ResetInputAxes(); // keys held at the end of another test
+        typeof(LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFab.PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
         PlayfabAuthenticator.PlayFabID = null;

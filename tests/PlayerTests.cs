@@ -21,6 +21,7 @@ public class PlayerTests : IDisposable
     public PlayerTests()
     {
         Engine.Reset();
+        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
         PlayfabAuthenticator.PlayFabID = null;

@@ -30,6 +30,7 @@ public class ScreenTests : IDisposable
     public ScreenTests()
     {
         Engine.Reset();
+        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         Input.ResetInputAxes();
         PlayFab.PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
