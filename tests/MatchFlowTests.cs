@@ -75,7 +75,15 @@ internal class MatchArena
         TowerArena.SetPrivate(Player.LocalPlayer, "m_god", Spectator);
         TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
 
+        // The seats' regions: only their count and flag locations are read here.
+        var seatRegions = new GameObject("SeatRegions");
+        seatRegions.SetActive(false);
         var seats = new Seat[2];
+        MethodInfo setGuid = typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic);
+        for (int s = 0; s < 2; ++s)
+        {
+            setGuid.Invoke(Gods[s], new object[] { Gods[s].GodID });
+        }
         for (int s = 0; s < 2; ++s)
         {
             seats[s] = Gods[s].Seat;
@@ -85,7 +93,7 @@ internal class MatchArena
             seats[s].Regions = new Region[2];
             for (int r = 0; r < 2; ++r)
             {
-                Region region = new GameObject("Seat" + s + "Region" + r).AddComponent<Region>();
+                Region region = Child<Region>("Seat" + s + "Region" + r, seatRegions);
                 region.ID = 10 + s * 2 + r;
                 region.FlagLocation = new GameObject("Flag").transform;
                 region.FlagLocation.position = new Vector3(r * 4f - 2f, 0f, s == 0 ? -6f : 6f);
@@ -100,7 +108,10 @@ internal class MatchArena
         Gm.InitialMagicPool = 2f;
         Gm.FillrateCheckpoints.Add(new MagicFillrateCheckpoint { Round = 0, FillRate = 1f, ElapsedSeconds = 0f });
         Gm.FillrateCheckpoints.Add(new MagicFillrateCheckpoint { Round = 0, FillRate = 3f, ElapsedSeconds = 5f });
-        Gm.FillrateCheckpoints.Add(new MagicFillrateCheckpoint { Round = 1, FillRate = 2f, ElapsedSeconds = 0f });
+        for (int round = 1; round <= 2; ++round)
+        {
+            Gm.FillrateCheckpoints.Add(new MagicFillrateCheckpoint { Round = round, FillRate = 2f, ElapsedSeconds = 0f });
+        }
         Invoke("_initMagicFillRates");
     }
 
@@ -118,8 +129,8 @@ internal class MatchArena
         hud.StateInfoText = Child<TextMeshProUGUI>("StateInfo", go);
         hud.TimerText = Child<TextMeshProUGUI>("Timer", go);
         hud.TopUI = new GameObject("TopUI");
-        hud.Seat0Towers = new TowerTrackerUI[0];
-        hud.Seat1Towers = new TowerTrackerUI[0];
+        hud.Seat0Towers = new[] { Tracker(go), Tracker(go) };
+        hud.Seat1Towers = new[] { Tracker(go), Tracker(go) };
         hud.RoundStatusMessage = Child<Image>("RoundStatus", go);
         hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
         hud.MatchInfoMessageKeys = new Dictionary<MatchInfoText.Message, string>();
@@ -135,6 +146,45 @@ internal class MatchArena
         hud.StateInfoIcons = new Dictionary<GameManager.State, Sprite>();
         typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, hud);
     }
+
+    private static TowerTrackerUI Tracker(GameObject hud)
+    {
+        TowerTrackerUI tracker = Child<TowerTrackerUI>("Tracker", hud);
+        tracker.TowerBG = Child<Image>("BG", tracker.gameObject);
+        tracker.TowerFG = Child<Image>("FG", tracker.gameObject);
+        tracker.TowerDestroyed = Child<Image>("Destroyed", tracker.gameObject);
+        return tracker;
+    }
+
+    // Flag towers of a god in the arena's regions 0 and 1.
+    public FlagTower[] FlagTowers(God god, int count)
+    {
+        if (m_flagPrefab == null)
+        {
+            m_flagPrefab = Tower.TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
+            m_flagPrefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+            // The ruin a fallen flag tower leaves (its skull) and the dust of its damage steps.
+            var ruin = new GameObject("FlagRuin");
+            ruin.transform.SetParent(Tower.PrefabRoot.transform, false);
+            Child<TowerSkull>("Skull", ruin);
+            m_flagPrefab.DestroyedVisualsPrefab = ruin.transform;
+            m_flagPrefab.DamagePFXPrefab = new GameObject("Dust");
+            m_flagPrefab.DamagePFXPrefab.transform.SetParent(Tower.PrefabRoot.transform, false);
+            foreach (string locator in new[] { "CrownLocator", "NumberLocator", "ShieldLocator" })
+            {
+                var t = new GameObject(locator).transform;
+                t.SetParent(m_flagPrefab.transform, false);
+                TowerArena.SetPrivate(m_flagPrefab, locator, t);
+            }
+        }
+        var towers = new FlagTower[count];
+        for (int i = 0; i < count; ++i)
+        {
+            towers[i] = Tower.Spawn(god, m_flagPrefab, new Vector3(i * 20f, 0f, god.SeatNumber == 0 ? -30f : 30f), i);
+        }
+        return towers;
+    }
+    private FlagTower m_flagPrefab;
 
     // A seat's scroll as the main one is laid out in the start scene.
     private static PaperScroll SeatScroll()
@@ -190,6 +240,19 @@ internal class MatchArena
     {
         var pend = (GameManager.State)TowerArena.GetPrivate(Gm, "m_pendState");
         return pend != GameManager.State.INVALID ? pend : Gm.GameState;
+    }
+
+    // Both seated gods with their factions chosen, as the match has them when the rounds begin.
+    public void Chosen()
+    {
+        Seated();
+        Faction[] factions = { Faction.Human, Faction.Undead };
+        for (int i = 0; i < 2; ++i)
+        {
+            Gods[i].Faction = factions[i];
+            TowerArena.SetPrivate(Seat(i), "Faction", factions[i]);
+        }
+        TowerArena.SetPrivate(Gm, "m_matchBegun", true);
     }
 
     public void Enter(GameManager.State state)
@@ -248,5 +311,134 @@ public class MatchFlowTests
         Assert.InRange(times[2], 2.5f, 2.7f);      // the faction choices shown 2.5 s
         Assert.InRange(times[4], 10f, 13f);        // prepare: the message, then PrepareForWarTime
         Assert.True(gm.MatchHasBegun());
+    }
+
+    // J28: the round's fill-rate schedule during the war, God.Update refilling at that rate, clamped at MaxMagic.
+    [Fact]
+    public void WarRefillsMagicByTheRoundsScheduleUpToTheCap()
+    {
+        m_match.Chosen();
+        m_match.Enter(GameManager.State.War);
+        God god = m_match.Gods[1];
+        float startRate = god.MagicFillRate;
+        float startPool = god.MagicPool;
+        float start = Time.time;
+        while (Time.time - start < 4f) Engine.Step();
+        float before = god.MagicFillRate;
+        float pool = god.MagicPool;
+        while (Time.time - start < 6f) Engine.Step();
+        float after = god.MagicFillRate;
+        while (Time.time - start < 10f) Engine.Step();
+
+        Assert.Equal(1f, startRate);
+        Assert.Equal(2f, startPool, 1);
+        Assert.Equal(1f, before);
+        Assert.InRange(pool, 5.5f, 6.5f);        // 2 + 4 s at 1/s
+        Assert.Equal(3f, after);                   // 5 s into the war
+        Assert.Equal(10f, god.MagicPool);          // MaxMagic
+    }
+
+    // J29: war starts as soon as both gods are ready, before the prepare timer runs out; a second press cancels.
+    [Fact]
+    public void WarStartsWhenBothGodsAreReadyBeforeTheTimer()
+    {
+        m_match.Chosen();
+        m_match.Enter(GameManager.State.PrepareForWar);
+        GameManager gm = m_match.Gm;
+        Engine.RunFrames(150);                     // the prepare message, then the timer runs
+        TowerArena.SetPrivate(m_match.Gods[0], "m_isLocalPlayer", true);
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[0]);
+        gm.GodPressedReadyButton();
+        gm.GodPressedReadyButton();
+        Engine.Step();
+        bool cancelled = !gm.IsGodReadyToPlay(m_match.Gods[0]);
+        gm.GodPressedReadyButton();
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[1]);
+        gm.GodPressedReadyButton();
+        float waited = m_match.RunUntil(GameManager.State.War, 1f);
+
+        Assert.True(cancelled);
+        Assert.True(waited < 0.1f);
+        Assert.Equal(God.GodState.PrepareForWar, m_match.Gods[0].State);
+    }
+
+    // J30: each destroyed flag tower scores for the opponent; taking all of them ends the match with a winner.
+    [Fact]
+    public void TakingAllEnemyFlagTowersWinsTheMatch()
+    {
+        m_match.Chosen();
+        m_match.Enter(GameManager.State.War);
+        FlagTower[] towers = m_match.FlagTowers(m_match.Gods[1], 2);
+        Engine.RunFrames(60);
+        towers[0].Die();
+        Engine.RunFrames(10);
+        int afterOne = m_match.Gm.GetScoreForSeat(0);
+        GameManager.State stillWar = m_match.State();
+        towers[1].Die();
+        m_match.RunUntil(GameManager.State.Results, 10f);
+
+        Assert.Equal(1, afterOne);
+        Assert.Equal(GameManager.State.War, stillWar);
+        Assert.Equal(2, m_match.Gm.GetScoreForSeat(0));
+        Assert.Equal(0, m_match.Gm.GetScoreForSeat(1));
+        Assert.Same(m_match.Gods[0], m_match.Gm.GetWinner());
+        Assert.Equal(0, m_match.Gm.GetWinnerSeatNumber());
+        Assert.False(m_match.Gm.FightingEnabled);
+    }
+
+    // J30: level after the last round goes to sudden death, where the next tower to fall decides.
+    [Fact]
+    public void ATieAfterTheLastRoundGoesToSuddenDeathAndTheNextTowerDecides()
+    {
+        m_match.Chosen();
+        m_match.Gm.RoundNumber = m_match.Gm.NumberOfRounds;
+        m_match.Enter(GameManager.State.War);
+        FlagTower[] theirs = m_match.FlagTowers(m_match.Gods[1], 1);
+        FlagTower[] ours = m_match.FlagTowers(m_match.Gods[0], 2);
+        Engine.RunFrames(60);
+        theirs[0].Die();
+        ours[0].Die();
+        float warLeft = m_match.RunUntil(GameManager.State.SuddenDeath, 30f);
+        Engine.RunFrames(30);
+        bool fighting = m_match.Gm.FightingEnabled;
+        ours[1].Die();
+        m_match.RunUntil(GameManager.State.Results, 10f);
+
+        Assert.InRange(warLeft, 18f, 21f);
+        Assert.True(fighting);
+        Assert.Same(m_match.Gods[1], m_match.Gm.GetWinner());
+    }
+
+    // J21: a seat invitation not answered within InvitationTime (+3 s grace) passes to the longest-waiting god.
+    [Fact]
+    public void UnansweredInvitationPassesToTheGodWaitingLongest()
+    {
+        GameManager gm = m_match.Gm;
+        var late = new GameObject("God2").AddComponent<God>();
+        typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(late, new object[] { "god-2" });
+        RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(late);
+        for (int i = 0; i < 2; ++i)
+        {
+            TowerArena.SetPrivate(m_match.Seat(i), "GodID", null); // the arena seats its gods; here they come in
+            TowerArena.SetPrivate(m_match.Gods[i], "m_seat", null);
+        }
+        m_match.Enter(GameManager.State.WaitingForArenaChoices);
+        gm.OnGodAddedToRoom(m_match.Gods[0]);
+        gm.OnGodAddedToRoom(m_match.Gods[1]);
+        Engine.RunFrames(60);
+        gm.OnGodAddedToRoom(late);
+        gm.GodAcceptedInvitationToPlay(m_match.Gods[0]);
+        Engine.RunFrames(5);
+        bool invitedBoth = m_match.Gm.GetGodInSeat(1) == m_match.Gods[1] && m_match.SeatField<bool>(1, "InvitationSent");
+        Engine.RunFrames(7 * 60);
+        God seat1AfterFirst = gm.GetGodInSeat(1);
+
+        Assert.True(invitedBoth);
+        Assert.Equal(God.GodState.WaitingToPlay, m_match.Gods[0].State);
+        Assert.Same(m_match.Gods[0], gm.GetGodInSeat(0));
+        Assert.Same(late, seat1AfterFirst);
+        Assert.Equal(God.GodState.DecidingWhetherToPlay, late.State);
+        Assert.Null(m_match.Gods[1].Seat);
+        Assert.True(gm.GetPositionInQueue(m_match.Gods[1]) > 0);   // passed over, still queued
     }
 }
