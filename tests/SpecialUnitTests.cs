@@ -1,4 +1,4 @@
-// J45, J50, J52, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — spawned
+// J45, J50, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — spawned
 // through EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the
 // animation events their clips would fire are handed to the current goal, as UnitTests does.
 using System;

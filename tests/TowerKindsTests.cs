@@ -1,4 +1,4 @@
-// J58, J61: flag towers and special towers in TowerTests' TowerArena — towers spawned through
+// J58, J61, J63: flag towers, the electricity tower and pooled projectiles in TowerTests' TowerArena — towers spawned through
 // EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop.
 using System;
 using System.Collections.Generic;
