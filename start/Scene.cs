@@ -112,7 +112,7 @@ public static class Scene
         commonData.AllCards = new List<ChooserWidgetElement>();
         commonData.LocalizationSettings = ScriptableObject.CreateInstance<LocalizationSettings>();
         Add<GameplayDataManager>("GameplayDataManager", systems.transform).Data = commonData;
-        Add<StaticNavMesh>("StaticNavMesh", systems.transform).MapDatas = new AIMapData[0];
+        var staticNavMesh = Add<StaticNavMesh>("StaticNavMesh", systems.transform);
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
         controllerManager.VRControllers = ScriptableObject.CreateInstance<ControllerProviderSO>();
         controllerManager.NonVRControllers = controllerManager.VRControllers;
@@ -203,6 +203,7 @@ public static class Scene
         connecting.ReturnState = mainMenu;
         room.ErrorState = error;
         room.InRealmState = realm;
+        Arena.Build(prefabs.transform, realm, mainMenu, room, commonData, staticNavMesh);
 
         boot.SetActive(true);
         ui.SetActive(true);
@@ -258,7 +259,7 @@ public static class Scene
     }
 
     // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
-    private static RuntimeAnimatorController PaperScrollAnimations()
+    public static RuntimeAnimatorController PaperScrollAnimations()
     {
         var controller = new RuntimeAnimatorController();
         controller.AddParameter("Opened", AnimatorControllerParameterType.Bool);
@@ -284,7 +285,7 @@ public static class Scene
     }
 
     // A data asset with the values its file in the game's data holds.
-    private static T Data<T>(string fileName) where T : ScriptableObject
+    public static T Data<T>(string fileName) where T : ScriptableObject
     {
         var asset = ScriptableObject.CreateInstance<T>();
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(DataFolder, fileName)), asset);

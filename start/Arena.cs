@@ -1,0 +1,392 @@
+// The arena part of the first scene: the practice menu states, the offline room's states and system prefabs, the
+// map that the arena scene holds (a table, two seats with two regions each, camera anchors), the AI god prefab, and
+// the card prefabs and data that the decks name (Decks.txt). Missing art is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Data;
+using RALRENOR.Entities;
+using RALRENOR.GameModes.Trials;
+using RALRENOR.GameStates;
+using RALRENOR.Maps;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.Pathfinding;
+using RALRENOR.Projectiles;
+using RALRENOR.Rules;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Renderers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class Arena
+{
+    const string ArenaScene = "HumanArena";
+    const string MapScene = "HumanMap";
+    const int GroundLayer = 9;
+    const int RegionLayer = 10;
+    const float HalfDepth = 8f;
+
+    // Each card: its entity class, its specific entity type and its card type (CardName order).
+    static readonly object[][] Cards =
+    {
+        new object[] { CardName.Warrior, typeof(Warrior), EntityType.Warrior, CardType.Unit },
+        new object[] { CardName.Wizard, typeof(Wizard), EntityType.Wizard, CardType.Unit },
+        new object[] { CardName.WarCleric, typeof(WarCleric), EntityType.WarCleric, CardType.Unit },
+        new object[] { CardName.Giant, typeof(Giant), EntityType.Giant, CardType.Unit },
+        new object[] { CardName.Bomber, typeof(Bomber), EntityType.Bomber, CardType.Unit },
+        new object[] { CardName.FortifyAttacker, typeof(FortifyAttacker), EntityType.FortifyAttacker, CardType.Unit },
+        new object[] { CardName.TowerDestroyer, typeof(TowerDestroyer), EntityType.TowerDestroyer, CardType.Unit },
+        new object[] { CardName.Skeleton, typeof(Skeleton), EntityType.Skeleton, CardType.Unit },
+        new object[] { CardName.Necromancer, typeof(Necromancer), EntityType.Necromancer, CardType.Unit },
+        new object[] { CardName.Necro_Spawn, typeof(NecroSpawn), EntityType.NecroSpawn, CardType.Unit },
+        new object[] { CardName.Lich, typeof(Lich), EntityType.Lich, CardType.Unit },
+        new object[] { CardName.Hulk, typeof(Hulk), EntityType.Hulk, CardType.Unit },
+        new object[] { CardName.UndyingHorror, typeof(UndyingHorror), EntityType.UndyingHorror, CardType.Unit },
+        new object[] { CardName.Demon_Lord, typeof(DemonLord), EntityType.DemonLord, CardType.Unit },
+        new object[] { CardName.Demon_Mage, typeof(DemonMage), EntityType.DemonMage, CardType.Unit },
+        new object[] { CardName.FlagTower, typeof(FlagTower), EntityType.FlagTower, CardType.Tower },
+        new object[] { CardName.Cannon, typeof(CannonTower), EntityType.Cannon, CardType.Tower },
+        new object[] { CardName.CoffinCannon, typeof(CoffinCannon), EntityType.CoffinCannon, CardType.Tower },
+        new object[] { CardName.Electricity, typeof(ElectricityTower), EntityType.ElectricityTower, CardType.Tower },
+        new object[] { CardName.RisenCrypt, typeof(RisenCrypt), EntityType.RisenCrypt, CardType.Tower },
+        new object[] { CardName.RageTotem, typeof(RageTotem), EntityType.RageTotem, CardType.Tower },
+        new object[] { CardName.Spikes, typeof(SpikesTrap), EntityType.SpikesTrap, CardType.Trap },
+        new object[] { CardName.Lightning, typeof(LightningTrap), EntityType.LightningTrap, CardType.Trap },
+        new object[] { CardName.ManaCatalyst, typeof(ManaCatalyst), EntityType.ManaCatalystTrap, CardType.Trap },
+        new object[] { CardName.FireFromSky, typeof(FireFromSkySpell), EntityType.None, CardType.MajorSpell },
+        new object[] { CardName.Fortify, typeof(FortifySpell), EntityType.None, CardType.MinorSpell },
+        new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
+    };
+
+    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh)
+    {
+        var single = Add<SinglePlayerNavState>("SinglePlayerNavState", realm.transform);
+        var practice = Add<SetupPracticeModeState>("SetupPracticeModeState", realm.transform);
+        mainMenu.SinglePlayerNavState = single;
+        single.ReturnState = mainMenu;
+        single.SetupPracticeModeState = practice;
+        single.SinglePlayerControllerPrefab = Add<SinglePlayerController>("SinglePlayer", prefabs);
+        single.SinglePlayerControllerPrefab.BackButton = Add<Button>("BackButton", single.SinglePlayerControllerPrefab.transform);
+        single.SinglePlayerControllerPrefab.PracticeButton = Add<Button>("PracticeButton", single.SinglePlayerControllerPrefab.transform);
+        practice.ReturnState = single;
+        practice.ControllerPrefab = PracticeSetup(prefabs);
+
+        var creating = Add<CreatingRoomState>("CreatingRoomState", room.transform);
+        var inRoom = Add<InRoomState>("InRoomState", room.transform);
+        creating.SuccessState = inRoom;
+        creating.ErrorState = realm.ErrorState;
+        room.CreateRoomState = creating;
+        room.FactionInfoList = realm.FactionInfoList;
+        room.MaskList = Scene.Data<MaskData>("MaskData.json");
+
+        var sceneData = ScriptableObject.CreateInstance<SceneData>();
+        sceneData.ArenaScene = new Utilities.SceneField { SceneName = ArenaScene };
+        sceneData.MapScene = new Utilities.SceneField { SceneName = MapScene };
+        sceneData.MapConfig = ScriptableObject.CreateInstance<MapConfig>();
+        sceneData.MapConfig.RadiusIndicatorPrefab = NewObject("RadiusIndicator", prefabs);
+        var map = BuildMap(sceneData.MapConfig, SeatScroll(prefabs));
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == ArenaScene)
+                map.SetActive(true);
+        };
+        SceneManager.sceneUnloaded += scene =>
+        {
+            if (scene.name == ArenaScene)
+                map.SetActive(false);
+        };
+
+        var netList = ScriptableObject.CreateInstance<NetEntityList>();
+        var netPrefabs = new List<NetEntity>();
+        foreach (var card in Cards)
+        {
+            var prefab = CardPrefab((CardName)card[0], (Type)card[1], prefabs);
+            netPrefabs.Add(prefab);
+            data.CardToEntityMap.Add((EntityType)card[2]);
+            if ((CardName)card[0] == CardName.FlagTower)
+                continue;
+            var element = Add<ChooserWidgetElement>("card_" + card[0], prefabs);
+            element.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+            element.Data.name = card[0].ToString();
+            element.Data.GoogleSheetsName = card[0].ToString().ToLower();
+            element.Data.EntityType = (EntityType)card[2];
+            element.Data.CardType = (CardType)card[3];
+            element.Data.EntityPrefabs = new[] { prefab };
+            element.Data.NumUnits = 1;
+            element.Data.SpawningOptions = (CardType)card[3] == CardType.Unit ? ChooserWidgetElementData.SpawnOptions.OnlySpawnOnNavMesh : ChooserWidgetElementData.SpawnOptions.DefaultSpawnBehaviour;
+            element.Data.GetStatsFromGoogleSheets(false);
+            data.EntityData.Add(element.Data);
+            data.AllCards.Add(element);
+        }
+        netList.EntityPrefabs = netPrefabs.ToArray();
+        data.FactionInfoList = realm.FactionInfoList;
+
+        var decks = new Dictionary<Faction, CardList>();
+        foreach (string line in File.ReadAllLines(Path.Combine(Scene.DataFolder, "Decks.txt")))
+        {
+            if (line.StartsWith("#") || line.Trim().Length == 0)
+                continue;
+            string[] parts = line.Split(':');
+            var names = new List<CardName>();
+            foreach (string card in parts[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                names.Add((CardName)Enum.Parse(typeof(CardName), card));
+            decks[(Faction)Enum.Parse(typeof(Faction), parts[0])] = CardList.Create(names, data);
+        }
+
+        foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon })
+        {
+            var info = new FactionInfoList.FactionInfo();
+            info.SceneData = sceneData;
+            info.FactionStronghold = netPrefabs[(int)CardName.FlagTower];
+            realm.FactionInfoList.FactionInfos[faction] = info;
+        }
+
+        var aiMapData = ScriptableObject.CreateInstance<AIMapData>();
+        aiMapData.Faction = Faction.Human;
+        aiMapData.GridSize = 1f;
+        aiMapData.GridCount = 8;
+        aiMapData.CommonData = ScriptableObject.CreateInstance<AIMapCommonData>();
+        aiMapData.CommonData.FormationManager = Add<FormationManager>("FormationManager", prefabs);
+        var aiMap = map.AddComponent<AIMap>();
+        aiMap.AIMapData = aiMapData;
+        aiMap.CommonData = aiMapData.CommonData;
+        staticNavMesh.MapDatas = new[] { aiMapData };
+
+        var roomSystems = NewObject("RoomSystems", prefabs);
+        Add<NetManager>("NetManager", roomSystems.transform).Entities = netList;
+        Add<NetworkManager>("NetworkManager", roomSystems.transform);
+        var deckRepository = Add<DeckRepository>("DeckRepository", roomSystems.transform);
+        deckRepository.HumanCardList = decks[Faction.Human];
+        deckRepository.UndeadCardList = decks[Faction.Undead];
+        deckRepository.DemonCardList = decks[Faction.Demon];
+        deckRepository.ReservesCardList = ScriptableObject.CreateInstance<CardList>();
+        room.RoomSystemsPrefab = roomSystems;
+        var mapSystems = NewObject("MapSystems", prefabs);
+        Add<EntityManager>("EntityManager", mapSystems.transform);
+        Add<FortificationManager>("FortificationManager", mapSystems.transform);
+        Add<UnitLevelingManager>("UnitLevelingManager", mapSystems.transform);
+        Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
+        var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
+        pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
+        var gm = Add<GameManager>("GameManager", mapSystems.transform);
+        gm.PlayerDataList = ScriptableObject.CreateInstance<PlayerDataList>();
+        gm.PlayerDataList.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
+        gm.PlayerDataList.EntityLayers = new List<LayerMask> { 1 << 11, 1 << 12 };
+        gm.PlayerDataList.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 11 };
+        gm.FactionInfoList = realm.FactionInfoList;
+        gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
+        gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
+        gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
+        gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
+        room.MapSystemsPrefab = mapSystems;
+
+        var ai = NewObject("AIPlayer", prefabs);
+        ai.AddComponent<PhotonView>();
+        ai.AddComponent<AIMoveController>();
+        var aiPlayer = ai.AddComponent<AIPlayer>();
+        aiPlayer.DifficultyList = Scene.Data<DifficultyList>("DifficultyList.json");
+        aiPlayer.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
+        aiPlayer.TacticsData.CommonData = data;
+        aiPlayer.TacticsData.FormationManager = aiMapData.CommonData.FormationManager;
+        aiPlayer.TacticsData.DifficultyList = aiPlayer.DifficultyList;
+        aiMapData.CommonData.TacticsData = aiPlayer.TacticsData;
+        aiPlayer.MaskList = room.MaskList;
+        aiPlayer.GodArenaBehaviourPrefab = Add<GodEnterArena>("GodArena", prefabs).gameObject;
+        aiPlayer.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
+        aiPlayer.DefaultCards = new List<AIPlayer.DefaultCardsForFaction>();
+        foreach (var pair in decks)
+            aiPlayer.DefaultCards.Add(new AIPlayer.DefaultCardsForFaction { Faction = pair.Key, Cards = pair.Value });
+        var ground = new GameGroundTester();
+        string baked = Path.Combine(Path.GetTempPath(), aiMapData.MapDataID + ".bytes");
+        new StaticPathFinder(aiMapData, new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
+        Resources.Register(aiMapData.MapDataID, new TextAsset(File.ReadAllBytes(baked)));
+        room.AIPlayerPrefab = ai;
+        Resources.Register(ai.name, ai);
+        Resources.Register("CommonData", data);
+        Resources.Register("AIMapCommonData", aiMapData.CommonData);
+    }
+
+    static SetupPracticeModeController PracticeSetup(Transform prefabs)
+    {
+        var setup = Add<SetupPracticeModeController>("SetupPracticeMode", prefabs);
+        setup.Defaults = Scene.Data<PracticeDefaults>("PracticeDefaults.json");
+        setup.MapFactions = new[] { Faction.Human, Faction.Undead, Faction.Demon };
+        setup.Header = Add<TextMeshProUGUI>("Header", setup.transform);
+        setup.PlayButton = Add<Button>("CreateButton", setup.transform);
+        setup.BackButton = Add<Button>("BackButton", setup.transform);
+        setup.EasyButton = Add<Button>("EasyButton", setup.transform);
+        setup.MediumButton = Add<Button>("MediumButton", setup.transform);
+        setup.HardButton = Add<Button>("HardButton", setup.transform);
+        setup.MapToggle = Add<ToggleGroup>("MapToggle", setup.transform);
+        setup.OpponentToggle = Add<ToggleGroup>("OpponentToggle", setup.transform);
+        setup.DifficultyButtonImages = new List<Image>();
+        foreach (var faction in setup.MapFactions)
+        {
+            Add<Toggle>(faction + "Map", setup.MapToggle.transform).group = setup.MapToggle;
+            Add<Toggle>(faction + "Opponent", setup.OpponentToggle.transform).group = setup.OpponentToggle;
+        }
+        foreach (var button in new[] { setup.EasyButton, setup.MediumButton, setup.HardButton })
+            setup.DifficultyButtonImages.Add(button.gameObject.AddComponent<Image>());
+        return setup;
+    }
+
+    // The arena's table: a NavMesh surface, a ground collider for the cursor, TableCenter, two seats with two regions each.
+    static GameObject BuildMap(MapConfig config, PaperScroll seatScroll)
+    {
+        var map = NewObject("HumanMap", null);
+        map.SetActive(false);
+        map.AddComponent<Map>().Config = config;
+        NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(16f, 0f, 2f * HalfDepth))));
+        var ground = Add<BoxCollider>("Ground", map.transform);
+        ground.size = new Vector3(16f, 0.1f, 2f * HalfDepth);
+        ground.gameObject.layer = GroundLayer;
+        NewObject("TableCenter", map.transform);
+        map.AddComponent<RegionManager>().RegionLayer = 1 << RegionLayer;
+        map.GetComponent<Map>().CameraDefaults = new CameraPosition[2];
+        string[] sides = { "Blu", "Red" };
+        for (int s = 0; s < 2; s++)
+        {
+            float z = s == 0 ? -1f : 1f;
+            var seat = Add<Seat>("Seat" + s, map.transform);
+            seat.SeatNumber = s;
+            seat.AISeat = s == 1;
+            seat.IndicatorBeam = NewObject("Beam", seat.transform);
+            seat.IndicatorBeam.transform.position = new Vector3(0f, 0f, z * (HalfDepth + 2f));
+            seat.ScrollPosition = seat.IndicatorBeam.transform;
+            seat.ScrollPrefab = seatScroll;
+            seat.Regions = new Region[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var region = Add<Region>(sides[s] + "Region" + i, map.transform);
+                region.ID = s * 2 + i;
+                region.HUDIndex = i;
+                region.CanBeOwned = true;
+                region.transform.position = new Vector3(i == 0 ? -4f : 4f, 0f, z * HalfDepth / 2f);
+                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(8f, 0.1f, HalfDepth);
+                region.gameObject.layer = RegionLayer;
+                region.FlagLocation = NewObject("Flag", region.transform).transform;
+                region.FlagLocation.localPosition = new Vector3(0f, 0f, z * HalfDepth / 4f);
+                seat.Regions[i] = region;
+            }
+            seat.Regions[0].AdjacentRegions = new[] { seat.Regions[1] };
+            seat.Regions[1].AdjacentRegions = new[] { seat.Regions[0] };
+            var view = Add<CameraPosition>(sides[s] + "0", map.transform);
+            view.transform.position = new Vector3(0f, 10f, z * (HalfDepth + 6f));
+            view.transform.LookAt(Vector3.zero);
+            view.Next = view;
+            view.Prev = view;
+            view.Inverse = view;
+            view.TowerPos = seat.Regions[0].FlagLocation;
+            Add<CameraPosition>(sides[s] + "OverviewCamera", map.transform).transform.position = new Vector3(0f, 20f, z * 2f);
+            map.GetComponent<Map>().CameraDefaults[s] = view;
+        }
+        return map;
+    }
+
+    // A card's entity as its prefab has it: units a renderer, collider, body and agent; towers a visuals root and
+    // a body; traps a trigger; projectile towers a launch point and a projectile.
+    static NetEntity CardPrefab(CardName name, Type type, Transform prefabs)
+    {
+        var go = NewObject(name.ToString(), prefabs);
+        go.AddComponent<PhotonView>();
+        go.AddComponent<AudioSource>();
+        if (typeof(Unit).IsAssignableFrom(type))
+        {
+            go.AddComponent<CapsuleCollider>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NavMeshAgent>();
+            go.AddComponent<UnityPathfinder>();
+            go.AddComponent<FlyingPathfinder>();
+            go.AddComponent<DemonLordPathfinder>();
+        }
+        if (typeof(Trap).IsAssignableFrom(type))
+            Add<SphereCollider>("Trigger", go.transform).gameObject.AddComponent<TrapTrigger>();
+        var entity = (NetEntity)go.AddComponent(type);
+        var tower = entity as Tower;
+        if (tower != null)
+        {
+            tower.VisualsRoot = NewObject("Visuals", go.transform).transform;
+            tower.VisualsRoot.gameObject.AddComponent<Animator>();
+            tower.Visuals = new Renderer[0];
+            Add<CapsuleCollider>("Body", go.transform);
+        }
+        var projectileTower = entity as ProjectileTower;
+        if (projectileTower != null)
+        {
+            projectileTower.ProjectileLaunchPoint = NewObject("Launch", go.transform).transform;
+            projectileTower.Pivot = projectileTower.ProjectileLaunchPoint;
+            projectileTower.ProjectilePrefab = ProjectilePrefab(name, prefabs);
+        }
+        var projectileUnit = entity as ProjectileUnit;
+        if (projectileUnit != null)
+        {
+            projectileUnit.ProjectileLaunchPoint = NewObject("Launch", go.transform).transform;
+            projectileUnit.ProjectilePrefab = ProjectilePrefab(name, prefabs);
+        }
+        var flag = entity as FlagTower;
+        if (flag != null)
+        {
+            flag.CrownLocator = NewObject("Crown", go.transform).transform;
+            flag.NumberLocator = NewObject("Number", go.transform).transform;
+            flag.ShieldLocator = NewObject("Shield", go.transform).transform;
+        }
+        var spell = entity as Spell;
+        if (spell != null)
+            spell.GoogleSheetSpellName = name.ToString();
+        var asEntity = entity as Entity;
+        if (asEntity != null)
+        {
+            asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
+            for (int level = 0; level < 4; level++)
+                asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
+            asEntity.CardName = name;
+            asEntity.SpreadsheetName = name.ToString().ToLower();
+        }
+        return entity;
+    }
+
+    // A projectile fired by name (ProjectileManager loads it from Resources).
+    static GameObject ProjectilePrefab(CardName name, Transform prefabs)
+    {
+        var projectile = Add<SphereCollider>(name + "Projectile", prefabs).gameObject;
+        projectile.AddComponent<Arrow>();
+        Resources.Register(projectile.name, projectile);
+        return projectile;
+    }
+
+    // A seat's scroll (the Begin Next Round page), laid out as the main one.
+    static PaperScroll SeatScroll(Transform prefabs)
+    {
+        var scroll = Add<PaperScroll>("SeatScroll", prefabs);
+        scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
+        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations();
+        var canvas = Add<Canvas>("Canvas", scroll.transform);
+        scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
+        scroll.ScrollSnap = Add<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", canvas.transform);
+        return scroll;
+    }
+
+    static GameObject NewObject(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    static T Add<T>(string name, Transform parent) where T : Component
+    {
+        return NewObject(name, parent).AddComponent<T>();
+    }
+}
