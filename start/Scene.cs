@@ -50,7 +50,7 @@ public static class Scene
         var firstTimeUserPrefab = Add<FirstTimeUserController>("FirstTimeUser", prefabs.transform);
         firstTimeUserPrefab.YesButton = Add<Button>("YesButton", firstTimeUserPrefab.transform);
         firstTimeUserPrefab.NoButton = Add<Button>("NoButton", firstTimeUserPrefab.transform);
-        var playerPrefab = Add<Player>("Player", prefabs.transform);
+        var playerPrefab = PlayerPrefab.Build(prefabs.transform);
         var introPrefab = NewObject("IntroCutscene", prefabs.transform);
         Add<Canvas>("Canvas", introPrefab.transform);
         Resources.Register("IntroCutscene", introPrefab);
@@ -77,6 +77,9 @@ public static class Scene
         var sdkManager = rig.AddComponent<VRTK.VRTK_SDKManager>();
         sdkManager.scriptAliasLeftController = Add<VRTK.VRTK_Pointer>("LeftController", rig.transform).gameObject;
         sdkManager.scriptAliasRightController = Add<VRTK.VRTK_Pointer>("RightController", rig.transform).gameObject;
+        sdkManager.scriptAliasLeftController.AddComponent<VRTK.VRTK_ControllerEvents>();
+        sdkManager.scriptAliasRightController.AddComponent<VRTK.VRTK_ControllerEvents>();
+        rig.AddComponent<FlyCamController>();
 
         var ui = NewObject("MainUI", null);
         ui.SetActive(false);
@@ -115,6 +118,7 @@ public static class Scene
         var staticNavMesh = Add<StaticNavMesh>("StaticNavMesh", systems.transform);
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
         controllerManager.VRControllers = ScriptableObject.CreateInstance<ControllerProviderSO>();
+        controllerManager.VRControllers.QuitGameController = QuitGamePrefab(prefabs.transform);
         controllerManager.NonVRControllers = controllerManager.VRControllers;
         controllerManager.VRUIHolder = Add<BoxCollider>("VRUIHolder", controllerManager.transform);
         controllerManager.NonVRUICanvas = Add<Canvas>("NonVRUICanvas", controllerManager.transform);
@@ -210,6 +214,16 @@ public static class Scene
         systems.SetActive(true);
         statesObject.SetActive(true);
         return root;
+    }
+
+    private static QuitGameController QuitGamePrefab(Transform parent)
+    {
+        var quit = Add<QuitGameController>("QuitGame", parent);
+        quit.YesButton = Add<Button>("QuitYesButton", quit.transform);
+        quit.NoButton = Add<Button>("QuitNoButton", quit.transform);
+        quit.BackButton = Add<Button>("QuitBackButton", quit.transform);
+        quit.ExitingText = Add<TextMeshProUGUI>("ExitingText", quit.transform);
+        return quit;
     }
 
     private static MainMenuController MainMenuPrefab(Transform parent, GodLevels godLevels)
