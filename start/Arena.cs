@@ -68,7 +68,7 @@ public static class Arena
         new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
     };
 
-    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh)
+    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh, Player player, Transform canvas2D)
     {
         var single = Add<SinglePlayerNavState>("SinglePlayerNavState", realm.transform);
         var practice = Add<SetupPracticeModeState>("SetupPracticeModeState", realm.transform);
@@ -94,6 +94,13 @@ public static class Arena
         sceneData.MapScene = new Utilities.SceneField { SceneName = MapScene };
         sceneData.MapConfig = ScriptableObject.CreateInstance<MapConfig>();
         sceneData.MapConfig.RadiusIndicatorPrefab = NewObject("RadiusIndicator", prefabs);
+        sceneData.MapConfig.RadiusIndicatorPrefab.AddComponent<RadiusIndicator>();
+        PlayerParts(player, prefabs, sceneData.MapConfig.RadiusIndicatorPrefab);
+        var playerData = ScriptableObject.CreateInstance<PlayerDataList>();
+        playerData.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
+        playerData.EntityLayers = new List<LayerMask> { 1 << 11, 1 << 12 };
+        playerData.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 11 };
+        Hud(canvas2D, playerData);
         var map = BuildMap(sceneData.MapConfig, SeatScroll(prefabs));
         SceneManager.sceneLoaded += (scene, mode) =>
         {
@@ -163,7 +170,7 @@ public static class Arena
         staticNavMesh.MapDatas = new[] { aiMapData };
 
         var roomSystems = NewObject("RoomSystems", prefabs);
-        Add<NetManager>("NetManager", roomSystems.transform).Entities = netList;
+        Add<PhotonView>("NetManager", roomSystems.transform).gameObject.AddComponent<NetManager>().Entities = netList;
         Add<NetworkManager>("NetworkManager", roomSystems.transform);
         var deckRepository = Add<DeckRepository>("DeckRepository", roomSystems.transform);
         deckRepository.HumanCardList = decks[Faction.Human];
@@ -179,10 +186,8 @@ public static class Arena
         var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
         pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
         var gm = Add<GameManager>("GameManager", mapSystems.transform);
-        gm.PlayerDataList = ScriptableObject.CreateInstance<PlayerDataList>();
-        gm.PlayerDataList.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
-        gm.PlayerDataList.EntityLayers = new List<LayerMask> { 1 << 11, 1 << 12 };
-        gm.PlayerDataList.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 11 };
+        gm.gameObject.AddComponent<PhotonView>();
+        gm.PlayerDataList = playerData;
         gm.FactionInfoList = realm.FactionInfoList;
         gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
         gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
@@ -233,8 +238,8 @@ public static class Arena
         setup.DifficultyButtonImages = new List<Image>();
         foreach (var faction in setup.MapFactions)
         {
-            Add<Toggle>(faction + "Map", setup.MapToggle.transform).group = setup.MapToggle;
-            Add<Toggle>(faction + "Opponent", setup.OpponentToggle.transform).group = setup.OpponentToggle;
+            Add<Toggle>(faction + "Map", setup.MapToggle.transform);
+            Add<Toggle>(faction + "Opponent", setup.OpponentToggle.transform);
         }
         foreach (var button in new[] { setup.EasyButton, setup.MediumButton, setup.HardButton })
             setup.DifficultyButtonImages.Add(button.gameObject.AddComponent<Image>());
@@ -354,6 +359,62 @@ public static class Arena
             asEntity.SpreadsheetName = name.ToString().ToLower();
         }
         return entity;
+    }
+
+    // What the Player prefab holds for the arena: its god, cursor, card widget and the layers its input ray hits.
+    static void PlayerParts(Player player, Transform prefabs, GameObject radiusIndicator)
+    {
+        player.GodPrefab = NewObject("God", prefabs);
+        player.GodPrefab.AddComponent<PhotonView>();
+        player.GodPrefab.AddComponent<God>();
+        Resources.Register(player.GodPrefab.name, player.GodPrefab);
+        player.RadiusIndicatorPrefab = radiusIndicator;
+        player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
+        var cursor = Add<GameCursor>("Cursor", prefabs);
+        cursor.GroundCursor = NewObject("GroundCursor", cursor.transform);
+        cursor.MPCursor = Add<TextMeshProUGUI>("MPCursor", cursor.transform).gameObject;
+        cursor.MPCursor.AddComponent<Image>();
+        cursor.RefundCursor = NewObject("RefundCursor", cursor.transform);
+        cursor.NoVisionIndicator = NewObject("NoVisionIndicator", cursor.transform);
+        cursor.UnitPosition = cursor.transform;
+        cursor.TowerTargettingIndicator = player.TowerTargettingIndicator;
+        player.CursorPrefab = cursor.gameObject;
+        var widget = Add<ChooserWidget2D>("ChooserWidget2D", prefabs);
+        widget.CardHighlightPrefab = NewObject("CardHighlight", prefabs);
+        widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
+        widget.WidgetCardContainer = widget.transform;
+        player.ChooserWidgetPrefab2D = widget.gameObject;
+        player.InputRaycastLayers = 1 << GroundLayer;
+    }
+
+    // The desktop HUD on the 2D canvas (hidden until the player enters a room): state text, timer, towers, ready button, queue.
+    static void Hud(Transform canvas2D, PlayerDataList playerData)
+    {
+        var hudObject = NewObject("HUD", canvas2D);
+        hudObject.SetActive(false);
+        var hud = hudObject.AddComponent<HUDController>();
+        hud.StateInfoText = Add<TextMeshProUGUI>("StateInfoText", hud.transform);
+        hud.TimerText = Add<TextMeshProUGUI>("TimerText", hud.transform);
+        hud.TopUI = NewObject("TopUI", hud.transform);
+        hud.PlayerDataList = playerData;
+        hud.Seat0Towers = new TowerTrackerUI[0];
+        hud.Seat1Towers = new TowerTrackerUI[0];
+        hud.RoundStatusMessage = Add<Image>("RoundStatusMessage", hud.transform);
+        hud.FactionMessageParent = NewObject("FactionMessage", hud.transform);
+        hud.LeftFactionMessage = Add<Image>("LeftFactionMessage", hud.transform);
+        hud.RightFactionMessage = Add<Image>("RightFactionMessage", hud.transform);
+        hud.VSMessage = Add<Image>("VSMessage", hud.transform);
+        hud.ButtonReady = Add<Toggle>("ReadyButton", hud.transform);
+        hud.ReadyButtonText = Add<TextMeshProUGUI>("ReadyButtonText", hud.transform);
+        hud.LeftName = Add<TextMeshProUGUI>("LeftName", hud.transform);
+        hud.RightName = Add<TextMeshProUGUI>("RightName", hud.transform);
+        hud.StateInfoIcon = Add<Image>("StateInfoIcon", hud.transform);
+        hud.QueueController = Add<HUDQueueController>("Queue", hud.transform);
+        hud.QueueController.LeaveQueueButton = Add<Button>("LeaveQueueButton", hud.QueueController.transform);
+        hud.QueueController.JoinQueueButton = Add<Button>("JoinQueueButton", hud.QueueController.transform);
+        hud.QueueController.PlayButton = Add<Button>("QueuePlayButton", hud.QueueController.transform);
+        hud.QueueController.PassButton = Add<Button>("QueuePassButton", hud.QueueController.transform);
+        hud.QueueController.ViewQueueButtons = new Button[0];
     }
 
     // A projectile fired by name (ProjectileManager loads it from Resources).
