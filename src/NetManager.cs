@@ -135,6 +135,7 @@ namespace RALRENOR.OptNet
 
             m_lastTimeSinceStartup      = Time.realtimeSinceStartup;
 
+            NetData.CreatePools();
             m_heartbeatQueue = new NetHeartbeatQueue();
 
             this.m_logger               = null;

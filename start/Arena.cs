@@ -296,6 +296,14 @@ public static class Arena
             Add<CameraPosition>(sides[s] + "OverviewCamera", map.transform).transform.position = new Vector3(0f, 20f, z * 2f);
             map.GetComponent<Map>().CameraDefaults[s] = view;
         }
+        var pointsOfInterest = map.AddComponent<PointsOfInterest>();
+        pointsOfInterest.HomePosition = map.GetComponent<Map>().CameraDefaults[0];
+        pointsOfInterest.TabTargetPosition = pointsOfInterest.HomePosition;
+        var startingPositions = map.AddComponent<StartingPositionsMap>();
+        startingPositions.FirstRealmEnterPosition = pointsOfInterest.HomePosition;
+        startingPositions.ReturningToRealmPosition = pointsOfInterest.HomePosition;
+        startingPositions.SpectateGamePosition = pointsOfInterest.HomePosition;
+        startingPositions.NoGamePosition = pointsOfInterest.HomePosition;
         return map;
     }
 
@@ -400,6 +408,7 @@ public static class Arena
         hud.Seat0Towers = new TowerTrackerUI[0];
         hud.Seat1Towers = new TowerTrackerUI[0];
         hud.RoundStatusMessage = Add<Image>("RoundStatusMessage", hud.transform);
+        hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
         hud.FactionMessageParent = NewObject("FactionMessage", hud.transform);
         hud.LeftFactionMessage = Add<Image>("LeftFactionMessage", hud.transform);
         hud.RightFactionMessage = Add<Image>("RightFactionMessage", hud.transform);
@@ -415,6 +424,11 @@ public static class Arena
         hud.QueueController.PlayButton = Add<Button>("QueuePlayButton", hud.QueueController.transform);
         hud.QueueController.PassButton = Add<Button>("QueuePassButton", hud.QueueController.transform);
         hud.QueueController.ViewQueueButtons = new Button[0];
+        hud.QueueController.InQueueView = NewObject("InQueueView", hud.QueueController.transform);
+        hud.QueueController.OutOfQueueView = NewObject("OutOfQueueView", hud.QueueController.transform);
+        hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
+        hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
+        hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
     }
 
     // A projectile fired by name (ProjectileManager loads it from Resources).
