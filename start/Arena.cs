@@ -191,8 +191,16 @@ public static class Arena
         gm.FactionInfoList = realm.FactionInfoList;
         gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
         gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
+        gm.ChooseFactionControllerPrefab.FactionInfoList = realm.FactionInfoList;
+        gm.ChooseFactionControllerPrefab.HumanButton = Add<Button>("HumanFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.UndeadButton = Add<Button>("UndeadFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.DemonButton = Add<Button>("DemonFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
         gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
+        gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
+        gm.BeginRoundControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.BeginRoundControllerPrefab.transform);
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
         room.MapSystemsPrefab = mapSystems;
 
@@ -209,6 +217,7 @@ public static class Arena
         aiPlayer.MaskList = room.MaskList;
         aiPlayer.GodArenaBehaviourPrefab = Add<GodEnterArena>("GodArena", prefabs).gameObject;
         aiPlayer.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
+        aiPlayer.Opponents.Opponents = new[] { new TrialOpponents.Opponent { NameTerm = "AI_Opponent", Mask = NewObject("AIMask", prefabs) } };
         aiPlayer.DefaultCards = new List<AIPlayer.DefaultCardsForFaction>();
         foreach (var pair in decks)
             aiPlayer.DefaultCards.Add(new AIPlayer.DefaultCardsForFaction { Faction = pair.Key, Cards = pair.Value });
@@ -409,7 +418,7 @@ public static class Arena
         hud.Seat1Towers = new TowerTrackerUI[0];
         hud.RoundStatusMessage = Add<Image>("RoundStatusMessage", hud.transform);
         hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
-        hud.FactionMessageParent = NewObject("FactionMessage", hud.transform);
+        hud.FactionMessageParent = Add<Animator>("FactionMessage", hud.transform).gameObject;
         hud.LeftFactionMessage = Add<Image>("LeftFactionMessage", hud.transform);
         hud.RightFactionMessage = Add<Image>("RightFactionMessage", hud.transform);
         hud.VSMessage = Add<Image>("VSMessage", hud.transform);
@@ -418,6 +427,9 @@ public static class Arena
         hud.LeftName = Add<TextMeshProUGUI>("LeftName", hud.transform);
         hud.RightName = Add<TextMeshProUGUI>("RightName", hud.transform);
         hud.StateInfoIcon = Add<Image>("StateInfoIcon", hud.transform);
+        hud.BlueMicController = Add<MicController>("BlueMic", hud.transform);
+        hud.RedMicController = Add<MicController>("RedMic", hud.transform);
+        hud.SpectatorMicController = Add<MicController>("SpectatorMic", hud.transform);
         hud.QueueController = Add<HUDQueueController>("Queue", hud.transform);
         hud.QueueController.LeaveQueueButton = Add<Button>("LeaveQueueButton", hud.QueueController.transform);
         hud.QueueController.JoinQueueButton = Add<Button>("JoinQueueButton", hud.QueueController.transform);
