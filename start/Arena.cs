@@ -215,7 +215,10 @@ public static class Arena
         aiPlayer.TacticsData.DifficultyList = aiPlayer.DifficultyList;
         aiMapData.CommonData.TacticsData = aiPlayer.TacticsData;
         aiPlayer.MaskList = room.MaskList;
-        aiPlayer.GodArenaBehaviourPrefab = Add<GodEnterArena>("GodArena", prefabs).gameObject;
+        var godArena = Add<GodEnterArena>("GodArena", prefabs);
+        godArena.AnimatedObject = NewObject("Animated", godArena.transform);
+        godArena.PortalPrefab = NewObject("Portal", prefabs);
+        aiPlayer.GodArenaBehaviourPrefab = godArena.gameObject;
         aiPlayer.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
         aiPlayer.Opponents.Opponents = new[] { new TrialOpponents.Opponent { NameTerm = "AI_Opponent", Mask = NewObject("AIMask", prefabs) } };
         aiPlayer.DefaultCards = new List<AIPlayer.DefaultCardsForFaction>();
@@ -460,6 +463,7 @@ public static class Arena
         scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations();
         var canvas = Add<Canvas>("Canvas", scroll.transform);
         scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
+        scroll.CurvedUISettings = canvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
         scroll.ScrollSnap = Add<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", canvas.transform);
         return scroll;
     }

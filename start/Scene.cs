@@ -124,7 +124,7 @@ public static class Scene
         controllerManager.NonVRUICanvas = Add<Canvas>("NonVRUICanvas", controllerManager.transform);
         Add<ScrollManager>("ScrollManager", systems.transform);
         Add<MusicManager>("MusicManager", systems.transform);
-        Add<Narrator>("Narrator", systems.transform);
+        Add<Narrator>("Narrator", systems.transform).AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.NarratorAudioPlayer>();
         Add<Telemetry>("Telemetry", systems.transform);
         Add<FriendsManager>("FriendsManager", systems.transform);
         Add<LeaderboardManager>("LeaderboardManager", systems.transform);
