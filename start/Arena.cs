@@ -280,7 +280,8 @@ public static class Arena
             seat.AISeat = s == 1;
             seat.IndicatorBeam = NewObject("Beam", seat.transform);
             seat.IndicatorBeam.transform.position = new Vector3(0f, 0f, z * (HalfDepth + 2f));
-            seat.ScrollPosition = seat.IndicatorBeam.transform;
+            seat.ScrollPosition = NewObject("ScrollPosition", seat.transform).transform;
+            seat.ScrollPosition.position = new Vector3(0f, 3f, z * (HalfDepth + 2f));
             seat.ScrollPrefab = seatScroll;
             seat.Regions = new Region[2];
             for (int i = 0; i < 2; i++)
@@ -460,7 +461,7 @@ public static class Arena
     {
         var scroll = Add<PaperScroll>("SeatScroll", prefabs);
         scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
-        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations();
+        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations(true);
         var canvas = Add<Canvas>("Canvas", scroll.transform);
         scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
         scroll.CurvedUISettings = canvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();

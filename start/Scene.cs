@@ -273,9 +273,12 @@ public static class Scene
     }
 
     // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
-    public static RuntimeAnimatorController PaperScrollAnimations()
+    // A scroll opened as soon as it wakes starts idle: entering the closed state would hide it as it opens.
+    public static RuntimeAnimatorController PaperScrollAnimations(bool startIdle = false)
     {
         var controller = new RuntimeAnimatorController();
+        if (startIdle)
+            controller.AddState("Idle", 0.5f);
         controller.AddParameter("Opened", AnimatorControllerParameterType.Bool);
         controller.AddParameter("ScrollLeft", AnimatorControllerParameterType.Trigger);
         controller.AddParameter("ScrollRight", AnimatorControllerParameterType.Trigger);
@@ -287,6 +290,7 @@ public static class Scene
         controller.AddTransition("Opening", "Opened", 1f);
         controller.AddTransition("Opened", "Closing", -1f, "Opened", AnimatorConditionMode.IfNot, 0f);
         controller.AddTransition("Closing", "Closed", 1f);
+        controller.AddTransition("Idle", "Opening", -1f, "Opened", AnimatorConditionMode.If, 0f);
         return controller;
     }
 
