@@ -198,6 +198,7 @@ public static class Arena
         gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
+        gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
         gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
         gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
         gm.BeginRoundControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.BeginRoundControllerPrefab.transform);
@@ -426,7 +427,8 @@ public static class Arena
         hud.LeftFactionMessage = Add<Image>("LeftFactionMessage", hud.transform);
         hud.RightFactionMessage = Add<Image>("RightFactionMessage", hud.transform);
         hud.VSMessage = Add<Image>("VSMessage", hud.transform);
-        hud.ButtonReady = Add<Toggle>("ReadyButton", hud.transform);
+        hud.ButtonReady = Add<Toggle>("ReadyButton", Add<Animator>("ReadyHand", hud.transform).transform);
+        hud.ButtonReady.gameObject.AddComponent<Animator>();
         hud.ReadyButtonText = Add<TextMeshProUGUI>("ReadyButtonText", hud.transform);
         hud.LeftName = Add<TextMeshProUGUI>("LeftName", hud.transform);
         hud.RightName = Add<TextMeshProUGUI>("RightName", hud.transform);
