@@ -374,6 +374,8 @@ public static class Arena
         var asEntity = entity as Entity;
         if (asEntity != null)
         {
+            asEntity.KeywordStats = ScriptableObject.CreateInstance<UnitKeywordStats>();
+            asEntity.KeywordStats.LevelUpStats = new UnitLevelUpStats { AmountPerLevel = new List<float> { 10f, 20f, 30f } };
             asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
             for (int level = 0; level < 4; level++)
                 asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
@@ -405,6 +407,7 @@ public static class Arena
         widget.CardHighlightPrefab = NewObject("CardHighlight", prefabs);
         widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
         widget.WidgetCardContainer = widget.transform;
+        widget.Background = NewObject("Background", widget.transform);
         player.ChooserWidgetPrefab2D = widget.gameObject;
         player.InputRaycastLayers = 1 << GroundLayer;
     }
@@ -414,6 +417,7 @@ public static class Arena
     {
         var hudObject = NewObject("HUD", canvas2D);
         hudObject.SetActive(false);
+        hudObject.AddComponent<GraphicRaycaster>();
         var hud = hudObject.AddComponent<HUDController>();
         hud.StateInfoText = Add<TextMeshProUGUI>("StateInfoText", hud.transform);
         hud.TimerText = Add<TextMeshProUGUI>("TimerText", hud.transform);
@@ -464,6 +468,7 @@ public static class Arena
         var scroll = Add<PaperScroll>("SeatScroll", prefabs);
         scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
         scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations(true);
+        Add<SkinnedMeshRenderer>("ScrollMesh", scroll.transform).sharedMaterial = new Material(Shader.Find("Standard"));
         var canvas = Add<Canvas>("Canvas", scroll.transform);
         scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
         scroll.CurvedUISettings = canvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
