@@ -183,6 +183,7 @@ public static class Arena
         Add<FortificationManager>("FortificationManager", mapSystems.transform);
         Add<UnitLevelingManager>("UnitLevelingManager", mapSystems.transform);
         Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
+        Add<SpellManager>("SpellManager", mapSystems.transform);
         var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
         pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
         var gm = Add<GameManager>("GameManager", mapSystems.transform);
@@ -294,6 +295,9 @@ public static class Arena
                 region.transform.position = new Vector3(i == 0 ? -4f : 4f, 0f, z * HalfDepth / 2f);
                 region.gameObject.AddComponent<BoxCollider>().size = new Vector3(8f, 0.1f, HalfDepth);
                 region.gameObject.layer = RegionLayer;
+                var border = Add<MeshRenderer>("Border", region.transform);
+                border.sharedMaterial = new Material(Shader.Find("Standard"));
+                border.gameObject.AddComponent<Dreamteck.Splines.PathGenerator>();
                 region.FlagLocation = NewObject("Flag", region.transform).transform;
                 region.FlagLocation.localPosition = new Vector3(0f, 0f, z * HalfDepth / 4f);
                 seat.Regions[i] = region;
@@ -343,6 +347,7 @@ public static class Arena
         var tower = entity as Tower;
         if (tower != null)
         {
+            tower.AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.TowerAudioPlayer>();
             tower.VisualsRoot = NewObject("Visuals", go.transform).transform;
             tower.VisualsRoot.gameObject.AddComponent<Animator>();
             tower.Visuals = new Renderer[0];
@@ -423,8 +428,13 @@ public static class Arena
         hud.TimerText = Add<TextMeshProUGUI>("TimerText", hud.transform);
         hud.TopUI = NewObject("TopUI", hud.transform);
         hud.PlayerDataList = playerData;
-        hud.Seat0Towers = new TowerTrackerUI[0];
-        hud.Seat1Towers = new TowerTrackerUI[0];
+        hud.Seat0Towers = new TowerTrackerUI[2];
+        hud.Seat1Towers = new TowerTrackerUI[2];
+        for (int i = 0; i < 2; i++)
+        {
+            hud.Seat0Towers[i] = TowerTracker("Seat0Tower" + i, hud.TopUI.transform);
+            hud.Seat1Towers[i] = TowerTracker("Seat1Tower" + i, hud.TopUI.transform);
+        }
         hud.RoundStatusMessage = Add<Image>("RoundStatusMessage", hud.transform);
         hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
         hud.FactionMessageParent = Add<Animator>("FactionMessage", hud.transform).gameObject;
@@ -451,6 +461,15 @@ public static class Arena
         hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
         hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
+    }
+
+    static TowerTrackerUI TowerTracker(string name, Transform parent)
+    {
+        var tracker = Add<TowerTrackerUI>(name, parent);
+        tracker.TowerBG = Add<Image>("TowerBG", tracker.transform);
+        tracker.TowerFG = Add<Image>("TowerFG", tracker.transform);
+        tracker.TowerDestroyed = Add<Image>("TowerDestroyed", tracker.transform);
+        return tracker;
     }
 
     // A projectile fired by name (ProjectileManager loads it from Resources).
