@@ -126,7 +126,7 @@ public static class Arena
             element.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
             element.Data.name = card[0].ToString();
             element.Data.GoogleSheetsName = card[0].ToString().ToLower();
-            element.Data.EntityType = (EntityType)card[2];
+            element.Data.EntityType = (EntityType)card[2] | Category((CardType)card[3]);
             element.Data.CardType = (CardType)card[3];
             element.Data.EntityPrefabs = new[] { prefab };
             element.Data.NumUnits = 1;
@@ -136,6 +136,7 @@ public static class Arena
             data.AllCards.Add(element);
         }
         netList.EntityPrefabs = netPrefabs.ToArray();
+        data.ChooserWidget2DVisuals = CardVisuals(prefabs);
         data.FactionInfoList = realm.FactionInfoList;
 
         var decks = new Dictionary<Faction, CardList>();
@@ -461,6 +462,31 @@ public static class Arena
         hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
         hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
+    }
+
+    static EntityType Category(CardType type)
+    {
+        if (type == CardType.Unit)
+            return EntityType.Unit;
+        if (type == CardType.Tower)
+            return EntityType.Tower;
+        return type == CardType.Trap ? EntityType.Trap : EntityType.None;
+    }
+
+    // A card's face in the desktop hand: cost and population texts, recharge timer.
+    static ChooserWidgetElementVisuals2D CardVisuals(Transform prefabs)
+    {
+        var visuals = Add<ChooserWidgetElementVisuals2D>("CardVisuals2D", prefabs);
+        visuals.InfoBar = Add<ChooserWidgetElementInfoBar2D>("InfoBar", visuals.transform);
+        visuals.InfoBar.SpawnCostTextFirst = Add<TextMeshProUGUI>("SpawnCost", visuals.InfoBar.transform);
+        visuals.InfoBar.PopCapTextFirst = Add<TextMeshProUGUI>("PopCap", visuals.InfoBar.transform);
+        visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
+        visuals.InfoBar.LevelContainer = NewObject("Level", visuals.InfoBar.transform);
+        visuals.SwapBorder = NewObject("SwapBorder", visuals.transform);
+        visuals.RechargeTimer = Add<ContextCursor>("RechargeTimer", visuals.transform);
+        visuals.RechargeStatusText = Add<TextMeshProUGUI>("RechargeStatus", visuals.transform);
+        visuals.UnitPositionLocator = visuals.transform;
+        return visuals;
     }
 
     static TowerTrackerUI TowerTracker(string name, Transform parent)
