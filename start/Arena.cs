@@ -123,6 +123,7 @@ public static class Arena
             if ((CardName)card[0] == CardName.FlagTower)
                 continue;
             var element = Add<ChooserWidgetElement>("card_" + card[0], prefabs);
+            element.CursorModel = NewObject("CursorModel", element.transform);
             element.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
             element.Data.name = card[0].ToString();
             element.Data.GoogleSheetsName = card[0].ToString().ToLower();
@@ -483,7 +484,11 @@ public static class Arena
         visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
         visuals.InfoBar.LevelContainer = NewObject("Level", visuals.InfoBar.transform);
         visuals.SwapBorder = NewObject("SwapBorder", visuals.transform);
+        visuals.gameObject.AddComponent<Animator>();
         visuals.RechargeTimer = Add<ContextCursor>("RechargeTimer", visuals.transform);
+        visuals.RechargeTimer.Fillbar = Add<Image>("Fill", visuals.RechargeTimer.transform);
+        visuals.RechargeTimer.Backgroundbar = Add<Image>("Background", visuals.RechargeTimer.transform);
+        visuals.RechargeTimer.Border = Add<Image>("Border", visuals.RechargeTimer.transform);
         visuals.RechargeStatusText = Add<TextMeshProUGUI>("RechargeStatus", visuals.transform);
         visuals.UnitPositionLocator = visuals.transform;
         return visuals;
