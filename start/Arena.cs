@@ -415,6 +415,12 @@ public static class Arena
         widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
         widget.WidgetCardContainer = widget.transform;
         widget.Background = NewObject("Background", widget.transform);
+        widget.gameObject.AddComponent<Animator>();
+        widget.UnitSwapButton = Add<Button>("SwapButton", widget.transform).gameObject;
+        widget.UnitSwapButton.AddComponent<Image>();
+        widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
+        widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform);
+        widget.WarLayout = Layout("WarLayout", widget.transform);
         player.ChooserWidgetPrefab2D = widget.gameObject;
         player.InputRaycastLayers = 1 << GroundLayer;
     }
@@ -463,6 +469,24 @@ public static class Arena
         hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
         hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
+    }
+
+    // Where the hand's cards sit: eight slots for each card order.
+    static ChooserWidgetLayout2D Layout(string name, Transform widget)
+    {
+        var layout = Add<ChooserWidgetLayout2D>(name, widget);
+        layout.PrimarySlots = new Transform[8];
+        layout.SecondarySlots = new Transform[8];
+        for (int i = 0; i < 8; i++)
+        {
+            layout.PrimarySlots[i] = NewObject("Primary" + i, layout.transform).transform;
+            layout.SecondarySlots[i] = NewObject("Secondary" + i, layout.transform).transform;
+        }
+        layout.ManaPosition = layout.transform;
+        layout.InfoTogglePosition = layout.transform;
+        layout.ExpandedTooltipBasePosition = layout.transform;
+        layout.ExpandedTooltipSwapPosition = layout.transform;
+        return layout;
     }
 
     static EntityType Category(CardType type)
