@@ -416,6 +416,7 @@ public static class Arena
         widget.WidgetCardContainer = widget.transform;
         widget.Background = NewObject("Background", widget.transform);
         widget.gameObject.AddComponent<Animator>();
+        widget.EmptySlotCapPrefab = NewObject("EmptySlotCap", prefabs);
         widget.UnitSwapButton = Add<Button>("SwapButton", widget.transform).gameObject;
         widget.UnitSwapButton.AddComponent<Image>();
         widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
