@@ -186,6 +186,7 @@ public static class Arena
         Add<UnitLevelingManager>("UnitLevelingManager", mapSystems.transform);
         Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
         Add<SpellManager>("SpellManager", mapSystems.transform);
+        Add<StatusAreaEffectManager>("StatusAreaEffectManager", mapSystems.transform);
         var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
         pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
         var gm = Add<GameManager>("GameManager", mapSystems.transform);
