@@ -215,6 +215,10 @@ public static class Arena
         var aiPlayer = ai.AddComponent<AIPlayer>();
         aiPlayer.DifficultyList = Scene.Data<DifficultyList>("DifficultyList.json");
         aiPlayer.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
+        aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
+        aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
+        aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
+        aiPlayer.AICache = aiPlayer.TacticsData.AICache;
         aiPlayer.TacticsData.CommonData = data;
         aiPlayer.TacticsData.FormationManager = aiMapData.CommonData.FormationManager;
         aiPlayer.TacticsData.DifficultyList = aiPlayer.DifficultyList;
