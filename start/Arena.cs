@@ -8,6 +8,7 @@ using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.Data;
 using RALRENOR.Entities;
+using RALRENOR.GameModes;
 using RALRENOR.GameModes.Trials;
 using RALRENOR.GameStates;
 using RALRENOR.Maps;
@@ -139,6 +140,7 @@ public static class Arena
         netList.EntityPrefabs = netPrefabs.ToArray();
         data.ChooserWidget2DVisuals = CardVisuals(prefabs);
         data.FactionInfoList = realm.FactionInfoList;
+        data.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
 
         var decks = new Dictionary<Faction, CardList>();
         foreach (string line in File.ReadAllLines(Path.Combine(Scene.DataFolder, "Decks.txt")))
@@ -218,6 +220,8 @@ public static class Arena
         aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
         aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
         aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
+        aiPlayer.TacticsData.AICache.NoPooling = true;
+        aiPlayer.TacticsData.FactionInfos = new List<AITacticsData.FactionInfo>();
         aiPlayer.AICache = aiPlayer.TacticsData.AICache;
         aiPlayer.TacticsData.CommonData = data;
         aiPlayer.TacticsData.FormationManager = aiMapData.CommonData.FormationManager;
