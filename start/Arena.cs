@@ -221,6 +221,8 @@ public static class Arena
         aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
         aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
         aiPlayer.TacticsData.AICache.NoPooling = true;
+        aiPlayer.TacticsData.AICache.PoolInfos = new List<AICache.PoolInfo>();
+        aiPlayer.TacticsData.AICache.SetupPools();
         aiPlayer.TacticsData.FactionInfos = new List<AITacticsData.FactionInfo>();
         aiPlayer.AICache = aiPlayer.TacticsData.AICache;
         aiPlayer.TacticsData.CommonData = data;
