@@ -388,7 +388,10 @@ public static class Arena
         }
         var spell = entity as Spell;
         if (spell != null)
+        {
             spell.GoogleSheetSpellName = name.ToString();
+            spell.SpellBattleStats = ScriptableObject.CreateInstance<SpellBattleStats>();
+        }
         var asEntity = entity as Entity;
         if (asEntity != null)
         {
