@@ -218,6 +218,7 @@ public static class Arena
         aiPlayer.DifficultyList = Scene.Data<DifficultyList>("DifficultyList.json");
         aiPlayer.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
         aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
+        aiPlayer.TacticsData.BrainOptions.SleepMs = 1;
         aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
         aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
         aiPlayer.TacticsData.AICache.NoPooling = true;
@@ -247,7 +248,27 @@ public static class Arena
         Resources.Register(ai.name, ai);
         Resources.Register("CommonData", data);
         Resources.Register("AIMapCommonData", aiMapData.CommonData);
+        Engine.FrameEnded += FrameEnded;
     }
+
+    // After each frame: the match phase when it changes (GameManager doesn't log it), and the AI brain's thread takes the
+    // frame's game state before the next frame runs, for at most a frame's time, as it would between the engine's frames.
+    static void FrameEnded()
+    {
+        var gm = GameManager.Instance;
+        if (gm != null && gm.GameState != s_phase)
+            Debug.Log("#GM# Phase: " + (s_phase = gm.GameState));
+        var ai = gm != null ? Object.FindObjectOfType<AIPlayer>() : null;
+        var brain = ai != null ? s_brain.GetValue(ai) : null;
+        var thread = brain != null ? (System.Threading.Thread)s_thread.GetValue(brain) : null;
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (thread != null && thread.IsAlive && AIPlayer.BrainKeepalive && watch.ElapsedMilliseconds < 20)
+            System.Threading.Thread.Sleep(1);
+    }
+
+    static GameManager.State s_phase = GameManager.State.INVALID;
+    static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+    static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
     static SetupPracticeModeController PracticeSetup(Transform prefabs)
     {
