@@ -262,7 +262,7 @@ public static class Arena
         var brain = ai != null ? s_brain.GetValue(ai) : null;
         var thread = brain != null ? (System.Threading.Thread)s_thread.GetValue(brain) : null;
         var watch = System.Diagnostics.Stopwatch.StartNew();
-        while (thread != null && thread.IsAlive && AIPlayer.BrainKeepalive && watch.ElapsedMilliseconds < 20)
+        while (thread != null && thread.IsAlive && AIPlayer.BrainKeepalive && watch.ElapsedMilliseconds < 5)
             System.Threading.Thread.Sleep(1);
     }
 
