@@ -487,6 +487,7 @@ public static class Arena
         hud.VSMessage = Add<Image>("VSMessage", hud.transform);
         hud.ButtonReady = Add<Toggle>("ReadyButton", Add<Animator>("ReadyHand", hud.transform).transform);
         hud.ButtonReady.gameObject.AddComponent<Animator>();
+        hud.SwordAnimator = Add<Animator>("Sword", hud.transform);
         hud.ReadyButtonText = Add<TextMeshProUGUI>("ReadyButtonText", hud.transform);
         hud.LeftName = Add<TextMeshProUGUI>("LeftName", hud.transform);
         hud.RightName = Add<TextMeshProUGUI>("RightName", hud.transform);
