@@ -578,7 +578,7 @@ public static class Arena
     {
         var scroll = Add<PaperScroll>("SeatScroll", prefabs);
         scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
-        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.PaperScrollAnimations(true);
+        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.ScrollAnimations(true);
         Add<SkinnedMeshRenderer>("ScrollMesh", scroll.transform).sharedMaterial = new Material(Shader.Find("Standard"));
         var canvas = Add<Canvas>("Canvas", scroll.transform);
         scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();

@@ -273,8 +273,13 @@ public static class Scene
     }
 
     // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
+    private static RuntimeAnimatorController PaperScrollAnimations()
+    {
+        return ScrollAnimations(false);
+    }
+
     // A scroll opened as soon as it wakes starts idle: entering the closed state would hide it as it opens.
-    public static RuntimeAnimatorController PaperScrollAnimations(bool startIdle = false)
+    internal static RuntimeAnimatorController ScrollAnimations(bool startIdle)
     {
         var controller = new RuntimeAnimatorController();
         if (startIdle)
