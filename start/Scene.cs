@@ -115,7 +115,7 @@ public static class Scene
         commonData.AllCards = new List<ChooserWidgetElement>();
         commonData.LocalizationSettings = ScriptableObject.CreateInstance<LocalizationSettings>();
         Add<GameplayDataManager>("GameplayDataManager", systems.transform).Data = commonData;
-        Add<StaticNavMesh>("StaticNavMesh", systems.transform).MapDatas = new AIMapData[0];
+        var staticNavMesh = Add<StaticNavMesh>("StaticNavMesh", systems.transform);
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);
         controllerManager.VRControllers = ScriptableObject.CreateInstance<ControllerProviderSO>();
         controllerManager.VRControllers.QuitGameController = QuitGamePrefab(prefabs.transform);
@@ -124,7 +124,7 @@ public static class Scene
         controllerManager.NonVRUICanvas = Add<Canvas>("NonVRUICanvas", controllerManager.transform);
         Add<ScrollManager>("ScrollManager", systems.transform);
         Add<MusicManager>("MusicManager", systems.transform);
-        Add<Narrator>("Narrator", systems.transform);
+        Add<Narrator>("Narrator", systems.transform).AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.NarratorAudioPlayer>();
         Add<Telemetry>("Telemetry", systems.transform);
         Add<FriendsManager>("FriendsManager", systems.transform);
         Add<LeaderboardManager>("LeaderboardManager", systems.transform);
@@ -207,6 +207,7 @@ public static class Scene
         connecting.ReturnState = mainMenu;
         room.ErrorState = error;
         room.InRealmState = realm;
+        Arena.Build(prefabs.transform, realm, mainMenu, room, commonData, staticNavMesh, playerPrefab, canvas2D.transform);
 
         boot.SetActive(true);
         ui.SetActive(true);
@@ -274,7 +275,15 @@ public static class Scene
     // The scroll's animator states: the PaperScrollAnimBehaviours tell the scroll when it has opened or closed.
     private static RuntimeAnimatorController PaperScrollAnimations()
     {
+        return ScrollAnimations(false);
+    }
+
+    // A scroll opened as soon as it wakes starts idle: entering the closed state would hide it as it opens.
+    internal static RuntimeAnimatorController ScrollAnimations(bool startIdle)
+    {
         var controller = new RuntimeAnimatorController();
+        if (startIdle)
+            controller.AddState("Idle", 0.5f);
         controller.AddParameter("Opened", AnimatorControllerParameterType.Bool);
         controller.AddParameter("ScrollLeft", AnimatorControllerParameterType.Trigger);
         controller.AddParameter("ScrollRight", AnimatorControllerParameterType.Trigger);
@@ -286,6 +295,7 @@ public static class Scene
         controller.AddTransition("Opening", "Opened", 1f);
         controller.AddTransition("Opened", "Closing", -1f, "Opened", AnimatorConditionMode.IfNot, 0f);
         controller.AddTransition("Closing", "Closed", 1f);
+        controller.AddTransition("Idle", "Opening", -1f, "Opened", AnimatorConditionMode.If, 0f);
         return controller;
     }
 
@@ -300,7 +310,7 @@ public static class Scene
     }
 
     // A data asset with the values its file in the game's data holds.
-    private static T Data<T>(string fileName) where T : ScriptableObject
+    public static T Data<T>(string fileName) where T : ScriptableObject
     {
         var asset = ScriptableObject.CreateInstance<T>();
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(DataFolder, fileName)), asset);

@@ -1,0 +1,602 @@
+// The arena part of the first scene: the practice menu states, the offline room's states and system prefabs, the
+// map that the arena scene holds (a table, two seats with two regions each, camera anchors), the AI god prefab, and
+// the card prefabs and data that the decks name (Decks.txt). Missing art is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Data;
+using RALRENOR.Entities;
+using RALRENOR.GameModes;
+using RALRENOR.GameModes.Trials;
+using RALRENOR.GameStates;
+using RALRENOR.Maps;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.Pathfinding;
+using RALRENOR.Projectiles;
+using RALRENOR.Rules;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Renderers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class Arena
+{
+    const string ArenaScene = "HumanArena";
+    const string MapScene = "HumanMap";
+    const int GroundLayer = 9;
+    const int RegionLayer = 10;
+    const float HalfDepth = 8f;
+
+    // Each card: its entity class, its specific entity type and its card type (CardName order).
+    static readonly object[][] Cards =
+    {
+        new object[] { CardName.Warrior, typeof(Warrior), EntityType.Warrior, CardType.Unit },
+        new object[] { CardName.Wizard, typeof(Wizard), EntityType.Wizard, CardType.Unit },
+        new object[] { CardName.WarCleric, typeof(WarCleric), EntityType.WarCleric, CardType.Unit },
+        new object[] { CardName.Giant, typeof(Giant), EntityType.Giant, CardType.Unit },
+        new object[] { CardName.Bomber, typeof(Bomber), EntityType.Bomber, CardType.Unit },
+        new object[] { CardName.FortifyAttacker, typeof(FortifyAttacker), EntityType.FortifyAttacker, CardType.Unit },
+        new object[] { CardName.TowerDestroyer, typeof(TowerDestroyer), EntityType.TowerDestroyer, CardType.Unit },
+        new object[] { CardName.Skeleton, typeof(Skeleton), EntityType.Skeleton, CardType.Unit },
+        new object[] { CardName.Necromancer, typeof(Necromancer), EntityType.Necromancer, CardType.Unit },
+        new object[] { CardName.Necro_Spawn, typeof(NecroSpawn), EntityType.NecroSpawn, CardType.Unit },
+        new object[] { CardName.Lich, typeof(Lich), EntityType.Lich, CardType.Unit },
+        new object[] { CardName.Hulk, typeof(Hulk), EntityType.Hulk, CardType.Unit },
+        new object[] { CardName.UndyingHorror, typeof(UndyingHorror), EntityType.UndyingHorror, CardType.Unit },
+        new object[] { CardName.Demon_Lord, typeof(DemonLord), EntityType.DemonLord, CardType.Unit },
+        new object[] { CardName.Demon_Mage, typeof(DemonMage), EntityType.DemonMage, CardType.Unit },
+        new object[] { CardName.FlagTower, typeof(FlagTower), EntityType.FlagTower, CardType.Tower },
+        new object[] { CardName.Cannon, typeof(CannonTower), EntityType.Cannon, CardType.Tower },
+        new object[] { CardName.CoffinCannon, typeof(CoffinCannon), EntityType.CoffinCannon, CardType.Tower },
+        new object[] { CardName.Electricity, typeof(ElectricityTower), EntityType.ElectricityTower, CardType.Tower },
+        new object[] { CardName.RisenCrypt, typeof(RisenCrypt), EntityType.RisenCrypt, CardType.Tower },
+        new object[] { CardName.RageTotem, typeof(RageTotem), EntityType.RageTotem, CardType.Tower },
+        new object[] { CardName.Spikes, typeof(SpikesTrap), EntityType.SpikesTrap, CardType.Trap },
+        new object[] { CardName.Lightning, typeof(LightningTrap), EntityType.LightningTrap, CardType.Trap },
+        new object[] { CardName.ManaCatalyst, typeof(ManaCatalyst), EntityType.ManaCatalystTrap, CardType.Trap },
+        new object[] { CardName.FireFromSky, typeof(FireFromSkySpell), EntityType.None, CardType.MajorSpell },
+        new object[] { CardName.Fortify, typeof(FortifySpell), EntityType.None, CardType.MinorSpell },
+        new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
+    };
+
+    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh, Player player, Transform canvas2D)
+    {
+        var single = Add<SinglePlayerNavState>("SinglePlayerNavState", realm.transform);
+        var practice = Add<SetupPracticeModeState>("SetupPracticeModeState", realm.transform);
+        mainMenu.SinglePlayerNavState = single;
+        single.ReturnState = mainMenu;
+        single.SetupPracticeModeState = practice;
+        single.SinglePlayerControllerPrefab = Add<SinglePlayerController>("SinglePlayer", prefabs);
+        single.SinglePlayerControllerPrefab.BackButton = Add<Button>("BackButton", single.SinglePlayerControllerPrefab.transform);
+        single.SinglePlayerControllerPrefab.PracticeButton = Add<Button>("PracticeButton", single.SinglePlayerControllerPrefab.transform);
+        practice.ReturnState = single;
+        practice.ControllerPrefab = PracticeSetup(prefabs);
+
+        var creating = Add<CreatingRoomState>("CreatingRoomState", room.transform);
+        var inRoom = Add<InRoomState>("InRoomState", room.transform);
+        creating.SuccessState = inRoom;
+        creating.ErrorState = realm.ErrorState;
+        room.CreateRoomState = creating;
+        room.FactionInfoList = realm.FactionInfoList;
+        room.MaskList = Scene.Data<MaskData>("MaskData.json");
+
+        var sceneData = ScriptableObject.CreateInstance<SceneData>();
+        sceneData.ArenaScene = new Utilities.SceneField { SceneName = ArenaScene };
+        sceneData.MapScene = new Utilities.SceneField { SceneName = MapScene };
+        sceneData.MapConfig = ScriptableObject.CreateInstance<MapConfig>();
+        sceneData.MapConfig.RadiusIndicatorPrefab = NewObject("RadiusIndicator", prefabs);
+        sceneData.MapConfig.RadiusIndicatorPrefab.AddComponent<RadiusIndicator>();
+        PlayerParts(player, prefabs, sceneData.MapConfig.RadiusIndicatorPrefab);
+        var playerData = ScriptableObject.CreateInstance<PlayerDataList>();
+        playerData.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
+        playerData.EntityLayers = new List<LayerMask> { 1 << 11, 1 << 12 };
+        playerData.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 11 };
+        Hud(canvas2D, playerData);
+        var map = BuildMap(sceneData.MapConfig, SeatScroll(prefabs));
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == ArenaScene)
+                map.SetActive(true);
+        };
+        SceneManager.sceneUnloaded += scene =>
+        {
+            if (scene.name == ArenaScene)
+                map.SetActive(false);
+        };
+
+        var netList = ScriptableObject.CreateInstance<NetEntityList>();
+        var netPrefabs = new List<NetEntity>();
+        foreach (var card in Cards)
+        {
+            var prefab = CardPrefab((CardName)card[0], (Type)card[1], prefabs);
+            netPrefabs.Add(prefab);
+            data.CardToEntityMap.Add((EntityType)card[2]);
+            if ((CardName)card[0] == CardName.FlagTower)
+                continue;
+            var element = Add<ChooserWidgetElement>("card_" + card[0], prefabs);
+            element.CursorModel = NewObject("CursorModel", element.transform);
+            element.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+            element.Data.name = card[0].ToString();
+            element.Data.GoogleSheetsName = card[0].ToString().ToLower();
+            element.Data.EntityType = (EntityType)card[2] | Category((CardType)card[3]);
+            element.Data.CardType = (CardType)card[3];
+            element.Data.EntityPrefabs = new[] { prefab };
+            element.Data.NumUnits = 1;
+            element.Data.SpawningOptions = (CardType)card[3] == CardType.Unit ? ChooserWidgetElementData.SpawnOptions.OnlySpawnOnNavMesh : ChooserWidgetElementData.SpawnOptions.DefaultSpawnBehaviour;
+            element.Data.GetStatsFromGoogleSheets(false);
+            data.EntityData.Add(element.Data);
+            data.AllCards.Add(element);
+        }
+        netList.EntityPrefabs = netPrefabs.ToArray();
+        data.ChooserWidget2DVisuals = CardVisuals(prefabs);
+        data.FactionInfoList = realm.FactionInfoList;
+        data.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
+
+        var decks = new Dictionary<Faction, CardList>();
+        foreach (string line in File.ReadAllLines(Path.Combine(Scene.DataFolder, "Decks.txt")))
+        {
+            if (line.StartsWith("#") || line.Trim().Length == 0)
+                continue;
+            string[] parts = line.Split(':');
+            var names = new List<CardName>();
+            foreach (string card in parts[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                names.Add((CardName)Enum.Parse(typeof(CardName), card));
+            decks[(Faction)Enum.Parse(typeof(Faction), parts[0])] = CardList.Create(names, data);
+        }
+
+        foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon })
+        {
+            var info = new FactionInfoList.FactionInfo();
+            info.SceneData = sceneData;
+            info.FactionStronghold = netPrefabs[(int)CardName.FlagTower];
+            realm.FactionInfoList.FactionInfos[faction] = info;
+        }
+
+        var aiMapData = ScriptableObject.CreateInstance<AIMapData>();
+        aiMapData.Faction = Faction.Human;
+        aiMapData.GridSize = 1f;
+        aiMapData.GridCount = 8;
+        aiMapData.CommonData = ScriptableObject.CreateInstance<AIMapCommonData>();
+        aiMapData.CommonData.FormationManager = Add<FormationManager>("FormationManager", prefabs);
+        var aiMap = map.AddComponent<AIMap>();
+        aiMap.AIMapData = aiMapData;
+        aiMap.CommonData = aiMapData.CommonData;
+        staticNavMesh.MapDatas = new[] { aiMapData };
+
+        var roomSystems = NewObject("RoomSystems", prefabs);
+        Add<PhotonView>("NetManager", roomSystems.transform).gameObject.AddComponent<NetManager>().Entities = netList;
+        Add<NetworkManager>("NetworkManager", roomSystems.transform);
+        var deckRepository = Add<DeckRepository>("DeckRepository", roomSystems.transform);
+        deckRepository.HumanCardList = decks[Faction.Human];
+        deckRepository.UndeadCardList = decks[Faction.Undead];
+        deckRepository.DemonCardList = decks[Faction.Demon];
+        deckRepository.ReservesCardList = ScriptableObject.CreateInstance<CardList>();
+        room.RoomSystemsPrefab = roomSystems;
+        var mapSystems = NewObject("MapSystems", prefabs);
+        Add<EntityManager>("EntityManager", mapSystems.transform);
+        Add<FortificationManager>("FortificationManager", mapSystems.transform);
+        Add<UnitLevelingManager>("UnitLevelingManager", mapSystems.transform);
+        Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
+        Add<SpellManager>("SpellManager", mapSystems.transform);
+        Add<StatusAreaEffectManager>("StatusAreaEffectManager", mapSystems.transform);
+        var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
+        pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
+        var gm = Add<GameManager>("GameManager", mapSystems.transform);
+        gm.gameObject.AddComponent<PhotonView>();
+        gm.PlayerDataList = playerData;
+        gm.FactionInfoList = realm.FactionInfoList;
+        gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
+        gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
+        gm.ChooseFactionControllerPrefab.FactionInfoList = realm.FactionInfoList;
+        gm.ChooseFactionControllerPrefab.HumanButton = Add<Button>("HumanFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.UndeadButton = Add<Button>("UndeadFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.DemonButton = Add<Button>("DemonFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
+        gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
+        gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
+        gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
+        gm.BeginRoundControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.BeginRoundControllerPrefab.transform);
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
+        room.MapSystemsPrefab = mapSystems;
+
+        var ai = NewObject("AIPlayer", prefabs);
+        ai.AddComponent<PhotonView>();
+        ai.AddComponent<AIMoveController>();
+        var aiPlayer = ai.AddComponent<AIPlayer>();
+        aiPlayer.DifficultyList = Scene.Data<DifficultyList>("DifficultyList.json");
+        aiPlayer.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
+        aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
+        aiPlayer.TacticsData.BrainOptions.SleepMs = 1;
+        aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
+        aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
+        aiPlayer.TacticsData.AICache.NoPooling = true;
+        aiPlayer.TacticsData.AICache.PoolInfos = new List<AICache.PoolInfo>();
+        aiPlayer.TacticsData.AICache.SetupPools();
+        aiPlayer.TacticsData.FactionInfos = new List<AITacticsData.FactionInfo>();
+        aiPlayer.AICache = aiPlayer.TacticsData.AICache;
+        aiPlayer.TacticsData.CommonData = data;
+        aiPlayer.TacticsData.FormationManager = aiMapData.CommonData.FormationManager;
+        aiPlayer.TacticsData.DifficultyList = aiPlayer.DifficultyList;
+        aiMapData.CommonData.TacticsData = aiPlayer.TacticsData;
+        aiPlayer.MaskList = room.MaskList;
+        var godArena = Add<GodEnterArena>("GodArena", prefabs);
+        godArena.AnimatedObject = NewObject("Animated", godArena.transform);
+        godArena.PortalPrefab = NewObject("Portal", prefabs);
+        aiPlayer.GodArenaBehaviourPrefab = godArena.gameObject;
+        aiPlayer.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
+        aiPlayer.Opponents.Opponents = new[] { new TrialOpponents.Opponent { NameTerm = "AI_Opponent", Mask = NewObject("AIMask", prefabs) } };
+        aiPlayer.DefaultCards = new List<AIPlayer.DefaultCardsForFaction>();
+        foreach (var pair in decks)
+            aiPlayer.DefaultCards.Add(new AIPlayer.DefaultCardsForFaction { Faction = pair.Key, Cards = pair.Value });
+        var ground = new GameGroundTester();
+        string baked = Path.Combine(Path.GetTempPath(), aiMapData.MapDataID + ".bytes");
+        new StaticPathFinder(aiMapData, new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
+        Resources.Register(aiMapData.MapDataID, new TextAsset(File.ReadAllBytes(baked)));
+        room.AIPlayerPrefab = ai;
+        Resources.Register(ai.name, ai);
+        Resources.Register("CommonData", data);
+        Resources.Register("AIMapCommonData", aiMapData.CommonData);
+        Engine.FrameEnded += FrameEnded;
+    }
+
+    // After each frame: the match phase when it changes (GameManager doesn't log it), and the AI brain's thread takes the
+    // frame's game state before the next frame runs, for at most a frame's time, as it would between the engine's frames.
+    static void FrameEnded()
+    {
+        var gm = GameManager.Instance;
+        if (gm != null && gm.GameState != s_phase)
+            Debug.Log("#GM# Phase: " + (s_phase = gm.GameState));
+        var ai = gm != null ? Object.FindObjectOfType<AIPlayer>() : null;
+        var brain = ai != null ? s_brain.GetValue(ai) : null;
+        var thread = brain != null ? (System.Threading.Thread)s_thread.GetValue(brain) : null;
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (thread != null && thread.IsAlive && AIPlayer.BrainKeepalive && watch.ElapsedMilliseconds < 5)
+            System.Threading.Thread.Sleep(1);
+    }
+
+    static GameManager.State s_phase = GameManager.State.INVALID;
+    static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+    static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    static SetupPracticeModeController PracticeSetup(Transform prefabs)
+    {
+        var setup = Add<SetupPracticeModeController>("SetupPracticeMode", prefabs);
+        setup.Defaults = Scene.Data<PracticeDefaults>("PracticeDefaults.json");
+        setup.MapFactions = new[] { Faction.Human, Faction.Undead, Faction.Demon };
+        setup.Header = Add<TextMeshProUGUI>("Header", setup.transform);
+        setup.PlayButton = Add<Button>("CreateButton", setup.transform);
+        setup.BackButton = Add<Button>("BackButton", setup.transform);
+        setup.EasyButton = Add<Button>("EasyButton", setup.transform);
+        setup.MediumButton = Add<Button>("MediumButton", setup.transform);
+        setup.HardButton = Add<Button>("HardButton", setup.transform);
+        setup.MapToggle = Add<ToggleGroup>("MapToggle", setup.transform);
+        setup.OpponentToggle = Add<ToggleGroup>("OpponentToggle", setup.transform);
+        setup.DifficultyButtonImages = new List<Image>();
+        foreach (var faction in setup.MapFactions)
+        {
+            Add<Toggle>(faction + "Map", setup.MapToggle.transform);
+            Add<Toggle>(faction + "Opponent", setup.OpponentToggle.transform);
+        }
+        foreach (var button in new[] { setup.EasyButton, setup.MediumButton, setup.HardButton })
+            setup.DifficultyButtonImages.Add(button.gameObject.AddComponent<Image>());
+        return setup;
+    }
+
+    // The arena's table: a NavMesh surface, a ground collider for the cursor, TableCenter, two seats with two regions each.
+    static GameObject BuildMap(MapConfig config, PaperScroll seatScroll)
+    {
+        var map = NewObject("HumanMap", null);
+        map.SetActive(false);
+        map.AddComponent<Map>().Config = config;
+        NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(16f, 0f, 2f * HalfDepth))));
+        var ground = Add<BoxCollider>("Ground", map.transform);
+        ground.size = new Vector3(16f, 0.1f, 2f * HalfDepth);
+        ground.gameObject.layer = GroundLayer;
+        NewObject("TableCenter", map.transform);
+        map.AddComponent<RegionManager>().RegionLayer = 1 << RegionLayer;
+        map.GetComponent<Map>().CameraDefaults = new CameraPosition[2];
+        string[] sides = { "Blu", "Red" };
+        for (int s = 0; s < 2; s++)
+        {
+            float z = s == 0 ? -1f : 1f;
+            var seat = Add<Seat>("Seat" + s, map.transform);
+            seat.SeatNumber = s;
+            seat.AISeat = s == 1;
+            seat.IndicatorBeam = NewObject("Beam", seat.transform);
+            seat.IndicatorBeam.transform.position = new Vector3(0f, 0f, z * (HalfDepth + 2f));
+            seat.ScrollPosition = NewObject("ScrollPosition", seat.transform).transform;
+            seat.ScrollPosition.position = new Vector3(0f, 3f, z * (HalfDepth + 2f));
+            seat.ScrollPrefab = seatScroll;
+            seat.Regions = new Region[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var region = Add<Region>(sides[s] + "Region" + i, map.transform);
+                region.ID = s * 2 + i;
+                region.HUDIndex = i;
+                region.CanBeOwned = true;
+                region.transform.position = new Vector3(i == 0 ? -4f : 4f, 0f, z * HalfDepth / 2f);
+                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(8f, 0.1f, HalfDepth);
+                region.gameObject.layer = RegionLayer;
+                var border = Add<MeshRenderer>("Border", region.transform);
+                border.sharedMaterial = new Material(Shader.Find("Standard"));
+                border.gameObject.AddComponent<Dreamteck.Splines.PathGenerator>();
+                region.FlagLocation = NewObject("Flag", region.transform).transform;
+                region.FlagLocation.localPosition = new Vector3(0f, 0f, z * HalfDepth / 4f);
+                seat.Regions[i] = region;
+            }
+            seat.Regions[0].AdjacentRegions = new[] { seat.Regions[1] };
+            seat.Regions[1].AdjacentRegions = new[] { seat.Regions[0] };
+            var view = Add<CameraPosition>(sides[s] + "0", map.transform);
+            view.transform.position = new Vector3(0f, 10f, z * (HalfDepth + 6f));
+            view.transform.LookAt(Vector3.zero);
+            view.Next = view;
+            view.Prev = view;
+            view.Inverse = view;
+            view.TowerPos = seat.Regions[0].FlagLocation;
+            Add<CameraPosition>(sides[s] + "OverviewCamera", map.transform).transform.position = new Vector3(0f, 20f, z * 2f);
+            map.GetComponent<Map>().CameraDefaults[s] = view;
+        }
+        var pointsOfInterest = map.AddComponent<PointsOfInterest>();
+        pointsOfInterest.HomePosition = map.GetComponent<Map>().CameraDefaults[0];
+        pointsOfInterest.TabTargetPosition = pointsOfInterest.HomePosition;
+        var startingPositions = map.AddComponent<StartingPositionsMap>();
+        startingPositions.FirstRealmEnterPosition = pointsOfInterest.HomePosition;
+        startingPositions.ReturningToRealmPosition = pointsOfInterest.HomePosition;
+        startingPositions.SpectateGamePosition = pointsOfInterest.HomePosition;
+        startingPositions.NoGamePosition = pointsOfInterest.HomePosition;
+        return map;
+    }
+
+    // A card's entity as its prefab has it: units a renderer, collider, body and agent; towers a visuals root and
+    // a body; traps a trigger; projectile towers a launch point and a projectile.
+    static NetEntity CardPrefab(CardName name, Type type, Transform prefabs)
+    {
+        var go = NewObject(name.ToString(), prefabs);
+        go.AddComponent<PhotonView>();
+        go.AddComponent<AudioSource>();
+        if (typeof(Unit).IsAssignableFrom(type))
+        {
+            go.AddComponent<CapsuleCollider>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NavMeshAgent>();
+            go.AddComponent<UnityPathfinder>();
+            go.AddComponent<FlyingPathfinder>();
+            go.AddComponent<DemonLordPathfinder>();
+        }
+        if (typeof(Trap).IsAssignableFrom(type))
+            Add<SphereCollider>("Trigger", go.transform).gameObject.AddComponent<TrapTrigger>();
+        var entity = (NetEntity)go.AddComponent(type);
+        var tower = entity as Tower;
+        if (tower != null)
+        {
+            tower.AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.TowerAudioPlayer>();
+            tower.VisualsRoot = NewObject("Visuals", go.transform).transform;
+            tower.VisualsRoot.gameObject.AddComponent<Animator>();
+            tower.Visuals = new Renderer[0];
+            Add<CapsuleCollider>("Body", go.transform);
+        }
+        var projectileTower = entity as ProjectileTower;
+        if (projectileTower != null)
+        {
+            projectileTower.ProjectileLaunchPoint = NewObject("Launch", go.transform).transform;
+            projectileTower.Pivot = projectileTower.ProjectileLaunchPoint;
+            projectileTower.ProjectilePrefab = ProjectilePrefab(name, prefabs);
+        }
+        var projectileUnit = entity as ProjectileUnit;
+        if (projectileUnit != null)
+        {
+            projectileUnit.ProjectileLaunchPoint = NewObject("Launch", go.transform).transform;
+            projectileUnit.ProjectilePrefab = ProjectilePrefab(name, prefabs);
+        }
+        var flag = entity as FlagTower;
+        if (flag != null)
+        {
+            flag.CrownLocator = NewObject("Crown", go.transform).transform;
+            flag.NumberLocator = NewObject("Number", go.transform).transform;
+            flag.ShieldLocator = NewObject("Shield", go.transform).transform;
+        }
+        var spell = entity as Spell;
+        if (spell != null)
+        {
+            spell.GoogleSheetSpellName = name.ToString();
+            spell.SpellBattleStats = ScriptableObject.CreateInstance<SpellBattleStats>();
+        }
+        var asEntity = entity as Entity;
+        if (asEntity != null)
+        {
+            asEntity.KeywordStats = ScriptableObject.CreateInstance<UnitKeywordStats>();
+            asEntity.KeywordStats.LevelUpStats = new UnitLevelUpStats { AmountPerLevel = new List<float> { 10f, 20f, 30f } };
+            asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
+            for (int level = 0; level < 4; level++)
+                asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
+            asEntity.CardName = name;
+            asEntity.SpreadsheetName = name.ToString().ToLower();
+        }
+        return entity;
+    }
+
+    // What the Player prefab holds for the arena: its god, cursor, card widget and the layers its input ray hits.
+    static void PlayerParts(Player player, Transform prefabs, GameObject radiusIndicator)
+    {
+        player.GodPrefab = NewObject("God", prefabs);
+        player.GodPrefab.AddComponent<PhotonView>();
+        player.GodPrefab.AddComponent<God>();
+        Resources.Register(player.GodPrefab.name, player.GodPrefab);
+        player.RadiusIndicatorPrefab = radiusIndicator;
+        player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
+        var cursor = Add<GameCursor>("Cursor", prefabs);
+        cursor.GroundCursor = NewObject("GroundCursor", cursor.transform);
+        cursor.MPCursor = Add<TextMeshProUGUI>("MPCursor", cursor.transform).gameObject;
+        cursor.MPCursor.AddComponent<Image>();
+        cursor.RefundCursor = NewObject("RefundCursor", cursor.transform);
+        cursor.NoVisionIndicator = NewObject("NoVisionIndicator", cursor.transform);
+        cursor.UnitPosition = cursor.transform;
+        cursor.TowerTargettingIndicator = player.TowerTargettingIndicator;
+        player.CursorPrefab = cursor.gameObject;
+        var widget = Add<ChooserWidget2D>("ChooserWidget2D", prefabs);
+        widget.CardHighlightPrefab = NewObject("CardHighlight", prefabs);
+        widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
+        widget.WidgetCardContainer = widget.transform;
+        widget.Background = NewObject("Background", widget.transform);
+        widget.gameObject.AddComponent<Animator>();
+        widget.EmptySlotCapPrefab = NewObject("EmptySlotCap", prefabs);
+        widget.UnitSwapButton = Add<Button>("SwapButton", widget.transform).gameObject;
+        widget.UnitSwapButton.AddComponent<Image>();
+        widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
+        widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform);
+        widget.WarLayout = Layout("WarLayout", widget.transform);
+        player.ChooserWidgetPrefab2D = widget.gameObject;
+        player.InputRaycastLayers = 1 << GroundLayer;
+    }
+
+    // The desktop HUD on the 2D canvas (hidden until the player enters a room): state text, timer, towers, ready button, queue.
+    static void Hud(Transform canvas2D, PlayerDataList playerData)
+    {
+        var hudObject = NewObject("HUD", canvas2D);
+        hudObject.SetActive(false);
+        hudObject.AddComponent<GraphicRaycaster>();
+        var hud = hudObject.AddComponent<HUDController>();
+        hud.StateInfoText = Add<TextMeshProUGUI>("StateInfoText", hud.transform);
+        hud.TimerText = Add<TextMeshProUGUI>("TimerText", hud.transform);
+        hud.TopUI = NewObject("TopUI", hud.transform);
+        hud.PlayerDataList = playerData;
+        hud.Seat0Towers = new TowerTrackerUI[2];
+        hud.Seat1Towers = new TowerTrackerUI[2];
+        for (int i = 0; i < 2; i++)
+        {
+            hud.Seat0Towers[i] = TowerTracker("Seat0Tower" + i, hud.TopUI.transform);
+            hud.Seat1Towers[i] = TowerTracker("Seat1Tower" + i, hud.TopUI.transform);
+        }
+        hud.RoundStatusMessage = Add<Image>("RoundStatusMessage", hud.transform);
+        hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
+        hud.FactionMessageParent = Add<Animator>("FactionMessage", hud.transform).gameObject;
+        hud.LeftFactionMessage = Add<Image>("LeftFactionMessage", hud.transform);
+        hud.RightFactionMessage = Add<Image>("RightFactionMessage", hud.transform);
+        hud.VSMessage = Add<Image>("VSMessage", hud.transform);
+        hud.ButtonReady = Add<Toggle>("ReadyButton", Add<Animator>("ReadyHand", hud.transform).transform);
+        hud.ButtonReady.gameObject.AddComponent<Animator>();
+        hud.SwordAnimator = Add<Animator>("Sword", hud.transform);
+        hud.ReadyButtonText = Add<TextMeshProUGUI>("ReadyButtonText", hud.transform);
+        hud.LeftName = Add<TextMeshProUGUI>("LeftName", hud.transform);
+        hud.RightName = Add<TextMeshProUGUI>("RightName", hud.transform);
+        hud.StateInfoIcon = Add<Image>("StateInfoIcon", hud.transform);
+        hud.BlueMicController = Add<MicController>("BlueMic", hud.transform);
+        hud.RedMicController = Add<MicController>("RedMic", hud.transform);
+        hud.SpectatorMicController = Add<MicController>("SpectatorMic", hud.transform);
+        hud.QueueController = Add<HUDQueueController>("Queue", hud.transform);
+        hud.QueueController.LeaveQueueButton = Add<Button>("LeaveQueueButton", hud.QueueController.transform);
+        hud.QueueController.JoinQueueButton = Add<Button>("JoinQueueButton", hud.QueueController.transform);
+        hud.QueueController.PlayButton = Add<Button>("QueuePlayButton", hud.QueueController.transform);
+        hud.QueueController.PassButton = Add<Button>("QueuePassButton", hud.QueueController.transform);
+        hud.QueueController.ViewQueueButtons = new Button[0];
+        hud.QueueController.InQueueView = NewObject("InQueueView", hud.QueueController.transform);
+        hud.QueueController.OutOfQueueView = NewObject("OutOfQueueView", hud.QueueController.transform);
+        hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
+        hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
+        hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
+    }
+
+    // Where the hand's cards sit: eight slots for each card order.
+    static ChooserWidgetLayout2D Layout(string name, Transform widget)
+    {
+        var layout = Add<ChooserWidgetLayout2D>(name, widget);
+        layout.PrimarySlots = new Transform[8];
+        layout.SecondarySlots = new Transform[8];
+        for (int i = 0; i < 8; i++)
+        {
+            layout.PrimarySlots[i] = NewObject("Primary" + i, layout.transform).transform;
+            layout.SecondarySlots[i] = NewObject("Secondary" + i, layout.transform).transform;
+        }
+        layout.ManaPosition = layout.transform;
+        layout.InfoTogglePosition = layout.transform;
+        layout.ExpandedTooltipBasePosition = layout.transform;
+        layout.ExpandedTooltipSwapPosition = layout.transform;
+        return layout;
+    }
+
+    static EntityType Category(CardType type)
+    {
+        if (type == CardType.Unit)
+            return EntityType.Unit;
+        if (type == CardType.Tower)
+            return EntityType.Tower;
+        return type == CardType.Trap ? EntityType.Trap : EntityType.None;
+    }
+
+    // A card's face in the desktop hand: cost and population texts, recharge timer.
+    static ChooserWidgetElementVisuals2D CardVisuals(Transform prefabs)
+    {
+        var visuals = Add<ChooserWidgetElementVisuals2D>("CardVisuals2D", prefabs);
+        visuals.InfoBar = Add<ChooserWidgetElementInfoBar2D>("InfoBar", visuals.transform);
+        visuals.InfoBar.SpawnCostTextFirst = Add<TextMeshProUGUI>("SpawnCost", visuals.InfoBar.transform);
+        visuals.InfoBar.PopCapTextFirst = Add<TextMeshProUGUI>("PopCap", visuals.InfoBar.transform);
+        visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
+        visuals.InfoBar.LevelContainer = NewObject("Level", visuals.InfoBar.transform);
+        visuals.SwapBorder = NewObject("SwapBorder", visuals.transform);
+        visuals.gameObject.AddComponent<Animator>();
+        visuals.RechargeTimer = Add<ContextCursor>("RechargeTimer", visuals.transform);
+        visuals.RechargeTimer.Fillbar = Add<Image>("Fill", visuals.RechargeTimer.transform);
+        visuals.RechargeTimer.Backgroundbar = Add<Image>("Background", visuals.RechargeTimer.transform);
+        visuals.RechargeTimer.Border = Add<Image>("Border", visuals.RechargeTimer.transform);
+        visuals.RechargeStatusText = Add<TextMeshProUGUI>("RechargeStatus", visuals.transform);
+        visuals.UnitPositionLocator = visuals.transform;
+        return visuals;
+    }
+
+    static TowerTrackerUI TowerTracker(string name, Transform parent)
+    {
+        var tracker = Add<TowerTrackerUI>(name, parent);
+        tracker.TowerBG = Add<Image>("TowerBG", tracker.transform);
+        tracker.TowerFG = Add<Image>("TowerFG", tracker.transform);
+        tracker.TowerDestroyed = Add<Image>("TowerDestroyed", tracker.transform);
+        return tracker;
+    }
+
+    // A projectile fired by name (ProjectileManager loads it from Resources).
+    static GameObject ProjectilePrefab(CardName name, Transform prefabs)
+    {
+        var projectile = Add<SphereCollider>(name + "Projectile", prefabs).gameObject;
+        projectile.AddComponent<Arrow>();
+        Resources.Register(projectile.name, projectile);
+        return projectile;
+    }
+
+    // A seat's scroll (the Begin Next Round page), laid out as the main one.
+    static PaperScroll SeatScroll(Transform prefabs)
+    {
+        var scroll = Add<PaperScroll>("SeatScroll", prefabs);
+        scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
+        scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.ScrollAnimations(true);
+        Add<SkinnedMeshRenderer>("ScrollMesh", scroll.transform).sharedMaterial = new Material(Shader.Find("Standard"));
+        var canvas = Add<Canvas>("Canvas", scroll.transform);
+        scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
+        scroll.CurvedUISettings = canvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
+        scroll.ScrollSnap = Add<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", canvas.transform);
+        return scroll;
+    }
+
+    static GameObject NewObject(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    static T Add<T>(string name, Transform parent) where T : Component
+    {
+        return NewObject(name, parent).AddComponent<T>();
+    }
+}
