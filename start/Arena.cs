@@ -240,15 +240,22 @@ public static class Arena
         aiPlayer.DefaultCards = new List<AIPlayer.DefaultCardsForFaction>();
         foreach (var pair in decks)
             aiPlayer.DefaultCards.Add(new AIPlayer.DefaultCardsForFaction { Faction = pair.Key, Cards = pair.Value });
-        var ground = new GameGroundTester();
-        string baked = Path.Combine(Path.GetTempPath(), aiMapData.MapDataID + ".bytes");
-        new StaticPathFinder(aiMapData, new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
-        Resources.Register(aiMapData.MapDataID, new TextAsset(File.ReadAllBytes(baked)));
+        if (s_bakedPaths == null)
+        {
+            // The AI's path tables for this map, baked once per run by the game's own baking code.
+            var ground = new GameGroundTester();
+            string baked = Path.Combine(Path.GetTempPath(), aiMapData.MapDataID + ".bytes");
+            new StaticPathFinder(aiMapData, new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
+            s_bakedPaths = File.ReadAllBytes(baked);
+        }
+        Resources.Register(aiMapData.MapDataID, new TextAsset(s_bakedPaths));
         room.AIPlayerPrefab = ai;
         Resources.Register(ai.name, ai);
         Resources.Register("CommonData", data);
         Resources.Register("AIMapCommonData", aiMapData.CommonData);
-        Engine.FrameEnded += FrameEnded;
+        if (!s_watchingFrames)
+            Engine.FrameEnded += FrameEnded;
+        s_watchingFrames = true;
     }
 
     // After each frame: the match phase when it changes (GameManager doesn't log it), and the AI brain's thread takes the
@@ -267,6 +274,8 @@ public static class Arena
     }
 
     static GameManager.State s_phase = GameManager.State.INVALID;
+    static bool s_watchingFrames;
+    static byte[] s_bakedPaths;
     static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
