@@ -17,14 +17,6 @@ using RALRENOR.Units.Data;
 using UnityEngine;
 using Xunit;
 
-internal class TowerCardInfo : RALRENOR.GameModes.ICardInfoProvider
-{
-    public float GetSpawnCost(CardName card, bool isAI) { return 0f; }
-    public int GetMaxPopulation(CardName card, bool isAI) { return 100; }
-    public int GetHealthDelta(CardName card, bool isAI) { return 0; }
-    public float GetWeightMult(CardName card) { return 1f; }
-}
-
 internal class TowerArena
 {
     public God[] Gods = new God[2];
@@ -50,16 +42,7 @@ internal class TowerArena
 
     public static void SetPrivate(object target, string name, object value)
     {
-        Type t = target.GetType();
-        while (t != null)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-            PropertyInfo p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (p != null) { p.GetSetMethod(true).Invoke(target, new[] { value }); return; }
-            t = t.BaseType;
-        }
-        throw new MissingMemberException(target.GetType().Name, name);
+        Arena.SetPrivate(target, name, value);
     }
 
     public static object GetPrivate(object target, string name)
@@ -107,7 +90,7 @@ internal class TowerArena
         room.SetActive(false);
         var roomState = room.AddComponent<ActiveRoomState>();
         roomState.Room = new RALRENOR.Room(new RoomCreationOptions("arena", Faction.Human));
-        SetPrivate(roomState, "m_cardInfoProvider", new TowerCardInfo());
+        SetPrivate(roomState, "m_cardInfoProvider", new PlainCardInfo());
         typeof(ActiveRoomState).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly).GetSetMethod(true).Invoke(null, new object[] { roomState });
 
         var map = new GameObject("Map");
