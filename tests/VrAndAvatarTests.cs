@@ -1,0 +1,414 @@
+// J97 spectator scaled view (ScaledViewNode.Update → ScaledViewManager.EnterScaledView/ExitScaledView: the desktop
+// zoom through the start's boot scene, the VR blink on a hand-built rig), J99 pointer modes (ControllerSetup and the
+// game's straight and bezier pointer renderers), J100 VR locomotion and comfort (the game's VRTK overrides:
+// teleport compensation, the pointer origin follower, the tunnelling vignette), J101 avatars (a remote god's
+// RemotePlayer from God.OnPhotonInstantiate, the pose stream from Player._serialize, portal, name tag, medal).
+// J102 (personal space) is covered by PlayerTests. No headset: the VRTK/OVR/SteamVR stand-ins are plain, so the
+// rigs are built here as the scene holds them, with the controllers' pointer origins set as VRTK would set them.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using PlayFab;
+using RALRENOR;
+using RALRENOR.Net;
+using RALRENOR.UI.Controllers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+using VRStandardAssets.Utils;
+using VRTK;
+using Xunit;
+
+public class VrAndAvatarTests : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly string m_previousDataPath = Application.persistentDataPath;
+
+    public VrAndAvatarTests()
+    {
+        Engine.Reset();
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        PlayFabLocalService.Reset();
+        PhotonNetwork.ResetState();
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        PlayfabConfig.Config = null;
+        QuitGameController.Quitting = false;
+        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
+        UserInfo.Current.IgnoreSteam = true;
+        UserInfo.Current.IgnorePlayfab = true;
+        WeeklyLeaderboardController.Champion = null;
+        Application.SetPersistentDataPath(m_dir.Path);
+    }
+
+    public void Dispose()
+    {
+        WeeklyLeaderboardController.Champion = null;
+        Application.SetPersistentDataPath(m_previousDataPath);
+        PlayFabSettings.TitleDataPath = null;
+        m_dir.Dispose();
+    }
+
+    // ---- J99: pointer modes ----
+
+    [Fact]
+    public void HandModeShowsThatHandsBeamFromAnAttachPointAndGazeModeAimsFromTheEye()
+    {
+        Rig rig = BuildRig();
+        rig.Straight[1].PointerOrigin = rig.Hands[1];
+
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        Transform handPointer = ControllerSetup.Pointer;
+        bool rightOn = rig.Straight[1].enabled, leftOn = rig.Straight[0].enabled, bezierOn = rig.Bezier[1].enabled;
+        bool gazeShownInHandMode = rig.Gaze.gameObject.activeSelf;
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.Gaze);
+
+        Assert.True(rightOn);
+        Assert.False(leftOn);
+        Assert.False(bezierOn);
+        Assert.False(gazeShownInHandMode);
+        Assert.Same(rig.Straight[1], rig.Pointers[1].pointerRenderer);
+        Assert.Equal("PointerAttach", handPointer.name);
+        Assert.Same(rig.Hands[1], handPointer.parent);
+        Assert.Equal(new Vector3(0f, 0f, 0.1f), handPointer.localPosition);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(30f, 0f, 0f), handPointer.localRotation) < 0.01f);
+        Assert.Same(handPointer, rig.Straight[1].PointerOrigin);
+        Assert.False(rig.Straight[1].enabled);
+        Assert.True(rig.Gaze.gameObject.activeSelf);
+        Assert.Same(rig.CenterEye.transform, rig.Gaze.rayTransform);
+        Assert.Same(rig.CenterEye.transform, ControllerSetup.Pointer);
+    }
+
+    [Fact]
+    public void SwitchingBackToAHandRebuildsItsAttachPointUnderTheHandNotUnderTheOldOne()
+    {
+        Rig rig = BuildRig();
+        rig.Straight[1].PointerOrigin = rig.Hands[1];
+
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        Transform first = ControllerSetup.Pointer;
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.Gaze);
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        Engine.Step();
+
+        Assert.True(first == null);
+        Assert.Same(rig.Hands[1], ControllerSetup.Pointer.parent);
+        Assert.Equal(1, rig.Hands[1].childCount);
+        Assert.Same(rig.Hands[1], rig.Straight[1].OriginalParent);
+    }
+
+    [Fact]
+    public void AHandWithoutAPointerOriginYetAimsFromTheEyeUntilTheOriginAppears()
+    {
+        Rig rig = BuildRig();
+
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.LeftHand);
+        Transform before = ControllerSetup.Pointer;
+        Engine.Step();
+        Transform stillBefore = ControllerSetup.Pointer;
+        rig.Straight[0].PointerOrigin = rig.Hands[0]; // as VRTK sets it once the controller is tracked
+        Engine.Step();
+
+        Assert.Same(rig.CenterEye.transform, before);
+        Assert.Same(rig.CenterEye.transform, stillBefore);
+        Assert.Same(rig.Hands[0], ControllerSetup.Pointer.parent);
+        Assert.Equal("PointerAttach", ControllerSetup.Pointer.name);
+    }
+
+    [Fact]
+    public void DisablingThePointerHidesEveryBeamAndResetBringsBackTheModeItHad()
+    {
+        Rig rig = BuildRig();
+        rig.Bezier[1].PointerOrigin = rig.Hands[1];
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHandBezier);
+        bool bezierOn = rig.Bezier[1].enabled;
+
+        rig.Setup.DisablePointer();
+        bool anyOn = rig.Straight[0].enabled || rig.Straight[1].enabled || rig.Bezier[0].enabled || rig.Bezier[1].enabled;
+        rig.Setup.ResetPointerMode();
+
+        Assert.True(bezierOn);
+        Assert.False(anyOn);
+        Assert.False(rig.Gaze.gameObject.activeSelf);
+        Assert.True(rig.Bezier[1].enabled);
+        Assert.False(rig.Bezier[0].enabled);
+        Assert.Same(rig.Bezier[1], rig.Pointers[1].pointerRenderer);
+        Assert.Equal(ControllerSetup.PointerMode.RightHandBezier, rig.Setup.pointerMode);
+
+        // A flat-screen platform has no hand controllers: they are switched off whatever the mode.
+        rig.Setup.controllerPlatform = ControllerSetup.ControllerPlatform.NonVRKeyboard;
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        Assert.False(rig.Sdk.scriptAliasLeftController.activeSelf);
+        Assert.False(rig.Sdk.scriptAliasRightController.activeSelf);
+    }
+
+    [Fact]
+    public void EachFrameTheEnabledUiModulesGetTheRigsSubmitButtonBack()
+    {
+        Rig rig = BuildRig();
+        var idle = rig.Boot.EventSystem.gameObject.AddComponent<StandaloneInputModule>();
+        idle.enabled = false;
+        idle.submitButton = "Idle";
+        rig.Module.submitButton = "Submit";
+        CurvedUIInputModule.Instance.submitButton = "Submit";
+
+        Engine.Step();
+
+        Assert.Equal("SubmitOculus", rig.Module.submitButton);
+        Assert.Equal("SubmitOculus", CurvedUIInputModule.Instance.submitButton);
+        Assert.Equal("Idle", idle.submitButton);
+    }
+
+    [Fact]
+    public void StraightPointerTargetsUiOutsideBattleAndGameplayInBattleAndHidesForNoInputOrScaledView()
+    {
+        var arena = new Arena();
+        Rig rig = BuildRig();
+        var ui = new GameObject("UiPolicy").AddComponent<VRTK_PolicyList>();
+        var play = new GameObject("PlayPolicy").AddComponent<VRTK_PolicyList>();
+        RALRENOR_StraightPointerRenderer beam = rig.Straight[1];
+        beam.PlayerUiPolicyList = rig.Bezier[1].PlayerUiPolicyList = ui;
+        beam.PlayerGameplayPolicyList = rig.Bezier[1].PlayerGameplayPolicyList = play;
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+
+        Engine.Step(); // in a room, choosing arenas
+        VRTK_PolicyList choosing = rig.Pointers[1].targetListPolicy;
+        float roomCursor = beam.cursorScaleMultiplier;
+        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
+        Engine.Step();
+        VRTK_PolicyList war = rig.Pointers[1].targetListPolicy;
+        Arena.SetPrivate(GameManager.Instance, "Paused", true);
+        Engine.Step();
+        VRTK_PolicyList paused = rig.Pointers[1].targetListPolicy;
+        Arena.ClearSingletons();
+        Engine.Step();
+
+        Assert.Same(ui, choosing);
+        Assert.Equal(5f, roomCursor);
+        Assert.Same(play, war);
+        Assert.Same(ui, paused);
+        Assert.Same(ui, rig.Pointers[1].targetListPolicy);
+        Assert.Equal(20f, beam.cursorScaleMultiplier);
+
+        // A solid target in front of the hand: valid, unless input is blocked.
+        var target = new GameObject("Target").AddComponent<BoxCollider>();
+        target.transform.position = new Vector3(0f, 0f, 5f);
+        beam.PointerOrigin = rig.Hands[1];
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        rig.Straight[1].PointerOriginGameObject.transform.position = Vector3.zero;
+        beam.UpdateRenderer();
+        var seen = beam.tracerVisibility;
+        rig.Boot.NoInput = true;
+        beam.UpdateRenderer();
+        Assert.Equal(VRTK_BasePointerRenderer.VisibilityStates.AlwaysOn, seen);
+        Assert.Equal(VRTK_BasePointerRenderer.VisibilityStates.AlwaysOff, beam.tracerVisibility);
+        Assert.Equal(VRTK_BasePointerRenderer.VisibilityStates.AlwaysOff, beam.cursorVisibility);
+
+        var scaled = new GameObject("ScaledView").AddComponent<ScaledViewManager>();
+        bool visible = beam.IsVisible();
+        scaled.Enabled = true;
+        Assert.True(visible);
+        Assert.False(beam.IsVisible());
+
+        // The bezier (teleport) pointer targets gameplay even outside a room.
+        rig.Bezier[1].PointerOrigin = rig.Hands[1];
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHandBezier);
+        Engine.Step();
+        Assert.Same(play, rig.Pointers[1].targetListPolicy);
+    }
+
+    // ---- J100: VR locomotion and comfort ----
+
+    [Fact]
+    public void TeleportsPutTheHeadsetOverTheTargetAndKeepThePlayAreasHeight()
+    {
+        var playArea = new GameObject("PlayArea").transform;
+        playArea.position = new Vector3(0f, 1f, 0f);
+        var headset = new GameObject("Headset").transform;
+        headset.SetParent(playArea, false);
+        headset.localPosition = new Vector3(0.5f, 1.7f, -0.25f);
+        var dash = new GameObject("Dash").AddComponent<RALRENOR_DashTeleport>();
+        var height = new GameObject("HeightAdjust").AddComponent<RALRENOR_HeightAdjustTeleport>();
+        foreach (VRTK_BasicTeleport t in new VRTK_BasicTeleport[] { dash, height })
+        {
+            Arena.SetPrivate(t, "playArea", playArea);
+            Arena.SetPrivate(t, "headset", headset);
+        }
+
+        dash.ForceTeleport(new Vector3(10f, 4f, 20f));
+        Vector3 afterDash = playArea.position;
+        height.ForceTeleport(new Vector3(-3f, 6f, 2f));
+
+        Assert.Equal(new Vector3(9.5f, 1f, 20.25f), afterDash);
+        Assert.Equal(new Vector3(-3.5f, 1f, 2.25f), playArea.position);
+    }
+
+    [Fact]
+    public void APointerFollowerReEnabledOnTheRawControllerRebuildsThePointerOnce()
+    {
+        Rig rig = BuildRig();
+        rig.Straight[1].PointerOrigin = rig.Hands[1];
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        var follow = rig.Straight[1].PointerOriginGameObject.GetComponent<RALRENOR_TransformFollow>();
+
+        // Following the attach point: nothing to mend.
+        follow.gameObjectToFollow = ControllerSetup.Pointer.gameObject;
+        follow.enabled = true;
+        Transform attach = ControllerSetup.Pointer;
+        Engine.Step();
+        Transform afterAttachFollow = ControllerSetup.Pointer;
+
+        // Re-enabled on the bare hand (as VRTK does on a new SDK setup): the pointer mode is applied again.
+        follow.enabled = false;
+        follow.ClearCacheTransforms();
+        follow.gameObjectToFollow = rig.Hands[1].gameObject;
+        follow.enabled = true;
+        Engine.Step();
+        Transform rebuilt = ControllerSetup.Pointer;
+        Engine.Step();
+
+        Assert.Same(attach, afterAttachFollow);
+        Assert.NotSame(attach, rebuilt);
+        Assert.Same(rig.Hands[1], rebuilt.parent);
+        Assert.Same(rebuilt, ControllerSetup.Pointer);
+    }
+
+    [Fact]
+    public void TunnelVignetteTakesThePlatformsSettingsAndIsOffWithoutVr()
+    {
+        Rig rig = BuildRig();
+        rig.Setup.controllerPlatform = ControllerSetup.ControllerPlatform.Oculus;
+        RALRENOR_TunnelOverlay oculus = Tunnel();
+        Engine.Step();
+        rig.Setup.controllerPlatform = ControllerSetup.ControllerPlatform.SteamVR;
+        RALRENOR_TunnelOverlay vive = Tunnel();
+        Engine.Step();
+        rig.Setup.controllerPlatform = ControllerSetup.ControllerPlatform.Simulator;
+        RALRENOR_TunnelOverlay simulator = Tunnel();
+        Engine.Step();
+        oculus.maximumEffectSize = 0.9f; // a base value set elsewhere: the platform's override wins each frame
+        Engine.Step();
+        rig.VrRig.DisableVR = true;
+        RALRENOR_TunnelOverlay off = Tunnel();
+        Engine.Step();
+
+        Assert.Equal(0.2f, oculus.maximumEffectSize);
+        Assert.Equal(0.3f, oculus.featherSize);
+        Assert.Equal(0.4f, vive.maximumEffectSize);
+        Assert.Equal(0.25f, vive.smoothingTime);
+        Assert.Equal(0.65f, simulator.maximumEffectSize);
+        Assert.True(oculus.gameObject.activeSelf);
+        Assert.False(off.gameObject.activeSelf);
+    }
+
+    private static RALRENOR_TunnelOverlay Tunnel()
+    {
+        var tunnel = new GameObject("Tunnel").AddComponent<RALRENOR_TunnelOverlay>();
+        tunnel.maximumEffectSizeOculusOverride = 0.2f;
+        tunnel.featherSizeOculusOverride = 0.3f;
+        tunnel.maximumEffectSizeSteamVROverride = 0.4f;
+        tunnel.smoothingTimeSteamVROverride = 0.25f;
+        return tunnel;
+    }
+
+    // ---- helpers ----
+
+    private sealed class Rig
+    {
+        public BootstrapMainUI Boot;
+        public StandaloneInputModule Module;
+        public VRRig VrRig;
+        public VRTK_SDKManager Sdk;
+        public ControllerSetup Setup;
+        public VRTK_Pointer[] Pointers = new VRTK_Pointer[2];
+        public RALRENOR_StraightPointerRenderer[] Straight = new RALRENOR_StraightPointerRenderer[2];
+        public RALRENOR_BezierPointerRenderer[] Bezier = new RALRENOR_BezierPointerRenderer[2];
+        public Transform[] Hands = new Transform[2];
+        public GameObject CenterEye;
+        public OVRGazePointer Gaze;
+        public SteamVR_ControllerManager Vive;
+    }
+
+    // A VR camera rig as the scene holds it, on an Oculus: the bootstrap (its event system and input module), the
+    // VRTK SDK manager with a pointer on each controller and the game's straight and bezier renderers under it, the
+    // hands the controllers' pointer origins sit on, the centre eye, the gaze pointer, the ControllerSetup.
+    // With vrMode the bootstrap says the game runs on a headset and the SteamVR rig carries the VRRig.
+    private static Rig BuildRig(bool vrMode = false)
+    {
+        var rig = new Rig();
+        var boot = new GameObject("BootstrapMainUI");
+        boot.SetActive(false);
+        rig.Boot = boot.AddComponent<BootstrapMainUI>();
+        rig.Boot.isVRMode = vrMode;
+        rig.Boot.PlatformSettings = ScriptableObject.CreateInstance<PlatformSettings>();
+        var events = new GameObject("EventSystem");
+        events.transform.SetParent(boot.transform, false);
+        rig.Boot.EventSystem = events.AddComponent<EventSystem>();
+        rig.Module = events.AddComponent<StandaloneInputModule>();
+        boot.SetActive(true);
+
+        var sdk = new GameObject("VRTK_SDKManager");
+        rig.Sdk = sdk.AddComponent<VRTK_SDKManager>();
+        for (int i = 0; i < 2; ++i)
+        {
+            var controller = new GameObject(i == 0 ? "LeftController" : "RightController");
+            controller.transform.SetParent(sdk.transform, false);
+            rig.Pointers[i] = controller.AddComponent<VRTK_Pointer>();
+            var renderers = new GameObject("PointerRenderer");
+            renderers.transform.SetParent(controller.transform, false);
+            rig.Straight[i] = renderers.AddComponent<RALRENOR_StraightPointerRenderer>();
+            rig.Bezier[i] = renderers.AddComponent<RALRENOR_BezierPointerRenderer>();
+            rig.Hands[i] = new GameObject(i == 0 ? "LeftHand" : "RightHand").transform;
+            rig.Hands[i].position = new Vector3(i == 0 ? -0.3f : 0.3f, 1f, 0f);
+        }
+        rig.Sdk.scriptAliasLeftController = rig.Pointers[0].gameObject;
+        rig.Sdk.scriptAliasRightController = rig.Pointers[1].gameObject;
+
+        var vive = new GameObject("SteamVR");
+        vive.transform.SetParent(sdk.transform, false);
+        rig.Vive = vive.AddComponent<SteamVR_ControllerManager>();
+        rig.CenterEye = new GameObject("CenterEye");
+        rig.CenterEye.transform.SetParent(vive.transform, false);
+        rig.CenterEye.AddComponent<Camera>().nearClipPlane = 0.5f;
+        rig.Gaze = new GameObject("GazePointer").AddComponent<OVRGazePointer>();
+
+        var cameraRig = new GameObject("CameraRig");
+        cameraRig.SetActive(false);
+        cameraRig.transform.SetParent(vive.transform, false);
+        cameraRig.AddComponent<VRCameraFade>();
+        rig.VrRig = cameraRig.AddComponent<VRRig>();
+        if (vrMode)
+        {
+            for (int i = 0; i < 2; ++i)
+            {
+                var tips = new GameObject("Tooltips");
+                tips.SetActive(false);
+                tips.AddComponent<VRTK_ControllerTooltips>();
+                new GameObject("Tip").AddComponent<VRTK_ObjectTooltip>().transform.SetParent(tips.transform, false);
+                var helper = new GameObject("TooltipHelper").AddComponent<ControllerTooltipsHelper>();
+                helper.ScaledViewLineWidth = 0.01f;
+                helper.NormalLineWidth = 0.5f;
+                if (i == 0) { rig.VrRig.LeftControllerTooltipsPrefab = tips; rig.VrRig.TooltipHelperLeft = helper; }
+                else { rig.VrRig.RightControllerTooltipsPrefab = tips; rig.VrRig.TooltipHelperRight = helper; }
+            }
+        }
+        cameraRig.SetActive(true);
+        rig.Boot.CameraRig = rig.VrRig;
+
+        var setupGo = new GameObject("ControllerSetup");
+        setupGo.SetActive(false);
+        rig.Setup = setupGo.AddComponent<ControllerSetup>();
+        rig.Setup.controllerPlatform = ControllerSetup.ControllerPlatform.Oculus;
+        rig.Setup.UISubmitButton = "SubmitOculus";
+        rig.Setup.CenterEye = rig.CenterEye;
+        rig.Setup.LeftController = rig.Pointers[0].gameObject;
+        rig.Setup.RightController = rig.Pointers[1].gameObject;
+        rig.Setup.PointerAttachOffset = new Vector3(0f, 0f, 0.1f);
+        rig.Setup.PointerOriginRotationAngle = 30f;
+        setupGo.SetActive(true);
+        Engine.Step(); // Start: gaze
+        return rig;
+    }
+}
