@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using PlayFab;
 using RALRENOR;
+using RALRENOR.GameStates;
 using RALRENOR.Net;
 using RALRENOR.UI.Controllers;
 using TMPro;
@@ -49,6 +50,133 @@ public class VrAndAvatarTests : IDisposable
         Application.SetPersistentDataPath(m_previousDataPath);
         PlayFabSettings.TitleDataPath = null;
         m_dir.Dispose();
+    }
+
+    // ---- J97: spectator scaled view ----
+
+    [Fact]
+    public void ClickingANodeWhileSpectatingZoomsTheDesktopCameraInAndResultsZoomItBackOut()
+    {
+        GameState root = Scene.Build();
+        ToRealm(root);
+        Match(GameManager.State.War);
+        Camera eye = Camera.main;
+        float nearClip = eye.nearClipPlane;
+        ScaledViewNode node = Node(eye.transform.position + eye.transform.forward * 20f);
+        ScaledViewManager view = ScaledViewManager.Instance;
+        Transform rig = BootstrapMainUI.Instance.CameraRig.transform;
+
+        Input.SimulateMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+        Engine.Step();
+        float highlighted = node.transform.localScale.x;
+        InputLines.Run("click");
+        bool hidden = !node.gameObject.activeSelf;
+        float zoomedClip = eye.nearClipPlane;
+        bool focus = view.NonVRDepthOfFieldComponent.enabled;
+        Engine.RunFrames(200);
+        Vector3 zoomedAt = rig.position;
+        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.Results);
+        Engine.RunFrames(200);
+
+        Assert.Equal(1.4f, highlighted);
+        Assert.True(hidden);
+        Assert.Equal(nearClip * 0.02f, zoomedClip, 4);
+        Assert.True(focus);
+        Assert.True(Vector3.Distance(node.transform.position, zoomedAt) < 0.5f, zoomedAt + " vs " + node.transform.position);
+        Assert.False(view.Enabled);
+        Assert.Equal(1f, view.Scale);
+        Assert.False(view.NonVRDepthOfFieldComponent.enabled);
+        Assert.Equal(nearClip, eye.nearClipPlane);
+        Assert.True(node.gameObject.activeSelf);
+        Vector3 flat = new Vector3(rig.position.x, 0f, rig.position.z);
+        Assert.True(flat.magnitude >= 12f, rig.position.ToString());
+    }
+
+    [Fact]
+    public void InVrTheNodeIsReachedThroughABlinkThatShrinksTheRigAndRestoresThePointerOnLeaving()
+    {
+        Rig rig = BuildRig(true);
+        rig.Straight[1].PointerOrigin = rig.Hands[1];
+        rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
+        Match(GameManager.State.War);
+        TowerArena.LocalPlayer(); // spectating: no god of its own
+        var viewGo = new GameObject("ScaledViewManager");
+        viewGo.SetActive(false);
+        ScaledViewManager view = viewGo.AddComponent<ScaledViewManager>();
+        viewGo.SetActive(true);
+        Arena.SetPrivate(view, "m_controllerSetup", rig.Setup); // what Player.GetPlayerControllerSetup gives
+        ScaledViewNode node = Node(new Vector3(4f, 2f, 6f));
+        VRRig vrRig = rig.VrRig;
+
+        view.EnterScaledView(0.02f, node.transform.position, null);
+        view.EnterScaledView(0.5f, Vector3.zero, null); // while blinking: ignored
+        bool enabledDuringFade = view.Enabled;
+        Engine.RunFrames(Frames(0.6f));
+        Vector3 scaleIn = rig.Vive.transform.localScale;
+        Vector3 posIn = rig.Vive.transform.position;
+        bool beamIn = rig.Straight[1].enabled;
+        bool nodeIn = node.gameObject.activeSelf;
+        float clipIn = rig.CenterEye.GetComponent<Camera>().nearClipPlane;
+        float heightIn = vrRig.CameraHeight;
+        view.ExitScaledView();
+        Engine.RunFrames(Frames(1.2f));
+
+        Assert.False(enabledDuringFade);
+        Assert.Equal(Vector3.one * 0.02f * view.CameraScaleModifier, scaleIn);
+        Assert.Equal(node.transform.position, posIn);
+        Assert.Equal(2f, heightIn);
+        Assert.Equal(0.5f * 0.02f, clipIn, 5);
+        Assert.False(beamIn);
+        Assert.False(nodeIn);
+        Assert.False(view.Enabled);
+        Assert.Equal(Vector3.one * view.CameraScaleModifier, rig.Vive.transform.localScale);
+        Assert.Equal(0.5f, rig.CenterEye.GetComponent<Camera>().nearClipPlane);
+        Assert.True(rig.Straight[1].enabled);
+        Assert.Equal(ControllerSetup.PointerMode.RightHand, rig.Setup.pointerMode);
+        Assert.True(node.gameObject.activeSelf);
+        Assert.Equal(0f, vrRig.Fader.FadeAlpha);
+    }
+
+    // A GameManager in the given state, asleep, as a match has it.
+    private static void Match(GameManager.State state)
+    {
+        var gm = new GameObject("GameManager");
+        gm.SetActive(false);
+        gm.AddComponent<PhotonView>();
+        gm.AddComponent<GameManager>().FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
+        gm.SetActive(true);
+        GameManager.Instance.enabled = false;
+        Arena.SetPrivate(GameManager.Instance, "m_currState", state);
+    }
+
+    // An observation node: a collider to point at and the camera position to move to.
+    private static ScaledViewNode Node(Vector3 position)
+    {
+        var go = new GameObject("ScaledViewNode");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<SphereCollider>().radius = 2f;
+        go.AddComponent<CameraPosition>();
+        ScaledViewNode node = go.AddComponent<ScaledViewNode>();
+        go.SetActive(true);
+        return node;
+    }
+
+    // The boot scene, the splash, the intro, the first-time prompt answered No: the realm's main menu.
+    private static void ToRealm(GameState root)
+    {
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 3000 && Program.StatePath(root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
+        InputLines.Run("wait 100");
+        InputLines.Run("click NoButton");
+        InputLines.Run("wait 100");
+        Assert.Equal("InRealmState/MainMenuState", Program.StatePath(root));
+    }
+
+    private static int Frames(float seconds)
+    {
+        return (int)Math.Ceiling(seconds / Engine.FrameTime);
     }
 
     // ---- J99: pointer modes ----
