@@ -441,6 +441,176 @@ public class VrAndAvatarTests : IDisposable
         return tunnel;
     }
 
+    // ---- J101: avatars ----
+
+    [Fact]
+    public void ARemoteGodGetsItsMaskAndANameTagWithItsRank()
+    {
+        God god = RemoteGod(false);
+        RemotePlayer remote = UnityEngine.Object.FindObjectOfType<RemotePlayer>();
+        Engine.Step(); // the god's first Update: OnInit
+
+        PlayerName tag = UnityEngine.Object.FindObjectOfType<PlayerName>();
+        Assert.Same(remote.transform, god.transform.parent);
+        Assert.NotNull(GameObject.Find("MaskB(Clone)"));
+        Assert.Equal("PlayerNameLocator", tag.transform.parent.name);
+        Assert.Equal("Athena", tag.Text.text);
+        Assert.Equal("6", tag.RankParamsManager.GetParameterValue("Level"));
+        Assert.Equal("Rank5", tag.RankImage.sprite.name);
+    }
+
+    [Fact]
+    public void TheLocalPoseStreamPlacesTheRemoteAvatarAtOnceThenSmoothlyAndPortalsItIn()
+    {
+        Rig rig = null;
+        God god = RemoteGod(true, () => rig = BuildRig());
+        RemotePlayer remote = UnityEngine.Object.FindObjectOfType<RemotePlayer>();
+        Engine.Step();
+        GameObject mask = GameObject.Find("MaskB(Clone)");
+        God local = LocalGod();
+        Transform eye = Camera.main.transform;
+        GameObject leftHand = (GameObject)Arena.GetPrivate(Player.LocalPlayer, "m_leftHand");
+
+        eye.position = new Vector3(1f, 2f, 3f);
+        leftHand.transform.position = new Vector3(5f, 1f, 0f);
+        Send(local, god);
+        Vector3 placed = remote.transform.position;
+        Transform remoteLeft = GameObject.Find("LeftHandModel(Clone)").transform;
+        Vector3 leftPlaced = remoteLeft.position;
+        var portal = GameObject.Find("Portal(Clone)");
+        Vector3 portalAt = portal.transform.position;
+        bool maskInAnimation = mask.transform.parent.name == "Animated";
+        Engine.RunFrames(Frames(1.1f));
+        eye.position = new Vector3(11f, 2f, 3f);
+        Send(local, god);
+        Engine.Step();
+        Vector3 smoothed = remote.transform.position;
+
+        Assert.Equal(new Vector3(1f, 2f, 3f), placed);
+        Assert.Equal(new Vector3(5f, 1f, 0f), leftPlaced);
+        Assert.Equal(new Vector3(1f, 1.5f, 3f), portalAt);
+        Assert.True(maskInAnimation);
+        Assert.True(portal == null);
+        Assert.Same(remote.transform, mask.transform.parent);
+        Assert.Equal(Vector3.zero, mask.transform.localPosition);
+        Assert.True(smoothed.x > 1.1f && smoothed.x < 10f, smoothed.ToString());
+
+        // Hands put away (a gamepad): the remote hands hide.
+        Arena.SetPrivate(Player.LocalPlayer, "m_isUsingHands", false);
+        Send(local, god);
+        Engine.Step();
+        Assert.False(remoteLeft.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheWeeklyChampionWearsAMedalWhileTheTitleIsTheirs()
+    {
+        God god = RemoteGod(false);
+        WeeklyLeaderboardController.Champion = new PlayFab.ClientModels.PlayerLeaderboardEntry { PlayFabId = "player-athena" };
+        Engine.RunFrames(Frames(0.5f));
+        bool beforeCheck = GameObject.Find("Medal(Clone)") != null;
+        Engine.RunFrames(Frames(1.6f));
+        GameObject medal = GameObject.Find("Medal(Clone)");
+        string wornOn = medal.transform.parent.name;
+        WeeklyLeaderboardController.Champion = new PlayFab.ClientModels.PlayerLeaderboardEntry { PlayFabId = "someone-else" };
+        Engine.RunFrames(Frames(2.1f));
+
+        Assert.False(beforeCheck);
+        Assert.Equal("ChampionMedalLocator", wornOn);
+        Assert.True(medal == null);
+    }
+
+    private static void Send(God from, God to)
+    {
+        var info = new PhotonMessageInfo(PhotonNetwork.player, 0, null);
+        var stream = new PhotonStream(true, null);
+        from.OnPhotonSerializeView(stream, info);
+        to.OnPhotonSerializeView(new PhotonStream(false, stream.ToArray()), info);
+    }
+
+    // The local player's god with Player._serialize hooked in, as Player does on entering a room; its hands are the
+    // controllers' (Player._setupHands).
+    private static God LocalGod()
+    {
+        TowerArena.LocalPlayer();
+        Player player = Player.LocalPlayer;
+        Arena.SetPrivate(player, "m_isUsingHands", true);
+        Arena.SetPrivate(player, "m_leftHand", new GameObject("LocalLeft"));
+        Arena.SetPrivate(player, "m_rightHand", new GameObject("LocalRight"));
+        God god = new GameObject("LocalGod").AddComponent<God>();
+        MethodInfo serialize = typeof(Player).GetMethod("_serialize", BindingFlags.Instance | BindingFlags.NonPublic);
+        god.RegisterSerializerHook(0, (Action<PhotonStream>)Delegate.CreateDelegate(typeof(Action<PhotonStream>), player, serialize));
+        return god;
+    }
+
+    // Another player's god as Photon instantiates it here (God.OnPhotonInstantiate, not ours): GUID, mask 1, XP,
+    // level 6, name, platform, hands. The RemotePlayer prefab carries the mask list, the name tag, the portal, the
+    // medal. beforeSpawn builds what the scene holds first (a controller rig, for the hand models).
+    private static God RemoteGod(bool hands, Action beforeSpawn = null)
+    {
+        new Arena();
+        new GameObject("Narrator").AddComponent<RALRENOR.UI.Narrator>().AudioPlayer = TowerArena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
+        var profile = PlayerProfile.CreateNew();
+        typeof(PlayerProfile).GetProperty("CurrentPlayer").GetSetMethod(true).Invoke(null, new object[] { profile });
+        Arena.SetPrivate(GameManager.Instance, "m_leaderBoard", new Leaderboard()); // as the room's "lb" gives it
+        PhotonNetwork.offlineMode = false; // out of the offline room: a view owned by player 2 is not ours
+        if (beforeSpawn != null) beforeSpawn();
+
+        var assets = new GameObject("Assets");
+        assets.SetActive(false);
+        var masks = ScriptableObject.CreateInstance<MaskData>();
+        masks.MaskList = new List<MaskData.MaskAndLevel>();
+        for (int i = 0; i < 3; ++i)
+        {
+            var maskPrefab = Child<Transform>(i == 1 ? "MaskB" : "Mask" + i, assets).gameObject;
+            Child<Transform>("PlayerNameLocator", maskPrefab);
+            Child<Transform>("ChampionMedalLocator", maskPrefab);
+            var icon = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            icon.name = "Rank" + (i * 5);
+            masks.MaskList.Add(new MaskData.MaskAndLevel { MaskPrefab = maskPrefab, UnlockLevel = i * 5, MaskRankIcon = icon, MaskTitleID = "Mask" + i });
+        }
+
+        RemotePlayer remote = Child<RemotePlayer>("RemotePlayer", assets);
+        remote.MaskList = masks;
+        PlayerName tag = Child<PlayerName>("PlayerName", assets);
+        tag.Text = Child<TextMeshPro>("Text", tag.gameObject);
+        tag.RankParamsManager = Child<I2.Loc.LocalizationParamsManager>("Rank", tag.gameObject);
+        tag.RankImage = Child<Image>("RankImage", tag.gameObject);
+        tag.MaskList = masks;
+        remote.PlayerNameSlot = tag;
+        GodEnterArena portal = Child<GodEnterArena>("GodEnterArena", assets);
+        portal.AnimatedObject = Child<Transform>("Animated", portal.gameObject).gameObject;
+        portal.PortalPrefab = Child<Transform>("Portal", assets).gameObject;
+        portal.PortalYOffset = -0.5f;
+        portal.PortalTime = 1f;
+        remote.GodArenaBehaviourPrefab = portal.gameObject;
+        remote.ChampionMedalPrefab = Child<Transform>("Medal", assets).gameObject;
+        ControllerSetup setup = UnityEngine.Object.FindObjectOfType<ControllerSetup>();
+        if (setup != null)
+        {
+            setup.LeftHandPrefab = Child<Transform>("LeftHandModel", assets).gameObject;
+            setup.RightHandPrefab = Child<Transform>("RightHandModel", assets).gameObject;
+        }
+
+        var godGo = new GameObject("RemoteGod");
+        godGo.SetActive(false);
+        PhotonView view = godGo.AddComponent<PhotonView>();
+        view.ownerId = 2;
+        view.instantiationData = new object[] { "player-athena", 1, 1500, 6, "Athena", (int)ControllerSetup.ControllerPlatform.Oculus, hands };
+        God god = godGo.AddComponent<God>();
+        god.RemotePlayerPrefab = remote;
+        godGo.SetActive(true);
+        god.OnPhotonInstantiate(new PhotonMessageInfo(null, 0, view));
+        return god;
+    }
+
+    private static T Child<T>(string name, GameObject parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
     // ---- helpers ----
 
     private sealed class Rig
