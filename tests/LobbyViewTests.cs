@@ -1,0 +1,204 @@
+// J113 arena lobby screen (GameManagerViewController.Awake/Update as the master's GameManager finds and drives it:
+// mode panels, join/leave queue, queue list, counters, phase labels, player names and scores; QueueEntryController),
+// J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage).
+using System.Reflection;
+using I2.Loc;
+using RALRENOR;
+using RALRENOR.GameModes;
+using RALRENOR.Net;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class LobbyViewTests
+{
+    // ---- J113: the arena lobby screen ----
+
+    [Fact]
+    public void LobbyScreenJoinsTheQueueAndShowsQueueArenaAndSeats()
+    {
+        var match = new MatchArena();
+        GameManagerViewController view = LobbyScreen(3);
+        typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(match.Spectator, new object[] { "god-spectator" });
+        RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(match.Spectator);
+        TowerArena.SetPrivate(match.Spectator, "Name", "Loki");
+        TowerArena.SetPrivate(match.Gods[0], "Name", "Thor");
+        match.Gm.enabled = true;
+        Engine.RunFrames(2);
+        bool versusPanel = view.MultiplayerPanel.activeSelf && !view.PracticePanel.activeSelf && !view.QuickMatchPracticePanel.activeSelf;
+        bool joinShown = view.JoinQueueButton.gameObject.activeSelf && !view.LeaveQueueButton.gameObject.activeSelf;
+
+        view.JoinQueueButton.onClick.Invoke();
+        Engine.RunFrames(5);
+
+        Assert.Same(view, match.Gm.ViewController);
+        Assert.True(versusPanel);
+        Assert.True(joinShown);
+        Assert.True(match.Gm.IsGodInQueue(match.Spectator));
+        Assert.True(view.LeaveQueueButton.gameObject.activeSelf);
+        Assert.False(view.JoinQueueButton.gameObject.activeSelf);
+        Assert.True(view.QueueEntries[0].gameObject.activeSelf);
+        Assert.Equal("Loki", view.QueueEntries[0].NameText.text);
+        Assert.False(view.QueueEntries[1].gameObject.activeSelf);
+        Assert.Equal("arena", view.ArenaName.text);
+        Assert.Equal("Thor", view.Player1Name.text);
+        Assert.Equal("0", view.Player2Score.text);
+        Assert.Equal("MNU_WaitingForPlayers", Term(view.GameStateText));
+        Assert.False(view.GameTimerText.gameObject.activeSelf);
+    }
+
+    // The phase label and timer follow the match's state; the seats' faction labels show once both are chosen.
+    [Fact]
+    public void LobbyScreenShowsThePhaseItsTimerAndTheChosenFactions()
+    {
+        var match = new MatchArena();
+        GameManagerViewController view = LobbyScreen(1);
+        match.Chosen();
+        match.Enter(GameManager.State.PrepareForWar);
+        Engine.RunFrames(150); // the prepare message, then the timer runs
+        string prepare = Term(view.GameStateText);
+        bool timerShown = view.GameTimerText.gameObject.activeSelf;
+        string timer = view.GameTimerText.text;
+        int phaseTimer = match.Gm.GetPhaseTimer();
+        match.RunUntil(GameManager.State.War);
+        Engine.RunFrames(3);
+
+        Assert.Equal("MNU_PrepareForWar", prepare);
+        Assert.True(timerShown);
+        Assert.Equal(string.Format("0:{0:D2}", phaseTimer), timer);
+        Assert.Equal("MNU_WarAndRound", Term(view.GameStateText));
+        Assert.Equal("MNU_humans", Term(view.Player1Faction));
+        Assert.Equal("MNU_undead", Term(view.Player2Faction));
+    }
+
+    // Counters at their caps read ">cap"; an hour and more of arena age shows hours.
+    [Fact]
+    public void LobbyCountersShowCapsAndHours()
+    {
+        var match = new MatchArena();
+        GameManagerViewController view = LobbyScreen(1);
+        TowerArena.SetPrivate(match.Gm, "m_numMatchesPlayed", GameManager.MAX_MATCHES_PLAYED);
+        TowerArena.SetPrivate(match.Gm, "m_numUniqueVisitors", 7);
+        TowerArena.SetPrivate(match.Gm, "m_numTotalBluePoints", GameManager.MAX_TEAM_SCORE);
+        TowerArena.SetPrivate(match.Gm, "m_arenaAge", 3725f);
+        view.Update();
+
+        Assert.Equal(">1000", view.NumMatchesPlayedText.text);
+        Assert.Equal("7", view.NumUniqueVisitorsText.text);
+        Assert.Equal(">50000", view.TotalBluePointsText.text);
+        Assert.Equal("0", view.TotalRedPointsText.text);
+        Assert.StartsWith("1:02:0", view.ArenaAgeText.text);
+    }
+
+    // ---- J114: streamer view ----
+
+    [Fact]
+    public void StreamerViewHoldsOneMinimapCopyAndDropsItForNone()
+    {
+        Engine.Reset();
+        var view = new GameObject("StreamerView").AddComponent<StreamerView>();
+        var assets = new GameObject("Assets");
+        assets.SetActive(false);
+        var prefab = new GameObject("Minimap");
+        prefab.transform.SetParent(assets.transform, false);
+        prefab.transform.localPosition = new Vector3(5f, 5f, 5f);
+        prefab.transform.localScale = new Vector3(3f, 3f, 3f);
+
+        view.SetMinimap(prefab);
+        view.SetMinimap(prefab);
+        Engine.Step();
+        Transform copy = view.transform.GetChild(0);
+        int childrenAfterTwo = view.transform.childCount;
+        view.SetMinimap(null);
+        Engine.Step();
+
+        Assert.Equal(1, childrenAfterTwo);
+        Assert.Equal(Vector3.zero, copy.localPosition);
+        Assert.Equal(Vector3.one, copy.localScale);
+        Assert.Equal(0, view.transform.childCount);
+    }
+
+    [Fact]
+    public void StreamerCameraFeedFillsTheImageAndTheImageKeepsTheFeedsAspect()
+    {
+        Engine.Reset();
+        var screen = new GameObject("StreamerScreen");
+        screen.SetActive(false);
+        var image = screen.AddComponent<RawImage>();
+        var rect = screen.GetComponent<RectTransform>() ?? screen.AddComponent<RectTransform>();
+        var fix = screen.AddComponent<StreamerViewAspectRatioFix>();
+        fix.xLeft = 0.5f;
+        fix.xRight = 1f;
+        screen.SetActive(true);
+        var feeder = new GameObject("StreamerCamera").AddComponent<StreamerViewCameraFeeder>();
+        feeder.targetImage = image;
+        rect.sizeDelta = new Vector2(7f, 7f);
+        Engine.Step();
+        Vector2 sizeWithoutFeed = rect.sizeDelta;
+        var frame = new RenderTexture(800, 400, 24);
+
+        // What the engine calls after the camera has rendered.
+        typeof(StreamerViewCameraFeeder).GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(feeder, new object[] { frame, null });
+        Engine.Step();
+
+        Assert.Equal(new Vector2(7f, 7f), sizeWithoutFeed); // no feed yet: left alone
+        Assert.Same(frame, image.texture);
+        // A wide feed halves the stretch: 0.25..0.5 of the width, so the image is 4 screens wide.
+        float width = Screen.width;
+        Assert.Equal(new Vector2(width / 0.25f, width * 400f / (800f * 0.25f)), rect.sizeDelta);
+        Assert.Equal(new Vector3(width * 0.75f + width * 0.25f, 0f, 0f), rect.localPosition);
+    }
+
+    // ---- helpers ----
+
+    private static string Term(Component text)
+    {
+        Localize loc = text.GetComponent<Localize>();
+        return loc != null ? loc.Term : null;
+    }
+
+    // The lobby page as the arena scene holds it, with its weekly leaderboard prefab and the number of queue rows.
+    private static GameManagerViewController LobbyScreen(int queueRows)
+    {
+        var assets = new GameObject("LobbyAssets");
+        assets.SetActive(false);
+        var weekly = Child<WeeklyLeaderboardController>("WeeklyLeaderboard", assets);
+        weekly.LeaderboardViewObject = new GameObject("LeaderboardView");
+        weekly.LeaderboardViewObject.transform.SetParent(weekly.transform, false);
+        weekly.TimeLeftText = Child<TextMeshProUGUI>("TimeLeft", weekly.gameObject);
+
+        var go = new GameObject("ArenaLobby");
+        go.SetActive(false);
+        GameManagerViewController view = go.AddComponent<GameManagerViewController>();
+        view.WeeklyLeaderboardControllerPrefab = weekly;
+        foreach (FieldInfo field in typeof(GameManagerViewController).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            if (field.FieldType == typeof(TMP_Text))
+                field.SetValue(view, Child<TextMeshProUGUI>(field.Name, go));
+            else if (field.FieldType == typeof(Button))
+                field.SetValue(view, Child<Button>(field.Name, go));
+            else if (field.FieldType == typeof(GameObject) && field.Name != "ArenaView")
+                field.SetValue(view, new GameObject(field.Name));
+        }
+        view.ArenaView = new GameObject("ArenaView");
+        view.QueueEntries = new QueueEntryController[queueRows];
+        for (int i = 0; i < queueRows; ++i)
+        {
+            view.QueueEntries[i] = Child<QueueEntryController>("Queue" + i, go);
+            view.QueueEntries[i].NameText = Child<TextMeshProUGUI>("Name", view.QueueEntries[i].gameObject);
+        }
+        view.LeaderBoardEntries = new LeaderBoardEntryController[0];
+        go.SetActive(true);
+        return view;
+    }
+
+    private static T Child<T>(string name, GameObject parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+}
