@@ -171,7 +171,7 @@ public class UnitKindsTests
 
     // The scene's FormationManager with one formation template: its child transforms are the slots (the first is
     // where the commander stands).
-    private static GameObject Formations(string name, params Vector3[] slots)
+    internal static GameObject Formations(string name, params Vector3[] slots)
     {
         var root = new GameObject("FormationPrefabs");
         root.SetActive(false);

@@ -1,0 +1,397 @@
+// J18 join a friend's game (the "-joingame" friend status → InRealmState.AutoJoinRoom → OnConnectedToMaster →
+// ConnectToArena, in the start's booted realm), J84 versus (VersusMatchSettings.SetupAI and its card costs),
+// J86 trials hub (TrialSelectState/TrialSelectController: the list in view order with progress, Play starts the
+// trial's next match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
+// The realm tests boot the start's scene to the main menu and give the realm a room state that records what it is
+// asked to open instead of loading the arena.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PlayFab;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Entities;
+using RALRENOR.GameModes;
+using RALRENOR.GameModes.Trials;
+using RALRENOR.GameStates;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
+using RALRENOR.Units;
+using SSTP;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class RoomAndTrialTests : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private GameState m_root;
+    private InRealmState m_realm;
+    private RecordingRoomState m_room;
+
+    public void Dispose()
+    {
+        PhotonNetwork.ResetState();
+        Application.SetPersistentDataPath(m_previousDataPath);
+        PlayFabSettings.TitleDataPath = null;
+        m_dir.Dispose();
+    }
+
+    // ---- J18: join a friend's game ----
+
+    [Fact]
+    public void FriendsJoinGameStatusConnectsAndOpensTheirArenaForVersus()
+    {
+        BootToMainMenu();
+        var published = new FriendStatus(FriendStatus.eStatus.InArena, "STORM HALL", Faction.Undead, 7);
+        var status = new FriendStatus();
+        RALRENOR.JsonUtil.Deserialize(RALRENOR.JsonUtil.Serialize(published), ref status); // the connect string's status
+        BootstrapMainUI.Instance.FriendStatus = status;
+
+        m_realm.AutoJoinRoom(status);
+        Engine.RunFrames(10);
+
+        Assert.True(PhotonNetwork.connected);
+        Assert.Equal(Player.LocalPlayer.PlayerGUID, PhotonNetwork.AuthValues.UserId);
+        Assert.Same(m_room, m_root.CurrentSubState);
+        Assert.Equal("STORM HALL", m_room.Room.Name);
+        Assert.Equal(Faction.Undead, m_room.Room.Map);
+        Assert.Equal(7, m_room.Room.StatVersion);
+        Assert.True(m_room.RoomExists);
+        Assert.False(m_room.JoinedAsSpectator);
+        Assert.False(m_room.MatchSettings.HasAI);
+        Assert.IsType<VersusMatchSettings>(m_room.MatchSettings);
+        Assert.Null(BootstrapMainUI.Instance.FriendStatus);
+    }
+
+    // Connecting from the menus (no friend status) leaves the realm where it is; a status without a known map or
+    // stat version opens a neutral arena of stat version 0.
+    [Fact]
+    public void OnlyAFriendStatusTakesTheConnectionIntoAnArena()
+    {
+        BootToMainMenu();
+
+        PhotonNetwork.ConnectUsingSettings(BootstrapMainUI.Instance.GameVersion);
+        Engine.RunFrames(10);
+        GameState afterPlainConnect = m_root.CurrentSubState;
+        m_realm.ConnectToArena(new FriendStatus { RoomName = "ODD", Map = "Atlantis" });
+        Engine.Step();
+
+        Assert.Same(m_realm, afterPlainConnect);
+        Assert.Equal(Faction.Neutral, m_room.Room.Map);
+        Assert.Equal(0, m_room.Room.StatVersion);
+    }
+
+    // ---- J84: versus ----
+
+    [Fact]
+    public void VersusAgainstTheAiGivesItTheFactionDifficultyAndOnlyCardsUnlockedAtThePlayersLevel()
+    {
+        new TowerArena();
+        CommonData common = Cards(("Skeleton", 2, 3), ("Lich", 6, 30));
+        object profileData = TowerArena.GetPrivate(PlayerProfile.CurrentPlayer, "m_profileData");
+        profileData.GetType().GetField("Level").SetValue(profileData, 5);
+        var versus = new VersusMatchSettings(0.8f, Faction.Undead, true);
+        ActiveRoomState.Instance.MatchSettings = versus;
+        AIPlayer ai = Ai(common);
+        AIPlayer untouched = Ai(common);
+
+        versus.SetupAI(ai);
+        new VersusMatchSettings(0.8f, Faction.Undead, false).SetupAI(untouched);
+
+        Assert.Equal(Faction.Undead, ai.Faction);
+        Assert.Equal(0.8f, ai.DynamicSkillLevel);
+        Assert.Equal(new[] { CardName.Skeleton }, ai.Cards.Select(c => c.CardName).ToArray());
+        Assert.NotEqual(Faction.Undead, untouched.Faction);
+        Assert.Equal(6f, ActiveRoomState.Instance.GetSpawnCost(CardName.Lich, true)); // normal costs, for the AI too
+        Assert.Equal(0, ActiveRoomState.Instance.GetHealthDelta(CardName.Lich, true));
+        Assert.True(versus.EvictLoser);
+        Assert.True(versus.DoChooseFaction);
+    }
+
+    // ---- J86: trials hub ----
+
+    [Fact]
+    public void TrialListShowsTrialsInViewOrderAndPlayStartsTheTrialsNextMatch()
+    {
+        BootToMainMenu();
+        GameplayDataManager.Instance.Data.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
+        var data = ScriptableObject.CreateInstance<TheTrialsData>();
+        data.Medals = new List<Sprite> { null, null, null };
+        data.Trials = new List<TrialData> { Trial("Second", 2, Faction.Demon), Trial("Hidden", 0, Faction.Human), Trial("First", 1, Faction.Undead) };
+        var trials = new TheTrialsInstance(data);
+        trials.Trials[0].MatchResults.Add(new RALRENOR.GameModes.Trials.MatchResult(data.Trials[0].Matches[0], 3, 1, 2, 100f));
+        TrialSelectState select = TrialSelect();
+        m_realm.SwitchState(select);
+        Engine.Step();
+
+        TrialInfoController[] rows = UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Where(r => r.Trial != null).ToArray();
+        TrialInfoController first = rows.Single(r => r.Trial.TrialData.Title == "First");
+        TrialInfoController second = rows.Single(r => r.Trial.TrialData.Title == "Second");
+        string secondProgress = second.ProgressTextField.text;
+        second.ActionButton.onClick.Invoke();
+        Engine.Step();
+
+        Assert.Equal(new[] { "First", "Second" }, rows.Select(r => r.Trial.TrialData.Title).OrderBy(t => t));
+        Assert.True(first.transform.GetSiblingIndex() < second.transform.GetSiblingIndex());
+        Assert.Equal("2/9", secondProgress);
+        Assert.True(second.MedalImage.gameObject.activeSelf);
+        Assert.False(first.MedalImage.gameObject.activeSelf);
+        Assert.Same(m_room, m_root.CurrentSubState);
+        Assert.True(PhotonNetwork.offlineMode);
+        Assert.Equal("trials", m_room.Room.Name);
+        Assert.Equal(Faction.Demon, m_room.Room.Map);
+        Assert.False(m_room.RoomExists);
+        Assert.Same(trials.Trials[0], TheTrialsInstance.Instance.CurrentTrial);
+        Assert.Same(data.Trials[0].Matches[1], ((TheTrialsMatchSettings)m_room.MatchSettings).MatchData);
+    }
+
+    // ---- J90: unit viewer ----
+
+    [Fact]
+    public void UnitViewerSpawnsTheChosenCardForTheOpponentWhileLeftAltIsHeld()
+    {
+        var arena = new UnitArena();
+        UnitKindsTests.Formations("Pair", Vector3.zero, Vector3.right);
+        Towers(arena);
+        Region region = RegionUnder(new Vector3(0f, 0f, 3f));
+        Giant prefab = arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 2f));
+        var card = new GameObject("card_giant").AddComponent<ChooserWidgetElement>();
+        card.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+        card.Data.EntityType = EntityType.Unit;
+        card.Data.EntityPrefabs = new NetEntity[] { prefab };
+        card.Data.NumUnits = 2;
+        var viewerGo = new GameObject("UnitViewer");
+        viewerGo.SetActive(false);
+        UnitViewerState viewer = viewerGo.AddComponent<UnitViewerState>();
+
+        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 3f), card);
+        Input.SimulateKeyDown(KeyCode.LeftAlt);
+        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 3f), card);
+        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 30f), card); // off the regions: nothing
+        Input.SimulateKeyUp(KeyCode.LeftAlt);
+        Engine.RunFrames(3);
+
+        Assert.NotNull(region);
+        Assert.Equal(2, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(1), EntityType.Unit).Count());
+        Assert.Equal(2, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
+    }
+
+    // A unit spawn point spawns its count for its team's god after its delay, at its level and invulnerable, and
+    // again every RepeatTime.
+    [Fact]
+    public void UnitSpawnPointSpawnsLevelledInvulnerableUnitsAndRepeats()
+    {
+        var arena = new UnitArena();
+        UnitKindsTests.Formations("Pair", Vector3.zero, Vector3.right);
+        Towers(arena);
+        Giant prefab = arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 2f));
+        prefab.AllBattleStats.BattleStats.Add(UnitArena.Stats(30f, 2f));
+        prefab.AllBattleStats.BattleStats.Add(UnitArena.Stats(40f, 2f));
+        var go = new GameObject("SpawnPoint");
+        go.SetActive(false);
+        var point = go.AddComponent<UnitViewerUnitSpawnPoint>();
+        point.Team = TeamColor.Red;
+        point.UnitPrefab = prefab;
+        point.NumToSpawn = 2;
+        point.Delay = 0.5f;
+        point.ShouldRepeat = true;
+        point.RepeatTime = 1f;
+        point.ForceLevel = 2;
+        point.Invulnerable = true;
+        go.SetActive(true);
+
+        point.Enable();
+        Engine.RunFrames(20);
+        int beforeDelay = EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count();
+        Engine.RunFrames(10);
+        Unit[] first = EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Cast<Unit>().ToArray();
+        Engine.RunFrames(55);
+
+        Assert.Same(arena.Gods(0), point.m_owner); // Red: the local god's opponent
+        Assert.Equal(0, beforeDelay);
+        Assert.Equal(2, first.Length);
+        Assert.All(first, u => Assert.Equal(2, (int)TowerArena.GetPrivate(u, "m_level")));
+        Assert.All(first, u => Assert.Equal(40f, u.Health));
+        Assert.All(first, u => Assert.True(u.Modifiers.ForceInvulnerable));
+        Assert.Equal(4, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
+    }
+
+    // ---- helpers ----
+
+    private void BootToMainMenu()
+    {
+        Engine.Reset();
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        PlayFabLocalService.Reset();
+        PhotonNetwork.ResetState();
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        PlayfabConfig.Config = null;
+        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
+        UserInfo.Current.IgnorePlayfab = true;
+        UserInfo.Current.IgnoreSteam = true;
+        Application.SetPersistentDataPath(m_dir.Path);
+        var profile = PlayerProfile.CreateNew();
+        profile.FirstTimeUser = false;
+        profile.Name = "Thor";
+        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
+        m_root = Scene.Build();
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 400 && Program.StatePath(m_root) != "InRealmState/MainMenuState"; i++)
+            Engine.Step();
+        Assert.Equal("InRealmState/MainMenuState", Program.StatePath(m_root));
+        m_realm = (InRealmState)m_root.CurrentSubState;
+        m_room = SubState<RecordingRoomState>("RecordingRoom", m_root);
+        m_realm.ActiveRoomState = m_room;
+    }
+
+    // A state added to a tree that is awake: registered with its parent as the parent's Awake does for its children.
+    private static T SubState<T>(string name, GameState parent) where T : GameState
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform, false);
+        T state = go.AddComponent<T>();
+        var subStates = (List<GameState>)TowerArena.GetPrivate(parent, "m_subStates");
+        subStates.Add(state);
+        typeof(GameState).GetProperty("ParentState").GetSetMethod(true).Invoke(state, new object[] { parent });
+        return state;
+    }
+
+    private TrialSelectState TrialSelect()
+    {
+        var assets = new GameObject("TrialAssets");
+        assets.SetActive(false);
+        var list = Child<TrialListController>("TrialList", assets);
+        list.ContentContainer = Child<RectTransform>("Content", list.gameObject);
+        var info = Child<TrialInfoController>("TrialInfo", assets);
+        info.gameObject.AddComponent<RectTransform>();
+        info.TrialNameTextField = Child<TextMeshProUGUI>("Name", info.gameObject);
+        info.ChapterTextField = Child<TextMeshProUGUI>("Chapter", info.gameObject);
+        info.ProgressTextField = Child<TextMeshProUGUI>("Progress", info.gameObject);
+        info.ActionButtonText = Child<TextMeshProUGUI>("ActionText", info.gameObject);
+        info.MedalImage = Child<Image>("Medal", info.gameObject);
+        info.ActionButton = Child<Button>("Action", info.gameObject);
+        info.ParamsManager = info.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+        var page = Child<TrialSelectController>("TrialSelect", assets);
+        page.TrialListControllerPrefab = list.gameObject;
+        page.TrialInfoPrefab = info.gameObject;
+        page.TrailListContainer = Child<RectTransform>("Container", page.gameObject);
+        var state = SubState<TrialSelectState>("TrialSelectState", m_realm);
+        state.ControllerPrefab = page;
+        state.ReturnState = m_realm.MainMenuState;
+        return state;
+    }
+
+    private static TrialData Trial(string title, int viewOrder, Faction map)
+    {
+        var trial = new TrialData { Title = title, ViewOrder = viewOrder, Enabled = true, GameMode = GameMode.War, StarsForMedal = new[] { 2, 4, 6 } };
+        for (int i = 0; i < 3; ++i)
+            trial.Matches.Add(new MatchData { Name = title + i, Map = map, ShieldedTowers = new int[0], Rounds = new List<MatchData.RoundData>() });
+        return trial;
+    }
+
+    // The cards (name, cost, unlock level) in the game's data, as GameplayDataManager holds them.
+    private static CommonData Cards(params (string name, int cost, int unlock)[] cards)
+    {
+        var common = ScriptableObject.CreateInstance<CommonData>();
+        common.EntityData = new List<ChooserWidgetElementData>();
+        common.AllCards = new List<ChooserWidgetElement>();
+        common.CardToEntityMap = new List<EntityType>();
+        common.ExtraEntities = new List<Entity>();
+        common.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
+        foreach (var card in cards)
+        {
+            var data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
+            data.GoogleSheetsName = card.name;
+            data.SpawnCost = card.cost;
+            data.UnlockLevel = card.unlock;
+            data.EntityPrefabs = new NetEntity[0];
+            var element = new GameObject(card.name).AddComponent<ChooserWidgetElement>();
+            element.Data = data;
+            common.EntityData.Add(data);
+            common.AllCards.Add(element);
+        }
+        var manager = new GameObject("GameplayDataManager");
+        manager.SetActive(false);
+        manager.AddComponent<GameplayDataManager>().Data = common;
+        manager.SetActive(true);
+        AIUtil.CommonData = common;
+        var profile = PlayerProfile.CreateNew();
+        typeof(PlayerProfile).GetProperty("CurrentPlayer").GetSetMethod(true).Invoke(null, new object[] { profile });
+        return common;
+    }
+
+    // The AI god prefab's data: its difficulties, the faction's default deck (every card), its tactics and opponents.
+    private static AIPlayer Ai(CommonData common)
+    {
+        var go = new GameObject("AI");
+        go.SetActive(false);
+        AIPlayer ai = go.AddComponent<AIPlayer>();
+        ai.DifficultyList = ScriptableObject.CreateInstance<DifficultyList>();
+        ai.DifficultyList.Infos = new[] { new DifficultyInfo { Difficulty = 0f }, new DifficultyInfo { Difficulty = 1f } };
+        var deck = ScriptableObject.CreateInstance<CardList>();
+        deck.UnitCards.AddRange(common.AllCards);
+        ai.DefaultCards = new List<AIPlayer.DefaultCardsForFaction> { new AIPlayer.DefaultCardsForFaction { Faction = Faction.Undead, Cards = deck } };
+        ai.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
+        ai.TacticsData.CommonData = common;
+        ai.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
+        ai.Opponents.Opponents = new[] { new TrialOpponents.Opponent { NameTerm = "AI_Name" } };
+        return ai;
+    }
+
+    // Both gods' entity lists, as a table with their towers has them (the formation spawn looks up the enemy's
+    // nearest entities; the towers themselves would need the path tables this arena lacks).
+    private static void Towers(UnitArena arena)
+    {
+        TowerArena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
+        var parents = (Dictionary<God, GameObject>)TowerArena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
+        for (int i = 0; i < 2; ++i)
+        {
+            parents[arena.Gods(i)] = new GameObject("EntityManager_God_" + i);
+            parents[arena.Gods(i)].transform.SetParent(EntityManager.Instance.transform, false);
+        }
+    }
+
+    // A region's ground under the point, on the layer RegionManager looks for.
+    private static Region RegionUnder(Vector3 point)
+    {
+        Region region = UnityEngine.Object.FindObjectsOfType<Region>().Single(r => r.ID == 1);
+        region.gameObject.layer = 10;
+        var ground = region.gameObject.AddComponent<BoxCollider>();
+        ground.size = new Vector3(10f, 0.1f, 10f);
+        region.transform.position = point;
+        RegionManager.Instance.RegionLayer = 1 << 10;
+        return RegionManager.Instance.GetRegionUnderPoint(point);
+    }
+
+    private static T Child<T>(string name, GameObject parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // The room state: keeps what the realm set on it instead of loading the arena.
+    private class RecordingRoomState : ActiveRoomState
+    {
+        protected override void _onEnterState()
+        {
+        }
+
+        protected override void _onUpdateState(float delta)
+        {
+        }
+
+        protected override void _onExitState()
+        {
+        }
+    }
+}
