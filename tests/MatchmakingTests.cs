@@ -20,28 +20,12 @@ using Xunit;
 
 public class MatchmakingTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
     private readonly int m_previousStatVersion = GoogleSheetDatabase.ActiveStatVersion;
-    private GameObject m_prefabs;
-    private GameState m_menus;
-    private MenuRealm m_realm;
-    private RecordingRoomState m_room;
+    private readonly MenuHarness m_harness;
 
     public MatchmakingTests()
     {
-        Engine.Reset();
-        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-        BootToMainMenu();
+        m_harness = new MenuHarness();
         GoogleSheetDatabase.ActiveStatVersion = 7;
         PlayerProfile.CurrentPlayer.MPRating = 1000;
     }
@@ -49,10 +33,7 @@ public class MatchmakingTests : IDisposable
     public void Dispose()
     {
         GoogleSheetDatabase.ActiveStatVersion = m_previousStatVersion;
-        PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFab.PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_harness.Dispose();
     }
 
     // ---- J11: connect to Photon ----
@@ -62,7 +43,7 @@ public class MatchmakingTests : IDisposable
     {
         var connecting = Connecting();
 
-        Enter(connecting);
+        m_harness.Enter(connecting, 1);
         bool pagePushed = MainUI.Instance.PaperScroll.PeekPage() is ConnectToNetworkMenuController;
         Engine.RunFrames(60);
 
@@ -70,7 +51,7 @@ public class MatchmakingTests : IDisposable
         Assert.True(PhotonNetwork.connected);
         Assert.Equal(Player.LocalPlayer.PlayerGUID, PhotonNetwork.AuthValues.UserId);
         Assert.Equal(40, PhotonNetwork.sendRate);
-        Assert.Equal("Lobby", m_realm.CurrentSubState.Name);
+        Assert.Equal("Lobby", m_harness.Realm.CurrentSubState.Name);
     }
 
     [Fact]
@@ -78,11 +59,11 @@ public class MatchmakingTests : IDisposable
     {
         var connecting = Connecting();
 
-        Enter(connecting);
+        m_harness.Enter(connecting, 1);
         PhotonNetwork.Disconnect();
         Engine.RunFrames(60);
 
-        Assert.Equal("ErrorState", m_realm.CurrentSubState.Name);
+        Assert.Equal("ErrorState", m_harness.Realm.CurrentSubState.Name);
         Assert.IsType<ErrorMenuController>(MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -97,19 +78,19 @@ public class MatchmakingTests : IDisposable
         RemoteRoom("Close", 1005, 0, 7);
         var quickMatch = QuickMatch();
 
-        Enter(quickMatch);
+        m_harness.Enter(quickMatch, 1);
         Engine.RunFrames(200);
         var roomBeforeWidening = PhotonNetwork.room;
         Engine.RunFrames(100);
 
         Assert.Null(roomBeforeWidening);
         Assert.Equal("Close", PhotonNetwork.room.Name);
-        Assert.Same(m_room, m_menus.CurrentSubState);
-        Assert.Equal("Close", m_room.Room.Name);
-        Assert.Equal(Faction.Human, m_room.Room.Map);
-        Assert.True(m_room.RoomExists);
-        Assert.True(m_room.AlreadyJoinedRoom);
-        Assert.IsType<VersusMatchSettings>(m_room.MatchSettings);
+        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
+        Assert.Equal("Close", m_harness.Room.Room.Name);
+        Assert.Equal(Faction.Human, m_harness.Room.Room.Map);
+        Assert.True(m_harness.Room.RoomExists);
+        Assert.True(m_harness.Room.AlreadyJoinedRoom);
+        Assert.IsType<VersusMatchSettings>(m_harness.Room.MatchSettings);
     }
 
     [Fact]
@@ -121,7 +102,7 @@ public class MatchmakingTests : IDisposable
         quickMatch.TimeToRelax = 1;
         quickMatch.NumRelaxesBeforeButtons = 2;
 
-        Enter(quickMatch);
+        m_harness.Enter(quickMatch, 1);
         var menu = (QuickMatchMenuController)MainUI.Instance.PaperScroll.PeekPage();
         bool buttonsAtFirst = menu.PlayAIButton.gameObject.activeSelf;
         Engine.RunFrames(160);
@@ -134,7 +115,7 @@ public class MatchmakingTests : IDisposable
         Assert.True(buttonsAfterWidenings);
         Assert.Null(roomBeforeQueues);
         Assert.Equal("Queued", PhotonNetwork.room.Name);
-        Assert.Same(m_room, m_menus.CurrentSubState);
+        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
     }
 
     // ---- J13: browse and join arenas ----
@@ -145,21 +126,21 @@ public class MatchmakingTests : IDisposable
         Connect();
         RemoteRoom("Alpha", 900, 1, 7);
         RemoteRoom("Beta", 1000, 0, 6);
-        var joinRoom = MenuState<JoinRoomState>("JoinRoomState");
-        joinRoom.ControllerPrefab = Prefab<JoinRoomController>("JoinRoomMenu");
-        joinRoom.ControllerPrefab.RoomListControllerPrefab = Prefab<RoomListController>("RoomList").gameObject;
+        var joinRoom = m_harness.MenuState<JoinRoomState>("JoinRoomState");
+        joinRoom.ControllerPrefab = m_harness.Prefab<JoinRoomController>("JoinRoomMenu");
+        joinRoom.ControllerPrefab.RoomListControllerPrefab = m_harness.Prefab<RoomListController>("RoomList").gameObject;
         var roomList = joinRoom.ControllerPrefab.RoomListControllerPrefab.GetComponent<RoomListController>();
-        roomList.InfoPrefab = Prefab<RoomInfoController>("RoomInfo").gameObject;
+        roomList.InfoPrefab = m_harness.Prefab<RoomInfoController>("RoomInfo").gameObject;
         roomList.InfoPrefab.AddComponent<RectTransform>();
-        joinRoom.ErrorScreen = Prefab<ErrorMenuController>("ErrorMenu");
+        joinRoom.ErrorScreen = m_harness.Prefab<ErrorMenuController>("ErrorMenu");
 
-        Enter(joinRoom);
+        m_harness.Enter(joinRoom, 1);
         Engine.RunFrames(40);
         var rows = UnityEngine.Object.FindObjectsOfType<RoomInfoController>().Where(r => r.Room != null).ToDictionary(r => r.Room.Name);
         rows["Beta"].ActionButton.onClick.Invoke();
         var pageAfterBeta = MainUI.Instance.PaperScroll.PeekPage();
         Engine.RunFrames(2);
-        var stateAfterBeta = m_menus.CurrentSubState;
+        var stateAfterBeta = m_harness.Menus.CurrentSubState;
         rows["Alpha"].ActionButton.onClick.Invoke();
         Engine.Step();
 
@@ -167,11 +148,11 @@ public class MatchmakingTests : IDisposable
         Assert.Equal(Color.black, rows["Alpha"].RoomNameTextField.color);
         Assert.Equal(Color.red, rows["Beta"].RoomNameTextField.color);
         Assert.IsType<ErrorMenuController>(pageAfterBeta);
-        Assert.Same(m_realm, stateAfterBeta);
-        Assert.Same(m_room, m_menus.CurrentSubState);
-        Assert.Equal("Alpha", m_room.Room.Name);
-        Assert.True(m_room.RoomExists);
-        Assert.False(m_room.AlreadyJoinedRoom);
+        Assert.Same(m_harness.Realm, stateAfterBeta);
+        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
+        Assert.Equal("Alpha", m_harness.Room.Room.Name);
+        Assert.True(m_harness.Room.RoomExists);
+        Assert.False(m_harness.Room.AlreadyJoinedRoom);
     }
 
     // ---- J15: create the Photon room ----
@@ -181,15 +162,15 @@ public class MatchmakingTests : IDisposable
     {
         Connect();
         RemoteRoom("STORM HALL", 1000, 0, 7);
-        BuildTree();
-        var creating = NewState<CreatingRoomState>("CreatingRoomState", m_room.transform);
-        m_room.InitialSubState = creating;
-        m_menus.gameObject.SetActive(true);
+        m_harness.BuildTree();
+        var creating = MenuHarness.NewState<CreatingRoomState>("CreatingRoomState", m_harness.Room.transform);
+        m_harness.Room.InitialSubState = creating;
+        m_harness.Menus.gameObject.SetActive(true);
         Engine.Step();
-        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, m_room); // as its entering does
+        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, m_harness.Room); // as its entering does
         var options = new RoomCreationOptions("STORM HALL", Faction.Human, 7, CreateRoomController.eArenaType.Private);
 
-        m_realm.SwitchToActiveRoomState(new RALRENOR.Room(options), new VersusMatchSettings(0.5f, Faction.Human, false), false, false);
+        m_harness.Realm.SwitchToActiveRoomState(new RALRENOR.Room(options), new VersusMatchSettings(0.5f, Faction.Human, false), false, false);
         Engine.RunFrames(10);
         typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, null);
 
@@ -203,7 +184,7 @@ public class MatchmakingTests : IDisposable
         Assert.Equal(7, room.CustomProperties["C2"]);
         Assert.Equal(Faction.Human, room.CustomProperties["map"]);
         Assert.Equal(32, ((string)room.CustomProperties["idr"]).Length);
-        Assert.True(m_room.Room.Joined);
+        Assert.True(m_harness.Room.Room.Joined);
     }
 
     // ---- helpers ----
@@ -212,22 +193,22 @@ public class MatchmakingTests : IDisposable
     {
         if (RALRENOR.OptNet.NetManager.Instance == null)
             new GameObject("NetManager").AddComponent<RALRENOR.OptNet.NetManager>(); // one of the game's system objects; the start has none
-        var connecting = MenuState<ConnectingToNetworkState>("ConnectingToNetworkState");
-        var error = MenuState<ErrorState>("ErrorState");
-        error.ControllerPrefab = Prefab<ErrorMenuController>("ErrorMenu");
-        error.InRealmState = m_realm;
-        connecting.ControllerPrefab = Prefab<ConnectToNetworkMenuController>("ConnectMenu");
-        connecting.InRealmState = m_realm;
+        var connecting = m_harness.MenuState<ConnectingToNetworkState>("ConnectingToNetworkState");
+        var error = m_harness.MenuState<ErrorState>("ErrorState");
+        error.ControllerPrefab = m_harness.Prefab<ErrorMenuController>("ErrorMenu");
+        error.InRealmState = m_harness.Realm;
+        connecting.ControllerPrefab = m_harness.Prefab<ConnectToNetworkMenuController>("ConnectMenu");
+        connecting.InRealmState = m_harness.Realm;
         connecting.ErrorState = error;
-        connecting.SuccessState = MenuState<GameState>("Lobby");
-        connecting.ReturnState = MenuState<GameState>("Menu");
+        connecting.SuccessState = m_harness.MenuState<GameState>("Lobby");
+        connecting.ReturnState = m_harness.MenuState<GameState>("Menu");
         return connecting;
     }
 
     private QuickMatchState QuickMatch()
     {
-        var prefab = Prefab<QuickMatchMenuController>("QuickMatchMenu");
-        var state = MenuState<QuickMatchState>("QuickMatchState");
+        var prefab = m_harness.Prefab<QuickMatchMenuController>("QuickMatchMenu");
+        var state = m_harness.MenuState<QuickMatchState>("QuickMatchState");
         state.ControllerPrefab = prefab;
         state.RatingIncrementation = AnimationCurve.Linear(0f, 0f, 1f, 100f);
         return state;
@@ -249,139 +230,5 @@ public class MatchmakingTests : IDisposable
         options.CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "C0", rating }, { "C1", queued }, { "C2", statVersion }, { "map", map } };
         var lobby = new TypedLobby(BootstrapMainUI.DefaultLobbyName, LobbyType.SqlLobby);
         return PhotonNetwork.Server.CreateRemoteRoom(name, options, lobby, "host of " + name, Guid.NewGuid().ToString());
-    }
-
-    // The state tree the menus hang from: Menus ─ Realm (the menu states) , Room. Built on first use; the states
-    // are added before it wakes.
-    private T MenuState<T>(string name) where T : GameState
-    {
-        BuildTree();
-        return NewState<T>(name, m_realm.transform);
-    }
-
-    private void BuildTree()
-    {
-        if (m_menus == null)
-        {
-            var menus = new GameObject("Menus");
-            menus.SetActive(false);
-            m_menus = menus.AddComponent<GameState>();
-            m_realm = NewState<MenuRealm>("Realm", menus.transform);
-            m_room = NewState<RecordingRoomState>("Room", menus.transform);
-            m_realm.ActiveRoomState = m_room;
-            m_realm.StatesToNetworkErrorCheck = new List<GameState>();
-            m_menus.InitialSubState = m_realm;
-        }
-    }
-
-    // Wakes the tree (the first time) and enters the state.
-    private void Enter(GameState state)
-    {
-        if (!m_menus.gameObject.activeSelf)
-        {
-            m_menus.gameObject.SetActive(true);
-            Engine.Step();
-        }
-        m_realm.SwitchState(state);
-        Engine.Step();
-    }
-
-    private static T NewState<T>(string name, Transform parent) where T : GameState
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    // A page prefab: the controller with a child for each of its buttons, texts, images and toggles, kept
-    // (active) under an inactive holder, as assets are.
-    private T Prefab<T>(string name) where T : Component
-    {
-        if (m_prefabs == null)
-        {
-            m_prefabs = new GameObject("TestPrefabs");
-            m_prefabs.SetActive(false);
-        }
-        var go = new GameObject(name);
-        go.transform.SetParent(m_prefabs.transform, false);
-        var controller = go.AddComponent<T>();
-        FillUiFields(controller);
-        return controller;
-    }
-
-    private static void FillUiFields(Component component)
-    {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            if (field.GetValue(component) != null && !(field.GetValue(component) is UnityEngine.Object && !(UnityEngine.Object)field.GetValue(component)))
-                continue;
-            var type = field.FieldType;
-            if (type == typeof(Button) || type == typeof(TextMeshProUGUI) || type == typeof(Image) || type == typeof(Toggle)
-                || type == typeof(RectTransform) || type == typeof(TMP_InputField) || type == typeof(Scrollbar) || type == typeof(ScrollRect)
-                || type == typeof(ScrollbarIncrementer) || type == typeof(I2.Loc.LocalizationParamsManager))
-            {
-                var child = new GameObject(field.Name);
-                child.transform.SetParent(component.transform, false);
-                if (type != typeof(RectTransform))
-                    child.AddComponent<RectTransform>();
-                var part = child.GetComponent(type) ?? child.AddComponent(type);
-                field.SetValue(component, part);
-                FillUiFields(part);
-                if (part is Button)
-                    ((Button)part).targetGraphic = child.AddComponent<Image>();
-                if (part is ScrollRect)
-                    ((ScrollRect)part).content = new GameObject("Content").AddComponent<RectTransform>();
-            }
-            else if (type == typeof(UIColorPalette))
-            {
-                field.SetValue(component, ScriptableObject.CreateInstance<UIColorPalette>());
-            }
-        }
-    }
-
-    private void BootToMainMenu()
-    {
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
-        var root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 400 && Program.StatePath(root) != "InRealmState/MainMenuState"; i++)
-            Engine.Step();
-        InputLines.Run("wait 100");
-    }
-
-    // The realm the arena menus belong to, without loading the realm's scene.
-    private class MenuRealm : InRealmState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
-    }
-
-    // The room state: keeps what the realm set on it instead of loading the arena.
-    private class RecordingRoomState : ActiveRoomState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
     }
 }

@@ -19,40 +19,19 @@ using Xunit;
 
 public class MenuTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
     private readonly int m_previousStatVersion = GoogleSheetDatabase.ActiveStatVersion;
-    private GameObject m_prefabs;
-    private GameState m_menus;
-    private MenuRealm m_realm;
-    private RecordingRoomState m_room;
+    private readonly MenuHarness m_harness;
 
     public MenuTests()
     {
-        Engine.Reset();
-        Input.ResetInputAxes(); // keys held at the end of another test
-        typeof(LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFab.PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-        BootToMainMenu();
+        m_harness = new MenuHarness();
         GoogleSheetDatabase.ActiveStatVersion = 7;
     }
 
     public void Dispose()
     {
-        LocalizationManager.CurrentLanguage = "English";
         GoogleSheetDatabase.ActiveStatVersion = m_previousStatVersion;
-        PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFab.PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_harness.Dispose();
     }
 
     // ---- J19: single-player menu ----
@@ -60,29 +39,29 @@ public class MenuTests : IDisposable
     [Fact]
     public void SinglePlayerMenuGoesToPracticeOrTrialsAndBackPopsItsPage()
     {
-        var nav = MenuState<SinglePlayerNavState>("SinglePlayerNavState");
-        nav.SinglePlayerControllerPrefab = Prefab<SinglePlayerController>("SinglePlayerMenu");
-        nav.ReturnState = MenuState<GameState>("Menu");
-        nav.TrialSelectState = MenuState<GameState>("Trials");
-        nav.SetupPracticeModeState = MenuState<GameState>("Practice");
+        var nav = m_harness.MenuState<SinglePlayerNavState>("SinglePlayerNavState");
+        nav.SinglePlayerControllerPrefab = m_harness.Prefab<SinglePlayerController>("SinglePlayerMenu");
+        nav.ReturnState = m_harness.MenuState<GameState>("Menu");
+        nav.TrialSelectState = m_harness.MenuState<GameState>("Trials");
+        nav.SetupPracticeModeState = m_harness.MenuState<GameState>("Practice");
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
-        Enter(nav);
+        m_harness.Enter(nav);
         var menu = (SinglePlayerController)MainUI.Instance.PaperScroll.PeekPage();
         menu.PracticeButton.onClick.Invoke();
         Engine.Step();
-        var afterPractice = m_realm.CurrentSubState.name;
-        Enter(nav);
+        var afterPractice = m_harness.Realm.CurrentSubState.name;
+        m_harness.Enter(nav);
         menu.TheTrials.onClick.Invoke();
         Engine.Step();
-        var afterTrials = m_realm.CurrentSubState.name;
-        Enter(nav);
+        var afterTrials = m_harness.Realm.CurrentSubState.name;
+        m_harness.Enter(nav);
         menu.BackButton.onClick.Invoke();
         Engine.RunFrames(120);
 
         Assert.Equal("Practice", afterPractice);
         Assert.Equal("Trials", afterTrials);
-        Assert.Equal("Menu", m_realm.CurrentSubState.name);
+        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -91,19 +70,19 @@ public class MenuTests : IDisposable
     [Fact]
     public void PracticeStartsFromTheDefaultsAndCreateOpensAnOfflinePracticeRoomWithTheChoices()
     {
-        var setup = MenuState<SetupPracticeModeState>("SetupPracticeModeState");
-        var prefab = Prefab<SetupPracticeModeController>("PracticeMenu");
+        var setup = m_harness.MenuState<SetupPracticeModeState>("SetupPracticeModeState");
+        var prefab = m_harness.Prefab<SetupPracticeModeController>("PracticeMenu");
         prefab.MapFactions = new[] { Faction.Human, Faction.Undead, Faction.Demon };
         prefab.MapToggle = ToggleGroupOf(prefab, "MapToggle", 3);
         prefab.OpponentToggle = ToggleGroupOf(prefab, "OpponentToggle", 3);
-        prefab.DifficultyButtonImages = new List<Image> { UiPart<Image>(prefab, "Easy"), UiPart<Image>(prefab, "Medium"), UiPart<Image>(prefab, "Hard") };
+        prefab.DifficultyButtonImages = new List<Image> { MenuHarness.UiPart<Image>(prefab, "Easy"), MenuHarness.UiPart<Image>(prefab, "Medium"), MenuHarness.UiPart<Image>(prefab, "Hard") };
         prefab.Defaults = ScriptableObject.CreateInstance<PracticeDefaults>();
         prefab.Defaults.Map = Faction.Demon;
         prefab.Defaults.AIFaction = Faction.Undead;
         prefab.Defaults.Difficulty = 0.5f;
         setup.ControllerPrefab = prefab;
 
-        Enter(setup);
+        m_harness.Enter(setup);
         var menu = (SetupPracticeModeController)MainUI.Instance.PaperScroll.PeekPage();
         var defaults = new object[] { menu.SelectedMapFaction, menu.OpponentFaction, menu.Difficulty };
         var highlighted = menu.DifficultyButtonImages.Select(i => i.enabled).ToArray();
@@ -117,12 +96,12 @@ public class MenuTests : IDisposable
         Assert.Equal(new[] { false, true, false }, highlighted);
         Assert.Equal(new[] { false, false, true }, menu.DifficultyButtonImages.Select(i => i.enabled).ToArray());
         Assert.True(PhotonNetwork.offlineMode);
-        Assert.Same(m_room, m_menus.CurrentSubState);
-        Assert.Equal(ScriptLocalization.MNU_Practice, m_room.Room.Name);
-        Assert.Equal(Faction.Undead, m_room.Room.Map);
-        Assert.True(m_room.IsPracticeRoom);
-        Assert.False(m_room.RoomExists);
-        var match = Assert.IsType<PracticeMatchSettings>(m_room.MatchSettings);
+        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
+        Assert.Equal(ScriptLocalization.MNU_Practice, m_harness.Room.Room.Name);
+        Assert.Equal(Faction.Undead, m_harness.Room.Room.Map);
+        Assert.True(m_harness.Room.IsPracticeRoom);
+        Assert.False(m_harness.Room.RoomExists);
+        var match = Assert.IsType<PracticeMatchSettings>(m_harness.Room.MatchSettings);
         Assert.Equal(Faction.Demon, Private(match, "m_opponentFaction"));
         Assert.Equal(1f, Private(match, "m_difficulty"));
     }
@@ -133,11 +112,11 @@ public class MenuTests : IDisposable
     public void CreateArenaNamesItFromTheRoomNamesAndOpensAPrivateVersusRoom()
     {
         RoomNames(new[] { "TST_Adj_Storm" }, new[] { "TST_Noun_Hall" });
-        var create = MenuState<CreateRoomState>("CreateRoomState");
-        create.ControllerPrefab = Prefab<CreateRoomController>("CreateRoomMenu");
+        var create = m_harness.MenuState<CreateRoomState>("CreateRoomState");
+        create.ControllerPrefab = m_harness.Prefab<CreateRoomController>("CreateRoomMenu");
         create.ControllerPrefab.ArenaToggle = ToggleGroupOf(create.ControllerPrefab, "ArenaToggle", 2);
 
-        Enter(create);
+        m_harness.Enter(create);
         var menu = (CreateRoomController)MainUI.Instance.PaperScroll.PeekPage();
         var nameShown = menu.RoomName;
         var typeAtFirst = menu.ArenaType;
@@ -147,13 +126,13 @@ public class MenuTests : IDisposable
 
         Assert.Equal("STORMY HALL", nameShown);
         Assert.Equal(CreateRoomController.eArenaType.Public, typeAtFirst);
-        Assert.Same(m_room, m_menus.CurrentSubState);
-        Assert.Equal("STORMY HALL", m_room.Room.Name);
-        Assert.Equal(CreateRoomController.eArenaType.Private, m_room.Room.ArenaType);
-        Assert.Equal(7, m_room.Room.StatVersion);
-        Assert.False(m_room.RoomExists);
-        Assert.False(m_room.IsPracticeRoom);
-        Assert.IsType<VersusMatchSettings>(m_room.MatchSettings);
+        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
+        Assert.Equal("STORMY HALL", m_harness.Room.Room.Name);
+        Assert.Equal(CreateRoomController.eArenaType.Private, m_harness.Room.Room.ArenaType);
+        Assert.Equal(7, m_harness.Room.Room.StatVersion);
+        Assert.False(m_harness.Room.RoomExists);
+        Assert.False(m_harness.Room.IsPracticeRoom);
+        Assert.IsType<VersusMatchSettings>(m_harness.Room.MatchSettings);
     }
 
     // ---- J17: room model ----
@@ -200,16 +179,16 @@ public class MenuTests : IDisposable
         var label = new GameObject("Label");
         var text = label.AddComponent<TextMeshProUGUI>();
         label.AddComponent<Localize>().SetTerm("TST_Practice");
-        var state = MenuState<LanguageSettingsState>("LanguageSettingsState");
-        var prefab = Prefab<LanguageSettingsController>("LanguageMenu");
-        prefab.LanguageButtons = new[] { UiPart<Button>(prefab, "English"), UiPart<Button>(prefab, "French") };
+        var state = m_harness.MenuState<LanguageSettingsState>("LanguageSettingsState");
+        var prefab = m_harness.Prefab<LanguageSettingsController>("LanguageMenu");
+        prefab.LanguageButtons = new[] { MenuHarness.UiPart<Button>(prefab, "English"), MenuHarness.UiPart<Button>(prefab, "French") };
         foreach (var button in prefab.LanguageButtons)
             button.gameObject.AddComponent<Image>();
         state.LanguageControllerPrefab = prefab;
-        state.ReturnState = MenuState<GameState>("Settings");
+        state.ReturnState = m_harness.MenuState<GameState>("Settings");
         System.IO.File.Delete("LocalSettings.json");
 
-        Enter(state);
+        m_harness.Enter(state);
         var menu = (LanguageSettingsController)MainUI.Instance.PaperScroll.PeekPage();
         var englishText = text.text;
         menu.LanguageButtons[1].onClick.Invoke();
@@ -223,7 +202,7 @@ public class MenuTests : IDisposable
         Assert.Equal("French", LocalizationManager.CurrentLanguage);
         Assert.Equal(new[] { menu.UnselectedLanguageColor, menu.CurrLanguageColor }, colours);
         Assert.True(System.IO.File.Exists("LocalSettings.json"));
-        Assert.Equal("Settings", m_realm.CurrentSubState.name);
+        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
         Assert.False(menu);
     }
 
@@ -304,14 +283,14 @@ public class MenuTests : IDisposable
     // The key mapping page as InRealmControlsState opens it: instantiated, shown, pushed on the menu scroll.
     private KeyMappingScreenController KeyMappingScreen()
     {
-        var row = Prefab<KeyMappingInfoController>("KeyMappingRow");
+        var row = m_harness.Prefab<KeyMappingInfoController>("KeyMappingRow");
         row.gameObject.AddComponent<RectTransform>();
         row.Exclamation = new GameObject("Exclamation");
         row.Exclamation.transform.SetParent(row.transform, false);
-        var list = Prefab<KeyMappingListController>("KeyMappingList");
+        var list = m_harness.Prefab<KeyMappingListController>("KeyMappingList");
         list.keymappingInfoPrefab = row.gameObject;
-        list.ScrollbarIncrementer = UiPart<ScrollbarIncrementer>(list, "Scrollbar");
-        var prefab = Prefab<KeyMappingScreenController>("KeyMappingScreen");
+        list.ScrollbarIncrementer = MenuHarness.UiPart<ScrollbarIncrementer>(list, "Scrollbar");
+        var prefab = m_harness.Prefab<KeyMappingScreenController>("KeyMappingScreen");
         prefab.KeyMappingListControllerPrefab = list.gameObject;
         prefab.Exclamation = new GameObject("Exclamation");
         prefab.Exclamation.transform.SetParent(prefab.transform, false);
@@ -355,135 +334,12 @@ public class MenuTests : IDisposable
     // the group, so turning it on there fails; in Unity it is not yet active and enabled at that point.)
     private static ToggleGroup ToggleGroupOf(Component page, string name, int count)
     {
-        var group = UiPart<ToggleGroup>(page, name);
+        var group = MenuHarness.UiPart<ToggleGroup>(page, name);
         for (int i = 0; i < count; i++)
         {
-            var toggle = UiPart<Toggle>(group, name + i);
+            var toggle = MenuHarness.UiPart<Toggle>(group, name + i);
             toggle.isOn = false;
         }
         return group;
-    }
-
-    private static T UiPart<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<RectTransform>();
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    private T MenuState<T>(string name) where T : GameState
-    {
-        if (m_menus == null)
-        {
-            var menus = new GameObject("Menus");
-            menus.SetActive(false);
-            m_menus = menus.AddComponent<GameState>();
-            m_realm = NewState<MenuRealm>("Realm", menus.transform);
-            m_room = NewState<RecordingRoomState>("Room", menus.transform);
-            m_realm.ActiveRoomState = m_room;
-            m_realm.StatesToNetworkErrorCheck = new List<GameState>();
-            m_menus.InitialSubState = m_realm;
-        }
-        return NewState<T>(name, m_realm.transform);
-    }
-
-    private void Enter(GameState state)
-    {
-        if (!m_menus.gameObject.activeSelf)
-        {
-            m_menus.gameObject.SetActive(true);
-            Engine.Step();
-        }
-        m_realm.SwitchState(state);
-        Engine.RunFrames(60); // the page scrolls in
-    }
-
-    private static T NewState<T>(string name, Transform parent) where T : GameState
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    // A page prefab: the controller with a child for each of its buttons, texts and images, kept (active) under
-    // an inactive holder, as assets are.
-    private T Prefab<T>(string name) where T : Component
-    {
-        if (m_prefabs == null)
-        {
-            m_prefabs = new GameObject("TestPrefabs");
-            m_prefabs.SetActive(false);
-        }
-        var go = new GameObject(name);
-        go.transform.SetParent(m_prefabs.transform, false);
-        var controller = go.AddComponent<T>();
-        FillUiFields(controller);
-        return controller;
-    }
-
-    private static void FillUiFields(Component component)
-    {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            object value = field.GetValue(component);
-            if (value != null && !(value is UnityEngine.Object && !(UnityEngine.Object)value))
-                continue;
-            var type = field.FieldType;
-            if (type == typeof(Button) || type == typeof(TextMeshProUGUI) || type == typeof(Image) || type == typeof(RectTransform))
-            {
-                var part = UiPart<Component>(component, field.Name);
-                part = part.GetComponent(type) ?? part.gameObject.AddComponent(type);
-                field.SetValue(component, part);
-                if (part is Button)
-                    ((Button)part).targetGraphic = part.gameObject.AddComponent<Image>();
-            }
-        }
-    }
-
-    private void BootToMainMenu()
-    {
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
-        var root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 400 && Program.StatePath(root) != "InRealmState/MainMenuState"; i++)
-            Engine.Step();
-        InputLines.Run("wait 100");
-    }
-
-    // The realm the menus belong to, without loading the realm's scene.
-    private class MenuRealm : InRealmState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
-    }
-
-    // The room state: keeps what the realm set on it instead of loading the arena.
-    private class RecordingRoomState : ActiveRoomState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
     }
 }

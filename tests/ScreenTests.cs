@@ -19,39 +19,14 @@ using Xunit;
 
 public class ScreenTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
-    private GameState m_root;
-    private GameObject m_prefabs;
-    private GameState m_menus;
-    private MenuRealm m_realm;
+    private readonly MenuHarness m_harness = new MenuHarness();
     private bool m_activeRoomSet;
-
-    public ScreenTests()
-    {
-        Engine.Reset();
-        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        Input.ResetInputAxes();
-        PlayFab.PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-        BootToMainMenu();
-    }
 
     public void Dispose()
     {
         if (m_activeRoomSet)
             typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, null);
-        PlayfabConfig.Config = null;
-        PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        m_dir.Dispose();
+        m_harness.Dispose();
     }
 
     // ---- J133: title config and announcements ----
@@ -60,9 +35,9 @@ public class ScreenTests : IDisposable
     public void AnnouncementsPageShowsTheNewestAndOkAcknowledgesItAndGoesToTheMainMenu()
     {
         Config("{\"Announcements\":[{\"ID\":4,\"Body\":\"Season two\"},{\"ID\":3,\"Body\":\"Old news\"}]}");
-        var realm = m_root.GetSubStateWithName("InRealmState");
+        var realm = m_harness.Root.GetSubStateWithName("InRealmState");
         var announcements = (AnnouncementsState)realm.GetSubStateWithName("AnnouncementsState");
-        announcements.ControllerPrefab = Prefab<AnnouncementsController>("AnnouncementsPage");
+        announcements.ControllerPrefab = m_harness.Prefab<AnnouncementsController>("AnnouncementsPage");
         bool unseenBefore = PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
 
         realm.SwitchState(announcements);
@@ -109,15 +84,15 @@ public class ScreenTests : IDisposable
     {
         var unit = UnitEntry();
         var main = Navigation("CDX_Main", unit, Navigation("CDX_Spells"));
-        var codex = MenuState<CodexState>("CodexState");
+        var codex = m_harness.MenuState<CodexState>("CodexState");
         codex.MainPageData = main;
         codex.NavControllerPrefab = CodexNavPrefab();
-        codex.ReturnState = MenuState<GameState>("Menu");
-        codex.TutorialState = MenuState<GameState>("Tutorial");
+        codex.ReturnState = m_harness.MenuState<GameState>("Menu");
+        codex.TutorialState = m_harness.MenuState<GameState>("Tutorial");
         CodexPagePrefabs();
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
-        Enter(codex);
+        m_harness.Enter(codex);
         var nav = (CodexNavPageController)MainUI.Instance.PaperScroll.PeekPage();
         var buttons = nav.NavButtonArea.GetComponentsInChildren<CodexNavButtonController>();
         buttons[0].NavButton.onClick.Invoke();
@@ -146,7 +121,7 @@ public class ScreenTests : IDisposable
         Assert.NotNull(infoPage);
         Assert.Same(statPage, afterInfoBack);
         Assert.Same(nav, afterStatBack);
-        Assert.Equal("Menu", m_realm.CurrentSubState.name);
+        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -190,39 +165,39 @@ public class ScreenTests : IDisposable
     [Fact]
     public void SettingsPagesOpenTheirStatesAndLeavingForGraphicsOrBackSavesTheProfileSettings()
     {
-        var settings = MenuState<InRealmSettingsState>("InRealmSettingsState");
-        settings.NonVrControllerPrefab = Prefab<SettingsNavigationController>("SettingsMenu");
+        var settings = m_harness.MenuState<InRealmSettingsState>("InRealmSettingsState");
+        settings.NonVrControllerPrefab = m_harness.Prefab<SettingsNavigationController>("SettingsMenu");
         settings.VrControllerPrefab = settings.NonVrControllerPrefab;
-        settings.ControlsState = MenuState<GameState>("Controls");
-        settings.GraphicsState = MenuState<GameState>("Graphics");
-        settings.AudioState = MenuState<GameState>("Audio");
-        settings.LanguageState = MenuState<GameState>("Languages");
-        settings.ComfortSettingsState = MenuState<GameState>("Comfort");
-        settings.ReturnState = MenuState<GameState>("Menu");
+        settings.ControlsState = m_harness.MenuState<GameState>("Controls");
+        settings.GraphicsState = m_harness.MenuState<GameState>("Graphics");
+        settings.AudioState = m_harness.MenuState<GameState>("Audio");
+        settings.LanguageState = m_harness.MenuState<GameState>("Languages");
+        settings.ComfortSettingsState = m_harness.MenuState<GameState>("Comfort");
+        settings.ReturnState = m_harness.MenuState<GameState>("Menu");
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
         var visited = new List<string>();
 
-        Enter(settings);
+        m_harness.Enter(settings);
         var menu = (SettingsNavigationController)MainUI.Instance.PaperScroll.PeekPage();
         PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 2;
         foreach (var button in new[] { menu.ControlsButton, menu.ComfortSettingsButton, menu.AudioButton, menu.LanguagesButton })
         {
             button.onClick.Invoke();
             Engine.Step();
-            visited.Add(m_realm.CurrentSubState.name);
-            Enter(settings);
+            visited.Add(m_harness.Realm.CurrentSubState.name);
+            m_harness.Enter(settings);
         }
         string savedComfortAfterAll = SavedProfile().ComfortSettingsData;
         PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 3;
         menu.ControlsButton.onClick.Invoke();
         Engine.Step();
         string savedAfterControls = SavedProfile().ComfortSettingsData;
-        Enter(settings);
+        m_harness.Enter(settings);
         menu.GraphicsButton.onClick.Invoke();
         Engine.Step();
-        visited.Add(m_realm.CurrentSubState.name);
+        visited.Add(m_harness.Realm.CurrentSubState.name);
         string savedAfterGraphics = SavedProfile().ComfortSettingsData;
-        Enter(settings);
+        m_harness.Enter(settings);
         PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 1;
         menu.BackButton.onClick.Invoke();
         Engine.RunFrames(120);
@@ -232,7 +207,7 @@ public class ScreenTests : IDisposable
         Assert.Contains("\"TableOrbitIndex\":2", savedAfterControls); // Controls leaves without saving
         Assert.Contains("\"TableOrbitIndex\":3", savedAfterGraphics);
         Assert.Contains("\"TableOrbitIndex\":1", SavedProfile().ComfortSettingsData);
-        Assert.Equal("Menu", m_realm.CurrentSubState.name);
+        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -241,12 +216,12 @@ public class ScreenTests : IDisposable
     [Fact]
     public void ComfortChoicesAreHighlightedKeptInTheProfileAndGazeTurnsOffTheHandOnlyOptions()
     {
-        var comfort = MenuState<RALRENOR.gameStates.InRealmComfortSettingsState>("ComfortState");
+        var comfort = m_harness.MenuState<RALRENOR.gameStates.InRealmComfortSettingsState>("ComfortState");
         comfort.ComfortSettingsRealmNonVR = ComfortPrefab();
-        comfort.ReturnState = MenuState<GameState>("Settings");
+        comfort.ReturnState = m_harness.MenuState<GameState>("Settings");
         var settings = PlayerProfile.CurrentPlayer.ComfortSettings;
 
-        Enter(comfort);
+        m_harness.Enter(comfort);
         var page = (ComfortSettingsController)MainUI.Instance.PaperScroll.PeekPage();
         bool saveOrbitShown = page.SaveOrbitPositionButton.gameObject.activeSelf;
         page.FortyOrbitButton.onClick.Invoke();
@@ -274,7 +249,7 @@ public class ScreenTests : IDisposable
         Assert.Contains("\"TableOrbitIndex\":3", saved.ComfortSettingsData);
         Assert.Contains("\"ControlMethodIndex\":" + (int)ControllerSetup.PointerMode.Gaze, saved.ComfortSettingsData);
         Assert.Contains("\"GlobalRadius\":1.5", saved.PersonalSpaceSettingsData);
-        Assert.Equal("Settings", m_realm.CurrentSubState.name);
+        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
     }
 
     // ---- J137: players in the arena ----
@@ -323,12 +298,12 @@ public class ScreenTests : IDisposable
         friends.Add(Friend("pf-ann", "Ann", SSTP.SSTPFriend.TAG_INVITE_SENT));
         friends.Add(Friend("pf-bob", "", SSTP.SSTPFriend.TAG_INVITE_REQUESTED));
         friends.Add(Friend("pf-cid", "Cid", SSTP.SSTPFriend.TAG_INVITE_SENT));
-        var state = MenuState<FriendsListState>("FriendsListState");
+        var state = m_harness.MenuState<FriendsListState>("FriendsListState");
         state.ControllerPrefab = FriendsListPrefab(2);
-        state.ReturnState = MenuState<GameState>("Social");
+        state.ReturnState = m_harness.MenuState<GameState>("Social");
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
-        Enter(state);
+        m_harness.Enter(state);
         var page = (FriendsListController)MainUI.Instance.PaperScroll.PeekPage();
         var viewport = page.FriendListContainer.GetComponentInChildren<FriendsListViewportController>();
         var rows = viewport.ContentContainer.GetComponentsInChildren<FriendInfoController>(true);
@@ -348,7 +323,7 @@ public class ScreenTests : IDisposable
         Assert.False(canGoBackAPage);
         Assert.Equal(new[] { "Cid: " + sent, "-" }, secondPage);
         Assert.False(viewport.PageRight.interactable);
-        Assert.Equal("Social", m_realm.CurrentSubState.name);
+        Assert.Equal("Social", m_harness.Realm.CurrentSubState.name);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -356,7 +331,7 @@ public class ScreenTests : IDisposable
 
     private ComfortSettingsController ComfortPrefab()
     {
-        var page = Prefab<ComfortSettingsController>("ComfortPage");
+        var page = m_harness.Prefab<ComfortSettingsController>("ComfortPage");
         page.OrbitImages = Images(page, "Orbit", 4);
         page.ControlMethodImages = Images(page, "ControlMethod", 3);
         page.VignetteImages = Images(page, "Vignette", 2);
@@ -369,16 +344,16 @@ public class ScreenTests : IDisposable
 
     private static List<Image> Images(Component page, string name, int count)
     {
-        return Enumerable.Range(0, count).Select(i => UiPart<Image>(page, name + i)).ToList();
+        return Enumerable.Range(0, count).Select(i => MenuHarness.UiPart<Image>(page, name + i)).ToList();
     }
 
     private PlayersInArenaController PlayersInArenaPrefab()
     {
-        var row = Prefab<PlayerInfoController>("PlayerInfo");
-        row.NewFriendNotification = UiPart<NewFriendNotification>(row, "NewFriend");
-        row.InviteSentNotification = UiPart<InviteSentNotification>(row, "InviteSent");
-        var list = Prefab<PlayerListController>("PlayerList");
-        var page = Prefab<PlayersInArenaController>("PlayersInArena");
+        var row = m_harness.Prefab<PlayerInfoController>("PlayerInfo");
+        row.NewFriendNotification = MenuHarness.UiPart<NewFriendNotification>(row, "NewFriend");
+        row.InviteSentNotification = MenuHarness.UiPart<InviteSentNotification>(row, "InviteSent");
+        var list = m_harness.Prefab<PlayerListController>("PlayerList");
+        var page = m_harness.Prefab<PlayersInArenaController>("PlayersInArena");
         page.PlayerListControllerPrefab = list.gameObject;
         page.PlayerInfoPrefab = row.gameObject;
         return page;
@@ -401,7 +376,7 @@ public class ScreenTests : IDisposable
     // The arena's room as the active room state holds it once it has been entered.
     private void SetActiveRoom(RALRENOR.Room room)
     {
-        var state = MenuState<ActiveRoomState>("ArenaRoom");
+        var state = m_harness.MenuState<ActiveRoomState>("ArenaRoom");
         state.Room = room;
         typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, state);
         m_activeRoomSet = true;
@@ -419,33 +394,33 @@ public class ScreenTests : IDisposable
 
     private FriendsListController FriendsListPrefab(int perPage)
     {
-        var row = Prefab<FriendInfoController>("FriendInfo");
+        var row = m_harness.Prefab<FriendInfoController>("FriendInfo");
         row.gameObject.AddComponent<RectTransform>();
-        row.NewFriendNotification = UiPart<NewFriendNotification>(row, "NewFriend");
-        row.InviteSentNotification = UiPart<InviteSentNotification>(row, "InviteSent");
-        var viewport = Prefab<FriendsListViewportController>("FriendsViewport");
+        row.NewFriendNotification = MenuHarness.UiPart<NewFriendNotification>(row, "NewFriend");
+        row.InviteSentNotification = MenuHarness.UiPart<InviteSentNotification>(row, "InviteSent");
+        var viewport = m_harness.Prefab<FriendsListViewportController>("FriendsViewport");
         viewport.ItemsPerPage = perPage;
         viewport.InfoPrefab = row.gameObject;
         viewport.ScrollbarIncrementer = Scrollbar(viewport);
-        var page = Prefab<FriendsListController>("FriendsList");
+        var page = m_harness.Prefab<FriendsListController>("FriendsList");
         page.FriendListViewportControllerPrefab = viewport.gameObject;
         return page;
     }
 
     private static ScrollbarIncrementer Scrollbar(Component list)
     {
-        var incrementer = UiPart<ScrollbarIncrementer>(list, "Scrollbar");
-        incrementer.Scrollbar = UiPart<Scrollbar>(incrementer, "Bar");
-        incrementer.ScrollRect = UiPart<ScrollRect>(incrementer, "ScrollRect");
-        incrementer.ScrollRect.content = UiPart<RectTransform>(incrementer.ScrollRect, "Content");
-        incrementer.IncrementButton = UiPart<Button>(incrementer, "Up");
-        incrementer.DecrementButton = UiPart<Button>(incrementer, "Down");
+        var incrementer = MenuHarness.UiPart<ScrollbarIncrementer>(list, "Scrollbar");
+        incrementer.Scrollbar = MenuHarness.UiPart<Scrollbar>(incrementer, "Bar");
+        incrementer.ScrollRect = MenuHarness.UiPart<ScrollRect>(incrementer, "ScrollRect");
+        incrementer.ScrollRect.content = MenuHarness.UiPart<RectTransform>(incrementer.ScrollRect, "Content");
+        incrementer.IncrementButton = MenuHarness.UiPart<Button>(incrementer, "Up");
+        incrementer.DecrementButton = MenuHarness.UiPart<Button>(incrementer, "Down");
         return incrementer;
     }
 
     private PlayerProfile SavedProfile()
     {
-        return PlayerProfile.LoadFromFile(Path.Combine(m_dir.Path, "player.json"));
+        return PlayerProfile.LoadFromFile(Path.Combine(m_harness.DataPath, "player.json"));
     }
 
     // The title config as the splash reads it from the title data.
@@ -508,11 +483,11 @@ public class ScreenTests : IDisposable
 
     private CodexNavPageController CodexNavPrefab()
     {
-        var button = Prefab<CodexNavButtonController>("CodexNavButton");
+        var button = m_harness.Prefab<CodexNavButtonController>("CodexNavButton");
         button.gameObject.AddComponent<RectTransform>();
-        var nav = Prefab<CodexNavPageController>("CodexNav");
+        var nav = m_harness.Prefab<CodexNavPageController>("CodexNav");
         nav.NavButtonPrefab = button.gameObject;
-        nav.NavButtonArea = UiPart<RectTransform>(nav, "NavButtonArea");
+        nav.NavButtonArea = MenuHarness.UiPart<RectTransform>(nav, "NavButtonArea");
         nav.NavButtonLayouts = new List<MenuLayout> { Layout(nav, 2) };
         return nav;
     }
@@ -520,135 +495,27 @@ public class ScreenTests : IDisposable
     // The codex pages the handlers open, in the controller provider.
     private void CodexPagePrefabs()
     {
-        var stat = Prefab<CodexStatController>("CodexStat");
+        var stat = m_harness.Prefab<CodexStatController>("CodexStat");
         stat.gameObject.AddComponent<RectTransform>();
-        stat.StarNumbers = new TMP_Text[] { UiPart<TextMeshProUGUI>(stat, "Star1"), UiPart<TextMeshProUGUI>(stat, "Star2") };
+        stat.StarNumbers = new TMP_Text[] { MenuHarness.UiPart<TextMeshProUGUI>(stat, "Star1"), MenuHarness.UiPart<TextMeshProUGUI>(stat, "Star2") };
         stat.Stars = new GameObject[0];
-        stat.LevelHighlight = UiPart<RectTransform>(stat, "LevelHighlight").gameObject;
+        stat.LevelHighlight = MenuHarness.UiPart<RectTransform>(stat, "LevelHighlight").gameObject;
         stat.LevelHighlight.SetActive(false);
-        var page = Prefab<CodexStatPageController>("CodexStatPage");
+        var page = m_harness.Prefab<CodexStatPageController>("CodexStatPage");
         page.StatControllerPrefab = stat.gameObject;
-        page.StatParent = UiPart<RectTransform>(page, "StatParent");
+        page.StatParent = MenuHarness.UiPart<RectTransform>(page, "StatParent");
         page.StatLayouts = new List<MenuLayout> { Layout(page, 4) };
         var controllers = ControllerManager.Instance.Controllers;
         controllers.CodexNavController = CodexNavPrefab();
         controllers.UnitStatController = page;
         controllers.SpellTowerStatController = page;
-        controllers.CodexInfoPageController = Prefab<CodexInfoPageController>("CodexInfoPage");
+        controllers.CodexInfoPageController = m_harness.Prefab<CodexInfoPageController>("CodexInfoPage");
     }
 
     private static MenuLayout Layout(Component page, int slots)
     {
-        var layout = UiPart<MenuLayout>(page, "Layout" + slots);
-        layout.PrimarySlots = Enumerable.Range(0, slots).Select(i => (Transform)UiPart<RectTransform>(layout, "Slot" + i)).ToArray();
+        var layout = MenuHarness.UiPart<MenuLayout>(page, "Layout" + slots);
+        layout.PrimarySlots = Enumerable.Range(0, slots).Select(i => (Transform)MenuHarness.UiPart<RectTransform>(layout, "Slot" + i)).ToArray();
         return layout;
-    }
-
-    private static T UiPart<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<RectTransform>();
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    private T MenuState<T>(string name) where T : GameState
-    {
-        if (m_menus == null)
-        {
-            var menus = new GameObject("Menus");
-            menus.SetActive(false);
-            m_menus = menus.AddComponent<GameState>();
-            m_realm = NewState<MenuRealm>("Realm", menus.transform);
-            m_realm.ActiveRoomState = NewState<ActiveRoomState>("Room", menus.transform);
-            m_realm.StatesToNetworkErrorCheck = new List<GameState>();
-            m_menus.InitialSubState = m_realm;
-        }
-        return NewState<T>(name, m_realm.transform);
-    }
-
-    private void Enter(GameState state)
-    {
-        if (!m_menus.gameObject.activeSelf)
-        {
-            m_menus.gameObject.SetActive(true);
-            Engine.Step();
-        }
-        m_realm.SwitchState(state);
-        Engine.RunFrames(60); // the page scrolls in
-    }
-
-    private static T NewState<T>(string name, Transform parent) where T : GameState
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    // A page prefab: the controller with a child for each of its buttons, texts and images, kept (active) under
-    // an inactive holder, as assets are.
-    private T Prefab<T>(string name) where T : Component
-    {
-        if (m_prefabs == null)
-        {
-            m_prefabs = new GameObject("TestPrefabs");
-            m_prefabs.SetActive(false);
-        }
-        var go = new GameObject(name);
-        go.transform.SetParent(m_prefabs.transform, false);
-        var controller = go.AddComponent<T>();
-        FillUiFields(controller);
-        return controller;
-    }
-
-    private static void FillUiFields(Component component)
-    {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            object value = field.GetValue(component);
-            if (value != null && !(value is UnityEngine.Object && !(UnityEngine.Object)value))
-                continue;
-            var type = field.FieldType;
-            if (type == typeof(TMP_Text))
-                type = typeof(TextMeshProUGUI);
-            if (type == typeof(Button) || type == typeof(TextMeshProUGUI) || type == typeof(Image) || type == typeof(RectTransform))
-            {
-                var part = UiPart<Component>(component, field.Name);
-                part = part.GetComponent(type) ?? part.gameObject.AddComponent(type);
-                field.SetValue(component, part);
-                if (part is Button)
-                    ((Button)part).targetGraphic = part.gameObject.AddComponent<Image>();
-            }
-        }
-    }
-
-    private void BootToMainMenu()
-    {
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(Path.Combine(m_dir.Path, "player.json"));
-        m_root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 400 && Program.StatePath(m_root) != "InRealmState/MainMenuState"; i++)
-            Engine.Step();
-        InputLines.Run("wait 100");
-    }
-
-    // The realm the menus belong to, without loading the realm's scene.
-    private class MenuRealm : InRealmState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
     }
 }

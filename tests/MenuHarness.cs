@@ -1,0 +1,205 @@
+// The boot-to-menu harness shared by MenuTests, MatchmakingTests, ScreenTests and SettingsScreenTests: boots the
+// start's scene to the main menu (which gives the menu scroll, the player and the systems), then builds the states a
+// test needs under a realm of its own (a realm that doesn't load its scene) beside a room state that records what
+// it is asked to open, and page prefabs with their buttons, texts, images and toggles filled in.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using I2.Loc;
+using RALRENOR;
+using RALRENOR.GameStates;
+using RALRENOR.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+internal sealed class MenuHarness : IDisposable
+{
+    private readonly ScratchDirectory m_dir;
+    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private GameObject m_prefabs;
+
+    // The boot scene's root state, and the tree the test's menus hang from: Menus ─ Realm (the menu states), Room.
+    public GameState Root { get; private set; }
+    public GameState Menus { get; private set; }
+    public MenuRealm Realm { get; private set; }
+    public RecordingRoomState Room { get; private set; }
+
+    // The scratch folder that is both the working folder and the persistent data path (player.json, LocalSettings.json).
+    public string DataPath
+    {
+        get { return m_dir.Path; }
+    }
+
+    public MenuHarness()
+    {
+        Engine.Reset();
+        Input.ResetInputAxes(); // keys held at the end of another test
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
+        PlayFab.PlayFabLocalService.Reset();
+        PhotonNetwork.ResetState();
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        PlayfabConfig.Config = null;
+        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
+        UserInfo.Current.IgnorePlayfab = true;
+        UserInfo.Current.IgnoreSteam = true;
+        m_dir = new ScratchDirectory();
+        Application.SetPersistentDataPath(m_dir.Path);
+        BootToMainMenu();
+    }
+
+    public void Dispose()
+    {
+        LocalizationManager.CurrentLanguage = "English";
+        PlayfabConfig.Config = null;
+        PhotonNetwork.ResetState();
+        Application.SetPersistentDataPath(m_previousDataPath);
+        PlayFab.PlayFabSettings.TitleDataPath = null;
+        m_dir.Dispose();
+    }
+
+    // A state under the test's realm. The tree is built on first use; states are added before it wakes.
+    public T MenuState<T>(string name) where T : GameState
+    {
+        BuildTree();
+        return NewState<T>(name, Realm.transform);
+    }
+
+    public void BuildTree()
+    {
+        if (Menus != null)
+            return;
+        var menus = new GameObject("Menus");
+        menus.SetActive(false);
+        Menus = menus.AddComponent<GameState>();
+        Realm = NewState<MenuRealm>("Realm", menus.transform);
+        Room = NewState<RecordingRoomState>("Room", menus.transform);
+        Realm.ActiveRoomState = Room;
+        Realm.StatesToNetworkErrorCheck = new List<GameState>();
+        Menus.InitialSubState = Realm;
+    }
+
+    // Wakes the tree (the first time), enters the state and runs the frames its page takes to scroll in.
+    public void Enter(GameState state, int frames = 60)
+    {
+        if (!Menus.gameObject.activeSelf)
+        {
+            Menus.gameObject.SetActive(true);
+            Engine.Step();
+        }
+        Realm.SwitchState(state);
+        Engine.RunFrames(frames);
+    }
+
+    public static T NewState<T>(string name, Transform parent) where T : GameState
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    // A page prefab: the controller with a child for each of its buttons, texts, images, toggles and scroll parts,
+    // kept (active) under an inactive holder, as assets are.
+    public T Prefab<T>(string name) where T : Component
+    {
+        if (m_prefabs == null)
+        {
+            m_prefabs = new GameObject("TestPrefabs");
+            m_prefabs.SetActive(false);
+        }
+        var go = new GameObject(name);
+        go.transform.SetParent(m_prefabs.transform, false);
+        var controller = go.AddComponent<T>();
+        FillUiFields(controller);
+        return controller;
+    }
+
+    // A child of the page with a RectTransform and the component.
+    public static T UiPart<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.AddComponent<RectTransform>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    private static readonly Type[] s_uiPartTypes =
+    {
+        typeof(Button), typeof(TextMeshProUGUI), typeof(Image), typeof(Toggle), typeof(RectTransform), typeof(TMP_InputField),
+        typeof(Scrollbar), typeof(ScrollRect), typeof(ScrollbarIncrementer), typeof(LocalizationParamsManager),
+    };
+
+    private static void FillUiFields(Component component)
+    {
+        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = field.GetValue(component);
+            if (value != null && !(value is UnityEngine.Object && !(UnityEngine.Object)value))
+                continue;
+            var type = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
+            if (Array.IndexOf(s_uiPartTypes, type) >= 0)
+            {
+                var part = UiPart<RectTransform>(component, field.Name);
+                var filled = part.GetComponent(type) ?? part.gameObject.AddComponent(type);
+                field.SetValue(component, filled);
+                FillUiFields(filled);
+                if (filled is Button)
+                    ((Button)filled).targetGraphic = part.gameObject.AddComponent<Image>();
+                if (filled is ScrollRect)
+                    ((ScrollRect)filled).content = new GameObject("Content").AddComponent<RectTransform>();
+            }
+            else if (type == typeof(UIColorPalette))
+            {
+                field.SetValue(component, ScriptableObject.CreateInstance<UIColorPalette>());
+            }
+        }
+    }
+
+    // A returning player (not a first-time user) boots the start's scene and presses through the splash.
+    private void BootToMainMenu()
+    {
+        var profile = PlayerProfile.CreateNew();
+        profile.FirstTimeUser = false;
+        profile.Name = "Thor";
+        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
+        Root = Scene.Build();
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 400 && Program.StatePath(Root) != "InRealmState/MainMenuState"; i++)
+            Engine.Step();
+        InputLines.Run("wait 100");
+    }
+
+    // The realm the menus belong to, without loading the realm's scene.
+    internal sealed class MenuRealm : InRealmState
+    {
+        protected override void _onEnterState()
+        {
+        }
+
+        protected override void _onUpdateState(float delta)
+        {
+        }
+
+        protected override void _onExitState()
+        {
+        }
+    }
+
+    // The room state: keeps what the realm set on it instead of loading the arena.
+    internal sealed class RecordingRoomState : ActiveRoomState
+    {
+        protected override void _onEnterState()
+        {
+        }
+
+        protected override void _onUpdateState(float delta)
+        {
+        }
+
+        protected override void _onExitState()
+        {
+        }
+    }
+}
