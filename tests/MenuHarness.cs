@@ -9,6 +9,7 @@ using I2.Loc;
 using RALRENOR;
 using RALRENOR.GameStates;
 using RALRENOR.UI;
+using RALRENOR.UI.Controllers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -113,6 +114,22 @@ internal sealed class MenuHarness : IDisposable
         var controller = go.AddComponent<T>();
         FillUiFields(controller);
         return controller;
+    }
+
+    // The key mapping page prefab: its list, and the list's row with its warning mark.
+    public KeyMappingScreenController KeyMappingScreenPrefab()
+    {
+        var row = Prefab<KeyMappingInfoController>("KeyMappingRow");
+        row.gameObject.AddComponent<RectTransform>();
+        row.Exclamation = new GameObject("Exclamation");
+        row.Exclamation.transform.SetParent(row.transform, false);
+        var list = Prefab<KeyMappingListController>("KeyMappingList");
+        list.keymappingInfoPrefab = row.gameObject;
+        var prefab = Prefab<KeyMappingScreenController>("KeyMappingScreen");
+        prefab.KeyMappingListControllerPrefab = list.gameObject;
+        prefab.Exclamation = new GameObject("Exclamation");
+        prefab.Exclamation.transform.SetParent(prefab.transform, false);
+        return prefab;
     }
 
     // A child of the page with a RectTransform and the component.

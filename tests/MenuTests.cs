@@ -283,18 +283,7 @@ public class MenuTests : IDisposable
     // The key mapping page as InRealmControlsState opens it: instantiated, shown, pushed on the menu scroll.
     private KeyMappingScreenController KeyMappingScreen()
     {
-        var row = m_harness.Prefab<KeyMappingInfoController>("KeyMappingRow");
-        row.gameObject.AddComponent<RectTransform>();
-        row.Exclamation = new GameObject("Exclamation");
-        row.Exclamation.transform.SetParent(row.transform, false);
-        var list = m_harness.Prefab<KeyMappingListController>("KeyMappingList");
-        list.keymappingInfoPrefab = row.gameObject;
-        list.ScrollbarIncrementer = MenuHarness.UiPart<ScrollbarIncrementer>(list, "Scrollbar");
-        var prefab = m_harness.Prefab<KeyMappingScreenController>("KeyMappingScreen");
-        prefab.KeyMappingListControllerPrefab = list.gameObject;
-        prefab.Exclamation = new GameObject("Exclamation");
-        prefab.Exclamation.transform.SetParent(prefab.transform, false);
-        var screen = UnityEngine.Object.Instantiate(prefab);
+        var screen = UnityEngine.Object.Instantiate(m_harness.KeyMappingScreenPrefab());
         screen.Show();
         MainUI.Instance.PaperScroll.PushPage(screen);
         Engine.RunFrames(60);

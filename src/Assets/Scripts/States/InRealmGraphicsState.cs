@@ -353,6 +353,7 @@ namespace RALRENOR.GameStates
                 m_selectedFXQuality = m_originalFXQuality;
             }
             if (m_selectedRenderScale != m_originalRenderScale) {
+                XRSettings.eyeTextureResolutionScale = m_originalRenderScale;
                 m_selectedRenderScale = m_originalRenderScale;
             }
 
