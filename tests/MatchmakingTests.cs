@@ -1,7 +1,6 @@
-// J11–J20 (online menus): connecting to Photon, quick match, the arena list, creating the Photon room, the room
-// model and the practice setup. The start's boot scene gives the menu scroll, the player and the systems; the
-// start has no arena menus yet, so each test builds the states it needs under a realm of its own (a realm that
-// doesn't load its scene) beside a room state that records what it is asked to open.
+// J11/J12/J13/J15 (online menus): connecting to Photon, quick match, the arena list and creating the Photon room,
+// entered through the states each test builds under MenuHarness's realm (the boot scene gives the menu scroll, the
+// player and the systems; the room state there records what it is asked to open).
 using System;
 using System.Collections.Generic;
 using System.Linq;

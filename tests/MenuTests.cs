@@ -1,7 +1,6 @@
-// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting. The start's boot scene gives the
-// menu scroll, the player and the systems; its realm has none of these menus yet, so (as MatchmakingTests does)
-// each test builds the states it needs under a realm of its own beside a room state that records what it is
-// asked to open, and the page prefabs with their buttons, texts and toggles filled in.
+// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting, entered through the states each test
+// builds under MenuHarness's realm (the boot scene gives the menu scroll, the player and the systems; the room state
+// there records what it is asked to open).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
-// J116/J119/J131/J133/J134/J136/J137: realm screens reached from the menus. As MenuTests does, the start's boot
-// scene gives the menu scroll, the player and the systems, and each test builds the states it needs under a realm of
-// its own (a realm that doesn't load its scene), with page prefabs whose buttons, texts and images are filled in.
+// J116/J119/J133/J134/J136/J137: realm screens reached from the menus, entered through the states each test builds
+// under MenuHarness's realm (the boot scene gives the menu scroll, the player and the systems), with page prefabs
+// whose buttons, texts and images are filled in. (J131, the achievements screen, is in SettingsScreenTests.)
 using System;
 using System.Collections.Generic;
 using System.IO;
