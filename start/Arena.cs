@@ -34,7 +34,7 @@ public static class Arena
     const string ArenaScene = "HumanArena";
     const string MapScene = "HumanMap";
     const int GroundLayer = 9;
-    const int RegionLayer = 10;
+    const int RegionLayer = 14; // the AI reads the regions on layer mask 16384 (GameRegionManager)
     const float HalfDepth = 8f;
 
     // Each card: its entity class, its specific entity type and its card type (CardName order).
