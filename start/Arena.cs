@@ -220,6 +220,9 @@ public static class Arena
         aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
         aiPlayer.TacticsData.BrainOptions.SleepMs = 1;
         aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
+        aiPlayer.TacticsData.EntityExtraData.Data = new List<EntityExtraData>(); // one per card, indexed by CardName; no attack clips (-1)
+        foreach (var card in Cards)
+            aiPlayer.TacticsData.EntityExtraData.Data.Add(new EntityExtraData { CardNameForRef = (CardName)card[0], AvgAttackLength = -1f, AvgAttackTime = -1f });
         aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
         aiPlayer.TacticsData.AICache.NoPooling = true;
         aiPlayer.TacticsData.AICache.PoolInfos = new List<AICache.PoolInfo>();
@@ -430,6 +433,7 @@ public static class Arena
             asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
             for (int level = 0; level < 4; level++)
                 asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
+            asEntity.m_entityType = typeof(Unit).IsAssignableFrom(type) ? EntityType.Unit : typeof(Tower).IsAssignableFrom(type) ? EntityType.Tower : EntityType.Trap;
             asEntity.CardName = name;
             asEntity.SpreadsheetName = name.ToString().ToLower();
         }
