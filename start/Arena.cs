@@ -34,7 +34,7 @@ public static class Arena
     const string ArenaScene = "HumanArena";
     const string MapScene = "HumanMap";
     const int GroundLayer = 9;
-    const int RegionLayer = 10;
+    const int RegionLayer = 14; // the AI reads the regions on layer mask 16384 (GameRegionManager)
     const float HalfDepth = 8f;
 
     // Each card: its entity class, its specific entity type and its card type (CardName order).
@@ -220,6 +220,9 @@ public static class Arena
         aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
         aiPlayer.TacticsData.BrainOptions.SleepMs = 1;
         aiPlayer.TacticsData.EntityExtraData = ScriptableObject.CreateInstance<EntityExtraDataList>();
+        aiPlayer.TacticsData.EntityExtraData.Data = new List<EntityExtraData>(); // one per card, indexed by CardName; no attack clips (-1)
+        foreach (var card in Cards)
+            aiPlayer.TacticsData.EntityExtraData.Data.Add(new EntityExtraData { CardNameForRef = (CardName)card[0], AvgAttackLength = -1f, AvgAttackTime = -1f });
         aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
         aiPlayer.TacticsData.AICache.NoPooling = true;
         aiPlayer.TacticsData.AICache.PoolInfos = new List<AICache.PoolInfo>();
@@ -430,6 +433,7 @@ public static class Arena
             asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
             for (int level = 0; level < 4; level++)
                 asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
+            asEntity.m_entityType = typeof(Unit).IsAssignableFrom(type) ? EntityType.Unit : typeof(Tower).IsAssignableFrom(type) ? EntityType.Tower : EntityType.Trap;
             asEntity.CardName = name;
             asEntity.SpreadsheetName = name.ToString().ToLower();
         }
