@@ -184,7 +184,7 @@ namespace RALRENOR.UI
                 m_currentMessageGO.SetActive(false);
             }
             m_currentMessageAnimator = m_currentMessageGO.GetComponent<Animator>();
-            m_currentMessageGO.gameObject.SetActive(true);
+            m_currentMessageGO.gameObject.SetActive(!m_paused);
             m_hasSlamAnimationFinished = false;
             m_hasSlamAnimationStarted = true;
             m_currMessage = msg;
