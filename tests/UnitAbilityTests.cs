@@ -1,0 +1,142 @@
+// J47 (Witch), J48 (Ice Golem), J49 (Demon Lord), J52 (Undying Horror), J53 (WarBot): units with their own goal
+// lists, in UnitTests' UnitArena — spawned through EntityManager.SpawnEntities as a cast card does, run by their own
+// Awake goal lists on the master; the animation events their clips would fire are handed to the current goal, as
+// UnitTests does.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.Entities;
+using RALRENOR.Projectiles;
+using RALRENOR.Units;
+using RALRENOR.Units.Data;
+using RALRENOR.Units.Goals;
+using UnityEngine;
+using Xunit;
+
+public class UnitAbilityTests
+{
+    private readonly UnitArena m_arena;
+    private readonly GameObject m_prefabRoot;
+
+    public UnitAbilityTests()
+    {
+        m_arena = new UnitArena();
+        m_prefabRoot = new GameObject("TestPrefabs");
+        m_prefabRoot.SetActive(false);
+        // The scene's pools (the registry is static: last test's pools are gone) and projectile manager.
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        var poolGo = new GameObject("DamageNumbers");
+        poolGo.SetActive(false);
+        var pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = new GameObject("DamageNumber");
+        pool.InitialPoolSize = 4;
+        poolGo.SetActive(true);
+        typeof(ProjectileManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
+        new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+        Engine.RunFrames(2);
+        m_arena.Arena.StartFighting();
+    }
+
+    // Base towers far from the fight, as the board has them: units look for an enemy tower to head for.
+    private void BaseTowers()
+    {
+        StatusEffectTower tower = m_arena.TowerPrefab(100f);
+        m_arena.Arena.Spawn(m_arena.Gods(0), tower, new Vector3(-15, 0, -15), 0);
+        m_arena.Arena.Spawn(m_arena.Gods(1), tower, new Vector3(15, 0, 15), 1);
+    }
+
+    // A prefab object under the inactive root, its clones woken by Instantiate.
+    private GameObject Prefab(string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(m_prefabRoot.transform, false);
+        return go;
+    }
+
+    // A projectile prefab under Resources, as the unit prefabs name them.
+    private T ProjectilePrefab<T>(string name, float radius = 0.05f) where T : Projectile
+    {
+        GameObject go = Prefab(name);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = radius;
+        T projectile = go.AddComponent<T>();
+        Resources.Register(name, projectile);
+        return projectile;
+    }
+
+    // An effect the ExplosionManager plays by name.
+    private static T Blast<T>(string name) where T : Component
+    {
+        var go = new GameObject(name);
+        ExplosionManager.Instance.ExplosionPrefabs.Add(go);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    private static GameObject Blast(string name)
+    {
+        var go = new GameObject(name);
+        ExplosionManager.Instance.ExplosionPrefabs.Add(go);
+        return go;
+    }
+
+    private Giant Soldier(int god, Vector3 pos, float health = 20f)
+    {
+        return m_arena.Spawned(god, m_arena.UnitPrefab<Giant>("Giant_" + god + "_" + pos, UnitArena.Stats(health, 0f)), pos);
+    }
+
+    private static object Goal(Unit unit) { return unit.GetGoalSelector().CurrentGoal; }
+
+    // ---------- J47 Witch ----------
+
+    private Witch WitchPrefab(StatusEffect hex)
+    {
+        UnitBattleStats stats = UnitArena.Stats(20f, 1f);
+        stats.UnitAttackMaxRange = stats.UnitEngagementRange = 4f;
+        stats.DamageRadius = 0.3f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 2f; // longer than the skull's flight
+        Witch prefab = m_arena.UnitPrefab<Witch>("Witch_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        prefab.WitchSpawnEffect = Blast("WitchRise");
+        prefab.WitchDeath = new GameObject("WitchDeath");
+        WitchSkull skull = ProjectilePrefab<WitchSkull>("WitchSkull_Test", 0.1f);
+        skull.Visuals = new GameObject("SkullVisuals");
+        skull.Visuals.transform.SetParent(skull.transform, false);
+        skull.FlySpeed = 2f;
+        prefab.ProjectilePrefab = skull.gameObject;
+        prefab.ProjectileLaunchPoint = prefab.transform;
+        prefab.AttackStatusEffect = hex;
+        return prefab;
+    }
+
+    [Fact]
+    public void WitchRisesThenHexesEachEnemyInReachOnceWithItsSkull()
+    {
+        StatusEffect hex = TowerArena.Effect("Hexed", 30f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TowerArena.StatusEffectIndex(hex);
+        BaseTowers();
+        Witch prefab = WitchPrefab(hex);
+        Giant first = Soldier(0, new Vector3(0, 0, 2));
+        Giant second = Soldier(0, new Vector3(3, 0, 0));
+        Witch witch = m_arena.Arena.Spawn(m_arena.Gods(1), prefab, Vector3.zero);
+
+        Engine.RunFrames(10);
+        float risen = witch.GetPos().y;
+        UnitArena.AnimEvent(witch, "bobStarted");
+        UnitArena.AnimEvent(witch, "SpawnComplete");
+        var hexed = new List<string>();
+        for (int shot = 0; shot < 2; ++shot)
+        {
+            Assert.True(UnitArena.RunUntil(() => Goal(witch) is WitchAttackEntityGoal && (bool)Arena.GetPrivate(Goal(witch), "m_attacking"), 120));
+            UnitArena.AnimEvent(witch, "projectileReleased");
+            Assert.True(UnitArena.RunUntil(() => first.Health + second.Health < 40f - 3f * shot, 300));
+            hexed.Add(first.HasStatusEffect(hex) + " " + second.HasStatusEffect(hex));
+        }
+
+        Assert.True(risen > 0f);
+        Assert.Equal(new[] { "True False", "True True" }, hexed.ToArray());
+        Assert.Equal(17f, first.Health, 3);
+        Assert.Equal(17f, second.Health, 3);
+    }
+}
