@@ -139,4 +139,67 @@ public class UnitAbilityTests
         Assert.Equal(17f, first.Health, 3);
         Assert.Equal(17f, second.Health, 3);
     }
+
+    // ---------- J48 Ice Golem ----------
+
+    private IceGolem IceGolemPrefab(StatusEffect chill)
+    {
+        // Graphics settings as loaded at boot (the golem's Update sets its projector by them).
+        typeof(LocalSettings).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(LocalSettings), true));
+        new GameObject("StatusAreaEffectManager").AddComponent<StatusAreaEffectManager>();
+        RuntimePerformanceConfigs.Instance.Desktop.IceGolemBrokenSpike = Prefab("IceSpikeBroken");
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.UnitAttackMaxRange = stats.UnitEngagementRange = 5f;
+        stats.SecondaryAttackRange = 1.5f;
+        stats.SecondaryAttackStrength = 6f;
+        stats.SecondaryAttackStartup = stats.SecondaryAttackTime = 0.2f;
+        stats.TurnSpeed = 100f;
+        stats.HealthDrainTime = 10f;
+        stats.RadiusIncreaseMin = 1f;
+        stats.RadiusIncreaseMax = 3f;
+        stats.RadiusIncreaseTime = 2f;
+        IceGolem prefab = m_arena.UnitPrefab<IceGolem>("IceGolem_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        prefab.KeywordStats.AttackModifier = AttackModifier.AreaOfEffect | AttackModifier.Cone;
+        prefab.KeywordStats.ConeDegrees = 90f;
+        prefab.UnbrokenIceSpike = Prefab("IceSpike");
+        prefab.DeathGibs = Prefab("IceGibs");
+        prefab.ProjectilePrefab = ProjectilePrefab<IceGolemAttack>("IceShot_Test").gameObject;
+        prefab.ProjectileLaunchPoint = prefab.transform;
+        StatusEffectArea aura = prefab.gameObject.AddComponent<StatusEffectArea>();
+        aura.Status = chill;
+        aura.Indefinite = true;
+        return prefab;
+    }
+
+    [Fact]
+    public void IceGolemSmashesTheEnemyInItsConeNotTheOneBehindWhileItsAuraGrowsAndItsHealthDrains()
+    {
+        StatusEffect chill = TowerArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TowerArena.StatusEffectIndex(chill);
+        BaseTowers();
+        Giant front = Soldier(0, new Vector3(0, 0, 1f));
+        Giant behind = Soldier(0, new Vector3(0, 0, -1.2f));
+        Giant outside = Soldier(0, new Vector3(2.5f, 0, 0));
+        IceGolem golem = m_arena.Spawned(1, IceGolemPrefab(chill), Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => Goal(golem) is IceGolemAttackEntityGoal && (bool)Arena.GetPrivate(Goal(golem), "m_attacking"), 60));
+        UnitArena.AnimEvent(golem, "meleeAttack");
+        UnitArena.AnimEvent(golem, "attackFinished");
+        bool behindChilled = behind.HasStatusEffect(chill), outsideChilled = outside.HasStatusEffect(chill);
+        float health = golem.Health, radius = golem.GetComponent<StatusEffectArea>().Radius;
+        Engine.RunFrames(50); // 1 s
+        float grown = golem.GetComponent<StatusEffectArea>().Radius;
+        Engine.RunFrames(50); // grown to its full 3
+
+        Assert.Equal(14f, front.Health, 3);
+        Assert.Equal(20f, behind.Health, 3);
+        Assert.Equal(20f, outside.Health, 3);
+        Assert.True(behindChilled);
+        Assert.False(outsideChilled);
+        Assert.True(outside.HasStatusEffect(chill));
+        Assert.Equal(radius + 1f, grown, 2);
+        Assert.Equal(3f, golem.GetComponent<StatusEffectArea>().Radius, 3);
+        Assert.Equal(health - 4f, golem.Health, 2);
+    }
 }
