@@ -202,4 +202,96 @@ public class UnitAbilityTests
         Assert.Equal(3f, golem.GetComponent<StatusEffectArea>().Radius, 3);
         Assert.Equal(health - 4f, golem.Health, 2);
     }
+
+    [Fact]
+    public void IceGolemDrainedToDeathCountsItsDeathOnceThenShattersIntoGibsAndItsAuraLetsGo()
+    {
+        StatusEffect chill = TowerArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TowerArena.StatusEffectIndex(chill);
+        BaseTowers();
+        Giant near = Soldier(0, new Vector3(0, 0, 3f));
+        IceGolem prefab = IceGolemPrefab(chill);
+        prefab.AllBattleStats.BattleStats[0].HealthDrainTime = 0.5f;
+        prefab.AllBattleStats.BattleStats[0].ExpKillModifier = 2f;
+        IceGolem golem = m_arena.Spawned(1, prefab, new Vector3(0, 0, 2f));
+        var deaths = new List<float>();
+        golem.AddCallback(Entity.EntityCallbackType.DEATH, new EntityCallback(Entity.EntityCallbackType.DEATH, (e, v) => deaths.Add(v)));
+
+        Assert.True(UnitArena.RunUntil(() => golem.IsDead(), 60));
+        bool chilled = near.HasStatusEffect(chill);
+        Engine.RunFrames(10);
+        golem.EventTriggered("deathShatter");
+        Vector3 at = golem.GetPos();
+
+        Assert.True(chilled);
+        Assert.Equal(new[] { 2f }, deaths.ToArray());
+        Assert.Equal("DieGoal", Goal(golem).ToString());
+        GameObject gibs = GameObject.Find("IceGibs(Clone)");
+        Assert.NotNull(gibs);
+        Assert.Equal(at, gibs.transform.position);
+        Assert.False(near.HasStatusEffect(chill));
+    }
+
+    // ---------- J49 Demon Lord ----------
+
+    private DemonLord DemonLordPrefab()
+    {
+        UnitBattleStats stats = UnitArena.Stats(30f, 1f);
+        stats.UnitChargeRange = 3f;
+        stats.UnitChargeCooldown = 3f;
+        stats.ChargeModifier = 2f;
+        stats.SecondaryAttackRange = 5f;
+        stats.SecondaryAttackRadius = 1.5f;
+        stats.SecondaryAttackStrength = 12f;
+        stats.TurnSpeed = stats.FlightTurnSpeed = 10f;
+        DemonLord prefab = m_arena.UnitPrefab<DemonLord>("DemonLord_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        UnityEngine.Object.DestroyImmediate(prefab.GetComponent<RALRENOR.Pathfinding.UnityPathfinder>());
+        var pathfinder = prefab.gameObject.AddComponent<DemonLordPathfinder>();
+        pathfinder.Agent = prefab.GetComponent<UnityEngine.AI.NavMeshAgent>();
+        pathfinder.FlightMovement = prefab.gameObject.AddComponent<AmbientFlightMovement>();
+        pathfinder.ThisUnit = prefab;
+        prefab.SwipeEffect = Prefab("Swipe").AddComponent<ParticleSystem>();
+        prefab.LandingExplosion = Blast<Explosion>("DemonLanding");
+        prefab.DivebombOffsetCurve = AnimationCurve.Constant(0f, 1f, 0f);
+        prefab.DiveSpeed = 4f;
+        prefab.SpawnRiseSpeed = 2f;
+        prefab.SpawnRiseDeceleration = 1f;
+        return prefab;
+    }
+
+    [Fact]
+    public void DemonLordLaunchesDiveBombsTheEnemyTowerThenLandsAndMustWaitToFlyAgain()
+    {
+        StatusEffectTower towerPrefab = m_arena.TowerPrefab(100f);
+        // The towers under attack are this machine's player's (seat 1): the other side's are hidden on spawn.
+        StatusEffectTower target = m_arena.Arena.Spawn(m_arena.Gods(1), towerPrefab, new Vector3(0, 0, 6), 1);
+        StatusEffectTower beside = m_arena.Arena.Spawn(m_arena.Gods(1), towerPrefab, new Vector3(0, 0, 9), 1);
+        m_arena.Arena.Spawn(m_arena.Gods(0), towerPrefab, new Vector3(15, 0, -15), 0);
+        Assert.True(UnitArena.RunUntil(() => target.GetPos().y == 0f && beside.GetPos().y == 0f, 300)); // the towers' drop-in
+        DemonLord demon = m_arena.Spawned(0, DemonLordPrefab(), Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => Goal(demon) is LaunchIntoAirGoal, 60));
+        UnitArena.AnimEvent(demon, "leaveGround");
+        Engine.RunFrames(20);
+        float height = demon.GetPos().y;
+        UnitArena.AnimEvent(demon, "launchComplete");
+        Engine.Step();
+        bool flew = demon.CurrentKeywordStats.Flying;
+        Assert.True(UnitArena.RunUntil(() => Goal(demon) is FlyingDiveBombGoal, 60));
+        UnitArena.AnimEvent(demon, "divebombStart");
+        Assert.True(UnitArena.RunUntil(() => target.Health < 100f, 120));
+        Vector3 landed = demon.GetPos();
+        UnitArena.AnimEvent(demon, "landingComplete");
+        Engine.RunFrames(5);
+
+        Assert.True(height > 0.3f);
+        Assert.True(flew);
+        Assert.Equal(88f, target.Health, 3);
+        Assert.Equal(100f, beside.Health, 3);
+        Assert.True(landed.y < 0.1f && landed.z > 5f); // beside the tower
+        Assert.False(demon.CurrentKeywordStats.Flying);
+        Assert.False(demon.CanLaunchIntoAir());
+        Assert.IsType<DemonLordGroundedAttackGoal>(Goal(demon));
+    }
 }
