@@ -294,4 +294,93 @@ public class UnitAbilityTests
         Assert.False(demon.CanLaunchIntoAir());
         Assert.IsType<DemonLordGroundedAttackGoal>(Goal(demon));
     }
+
+    // ---------- J52 Undying Horror ----------
+
+    private UndyingHorror HorrorPrefab()
+    {
+        // The scene's health-bar builder (the horror's renderer is the game's, which adds a bar).
+        var bars = new GameObject("HealthBars");
+        bars.SetActive(false);
+        typeof(HealthBarBuilder).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { bars.AddComponent<HealthBarBuilder>() });
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.CocoonHealth = 8f;
+        stats.RespawnTime = 1f;
+        stats.SecondaryAttackRadius = 1.5f;
+        stats.SecondaryAttackStrength = 5f;
+        UndyingHorror prefab = m_arena.UnitPrefab<UndyingHorror>("UndyingHorror_Test", stats);
+        var renderer = prefab.gameObject.AddComponent<RALRENOR.Units.Renderers.UndyingHorrorRenderer>();
+        renderer.DontUseAnimInstance = true;
+        renderer.SkinnedRoot = prefab.gameObject;
+        prefab.gameObject.AddComponent<Animator>();
+        GameObject cocoonGo = Prefab("Cocoon");
+        UndyingHorrorCocoon cocoon = cocoonGo.AddComponent<UndyingHorrorCocoon>();
+        cocoon.CocoonAnimator = cocoonGo.AddComponent<Animator>();
+        cocoon.SpawnCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cocoon.ScaleUpTime = 0.2f;
+        cocoon.HatchExplosion = Blast<Explosion>("CocoonHatch");
+        cocoon.PopInEffect = Blast<Explosion>("CocoonPopIn");
+        cocoon.ExplosionPoint = cocoonGo.transform;
+        prefab.HorrorCocoon = cocoon;
+        UndyingHorrorBody body = Prefab("HorrorBody").AddComponent<UndyingHorrorBody>();
+        body.FlightTime = 0.4f;
+        prefab.HorrorBody = body;
+        prefab.CocoonExplosion = Blast<Explosion>("CocoonBurst");
+        foreach (string drip in new[] { "Drip", "RisingDrip" })
+        {
+            var go = new GameObject(drip);
+            go.transform.SetParent(prefab.transform, false);
+            ParticleSystem ps = go.AddComponent<ParticleSystem>();
+            if (drip == "Drip") { prefab.DripEffect = ps; } else { prefab.RisingDripEffect = ps; }
+        }
+        prefab.ProjectilePrefab = ProjectilePrefab<Arrow>("HorrorShot_Test").gameObject;
+        prefab.ProjectileLaunchPoint = prefab.transform;
+        prefab.SpawnRiseSpeed = 1f;
+        prefab.RiseDecelearation = 4f;
+        return prefab;
+    }
+
+    // The cocoon's hatch clip reaching its event (the animator calls it).
+    private static void CocoonClipEvent(UndyingHorror horror)
+    {
+        var cocoon = (UndyingHorrorCocoon)Arena.GetPrivate(horror, "m_cocoonInstance");
+        typeof(UndyingHorrorCocoon).GetMethod("_onAnimEventTriggered", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cocoon, null);
+    }
+
+    private UndyingHorror HatchedHorror(Vector3 pos)
+    {
+        UndyingHorror horror = m_arena.Arena.Spawn(m_arena.Gods(1), HorrorPrefab(), pos);
+        UnitArena.AnimEvent(horror, "SpawnComplete");
+        Engine.RunFrames(15); // the cocoon grows, then hatches
+        CocoonClipEvent(horror);
+        Assert.True(UnitArena.RunUntil(() => !(Goal(horror) is UndyingHorrorSpawnGoal), 60));
+        return horror;
+    }
+
+    [Fact]
+    public void UndyingHorrorKilledLaunchesItsBodyIntoACocoonThatHurtsWhereItLandsAndHatchesItWhole()
+    {
+        BaseTowers();
+        UndyingHorror horror = HatchedHorror(Vector3.zero);
+        Giant near = Soldier(0, new Vector3(0.5f, 0, 0));
+        Giant far = Soldier(0, new Vector3(4f, 0, 0));
+
+        horror.TakeDamage(m_arena.Gods(0), Vector3.zero, 50f, false);
+        bool cocooned = horror.IsCocooned() && !horror.IsDead() && horror.Modifiers.Invulnerable;
+        Assert.True(UnitArena.RunUntil(() => near.Health < 20f, 60));
+        float cocoonHealth = horror.Health;
+        bool hittable = !horror.Modifiers.Invulnerable;
+        Engine.RunFrames(55); // the respawn time runs out: the cocoon hatches
+        CocoonClipEvent(horror);
+        Engine.RunFrames(40);
+
+        Assert.True(cocooned);
+        Assert.Equal(15f, near.Health, 3);
+        Assert.Equal(20f, far.Health, 3);
+        Assert.Equal(8f, cocoonHealth, 3);
+        Assert.True(hittable);
+        Assert.False(horror.IsCocooned());
+        Assert.Equal(20f, horror.Health, 3);
+        Assert.False(Goal(horror) is UndyingCocoonGoal);
+    }
 }
