@@ -383,4 +383,84 @@ public class UnitAbilityTests
         Assert.Equal(20f, horror.Health, 3);
         Assert.False(Goal(horror) is UndyingCocoonGoal);
     }
+
+    // ---------- J53 WarBot ----------
+
+    private WarBot WarBotPrefab()
+    {
+        UnitBattleStats stats = UnitArena.Stats(30f, 0f);
+        stats.UnitAttackMaxRange = stats.UnitEngagementRange = 4f;
+        stats.SecondaryAttackRadius = 5f; // the laser's length
+        stats.FiringTimer = 1f;           // how long it fires
+        stats.DamageRadius = 0.1f;        // the laser's radius
+        stats.MaxTargets = 2;
+        stats.FlightTurnSpeed = 360f;
+        stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.2f; // the charge-up
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.25f; // between damage ticks
+        WarBot prefab = m_arena.UnitPrefab<WarBot>("WarBot_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        var spine = new GameObject("Spine");
+        spine.transform.SetParent(prefab.transform, false);
+        prefab.SpineTransform = spine.transform;
+        prefab.ProjectileLaunchPoint = spine.transform;
+        Laser laser = ProjectilePrefab<Laser>("Laser_Test");
+        laser.LaserBeam = Prefab("LaserBeam").AddComponent<ArcReactor_Arc>();
+        laser.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        laser.LaserRadius = 0.1f;
+        prefab.ProjectilePrefab = laser.gameObject;
+        GameObject reticle = Prefab("Reticle");
+        prefab.WarbotVisuals = reticle.AddComponent<WarBotTargettingVisuals>();
+        prefab.WarbotVisuals.particleEffect = reticle.AddComponent<ParticleSystem>();
+        foreach (string name in new[] { "ChargeUp", "Overheat", "Sparks", "SmokeLarge", "SmokeSmall" })
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefab.transform, false);
+            ParticleSystem ps = go.AddComponent<ParticleSystem>();
+            if (name == "ChargeUp") { prefab.ChargeUpEffect = ps; }
+            else if (name == "Overheat") { prefab.OverheatEffect = ps; }
+            else if (name == "Sparks") { prefab.SparkEffect = ps; }
+            else if (name == "SmokeLarge") { prefab.SmokeEffectLarge = ps; }
+            else { prefab.SmokeEffectSmall = ps; }
+        }
+        prefab.DeathExplosion = Blast<Explosion>("WarBotBlast");
+        prefab.LanceTime = 0.1f;
+        prefab.LineOfSightTimer = 1f;
+        prefab.TrackingSpeedMultiplier = 1f;
+        prefab.UpperTargetAngleLimit = prefab.LowerTargetAngleLimit = 60f;
+        prefab.TargetInFrontAngleLimit = 10f;
+        prefab.MinInterval = prefab.MaxInterval = 5f;
+        return prefab;
+    }
+
+    [Fact]
+    public void WarBotChargesThenItsLaserTicksDamageIntoTheNearestEnemiesUpToItsMaxTargets()
+    {
+        BaseTowers();
+        // Each side's entities on its own physics layer, as the seats give them: the laser casts against the enemy's.
+        m_arena.Gods(0).EntityLayer = 10;
+        m_arena.Gods(1).EntityLayer = 11;
+        Giant first = Soldier(0, new Vector3(0, 0, 1.5f));
+        Giant second = Soldier(0, new Vector3(0, 0, 2.5f));
+        Giant third = Soldier(0, new Vector3(0, 0, 3.5f));
+        Giant friend = Soldier(1, new Vector3(0, 0, 2f));
+        foreach (Giant g in new[] { first, second, third, friend })
+        {
+            g.GetComponent<CapsuleCollider>().height = 1f; // man-sized: the beam, aimed at the first's chest, crosses them all
+        }
+        WarBot warbot = m_arena.Spawned(1, WarBotPrefab(), Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => Goal(warbot) is WarbotAttackEntityGoal && (bool)Arena.GetPrivate(Goal(warbot), "m_attacking"), 60));
+        UnitArena.AnimEvent(warbot, "projectileReleased");
+        Engine.RunFrames(30); // three ticks
+        float[] ticked = { first.Health, second.Health, third.Health, friend.Health };
+        Engine.RunFrames(60); // the laser's firing time runs out
+        float spent = first.Health;
+        Engine.RunFrames(30);
+
+        Assert.Equal(new[] { 11f, 11f, 20f, 20f }, ticked);
+        Assert.True(spent < 11f);
+        Assert.Equal(spent, first.Health);
+        Assert.Equal(spent, second.Health);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<Laser>());
+    }
 }
