@@ -1,0 +1,330 @@
+// J109 minimap: the map's prefab (FactionInfo.MinimapPrefab) instantiated on the HUD of MatchFlowTests' MatchArena as
+// the match begins, with the three object pools it allocates from (regions, markers, spell areas), its small and
+// large MinimapData and the shared MinimapDataShared; driven by Minimap.Update through the match's states and by
+// GameManager.RegisterMinimapSpell (as the Dark Shroud spell calls it).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Entities;
+using RALRENOR.Net;
+using RALRENOR.OptNet;
+using RALRENOR.UI;
+using SSTP;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MinimapTests : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly MatchArena m_match;
+    private readonly MinimapDataShared m_shared;
+    private readonly GameObject m_prefab;
+
+    public MinimapTests()
+    {
+        m_match = new MatchArena();
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        // The settings the M and N keys change, loaded once per run of the game (each test is a new run).
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        new GameObject("SDKManager").AddComponent<VRTK.VRTK_SDKManager>();
+        LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
+
+        Transform assets = m_match.Tower.PrefabRoot.transform;
+        m_shared = ScriptableObject.CreateInstance<MinimapDataShared>();
+        m_shared.RegionPrefab = Ui("MinimapRegion", assets).gameObject;
+        m_shared.MarkerPrefab = Ui("MinimapMarker", assets).gameObject;
+        Ui("Overlay", m_shared.MarkerPrefab.transform);
+        Flash(m_shared.MarkerPrefab);
+        m_shared.SpellPrefab = Ui("MinimapSpell", assets).gameObject;
+        Flash(Ui("Overlay", m_shared.SpellPrefab.transform).gameObject);
+        m_shared.RegionBlendColor = Color.white;
+        m_shared.RegionBlendAmount = 0.5f;
+        m_shared.NeutralRegionColor = Color.grey;
+        m_shared.DarkShroudAOEColor = Color.black;
+        m_shared.DarkShroudEffectAlly = TowerArena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        m_shared.DarkShroudEffectEnemy = TowerArena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        TowerArena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
+        m_shared.PFWOffsetSpeed = 2f;
+        m_shared.OffscreenSpeed = 4f;
+        m_shared.WorldRadius = 50f;
+        foreach (GameObject prefab in new[] { m_shared.RegionPrefab, m_shared.MarkerPrefab, m_shared.SpellPrefab })
+        {
+            Pool(prefab);
+        }
+
+        m_prefab = new GameObject("Minimap");
+        m_prefab.transform.SetParent(assets, false);
+        m_prefab.AddComponent<RectTransform>();
+        Minimap minimap = m_prefab.AddComponent<Minimap>();
+        minimap.sharedData = m_shared;
+        minimap.smallData = Data(100f, 1f);
+        minimap.largeData = Data(200f, 2f);
+        minimap.regionSpritesSmall = new Sprite[14];
+        minimap.regionSpritesLarge = new Sprite[14];
+        for (int i = 0; i < 14; ++i)
+        {
+            minimap.regionSpritesSmall[i] = Sprite(10);
+            minimap.regionSpritesLarge[i] = Sprite(20);
+        }
+        Faction map = RALRENOR.GameStates.ActiveRoomState.Instance.Room.Map;
+        m_match.Gm.FactionInfoList.FactionInfos[map].MinimapPrefab = m_prefab;
+        Engine.RunFrames(2); // the pools fill
+    }
+
+    public void Dispose()
+    {
+        m_dir.Dispose();
+    }
+
+    private static RectTransform Ui(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<RectTransform>();
+        go.AddComponent<Image>();
+        return go.GetComponent<RectTransform>();
+    }
+
+    private static void Flash(GameObject go)
+    {
+        MinimapMarkerFlash flash = go.AddComponent<MinimapMarkerFlash>();
+        flash.ScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        flash.FlashCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+    }
+
+    private static void Pool(GameObject prefab)
+    {
+        var go = new GameObject(prefab.name);
+        go.SetActive(false);
+        ObjectPool pool = go.AddComponent<ObjectPool>();
+        pool.Prefab = prefab;
+        pool.InitialPoolSize = 16;
+        pool.InsantiatesPerFrame = 16;
+        pool.GrowStepSize = 8;
+        go.SetActive(true);
+    }
+
+    private static Sprite Sprite(int size)
+    {
+        return UnityEngine.Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), Vector2.zero);
+    }
+
+    private static MinimapData Data(float radius, float scale)
+    {
+        MinimapData data = ScriptableObject.CreateInstance<MinimapData>();
+        data.MapRadius = radius;
+        data.Scale = Vector3.one * scale;
+        data.PositionTop = new Vector2(100f, -100f);
+        data.PositionBottom = new Vector2(100f, 100f);
+        data.PositionBottomPFW = new Vector2(100f, 200f);
+        foreach (FieldInfo f in typeof(MinimapData).GetFields())
+        {
+            if (f.FieldType == typeof(Sprite))
+            {
+                f.SetValue(data, Sprite(8));
+            }
+        }
+        return data;
+    }
+
+    private Minimap Map()
+    {
+        var go = (GameObject)TowerArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
+        return go == null ? null : go.GetComponent<Minimap>();
+    }
+
+    private StatusEffectTower TowerPrefab()
+    {
+        StatusEffectTower prefab = m_match.Tower.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
+        prefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        return prefab;
+    }
+
+    // A unit that stays where it was cast, on a flat board of the project's agent type.
+    private RALRENOR.Units.Giant UnitPrefab()
+    {
+        UnityEngine.AI.NavMesh.SetAgentType(0, "Small");
+        UnityEngine.AI.NavMesh.SetAgentType(UnitArena.MediumAgent, "Medium");
+        UnityEngine.AI.NavMesh.SetAgentType(-334000983, "MediumFormation");
+        UnityEngine.AI.NavMesh.SetAgentType(1, "LargeFormation");
+        UnityEngine.AI.NavMesh.RemoveAllNavMeshData();
+        UnityEngine.AI.NavMesh.AddNavMeshData(new UnityEngine.AI.NavMeshData(new Bounds(Vector3.zero, new Vector3(40f, 0f, 40f))));
+        var go = new GameObject("Giant_Still");
+        go.transform.SetParent(m_match.Tower.PrefabRoot.transform, false);
+        var agent = go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+        go.AddComponent<RALRENOR.Pathfinding.UnityPathfinder>().Agent = agent;
+        go.AddComponent<CapsuleCollider>().radius = 0.05f;
+        var unit = go.AddComponent<RALRENOR.Units.Giant>();
+        unit.m_entityType = EntityType.Unit;
+        unit.AllBattleStats = TowerArena.Stats(20f);
+        unit.KeywordStats = TowerArena.Keywords();
+        unit.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.UnitAudioPlayer>();
+        var list = new List<NetEntity>(m_match.Tower.Prefabs.EntityPrefabs);
+        list.Add(unit);
+        m_match.Tower.Prefabs.EntityPrefabs = list.ToArray();
+        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+        return unit;
+    }
+
+    // The match in its war with the map up, the local player seated as god `seat`.
+    private Minimap War(int seat)
+    {
+        m_match.Seated();
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
+        m_match.Enter(GameManager.State.WaitingForFactionChoices);
+        m_match.Gm.FactionChosenForGod(m_match.Gods[0], m_match.Gods[0].Seat, Faction.Human);
+        m_match.Gm.FactionChosenForGod(m_match.Gods[1], m_match.Gods[1].Seat, Faction.Undead);
+        RALRENOR.UI.Controllers.HUDController.Instance.PlayerDataList = m_match.Gm.PlayerDataList;
+        m_match.Gm.InfoMessageDisplay.ToggleVisibility(true); // the HUD shown, as the closing card widget shows it
+        m_match.RunUntil(GameManager.State.War);
+        Engine.Step();
+        var go = (GameObject)TowerArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
+        return go.GetComponent<Minimap>();
+    }
+
+    private static GameObject Marker(Minimap minimap, Entity entity)
+    {
+        return ((Dictionary<Entity, GameObject>)TowerArena.GetPrivate(minimap, "markers"))[entity];
+    }
+
+    private static Color Tint(Region region, Minimap minimap)
+    {
+        return ((Dictionary<Region, GameObject>)TowerArena.GetPrivate(minimap, "regions"))[region].GetComponent<Image>().color;
+    }
+
+    private static int Shown(Transform parent)
+    {
+        int n = 0;
+        for (int i = 0; i < parent.childCount; ++i)
+        {
+            if (parent.GetChild(i).gameObject.activeSelf) ++n;
+        }
+        return n;
+    }
+
+    // J109: the match begins and the HUD puts up the map; in the war the regions take their owner's tint, towers are
+    // marked where they stand, turned for seat 1, and a Dark Shroud cast shows its area until it runs out.
+    [Fact]
+    public void MatchPutsUpTheMinimapWithTintedRegionsMarkersAndTheShroudArea()
+    {
+        Minimap minimap = War(1);
+        StatusEffectTower tower = m_match.Tower.Spawn(m_match.Gods[0], TowerPrefab(), new Vector3(10f, 0f, -20f), 0);
+        FlagTower flag = m_match.FlagTowers(m_match.Gods[1], 1)[0];
+        Region claimed = m_match.Gods[0].Seat.Regions[0];
+        claimed.Claim(m_match.Gods[1]);
+        m_match.Gm.RegisterMinimapSpell(CardName.DarkShroud, new Vector3(5f, 0f, 5f), 1f, 5f);
+        Engine.RunFrames(3);
+        GameObject towerMarker = Marker(minimap, tower);
+        Transform spells = minimap.transform.Find("Spells");
+        int areas = Shown(spells);
+        Vector2 areaSize = spells.GetChild(0).GetComponent<RectTransform>().sizeDelta;
+        Engine.RunFrames(60);
+
+        Assert.Equal(4, Shown(minimap.transform.Find("Map")));
+        Assert.Equal(Color.Lerp(m_match.Gods[1].TeamColor, Color.white, 0.5f), Tint(claimed, minimap));
+        Assert.Equal(Color.grey, Tint(m_match.Gods[0].Seat.Regions[1], minimap));
+        Assert.Same(minimap.transform.Find("Towers"), towerMarker.transform.parent);
+        Assert.Equal(m_match.Gods[0].Color, towerMarker.GetComponent<Image>().color);
+        Vector3 at = tower.transform.position;
+        Assert.Equal(-at.x * 2f, towerMarker.transform.localPosition.x, 3);   // turned 180°, at 100/50 scale
+        Assert.Equal(-at.z * 2f, towerMarker.transform.localPosition.y, 3);
+        Assert.Same(minimap.transform.Find("FlagTowers"), Marker(minimap, flag).transform.parent);
+        Assert.Equal(1, areas);
+        Assert.Equal(new Vector2(20f, 20f), areaSize);
+        Assert.Equal(0, Shown(spells));
+    }
+
+    // A region is tinted only once the board has markers, and follows its owner as the region changes hands.
+    [Fact]
+    public void RegionTintWaitsForMarkersAndFollowsTheOwner()
+    {
+        Minimap minimap = War(0);
+        Region region = m_match.Gods[1].Seat.Regions[1];
+        region.Claim(m_match.Gods[1]);
+        Engine.RunFrames(2);
+        Color beforeMarkers = Tint(region, minimap);
+        m_match.Tower.Spawn(m_match.Gods[1], TowerPrefab(), new Vector3(0f, 0f, 20f), 0);
+        Color owned = Tint(region, minimap);
+        region.Unclaim(m_match.Gods[1]);
+        region.Claim(m_match.Gods[0]);
+        Engine.RunFrames(2);
+        Color taken = Tint(region, minimap);
+        region.Unclaim(m_match.Gods[0]);
+        Engine.RunFrames(2);
+
+        Assert.Equal(Color.grey, beforeMarkers);
+        Assert.Equal(Color.Lerp(m_match.Gods[1].TeamColor, Color.white, 0.5f), owned);
+        Assert.Equal(Color.Lerp(m_match.Gods[0].TeamColor, Color.white, 0.5f), taken);
+        Assert.Equal(Color.grey, Tint(region, minimap));
+    }
+
+    // The Dark Shroud hides the shrouded side's units from the other side only (the effect lies on units as
+    // "ally" or "enemy" as seen from the caster); a spectator sees every unit.
+    [Fact]
+    public void DarkShroudHidesOnlyTheUnitsShroudedFromTheLocalPlayer()
+    {
+        Minimap minimap = War(0);
+        RALRENOR.Units.Giant prefab = UnitPrefab();
+        var units = new RALRENOR.Units.Giant[4];
+        for (int i = 0; i < 4; ++i)
+        {
+            units[i] = m_match.Tower.Spawn(m_match.Gods[i / 2], prefab, new Vector3(i * 3f, 0f, 0f));
+        }
+        units[0].AddStatusEffect(m_shared.DarkShroudEffectEnemy, EntityType.None);  // ours, shrouded by the enemy
+        units[1].AddStatusEffect(m_shared.DarkShroudEffectAlly, EntityType.None);   // ours, shrouded by us
+        units[2].AddStatusEffect(m_shared.DarkShroudEffectAlly, EntityType.None);   // theirs, shrouded by them
+        units[3].AddStatusEffect(m_shared.DarkShroudEffectEnemy, EntityType.None);  // theirs, shrouded by us
+        Engine.RunFrames(2);
+        bool[] seen = Array.ConvertAll(units, u => Marker(minimap, u).activeSelf);
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Spectator);
+        TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
+        Engine.RunFrames(2);
+
+        Assert.Equal(new[] { false, true, false, true }, seen);
+        Assert.All(units, u => Assert.True(Marker(minimap, u).activeSelf));
+    }
+
+    // M cycles the map Small -> Large -> Off -> Small and N its corner round the screen; each press is saved.
+    [Fact]
+    public void MAndNKeysCycleSizeAndCornerAndSaveThem()
+    {
+        Minimap minimap = War(0);
+        var sizes = new List<string>();
+        var corners = new List<Vector2>();
+        var saved = new List<string>();
+        for (int i = 0; i < 3; ++i)
+        {
+            Press(KeyCode.M);
+            sizes.Add(LocalSettings.HUDData.minimapState + " " + minimap.transform.localScale.x);
+            saved.Add(File.ReadAllText("LocalSettings.json"));
+        }
+        for (int i = 0; i < 4; ++i)
+        {
+            Press(KeyCode.N);
+            corners.Add(minimap.GetComponent<RectTransform>().anchorMin);
+        }
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
+
+        Assert.Equal(new[] { "Large 2", "Off 2", "Small 1" }, sizes);
+        Assert.Contains("\"minimapState\":2", saved[0]);
+        Assert.Contains("\"minimapState\":0", saved[1]);
+        Assert.Equal(new[] { new Vector2(1f, 1f), new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f) }, corners);
+        Assert.Equal(HUDSettingsData.MinimapState.Small, LocalSettings.HUDData.minimapState);
+        Assert.Equal(HUDSettingsData.MinimapLocation.TopLeft, LocalSettings.HUDData.minimapLocation);
+    }
+
+    private static void Press(KeyCode key)
+    {
+        Input.SimulateKeyDown(key);
+        Engine.Step();
+        Input.SimulateKeyUp(key);
+        Engine.Step();
+    }
+}
