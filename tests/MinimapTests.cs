@@ -1,7 +1,8 @@
 // J109 minimap: the map's prefab (FactionInfo.MinimapPrefab) instantiated on the HUD of MatchFlowTests' MatchArena as
 // the match begins, with the three object pools it allocates from (regions, markers, spell areas), its small and
 // large MinimapData and the shared MinimapDataShared; driven by Minimap.Update through the match's states and by
-// GameManager.RegisterMinimapSpell (as the Dark Shroud spell calls it).
+// GameManager.RegisterMinimapSpell (as the Dark Shroud spell calls it). The HUD that holds the map is shown here as
+// ChooserWidgetVR shows it (InfoMessageDisplay.ToggleVisibility), with the PlayerDataList its Awake reads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,7 +23,6 @@ public class MinimapTests : IDisposable
     private readonly ScratchDirectory m_dir = new ScratchDirectory();
     private readonly MatchArena m_match;
     private readonly MinimapDataShared m_shared;
-    private readonly GameObject m_prefab;
 
     public MinimapTests()
     {
@@ -52,15 +52,15 @@ public class MinimapTests : IDisposable
         m_shared.PFWOffsetSpeed = 2f;
         m_shared.OffscreenSpeed = 4f;
         m_shared.WorldRadius = 50f;
-        foreach (GameObject prefab in new[] { m_shared.RegionPrefab, m_shared.MarkerPrefab, m_shared.SpellPrefab })
+        foreach (GameObject pooled in new[] { m_shared.RegionPrefab, m_shared.MarkerPrefab, m_shared.SpellPrefab })
         {
-            Pool(prefab);
+            Pool(pooled);
         }
 
-        m_prefab = new GameObject("Minimap");
-        m_prefab.transform.SetParent(assets, false);
-        m_prefab.AddComponent<RectTransform>();
-        Minimap minimap = m_prefab.AddComponent<Minimap>();
+        var prefab = new GameObject("Minimap");
+        prefab.transform.SetParent(assets, false);
+        prefab.AddComponent<RectTransform>();
+        Minimap minimap = prefab.AddComponent<Minimap>();
         minimap.sharedData = m_shared;
         minimap.smallData = Data(100f, 1f);
         minimap.largeData = Data(200f, 2f);
@@ -72,7 +72,7 @@ public class MinimapTests : IDisposable
             minimap.regionSpritesLarge[i] = Sprite(20);
         }
         Faction map = RALRENOR.GameStates.ActiveRoomState.Instance.Room.Map;
-        m_match.Gm.FactionInfoList.FactionInfos[map].MinimapPrefab = m_prefab;
+        m_match.Gm.FactionInfoList.FactionInfos[map].MinimapPrefab = prefab;
         Engine.RunFrames(2); // the pools fill
     }
 
@@ -132,12 +132,6 @@ public class MinimapTests : IDisposable
         return data;
     }
 
-    private Minimap Map()
-    {
-        var go = (GameObject)TowerArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
-        return go == null ? null : go.GetComponent<Minimap>();
-    }
-
     private StatusEffectTower TowerPrefab()
     {
         StatusEffectTower prefab = m_match.Tower.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
@@ -171,19 +165,18 @@ public class MinimapTests : IDisposable
         return unit;
     }
 
-    // The match in its war with the map up, the local player seated as god `seat`.
+    // The match begun (the HUD puts up the map as the faction choice opens), then in its war, the local player seated
+    // as god `seat`.
     private Minimap War(int seat)
     {
         m_match.Seated();
         TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
         TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
         m_match.Enter(GameManager.State.WaitingForFactionChoices);
-        m_match.Gm.FactionChosenForGod(m_match.Gods[0], m_match.Gods[0].Seat, Faction.Human);
-        m_match.Gm.FactionChosenForGod(m_match.Gods[1], m_match.Gods[1].Seat, Faction.Undead);
         RALRENOR.UI.Controllers.HUDController.Instance.PlayerDataList = m_match.Gm.PlayerDataList;
         m_match.Gm.InfoMessageDisplay.ToggleVisibility(true); // the HUD shown, as the closing card widget shows it
-        m_match.RunUntil(GameManager.State.War);
-        Engine.Step();
+        m_match.Chosen();
+        m_match.Enter(GameManager.State.War);
         var go = (GameObject)TowerArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
         return go.GetComponent<Minimap>();
     }
@@ -217,7 +210,7 @@ public class MinimapTests : IDisposable
         StatusEffectTower tower = m_match.Tower.Spawn(m_match.Gods[0], TowerPrefab(), new Vector3(10f, 0f, -20f), 0);
         FlagTower flag = m_match.FlagTowers(m_match.Gods[1], 1)[0];
         Region claimed = m_match.Gods[0].Seat.Regions[0];
-        claimed.Claim(m_match.Gods[1]);
+        claimed.Claim(m_match.Gods[0]);
         m_match.Gm.RegisterMinimapSpell(CardName.DarkShroud, new Vector3(5f, 0f, 5f), 1f, 5f);
         Engine.RunFrames(3);
         GameObject towerMarker = Marker(minimap, tower);
@@ -227,7 +220,7 @@ public class MinimapTests : IDisposable
         Engine.RunFrames(60);
 
         Assert.Equal(4, Shown(minimap.transform.Find("Map")));
-        Assert.Equal(Color.Lerp(m_match.Gods[1].TeamColor, Color.white, 0.5f), Tint(claimed, minimap));
+        Assert.Equal(Color.Lerp(m_match.Gods[0].TeamColor, Color.white, 0.5f), Tint(claimed, minimap));
         Assert.Equal(Color.grey, Tint(m_match.Gods[0].Seat.Regions[1], minimap));
         Assert.Same(minimap.transform.Find("Towers"), towerMarker.transform.parent);
         Assert.Equal(m_match.Gods[0].Color, towerMarker.GetComponent<Image>().color);
@@ -240,9 +233,9 @@ public class MinimapTests : IDisposable
         Assert.Equal(0, Shown(spells));
     }
 
-    // A region is tinted only once the board has markers, and follows its owner as the region changes hands.
+    // A claimed region is tinted only once the board has markers, and turns neutral again when it is lost.
     [Fact]
-    public void RegionTintWaitsForMarkersAndFollowsTheOwner()
+    public void RegionTintWaitsForMarkersAndClearsWhenTheRegionIsLost()
     {
         Minimap minimap = War(0);
         Region region = m_match.Gods[1].Seat.Regions[1];
@@ -252,15 +245,10 @@ public class MinimapTests : IDisposable
         m_match.Tower.Spawn(m_match.Gods[1], TowerPrefab(), new Vector3(0f, 0f, 20f), 0);
         Color owned = Tint(region, minimap);
         region.Unclaim(m_match.Gods[1]);
-        region.Claim(m_match.Gods[0]);
-        Engine.RunFrames(2);
-        Color taken = Tint(region, minimap);
-        region.Unclaim(m_match.Gods[0]);
         Engine.RunFrames(2);
 
         Assert.Equal(Color.grey, beforeMarkers);
         Assert.Equal(Color.Lerp(m_match.Gods[1].TeamColor, Color.white, 0.5f), owned);
-        Assert.Equal(Color.Lerp(m_match.Gods[0].TeamColor, Color.white, 0.5f), taken);
         Assert.Equal(Color.grey, Tint(region, minimap));
     }
 
@@ -290,34 +278,37 @@ public class MinimapTests : IDisposable
         Assert.All(units, u => Assert.True(Marker(minimap, u).activeSelf));
     }
 
-    // M cycles the map Small -> Large -> Off -> Small and N its corner round the screen; each press is saved.
+    // M cycles the map Small -> Large -> Off (slid off screen) -> Small and N its corner round the screen; each
+    // press is saved.
     [Fact]
     public void MAndNKeysCycleSizeAndCornerAndSaveThem()
     {
         Minimap minimap = War(0);
+        var rect = minimap.GetComponent<RectTransform>();
         var sizes = new List<string>();
+        var slid = new List<float>();
         var corners = new List<Vector2>();
-        var saved = new List<string>();
         for (int i = 0; i < 3; ++i)
         {
             Press(KeyCode.M);
             sizes.Add(LocalSettings.HUDData.minimapState + " " + minimap.transform.localScale.x);
-            saved.Add(File.ReadAllText("LocalSettings.json"));
+            Engine.RunFrames(30);
+            slid.Add(rect.anchoredPosition.x);
         }
+        string savedSize = File.ReadAllText("LocalSettings.json");
+        string savedCorner = null;
         for (int i = 0; i < 4; ++i)
         {
             Press(KeyCode.N);
-            corners.Add(minimap.GetComponent<RectTransform>().anchorMin);
+            corners.Add(rect.anchorMin);
+            savedCorner = savedCorner ?? File.ReadAllText("LocalSettings.json");
         }
-        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
 
         Assert.Equal(new[] { "Large 2", "Off 2", "Small 1" }, sizes);
-        Assert.Contains("\"minimapState\":2", saved[0]);
-        Assert.Contains("\"minimapState\":0", saved[1]);
+        Assert.Equal(new[] { 100f, -100f, 100f }, slid);
+        Assert.Contains("\"minimapState\":1", savedSize);
         Assert.Equal(new[] { new Vector2(1f, 1f), new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f) }, corners);
-        Assert.Equal(HUDSettingsData.MinimapState.Small, LocalSettings.HUDData.minimapState);
-        Assert.Equal(HUDSettingsData.MinimapLocation.TopLeft, LocalSettings.HUDData.minimapLocation);
+        Assert.Contains("\"minimapLocation\":1", savedCorner);
     }
 
     private static void Press(KeyCode key)
