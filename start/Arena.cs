@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using RALRENOR;
 using RALRENOR.AI;
+using RALRENOR.AI.Sim;
 using RALRENOR.Data;
 using RALRENOR.Entities;
 using RALRENOR.GameModes;
@@ -34,8 +35,10 @@ public static class Arena
     const string ArenaScene = "HumanArena";
     const string MapScene = "HumanMap";
     const int GroundLayer = 9;
-    const int RegionLayer = 14; // the AI reads the regions on layer mask 16384 (GameRegionManager)
-    const float HalfDepth = 8f;
+    const int RegionLayer = 14;
+    const int MediumAgent = 1; // the AI reads the regions on layer mask 16384 (GameRegionManager)
+    const float HalfWidth = 4f;
+    const float HalfDepth = 4f;
 
     // Each card: its entity class, its specific entity type and its card type (CardName order).
     static readonly object[][] Cards =
@@ -133,12 +136,13 @@ public static class Arena
             element.Data.EntityPrefabs = new[] { prefab };
             element.Data.NumUnits = 1;
             element.Data.SpawningOptions = (CardType)card[3] == CardType.Unit ? ChooserWidgetElementData.SpawnOptions.OnlySpawnOnNavMesh : ChooserWidgetElementData.SpawnOptions.DefaultSpawnBehaviour;
-            element.Data.GetStatsFromGoogleSheets(false);
             data.EntityData.Add(element.Data);
             data.AllCards.Add(element);
         }
         netList.EntityPrefabs = netPrefabs.ToArray();
         data.ChooserWidget2DVisuals = CardVisuals(prefabs);
+        data.BattleSimInfo = Scene.Data<BattleSimInfo>("BattleSimInfo.json");
+        data.BattleSimInfo.CommonData = data;
         data.FactionInfoList = realm.FactionInfoList;
         data.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
 
@@ -164,10 +168,8 @@ public static class Arena
 
         var aiMapData = ScriptableObject.CreateInstance<AIMapData>();
         aiMapData.Faction = Faction.Human;
-        aiMapData.GridSize = 1f;
-        aiMapData.GridCount = 8;
+        aiMapData.GridCount = (int)(HalfWidth / aiMapData.GridSize);
         aiMapData.CommonData = ScriptableObject.CreateInstance<AIMapCommonData>();
-        aiMapData.CommonData.FormationManager = Add<FormationManager>("FormationManager", prefabs);
         var aiMap = map.AddComponent<AIMap>();
         aiMap.AIMapData = aiMapData;
         aiMap.CommonData = aiMapData.CommonData;
@@ -183,6 +185,17 @@ public static class Arena
         deckRepository.ReservesCardList = ScriptableObject.CreateInstance<CardList>();
         room.RoomSystemsPrefab = roomSystems;
         var mapSystems = NewObject("MapSystems", prefabs);
+        // A card's units spawn in the formation that fits their number (one unit a card here).
+        var oneUnit = Add<Formation>("Formation_Single", prefabs);
+        oneUnit.CatchUpSpeedRatio = 1.5f;
+        oneUnit.SlowDownAmount = 0.5f;
+        oneUnit.SpawnTarget = Formation.PreferredSpawnTarget.Tower;
+        oneUnit.PrefferedAgentType = MediumAgent + 1;
+        oneUnit.FallbackAgentType = MediumAgent;
+        NewObject("Slot", oneUnit.transform);
+        aiMapData.CommonData.FormationManager = Add<FormationManager>("FormationManager", mapSystems.transform);
+        aiMapData.CommonData.FormationManager.Formations = new[] { oneUnit.gameObject };
+        Add<UnitGroupManager>("UnitGroupManager", mapSystems.transform);
         Add<EntityManager>("EntityManager", mapSystems.transform);
         Add<FortificationManager>("FortificationManager", mapSystems.transform);
         Add<UnitLevelingManager>("UnitLevelingManager", mapSystems.transform);
@@ -261,13 +274,33 @@ public static class Arena
         s_watchingFrames = true;
     }
 
-    // After each frame: the match phase when it changes (GameManager doesn't log it), and the AI brain's thread takes the
-    // frame's game state before the next frame runs, for at most a frame's time, as it would between the engine's frames.
+    // After each frame: what the match log shows and GameManager doesn't log itself (the phase when it changes, each
+    // card a god casts, the score when a flag tower falls, the winner, the XP the profile gains), then the AI brain's
+    // thread takes the frame's game state before the next frame runs, for at most a frame's time, as it would
+    // between the engine's frames.
     static void FrameEnded()
     {
         var gm = GameManager.Instance;
         if (gm != null && gm.GameState != s_phase)
+        {
             Debug.Log("#GM# Phase: " + (s_phase = gm.GameState));
+            if (s_phase == GameManager.State.Results && gm.GetWinner() != null)
+                Debug.Log("#GM# Winner: " + gm.GetWinner().Name + " (seat " + gm.GetWinnerSeatNumber() + ")");
+        }
+        if (gm != null)
+        {
+            foreach (var god in Object.FindObjectsOfType<God>())
+                LogCasts(god);
+            string score = gm.GetScoreForSeat(0) + "-" + gm.GetScoreForSeat(1);
+            if (s_score != null && score != s_score)
+                Debug.Log("#GM# A flag tower fell. Score: " + score);
+            s_score = score;
+        }
+        var profile = PlayerProfile.CurrentPlayer;
+        if (profile != null && s_xp >= 0 && profile.DivinityPoints != s_xp)
+            Debug.Log("#GM# XP awarded: " + (profile.DivinityPoints - s_xp) + " (total " + profile.DivinityPoints + ", level " + profile.Level + ")");
+        s_xp = profile != null ? profile.DivinityPoints : -1;
+
         var ai = gm != null ? Object.FindObjectOfType<AIPlayer>() : null;
         var brain = ai != null ? s_brain.GetValue(ai) : null;
         var thread = brain != null ? (System.Threading.Thread)s_thread.GetValue(brain) : null;
@@ -276,9 +309,28 @@ public static class Arena
             System.Threading.Thread.Sleep(1);
     }
 
+    // A god's cards whose uses went up this frame (CardInstanceList keeps them by card name).
+    static void LogCasts(God god)
+    {
+        var instances = (Dictionary<int, CardInstance>)s_instances.GetValue(god.GetCardInstanceList());
+        foreach (var instance in instances.Values)
+        {
+            string key = god.GodID + instance.GetData().CardName;
+            int uses;
+            s_uses.TryGetValue(key, out uses);
+            if (instance.NumUses > uses)
+                Debug.Log("#GM# " + god.Name + " cast " + instance.GetData().CardName);
+            s_uses[key] = instance.NumUses;
+        }
+    }
+
     static GameManager.State s_phase = GameManager.State.INVALID;
     static bool s_watchingFrames;
     static byte[] s_bakedPaths;
+    static string s_score;
+    static int s_xp = -1;
+    static readonly Dictionary<string, int> s_uses = new Dictionary<string, int>();
+    static readonly System.Reflection.FieldInfo s_instances = typeof(CardInstanceList).GetField("m_nameInstanceMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
@@ -310,11 +362,17 @@ public static class Arena
     static GameObject BuildMap(MapConfig config, PaperScroll seatScroll)
     {
         var map = NewObject("HumanMap", null);
+        // The project's navigation settings: the agent types and areas that the pathfinders look up by name.
+        NavMesh.SetAgentType(0, "Small");
+        NavMesh.SetAgentType(MediumAgent, "Medium");
+        NavMesh.SetAgentType(MediumAgent + 1, "MediumFormation");
+        NavMesh.SetAgentType(MediumAgent + 2, "LargeFormation");
+        NavMesh.SetAreaName(3, "Slow");
         map.SetActive(false);
         map.AddComponent<Map>().Config = config;
-        NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(16f, 0f, 2f * HalfDepth))));
+        NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(2f * HalfWidth, 0f, 2f * HalfDepth))));
         var ground = Add<BoxCollider>("Ground", map.transform);
-        ground.size = new Vector3(16f, 0.1f, 2f * HalfDepth);
+        ground.size = new Vector3(2f * HalfWidth, 0.1f, 2f * HalfDepth);
         ground.gameObject.layer = GroundLayer;
         NewObject("TableCenter", map.transform);
         map.AddComponent<RegionManager>().RegionLayer = 1 << RegionLayer;
@@ -338,8 +396,8 @@ public static class Arena
                 region.ID = s * 2 + i;
                 region.HUDIndex = i;
                 region.CanBeOwned = true;
-                region.transform.position = new Vector3(i == 0 ? -4f : 4f, 0f, z * HalfDepth / 2f);
-                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(8f, 0.1f, HalfDepth);
+                region.transform.position = new Vector3((i == 0 ? -0.5f : 0.5f) * HalfWidth, 0f, z * HalfDepth / 2f);
+                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(HalfWidth, 0.1f, HalfDepth);
                 region.gameObject.layer = RegionLayer;
                 var border = Add<MeshRenderer>("Border", region.transform);
                 border.sharedMaterial = new Material(Shader.Find("Standard"));
@@ -382,14 +440,22 @@ public static class Arena
         {
             go.AddComponent<CapsuleCollider>();
             go.AddComponent<Rigidbody>();
-            go.AddComponent<NavMeshAgent>();
-            go.AddComponent<UnityPathfinder>();
-            go.AddComponent<FlyingPathfinder>();
-            go.AddComponent<DemonLordPathfinder>();
+            var agent = go.AddComponent<NavMeshAgent>();
+            agent.agentTypeID = MediumAgent;
+            if (type == typeof(DemonLord))
+            {
+                var flyer = go.AddComponent<DemonLordPathfinder>();
+                flyer.Agent = agent;
+                flyer.FlightMovement = go.AddComponent<AmbientFlightMovement>();
+            }
+            else
+                go.AddComponent<UnityPathfinder>().Agent = agent;
         }
         if (typeof(Trap).IsAssignableFrom(type))
             Add<SphereCollider>("Trigger", go.transform).gameObject.AddComponent<TrapTrigger>();
         var entity = (NetEntity)go.AddComponent(type);
+        if (go.GetComponent<DemonLordPathfinder>() != null)
+            go.GetComponent<DemonLordPathfinder>().ThisUnit = (Unit)entity;
         var tower = entity as Tower;
         if (tower != null)
         {
@@ -398,6 +464,16 @@ public static class Arena
             tower.VisualsRoot.gameObject.AddComponent<Animator>();
             tower.Visuals = new Renderer[0];
             Add<CapsuleCollider>("Body", go.transform);
+        }
+        var trap = entity as Trap;
+        if (trap != null)
+        {
+            go.AddComponent<BoxCollider>().size = new Vector3(1f, 0.5f, 1f);
+            go.AddComponent<Animator>();
+            trap.AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.TrapAudioPlayer>();
+            trap.TriggerVisuals = NewObject("TriggerVisuals", go.transform);
+            trap.UsesRoot = NewObject("Uses", go.transform).transform;
+            trap.UsesTexts = new TextMeshPro[0];
         }
         var projectileTower = entity as ProjectileTower;
         if (projectileTower != null)
@@ -465,7 +541,8 @@ public static class Arena
         widget.Background = NewObject("Background", widget.transform);
         widget.gameObject.AddComponent<Animator>();
         widget.EmptySlotCapPrefab = NewObject("EmptySlotCap", prefabs);
-        widget.UnitSwapButton = Add<Button>("SwapButton", widget.transform).gameObject;
+        widget.VisualScale = Vector3.one;
+        widget.UnitSwapButton = Add<Button>("SwapButton", NewObject("SwapButtonHolder", widget.transform).transform).gameObject;
         widget.UnitSwapButton.AddComponent<Image>();
         widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
         widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform);
@@ -557,6 +634,9 @@ public static class Arena
         visuals.InfoBar.PopCapTextFirst = Add<TextMeshProUGUI>("PopCap", visuals.InfoBar.transform);
         visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
         visuals.InfoBar.LevelContainer = NewObject("Level", visuals.InfoBar.transform);
+        visuals.InfoBar.LevelStars = new[] { Add<Image>("Star0", visuals.InfoBar.transform), Add<Image>("Star1", visuals.InfoBar.transform) };
+        visuals.CharacterArt = Add<Image>("Art", visuals.transform);
+        visuals.LockIconPrefab = Add<TextMeshProUGUI>("Lock", prefabs).gameObject;
         visuals.SwapBorder = NewObject("SwapBorder", visuals.transform);
         visuals.gameObject.AddComponent<Animator>();
         visuals.RechargeTimer = Add<ContextCursor>("RechargeTimer", visuals.transform);

@@ -212,6 +212,10 @@ public static class Scene
         boot.SetActive(true);
         ui.SetActive(true);
         systems.SetActive(true);
+        // The card assets hold the values of the stat sheet they were made from (the shipped Stats_V_1).
+        var bakedStats = new VersionedStats();
+        JsonUtil.Deserialize(File.ReadAllText(Path.Combine(DataFolder, "Stats_V_1_Uncompressed.json")), ref bakedStats);
+        GoogleSheetDatabase.ParseStatsFromJson(bakedStats.StatDictionary);
         statesObject.SetActive(true);
         return root;
     }

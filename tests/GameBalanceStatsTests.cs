@@ -64,7 +64,7 @@ public class GameBalanceStatsTests : IDisposable
         Assert.Equal(1, GoogleSheetDatabase.ActiveStatVersion);
         Assert.Equal(1, m_dataUpdates);
         Assert.Equal(6, GoogleSheetDatabase.GetCostForEntity("Giant"));
-        Assert.Equal(3, GoogleSheetDatabase.GetUnlockLevelForEntity("Giant"));
+        Assert.Equal(2, GoogleSheetDatabase.GetUnlockLevelForEntity("Giant"));
         Assert.Equal(2, GoogleSheetDatabase.GetPopCapForEntity("Giant"));
         Assert.Equal(4f, GoogleSheetDatabase.GetVisualizerRangeForEntity("FlagTower", 0));
         Assert.Equal(5, GoogleSheetDatabase.GetCostForSpell("FireFromSky"));

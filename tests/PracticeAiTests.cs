@@ -40,7 +40,7 @@ public class PracticeAiTests : IDisposable
         m_dir.Dispose();
     }
 
-    [Fact(Skip = "The AI god still casts nothing: CommonData.BattleSimInfo is unset (TestEntity.Create), and the cards' costs and pop caps are 0 offline (see the practice-ai report)")]
+    [Fact]
     public void TheAiGodCastsCardsInPrepareForWarAndInWar()
     {
         ToPracticeMatch();
