@@ -30,21 +30,22 @@ internal class FixedActionList : IAIActionList
     public void OnDoAction(IAIAction a) { }
 }
 
-public class AiActionTests
+// The AI's table as the AI tests build it: its pools, the common data (every card a unit of radius 0.1 that targets
+// units and towers), the tactics data with two flat difficulties, the AI map of a 4 m square grid (-4..4 at 0.5 m) and
+// two test gods facing each other, the AI in seat 1.
+public abstract class AiTable
 {
-    private const int HalfGrid = 4;
-    private const int RegionLayer = 14; // GameRegionManager looks for regions on layer mask 16384
+    protected const int HalfGrid = 4;
 
-    private readonly CommonData m_common;
-    private readonly AITacticsData m_data;
-    private readonly AIMapData m_map;
-    private readonly AIMap m_aiMap;
-    private readonly TestEntityManager m_entities = new TestEntityManager();
-    private readonly TestGod m_ai;
-    private readonly TestGod m_human;
-    private readonly Region[] m_regions = new Region[2];
+    protected readonly CommonData m_common;
+    protected readonly AITacticsData m_data;
+    protected readonly AIMapData m_map;
+    protected readonly AIMap m_aiMap;
+    protected readonly TestEntityManager m_entities = new TestEntityManager();
+    protected readonly TestGod m_ai;
+    protected readonly TestGod m_human;
 
-    public AiActionTests()
+    protected AiTable()
     {
         Engine.Reset();
         var cache = ScriptableObject.CreateInstance<AICache>();
@@ -92,10 +93,21 @@ public class AiActionTests
         m_aiMap = mapGo.AddComponent<AIMap>();
         m_aiMap.AIMapData = m_map;
 
-        m_ai = new TestGod(m_entities, new PlainCardInfo()) { SeatNumber = 1, ID = AIPlayer.AIGodID, IsAI = true, Cards = new List<ChooserWidgetElementData>() };
-        m_human = new TestGod(m_entities, new PlainCardInfo()) { SeatNumber = 0, ID = "human", Cards = new List<ChooserWidgetElementData>() };
+        m_ai = new TestGod(m_entities, new CardCosts()) { SeatNumber = 1, ID = AIPlayer.AIGodID, IsAI = true, Cards = new List<ChooserWidgetElementData>() };
+        m_human = new TestGod(m_entities, new CardCosts()) { SeatNumber = 0, ID = "human", Cards = new List<ChooserWidgetElementData>() };
         m_ai.Opponent = m_human;
         m_human.Opponent = m_ai;
+    }
+}
+
+public class AiActionTests : AiTable
+{
+    private const int RegionLayer = 14; // GameRegionManager looks for regions on layer mask 16384
+
+    private readonly Region[] m_regions = new Region[2];
+
+    public AiActionTests()
+    {
         m_ai.MagicPool = m_human.MagicPool = 10f;
         m_ai.MagicFillRate = m_human.MagicFillRate = 1f;
 

@@ -12,64 +12,9 @@ using RALRENOR.Units.Data;
 using UnityEngine;
 using Xunit;
 
-public class AiBattleSimTests
+// The table of AiActionTests' AiTable: an open 4 m square (grid cells -4..4 at 0.5 m).
+public class AiBattleSimTests : AiTable
 {
-    private const int HalfGrid = 4; // grid cells -4..4 at 0.5 m: an open 4 m square table
-
-    private readonly AIMapData m_map;
-    private readonly TestGod m_ai;
-    private readonly TestGod m_human;
-    private readonly TestEntityManager m_entities = new TestEntityManager();
-
-    public AiBattleSimTests()
-    {
-        Engine.Reset();
-
-        var cache = ScriptableObject.CreateInstance<AICache>();
-        cache.PoolInfos = new List<AICache.PoolInfo>();
-        cache.NoPooling = true;
-        cache.SetupPools();
-
-        var common = ScriptableObject.CreateInstance<CommonData>();
-        common.CardToEntityMap = new List<EntityType>();
-        common.ExtraEntities = new List<Entity>();
-        common.AllCards = new List<ChooserWidgetElement>();
-        common.EntityData = new List<ChooserWidgetElementData>();
-        common.BattleSimInfo = ScriptableObject.CreateInstance<BattleSimInfo>();
-        common.BattleSimInfo.EntityInfos = new List<EntityInfo>();
-        var extra = ScriptableObject.CreateInstance<EntityExtraDataList>();
-        extra.Data = new List<EntityExtraData>();
-        foreach (CardName card in Enum.GetValues(typeof(CardName)))
-        {
-            if (card == CardName.Invalid) continue;
-            common.CardToEntityMap.Add(EntityType.Unit);
-            common.BattleSimInfo.EntityInfos.Add(new EntityInfo { CardName = card, Radius = 0.1f, TargetsUnits = true });
-            extra.Data.Add(new EntityExtraData { CardNameForRef = card });
-        }
-        AIUtil.CommonData = common;
-
-        var difficulty = ScriptableObject.CreateInstance<DifficultyList>();
-        difficulty.Infos = new[] { new DifficultyInfo { Difficulty = 0, MaxAiNoise = 0 }, new DifficultyInfo { Difficulty = 1, MaxAiNoise = 0 } };
-        Data = ScriptableObject.CreateInstance<AITacticsData>();
-        Data.CommonData = common;
-        Data.EntityExtraData = extra;
-        Data.DifficultyList = difficulty;
-        Data.BattleSimData = new BattleSimData();
-        Data.FactionInfos = new List<AITacticsData.FactionInfo>();
-
-        m_map = ScriptableObject.CreateInstance<AIMapData>();
-        m_map.GridSize = 0.5f;
-        m_map.GridCount = HalfGrid;
-        m_map.OnValidate();
-
-        m_ai = new TestGod(m_entities, null) { SeatNumber = 1, ID = AIPlayer.AIGodID, IsAI = true };
-        m_human = new TestGod(m_entities, null) { SeatNumber = 0, ID = "human" };
-        m_ai.Opponent = m_human;
-        m_human.Opponent = m_ai;
-    }
-
-    private AITacticsData Data { get; }
-
     // The baked path tables of an open table: every cell sees every other, paths run straight.
     private StaticPathFinder BakePathFinder(bool canSee)
     {
@@ -119,7 +64,7 @@ public class AiBattleSimTests
 
     private AITactics CreateTactics(StaticPathFinder paths)
     {
-        return new AITactics(m_map, m_ai, m_entities, paths, null, paths, paths, Data, null);
+        return new AITactics(m_map, m_ai, m_entities, paths, null, paths, paths, m_data, null);
     }
 
     private static UnitBattleStats Stats(string name, float health, float damage, float speed)

@@ -20,31 +20,12 @@ using Xunit;
 
 public class BootTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot = new CleanBoot(ignorePlayfab: false, ignoreSteam: false);
     private GameState m_root;
-
-    public BootTests()
-    {
-        Engine.Reset();
-        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabAuthenticator.ShowOfflineMessage = false;
-        PlayfabConfig.Config = null;
-        GoogleSheetDatabase.ActiveStatVersion = -1;
-        QuitGameController.Quitting = false;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        Application.SetPersistentDataPath(m_dir.Path);
-    }
 
     public void Dispose()
     {
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     // ---- J1: game-state tree ----
@@ -202,7 +183,7 @@ public class BootTests : IDisposable
 
         string titleStats = (string)JObject.Parse(File.ReadAllText(PlayFabSettings.TitleDataPath))["Stats_PC"];
         Assert.Equal(1, GoogleSheetDatabase.ActiveStatVersion);
-        Assert.Equal(titleStats, File.ReadAllText(Path.Combine(m_dir.Path, "Stats.json")));
+        Assert.Equal(titleStats, File.ReadAllText(Path.Combine(m_boot.DataPath, "Stats.json")));
         Assert.Equal(6, GoogleSheetDatabase.GetCostForEntity("Giant"));
     }
 
@@ -295,7 +276,7 @@ public class BootTests : IDisposable
         Assert.IsType<FirstTimeUserController>(prompt);
         Assert.Equal("InRealmState/MainMenuState", StatePath);
         Assert.False(PlayerProfile.CurrentPlayer.FirstTimeUser);
-        Assert.False(PlayerProfile.LoadFromFile(Path.Combine(m_dir.Path, "player.json")).FirstTimeUser);
+        Assert.False(PlayerProfile.LoadFromFile(Path.Combine(m_boot.DataPath, "player.json")).FirstTimeUser);
     }
 
     [Fact]
@@ -312,7 +293,7 @@ public class BootTests : IDisposable
         PlayFabLocalService.Reset();
         PlayfabAuthenticator.PlayFabID = null;
         PlayfabConfig.Config = null;
-        File.Delete(Path.Combine(m_dir.Path, "player.json"));
+        File.Delete(Path.Combine(m_boot.DataPath, "player.json"));
         SignInWithCustomId();
         Build();
         TitleConfig(config => config["Announcements"] = new JArray(new JObject { ["ID"] = 3, ["Body"] = "News" }));
@@ -421,7 +402,7 @@ public class BootTests : IDisposable
         var profile = PlayerProfile.CreateNew();
         profile.FirstTimeUser = firstTimeUser;
         profile.Name = name;
-        profile.saveToFile(Path.Combine(m_dir.Path, "player.json"));
+        profile.saveToFile(Path.Combine(m_boot.DataPath, "player.json"));
     }
 
     // The title's PlayFab config with a change, read at boot from a copy of the title data.
@@ -429,7 +410,7 @@ public class BootTests : IDisposable
     {
         var titleData = JObject.Parse(File.ReadAllText(PlayFabSettings.TitleDataPath));
         change((JObject)titleData["PlayfabConfig_PC"]);
-        string path = Path.Combine(m_dir.Path, "TitleData.json");
+        string path = Path.Combine(m_boot.DataPath, "TitleData.json");
         File.WriteAllText(path, titleData.ToString());
         PlayFabSettings.TitleDataPath = path;
     }

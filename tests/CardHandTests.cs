@@ -16,21 +16,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Spawn costs and population caps per card, as a match's settings give them.
-internal class CardCosts : RALRENOR.GameModes.ICardInfoProvider
-{
-    public readonly Dictionary<CardName, float> Cost = new Dictionary<CardName, float>();
-    public readonly Dictionary<CardName, int> Cap = new Dictionary<CardName, int>();
-    public float GetSpawnCost(CardName card, bool isAI) { float c; return Cost.TryGetValue(card, out c) ? c : 0f; }
-    public int GetMaxPopulation(CardName card, bool isAI) { int p; return Cap.TryGetValue(card, out p) ? p : 100; }
-    public int GetHealthDelta(CardName card, bool isAI) { return 0; }
-    public float GetWeightMult(CardName card) { return 1f; }
-}
-
 internal class CardTable
 {
     public readonly MatchArena Match;
-    public readonly CardCosts Costs = new CardCosts();
+    public CardCosts Costs { get { return Match.Costs; } }
     public readonly GameObject Prefabs;
     public DeckRepository Decks;
     public God God { get { return Match.Gods[0]; } }
@@ -41,10 +30,9 @@ internal class CardTable
         Match = new MatchArena();
         AkSoundEngine.PostedEvents.Clear();
         typeof(DeckRepository).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
-        Prefabs = Match.Tower.PrefabRoot;
-        TowerArena.SetPrivate(RALRENOR.GameStates.ActiveRoomState.Instance, "m_cardInfoProvider", Costs);
-        TowerArena.SetPrivate(God, "m_isLocalPlayer", true);
-        TowerArena.SetPrivate(Player, "m_god", God);
+        Prefabs = Match.PrefabRoot;
+        Arena.SetPrivate(God, "m_isLocalPlayer", true);
+        Arena.SetPrivate(Player, "m_god", God);
         GameplayDataManager.Instance.Data.ChooserWidget2DVisuals = CardVisuals();
     }
 
@@ -174,7 +162,7 @@ internal class CardTable
 
     public void War()
     {
-        TowerArena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
+        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
     }
 }
 
@@ -483,7 +471,7 @@ public class CardHandTests
         spikes.SetDataProvider(m_table.Player);                  // as the hand's instantiated card has it
         m_table.God.GetCardInstanceList().AddCards(new List<ChooserWidgetElementData> { spikes.Data }, m_table.Player);
         GameCursor cursor = Cursor();
-        var ring = (RadiusIndicator)TowerArena.GetPrivate(cursor, "m_radiusIndicator");
+        var ring = (RadiusIndicator)Arena.GetPrivate(cursor, "m_radiusIndicator");
 
         cursor.Show();
         cursor.SetActiveSelection(spikes);

@@ -9,42 +9,19 @@ using Xunit;
 
 public class DesktopCameraTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot = new CleanBoot();
     private GameState m_root;
-
-    public DesktopCameraTests()
-    {
-        Engine.Reset();
-        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFab.PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        QuitGameController.Quitting = false;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-    }
 
     public void Dispose()
     {
-        Application.SetPersistentDataPath(m_previousDataPath);
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     [Fact]
     public void WAndSMoveTheRealmCameraForwardAndBack()
     {
         m_root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 3000 && Program.StatePath(m_root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
-        InputLines.Run("wait 100");
-        InputLines.Run("click NoButton");
-        InputLines.Run("wait 100");
+        CleanBoot.FirstTimeUserToRealm(m_root);
         Transform rig = BootstrapMainUI.Instance.CameraRig.transform;
         Vector3 before = rig.position;
         InputLines.Run("hold W");

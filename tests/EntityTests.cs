@@ -1,5 +1,6 @@
 // J35–J38, J57, J62: entities in a minimal arena — two seated gods, the managers the entities look up, towers spawned
-// through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does.
+// through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does. The Arena here is the shared
+// harness of the entity, tower, unit and match tests.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,30 +12,40 @@ using RALRENOR.GameStates;
 using RALRENOR.Maps;
 using RALRENOR.Net;
 using RALRENOR.OptNet;
+using RALRENOR.Projectiles;
 using RALRENOR.Units.Data;
 using UnityEngine;
 using Xunit;
 
-// Card info as a match's settings give it: no cost, cap or health changes.
-internal class PlainCardInfo : RALRENOR.GameModes.ICardInfoProvider
+// Spawn costs and population caps per card, as a match's settings give them; a card not listed costs nothing and
+// has a cap of 100, with no health changes.
+internal class CardCosts : RALRENOR.GameModes.ICardInfoProvider
 {
-    public float GetSpawnCost(CardName card, bool isAI) { return 0f; }
-    public int GetMaxPopulation(CardName card, bool isAI) { return 100; }
+    public readonly Dictionary<CardName, float> Cost = new Dictionary<CardName, float>();
+    public readonly Dictionary<CardName, int> Cap = new Dictionary<CardName, int>();
+    public float GetSpawnCost(CardName card, bool isAI) { float c; return Cost.TryGetValue(card, out c) ? c : 0f; }
+    public int GetMaxPopulation(CardName card, bool isAI) { int p; return Cap.TryGetValue(card, out p) ? p : 100; }
     public int GetHealthDelta(CardName card, bool isAI) { return 0; }
     public float GetWeightMult(CardName card) { return 1f; }
 }
 
+// The minimal arena every entity test builds on: two seated gods, the managers the entities look up (net, map,
+// regions, entities, projectiles, leveling, combat audio, a static nav mesh with no baked path tables), the match's
+// card info, and helpers to make prefabs and spawn them as a cast card does.
 internal class Arena
 {
     public God[] Gods = new God[2];
     public NetEntityList Prefabs;
+    // The room's card info (ActiveRoomState's provider): costs and caps a test may set.
+    public readonly CardCosts Costs = new CardCosts();
     // Prefabs live under an inactive root, as assets outside the scene: their clones wake, they don't.
     private GameObject m_prefabRoot;
 
     private static readonly Type[] s_singletons =
     {
         typeof(NetManager), typeof(Map), typeof(ActiveRoomState), typeof(GameManager), typeof(EntityManager), typeof(RegionManager),
-        typeof(NetworkManager), typeof(UnitLevelingManager), typeof(RALRENOR.Audio.CombatImpactAudioManager)
+        typeof(NetworkManager), typeof(UnitLevelingManager), typeof(RALRENOR.Audio.CombatImpactAudioManager),
+        typeof(ProjectileManager)
     };
 
     public static void ClearSingletons()
@@ -79,6 +90,7 @@ internal class Arena
         ClearSingletons();
         PhotonNetwork.offlineMode = true;
         PhotonNetwork.CreateRoom("arena");
+        NetData.CreatePools();
 
         var cam = new GameObject("Camera");
         cam.tag = "MainCamera";
@@ -104,7 +116,7 @@ internal class Arena
         room.SetActive(false);
         var roomState = room.AddComponent<ActiveRoomState>();
         roomState.Room = new RALRENOR.Room(new RoomCreationOptions("arena", Faction.Human));
-        SetPrivate(roomState, "m_cardInfoProvider", new PlainCardInfo());
+        SetPrivate(roomState, "m_cardInfoProvider", Costs);
         typeof(ActiveRoomState).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly).GetSetMethod(true).Invoke(null, new object[] { roomState });
 
         var map = new GameObject("Map");
@@ -126,10 +138,24 @@ internal class Arena
         regions.AddComponent<RegionManager>();
 
         new GameObject("EntityManager").AddComponent<EntityManager>();
+        new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+        // No baked path tables: range queries measure by line of sight.
+        var navGo = new GameObject("StaticNavMesh");
+        navGo.SetActive(false);
+        var staticNav = navGo.AddComponent<RALRENOR.Pathfinding.StaticNavMesh>();
+        staticNav.MapDatas = new AIMapData[0];
+        navGo.SetActive(true);
+        SetPrivate(staticNav, "m_pathFinders", new StaticPathFinder[1]);
 
         var gm = new GameObject("GameManager");
         gm.SetActive(false);
-        gm.AddComponent<GameManager>().FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
+        GameManager manager = gm.AddComponent<GameManager>();
+        manager.FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
+        var players = ScriptableObject.CreateInstance<PlayerDataList>();
+        players.Colors = new List<TeamColors> { new TeamColors { PrimaryColor = Color.blue }, new TeamColors { PrimaryColor = Color.red } };
+        players.EntityLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
+        players.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 13 };
+        manager.PlayerDataList = players;
         gm.SetActive(true);
         GameManager.Instance.enabled = false;
         SetPrivate(GameManager.Instance, "m_currState", GameManager.State.WaitingForArenaChoices);
@@ -152,9 +178,84 @@ internal class Arena
         }
     }
 
+    public GameObject PrefabRoot { get { return m_prefabRoot; } }
+
+    // An audio player with no hooks: plays nothing.
+    public static T Audio<T>() where T : RALRENOR.Audio.AudioPlayer
+    {
+        T player = ScriptableObject.CreateInstance<T>();
+        SetPrivate(player, "m_hooks", new int[0]);
+        SetPrivate(player, "m_events", new RALRENOR.Audio.AudioEvent[0]);
+        return player;
+    }
+
     public void StartFighting()
     {
         SetPrivate(GameManager.Instance, "FightingEnabled", true);
+    }
+
+    // The war as the host's GameManager reaches it: fighting on, god 0 the local player (its God.Update then
+    // shows the opponent's hidden entities).
+    public void StartWar()
+    {
+        SetPrivate(Gods[0], "m_isLocalPlayer", true);
+        SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
+        StartFighting();
+    }
+
+    // The local player as the match scene holds it (spectating until seated), playing the god given, if any.
+    public static Player LocalPlayer(God god = null)
+    {
+        var go = new GameObject("Player");
+        go.SetActive(false);
+        Player player = go.AddComponent<Player>();
+        typeof(Player).GetProperty("LocalPlayer", BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { player });
+        if (god != null)
+        {
+            SetPrivate(player, "m_god", god);
+        }
+        return player;
+    }
+
+    // The status-effect index the host sends effects by (filled from the decks' cards in the game; here from the
+    // effects a test uses).
+    public static void StatusEffectIndex(params StatusEffect[] effects)
+    {
+        var go = new GameObject("StatusEffectClientManager");
+        go.SetActive(false);
+        StatusEffectClientManager manager = go.AddComponent<StatusEffectClientManager>();
+        typeof(StatusEffectClientManager).GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { manager });
+        var index = new SortedList<string, StatusEffect>();
+        foreach (StatusEffect effect in effects)
+        {
+            index.Add(effect.EffectName, effect);
+        }
+        SetPrivate(manager, "m_statusEffects", index);
+    }
+
+    public static StatusEffect Effect(string name, float seconds, AttributeModifier.ModifierType type, float amount)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        StatusEffect effect = go.AddComponent<StatusEffect>();
+        effect.EffectName = name;
+        effect.Time = seconds;
+        effect.AttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        effect.TowerAttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        return effect;
+    }
+
+    // The scene's damage-number pool (the pool registry is static: the last test's pools are gone).
+    public static void DamageNumberPool()
+    {
+        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        pools.Clear();
+        var poolGo = new GameObject("DamageNumbers");
+        poolGo.SetActive(false);
+        var pool = poolGo.AddComponent<ObjectPool>();
+        pool.Prefab = new GameObject("DamageNumber");
+        pool.InitialPoolSize = 4;
+        poolGo.SetActive(true);
     }
 
     // As God.RpcSpawnTower does on the master: region id in the instance data, net ids from NetManager.
@@ -188,6 +289,15 @@ internal class Arena
         return levels;
     }
 
+    // A prefab entity joins the net prefab list (its string table rebuilt), so the card path can spawn it.
+    public void AddPrefab(NetEntity prefab)
+    {
+        var list = new List<NetEntity>(Prefabs.EntityPrefabs);
+        list.Add(prefab);
+        Prefabs.EntityPrefabs = list.ToArray();
+        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+    }
+
     public T TowerPrefab<T>(string name, EntityType type, float health) where T : Tower
     {
         var go = new GameObject(name);
@@ -200,10 +310,7 @@ internal class Arena
         tower.Visuals = new Renderer[0];
         tower.AllBattleStats = Stats(health);
         tower.KeywordStats = Keywords();
-        var list = new List<NetEntity>(Prefabs.EntityPrefabs);
-        list.Add(tower);
-        Prefabs.EntityPrefabs = list.ToArray();
-        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+        AddPrefab(tower);
         return tower;
     }
 }

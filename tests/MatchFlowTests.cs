@@ -1,5 +1,5 @@
 // J21, J23–J34 match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
-// TowerArena of TowerTests, with what the match scene adds around it: the desktop HUD that shows the match info, the
+// Arena of EntityTests, with what the match scene adds around it: the desktop HUD that shows the match info, the
 // narrator and music, the versus match settings, the local player, two seats of two regions, the room properties
 // the master keeps (C0, lb).
 using System;
@@ -17,17 +17,14 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-internal class MatchArena
+internal class MatchArena : Arena
 {
-    public readonly TowerArena Tower;
     public readonly GameManager Gm;
     public readonly GameModeData Mode;
-    public God[] Gods { get { return Tower.Gods; } }
     public God Spectator;
 
     public MatchArena()
     {
-        Tower = new TowerArena();
         Gm = GameManager.Instance;
         UnityEngine.Time.timeScale = 1f;
 
@@ -37,7 +34,7 @@ internal class MatchArena
         SetStatic(typeof(BootstrapMainUI), "Instance", boot.GetComponent<BootstrapMainUI>());
 
         var narrator = new GameObject("Narrator");
-        narrator.AddComponent<Narrator>().AudioPlayer = TowerArena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
+        narrator.AddComponent<Narrator>().AudioPlayer = Audio<RALRENOR.Audio.NarratorAudioPlayer>();
         new GameObject("Music").AddComponent<MusicManager>();
         typeof(SpellManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
         new GameObject("SpellManager").AddComponent<SpellManager>();
@@ -60,20 +57,20 @@ internal class MatchArena
         data.SetActive(true);
         Gm.FactionInfoList = common.FactionInfoList;
         Gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
-        TowerArena.SetPrivate(RALRENOR.GameStates.ActiveRoomState.Instance, "m_matchSettings", new VersusMatchSettings());
+        SetPrivate(RALRENOR.GameStates.ActiveRoomState.Instance, "m_matchSettings", new VersusMatchSettings());
         RALRENOR.GameStates.ActiveRoomState.Instance.Room.Joined = true;
 
         var profile = PlayerProfile.CreateNew();
         typeof(PlayerProfile).GetProperty("CurrentPlayer").GetSetMethod(true).Invoke(null, new object[] { profile });
         PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C0", 0 }, { "lb", JsonUtility.ToJson(new Leaderboard()) } });
 
-        TowerArena.LocalPlayer();
+        Player player = LocalPlayer();
         // The master's own god watches from the spectators (its seat scroll pages are not built here).
         Spectator = new GameObject("Spectator").AddComponent<God>();
-        TowerArena.SetPrivate(Spectator, "GodID", "god-spectator");
-        TowerArena.SetPrivate(Spectator, "m_isLocalPlayer", true);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", Spectator);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
+        SetPrivate(Spectator, "GodID", "god-spectator");
+        SetPrivate(Spectator, "m_isLocalPlayer", true);
+        SetPrivate(player, "m_god", Spectator);
+        SetPrivate(player, "m_state", Player.PlayerState.Spectating);
 
         // The seats' regions: only their count and flag locations are read here.
         var seatRegions = new GameObject("SeatRegions");
@@ -100,7 +97,7 @@ internal class MatchArena
                 seats[s].Regions[r] = region;
             }
         }
-        TowerArena.SetPrivate(Gm, "m_seats", seats);
+        SetPrivate(Gm, "m_seats", seats);
         Gm.InvitationTime = 5f;
         Gm.PrepareForWarTime = 10f;
         Gm.WarTime = 20f;
@@ -161,26 +158,26 @@ internal class MatchArena
     {
         if (m_flagPrefab == null)
         {
-            m_flagPrefab = Tower.TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
-            m_flagPrefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+            m_flagPrefab = TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
+            m_flagPrefab.AudioPlayer = Audio<RALRENOR.Audio.TowerAudioPlayer>();
             // The ruin a fallen flag tower leaves (its skull) and the dust of its damage steps.
             var ruin = new GameObject("FlagRuin");
-            ruin.transform.SetParent(Tower.PrefabRoot.transform, false);
+            ruin.transform.SetParent(PrefabRoot.transform, false);
             Child<TowerSkull>("Skull", ruin);
             m_flagPrefab.DestroyedVisualsPrefab = ruin.transform;
             m_flagPrefab.DamagePFXPrefab = new GameObject("Dust");
-            m_flagPrefab.DamagePFXPrefab.transform.SetParent(Tower.PrefabRoot.transform, false);
+            m_flagPrefab.DamagePFXPrefab.transform.SetParent(PrefabRoot.transform, false);
             foreach (string locator in new[] { "CrownLocator", "NumberLocator", "ShieldLocator" })
             {
                 var t = new GameObject(locator).transform;
                 t.SetParent(m_flagPrefab.transform, false);
-                TowerArena.SetPrivate(m_flagPrefab, locator, t);
+                SetPrivate(m_flagPrefab, locator, t);
             }
         }
         var towers = new FlagTower[count];
         for (int i = 0; i < count; ++i)
         {
-            towers[i] = Tower.Spawn(god, m_flagPrefab, new Vector3(i * 20f, 0f, god.SeatNumber == 0 ? -30f : 30f), i);
+            towers[i] = Spawn(god, m_flagPrefab, new Vector3(i * 20f, 0f, god.SeatNumber == 0 ? -30f : 30f), i);
         }
         return towers;
     }
@@ -217,12 +214,12 @@ internal class MatchArena
 
     public object Seat(int i)
     {
-        return ((Array)TowerArena.GetPrivate(Gm, "m_playingGods")).GetValue(i);
+        return ((Array)GetPrivate(Gm, "m_playingGods")).GetValue(i);
     }
 
     public T SeatField<T>(int i, string field)
     {
-        return (T)TowerArena.GetPrivate(Seat(i), field);
+        return (T)GetPrivate(Seat(i), field);
     }
 
     // Both gods seated, invitations accepted, as the master has it once players sat down.
@@ -230,15 +227,15 @@ internal class MatchArena
     {
         for (int i = 0; i < 2; ++i)
         {
-            TowerArena.SetPrivate(Seat(i), "GodID", Gods[i].GodID);
-            TowerArena.SetPrivate(Seat(i), "AcceptedInvitationToPlay", true);
+            SetPrivate(Seat(i), "GodID", Gods[i].GodID);
+            SetPrivate(Seat(i), "AcceptedInvitationToPlay", true);
         }
     }
 
     // The state the master is in (or is about to enter next frame).
     public GameManager.State State()
     {
-        var pend = (GameManager.State)TowerArena.GetPrivate(Gm, "m_pendState");
+        var pend = (GameManager.State)GetPrivate(Gm, "m_pendState");
         return pend != GameManager.State.INVALID ? pend : Gm.GameState;
     }
 
@@ -250,9 +247,9 @@ internal class MatchArena
         for (int i = 0; i < 2; ++i)
         {
             Gods[i].Faction = factions[i];
-            TowerArena.SetPrivate(Seat(i), "Faction", factions[i]);
+            SetPrivate(Seat(i), "Faction", factions[i]);
         }
-        TowerArena.SetPrivate(Gm, "m_matchBegun", true);
+        SetPrivate(Gm, "m_matchBegun", true);
     }
 
     public void Enter(GameManager.State state)
@@ -346,14 +343,14 @@ public class MatchFlowTests
         m_match.Enter(GameManager.State.PrepareForWar);
         GameManager gm = m_match.Gm;
         Engine.RunFrames(150);                     // the prepare message, then the timer runs
-        TowerArena.SetPrivate(m_match.Gods[0], "m_isLocalPlayer", true);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[0]);
+        Arena.SetPrivate(m_match.Gods[0], "m_isLocalPlayer", true);
+        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[0]);
         gm.GodPressedReadyButton();
         gm.GodPressedReadyButton();
         Engine.Step();
         bool cancelled = !gm.IsGodReadyToPlay(m_match.Gods[0]);
         gm.GodPressedReadyButton();
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[1]);
+        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[1]);
         gm.GodPressedReadyButton();
         float waited = m_match.RunUntil(GameManager.State.War, 1f);
 
@@ -419,8 +416,8 @@ public class MatchFlowTests
         RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(late);
         for (int i = 0; i < 2; ++i)
         {
-            TowerArena.SetPrivate(m_match.Seat(i), "GodID", null); // the arena seats its gods; here they come in
-            TowerArena.SetPrivate(m_match.Gods[i], "m_seat", null);
+            Arena.SetPrivate(m_match.Seat(i), "GodID", null); // the arena seats its gods; here they come in
+            Arena.SetPrivate(m_match.Gods[i], "m_seat", null);
         }
         m_match.Enter(GameManager.State.WaitingForArenaChoices);
         gm.OnGodAddedToRoom(m_match.Gods[0]);

@@ -31,8 +31,8 @@ public class MatchHudTests
             events[i].UseWwiseEvent = true;
             events[i].WwiseEvent = new AK.Wwise.Event { Name = "VO_" + hooks[i] };
         }
-        TowerArena.SetPrivate(Narrator.Instance.AudioPlayer, "m_hooks", System.Array.ConvertAll(hooks, h => (int)h));
-        TowerArena.SetPrivate(Narrator.Instance.AudioPlayer, "m_events", events);
+        Arena.SetPrivate(Narrator.Instance.AudioPlayer, "m_hooks", System.Array.ConvertAll(hooks, h => (int)h));
+        Arena.SetPrivate(Narrator.Instance.AudioPlayer, "m_events", events);
     }
 
     // ---- J107: in-match HUD ----
@@ -163,7 +163,7 @@ public class MatchHudTests
     // ready button, the score and message anchors; the language's text objects in the common data.
     private MatchInfoText InfoText()
     {
-        GameObject prefabs = m_match.Tower.PrefabRoot;
+        GameObject prefabs = m_match.PrefabRoot;
         var texts = ScriptableObject.CreateInstance<TextObjects>();
         texts.RoundsText = new[] { Prefab("Round1", prefabs), Prefab("Round2", prefabs), Prefab("Round3", prefabs) };
         texts.SuddenDeathText = Prefab("SuddenDeath", prefabs);

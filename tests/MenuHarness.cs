@@ -1,4 +1,5 @@
-// The boot-to-menu harness shared by MenuTests, MatchmakingTests, ScreenTests and SettingsScreenTests: boots the
+// The boot-to-menu harness shared by MenuTests, MatchmakingTests, ScreenTests and SettingsScreenTests (and CleanBoot,
+// the clean start of every test that boots the start's scene): boots the
 // start's scene to the main menu (which gives the menu scroll, the player and the systems), then builds the states a
 // test needs under a realm of its own (a realm that doesn't load its scene) beside a room state that records what
 // it is asked to open, and page prefabs with their buttons, texts, images and toggles filled in.
@@ -14,10 +15,80 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
+// The engine and the boot's statics made clean for a test that boots the start's scene (settings, sign-in, network,
+// user info, quitting, the input axes), a scratch folder as the persistent data path; all put back on Dispose.
+internal sealed class CleanBoot : IDisposable
+{
+    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly string m_previousDataPath = Application.persistentDataPath;
+
+    public string DataPath
+    {
+        get { return m_dir.Path; }
+    }
+
+    public CleanBoot(bool ignorePlayfab = true, bool ignoreSteam = true)
+    {
+        Engine.Reset();
+        Input.ResetInputAxes(); // keys held at the end of another test
+        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
+        PlayFab.PlayFabLocalService.Reset();
+        PhotonNetwork.ResetState();
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        PlayfabAuthenticator.ShowOfflineMessage = false;
+        PlayfabConfig.Config = null;
+        GoogleSheetDatabase.ActiveStatVersion = -1;
+        QuitGameController.Quitting = false;
+        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
+        UserInfo.Current.IgnorePlayfab = ignorePlayfab;
+        UserInfo.Current.IgnoreSteam = ignoreSteam;
+        Application.SetPersistentDataPath(m_dir.Path);
+    }
+
+    public void Dispose()
+    {
+        LocalizationManager.CurrentLanguage = "English";
+        PlayfabConfig.Config = null;
+        PhotonNetwork.ResetState();
+        Application.SetPersistentDataPath(m_previousDataPath);
+        PlayFab.PlayFabSettings.TitleDataPath = null;
+        m_dir.Dispose();
+    }
+
+    // A returning player (not a first-time user) boots the start's scene and presses through the splash to the main
+    // menu; returns the scene's root state.
+    public GameState ReturningPlayerToMainMenu()
+    {
+        var profile = PlayerProfile.CreateNew();
+        profile.FirstTimeUser = false;
+        profile.Name = "Thor";
+        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
+        GameState root = Scene.Build();
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 400 && Program.StatePath(root) != "InRealmState/MainMenuState"; i++)
+            Engine.Step();
+        return root;
+    }
+
+    // A first-time user, from the boot scene through the splash and the intro, answers No to the first-time prompt:
+    // the realm's main menu.
+    public static void FirstTimeUserToRealm(GameState root)
+    {
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        for (int i = 0; i < 3000 && Program.StatePath(root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
+        InputLines.Run("wait 100");
+        InputLines.Run("click NoButton");
+        InputLines.Run("wait 100");
+        Xunit.Assert.Equal("InRealmState/MainMenuState", Program.StatePath(root));
+    }
+}
+
 internal sealed class MenuHarness : IDisposable
 {
-    private readonly ScratchDirectory m_dir;
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot;
     private GameObject m_prefabs;
 
     // The boot scene's root state, and the tree the test's menus hang from: Menus ─ Realm (the menu states), Room.
@@ -29,35 +100,19 @@ internal sealed class MenuHarness : IDisposable
     // The scratch folder that is both the working folder and the persistent data path (player.json, LocalSettings.json).
     public string DataPath
     {
-        get { return m_dir.Path; }
+        get { return m_boot.DataPath; }
     }
 
     public MenuHarness()
     {
-        Engine.Reset();
-        Input.ResetInputAxes(); // keys held at the end of another test
-        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFab.PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        m_dir = new ScratchDirectory();
-        Application.SetPersistentDataPath(m_dir.Path);
-        BootToMainMenu();
+        m_boot = new CleanBoot();
+        Root = m_boot.ReturningPlayerToMainMenu();
+        InputLines.Run("wait 100");
     }
 
     public void Dispose()
     {
-        LocalizationManager.CurrentLanguage = "English";
-        PlayfabConfig.Config = null;
-        PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFab.PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     // A state under the test's realm. The tree is built on first use; states are added before it wakes.
@@ -171,21 +226,6 @@ internal sealed class MenuHarness : IDisposable
                 field.SetValue(component, ScriptableObject.CreateInstance<UIColorPalette>());
             }
         }
-    }
-
-    // A returning player (not a first-time user) boots the start's scene and presses through the splash.
-    private void BootToMainMenu()
-    {
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
-        Root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 400 && Program.StatePath(Root) != "InRealmState/MainMenuState"; i++)
-            Engine.Step();
-        InputLines.Run("wait 100");
     }
 
     // The realm the menus belong to, without loading the realm's scene.

@@ -14,30 +14,12 @@ using Xunit;
 
 public class PlayerTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot = new CleanBoot(ignorePlayfab: false);
     private GameState m_root;
-
-    public PlayerTests()
-    {
-        Engine.Reset();
-        typeof(RALRENOR.LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        QuitGameController.Quitting = false;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-    }
 
     public void Dispose()
     {
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     // ---- J92: local player ----
@@ -221,13 +203,7 @@ public class PlayerTests : IDisposable
     private void ToRealm(bool build = true)
     {
         if (build) Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 3000 && Program.StatePath(m_root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
-        InputLines.Run("wait 100");
-        InputLines.Run("click NoButton");
-        InputLines.Run("wait 100");
-        Assert.Equal("InRealmState/MainMenuState", Program.StatePath(m_root));
+        CleanBoot.FirstTimeUserToRealm(m_root);
     }
 
     private static int Frames(float seconds)

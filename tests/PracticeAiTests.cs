@@ -13,31 +13,12 @@ using Xunit;
 
 public class PracticeAiTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot = new CleanBoot();
     private GameState m_root;
-
-    public PracticeAiTests()
-    {
-        Engine.Reset();
-        Input.ResetInputAxes();
-        typeof(LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // settings loaded by another test
-        PlayFab.PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-    }
 
     public void Dispose()
     {
-        PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     [Fact(Skip = "The AI god still casts nothing: CommonData.BattleSimInfo is unset (TestEntity.Create), and the cards' costs and pop caps are 0 offline (see the practice-ai report)")]
@@ -71,14 +52,7 @@ public class PracticeAiTests : IDisposable
     // medium) → Create, and picks the Human faction at the seat's scroll.
     private void ToPracticeMatch()
     {
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
-        m_root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        RunUntil(() => Program.StatePath(m_root) == "InRealmState/MainMenuState", 400);
+        m_root = m_boot.ReturningPlayerToMainMenu();
         InputLines.Run("wait 100");
         InputLines.Run("click SinglePlayerButton");
         InputLines.Run("wait 60");

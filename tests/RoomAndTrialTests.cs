@@ -28,8 +28,7 @@ using Xunit;
 
 public class RoomAndTrialTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private CleanBoot m_boot; // for the tests that boot the start's scene
     private GameState m_root;
     private InRealmState m_realm;
     private RecordingRoomState m_room;
@@ -37,9 +36,8 @@ public class RoomAndTrialTests : IDisposable
     public void Dispose()
     {
         PhotonNetwork.ResetState();
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        if (m_boot != null)
+            m_boot.Dispose();
     }
 
     // ---- J18: join a friend's game ----
@@ -92,9 +90,9 @@ public class RoomAndTrialTests : IDisposable
     [Fact]
     public void VersusAgainstTheAiGivesItTheFactionDifficultyAndOnlyCardsUnlockedAtThePlayersLevel()
     {
-        new TowerArena();
+        new Arena();
         CommonData common = Cards(("Skeleton", 2, 3), ("Lich", 6, 30));
-        object profileData = TowerArena.GetPrivate(PlayerProfile.CurrentPlayer, "m_profileData");
+        object profileData = Arena.GetPrivate(PlayerProfile.CurrentPlayer, "m_profileData");
         profileData.GetType().GetField("Level").SetValue(profileData, 5);
         var versus = new VersusMatchSettings(0.8f, Faction.Undead, true);
         ActiveRoomState.Instance.MatchSettings = versus;
@@ -216,7 +214,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.Same(arena.Gods(0), point.m_owner); // Red: the local god's opponent
         Assert.Equal(0, beforeDelay);
         Assert.Equal(2, first.Length);
-        Assert.All(first, u => Assert.Equal(2, (int)TowerArena.GetPrivate(u, "m_level")));
+        Assert.All(first, u => Assert.Equal(2, (int)Arena.GetPrivate(u, "m_level")));
         Assert.All(first, u => Assert.Equal(40f, u.Health));
         Assert.All(first, u => Assert.True(u.Modifiers.ForceInvulnerable));
         Assert.Equal(4, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
@@ -226,26 +224,8 @@ public class RoomAndTrialTests : IDisposable
 
     private void BootToMainMenu()
     {
-        Engine.Reset();
-        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnorePlayfab = true;
-        UserInfo.Current.IgnoreSteam = true;
-        Application.SetPersistentDataPath(m_dir.Path);
-        var profile = PlayerProfile.CreateNew();
-        profile.FirstTimeUser = false;
-        profile.Name = "Thor";
-        profile.saveToFile(System.IO.Path.Combine(m_dir.Path, "player.json"));
-        m_root = Scene.Build();
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 400 && Program.StatePath(m_root) != "InRealmState/MainMenuState"; i++)
-            Engine.Step();
+        m_boot = new CleanBoot();
+        m_root = m_boot.ReturningPlayerToMainMenu();
         Assert.Equal("InRealmState/MainMenuState", Program.StatePath(m_root));
         m_realm = (InRealmState)m_root.CurrentSubState;
         m_room = SubState<RecordingRoomState>("RecordingRoom", m_root);
@@ -259,7 +239,7 @@ public class RoomAndTrialTests : IDisposable
         go.SetActive(false);
         go.transform.SetParent(parent.transform, false);
         T state = go.AddComponent<T>();
-        var subStates = (List<GameState>)TowerArena.GetPrivate(parent, "m_subStates");
+        var subStates = (List<GameState>)Arena.GetPrivate(parent, "m_subStates");
         subStates.Add(state);
         typeof(GameState).GetProperty("ParentState").GetSetMethod(true).Invoke(state, new object[] { parent });
         return state;
@@ -351,8 +331,8 @@ public class RoomAndTrialTests : IDisposable
     // nearest entities; the towers themselves would need the path tables this arena lacks).
     private static void Towers(UnitArena arena)
     {
-        TowerArena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
-        var parents = (Dictionary<God, GameObject>)TowerArena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
+        Arena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
+        var parents = (Dictionary<God, GameObject>)Arena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
         for (int i = 0; i < 2; ++i)
         {
             parents[arena.Gods(i)] = new GameObject("EntityManager_God_" + i);

@@ -19,15 +19,7 @@ public class SpecialUnitTests
     public SpecialUnitTests()
     {
         m_arena = new UnitArena();
-        // The scene's damage-number pool (the registry is static: last test's pools are gone).
-        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        pools.Clear();
-        var poolGo = new GameObject("DamageNumbers");
-        poolGo.SetActive(false);
-        var pool = poolGo.AddComponent<ObjectPool>();
-        pool.Prefab = new GameObject("DamageNumber");
-        pool.InitialPoolSize = 4;
-        poolGo.SetActive(true);
+        Arena.DamageNumberPool();
         Engine.RunFrames(2);
     }
 
@@ -42,7 +34,7 @@ public class SpecialUnitTests
         var skeleton = m_arena.UnitPrefab<Skeleton>("Skeleton_Test", UnitArena.Stats(5f, 0f));
         skeleton.SpreadsheetName = "skeleton";
         RisenCrypt crypt = m_arena.Arena.TowerPrefab<RisenCrypt>("Tower_Crypt", EntityType.CannonTower, 100f);
-        crypt.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        crypt.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         crypt.UnitToSpawn = skeleton;
         crypt.SpawnPositions = new List<Transform> { crypt.transform };
         crypt.EffectToScale = new GameObject("Glow");

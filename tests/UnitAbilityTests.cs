@@ -24,17 +24,7 @@ public class UnitAbilityTests
         m_arena = new UnitArena();
         m_prefabRoot = new GameObject("TestPrefabs");
         m_prefabRoot.SetActive(false);
-        // The scene's pools (the registry is static: last test's pools are gone) and projectile manager.
-        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        pools.Clear();
-        var poolGo = new GameObject("DamageNumbers");
-        poolGo.SetActive(false);
-        var pool = poolGo.AddComponent<ObjectPool>();
-        pool.Prefab = new GameObject("DamageNumber");
-        pool.InitialPoolSize = 4;
-        poolGo.SetActive(true);
-        typeof(ProjectileManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
-        new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+        Arena.DamageNumberPool();
         Engine.RunFrames(2);
         m_arena.Arena.StartFighting();
     }
@@ -113,8 +103,8 @@ public class UnitAbilityTests
     [Fact]
     public void WitchRisesThenHexesEachEnemyInReachOnceWithItsSkull()
     {
-        StatusEffect hex = TowerArena.Effect("Hexed", 30f, AttributeModifier.ModifierType.Slow, 0.5f);
-        TowerArena.StatusEffectIndex(hex);
+        StatusEffect hex = Arena.Effect("Hexed", 30f, AttributeModifier.ModifierType.Slow, 0.5f);
+        Arena.StatusEffectIndex(hex);
         BaseTowers();
         Witch prefab = WitchPrefab(hex);
         Giant first = Soldier(0, new Vector3(0, 0, 2));
@@ -175,8 +165,8 @@ public class UnitAbilityTests
     [Fact]
     public void IceGolemSmashesTheEnemyInItsConeNotTheOneBehindWhileItsAuraGrowsAndItsHealthDrains()
     {
-        StatusEffect chill = TowerArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
-        TowerArena.StatusEffectIndex(chill);
+        StatusEffect chill = Arena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        Arena.StatusEffectIndex(chill);
         BaseTowers();
         Giant front = Soldier(0, new Vector3(0, 0, 1f));
         Giant behind = Soldier(0, new Vector3(0, 0, -1.2f));
@@ -206,8 +196,8 @@ public class UnitAbilityTests
     [Fact]
     public void IceGolemDrainedToDeathCountsItsDeathOnceThenShattersIntoGibsAndItsAuraLetsGo()
     {
-        StatusEffect chill = TowerArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
-        TowerArena.StatusEffectIndex(chill);
+        StatusEffect chill = Arena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        Arena.StatusEffectIndex(chill);
         BaseTowers();
         Giant near = Soldier(0, new Vector3(0, 0, 3f));
         IceGolem prefab = IceGolemPrefab(chill);

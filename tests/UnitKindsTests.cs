@@ -77,23 +77,13 @@ public class UnitKindsTests
     public UnitKindsTests()
     {
         m_arena = new UnitArena();
-        // The scene's pools, as the match scene holds them (the registry is static: last test's pools are gone).
-        var pools = (System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        pools.Clear();
-        var poolGo = new GameObject("DamageNumbers");
-        poolGo.SetActive(false);
-        var pool = poolGo.AddComponent<ObjectPool>();
-        pool.Prefab = new GameObject("DamageNumber");
-        pool.InitialPoolSize = 4;
-        poolGo.SetActive(true);
+        Arena.DamageNumberPool();
         Engine.RunFrames(2);
     }
 
-    // The scene's ProjectileManager and a projectile prefab under Resources, as the unit prefabs name them.
+    // A projectile prefab under Resources, as the unit prefabs name them (the arena holds the scene's ProjectileManager).
     private GameObject ProjectilePrefab<T>(string name) where T : Projectile
     {
-        typeof(ProjectileManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
-        new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
         var root = new GameObject("ProjectilePrefabs");
         root.SetActive(false);
         var go = new GameObject(name);

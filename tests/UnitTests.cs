@@ -22,12 +22,10 @@ internal class UnitArena
 {
     public const int MediumAgent = -1372625422;
     public readonly Arena Arena;
-    private readonly GameObject m_prefabRoot;
 
     public UnitArena()
     {
         Arena = new Arena();
-        NetData.CreatePools();
         // The project's navigation settings: the agent types and areas the pathfinders look up by name.
         NavMesh.SetAgentType(0, "Small");
         NavMesh.SetAgentType(MediumAgent, "Medium");
@@ -38,21 +36,10 @@ internal class UnitArena
         NavMesh.RemoveAllNavMeshData();
         NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(40f, 0f, 40f))));
 
-        var nav = new GameObject("StaticNavMesh");
-        nav.SetActive(false);
-        var staticNav = nav.AddComponent<StaticNavMesh>();
-        staticNav.MapDatas = new RALRENOR.AI.AIMapData[0];
-        nav.SetActive(true);
-        Arena.SetPrivate(staticNav, "m_pathFinders", new StaticPathFinder[1]);
-
         // The seat-1 player is this machine's (the master's) player: only what the units read of it (its god). Towers of
         // other gods are hidden on spawn, so the towers under attack are the local player's.
-        var playerGo = new GameObject("Player");
-        playerGo.SetActive(false);
-        var player = playerGo.AddComponent<Player>();
-        Arena.SetPrivate(player, "m_god", Arena.Gods[1]);
+        Arena.LocalPlayer(Arena.Gods[1]);
         Arena.Gods[1].SetLocalPlayer();
-        typeof(Player).GetProperty("LocalPlayer").GetSetMethod(true).Invoke(null, new object[] { player });
 
         // The impact-sound table, as the audio asset has it: a row for every kind of entity (no sounds here).
         var impacts = (Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>)Arena.GetPrivate(CombatImpactAudioManager.Instance, "m_specificEntityTypes");
@@ -60,9 +47,6 @@ internal class UnitArena
         {
             impacts[t & EntityType.TypeMask] = new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = CombatImpactAudioManager.EntityAudioType.Ignore };
         }
-
-        m_prefabRoot = new GameObject("UnitPrefabs");
-        m_prefabRoot.SetActive(false);
     }
 
     public God Gods(int i) { return Arena.Gods[i]; }
@@ -84,22 +68,14 @@ internal class UnitArena
     public StatusEffectTower TowerPrefab(float health)
     {
         var tower = Arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, health);
-        tower.AudioPlayer = Silent<TowerAudioPlayer>();
+        tower.AudioPlayer = Arena.Audio<TowerAudioPlayer>();
         return tower;
-    }
-
-    private static T Silent<T>() where T : AudioPlayer
-    {
-        var audio = ScriptableObject.CreateInstance<T>();
-        Arena.SetPrivate(audio, "m_hooks", new int[0]);
-        Arena.SetPrivate(audio, "m_events", new AudioEvent[0]);
-        return audio;
     }
 
     public T UnitPrefab<T>(string name, UnitBattleStats stats) where T : Unit
     {
         var go = new GameObject(name);
-        go.transform.SetParent(m_prefabRoot.transform, false);
+        go.transform.SetParent(Arena.PrefabRoot.transform, false);
         var agent = go.AddComponent<NavMeshAgent>();
         agent.agentTypeID = MediumAgent;
         go.AddComponent<UnityPathfinder>().Agent = agent;
@@ -112,17 +88,9 @@ internal class UnitArena
         levels.BattleStats.Add(stats);
         unit.AllBattleStats = levels;
         unit.KeywordStats = Arena.Keywords();
-        unit.AudioPlayer = Silent<UnitAudioPlayer>();
-        Arena.Prefabs.EntityPrefabs = Append(Arena.Prefabs.EntityPrefabs, unit);
-        typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
+        unit.AudioPlayer = Arena.Audio<UnitAudioPlayer>();
+        Arena.AddPrefab(unit);
         return unit;
-    }
-
-    private static NetEntity[] Append(NetEntity[] list, NetEntity e)
-    {
-        var l = new List<NetEntity>(list);
-        l.Add(e);
-        return l.ToArray();
     }
 
     // The animation event the unit's clip fires, delivered to the goal listening for it.

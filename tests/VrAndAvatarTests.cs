@@ -24,32 +24,17 @@ using Xunit;
 
 public class VrAndAvatarTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
-    private readonly string m_previousDataPath = Application.persistentDataPath;
+    private readonly CleanBoot m_boot = new CleanBoot();
 
     public VrAndAvatarTests()
     {
-        Engine.Reset();
-        typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        PlayFabLocalService.Reset();
-        PhotonNetwork.ResetState();
-        PlayfabAuthenticator.PlayFabID = null;
-        PlayfabAuthenticator.IsAuthenticated = false;
-        PlayfabConfig.Config = null;
-        QuitGameController.Quitting = false;
-        UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
-        UserInfo.Current.IgnoreSteam = true;
-        UserInfo.Current.IgnorePlayfab = true;
         WeeklyLeaderboardController.Champion = null;
-        Application.SetPersistentDataPath(m_dir.Path);
     }
 
     public void Dispose()
     {
         WeeklyLeaderboardController.Champion = null;
-        Application.SetPersistentDataPath(m_previousDataPath);
-        PlayFabSettings.TitleDataPath = null;
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     // ---- J97: spectator scaled view ----
@@ -58,7 +43,7 @@ public class VrAndAvatarTests : IDisposable
     public void ClickingANodeWhileSpectatingZoomsTheDesktopCameraInAndResultsZoomItBackOut()
     {
         GameState root = Scene.Build();
-        ToRealm(root);
+        CleanBoot.FirstTimeUserToRealm(root);
         Match(GameManager.State.War);
         Camera eye = Camera.main;
         float nearClip = eye.nearClipPlane;
@@ -99,7 +84,7 @@ public class VrAndAvatarTests : IDisposable
         rig.Straight[1].PointerOrigin = rig.Hands[1];
         rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
         Match(GameManager.State.War);
-        TowerArena.LocalPlayer(); // spectating: no god of its own
+        Arena.LocalPlayer(); // spectating: no god of its own
         var viewGo = new GameObject("ScaledViewManager");
         viewGo.SetActive(false);
         ScaledViewManager view = viewGo.AddComponent<ScaledViewManager>();
@@ -160,18 +145,6 @@ public class VrAndAvatarTests : IDisposable
         ScaledViewNode node = go.AddComponent<ScaledViewNode>();
         go.SetActive(true);
         return node;
-    }
-
-    // The boot scene, the splash, the intro, the first-time prompt answered No: the realm's main menu.
-    private static void ToRealm(GameState root)
-    {
-        InputLines.Run("wait 10");
-        InputLines.Run("key space");
-        for (int i = 0; i < 3000 && Program.StatePath(root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
-        InputLines.Run("wait 100");
-        InputLines.Run("click NoButton");
-        InputLines.Run("wait 100");
-        Assert.Equal("InRealmState/MainMenuState", Program.StatePath(root));
     }
 
     private static int Frames(float seconds)
@@ -532,7 +505,7 @@ public class VrAndAvatarTests : IDisposable
     // controllers' (Player._setupHands).
     private static God LocalGod()
     {
-        TowerArena.LocalPlayer();
+        Arena.LocalPlayer();
         Player player = Player.LocalPlayer;
         Arena.SetPrivate(player, "m_isUsingHands", true);
         Arena.SetPrivate(player, "m_leftHand", new GameObject("LocalLeft"));
@@ -549,7 +522,7 @@ public class VrAndAvatarTests : IDisposable
     private static God RemoteGod(bool hands, Action beforeSpawn = null)
     {
         new Arena();
-        new GameObject("Narrator").AddComponent<RALRENOR.UI.Narrator>().AudioPlayer = TowerArena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
+        new GameObject("Narrator").AddComponent<RALRENOR.UI.Narrator>().AudioPlayer = Arena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
         var profile = PlayerProfile.CreateNew();
         typeof(PlayerProfile).GetProperty("CurrentPlayer").GetSetMethod(true).Invoke(null, new object[] { profile });
         Arena.SetPrivate(GameManager.Instance, "m_leaderBoard", new Leaderboard()); // as the room's "lb" gives it
