@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.AI.Sim;
-using RALRENOR.Entities;
 using RALRENOR.Units.Data;
 using UnityEngine;
 using Xunit;

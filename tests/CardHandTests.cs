@@ -4,7 +4,6 @@
 // and the cursor, laid out as start/Arena.cs builds them for the practice arena.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.Entities;

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using PlayFab;
 using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.Entities;

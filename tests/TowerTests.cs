@@ -1,17 +1,8 @@
 // J58, J60, J62, J64–J69: towers, traps, spells, status effects and regions in the minimal arena of EntityTests'
 // Arena: two seated gods, the managers the entities look up, entities spawned through
 // EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does.
-using System;
-using System.Collections.Generic;
-using System.Reflection;
 using RALRENOR;
-using RALRENOR.AI;
-using RALRENOR.Data;
 using RALRENOR.Entities;
-using RALRENOR.GameStates;
-using RALRENOR.Maps;
-using RALRENOR.Net;
-using RALRENOR.OptNet;
 using RALRENOR.Projectiles;
 using RALRENOR.Units.Data;
 using UnityEngine;

@@ -2,13 +2,10 @@
 // cast card does, run by their own Awake goal lists on the master; agents move straight at their speed.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using RALRENOR;
 using RALRENOR.Audio;
 using RALRENOR.Entities;
 using RALRENOR.Entities.AI;
-using RALRENOR.Net;
-using RALRENOR.OptNet;
 using RALRENOR.Pathfinding;
 using RALRENOR.Units;
 using RALRENOR.Units.Data;

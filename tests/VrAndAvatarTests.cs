@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using PlayFab;
 using RALRENOR;
 using RALRENOR.GameStates;
 using RALRENOR.Net;
