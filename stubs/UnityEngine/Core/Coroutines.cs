@@ -34,10 +34,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -87,21 +83,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_predicate(); }
-        }
-    }
-
     // Completed by whoever started it (scene loads, resource loads, web requests) through Complete().
     public partial class AsyncOperation : YieldInstruction
     {
@@ -116,20 +97,6 @@ namespace UnityEngine
         public float progress { get; set; }
 
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_isDone)
-                    value(this);
-                else
-                    m_completed += value;
-            }
-            remove { m_completed -= value; }
-        }
 
         public void Complete()
         {

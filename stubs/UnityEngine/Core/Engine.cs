@@ -31,11 +31,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; private set; }
 
-        public static int FrameCount
-        {
-            get { return Time.frameCount; }
-        }
-
         // Called at the end of every frame (the input stand-in clears its per-frame state here).
         public static event Action FrameEnded;
 
@@ -462,11 +457,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour owner, string method)
         {
             s_invokes.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Exists(e => e.Owner == (object)owner && (method == null || e.Method == method));
         }
 
         private static void RunInvokes()

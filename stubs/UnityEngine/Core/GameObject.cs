@@ -82,13 +82,6 @@ namespace UnityEngine
             }
         }
 
-        [Obsolete]
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         public bool isStatic { get; set; }
 
         public string tag
@@ -222,11 +215,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return m_components.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -236,16 +224,6 @@ namespace UnityEngine
         {
             var c = FindInChildren(this, typeof(T), includeInactive);
             return c == null ? default(T) : (T)(object)c;
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return FindInChildren(this, type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            return FindInChildren(this, type, includeInactive);
         }
 
         // The object itself is searched whatever its state, as the engine does; its children only while active.
@@ -278,22 +256,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             CollectInChildren(this, includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            CollectInChildren(this, includeInactive, list);
-            return list.FindAll(c => type.IsInstanceOfType(c)).ToArray();
         }
 
         private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
@@ -328,37 +294,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = m_transform; t != null; t = t.m_parent)
-            {
-                if (!includeInactive && !t.m_gameObject.activeInHierarchy)
-                    continue;
-                foreach (var c in t.m_gameObject.m_components)
-                {
-                    if (c is T)
-                        list.Add((T)(object)c);
-                }
-            }
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -370,26 +305,6 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = m_transform; t != null; t = t.m_parent)
-                t.m_gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            if (!activeInHierarchy)
-                return;
-            SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-            foreach (var child in m_transform.m_children.ToArray())
-                child.m_gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
         }
 
         public static GameObject Find(string name)
@@ -415,32 +330,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Engine.LiveGameObjects())
-            {
-                if (go.activeInHierarchy && go.m_tag == tag)
-                    return go;
-            }
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in Engine.LiveGameObjects())
-            {
-                if (go.activeInHierarchy && go.m_tag == tag)
-                    list.Add(go);
-            }
-            return list.ToArray();
         }
     }
 }

@@ -62,18 +62,6 @@ namespace UnityEngine
             m_OutWeight = 0F;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
-        {
-            m_Time = time;
-            m_Value = value;
-            m_InTangent = inTangent;
-            m_OutTangent = outTangent;
-            m_TangentMode = 0;
-            m_WeightedMode = (int)WeightedMode.Both;
-            m_InWeight = inWeight;
-            m_OutWeight = outWeight;
-        }
-
         public float time
         {
             get { return m_Time; }
@@ -115,13 +103,6 @@ namespace UnityEngine
             get { return (WeightedMode)m_WeightedMode; }
             set { m_WeightedMode = (int)value; }
         }
-
-        [Obsolete("Use AnimationUtility.SetKeyLeftTangentMode, AnimationUtility.SetKeyRightTangentMode, AnimationUtility.SetKeyBroken.")]
-        public int tangentMode
-        {
-            get { return m_TangentMode; }
-            set { m_TangentMode = value; }
-        }
     }
 
     [Serializable]
@@ -153,26 +134,9 @@ namespace UnityEngine
             set { SetKeys(value); }
         }
 
-        public Keyframe this[int index]
-        {
-            get { return m_keys[index]; }
-        }
-
         public int length
         {
             get { return m_keys.Count; }
-        }
-
-        public WrapMode preWrapMode
-        {
-            get { return m_preWrapMode; }
-            set { m_preWrapMode = value; }
-        }
-
-        public WrapMode postWrapMode
-        {
-            get { return m_postWrapMode; }
-            set { m_postWrapMode = value; }
         }
 
         private void SetKeys(Keyframe[] keys)
@@ -354,105 +318,6 @@ namespace UnityEngine
                 u = next;
             }
             return (float)u;
-        }
-
-        // Adds a key with smooth tangents; -1 when a key already sits at that time.
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0)
-            {
-                SmoothTangents(index, 0F);
-            }
-            return index;
-        }
-
-        // Adds the key as given; -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_keys.Count && m_keys[index].time < key.time)
-            {
-                index++;
-            }
-            if (index < m_keys.Count && m_keys[index].time == key.time)
-            {
-                return -1;
-            }
-            m_keys.Insert(index, key);
-            return index;
-        }
-
-        // Replaces the key at index; returns where it lands in time order (-1 when another key has its time).
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= m_keys.Count)
-            {
-                throw new ArgumentException("Index out of bounds.");
-            }
-            for (int i = 0; i < m_keys.Count; i++)
-            {
-                if (i != index && m_keys[i].time == key.time)
-                {
-                    return -1;
-                }
-            }
-            m_keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void ClearKeys()
-        {
-            m_keys.Clear();
-        }
-
-        public void RemoveKey(int index)
-        {
-            if (index < 0 || index >= m_keys.Count)
-            {
-                throw new ArgumentException("Index out of bounds.");
-            }
-            m_keys.RemoveAt(index);
-        }
-
-        // Sets both tangents of the key at index to a blend of the slopes towards its neighbours;
-        // weight -1 takes the incoming slope only, 1 the outgoing one, 0 their mean.
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= m_keys.Count || m_keys.Count < 2)
-            {
-                return;
-            }
-            Keyframe key = m_keys[index];
-            float slope;
-            if (index == 0)
-            {
-                slope = Slope(key, m_keys[1]);
-            }
-            else if (index == m_keys.Count - 1)
-            {
-                slope = Slope(m_keys[index - 1], key);
-            }
-            else
-            {
-                float inSlope = Slope(m_keys[index - 1], key);
-                float outSlope = Slope(key, m_keys[index + 1]);
-                float w = Mathf.Clamp(weight, -1F, 1F);
-                slope = (1F - w) * 0.5F * inSlope + (1F + w) * 0.5F * outSlope;
-            }
-            key.inTangent = slope;
-            key.outTangent = slope;
-            m_keys[index] = key;
-        }
-
-        private static float Slope(Keyframe a, Keyframe b)
-        {
-            float dx = b.time - a.time;
-            if (Math.Abs(dx) < 1e-12F)
-            {
-                return 0F;
-            }
-            return (b.value - a.value) / dx;
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)

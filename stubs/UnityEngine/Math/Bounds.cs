@@ -46,12 +46,6 @@ namespace UnityEngine
             set { m_Center = value; }
         }
 
-        public Vector3 size
-        {
-            get { return m_Extents * 2.0F; }
-            set { m_Extents = value * 0.5F; }
-        }
-
         public Vector3 extents
         {
             get { return m_Extents; }
@@ -98,18 +92,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        // Grows the size by amount (extents by half of it) along each axis.
-        public void Expand(float amount)
-        {
-            amount *= .5f;
-            extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount)
-        {
-            extents += amount * .5f;
-        }
-
         // Boxes that touch count as intersecting.
         public bool Intersects(Bounds bounds)
         {
@@ -120,83 +102,6 @@ namespace UnityEngine
             return aMin.x <= bMax.x && aMax.x >= bMin.x
                 && aMin.y <= bMax.y && aMax.y >= bMin.y
                 && aMin.z <= bMax.z && aMax.z >= bMin.z;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        // distance is where the ray enters the box; it is negative when the ray starts inside.
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 origin = ray.origin;
-            Vector3 dir = ray.direction;
-            Vector3 bMin = min;
-            Vector3 bMax = max;
-            float tMin = float.NegativeInfinity;
-            float tMax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                float o = origin[i];
-                float d = dir[i];
-                if (Math.Abs(d) < 1e-12F)
-                {
-                    if (o < bMin[i] || o > bMax[i])
-                    {
-                        distance = 0F;
-                        return false;
-                    }
-                    continue;
-                }
-                float inv = 1F / d;
-                float t1 = (bMin[i] - o) * inv;
-                float t2 = (bMax[i] - o) * inv;
-                if (t1 > t2)
-                {
-                    float tmp = t1;
-                    t1 = t2;
-                    t2 = tmp;
-                }
-                if (t1 > tMin)
-                {
-                    tMin = t1;
-                }
-                if (t2 < tMax)
-                {
-                    tMax = t2;
-                }
-                if (tMin > tMax)
-                {
-                    distance = 0F;
-                    return false;
-                }
-            }
-            if (tMax < 0F)
-            {
-                distance = 0F;
-                return false;
-            }
-            distance = tMin;
-            return true;
-        }
-
-        // Points on the surface count as inside.
-        public bool Contains(Vector3 point)
-        {
-            Vector3 bMin = min;
-            Vector3 bMax = max;
-            return point.x >= bMin.x && point.x <= bMax.x
-                && point.y >= bMin.y && point.y <= bMax.y
-                && point.z >= bMin.z && point.z <= bMax.z;
-        }
-
-        // The squared distance from the point to the box; 0 inside.
-        public float SqrDistance(Vector3 point)
-        {
-            Vector3 closest = ClosestPoint(point);
-            return (closest - point).sqrMagnitude;
         }
 
         // The point itself when inside, else the nearest point of the box.

@@ -73,13 +73,8 @@ namespace UnityEngine
         {
             return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         }
-
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
         public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
         public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
         // Equal when the colours, read as Vector4, are closer than 1e-5 apart.
         public static bool operator ==(Color lhs, Color rhs)
@@ -103,16 +98,6 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        internal Color RGBMultiplied(float multiplier)
-        {
-            return new Color(r * multiplier, g * multiplier, b * multiplier, a);
-        }
-
-        internal Color AlphaMultiplied(float multiplier)
-        {
-            return new Color(r, g, b, a * multiplier);
-        }
-
         public static Color red { get { return new Color(1F, 0F, 0F, 1F); } }
         public static Color green { get { return new Color(0F, 1F, 0F, 1F); } }
         public static Color blue { get { return new Color(0F, 0F, 1F, 1F); } }
@@ -125,99 +110,9 @@ namespace UnityEngine
         public static Color grey { get { return new Color(.5F, .5F, .5F, 1F); } }
         public static Color clear { get { return new Color(0F, 0F, 0F, 0F); } }
 
-        // Perceived brightness (Rec. 601 weights).
-        public float grayscale
-        {
-            get { return 0.299F * r + 0.587F * g + 0.114F * b; }
-        }
-
-        public Color linear
-        {
-            get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); }
-        }
-
-        public Color gamma
-        {
-            get { return new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a); }
-        }
-
-        public float maxColorComponent
-        {
-            get { return Mathf.Max(Mathf.Max(r, g), b); }
-        }
-
         public static implicit operator Vector4(Color c)
         {
             return new Vector4(c.r, c.g, c.b, c.a);
-        }
-
-        public static implicit operator Color(Vector4 v)
-        {
-            return new Color(v.x, v.y, v.z, v.w);
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
-        // Hue, saturation and value, each 0..1.
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Math.Max(rgbColor.r, Math.Max(rgbColor.g, rgbColor.b));
-            float min = Math.Min(rgbColor.r, Math.Min(rgbColor.g, rgbColor.b));
-            float chroma = max - min;
-            V = max;
-            S = max > 0F ? chroma / max : 0F;
-            if (chroma <= 0F)
-            {
-                H = 0F;
-                return;
-            }
-            float sector;
-            if (rgbColor.b > rgbColor.g && rgbColor.b > rgbColor.r)
-            {
-                sector = 4F + (rgbColor.r - rgbColor.g) / chroma;
-            }
-            else if (rgbColor.g > rgbColor.r)
-            {
-                sector = 2F + (rgbColor.b - rgbColor.r) / chroma;
-            }
-            else
-            {
-                sector = (rgbColor.g - rgbColor.b) / chroma;
-            }
-            H = sector / 6F;
-            if (H < 0F)
-            {
-                H += 1F;
-            }
-        }
-
-        public static Color HSVToRGB(float H, float S, float V)
-        {
-            return HSVToRGB(H, S, V, true);
         }
 
         // hdr false clamps the channels to 0..1.
@@ -300,44 +195,6 @@ namespace UnityEngine
         public static implicit operator Color(Color32 c)
         {
             return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        }
-
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return LerpUnclamped(a, b, t);
-        }
-
-        public static Color32 LerpUnclamped(Color32 a, Color32 b, float t)
-        {
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t),
-                (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-        }
-
-        public byte this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
         }
 
         public override string ToString()

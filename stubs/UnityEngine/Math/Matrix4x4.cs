@@ -38,63 +38,6 @@ namespace UnityEngine
             m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
         }
 
-        public float this[int row, int column]
-        {
-            get { return this[row + column * 4]; }
-            set { this[row + column * 4] = value; }
-        }
-
-        // Elements in column order: index = row + column * 4.
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return m00;
-                    case 1: return m10;
-                    case 2: return m20;
-                    case 3: return m30;
-                    case 4: return m01;
-                    case 5: return m11;
-                    case 6: return m21;
-                    case 7: return m31;
-                    case 8: return m02;
-                    case 9: return m12;
-                    case 10: return m22;
-                    case 11: return m32;
-                    case 12: return m03;
-                    case 13: return m13;
-                    case 14: return m23;
-                    case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: m00 = value; break;
-                    case 1: m10 = value; break;
-                    case 2: m20 = value; break;
-                    case 3: m30 = value; break;
-                    case 4: m01 = value; break;
-                    case 5: m11 = value; break;
-                    case 6: m21 = value; break;
-                    case 7: m31 = value; break;
-                    case 8: m02 = value; break;
-                    case 9: m12 = value; break;
-                    case 10: m22 = value; break;
-                    case 11: m32 = value; break;
-                    case 12: m03 = value; break;
-                    case 13: m13 = value; break;
-                    case 14: m23 = value; break;
-                    case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-        }
-
         public override int GetHashCode()
         {
             return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
@@ -142,29 +85,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-        {
-            Vector4 res;
-            res.x = lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w;
-            res.y = lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w;
-            res.z = lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w;
-            res.w = lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w;
-            return res;
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.GetColumn(0) == rhs.GetColumn(0)
-                && lhs.GetColumn(1) == rhs.GetColumn(1)
-                && lhs.GetColumn(2) == rhs.GetColumn(2)
-                && lhs.GetColumn(3) == rhs.GetColumn(3);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
         public Vector4 GetColumn(int index)
         {
             switch (index)
@@ -177,61 +97,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetRow(int index)
-        {
-            switch (index)
-            {
-                case 0: return new Vector4(m00, m01, m02, m03);
-                case 1: return new Vector4(m10, m11, m12, m13);
-                case 2: return new Vector4(m20, m21, m22, m23);
-                case 3: return new Vector4(m30, m31, m32, m33);
-                default: throw new IndexOutOfRangeException("Invalid row index!");
-            }
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-
-        public Vector3 GetPosition()
-        {
-            return new Vector3(m03, m13, m23);
-        }
-
-        public void SetPosition(Vector3 position)
-        {
-            m03 = position.x;
-            m13 = position.y;
-            m23 = position.z;
-        }
-
-        // Transforms a position, with the projective divide.
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 res;
-            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1F / w;
-            res.x *= w;
-            res.y *= w;
-            res.z *= w;
-            return res;
-        }
-
         // Transforms a position by the affine part only.
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
@@ -240,30 +105,6 @@ namespace UnityEngine
             res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
             res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
             return res;
-        }
-
-        // Transforms a direction: no translation.
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            Vector3 res;
-            res.x = m00 * vector.x + m01 * vector.y + m02 * vector.z;
-            res.y = m10 * vector.x + m11 * vector.y + m12 * vector.z;
-            res.z = m20 * vector.x + m21 * vector.y + m22 * vector.z;
-            return res;
-        }
-
-        public Plane TransformPlane(Plane plane)
-        {
-            Matrix4x4 ittrans = inverse;
-            float x = plane.normal.x;
-            float y = plane.normal.y;
-            float z = plane.normal.z;
-            float w = plane.distance;
-            float xx = ittrans.m00 * x + ittrans.m10 * y + ittrans.m20 * z + ittrans.m30 * w;
-            float yy = ittrans.m01 * x + ittrans.m11 * y + ittrans.m21 * z + ittrans.m31 * w;
-            float zz = ittrans.m02 * x + ittrans.m12 * y + ittrans.m22 * z + ittrans.m32 * w;
-            float ww = ittrans.m03 * x + ittrans.m13 * y + ittrans.m23 * z + ittrans.m33 * w;
-            return new Plane(new Vector3(xx, yy, zz), ww);
         }
 
         public static Matrix4x4 Scale(Vector3 vector)
@@ -321,34 +162,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
-        public bool ValidTRS()
-        {
-            if (m30 != 0F || m31 != 0F || m32 != 0F || m33 != 1F)
-            {
-                return false;
-            }
-            Vector3 c0 = GetColumn(0);
-            Vector3 c1 = GetColumn(1);
-            Vector3 c2 = GetColumn(2);
-            float s0 = c0.magnitude;
-            float s1 = c1.magnitude;
-            float s2 = c2.magnitude;
-            if (s0 < Vector3.kEpsilon || s1 < Vector3.kEpsilon || s2 < Vector3.kEpsilon)
-            {
-                return false;
-            }
-            c0 /= s0;
-            c1 /= s1;
-            c2 /= s2;
-            const float tolerance = 0.001F;
-            return Math.Abs(Vector3.Dot(c0, c1)) < tolerance && Math.Abs(Vector3.Dot(c0, c2)) < tolerance && Math.Abs(Vector3.Dot(c1, c2)) < tolerance;
-        }
-
         // The camera-to-world matrix of an object at from, looking at to, with its y axis towards up.
         public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
         {
@@ -377,99 +190,6 @@ namespace UnityEngine
             m.m20 = xAxis.z; m.m21 = yAxis.z; m.m22 = zAxis.z; m.m23 = from.z;
             m.m30 = 0F; m.m31 = 0F; m.m32 = 0F; m.m33 = 1F;
             return m;
-        }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            float deltax = right - left;
-            float deltay = top - bottom;
-            float deltaz = zFar - zNear;
-            m.m00 = 2.0F / deltax;
-            m.m03 = -(right + left) / deltax;
-            m.m11 = 2.0F / deltay;
-            m.m13 = -(top + bottom) / deltay;
-            m.m22 = -2.0F / deltaz;
-            m.m23 = -(zFar + zNear) / deltaz;
-            return m;
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float cotangent = 1.0F / (float)Math.Tan(fov * Mathf.Deg2Rad / 2.0F);
-            float deltaZ = zNear - zFar;
-            Matrix4x4 m = zero;
-            m.m00 = cotangent / aspect;
-            m.m11 = cotangent;
-            m.m22 = (zFar + zNear) / deltaZ;
-            m.m23 = 2.0F * zNear * zFar / deltaZ;
-            m.m32 = -1.0F;
-            return m;
-        }
-
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = zero;
-            float x = 2.0F * zNear / (right - left);
-            float y = 2.0F * zNear / (top - bottom);
-            float a = (right + left) / (right - left);
-            float b = (top + bottom) / (top - bottom);
-            float c = -(zFar + zNear) / (zFar - zNear);
-            float d = -(2.0F * zFar * zNear) / (zFar - zNear);
-            m.m00 = x; m.m02 = a;
-            m.m11 = y; m.m12 = b;
-            m.m22 = c; m.m23 = d;
-            m.m32 = -1.0F;
-            return m;
-        }
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            return m.inverse;
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            return m.transpose;
-        }
-
-        public static float Determinant(Matrix4x4 m)
-        {
-            return m.determinant;
-        }
-
-        public static bool Inverse3DAffine(Matrix4x4 input, ref Matrix4x4 result)
-        {
-            float det = input.m00 * (input.m11 * input.m22 - input.m12 * input.m21)
-                - input.m01 * (input.m10 * input.m22 - input.m12 * input.m20)
-                + input.m02 * (input.m10 * input.m21 - input.m11 * input.m20);
-            if (Math.Abs(det) < float.Epsilon)
-            {
-                result = zero;
-                return false;
-            }
-            result = input.inverse;
-            return true;
-        }
-
-        public float determinant
-        {
-            get
-            {
-                float s0 = m00 * m11 - m10 * m01;
-                float s1 = m00 * m12 - m10 * m02;
-                float s2 = m00 * m13 - m10 * m03;
-                float s3 = m01 * m12 - m11 * m02;
-                float s4 = m01 * m13 - m11 * m03;
-                float s5 = m02 * m13 - m12 * m03;
-                float c5 = m22 * m33 - m32 * m23;
-                float c4 = m21 * m33 - m31 * m23;
-                float c3 = m21 * m32 - m31 * m22;
-                float c2 = m20 * m33 - m30 * m23;
-                float c1 = m20 * m32 - m30 * m22;
-                float c0 = m20 * m31 - m30 * m21;
-                return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-            }
         }
 
         // The inverse; a matrix that cannot be inverted gives the zero matrix, as in Unity.
@@ -526,67 +246,6 @@ namespace UnityEngine
                 r.m33 = (float)((a20 * s3 - a21 * s1 + a22 * s0) * invdet);
                 return r;
             }
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r;
-                r.m00 = m00; r.m01 = m10; r.m02 = m20; r.m03 = m30;
-                r.m10 = m01; r.m11 = m11; r.m12 = m21; r.m13 = m31;
-                r.m20 = m02; r.m21 = m12; r.m22 = m22; r.m23 = m32;
-                r.m30 = m03; r.m31 = m13; r.m32 = m23; r.m33 = m33;
-                return r;
-            }
-        }
-
-        // The rotation part, with any scale taken out of the columns.
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20);
-                Vector3 c1 = new Vector3(m01, m11, m21);
-                Vector3 c2 = new Vector3(m02, m12, m22);
-                float s0 = c0.magnitude;
-                float s1 = c1.magnitude;
-                float s2 = c2.magnitude;
-                if (s0 < Vector3.kEpsilon || s1 < Vector3.kEpsilon || s2 < Vector3.kEpsilon)
-                {
-                    return Quaternion.identity;
-                }
-                c0 /= s0;
-                c1 /= s1;
-                c2 /= s2;
-                // A mirrored matrix: flip one axis so the rest is a rotation.
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0F)
-                {
-                    c0 = -c0;
-                }
-                return Quaternion.FromMatrix(c0.x, c1.x, c2.x, c0.y, c1.y, c2.y, c0.z, c1.z, c2.z);
-            }
-        }
-
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20);
-                Vector3 c1 = new Vector3(m01, m11, m21);
-                Vector3 c2 = new Vector3(m02, m12, m22);
-                float sx = c0.magnitude;
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0F)
-                {
-                    sx = -sx;
-                }
-                return new Vector3(sx, c1.magnitude, c2.magnitude);
-            }
-        }
-
-        public bool isIdentity
-        {
-            get { return this == identity; }
         }
 
         private static readonly Matrix4x4 s_zero = new Matrix4x4(new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0));

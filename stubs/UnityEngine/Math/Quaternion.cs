@@ -25,40 +25,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
         private static readonly Quaternion s_identity = new Quaternion(0F, 0F, 0F, 1F);
 
         public static Quaternion identity
@@ -101,17 +67,6 @@ namespace UnityEngine
         private static bool IsEqualUsingDot(float dot)
         {
             return dot > 1.0f - kEpsilon;
-        }
-
-        // Equal when the two rotations are (almost) the same quaternion.
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return IsEqualUsingDot(Dot(lhs, rhs));
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public static float Dot(Quaternion a, Quaternion b)
@@ -227,21 +182,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            float angleRad = 2.0F * (float)Math.Acos(Mathf.Clamp(q.w, -1F, 1F));
-            if (Mathf.Approximately(angleRad, 0.0F) || 1F - q.w * q.w <= 0F)
-            {
-                angle = angleRad * Mathf.Rad2Deg;
-                axis = Vector3.right;
-                return;
-            }
-            float div = 1.0F / (float)Math.Sqrt(1.0F - q.w * q.w);
-            axis = new Vector3(q.x * div, q.y * div, q.z * div);
-            angle = angleRad * Mathf.Rad2Deg;
-        }
-
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             float fromMag = fromDirection.magnitude;
@@ -252,11 +192,6 @@ namespace UnityEngine
             }
             float[,] m = FromToMatrix(fromDirection / fromMag, toDirection / toMag);
             return FromMatrix(m[0, 0], m[0, 1], m[0, 2], m[1, 0], m[1, 1], m[1, 2], m[2, 0], m[2, 1], m[2, 2]);
-        }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
         }
 
         // Möller and Hughes, "Efficiently building a matrix to rotate one vector to another" (1999).
@@ -385,16 +320,6 @@ namespace UnityEngine
             return LookRotation(forward, Vector3.up);
         }
 
-        public void SetLookRotation(Vector3 view)
-        {
-            SetLookRotation(view, Vector3.up);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
             return SlerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -465,11 +390,6 @@ namespace UnityEngine
                 return identity;
             }
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
         }
 
         public Quaternion normalized

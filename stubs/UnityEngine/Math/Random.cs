@@ -6,29 +6,6 @@ namespace UnityEngine
 {
     public static class Random
     {
-        [Serializable]
-        [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
-        public struct State
-        {
-            private int s0;
-            private int s1;
-            private int s2;
-            private int s3;
-
-            internal State(uint a, uint b, uint c, uint d)
-            {
-                s0 = (int)a;
-                s1 = (int)b;
-                s2 = (int)c;
-                s3 = (int)d;
-            }
-
-            internal uint S0 { get { return (uint)s0; } }
-            internal uint S1 { get { return (uint)s1; } }
-            internal uint S2 { get { return (uint)s2; } }
-            internal uint S3 { get { return (uint)s3; } }
-        }
-
         private static readonly object s_lock = new object();
         private static uint s_x;
         private static uint s_y;
@@ -59,27 +36,6 @@ namespace UnityEngine
         {
             get { return s_seed; }
             set { InitState(value); }
-        }
-
-        public static State state
-        {
-            get
-            {
-                lock (s_lock)
-                {
-                    return new State(s_x, s_y, s_z, s_w);
-                }
-            }
-            set
-            {
-                lock (s_lock)
-                {
-                    s_x = value.S0;
-                    s_y = value.S1;
-                    s_z = value.S2;
-                    s_w = value.S3;
-                }
-            }
         }
 
         private static uint NextUInt()
@@ -129,18 +85,6 @@ namespace UnityEngine
             return minInclusive;
         }
 
-        [Obsolete("Use Random.Range instead")]
-        public static float RandomRange(float min, float max)
-        {
-            return Range(min, max);
-        }
-
-        [Obsolete("Use Random.Range instead")]
-        public static int RandomRange(int min, int max)
-        {
-            return Range(min, max);
-        }
-
         // A point inside or on the sphere of radius 1, uniformly spread.
         public static Vector3 insideUnitSphere
         {
@@ -187,26 +131,6 @@ namespace UnityEngine
                 float b = (float)Math.Sqrt(u1);
                 return new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3));
             }
-        }
-
-        public static Quaternion rotationUniform
-        {
-            get { return rotation; }
-        }
-
-        public static Color ColorHSV()
-        {
-            return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax)
-        {
-            return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
         }
 
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)

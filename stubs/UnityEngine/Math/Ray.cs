@@ -67,35 +67,15 @@ namespace UnityEngine
     [JsonObject(MemberSerialization.OptIn)]
     public struct Plane : IFormattable
     {
-        internal const int size = 16;
-
         [JsonProperty("m_Normal")]
         private Vector3 m_Normal;
         [JsonProperty("m_Distance")]
         private float m_Distance;
 
-        public Vector3 normal
-        {
-            get { return m_Normal; }
-            set { m_Normal = value; }
-        }
-
-        public float distance
-        {
-            get { return m_Distance; }
-            set { m_Distance = value; }
-        }
-
         public Plane(Vector3 inNormal, Vector3 inPoint)
         {
             m_Normal = Vector3.Normalize(inNormal);
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = d;
         }
 
         // The plane through three points, facing the side from which they run clockwise.
@@ -105,61 +85,9 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, a);
         }
 
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip()
-        {
-            m_Normal = -m_Normal;
-            m_Distance = -m_Distance;
-        }
-
-        public Plane flipped
-        {
-            get { return new Plane(-m_Normal, -m_Distance); }
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            m_Distance += Vector3.Dot(m_Normal, translation);
-        }
-
-        public static Plane Translate(Plane plane, Vector3 translation)
-        {
-            return new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            float pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
-            return point - (m_Normal * pointToPlaneDistance);
-        }
-
-        // Signed: positive on the side the normal points to.
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(m_Normal, point) + m_Distance;
-        }
-
         public bool GetSide(Vector3 point)
         {
             return Vector3.Dot(m_Normal, point) + m_Distance > 0.0F;
-        }
-
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0.0f && d1 > 0.0f) || (d0 <= 0.0f && d1 <= 0.0f);
         }
 
         // True when the ray meets the plane in front of its origin; enter is the distance along the ray

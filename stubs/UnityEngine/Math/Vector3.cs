@@ -23,13 +23,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0F;
-        }
-
         public float this[int index]
         {
             get
@@ -67,11 +60,6 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             float toX = target.x - current.x;
@@ -86,80 +74,6 @@ namespace UnityEngine
             return new Vector3(current.x + toX / dist * maxDistanceDelta,
                 current.y + toY / dist * maxDistanceDelta,
                 current.z + toZ / dist * maxDistanceDelta);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001F, smoothTime);
-            float omega = 2F / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-
-            Vector3 change = current - target;
-            Vector3 originalTo = target;
-
-            float maxChange = maxSpeed * smoothTime;
-            change = ClampMagnitude(change, maxChange);
-            target = current - change;
-
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-
-            // Don't overshoot.
-            if (Dot(originalTo - current, output - originalTo) > 0)
-            {
-                output = originalTo;
-                currentVelocity = deltaTime > 0F ? (output - originalTo) / deltaTime : zero;
-            }
-            return output;
-        }
-
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        // Interpolates the direction by angle and the length linearly.
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            float aMag = a.magnitude;
-            float bMag = b.magnitude;
-            if (aMag < kEpsilon || bMag < kEpsilon)
-            {
-                return LerpUnclamped(a, b, t);
-            }
-            float lerpedMag = aMag + (bMag - aMag) * t;
-            Vector3 aNorm = a / aMag;
-            Vector3 bNorm = b / bMag;
-            float dot = Mathf.Clamp(Dot(aNorm, bNorm), -1F, 1F);
-            if (dot > 1F - kEpsilon)
-            {
-                return LerpUnclamped(a, b, t);
-            }
-            Vector3 axis;
-            float angle;
-            if (dot < -1F + kEpsilon)
-            {
-                axis = OrthoNormalVector(aNorm);
-                angle = Mathf.PI * t;
-            }
-            else
-            {
-                axis = Normalize(Cross(aNorm, bNorm));
-                angle = (float)Math.Acos(dot) * t;
-            }
-            return RotateAround(aNorm, axis, angle) * lerpedMag;
         }
 
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
@@ -227,32 +141,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-        {
-            normal = Normalize(normal);
-            if (normal == zero)
-            {
-                normal = right;
-            }
-            tangent = ProjectOnPlane(tangent, normal);
-            tangent = Normalize(tangent);
-            if (tangent == zero)
-            {
-                tangent = OrthoNormalVector(normal);
-            }
-        }
-
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent, ref Vector3 binormal)
-        {
-            OrthoNormalize(ref normal, ref tangent);
-            binormal = binormal - Project(binormal, normal) - Project(binormal, tangent);
-            binormal = Normalize(binormal);
-            if (binormal == zero)
-            {
-                binormal = Cross(normal, tangent);
-            }
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -292,14 +180,6 @@ namespace UnityEngine
             return x == other.x && y == other.y && z == other.z;
         }
 
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector3(factor * inNormal.x + inDirection.x,
-                factor * inNormal.y + inDirection.y,
-                factor * inNormal.z + inDirection.z);
-        }
-
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = Magnitude(value);
@@ -333,30 +213,6 @@ namespace UnityEngine
             return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            float dot = Dot(vector, onNormal);
-            return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon)
-            {
-                return vector;
-            }
-            float dot = Dot(vector, planeNormal);
-            return new Vector3(vector.x - planeNormal.x * dot / sqrMag,
-                vector.y - planeNormal.y * dot / sqrMag,
-                vector.z - planeNormal.z * dot / sqrMag);
-        }
-
         // The unsigned angle in degrees between from and to.
         public static float Angle(Vector3 from, Vector3 to)
         {
@@ -386,17 +242,6 @@ namespace UnityEngine
             float diffY = a.y - b.y;
             float diffZ = a.z - b.z;
             return (float)Math.Sqrt(diffX * diffX + diffY * diffY + diffZ * diffZ);
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrMag = vector.sqrMagnitude;
-            if (sqrMag > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrMag);
-                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-            }
-            return vector;
         }
 
         public static float Magnitude(Vector3 vector)
@@ -437,8 +282,6 @@ namespace UnityEngine
         private static readonly Vector3 s_right = new Vector3(1F, 0F, 0F);
         private static readonly Vector3 s_forward = new Vector3(0F, 0F, 1F);
         private static readonly Vector3 s_back = new Vector3(0F, 0F, -1F);
-        private static readonly Vector3 s_positiveInfinity = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        private static readonly Vector3 s_negativeInfinity = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector3 zero { get { return s_zero; } }
         public static Vector3 one { get { return s_one; } }
@@ -448,8 +291,6 @@ namespace UnityEngine
         public static Vector3 down { get { return s_down; } }
         public static Vector3 left { get { return s_left; } }
         public static Vector3 right { get { return s_right; } }
-        public static Vector3 positiveInfinity { get { return s_positiveInfinity; } }
-        public static Vector3 negativeInfinity { get { return s_negativeInfinity; } }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }

@@ -5,29 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32,
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2,
-    }
-
     public static class Application
     {
         private static string m_persistentDataPath;
@@ -40,8 +17,6 @@ namespace UnityEngine
         /// <summary>Raised once the quit goes ahead.</summary>
         public static event Action quitting;
 
-        public static event Action<bool> focusChanged;
-
         public static bool isPlaying
         {
             get { return true; }
@@ -52,67 +27,18 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool isBatchMode
-        {
-            get { return true; }
-        }
-
         public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static bool isConsolePlatform
         {
             get { return false; }
         }
 
         public static bool isFocused { get; private set; } = true;
 
-        public static bool runInBackground { get; set; } = true;
-
-        public static RuntimePlatform platform
-        {
-            get
-            {
-                if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
-                {
-                    return RuntimePlatform.WindowsPlayer;
-                }
-                if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.OSX))
-                {
-                    return RuntimePlatform.OSXPlayer;
-                }
-                return RuntimePlatform.LinuxPlayer;
-            }
-        }
-
         public static string productName { get; set; } = "TheTowersGame";
 
         public static string companyName { get; set; } = "RALRENOR";
 
-        public static string identifier
-        {
-            get { return "com." + companyName + "." + productName; }
-        }
-
         public static string version { get; set; } = "1.0";
-
-        public static string unityVersion
-        {
-            get { return "2019.4.0f1"; }
-        }
-
-        public static string buildGUID
-        {
-            get { return string.Empty; }
-        }
-
-        /// <summary>There is no network here.</summary>
-        public static NetworkReachability internetReachability
-        {
-            get { return NetworkReachability.NotReachable; }
-        }
 
         public static int targetFrameRate
         {
@@ -137,40 +63,6 @@ namespace UnityEngine
                 Directory.CreateDirectory(m_persistentDataPath);
                 return m_persistentDataPath;
             }
-        }
-
-        /// <summary>The folder beside the running program that stands for the player's data folder.</summary>
-        public static string dataPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, productName + "_Data"); }
-        }
-
-        public static string streamingAssetsPath
-        {
-            get { return Path.Combine(dataPath, "StreamingAssets"); }
-        }
-
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string path = Path.Combine(Path.GetTempPath(), companyName, productName);
-                Directory.CreateDirectory(path);
-                return path;
-            }
-        }
-
-        public static string absoluteURL
-        {
-            get { return string.Empty; }
-        }
-
-        /// <summary>No browser here: the URL is only remembered.</summary>
-        public static string lastOpenedURL { get; private set; }
-
-        public static void OpenURL(string url)
-        {
-            lastOpenedURL = url;
         }
 
         /// <summary>Asks every wantsToQuit handler; only if none returns false, raises quitting and asks the
@@ -221,16 +113,6 @@ namespace UnityEngine
             Engine.RequestQuit();
         }
 
-        public static bool CanStreamedLevelBeLoaded(string levelName)
-        {
-            return !string.IsNullOrEmpty(levelName);
-        }
-
-        public static bool CanStreamedLevelBeLoaded(int levelIndex)
-        {
-            return levelIndex >= 0;
-        }
-
         // ---- driver methods (not Unity's): the start and the tests set what the platform would ----
 
         /// <summary>Points persistentDataPath at another folder (tests keep their files apart this way).</summary>
@@ -238,21 +120,6 @@ namespace UnityEngine
         {
             m_persistentDataPath = path;
             PlayerPrefs.Reload();
-        }
-
-        /// <summary>Changes isFocused and raises focusChanged, as a window gaining or losing focus would.</summary>
-        public static void SimulateFocus(bool focused)
-        {
-            if (isFocused == focused)
-            {
-                return;
-            }
-            isFocused = focused;
-            Action<bool> handler = focusChanged;
-            if (handler != null)
-            {
-                handler(focused);
-            }
         }
     }
 }

@@ -7,20 +7,12 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2,
-    }
-
     public partial class AudioClip
     {
         private float m_length;
         private int m_samples;
         private int m_channels = 1;
         private int m_frequency = 44100;
-        private float[] m_data;
 
         public AudioClip()
         {
@@ -37,71 +29,6 @@ namespace UnityEngine
         public float length
         {
             get { return m_length; }
-        }
-
-        public int samples
-        {
-            get { return m_samples; }
-        }
-
-        public int channels
-        {
-            get { return m_channels; }
-        }
-
-        public int frequency
-        {
-            get { return m_frequency; }
-        }
-
-        public bool loadInBackground
-        {
-            get { return false; }
-        }
-
-        public bool LoadAudioData()
-        {
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            return true;
-        }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null)
-            {
-                return false;
-            }
-            for (int i = 0; i < data.Length; i++)
-            {
-                int index = offsetSamples * m_channels + i;
-                data[i] = m_data != null && index >= 0 && index < m_data.Length ? m_data[index] : 0f;
-            }
-            return true;
-        }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (data == null)
-            {
-                return false;
-            }
-            if (m_data == null)
-            {
-                m_data = new float[m_samples * m_channels];
-            }
-            for (int i = 0; i < data.Length; i++)
-            {
-                int index = offsetSamples * m_channels + i;
-                if (index >= 0 && index < m_data.Length)
-                {
-                    m_data[index] = data[i];
-                }
-            }
-            return true;
         }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -143,45 +70,9 @@ namespace UnityEngine
             set { m_volume = Mathf.Clamp01(value); }
         }
 
-        public float pitch
-        {
-            get { return m_pitch; }
-            set { m_pitch = Mathf.Clamp(value, -3f, 3f); }
-        }
-
         public bool loop { get; set; }
 
         public bool mute { get; set; }
-
-        public bool playOnAwake { get; set; } = true;
-
-        public float spatialBlend { get; set; }
-
-        public float panStereo { get; set; }
-
-        public float spread { get; set; }
-
-        public float dopplerLevel { get; set; } = 1f;
-
-        public int priority { get; set; } = 128;
-
-        public float minDistance { get; set; } = 1f;
-
-        public float maxDistance { get; set; } = 500f;
-
-        public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
-
-        public bool bypassEffects { get; set; }
-
-        public bool bypassListenerEffects { get; set; }
-
-        public bool bypassReverbZones { get; set; }
-
-        public bool ignoreListenerPause { get; set; }
-
-        public bool ignoreListenerVolume { get; set; }
-
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         /// <summary>True from Play until the clip's length has passed (a looping source plays until stopped);
         /// also while a PlayOneShot clip lasts.</summary>
@@ -219,48 +110,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The play position in seconds within the clip.</summary>
-        public float time
-        {
-            get
-            {
-                if (m_clip == null || (!m_playing && !m_paused) || m_clip.length <= 0f)
-                {
-                    return 0f;
-                }
-                float elapsed = Elapsed;
-                if (loop)
-                {
-                    return elapsed % m_clip.length;
-                }
-                return Mathf.Min(elapsed, m_clip.length);
-            }
-            set
-            {
-                float at = Mathf.Max(0f, value);
-                if (m_paused)
-                {
-                    m_pausedAt = at;
-                }
-                else
-                {
-                    m_startTime = Time.time - at / Mathf.Max(Mathf.Abs(m_pitch), 0.0001f);
-                }
-            }
-        }
-
-        public int timeSamples
-        {
-            get { return m_clip != null ? (int)(time * m_clip.frequency) : 0; }
-            set
-            {
-                if (m_clip != null)
-                {
-                    time = (float)value / m_clip.frequency;
-                }
-            }
-        }
-
         private float Elapsed
         {
             get
@@ -285,42 +134,6 @@ namespace UnityEngine
             Play();
         }
 
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            m_startTime = Time.time + Mathf.Max(0f, delay);
-        }
-
-        public void PlayScheduled(double time)
-        {
-            Play();
-        }
-
-        public void Stop()
-        {
-            m_playing = false;
-            m_paused = false;
-            m_oneShotEnd = -1f;
-        }
-
-        public void Pause()
-        {
-            if (m_playing && !m_paused)
-            {
-                m_pausedAt = Elapsed;
-                m_paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (m_paused)
-            {
-                m_paused = false;
-                m_startTime = Time.time - m_pausedAt / Mathf.Max(Mathf.Abs(m_pitch), 0.0001f);
-            }
-        }
-
         public void PlayOneShot(AudioClip clip)
         {
             PlayOneShot(clip, 1f);
@@ -336,29 +149,6 @@ namespace UnityEngine
             float end = Time.time + clip.length / Mathf.Max(Mathf.Abs(m_pitch), 0.0001f);
             m_oneShotEnd = Mathf.Max(m_oneShotEnd, end);
         }
-
-        /// <summary>Plays a clip at a point: Unity makes a temporary "One shot audio" object that is destroyed
-        /// when the clip ends; so does this.</summary>
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-            PlayClipAtPoint(clip, position, 1f);
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            var go = new GameObject("One shot audio");
-            go.transform.position = position;
-            AudioSource source = go.AddComponent<AudioSource>();
-            source.clip = clip;
-            source.spatialBlend = 1f;
-            source.volume = volume;
-            source.Play();
-            Object.Destroy(go, clip.length);
-        }
     }
 
     public partial class AudioListener : Behaviour
@@ -370,8 +160,6 @@ namespace UnityEngine
             get { return s_volume; }
             set { s_volume = Mathf.Clamp01(value); }
         }
-
-        public static bool pause { get; set; }
     }
 }
 
@@ -390,10 +178,6 @@ namespace UnityEngine.Audio
             m_snapshots.Add(new AudioMixerSnapshot(this, "Snapshot"));
         }
 
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-
-        public AudioMixerUpdateMode updateMode { get; set; }
-
         /// <summary>Sets an exposed parameter. Unknown names are taken as exposed here, since there is no mixer
         /// asset listing them; the value is kept for GetFloat.</summary>
         public bool SetFloat(string name, float value)
@@ -405,89 +189,6 @@ namespace UnityEngine.Audio
             m_parameters[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value)
-        {
-            if (name != null && m_parameters.TryGetValue(name, out value))
-            {
-                return true;
-            }
-            value = 0f;
-            return false;
-        }
-
-        public bool ClearFloat(string name)
-        {
-            return name != null && m_parameters.Remove(name);
-        }
-
-        /// <summary>Not Unity's: adds a group under Master (a mixer asset would list them).</summary>
-        public AudioMixerGroup AddGroup(string groupName)
-        {
-            var group = new AudioMixerGroup(this, groupName);
-            m_groups.Add(group);
-            return group;
-        }
-
-        /// <summary>Not Unity's: adds a snapshot (a mixer asset would list them).</summary>
-        public AudioMixerSnapshot AddSnapshot(string snapshotName)
-        {
-            var snapshot = new AudioMixerSnapshot(this, snapshotName);
-            m_snapshots.Add(snapshot);
-            return snapshot;
-        }
-
-        /// <summary>The groups whose path ("Master", "Master/Music"…) contains the sub-path, as Unity matches.</summary>
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            var result = new List<AudioMixerGroup>();
-            foreach (AudioMixerGroup group in m_groups)
-            {
-                string path = group == m_groups[0] ? group.name : m_groups[0].name + "/" + group.name;
-                if (string.IsNullOrEmpty(subPath) || path.IndexOf(subPath, StringComparison.OrdinalIgnoreCase) >= 0)
-                {
-                    result.Add(group);
-                }
-            }
-            return result.ToArray();
-        }
-
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (AudioMixerSnapshot snapshot in m_snapshots)
-            {
-                if (snapshot.name == name)
-                {
-                    return snapshot;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>The snapshot in force (set by TransitionTo).</summary>
-        public AudioMixerSnapshot CurrentSnapshot { get; internal set; }
-
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            if (snapshots != null && snapshots.Length > 0)
-            {
-                int best = 0;
-                for (int i = 1; i < snapshots.Length && weights != null && i < weights.Length; i++)
-                {
-                    if (weights[i] > weights[best])
-                    {
-                        best = i;
-                    }
-                }
-                CurrentSnapshot = snapshots[best];
-            }
-        }
-    }
-
-    public enum AudioMixerUpdateMode
-    {
-        Normal = 0,
-        UnscaledTime = 1,
     }
 
     public partial class AudioMixerGroup : Object
@@ -503,11 +204,6 @@ namespace UnityEngine.Audio
             m_mixer = mixer;
             name = groupName;
         }
-
-        public AudioMixer audioMixer
-        {
-            get { return m_mixer; }
-        }
     }
 
     public partial class AudioMixerSnapshot : Object
@@ -522,19 +218,6 @@ namespace UnityEngine.Audio
         {
             m_mixer = mixer;
             name = snapshotName;
-        }
-
-        public AudioMixer audioMixer
-        {
-            get { return m_mixer; }
-        }
-
-        public void TransitionTo(float timeToReach)
-        {
-            if (m_mixer != null)
-            {
-                m_mixer.CurrentSnapshot = this;
-            }
         }
     }
 }

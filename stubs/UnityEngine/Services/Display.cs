@@ -65,21 +65,10 @@ namespace UnityEngine
             get { return s_height; }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
         public static bool fullScreen
         {
             get { return s_mode != FullScreenMode.Windowed; }
             set { s_mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        }
-
-        public static FullScreenMode fullScreenMode
-        {
-            get { return s_mode; }
-            set { s_mode = value; }
         }
 
         /// <summary>The resolutions of the (imagined) monitor, smallest first, as Unity lists them.</summary>
@@ -96,19 +85,9 @@ namespace UnityEngine
             }
         }
 
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = s_width, height = s_height, refreshRate = k_RefreshRate }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
@@ -120,11 +99,6 @@ namespace UnityEngine
             s_width = width;
             s_height = height;
             s_mode = fullscreenMode;
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreenMode);
         }
     }
 
@@ -191,32 +165,6 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        private static readonly string[] s_names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        private static int s_level = 5;
-
-        public static string[] names
-        {
-            get { return (string[])s_names.Clone(); }
-        }
-
-        public static int GetQualityLevel()
-        {
-            return s_level;
-        }
-
-        public static void SetQualityLevel(int index)
-        {
-            SetQualityLevel(index, true);
-        }
-
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
-        {
-            if (index >= 0 && index < s_names.Length)
-            {
-                s_level = index;
-            }
-        }
-
         public static int masterTextureLimit { get; set; }
 
         public static int antiAliasing { get; set; } = 2;
@@ -236,9 +184,5 @@ namespace UnityEngine
         public static ShadowProjection shadowProjection { get; set; } = ShadowProjection.StableFit;
 
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.VeryHigh;
-
-        public static float lodBias { get; set; } = 2f;
-
-        public static int pixelLightCount { get; set; } = 4;
     }
 }

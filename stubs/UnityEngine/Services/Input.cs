@@ -41,35 +41,10 @@ namespace UnityEngine
             get { return s_mouseScrollDelta; }
         }
 
-        public static bool mousePresent
-        {
-            get { return true; }
-        }
-
-        public static bool touchSupported
-        {
-            get { return false; }
-        }
-
-        public static int touchCount
-        {
-            get { return 0; }
-        }
-
         /// <summary>The characters typed this frame.</summary>
         public static string inputString
         {
             get { return s_inputString; }
-        }
-
-        public static bool anyKey
-        {
-            get { return s_held.Count > 0 || s_buttonsHeld.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return s_down.Count > 0 || s_buttonsDown.Count > 0; }
         }
 
         public static bool GetKey(KeyCode key)
@@ -85,21 +60,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key)
         {
             return s_up.Contains(key);
-        }
-
-        public static bool GetKey(string name)
-        {
-            return GetKey(KeyFromName(name));
-        }
-
-        public static bool GetKeyDown(string name)
-        {
-            return GetKeyDown(KeyFromName(name));
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            return GetKeyUp(KeyFromName(name));
         }
 
         public static bool GetMouseButton(int button)
@@ -174,45 +134,6 @@ namespace UnityEngine
             return false;
         }
 
-        public static bool GetButtonDown(string buttonName)
-        {
-            if (s_buttonsDown.Contains(buttonName))
-            {
-                return true;
-            }
-            KeyCode[] keys = DefaultButtonKeys(buttonName);
-            for (int i = 0; i < keys.Length; i++)
-            {
-                if (s_down.Contains(keys[i]))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            if (s_buttonsUp.Contains(buttonName))
-            {
-                return true;
-            }
-            KeyCode[] keys = DefaultButtonKeys(buttonName);
-            for (int i = 0; i < keys.Length; i++)
-            {
-                if (s_up.Contains(keys[i]))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static string[] GetJoystickNames()
-        {
-            return new string[0];
-        }
-
         public static void ResetInputAxes()
         {
             s_axes.Clear();
@@ -258,12 +179,6 @@ namespace UnityEngine
             SimulateKeyUp(MouseKey(button));
         }
 
-        /// <summary>The wheel's motion this frame (cleared by NextFrame).</summary>
-        public static void SimulateMouseScroll(Vector2 delta)
-        {
-            s_mouseScrollDelta = delta;
-        }
-
         /// <summary>Sets an axis's value until it is set again; NaN removes it.</summary>
         public static void SimulateAxis(string name, float value)
         {
@@ -274,21 +189,6 @@ namespace UnityEngine
             else
             {
                 s_axes[name] = value;
-            }
-        }
-
-        public static void SimulateButton(string name, bool pressed)
-        {
-            if (pressed)
-            {
-                if (s_buttonsHeld.Add(name))
-                {
-                    s_buttonsDown.Add(name);
-                }
-            }
-            else if (s_buttonsHeld.Remove(name))
-            {
-                s_buttonsUp.Add(name);
             }
         }
 

@@ -8,13 +8,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error)
-        {
-        }
-    }
-
     public class PlayerPrefs
     {
         private const string k_FileName = "PlayerPrefs.json";
@@ -38,73 +31,6 @@ namespace UnityEngine
                 }
                 return s_values;
             }
-        }
-
-        public static void SetInt(string key, int value)
-        {
-            Set(key, value);
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, value);
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Set(key, value ?? string.Empty);
-        }
-
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            object value;
-            return Values.TryGetValue(key ?? string.Empty, out value) && value is int ? (int)value : defaultValue;
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            object value;
-            return Values.TryGetValue(key ?? string.Empty, out value) && value is float ? (float)value : defaultValue;
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, string.Empty);
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            object value;
-            return Values.TryGetValue(key ?? string.Empty, out value) && value is string ? (string)value : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key ?? string.Empty);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key ?? string.Empty))
-            {
-                s_dirty = true;
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            s_dirty = true;
         }
 
         public static void Save()
@@ -152,16 +78,6 @@ namespace UnityEngine
         {
             s_values = null;
             s_dirty = false;
-        }
-
-        private static void Set(string key, object value)
-        {
-            if (key == null)
-            {
-                throw new ArgumentNullException("key");
-            }
-            Values[key] = value;
-            s_dirty = true;
         }
 
         private static Dictionary<string, object> ReadFile()

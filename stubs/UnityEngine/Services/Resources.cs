@@ -34,16 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool Unregister(string path)
-        {
-            return s_assets.Remove(NormalizePath(path));
-        }
-
-        public static void ClearRegistered()
-        {
-            s_assets.Clear();
-        }
-
         // ---- Unity's API ----
 
         public static Object Load(string path)
@@ -78,58 +68,9 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++)
-            {
-                result[i] = (T)all[i];
-            }
-            return result;
-        }
-
-        /// <summary>Everything registered at the path or in the folder it names (and its subfolders).</summary>
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            string folder = NormalizePath(path);
-            var keys = new List<string>(s_assets.Keys);
-            keys.Sort(StringComparer.OrdinalIgnoreCase);
-            var result = new List<Object>();
-            foreach (string key in keys)
-            {
-                bool inFolder = folder.Length == 0
-                    || string.Equals(key, folder, StringComparison.OrdinalIgnoreCase)
-                    || key.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase);
-                if (!inFolder)
-                {
-                    continue;
-                }
-                foreach (Object asset in s_assets[key])
-                {
-                    Object found = Match(asset, systemTypeInstance);
-                    if (found != null && !result.Contains(found))
-                    {
-                        result.Add(found);
-                    }
-                }
-            }
-            return result.ToArray();
-        }
-
         public static ResourceRequest LoadAsync(string path)
         {
             return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
         }
 
         /// <summary>Looks the object up now; the request reports done at the end of this frame.</summary>
@@ -173,18 +114,6 @@ namespace UnityEngine
                 result[i] = (T)all[i];
             }
             return result;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-        }
-
-        /// <summary>Nothing to free here; the operation reports done at the end of this frame.</summary>
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var operation = new AsyncOperation();
-            ServicesFrame.AtEndOfFrame(operation.Complete);
-            return operation;
         }
 
         private static Object Match(Object asset, Type type)
@@ -264,11 +193,6 @@ namespace UnityEngine
         public byte[] bytes
         {
             get { return (byte[])m_bytes.Clone(); }
-        }
-
-        public long dataSize
-        {
-            get { return m_bytes.Length; }
         }
 
         public override string ToString()

@@ -48,24 +48,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public string path
-        {
-            get
-            {
-                SceneManager.SceneRecord record = AnyRecord;
-                return record != null ? record.Path : null;
-            }
-        }
-
-        public int buildIndex
-        {
-            get
-            {
-                SceneManager.SceneRecord record = AnyRecord;
-                return record != null ? record.BuildIndex : -1;
-            }
-        }
-
         public bool isLoaded
         {
             get
@@ -75,49 +57,9 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public bool isDirty
-        {
-            get { return false; }
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
-        }
-
         public bool IsValid()
         {
             return Record != null;
-        }
-
-        /// <summary>Objects are not kept per scene here: the active scene holds every root object; other scenes
-        /// are empty (nothing is loaded from them).</summary>
-        public GameObject[] GetRootGameObjects()
-        {
-            var roots = new List<GameObject>();
-            GetRootGameObjects(roots);
-            return roots.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            if (rootGameObjects == null)
-            {
-                throw new ArgumentNullException("rootGameObjects");
-            }
-            rootGameObjects.Clear();
-            if (!isLoaded || m_Handle != SceneManager.GetActiveScene().handle)
-            {
-                return;
-            }
-            foreach (Object obj in Engine.FindObjects(typeof(GameObject), true))
-            {
-                GameObject go = (GameObject)obj;
-                if (go.transform.parent == null)
-                {
-                    rootGameObjects.Add(go);
-                }
-            }
         }
 
         public bool Equals(Scene other)
@@ -133,16 +75,6 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode()
         {
             return m_Handle;
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle == rhs.m_Handle;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle != rhs.m_Handle;
         }
     }
 
@@ -179,11 +111,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount
         {
             get { return s_scenes.Count; }
-        }
-
-        public static int sceneCountInBuildSettings
-        {
-            get { return 0; }
         }
 
         public static Scene GetActiveScene()
@@ -233,65 +160,9 @@ namespace UnityEngine.SceneManagement
             return new Scene(record != null ? record.Handle : 0);
         }
 
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            return GetSceneByName(scenePath);
-        }
-
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (SceneRecord record in s_scenes)
-            {
-                if (record.BuildIndex == buildIndex)
-                {
-                    return new Scene(record.Handle);
-                }
-            }
-            return new Scene(0);
-        }
-
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             BeginLoad(sceneName, -1, mode, null);
-        }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            BeginLoad(null, sceneBuildIndex, mode, null);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            var operation = new AsyncOperation();
-            BeginLoad(sceneName, -1, mode, operation);
-            return operation;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            var operation = new AsyncOperation();
-            BeginLoad(null, sceneBuildIndex, mode, operation);
-            return operation;
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)
@@ -299,41 +170,9 @@ namespace UnityEngine.SceneManagement
             return BeginUnload(FindByNameOrPath(sceneName));
         }
 
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            return BeginUnload(FindRecord(GetSceneByBuildIndex(sceneBuildIndex).handle));
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             return BeginUnload(FindRecord(scene.handle));
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            if (string.IsNullOrEmpty(sceneName))
-            {
-                throw new ArgumentException("sceneName is empty");
-            }
-            if (FindByNameOrPath(sceneName) != null)
-            {
-                throw new ArgumentException("A scene named '" + sceneName + "' is already loaded");
-            }
-            SceneRecord record = AddRecord(sceneName, -1);
-            record.IsLoaded = true;
-            return new Scene(record.Handle);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go == null)
-            {
-                throw new ArgumentException("gameObject is null");
-            }
-            if (!scene.IsValid())
-            {
-                throw new ArgumentException("Scene is invalid");
-            }
         }
 
         internal static SceneRecord FindRecord(int handle)

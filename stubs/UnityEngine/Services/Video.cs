@@ -13,20 +13,6 @@ namespace UnityEngine.Video
         APIOnly = 4,
     }
 
-    public enum VideoSource
-    {
-        VideoClip = 0,
-        Url = 1,
-    }
-
-    public enum VideoAudioOutputMode
-    {
-        None = 0,
-        AudioSource = 1,
-        Direct = 2,
-        APIOnly = 3,
-    }
-
     public class VideoClip : Object
     {
         public VideoClip()
@@ -43,19 +29,9 @@ namespace UnityEngine.Video
             frameRate = 30.0;
         }
 
-        public string originalPath
-        {
-            get { return string.Empty; }
-        }
-
         public double length { get; private set; }
 
         public double frameRate { get; private set; }
-
-        public ulong frameCount
-        {
-            get { return (ulong)(length * frameRate); }
-        }
 
         public uint width { get; private set; }
 
@@ -66,8 +42,6 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-
         private bool m_playing;
         private bool m_paused;
         private double m_startTime;
@@ -76,51 +50,18 @@ namespace UnityEngine.Video
         public event EventHandler started;
         public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
-#pragma warning disable 67
-        public event ErrorEventHandler errorReceived;
-#pragma warning restore 67
-
-        public VideoSource source { get; set; }
 
         public VideoClip clip { get; set; }
-
-        public string url { get; set; }
 
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
 
         public RenderTexture targetTexture { get; set; }
 
-        public Camera targetCamera { get; set; }
-
-        public float targetCameraAlpha { get; set; } = 1f;
-
-        public Renderer targetMaterialRenderer { get; set; }
-
-        public string targetMaterialProperty { get; set; } = "_MainTex";
-
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-
-        public bool playOnAwake { get; set; } = true;
-
-        public bool waitForFirstFrame { get; set; } = true;
-
         public bool isLooping { get; set; }
-
-        public bool skipOnDrop { get; set; } = true;
 
         public float playbackSpeed { get; set; } = 1f;
 
         public bool isPrepared { get; private set; }
-
-        public bool isPaused
-        {
-            get { return m_paused; }
-        }
-
-        public Texture texture
-        {
-            get { return targetTexture; }
-        }
 
         public double length
         {
@@ -164,11 +105,6 @@ namespace UnityEngine.Video
                     m_startTime = Time.time - at / Math.Max(playbackSpeed, 0.0001f);
                 }
             }
-        }
-
-        public long frame
-        {
-            get { return clip != null ? (long)(time * clip.frameRate) : -1; }
         }
 
         private double Elapsed
@@ -227,15 +163,6 @@ namespace UnityEngine.Video
             if (handler != null)
             {
                 handler(this);
-            }
-        }
-
-        public void Pause()
-        {
-            if (m_playing && !m_paused)
-            {
-                m_pausedAt = Elapsed;
-                m_paused = true;
             }
         }
 

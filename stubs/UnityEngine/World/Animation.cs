@@ -16,20 +16,6 @@ namespace UnityEngine
         Trigger = 9
     }
 
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
-    }
-
-    public enum AnimatorUpdateMode
-    {
-        Normal = 0,
-        AnimatePhysics = 1,
-        UnscaledTime = 2
-    }
-
     // How a controller transition tests a parameter.
     public enum AnimatorConditionMode
     {
@@ -47,12 +33,6 @@ namespace UnityEngine
         StopAll = 4
     }
 
-    public enum AnimationBlendMode
-    {
-        Blend = 0,
-        Additive = 1
-    }
-
     public struct AnimatorStateInfo
     {
         internal int m_fullPathHash;
@@ -65,39 +45,18 @@ namespace UnityEngine
 
         public int fullPathHash { get { return m_fullPathHash; } }
         public int shortNameHash { get { return m_shortNameHash; } }
-        public int nameHash { get { return m_fullPathHash; } }
-        public int tagHash { get { return m_tagHash; } }
-        public float normalizedTime { get { return m_normalizedTime; } }
         public float length { get { return m_length; } }
-        public float speed { get { return m_speed; } }
-        public float speedMultiplier { get { return 1f; } }
-        public bool loop { get { return m_loop; } }
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == m_fullPathHash || hash == m_shortNameHash;
-        }
-
-        public bool IsTag(string tag)
-        {
-            return Animator.StringToHash(tag) == m_tagHash;
-        }
     }
 
     public struct AnimatorClipInfo
     {
         internal AnimationClip m_clip;
         internal float m_weight;
-
-        public AnimationClip clip { get { return m_clip; } }
-        public float weight { get { return m_weight; } }
     }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public int nameHash { get { return Animator.StringToHash(name); } }
         public AnimatorControllerParameterType type { get; set; }
         public float defaultFloat { get; set; }
         public int defaultInt { get; set; }
@@ -126,7 +85,6 @@ namespace UnityEngine
     {
         private readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
         private float m_length = 1f;
-        private float m_frameRate = 60f;
 
         public AnimationClip()
         {
@@ -140,22 +98,7 @@ namespace UnityEngine
             set { m_length = value; }
         }
 
-        public float frameRate
-        {
-            get { return m_frameRate; }
-            set { m_frameRate = value; }
-        }
-
         public WrapMode wrapMode { get; set; }
-
-        public bool legacy { get; set; }
-
-        public bool isLooping
-        {
-            get { return wrapMode == WrapMode.Loop; }
-        }
-
-        public Bounds localBounds { get; set; }
 
         public AnimationEvent[] events
         {
@@ -167,14 +110,6 @@ namespace UnityEngine
                     m_events.AddRange(value);
                 m_events.Sort((a, b) => a.time.CompareTo(b.time));
             }
-        }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            if (evt == null)
-                return;
-            m_events.Add(evt);
-            m_events.Sort((a, b) => a.time.CompareTo(b.time));
         }
 
         // Sends the events with time in (from, to] (from the very start: [0, to]) to the GameObject.
@@ -280,13 +215,6 @@ namespace UnityEngine
             }
         }
 
-        // Stand-in only: adds a clip the controller uses.
-        public void AddClip(AnimationClip clip)
-        {
-            if (clip != null && !m_clips.Contains(clip))
-                m_clips.Add(clip);
-        }
-
         // Stand-in only: declares a parameter with its default value.
         public void AddParameter(string parameterName, AnimatorControllerParameterType type, float defaultValue = 0f)
         {
@@ -378,73 +306,7 @@ namespace UnityEngine
         {
         }
 
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-        }
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public int overridesCount
-        {
-            get { return runtimeAnimatorController != null ? runtimeAnimatorController.animationClips.Length : 0; }
-        }
-
-        public AnimationClip this[string name]
-        {
-            get
-            {
-                AnimationClip clip;
-                if (m_overrides.TryGetValue(name, out clip))
-                    return clip;
-                if (runtimeAnimatorController != null)
-                {
-                    foreach (AnimationClip c in runtimeAnimatorController.animationClips)
-                    {
-                        if (c != null && c.name == name)
-                            return c;
-                    }
-                }
-                return null;
-            }
-            set { m_overrides[name] = value; }
-        }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get { return clip != null ? this[clip.name] : null; }
-            set
-            {
-                if (clip != null)
-                    m_overrides[clip.name] = value;
-            }
-        }
-
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            if (overrides == null)
-                return;
-            overrides.Clear();
-            if (runtimeAnimatorController == null)
-                return;
-            foreach (AnimationClip c in runtimeAnimatorController.animationClips)
-            {
-                AnimationClip o;
-                m_overrides.TryGetValue(c.name, out o);
-                overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, o));
-            }
-        }
-
-        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            if (overrides == null)
-                return;
-            foreach (KeyValuePair<AnimationClip, AnimationClip> p in overrides)
-            {
-                if (p.Key != null)
-                    m_overrides[p.Key.name] = p.Value;
-            }
-        }
 
         internal override RuntimeAnimatorController Source
         {
@@ -475,14 +337,6 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
         }
-
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
-
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-        {
-        }
     }
 
     public partial class Animator
@@ -494,7 +348,6 @@ namespace UnityEngine
         private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
         private readonly HashSet<int> m_triggers = new HashSet<int>();
-        private readonly Dictionary<int, float> m_layerWeights = new Dictionary<int, float>();
         private RuntimeAnimatorController m_controller;
         private float m_speed = 1f;
         private bool m_hasState;
@@ -521,46 +374,7 @@ namespace UnityEngine
             set { m_speed = value; }
         }
 
-        public bool isInitialized
-        {
-            get { return m_controller != null; }
-        }
-
-        public bool hasBoundPlayables
-        {
-            get { return m_controller != null; }
-        }
-
-        public Avatar avatar { get; set; }
-
-        public bool applyRootMotion { get; set; }
-
-        public AnimatorCullingMode cullingMode { get; set; }
-
-        public AnimatorUpdateMode updateMode { get; set; }
-
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-
         public bool fireEvents { get; set; } = true;
-
-        public int layerCount
-        {
-            get { return 1; }
-        }
-
-        public AnimatorControllerParameter[] parameters
-        {
-            get
-            {
-                RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
-                return src != null ? src.m_parameters.ToArray() : new AnimatorControllerParameter[0];
-            }
-        }
-
-        public int parameterCount
-        {
-            get { return parameters.Length; }
-        }
 
         // Unity's hash of a name: the CRC-32 of its characters.
         public static int StringToHash(string name)
@@ -594,8 +408,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { m_triggers.Add(id); }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { m_triggers.Remove(id); }
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { m_bools[id] = value; }
@@ -609,49 +421,10 @@ namespace UnityEngine
             return m_triggers.Contains(id);
         }
 
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value) { m_floats[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-
         public float GetFloat(int id)
         {
             float f;
             return m_floats.TryGetValue(id, out f) ? f : 0f;
-        }
-
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { m_ints[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-
-        public int GetInteger(int id)
-        {
-            int i;
-            return m_ints.TryGetValue(id, out i) ? i : 0;
-        }
-
-        public void SetLayerWeight(int layerIndex, float weight)
-        {
-            m_layerWeights[layerIndex] = weight;
-        }
-
-        public float GetLayerWeight(int layerIndex)
-        {
-            float w;
-            if (m_layerWeights.TryGetValue(layerIndex, out w))
-                return w;
-            return layerIndex == 0 ? 1f : 0f;
-        }
-
-        public string GetLayerName(int layerIndex)
-        {
-            return layerIndex == 0 ? "Base Layer" : "";
-        }
-
-        public int GetLayerIndex(string layerName)
-        {
-            return layerName == "Base Layer" ? 0 : -1;
         }
 
         // ---- States ----
@@ -666,104 +439,10 @@ namespace UnityEngine
             EnterState(stateNameHash, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
         }
 
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            PlayInFixedTime(StringToHash(stateName), layer, fixedTime);
-        }
-
-        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            RuntimeAnimatorController.State s = m_controller != null ? m_controller.FindState(stateNameHash) : null;
-            float length = s != null && s.Length > 0f ? s.Length : 1f;
-            EnterState(stateNameHash, float.IsNegativeInfinity(fixedTime) ? 0f : fixedTime / length);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateHashName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            PlayInFixedTime(stateName, layer, fixedTimeOffset);
-        }
-
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            PlayInFixedTime(stateHashName, layer, fixedTimeOffset);
-        }
-
-        public bool HasState(int layerIndex, int stateID)
-        {
-            return m_controller != null && m_controller.FindState(stateID) != null;
-        }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             EnsureDefaultState();
             return CurrentInfo();
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo();
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            return false;
-        }
-
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
-        {
-            EnsureDefaultState();
-            AnimationClip clip = CurrentClip();
-            if (clip == null)
-                return new AnimatorClipInfo[0];
-            AnimatorClipInfo info = new AnimatorClipInfo();
-            info.m_clip = clip;
-            info.m_weight = 1f;
-            return new AnimatorClipInfo[] { info };
-        }
-
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex)
-        {
-            return GetCurrentAnimatorClipInfo(layerIndex).Length;
-        }
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
-        {
-            return new AnimatorClipInfo[0];
-        }
-
-        public T GetBehaviour<T>() where T : StateMachineBehaviour
-        {
-            T[] all = GetBehaviours<T>();
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            List<T> result = new List<T>();
-            RuntimeAnimatorController src = m_controller != null ? m_controller.Source : null;
-            if (src != null)
-            {
-                foreach (RuntimeAnimatorController.State s in src.m_states)
-                {
-                    foreach (StateMachineBehaviour b in s.Behaviours)
-                    {
-                        T t = b as T;
-                        if (t != null && !result.Contains(t))
-                            result.Add(t);
-                    }
-                }
-            }
-            return result.ToArray();
         }
 
         // Back to the controller's defaults: parameters reset and the default state entered anew.
@@ -790,18 +469,6 @@ namespace UnityEngine
             m_hasState = false;
             m_stateTime = 0f;
             m_enteredCurrent = false;
-        }
-
-        public void StopPlayback()
-        {
-        }
-
-        public void StartPlayback()
-        {
-        }
-
-        public void WriteDefaultValues()
-        {
         }
 
         // Advances the current state by deltaTime (scaled by speed), follows transitions and sends events.
@@ -1048,28 +715,12 @@ namespace UnityEngine
         }
     }
 
-    public class Avatar : Object
-    {
-        public bool isValid
-        {
-            get { return true; }
-        }
-
-        public bool isHuman { get; set; }
-    }
-
     public class AnimationState
     {
         internal AnimationClip m_clip;
         private float m_speed = 1f;
-        private float m_weight = 1f;
 
         public string name { get; set; }
-
-        public AnimationClip clip
-        {
-            get { return m_clip; }
-        }
 
         public bool enabled { get; set; }
 
@@ -1081,72 +732,19 @@ namespace UnityEngine
             set { m_speed = value; }
         }
 
-        public float weight
-        {
-            get { return m_weight; }
-            set { m_weight = value; }
-        }
-
-        public float length
-        {
-            get { return m_clip != null ? m_clip.length : 0f; }
-        }
-
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-
         public WrapMode wrapMode { get; set; }
 
         public int layer { get; set; }
-
-        public AnimationBlendMode blendMode { get; set; }
     }
 
     // Legacy animation: plays its clips for their length (looping by wrap mode) and sends their events.
     public class Animation : Behaviour
     {
         private readonly List<AnimationState> m_states = new List<AnimationState>();
-        private bool m_playAutomatically = true;
 
         public AnimationClip clip { get; set; }
 
-        public bool playAutomatically
-        {
-            get { return m_playAutomatically; }
-            set { m_playAutomatically = value; }
-        }
-
         public WrapMode wrapMode { get; set; }
-
-        public bool animatePhysics { get; set; }
-
-        public AnimationCullingType cullingType { get; set; }
-
-        public bool isPlaying
-        {
-            get
-            {
-                foreach (AnimationState s in m_states)
-                {
-                    if (s.enabled)
-                        return true;
-                }
-                return false;
-            }
-        }
-
-        public AnimationState this[string name]
-        {
-            get { return GetState(name); }
-        }
-
-        public int GetClipCount()
-        {
-            return m_states.Count;
-        }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -1161,22 +759,6 @@ namespace UnityEngine
             }
             s.m_clip = clip;
             s.wrapMode = clip.wrapMode;
-        }
-
-        public void RemoveClip(string clipName)
-        {
-            m_states.RemoveAll(s => s.name == clipName);
-        }
-
-        public void RemoveClip(AnimationClip clip)
-        {
-            m_states.RemoveAll(s => s.m_clip == clip);
-        }
-
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState s = GetState(name);
-            return s != null ? s.m_clip : null;
         }
 
         public bool Play()
@@ -1216,46 +798,6 @@ namespace UnityEngine
             if (s == null)
                 return false;
             return StartState(s);
-        }
-
-        public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
-        {
-            Play(animation, mode);
-        }
-
-        public void Stop()
-        {
-            foreach (AnimationState s in m_states)
-            {
-                s.enabled = false;
-                s.time = 0f;
-            }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState s = GetState(name);
-            if (s != null)
-            {
-                s.enabled = false;
-                s.time = 0f;
-            }
-        }
-
-        public bool IsPlaying(string name)
-        {
-            AnimationState s = GetState(name);
-            return s != null && s.enabled;
-        }
-
-        public void Rewind()
-        {
-            foreach (AnimationState s in m_states)
-                s.time = 0f;
-        }
-
-        public void Sample()
-        {
         }
 
         private bool StartState(AnimationState s)
@@ -1324,12 +866,6 @@ namespace UnityEngine
             }
         }
     }
-
-    public enum AnimationCullingType
-    {
-        AlwaysAnimate = 0,
-        BasedOnRenderers = 1
-    }
 }
 
 namespace UnityEngine.Animations
@@ -1337,7 +873,5 @@ namespace UnityEngine.Animations
     // A source of an animation constraint (imported by the chooser-widget visuals).
     public struct ConstraintSource
     {
-        public Transform sourceTransform { get; set; }
-        public float weight { get; set; }
     }
 }

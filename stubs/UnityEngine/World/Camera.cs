@@ -15,26 +15,15 @@ namespace UnityEngine
         Nothing = 4
     }
 
-    public enum StereoTargetEyeMask
-    {
-        None = 0,
-        Left = 1,
-        Right = 2,
-        Both = 3
-    }
-
     public partial class Camera
     {
         private float m_fieldOfView = 60f;
         private float m_nearClipPlane = 0.3f;
-        private float m_farClipPlane = 1000f;
         private float m_orthographicSize = 5f;
         private float m_aspect = -1f;
-        private int m_cullingMask = -1;
         private CameraClearFlags m_clearFlags = CameraClearFlags.Skybox;
         private Color m_backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         private Rect m_rect = new Rect(0f, 0f, 1f, 1f);
-        private StereoTargetEyeMask m_stereoTargetEye = StereoTargetEyeMask.Both;
 
         public const string MainCameraTag = "MainCamera";
 
@@ -52,32 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current
-        {
-            get { return null; }
-        }
-
-        // Enabled cameras on active GameObjects, by depth.
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> cameras = new List<Camera>();
-                foreach (Camera camera in Object.FindObjectsOfType<Camera>())
-                {
-                    if (camera != null && camera.isActiveAndEnabled)
-                        cameras.Add(camera);
-                }
-                cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
-                return cameras.ToArray();
-            }
-        }
-
-        public static int allCamerasCount
-        {
-            get { return allCameras.Length; }
-        }
-
         public float fieldOfView
         {
             get { return m_fieldOfView; }
@@ -88,12 +51,6 @@ namespace UnityEngine
         {
             get { return m_nearClipPlane; }
             set { m_nearClipPlane = value; }
-        }
-
-        public float farClipPlane
-        {
-            get { return m_farClipPlane; }
-            set { m_farClipPlane = value; }
         }
 
         public bool orthographic { get; set; }
@@ -119,17 +76,6 @@ namespace UnityEngine
             set { m_aspect = value; }
         }
 
-        public void ResetAspect()
-        {
-            m_aspect = -1f;
-        }
-
-        public int cullingMask
-        {
-            get { return m_cullingMask; }
-            set { m_cullingMask = value; }
-        }
-
         public CameraClearFlags clearFlags
         {
             get { return m_clearFlags; }
@@ -143,26 +89,6 @@ namespace UnityEngine
         }
 
         public RenderTexture targetTexture { get; set; }
-
-        public float depth { get; set; }
-
-        public StereoTargetEyeMask stereoTargetEye
-        {
-            get { return m_stereoTargetEye; }
-            set { m_stereoTargetEye = value; }
-        }
-
-        public bool stereoEnabled
-        {
-            get { return false; }
-        }
-
-        // The viewport rectangle, in viewport coordinates (0..1).
-        public Rect rect
-        {
-            get { return m_rect; }
-            set { m_rect = value; }
-        }
 
         public Rect pixelRect
         {
@@ -216,11 +142,6 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             return ViewportToScreenPoint(WorldToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         public Vector3 ViewportToScreenPoint(Vector3 position)

@@ -16,13 +16,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public float contactOffset { get; set; }
-
-        public Rigidbody attachedRigidbody
-        {
-            get { return GetComponentInParent<Rigidbody>(); }
-        }
-
         // World-space axis-aligned bounds of the shape.
         public Bounds bounds
         {
@@ -33,19 +26,6 @@ namespace UnityEngine
                     return shape.WorldBounds;
                 return new Bounds(transform.position, Vector3.zero);
             }
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            PhysicsShape shape;
-            if (!TryGetShape(out shape))
-                return position;
-            return shape.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
         }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -179,8 +159,6 @@ namespace UnityEngine
     public partial class MeshCollider
     {
         public Mesh sharedMesh { get; set; }
-
-        public bool convex { get; set; }
 
         // Tested by the mesh's bounds, as an oriented box in the collider's transform.
         internal override bool TryGetShape(out PhysicsShape shape)

@@ -41,15 +41,6 @@ namespace UnityEngine.AI
                 m_areaMaskSet = true;
             }
         }
-
-        public float GetAreaCost(int areaIndex)
-        {
-            return 1f;
-        }
-
-        public void SetAreaCost(int areaIndex, float cost)
-        {
-        }
     }
 
     public struct NavMeshBuildSettings
@@ -68,11 +59,6 @@ namespace UnityEngine.AI
         {
         }
 
-        public NavMeshData(int agentTypeID)
-        {
-            this.agentTypeID = agentTypeID;
-        }
-
         // Stand-in only: a surface covering the given bounds, of the given area (0 = Walkable).
         public NavMeshData(Bounds sourceBounds, int area = 0)
         {
@@ -83,7 +69,6 @@ namespace UnityEngine.AI
         public Bounds sourceBounds { get; set; }
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; }
-        public int agentTypeID { get; set; }
 
         // Stand-in only: the navigation area index of the whole surface.
         public int area { get; set; }
@@ -93,18 +78,7 @@ namespace UnityEngine.AI
     {
         internal NavMesh.Surface Surface;
 
-        public bool valid
-        {
-            get { return Surface != null && NavMesh.IsRegistered(Surface); }
-        }
-
         public Object owner { get; set; }
-
-        public void Remove()
-        {
-            if (Surface != null)
-                NavMesh.Unregister(Surface);
-        }
     }
 
     public class NavMeshPath
@@ -122,21 +96,6 @@ namespace UnityEngine.AI
         }
 
         public NavMeshPathStatus status { get; internal set; }
-
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            if (results == null)
-                return 0;
-            int n = Math.Min(results.Length, m_corners.Length);
-            Array.Copy(m_corners, results, n);
-            return n;
-        }
-
-        public void ClearCorners()
-        {
-            m_corners = new Vector3[0];
-            status = NavMeshPathStatus.PathInvalid;
-        }
 
         internal Vector3[] CornersNoCopy
         {
@@ -192,9 +151,6 @@ namespace UnityEngine.AI
             return names;
         }
 
-        public static float avoidancePredictionTime { get; set; }
-        public static int pathfindingIterationsPerFrame { get; set; }
-
         // ---- Surfaces ----
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
@@ -224,24 +180,9 @@ namespace UnityEngine.AI
             return instance;
         }
 
-        public static void RemoveNavMeshData(NavMeshDataInstance handle)
-        {
-            handle.Remove();
-        }
-
         public static void RemoveAllNavMeshData()
         {
             s_surfaces.Clear();
-        }
-
-        internal static bool IsRegistered(Surface s)
-        {
-            return s_surfaces.Contains(s);
-        }
-
-        internal static void Unregister(Surface s)
-        {
-            s_surfaces.Remove(s);
         }
 
         // ---- Areas and agent types ----
@@ -263,15 +204,6 @@ namespace UnityEngine.AI
                 s_areaNames[areaIndex] = areaName;
         }
 
-        public static float GetAreaCost(int areaIndex)
-        {
-            return 1f;
-        }
-
-        public static void SetAreaCost(int areaIndex, float cost)
-        {
-        }
-
         public static int GetSettingsCount()
         {
             return s_agentTypes.Count;
@@ -286,18 +218,6 @@ namespace UnityEngine.AI
                 return settings;
             }
             return MakeSettings(s_agentTypes[index].Key);
-        }
-
-        public static NavMeshBuildSettings GetSettingsByID(int agentTypeID)
-        {
-            foreach (KeyValuePair<int, string> pair in s_agentTypes)
-            {
-                if (pair.Key == agentTypeID)
-                    return MakeSettings(agentTypeID);
-            }
-            NavMeshBuildSettings none = new NavMeshBuildSettings();
-            none.agentTypeID = -1;
-            return none;
         }
 
         public static string GetSettingsNameFromID(int agentTypeID)
@@ -589,15 +509,11 @@ namespace UnityEngine.AI
     {
         private float m_speed = 3.5f;
         private float m_angularSpeed = 120f;
-        private float m_acceleration = 8f;
         private float m_radius = 0.5f;
-        private float m_height = 2f;
-        private float m_baseOffset;
         private int m_areaMask = NavMesh.AllAreas;
         private int m_avoidancePriority = 50;
         private bool m_updatePosition = true;
         private bool m_updateRotation = true;
-        private bool m_autoBraking = true;
         private bool m_isStopped;
         private NavMeshPath m_path = new NavMeshPath();
         private int m_nextCorner;
@@ -619,30 +535,12 @@ namespace UnityEngine.AI
             set { m_angularSpeed = value; }
         }
 
-        public float acceleration
-        {
-            get { return m_acceleration; }
-            set { m_acceleration = value; }
-        }
-
         public float stoppingDistance { get; set; }
 
         public float radius
         {
             get { return m_radius; }
             set { m_radius = value; }
-        }
-
-        public float height
-        {
-            get { return m_height; }
-            set { m_height = value; }
-        }
-
-        public float baseOffset
-        {
-            get { return m_baseOffset; }
-            set { m_baseOffset = value; }
         }
 
         public int agentTypeID { get; set; }
@@ -658,16 +556,6 @@ namespace UnityEngine.AI
             get { return m_avoidancePriority; }
             set { m_avoidancePriority = value; }
         }
-
-        public bool autoBraking
-        {
-            get { return m_autoBraking; }
-            set { m_autoBraking = value; }
-        }
-
-        public bool autoRepath { get; set; }
-
-        public bool autoTraverseOffMeshLink { get; set; }
 
         public bool updatePosition
         {
@@ -703,32 +591,6 @@ namespace UnityEngine.AI
             get { return m_hasPath; }
         }
 
-        public bool isOnNavMesh
-        {
-            get { return true; }
-        }
-
-        public bool isOnOffMeshLink
-        {
-            get { return false; }
-        }
-
-        public bool isPathStale
-        {
-            get { return false; }
-        }
-
-        public NavMeshPathStatus pathStatus
-        {
-            get { return m_path.status; }
-        }
-
-        public Vector3 destination
-        {
-            get { return m_hasPath ? m_destination : nextPosition; }
-            set { SetDestination(value); }
-        }
-
         public Vector3 nextPosition
         {
             get { return m_nextPositionSet ? m_nextPosition : transform.position; }
@@ -745,19 +607,6 @@ namespace UnityEngine.AI
         {
             get { return m_velocity; }
             set { m_velocity = value; }
-        }
-
-        public Vector3 desiredVelocity
-        {
-            get
-            {
-                if (!m_hasPath || m_isStopped)
-                    return Vector3.zero;
-                Vector3 to = steeringTarget - nextPosition;
-                if (to.sqrMagnitude < 1e-10f)
-                    return Vector3.zero;
-                return to.normalized * m_speed;
-            }
         }
 
         public Vector3 steeringTarget
@@ -856,36 +705,6 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void Move(Vector3 offset)
-        {
-            nextPosition = nextPosition + offset;
-        }
-
-        public void Stop()
-        {
-            m_isStopped = true;
-        }
-
-        public void Resume()
-        {
-            m_isStopped = false;
-        }
-
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
-        {
-            return NavMesh.SamplePosition(nextPosition, out hit, maxDistance, areaMask);
-        }
-
-        public bool Raycast(Vector3 targetPosition, out NavMeshHit hit)
-        {
-            return NavMesh.Raycast(nextPosition, targetPosition, out hit, m_areaMask);
-        }
-
-        public bool FindClosestEdge(out NavMeshHit hit)
-        {
-            return NavMesh.FindClosestEdge(nextPosition, out hit, m_areaMask);
-        }
-
         // Called each frame by the engine's frame loop, like a MonoBehaviour's Update.
         private void Update()
         {
@@ -963,14 +782,4 @@ namespace UnityEngine.AI
 
 namespace UnityEngine.Experimental.AI
 {
-    // Imported by the game (AIBrain); the low-level navigation query API.
-    public struct PolygonId
-    {
-        private ulong m_polyRef;
-
-        public bool IsNull()
-        {
-            return m_polyRef == 0;
-        }
-    }
 }

@@ -37,23 +37,6 @@ namespace UnityEngine
         RandomColor = 4
     }
 
-    public enum ParticleSystemScalingMode
-    {
-        Hierarchy = 0,
-        Local = 1,
-        Shape = 2
-    }
-
-    public enum ParticleSystemRenderMode
-    {
-        Billboard = 0,
-        Stretch = 1,
-        HorizontalBillboard = 2,
-        VerticalBillboard = 3,
-        Mesh = 4,
-        None = 5
-    }
-
     public partial class ParticleSystem
     {
         public struct MinMaxCurve
@@ -71,51 +54,10 @@ namespace UnityEngine
                 m_multiplier = 1f;
             }
 
-            public MinMaxCurve(float min, float max)
-            {
-                m_mode = ParticleSystemCurveMode.TwoConstants;
-                m_constantMin = min;
-                m_constantMax = max;
-                m_multiplier = 1f;
-            }
-
-            public ParticleSystemCurveMode mode
-            {
-                get { return m_mode; }
-                set { m_mode = value; }
-            }
-
-            public float constant
-            {
-                get { return m_constantMax; }
-                set
-                {
-                    m_constantMin = value;
-                    m_constantMax = value;
-                }
-            }
-
-            public float constantMin
-            {
-                get { return m_constantMin; }
-                set { m_constantMin = value; }
-            }
-
             public float constantMax
             {
                 get { return m_constantMax; }
                 set { m_constantMax = value; }
-            }
-
-            public float curveMultiplier
-            {
-                get { return m_multiplier; }
-                set { m_multiplier = value; }
-            }
-
-            public float Evaluate(float time)
-            {
-                return Evaluate(time, 1f);
             }
 
             public float Evaluate(float time, float lerpFactor)
@@ -123,11 +65,6 @@ namespace UnityEngine
                 if (m_mode == ParticleSystemCurveMode.TwoConstants)
                     return Mathf.Lerp(m_constantMin, m_constantMax, lerpFactor);
                 return m_constantMax;
-            }
-
-            public static implicit operator MinMaxCurve(float constant)
-            {
-                return new MinMaxCurve(constant);
             }
         }
 
@@ -144,19 +81,6 @@ namespace UnityEngine
                 m_colorMax = color;
             }
 
-            public MinMaxGradient(Color min, Color max)
-            {
-                m_mode = ParticleSystemGradientMode.TwoColors;
-                m_colorMin = min;
-                m_colorMax = max;
-            }
-
-            public ParticleSystemGradientMode mode
-            {
-                get { return m_mode; }
-                set { m_mode = value; }
-            }
-
             public Color color
             {
                 get { return m_colorMax; }
@@ -165,28 +89,6 @@ namespace UnityEngine
                     m_colorMin = value;
                     m_colorMax = value;
                 }
-            }
-
-            public Color colorMin
-            {
-                get { return m_colorMin; }
-                set { m_colorMin = value; }
-            }
-
-            public Color colorMax
-            {
-                get { return m_colorMax; }
-                set { m_colorMax = value; }
-            }
-
-            public Color Evaluate(float time)
-            {
-                return m_colorMax;
-            }
-
-            public static implicit operator MinMaxGradient(Color color)
-            {
-                return new MinMaxGradient(color);
             }
         }
 
@@ -200,19 +102,6 @@ namespace UnityEngine
             public Vector3 startSize3D { get; set; }
             public Color32 startColor { get; set; }
             public float rotation { get; set; }
-            public Vector3 rotation3D { get; set; }
-            public float angularVelocity { get; set; }
-            public uint randomSeed { get; set; }
-
-            public float GetCurrentSize(ParticleSystem system)
-            {
-                return startSize;
-            }
-
-            public Color32 GetCurrentColor(ParticleSystem system)
-            {
-                return startColor;
-            }
         }
 
         public struct EmitParams
@@ -222,38 +111,6 @@ namespace UnityEngine
             private float? m_startLifetime;
             private float? m_startSize;
             private Color32? m_startColor;
-
-            public Vector3 position
-            {
-                get { return m_position ?? Vector3.zero; }
-                set { m_position = value; }
-            }
-
-            public Vector3 velocity
-            {
-                get { return m_velocity ?? Vector3.zero; }
-                set { m_velocity = value; }
-            }
-
-            public float startLifetime
-            {
-                get { return m_startLifetime ?? 0f; }
-                set { m_startLifetime = value; }
-            }
-
-            public float startSize
-            {
-                get { return m_startSize ?? 0f; }
-                set { m_startSize = value; }
-            }
-
-            public Color32 startColor
-            {
-                get { return m_startColor ?? new Color32(255, 255, 255, 255); }
-                set { m_startColor = value; }
-            }
-
-            public bool applyShapeToPosition { get; set; }
 
             internal Vector3? PositionOverride { get { return m_position; } }
             internal Vector3? VelocityOverride { get { return m_velocity; } }
@@ -272,58 +129,10 @@ namespace UnityEngine
                 m_system = system;
             }
 
-            public float duration
-            {
-                get { return m_system.m_duration; }
-                set { m_system.m_duration = value; }
-            }
-
             public bool loop
             {
                 get { return m_system.m_loop; }
                 set { m_system.m_loop = value; }
-            }
-
-            public MinMaxCurve startDelay
-            {
-                get { return m_system.m_startDelay; }
-                set { m_system.m_startDelay = value; }
-            }
-
-            public MinMaxCurve startLifetime
-            {
-                get { return m_system.m_startLifetime; }
-                set { m_system.m_startLifetime = value; }
-            }
-
-            public MinMaxCurve startSpeed
-            {
-                get { return m_system.m_startSpeed; }
-                set { m_system.m_startSpeed = value; }
-            }
-
-            public MinMaxCurve startSize
-            {
-                get { return m_system.m_startSize; }
-                set { m_system.m_startSize = value; }
-            }
-
-            public MinMaxCurve startRotation
-            {
-                get { return m_system.m_startRotation; }
-                set { m_system.m_startRotation = value; }
-            }
-
-            public MinMaxGradient startColor
-            {
-                get { return m_system.m_startColor; }
-                set { m_system.m_startColor = value; }
-            }
-
-            public MinMaxCurve gravityModifier
-            {
-                get { return m_system.m_gravityModifier; }
-                set { m_system.m_gravityModifier = value; }
             }
 
             public ParticleSystemSimulationSpace simulationSpace
@@ -337,59 +146,6 @@ namespace UnityEngine
                 get { return m_system.m_customSimulationSpace; }
                 set { m_system.m_customSimulationSpace = value; }
             }
-
-            public float simulationSpeed
-            {
-                get { return m_system.m_simulationSpeed; }
-                set { m_system.m_simulationSpeed = value; }
-            }
-
-            public ParticleSystemScalingMode scalingMode
-            {
-                get { return m_system.m_scalingMode; }
-                set { m_system.m_scalingMode = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return m_system.m_playOnAwake; }
-                set { m_system.m_playOnAwake = value; }
-            }
-
-            public int maxParticles
-            {
-                get { return m_system.m_maxParticles; }
-                set { m_system.m_maxParticles = value; }
-            }
-        }
-
-        public struct EmissionModule
-        {
-            private readonly ParticleSystem m_system;
-
-            internal EmissionModule(ParticleSystem system)
-            {
-                m_system = system;
-            }
-
-            public bool enabled
-            {
-                get { return m_system.m_emissionEnabled; }
-                set { m_system.m_emissionEnabled = value; }
-            }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return m_system.m_rateOverTime; }
-                set { m_system.m_rateOverTime = value; }
-            }
-
-            public float rateOverTimeMultiplier
-            {
-                get { return m_system.m_rateOverTime.constantMax; }
-                set { m_system.m_rateOverTime = new MinMaxCurve(value); }
-            }
-
         }
 
         private enum PlayState
@@ -401,7 +157,6 @@ namespace UnityEngine
 
         private float m_duration = 5f;
         private bool m_loop = true;
-        private MinMaxCurve m_startDelay = new MinMaxCurve(0f);
         private MinMaxCurve m_startLifetime = new MinMaxCurve(5f);
         private MinMaxCurve m_startSpeed = new MinMaxCurve(5f);
         private MinMaxCurve m_startSize = new MinMaxCurve(1f);
@@ -411,7 +166,6 @@ namespace UnityEngine
         private ParticleSystemSimulationSpace m_simulationSpace = ParticleSystemSimulationSpace.Local;
         private Transform m_customSimulationSpace;
         private float m_simulationSpeed = 1f;
-        private ParticleSystemScalingMode m_scalingMode = ParticleSystemScalingMode.Local;
         private bool m_playOnAwake = true;
         private int m_maxParticles = 1000;
         private bool m_emissionEnabled = true;
@@ -428,11 +182,6 @@ namespace UnityEngine
         public MainModule main
         {
             get { return new MainModule(this); }
-        }
-
-        public EmissionModule emission
-        {
-            get { return new EmissionModule(this); }
         }
 
         public bool isPlaying
@@ -453,24 +202,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStopped
-        {
-            get
-            {
-                Refresh();
-                return m_state == PlayState.Stopped && m_particles.Count == 0;
-            }
-        }
-
-        public bool isEmitting
-        {
-            get
-            {
-                Refresh();
-                return m_state == PlayState.Playing && m_emitting;
-            }
-        }
-
         public int particleCount
         {
             get
@@ -479,25 +210,6 @@ namespace UnityEngine
                 return m_particles.Count;
             }
         }
-
-        // Playback position within the duration.
-        public float time
-        {
-            get
-            {
-                Refresh();
-                return m_time;
-            }
-            set
-            {
-                Refresh();
-                m_time = value;
-            }
-        }
-
-        public uint randomSeed { get; set; }
-
-        public bool useAutoRandomSeed { get; set; }
 
         public void Play()
         {
@@ -563,37 +275,6 @@ namespace UnityEngine
                 ForChildren(ps => ps.Clear(false));
         }
 
-        public void Emit(int count)
-        {
-            Refresh();
-            for (int i = 0; i < count; i++)
-                EmitOne(new EmitParams());
-        }
-
-        public void Emit(EmitParams emitParams, int count)
-        {
-            Refresh();
-            for (int i = 0; i < count; i++)
-                EmitOne(emitParams);
-        }
-
-        public void Simulate(float t)
-        {
-            Simulate(t, true, true);
-        }
-
-        public void Simulate(float t, bool withChildren, bool restart = true)
-        {
-            Refresh();
-            if (restart)
-            {
-                m_particles.Clear();
-                m_time = 0f;
-            }
-            AdvanceInSteps(t, true);
-            m_state = PlayState.Paused;
-        }
-
         public bool IsAlive()
         {
             return IsAlive(true);
@@ -637,11 +318,6 @@ namespace UnityEngine
                 if (particles[i].remainingLifetime > 0f)
                     m_particles.Add(particles[i]);
             }
-        }
-
-        public void SetParticles(Particle[] particles)
-        {
-            SetParticles(particles, particles != null ? particles.Length : 0);
         }
 
         // Brings the system up to the current time.
@@ -769,12 +445,5 @@ namespace UnityEngine
 
     public class ParticleSystemRenderer : Renderer
     {
-        public ParticleSystemRenderMode renderMode { get; set; }
-        public Mesh mesh { get; set; }
-        public float lengthScale { get; set; }
-        public float velocityScale { get; set; }
-        public float minParticleSize { get; set; }
-        public float maxParticleSize { get; set; }
-        public Material trailMaterial { get; set; }
     }
 }

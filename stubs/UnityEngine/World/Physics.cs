@@ -59,22 +59,6 @@ namespace UnityEngine
             get { return m_collider; }
         }
 
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                if (body != null)
-                    return body.transform;
-                return m_collider != null ? m_collider.transform : null;
-            }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_collider != null ? m_collider.attachedRigidbody : null; }
-        }
-
         internal static RaycastHit Make(Collider collider, Vector3 point, Vector3 normal, float distance)
         {
             RaycastHit hit = new RaycastHit();
@@ -133,60 +117,17 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= s_layerNames.Length)
-                return "";
-            return s_layerNames[layer] ?? "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            if (layerNames == null)
-                return 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                    mask |= 1 << layer;
-            }
-            return mask;
-        }
-
-        // Stand-in only: names a layer (the project's tag manager), so that NameToLayer and GetMask find it.
-        public static void SetLayerName(int layer, string layerName)
-        {
-            if (layer < 0 || layer >= s_layerNames.Length)
-                return;
-            s_layerNames[layer] = layerName;
-        }
     }
 
     public partial class Rigidbody
     {
         private float m_mass = 1f;
-        private bool m_useGravity = true;
-        private float m_angularDrag = 0.05f;
         private float m_maxAngularVelocity = 7f;
 
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
 
-        public float mass
-        {
-            get { return m_mass; }
-            set { m_mass = value; }
-        }
-
         public float drag { get; set; }
-
-        public float angularDrag
-        {
-            get { return m_angularDrag; }
-            set { m_angularDrag = value; }
-        }
 
         public float maxAngularVelocity
         {
@@ -194,42 +135,8 @@ namespace UnityEngine
             set { m_maxAngularVelocity = value; }
         }
 
-        public bool useGravity
-        {
-            get { return m_useGravity; }
-            set { m_useGravity = value; }
-        }
-
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
-        }
-
-        public void MovePosition(Vector3 position)
-        {
-            transform.position = position;
-        }
-
-        public void MoveRotation(Quaternion rot)
-        {
-            transform.rotation = rot;
-        }
-
-        public void AddForce(Vector3 force)
-        {
-            AddForce(force, ForceMode.Force);
-        }
 
         // Changes the velocity as one physics step of the force would.
         public void AddForce(Vector3 force, ForceMode mode)
@@ -237,16 +144,6 @@ namespace UnityEngine
             if (isKinematic)
                 return;
             velocity += VelocityChange(force, mode);
-        }
-
-        public void AddForce(float x, float y, float z)
-        {
-            AddForce(new Vector3(x, y, z), ForceMode.Force);
-        }
-
-        public void AddTorque(Vector3 torque)
-        {
-            AddTorque(torque, ForceMode.Force);
         }
 
         public void AddTorque(Vector3 torque, ForceMode mode)
@@ -258,16 +155,6 @@ namespace UnityEngine
             if (w.magnitude > m_maxAngularVelocity)
                 w = w.normalized * m_maxAngularVelocity;
             angularVelocity = w;
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
-        {
-            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
-        {
-            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
         }
 
         // A push away from the explosion (its centre lowered by upwardsModifier), fading linearly to the radius.
@@ -288,16 +175,6 @@ namespace UnityEngine
             AddForce(dir * (explosionForce * falloff), mode);
         }
 
-        public void Sleep()
-        {
-            velocity = Vector3.zero;
-            angularVelocity = Vector3.zero;
-        }
-
-        public void WakeUp()
-        {
-        }
-
         private Vector3 VelocityChange(Vector3 amount, ForceMode mode)
         {
             float m = m_mass > 0f ? m_mass : 1f;
@@ -315,20 +192,6 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float separation { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
-
-        internal ContactPoint(Vector3 point, Vector3 normal, float separation, Collider thisCollider, Collider otherCollider)
-            : this()
-        {
-            this.point = point;
-            this.normal = normal;
-            this.separation = separation;
-            this.thisCollider = thisCollider;
-            this.otherCollider = otherCollider;
-        }
     }
 
     // What OnCollisionEnter/Stay/Exit receive: the other collider and the contacts.
@@ -350,43 +213,10 @@ namespace UnityEngine
 
         public Collider collider { get; private set; }
         public Vector3 relativeVelocity { get; private set; }
-        public Vector3 impulse { get; private set; }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider != null ? collider.attachedRigidbody : null; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
 
         public ContactPoint[] contacts
         {
             get { return m_contacts; }
-        }
-
-        public int contactCount
-        {
-            get { return m_contacts.Length; }
-        }
-
-        public ContactPoint GetContact(int index)
-        {
-            return m_contacts[index];
-        }
-
-        public int GetContacts(ContactPoint[] contacts)
-        {
-            int n = Math.Min(contacts.Length, m_contacts.Length);
-            Array.Copy(m_contacts, contacts, n);
-            return n;
         }
     }
 
@@ -394,25 +224,15 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         private static Vector3 s_gravity = new Vector3(0f, -9.81f, 0f);
         private static bool s_queriesHitTriggers = true;
-        private static readonly HashSet<long> s_ignoredLayerPairs = new HashSet<long>();
 
         public static Vector3 gravity
         {
             get { return s_gravity; }
             set { s_gravity = value; }
         }
-
-        public static bool queriesHitTriggers
-        {
-            get { return s_queriesHitTriggers; }
-            set { s_queriesHitTriggers = value; }
-        }
-
-        public static bool queriesHitBackfaces { get; set; }
 
         // ---- Raycast ----
 
@@ -434,47 +254,9 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastHits(origin, direction, maxDistance, layerMask, queryTriggerInteraction, false).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CopyHits(RaycastHits(origin, direction, maxDistance, layerMask, queryTriggerInteraction, false), results);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return Linecast(start, end, out hit, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            Vector3 d = end - start;
-            return Raycast(start, d, out hitInfo, d.magnitude, layerMask, queryTriggerInteraction);
         }
 
         // ---- SphereCast ----
@@ -491,12 +273,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool SphereCast(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
@@ -505,16 +281,6 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return SphereCastHits(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-        }
-
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CopyHits(SphereCastHits(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true), results);
         }
 
         // ---- BoxCast ----
@@ -529,92 +295,6 @@ namespace UnityEngine
             }
             hitInfo = hits[0];
             return true;
-        }
-
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo)
-        {
-            return BoxCast(center, halfExtents, direction, out hitInfo, Quaternion.identity);
-        }
-
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return BoxCast(center, halfExtents, direction, out hit, orientation, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction)
-        {
-            RaycastHit hit;
-            return BoxCast(center, halfExtents, direction, out hit, Quaternion.identity);
-        }
-
-        public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return BoxCastHits(center, halfExtents, direction, orientation, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-        }
-
-        // ---- Overlaps ----
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CopyColliders(OverlapSphereList(position, radius, layerMask, queryTriggerInteraction), results);
-        }
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction).Count > 0;
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapBoxList(center, halfExtents, orientation, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-        {
-            return OverlapBox(center, halfExtents, Quaternion.identity);
-        }
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CopyColliders(OverlapBoxList(center, halfExtents, orientation, layerMask, queryTriggerInteraction), results);
-        }
-
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapBoxList(center, halfExtents, orientation, layerMask, queryTriggerInteraction).Count > 0;
-        }
-
-        // ---- Collision settings (kept; there is no simulation) ----
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-        {
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            long key = LayerPairKey(layer1, layer2);
-            if (ignore)
-                s_ignoredLayerPairs.Add(key);
-            else
-                s_ignoredLayerPairs.Remove(key);
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return s_ignoredLayerPairs.Contains(LayerPairKey(layer1, layer2));
-        }
-
-        private static long LayerPairKey(int a, int b)
-        {
-            int lo = Math.Min(a, b);
-            int hi = Math.Max(a, b);
-            return ((long)lo << 32) | (uint)hi;
         }
 
         // ---- Shared machinery ----
@@ -707,55 +387,12 @@ namespace UnityEngine
             return SortHits(hits, !all);
         }
 
-        private static List<Collider> OverlapSphereList(Vector3 position, float radius, int layerMask, QueryTriggerInteraction qti)
-        {
-            List<Collider> result = new List<Collider>();
-            foreach (Candidate c in Candidates(layerMask, qti))
-            {
-                if (c.Shape.OverlapsSphere(position, radius))
-                    result.Add(c.Collider);
-            }
-            result.Sort((a, b) => (a.ClosestPoint(position) - position).sqrMagnitude.CompareTo((b.ClosestPoint(position) - position).sqrMagnitude));
-            return result;
-        }
-
-        private static List<Collider> OverlapBoxList(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction qti)
-        {
-            List<Collider> result = new List<Collider>();
-            foreach (Candidate c in Candidates(layerMask, qti))
-            {
-                if (c.Shape.OverlapsBox(center, orientation, halfExtents))
-                    result.Add(c.Collider);
-            }
-            return result;
-        }
-
         private static List<RaycastHit> SortHits(List<RaycastHit> hits, bool nearestOnly)
         {
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             if (nearestOnly && hits.Count > 1)
                 hits.RemoveRange(1, hits.Count - 1);
             return hits;
-        }
-
-        private static int CopyHits(List<RaycastHit> hits, RaycastHit[] results)
-        {
-            if (results == null)
-                return 0;
-            int n = Math.Min(hits.Count, results.Length);
-            for (int i = 0; i < n; i++)
-                results[i] = hits[i];
-            return n;
-        }
-
-        private static int CopyColliders(List<Collider> colliders, Collider[] results)
-        {
-            if (results == null)
-                return 0;
-            int n = Math.Min(colliders.Count, results.Length);
-            for (int i = 0; i < n; i++)
-                results[i] = colliders[i];
-            return n;
         }
     }
 }

@@ -303,11 +303,6 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapsSphere(Vector3 center, float radius)
-        {
-            return DistanceTo(center) <= radius;
-        }
-
         // Smallest distance from the segment a-b to the shape (the distance is convex along the segment).
         private static float SegmentDistanceTo(PhysicsShape shape, Vector3 a, Vector3 b)
         {
