@@ -13,24 +13,9 @@ namespace UnityEngine
         WorldSpace = 2
     }
 
-    [Flags]
-    public enum AdditionalCanvasShaderChannels
-    {
-        None = 0,
-        TexCoord1 = 1,
-        TexCoord2 = 2,
-        TexCoord3 = 4,
-        Normal = 8,
-        Tangent = 16
-    }
-
     [RequireComponent(typeof(RectTransform))]
     public partial class Canvas
     {
-        public delegate void WillRenderCanvases();
-
-        public static event WillRenderCanvases willRenderCanvases;
-
         [SerializeField]
         private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField]
@@ -38,27 +23,11 @@ namespace UnityEngine
         [SerializeField]
         private float m_PlaneDistance = 100f;
         [SerializeField]
-        private bool m_PixelPerfect;
-        [SerializeField]
-        private bool m_OverrideSorting;
-        [SerializeField]
-        private bool m_OverridePixelPerfect;
-        [SerializeField]
         private int m_SortingOrder;
         [SerializeField]
         private int m_SortingLayerID;
         [SerializeField]
-        private string m_SortingLayerName = "Default";
-        [SerializeField]
-        private int m_TargetDisplay;
-        [SerializeField]
         private float m_ScaleFactor = 1f;
-        [SerializeField]
-        private float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField]
-        private AdditionalCanvasShaderChannels m_AdditionalShaderChannels;
-        [SerializeField]
-        private float m_NormalizedSortingGridSize = 0.1f;
 
         public RenderMode renderMode
         {
@@ -78,24 +47,6 @@ namespace UnityEngine
             set { m_PlaneDistance = value; }
         }
 
-        public bool pixelPerfect
-        {
-            get { return m_PixelPerfect; }
-            set { m_PixelPerfect = value; }
-        }
-
-        public bool overridePixelPerfect
-        {
-            get { return m_OverridePixelPerfect; }
-            set { m_OverridePixelPerfect = value; }
-        }
-
-        public bool overrideSorting
-        {
-            get { return m_OverrideSorting; }
-            set { m_OverrideSorting = value; }
-        }
-
         public int sortingOrder
         {
             get { return m_SortingOrder; }
@@ -106,42 +57,6 @@ namespace UnityEngine
         {
             get { return m_SortingLayerID; }
             set { m_SortingLayerID = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = string.IsNullOrEmpty(value) ? "Default" : value; }
-        }
-
-        public int targetDisplay
-        {
-            get { return m_TargetDisplay; }
-            set { m_TargetDisplay = value; }
-        }
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set { m_ScaleFactor = value; }
-        }
-
-        public float referencePixelsPerUnit
-        {
-            get { return m_ReferencePixelsPerUnit; }
-            set { m_ReferencePixelsPerUnit = value; }
-        }
-
-        public float normalizedSortingGridSize
-        {
-            get { return m_NormalizedSortingGridSize; }
-            set { m_NormalizedSortingGridSize = value; }
-        }
-
-        public AdditionalCanvasShaderChannels additionalShaderChannels
-        {
-            get { return m_AdditionalShaderChannels; }
-            set { m_AdditionalShaderChannels = value; }
         }
 
         public int renderOrder
@@ -174,15 +89,6 @@ namespace UnityEngine
                     p = p.parent;
                 }
                 return root;
-            }
-        }
-
-        public Rect pixelRect
-        {
-            get
-            {
-                RectTransform rt = transform as RectTransform;
-                return rt == null ? new Rect(0f, 0f, 0f, 0f) : new Rect(0f, 0f, rt.rect.width, rt.rect.height);
             }
         }
 
@@ -220,21 +126,10 @@ namespace UnityEngine
                 rt.localScale = new Vector3(scale, scale, scale);
             }
         }
-
-        public static void ForceUpdateCanvases()
-        {
-            WillRenderCanvases handler = willRenderCanvases;
-            if (handler != null)
-            {
-                handler();
-            }
-        }
     }
 
     public partial class CanvasGroup
     {
-        [SerializeField]
-        private float m_Alpha = 1f;
         [SerializeField]
         private bool m_Interactable = true;
         [SerializeField]
@@ -242,33 +137,10 @@ namespace UnityEngine
         [SerializeField]
         private bool m_IgnoreParentGroups;
 
-        public float alpha
-        {
-            get { return m_Alpha; }
-            set { m_Alpha = Mathf.Clamp01(value); }
-        }
-
         public bool interactable
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public bool blocksRaycasts
-        {
-            get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
-        }
-
-        public bool ignoreParentGroups
-        {
-            get { return m_IgnoreParentGroups; }
-            set { m_IgnoreParentGroups = value; }
-        }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return m_BlocksRaycasts;
         }
 
         // Walks the enabled groups from t upward, as Unity combines them (stopping at ignoreParentGroups).
@@ -337,19 +209,8 @@ namespace UnityEngine
     {
         private Color m_Color = Color.white;
         private float m_Alpha = 1f;
-        private Material m_Material;
-        private Texture m_Texture;
-        private bool m_CullTransparentMesh;
 
         public bool cull { get; set; }
-        public bool hasMoved { get { return false; } }
-        public int materialCount { get; set; }
-        public int absoluteDepth { get { return 0; } }
-        public bool cullTransparentMesh
-        {
-            get { return m_CullTransparentMesh; }
-            set { m_CullTransparentMesh = value; }
-        }
 
         public void SetColor(Color color)
         {
@@ -366,75 +227,7 @@ namespace UnityEngine
             m_Alpha = alpha;
         }
 
-        public float GetAlpha()
-        {
-            return m_Alpha;
-        }
-
-        public float GetInheritedAlpha()
-        {
-            float result = m_Alpha;
-            Transform t = transform;
-            while (t != null)
-            {
-                CanvasGroup[] groups = t.GetComponents<CanvasGroup>();
-                bool stop = false;
-                for (int i = 0; i < groups.Length; ++i)
-                {
-                    if (groups[i].enabled)
-                    {
-                        result *= groups[i].alpha;
-                        stop |= groups[i].ignoreParentGroups;
-                    }
-                }
-                if (stop)
-                {
-                    break;
-                }
-                t = t.parent;
-            }
-            return result;
-        }
-
-        public void SetMaterial(Material material, int index)
-        {
-            m_Material = material;
-        }
-
-        public void SetMaterial(Material material, Texture texture)
-        {
-            m_Material = material;
-            m_Texture = texture;
-        }
-
-        public Material GetMaterial()
-        {
-            return m_Material;
-        }
-
-        public Material GetMaterial(int index)
-        {
-            return m_Material;
-        }
-
-        public void SetTexture(Texture texture)
-        {
-            m_Texture = texture;
-        }
-
-        public void SetMesh(Mesh mesh)
-        {
-        }
-
         public void Clear()
-        {
-        }
-
-        public void DisableRectClipping()
-        {
-        }
-
-        public void EnableRectClipping(Rect clipRect)
         {
         }
     }
@@ -442,66 +235,4 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(Canvas))]
-    public class CanvasScaler : UnityEngine.EventSystems.UIBehaviour
-    {
-        public enum ScaleMode
-        {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2
-        }
-
-        public enum ScreenMatchMode
-        {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
-        }
-
-        public enum Unit
-        {
-            Centimeters = 0,
-            Millimeters = 1,
-            Inches = 2,
-            Points = 3,
-            Picas = 4
-        }
-
-        [SerializeField]
-        private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
-        [SerializeField]
-        private float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField]
-        private float m_ScaleFactor = 1f;
-        [SerializeField]
-        private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
-        [SerializeField]
-        private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
-        [SerializeField]
-        private float m_MatchWidthOrHeight;
-        [SerializeField]
-        private float m_DynamicPixelsPerUnit = 1f;
-
-        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
-        public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
-        public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
-        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
-        public float dynamicPixelsPerUnit { get { return m_DynamicPixelsPerUnit; } set { m_DynamicPixelsPerUnit = value; } }
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set
-            {
-                m_ScaleFactor = Mathf.Max(0.01f, value);
-                Canvas canvas = GetComponent<Canvas>();
-                if (canvas != null)
-                {
-                    canvas.scaleFactor = m_ScaleFactor;
-                }
-            }
-        }
-    }
 }

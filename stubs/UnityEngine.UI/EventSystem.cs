@@ -42,54 +42,15 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
-
-        protected virtual void OnRectTransformDimensionsChange()
-        {
-        }
-
-        protected virtual void OnBeforeTransformParentChanged()
-        {
-        }
-
-        protected virtual void OnTransformParentChanged()
-        {
-        }
-
-        protected virtual void OnDidApplyAnimationProperties()
-        {
-        }
-
-        protected virtual void OnCanvasGroupChanged()
-        {
-        }
-
-        protected virtual void OnCanvasHierarchyChanged()
-        {
-        }
     }
 
     public abstract class AbstractEventData
     {
         protected bool m_Used;
 
-        public virtual bool used
-        {
-            get { return m_Used; }
-        }
-
         public virtual void Reset()
         {
             m_Used = false;
-        }
-
-        public virtual void Use()
-        {
-            m_Used = true;
         }
     }
 
@@ -100,11 +61,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem)
         {
             m_EventSystem = eventSystem;
-        }
-
-        public BaseInputModule currentInputModule
-        {
-            get { return m_EventSystem == null ? null : m_EventSystem.currentInputModule; }
         }
 
         public GameObject selectedObject
@@ -142,14 +98,6 @@ namespace UnityEngine.EventSystems
             Middle = 2
         }
 
-        public enum FramePressState
-        {
-            Pressed = 0,
-            Released = 1,
-            PressedAndReleased = 2,
-            NotChanged = 3
-        }
-
         public List<GameObject> hovered = new List<GameObject>();
 
         public PointerEventData(EventSystem eventSystem)
@@ -171,7 +119,6 @@ namespace UnityEngine.EventSystems
         public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
         public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
@@ -202,26 +149,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public Camera enterEventCamera
-        {
-            get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; }
-        }
-
-        public Camera pressEventCamera
-        {
-            get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; }
-        }
-
-        public bool IsPointerMoving()
-        {
-            return delta.sqrMagnitude > 0f;
-        }
-
-        public bool IsScrolling()
-        {
-            return scrollDelta.sqrMagnitude > 0f;
-        }
-
         public override string ToString()
         {
             return "<b>Position</b>: " + position + "\n<b>button</b>: " + button + "\n<b>pointerEnter</b>: " + pointerEnter +
@@ -242,7 +169,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public int displayIndex;
 
         public GameObject gameObject
         {
@@ -287,10 +213,6 @@ namespace UnityEngine.EventSystems
 
         [SerializeField]
         private GameObject m_FirstSelected;
-        [SerializeField]
-        private bool m_sendNavigationEvents = true;
-        [SerializeField]
-        private int m_DragThreshold = 10;
 
         private GameObject m_CurrentSelected;
         private GameObject m_LastSelected;
@@ -313,23 +235,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents
-        {
-            get { return m_sendNavigationEvents; }
-            set { m_sendNavigationEvents = value; }
-        }
-
-        public int pixelDragThreshold
-        {
-            get { return m_DragThreshold; }
-            set { m_DragThreshold = value; }
-        }
-
-        public BaseInputModule currentInputModule
-        {
-            get { return m_CurrentInputModule; }
-        }
-
         public GameObject firstSelectedGameObject
         {
             get { return m_FirstSelected; }
@@ -341,19 +246,9 @@ namespace UnityEngine.EventSystems
             get { return m_CurrentSelected; }
         }
 
-        public GameObject lastSelectedGameObject
-        {
-            get { return m_LastSelected; }
-        }
-
         public bool alreadySelecting
         {
             get { return m_SelectionGuard; }
-        }
-
-        public bool isFocused
-        {
-            get { return true; }
         }
 
         private BaseEventData baseEventDataCache
@@ -448,16 +343,6 @@ namespace UnityEngine.EventSystems
                 return lhs.distance.CompareTo(rhs.distance);
             }
             return lhs.index.CompareTo(rhs.index);
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(pointerId);
         }
 
         public void UpdateModules()

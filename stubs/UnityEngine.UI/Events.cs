@@ -6,47 +6,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public enum UnityEventCallState
-    {
-        Off = 0,
-        EditorAndRuntime = 1,
-        RuntimeOnly = 2
-    }
-
     [Serializable]
     public abstract partial class UnityEventBase
     {
         // Run-time listeners are not serialized: a copy of the owner starts without them, as in Unity.
         [NonSerialized]
         private List<Delegate> m_Calls;
-
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return string.Empty;
-        }
-
-        public Object GetPersistentTarget(int index)
-        {
-            return null;
-        }
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-        }
-
-        public void RemoveAllListeners()
-        {
-            if (m_Calls != null)
-            {
-                m_Calls.Clear();
-            }
-        }
 
         public override string ToString()
         {
@@ -81,11 +46,6 @@ namespace UnityEngine.Events
             }
         }
 
-        internal int ListenerCount
-        {
-            get { return m_Calls == null ? 0 : m_Calls.Count; }
-        }
-
         // A snapshot of the listeners, so that a listener may add or remove listeners while the event runs.
         protected List<Delegate> PrepareInvoke()
         {
@@ -108,11 +68,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            RemoveCall(call);
         }
 
         public void Invoke()
@@ -152,25 +107,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract partial class UnityEvent<T0, T1>
     {
-
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            AddCall(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            RemoveCall(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            List<Delegate> calls = PrepareInvoke();
-            for (int i = 0; i < calls.Count; ++i)
-            {
-                ((UnityAction<T0, T1>)calls[i])(arg0, arg1);
-            }
-        }
     }
 
     [Serializable]

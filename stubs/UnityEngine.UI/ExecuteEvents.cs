@@ -54,11 +54,6 @@ namespace UnityEngine.EventSystems
         void OnEndDrag(PointerEventData eventData);
     }
 
-    public interface IDropHandler : IEventSystemHandler
-    {
-        void OnDrop(PointerEventData eventData);
-    }
-
     public interface IScrollHandler : IEventSystemHandler
     {
         void OnScroll(PointerEventData eventData);
@@ -89,11 +84,6 @@ namespace UnityEngine.EventSystems
         void OnSubmit(BaseEventData eventData);
     }
 
-    public interface ICancelHandler : IEventSystemHandler
-    {
-        void OnCancel(BaseEventData eventData);
-    }
-
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
@@ -119,48 +109,21 @@ namespace UnityEngine.EventSystems
             (handler, eventData) => handler.OnPointerUp(ValidateEventData<PointerEventData>(eventData));
         private static readonly EventFunction<IPointerClickHandler> s_PointerClickHandler =
             (handler, eventData) => handler.OnPointerClick(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IInitializePotentialDragHandler> s_InitializePotentialDragHandler =
-            (handler, eventData) => handler.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IBeginDragHandler> s_BeginDragHandler =
-            (handler, eventData) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IDragHandler> s_DragHandler =
-            (handler, eventData) => handler.OnDrag(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IEndDragHandler> s_EndDragHandler =
-            (handler, eventData) => handler.OnEndDrag(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IDropHandler> s_DropHandler =
-            (handler, eventData) => handler.OnDrop(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IScrollHandler> s_ScrollHandler =
-            (handler, eventData) => handler.OnScroll(ValidateEventData<PointerEventData>(eventData));
-        private static readonly EventFunction<IUpdateSelectedHandler> s_UpdateSelectedHandler =
-            (handler, eventData) => handler.OnUpdateSelected(eventData);
         private static readonly EventFunction<ISelectHandler> s_SelectHandler =
             (handler, eventData) => handler.OnSelect(eventData);
         private static readonly EventFunction<IDeselectHandler> s_DeselectHandler =
             (handler, eventData) => handler.OnDeselect(eventData);
-        private static readonly EventFunction<IMoveHandler> s_MoveHandler =
-            (handler, eventData) => handler.OnMove(ValidateEventData<AxisEventData>(eventData));
         private static readonly EventFunction<ISubmitHandler> s_SubmitHandler =
             (handler, eventData) => handler.OnSubmit(eventData);
-        private static readonly EventFunction<ICancelHandler> s_CancelHandler =
-            (handler, eventData) => handler.OnCancel(eventData);
 
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return s_PointerEnterHandler; } }
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return s_PointerExitHandler; } }
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return s_PointerDownHandler; } }
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_PointerUpHandler; } }
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get { return s_InitializePotentialDragHandler; } }
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get { return s_BeginDragHandler; } }
-        public static EventFunction<IDragHandler> dragHandler { get { return s_DragHandler; } }
-        public static EventFunction<IEndDragHandler> endDragHandler { get { return s_EndDragHandler; } }
-        public static EventFunction<IDropHandler> dropHandler { get { return s_DropHandler; } }
-        public static EventFunction<IScrollHandler> scrollHandler { get { return s_ScrollHandler; } }
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get { return s_UpdateSelectedHandler; } }
         public static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
         public static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
-        public static EventFunction<IMoveHandler> moveHandler { get { return s_MoveHandler; } }
         public static EventFunction<ISubmitHandler> submitHandler { get { return s_SubmitHandler; } }
-        public static EventFunction<ICancelHandler> cancelHandler { get { return s_CancelHandler; } }
 
         // A component receives events when it is not a Behaviour, or is an enabled Behaviour on an active object.
         private static bool ShouldSendToComponent<T>(Component component) where T : IEventSystemHandler

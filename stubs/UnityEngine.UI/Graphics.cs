@@ -8,16 +8,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate
-    {
-        Prelayout = 0,
-        Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4,
-        MaxUpdateValue = 5
-    }
-
     [RequireComponent(typeof(RectTransform))]
     public partial class Graphic
     {
@@ -59,21 +49,6 @@ namespace UnityEngine.UI
             set { m_Material = value; }
         }
 
-        public virtual Material materialForRendering
-        {
-            get { return material; }
-        }
-
-        public virtual Texture mainTexture
-        {
-            get { return null; }
-        }
-
-        public int depth
-        {
-            get { return -1; }
-        }
-
         public RectTransform rectTransform
         {
             get
@@ -85,11 +60,6 @@ namespace UnityEngine.UI
                 }
                 return rt;
             }
-        }
-
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
         }
 
         public CanvasRenderer canvasRenderer
@@ -129,22 +99,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void SetMaterialDirty()
-        {
-        }
-
-        public virtual void Rebuild(CanvasUpdate update)
-        {
-        }
-
-        public virtual void LayoutComplete()
-        {
-        }
-
-        public virtual void GraphicUpdateComplete()
-        {
-        }
-
         public virtual void SetNativeSize()
         {
         }
@@ -152,16 +106,6 @@ namespace UnityEngine.UI
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
         {
             return isActiveAndEnabled;
-        }
-
-        public Vector2 PixelAdjustPoint(Vector2 point)
-        {
-            return point;
-        }
-
-        public Rect GetPixelAdjustedRect()
-        {
-            return rectTransform.rect;
         }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
@@ -193,140 +137,20 @@ namespace UnityEngine.UI
         {
             canvasRenderer.SetAlpha(alpha);
         }
-
-        public virtual void OnCullingChanged()
-        {
-        }
     }
 
     public partial class MaskableGraphic
     {
-        [Serializable]
-        public class CullStateChangedEvent : UnityEvent<bool>
-        {
-        }
-
-        [SerializeField]
-        private bool m_Maskable = true;
-        [SerializeField]
-        private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
-
-        public CullStateChangedEvent onCullStateChanged
-        {
-            get { return m_OnCullStateChanged; }
-            set { m_OnCullStateChanged = value; }
-        }
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
-
-        public bool isMaskingGraphic { get; set; }
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial)
-        {
-            return baseMaterial;
-        }
-
-        public virtual void Cull(Rect clipRect, bool validRect)
-        {
-        }
-
-        public virtual void SetClipRect(Rect clipRect, bool validRect)
-        {
-        }
-
-        public virtual void RecalculateClipping()
-        {
-        }
-
-        public virtual void RecalculateMasking()
-        {
-        }
     }
 
     public partial class Image
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
-        }
-
-        public enum OriginHorizontal
-        {
-            Left = 0,
-            Right = 1
-        }
-
-        public enum OriginVertical
-        {
-            Bottom = 0,
-            Top = 1
-        }
-
-        public enum Origin90
-        {
-            BottomLeft = 0,
-            TopLeft = 1,
-            TopRight = 2,
-            BottomRight = 3
-        }
-
-        public enum Origin180
-        {
-            Bottom = 0,
-            Left = 1,
-            Top = 2,
-            Right = 3
-        }
-
-        public enum Origin360
-        {
-            Bottom = 0,
-            Right = 1,
-            Top = 2,
-            Left = 3
-        }
-
         [SerializeField]
         private Sprite m_Sprite;
         [NonSerialized]
         private Sprite m_OverrideSprite;
         [SerializeField]
-        private Type m_Type = Type.Simple;
-        [SerializeField]
-        private bool m_PreserveAspect;
-        [SerializeField]
-        private bool m_FillCenter = true;
-        [SerializeField]
-        private FillMethod m_FillMethod = FillMethod.Radial360;
-        [SerializeField]
         private float m_FillAmount = 1f;
-        [SerializeField]
-        private bool m_FillClockwise = true;
-        [SerializeField]
-        private int m_FillOrigin;
-        [SerializeField]
-        private bool m_UseSpriteMesh;
-        [SerializeField]
-        private float m_PixelsPerUnitMultiplier = 1f;
-
-        private float m_AlphaHitTestMinimumThreshold;
 
 
         public Sprite sprite
@@ -341,78 +165,10 @@ namespace UnityEngine.UI
             set { m_OverrideSprite = value; }
         }
 
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; }
-        }
-
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
-        }
-
-        public bool fillCenter
-        {
-            get { return m_FillCenter; }
-            set { m_FillCenter = value; }
-        }
-
-        public FillMethod fillMethod
-        {
-            get { return m_FillMethod; }
-            set { m_FillMethod = value; }
-        }
-
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public bool fillClockwise
-        {
-            get { return m_FillClockwise; }
-            set { m_FillClockwise = value; }
-        }
-
-        public int fillOrigin
-        {
-            get { return m_FillOrigin; }
-            set { m_FillOrigin = value; }
-        }
-
-        public bool useSpriteMesh
-        {
-            get { return m_UseSpriteMesh; }
-            set { m_UseSpriteMesh = value; }
-        }
-
-        public float pixelsPerUnitMultiplier
-        {
-            get { return m_PixelsPerUnitMultiplier; }
-            set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
-        }
-
-        public float alphaHitTestMinimumThreshold
-        {
-            get { return m_AlphaHitTestMinimumThreshold; }
-            set { m_AlphaHitTestMinimumThreshold = value; }
-        }
-
-        public bool hasBorder
-        {
-            get { return false; }
-        }
-
-        public override Texture mainTexture
-        {
-            get
-            {
-                Sprite s = overrideSprite;
-                return s == null ? null : s.texture;
-            }
         }
 
         // The sprite's size in pixels becomes the rect's size.
@@ -444,17 +200,6 @@ namespace UnityEngine.UI
             set { m_Texture = value; }
         }
 
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return m_Texture; }
-        }
-
         // The texture's size in pixels, times the uv rect, becomes the rect's size.
         public override void SetNativeSize()
         {
@@ -473,21 +218,7 @@ namespace UnityEngine.UI
         [SerializeField]
         protected string m_Text = string.Empty;
         [SerializeField]
-        private Font m_Font;
-        [SerializeField]
         private int m_FontSize = 14;
-        [SerializeField]
-        private float m_LineSpacing = 1f;
-        [SerializeField]
-        private bool m_RichText = true;
-        [SerializeField]
-        private bool m_BestFit;
-        [SerializeField]
-        private int m_MinSize = 10;
-        [SerializeField]
-        private int m_MaxSize = 40;
-        [SerializeField]
-        private bool m_AlignByGeometry;
 
 
         public virtual string text
@@ -496,164 +227,14 @@ namespace UnityEngine.UI
             set { m_Text = value ?? string.Empty; }
         }
 
-        public Font font
-        {
-            get { return m_Font; }
-            set { m_Font = value; }
-        }
-
         public int fontSize
         {
             get { return m_FontSize; }
             set { m_FontSize = value; }
         }
-
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set { m_LineSpacing = value; }
-        }
-
-        public bool supportRichText
-        {
-            get { return m_RichText; }
-            set { m_RichText = value; }
-        }
-
-        public bool resizeTextForBestFit
-        {
-            get { return m_BestFit; }
-            set { m_BestFit = value; }
-        }
-
-        public int resizeTextMinSize
-        {
-            get { return m_MinSize; }
-            set { m_MinSize = value; }
-        }
-
-        public int resizeTextMaxSize
-        {
-            get { return m_MaxSize; }
-            set { m_MaxSize = value; }
-        }
-
-        public bool alignByGeometry
-        {
-            get { return m_AlignByGeometry; }
-            set { m_AlignByGeometry = value; }
-        }
-
-        // Estimates from a fixed glyph advance of half the font size; there is no font rasterizer here.
-        public virtual float preferredWidth
-        {
-            get
-            {
-                string[] lines = m_Text.Split('\n');
-                int longest = 0;
-                for (int i = 0; i < lines.Length; ++i)
-                {
-                    longest = Math.Max(longest, lines[i].Length);
-                }
-                return longest * m_FontSize * 0.5f;
-            }
-        }
-
-        public virtual float preferredHeight
-        {
-            get { return m_Text.Split('\n').Length * m_FontSize * m_LineSpacing; }
-        }
-    }
-
-    [RequireComponent(typeof(RectTransform))]
-    public class Mask : UIBehaviour
-    {
-        [SerializeField]
-        private bool m_ShowMaskGraphic = true;
-
-
-        public RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
-
-        public bool showMaskGraphic
-        {
-            get { return m_ShowMaskGraphic; }
-            set { m_ShowMaskGraphic = value; }
-        }
-
-        public Graphic graphic
-        {
-            get { return GetComponent<Graphic>(); }
-        }
-
-        public virtual bool MaskEnabled()
-        {
-            return IsActive() && graphic != null;
-        }
-
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
-        }
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial)
-        {
-            return baseMaterial;
-        }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour
     {
-
-        protected Graphic graphic
-        {
-            get { return GetComponent<Graphic>(); }
-        }
-    }
-
-    public class Shadow : BaseMeshEffect
-    {
-        [SerializeField]
-        private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField]
-        private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField]
-        private bool m_UseGraphicAlpha = true;
-
-
-        public Color effectColor
-        {
-            get { return m_EffectColor; }
-            set { m_EffectColor = value; }
-        }
-
-        public Vector2 effectDistance
-        {
-            get { return m_EffectDistance; }
-            set { m_EffectDistance = value; }
-        }
-
-        public bool useGraphicAlpha
-        {
-            get { return m_UseGraphicAlpha; }
-            set { m_UseGraphicAlpha = value; }
-        }
-    }
-
-    public class Outline : Shadow
-    {
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-        }
     }
 }

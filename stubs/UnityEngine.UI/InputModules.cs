@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
         protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
 
         private EventSystem m_EventSystem;
-        private AxisEventData m_AxisEventData;
         private BaseEventData m_BaseEventData;
 
         protected EventSystem eventSystem
@@ -28,11 +27,6 @@ namespace UnityEngine.EventSystems
         }
 
         public abstract void Process();
-
-        public virtual bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
 
         public virtual bool ShouldActivateModule()
         {
@@ -66,36 +60,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return new RaycastResult();
-        }
-
-        protected static MoveDirection DetermineMoveDirection(float x, float y)
-        {
-            return DetermineMoveDirection(x, y, 0.6f);
-        }
-
-        protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
-        {
-            if (x * x + y * y < deadZone * deadZone)
-            {
-                return MoveDirection.None;
-            }
-            if (Mathf.Abs(x) > Mathf.Abs(y))
-            {
-                return x > 0f ? MoveDirection.Right : MoveDirection.Left;
-            }
-            return y > 0f ? MoveDirection.Up : MoveDirection.Down;
-        }
-
-        protected virtual AxisEventData GetAxisEventData(float x, float y, float moveDeadZone)
-        {
-            if (m_AxisEventData == null)
-            {
-                m_AxisEventData = new AxisEventData(eventSystem);
-            }
-            m_AxisEventData.Reset();
-            m_AxisEventData.moveVector = new Vector2(x, y);
-            m_AxisEventData.moveDir = DetermineMoveDirection(x, y, moveDeadZone);
-            return m_AxisEventData;
         }
 
         protected virtual BaseEventData GetBaseEventData()
@@ -149,9 +113,6 @@ namespace UnityEngine.EventSystems
     public abstract class PointerInputModule : BaseInputModule
     {
         public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
-        public const int kFakeTouchesId = -4;
 
         protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
@@ -165,24 +126,6 @@ namespace UnityEngine.EventSystems
                 return true;
             }
             return false;
-        }
-
-        protected void RemovePointerData(PointerEventData data)
-        {
-            m_PointerData.Remove(data.pointerId);
-        }
-
-        protected PointerEventData GetLastPointerEventData(int id)
-        {
-            PointerEventData data;
-            GetPointerData(id, out data, false);
-            return data;
-        }
-
-        public override bool IsPointerOverGameObject(int pointerId)
-        {
-            PointerEventData data = GetLastPointerEventData(pointerId);
-            return data != null && data.pointerEnter != null;
         }
 
         protected void ClearSelection()
@@ -216,31 +159,11 @@ namespace UnityEngine.EventSystems
     public class StandaloneInputModule : PointerInputModule
     {
         [SerializeField]
-        private string m_HorizontalAxis = "Horizontal";
-        [SerializeField]
-        private string m_VerticalAxis = "Vertical";
-        [SerializeField]
         private string m_SubmitButton = "Submit";
-        [SerializeField]
-        private string m_CancelButton = "Cancel";
-        [SerializeField]
-        private float m_InputActionsPerSecond = 10f;
-        [SerializeField]
-        private float m_RepeatDelay = 0.5f;
-        [SerializeField]
-        private bool m_ForceModuleActive;
 
         private Vector2 m_LastMousePosition;
         private bool m_MouseSeen;
-
-
-        public string horizontalAxis { get { return m_HorizontalAxis; } set { m_HorizontalAxis = value; } }
-        public string verticalAxis { get { return m_VerticalAxis; } set { m_VerticalAxis = value; } }
         public string submitButton { get { return m_SubmitButton; } set { m_SubmitButton = value; } }
-        public string cancelButton { get { return m_CancelButton; } set { m_CancelButton = value; } }
-        public float inputActionsPerSecond { get { return m_InputActionsPerSecond; } set { m_InputActionsPerSecond = value; } }
-        public float repeatDelay { get { return m_RepeatDelay; } set { m_RepeatDelay = value; } }
-        public bool forceModuleActive { get { return m_ForceModuleActive; } set { m_ForceModuleActive = value; } }
 
         public override void ActivateModule()
         {
@@ -370,25 +293,6 @@ namespace UnityEngine.EventSystems
             get { return int.MinValue; }
         }
 
-        public BaseRaycaster rootRaycaster
-        {
-            get
-            {
-                BaseRaycaster root = this;
-                Transform p = transform.parent;
-                while (p != null)
-                {
-                    BaseRaycaster r = p.GetComponent<BaseRaycaster>();
-                    if (r != null)
-                    {
-                        root = r;
-                    }
-                    p = p.parent;
-                }
-                return root;
-            }
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -419,35 +323,10 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3
-        }
-
         [SerializeField]
         private bool m_IgnoreReversedGraphics = true;
-        [SerializeField]
-        private BlockingObjects m_BlockingObjects = BlockingObjects.None;
-        [SerializeField]
-        protected LayerMask m_BlockingMask;
 
         private Canvas m_Canvas;
-
-
-        public bool ignoreReversedGraphics
-        {
-            get { return m_IgnoreReversedGraphics; }
-            set { m_IgnoreReversedGraphics = value; }
-        }
-
-        public BlockingObjects blockingObjects
-        {
-            get { return m_BlockingObjects; }
-            set { m_BlockingObjects = value; }
-        }
 
         private Canvas canvas
         {

@@ -7,20 +7,6 @@ namespace UnityEngine
 {
     public partial class RectTransform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
         [SerializeField]
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField]
@@ -170,90 +156,10 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * width, -m_Pivot.y * height, width, height);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect p = ParentRect;
-            if (axis == Axis.Horizontal)
-            {
-                m_SizeDelta = new Vector2(size - p.width * (m_AnchorMax.x - m_AnchorMin.x), m_SizeDelta.y);
-            }
-            else
-            {
-                m_SizeDelta = new Vector2(m_SizeDelta.x, size - p.height * (m_AnchorMax.y - m_AnchorMin.y));
-            }
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            bool horizontal = edge == Edge.Left || edge == Edge.Right;
-            bool fromMax = edge == Edge.Right || edge == Edge.Top;
-            float anchorValue = fromMax ? 1f : 0f;
-            Vector2 anchored = anchoredPosition;
-            if (horizontal)
-            {
-                m_AnchorMin = new Vector2(anchorValue, m_AnchorMin.y);
-                m_AnchorMax = new Vector2(anchorValue, m_AnchorMax.y);
-                m_SizeDelta = new Vector2(size, m_SizeDelta.y);
-                float x = fromMax ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-                anchoredPosition = new Vector2(x, anchored.y);
-            }
-            else
-            {
-                m_AnchorMin = new Vector2(m_AnchorMin.x, anchorValue);
-                m_AnchorMax = new Vector2(m_AnchorMax.x, anchorValue);
-                m_SizeDelta = new Vector2(m_SizeDelta.x, size);
-                float y = fromMax ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-                anchoredPosition = new Vector2(anchored.x, y);
-            }
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; ++i)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
-        }
     }
 
     public static class RectTransformUtility
     {
-        // Screen point of a world point: a null camera means a screen-space overlay canvas (world = screen pixels).
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-        {
-            if (cam == null)
-            {
-                return new Vector2(worldPoint.x, worldPoint.y);
-            }
-            Vector3 screen = cam.WorldToScreenPoint(worldPoint);
-            return new Vector2(screen.x, screen.y);
-        }
-
         public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
         {
             if (cam != null)
@@ -301,11 +207,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             Vector2 localPoint;
@@ -314,43 +215,6 @@ namespace UnityEngine
                 return false;
             }
             return rect.rect.Contains(localPoint);
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
-        {
-            return point;
-        }
-
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas)
-        {
-            return rectTransform == null ? new Rect(0f, 0f, 0f, 0f) : rectTransform.rect;
-        }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            RectTransform rectChild = child as RectTransform;
-            if (root == null || rectChild == null)
-            {
-                return new Bounds(Vector3.zero, Vector3.zero);
-            }
-            Vector3[] corners = new Vector3[4];
-            rectChild.GetWorldCorners(corners);
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            for (int i = 0; i < 4; ++i)
-            {
-                Vector3 p = root.InverseTransformPoint(corners[i]);
-                min = Vector3.Min(min, p);
-                max = Vector3.Max(max, p);
-            }
-            Bounds bounds = new Bounds(min, Vector3.zero);
-            bounds.Encapsulate(max);
-            return bounds;
-        }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
-        {
-            return CalculateRelativeRectTransformBounds(trans, trans);
         }
     }
 }

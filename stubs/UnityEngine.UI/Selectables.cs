@@ -199,63 +199,10 @@ namespace UnityEngine.UI
         private bool m_IsPointerDown;
         private bool m_HasSelection;
 
-        public static Selectable[] allSelectablesArray
-        {
-            get { return s_Selectables.ToArray(); }
-        }
-
-        public static int allSelectableCount
-        {
-            get { return s_Selectables.Count; }
-        }
-
-        public static List<Selectable> allSelectables
-        {
-            get { return new List<Selectable>(s_Selectables); }
-        }
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            int count = Math.Min(selectables.Length, s_Selectables.Count);
-            for (int i = 0; i < count; ++i)
-            {
-                selectables[i] = s_Selectables[i];
-            }
-            return count;
-        }
-
         public Navigation navigation
         {
             get { return m_Navigation; }
             set { m_Navigation = value; }
-        }
-
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set { m_Transition = value; }
-        }
-
-        public ColorBlock colors
-        {
-            get { return m_Colors; }
-            set
-            {
-                m_Colors = value;
-                OnSetProperty();
-            }
-        }
-
-        public SpriteState spriteState
-        {
-            get { return m_SpriteState; }
-            set { m_SpriteState = value; }
-        }
-
-        public AnimationTriggers animationTriggers
-        {
-            get { return m_AnimationTriggers; }
-            set { m_AnimationTriggers = value; }
         }
 
         public Graphic targetGraphic
@@ -295,21 +242,6 @@ namespace UnityEngine.UI
         public Animator animator
         {
             get { return GetComponent<Animator>(); }
-        }
-
-        protected bool isPointerInside
-        {
-            get { return m_IsPointerInside; }
-        }
-
-        protected bool isPointerDown
-        {
-            get { return m_IsPointerDown; }
-        }
-
-        protected bool hasSelection
-        {
-            get { return m_HasSelection; }
         }
 
         protected SelectionState currentSelectionState
@@ -369,11 +301,6 @@ namespace UnityEngine.UI
             s_Selectables.Remove(this);
             InstantClearState();
             base.OnDisable();
-        }
-
-        protected override void OnCanvasGroupChanged()
-        {
-            OnSetProperty();
         }
 
         protected virtual void InstantClearState()
@@ -937,58 +864,6 @@ namespace UnityEngine.UI
             }
             return false;
         }
-
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            PruneToggles();
-            List<Toggle> result = new List<Toggle>();
-            for (int i = 0; i < m_Toggles.Count; ++i)
-            {
-                if (m_Toggles[i].isOn)
-                {
-                    result.Add(m_Toggles[i]);
-                }
-            }
-            return result;
-        }
-
-        public Toggle GetFirstActiveToggle()
-        {
-            PruneToggles();
-            for (int i = 0; i < m_Toggles.Count; ++i)
-            {
-                if (m_Toggles[i].isOn)
-                {
-                    return m_Toggles[i];
-                }
-            }
-            return null;
-        }
-
-        public void SetAllTogglesOff()
-        {
-            SetAllTogglesOff(true);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback)
-        {
-            PruneToggles();
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            List<Toggle> snapshot = new List<Toggle>(m_Toggles);
-            for (int i = 0; i < snapshot.Count; ++i)
-            {
-                if (sendCallback)
-                {
-                    snapshot[i].isOn = false;
-                }
-                else
-                {
-                    snapshot[i].SetIsOnWithoutNotify(false);
-                }
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
     }
 
     public partial class Slider : IDragHandler, IInitializePotentialDragHandler
@@ -1005,11 +880,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float>
         {
         }
-
-        [SerializeField]
-        private RectTransform m_FillRect;
-        [SerializeField]
-        private RectTransform m_HandleRect;
         [SerializeField]
         private Direction m_Direction = Direction.LeftToRight;
         [SerializeField]
@@ -1023,68 +893,10 @@ namespace UnityEngine.UI
         [SerializeField]
         private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set
-            {
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value, true); }
-        }
-
-        public float normalizedValue
-        {
-            get
-            {
-                if (Mathf.Approximately(m_MinValue, m_MaxValue))
-                {
-                    return 0f;
-                }
-                return Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         private float ClampValue(float input)
@@ -1158,34 +970,16 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction
-        {
-            LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
-        }
-
         [Serializable]
         public class ScrollEvent : UnityEvent<float>
         {
         }
-
-        [SerializeField]
-        private RectTransform m_HandleRect;
-        [SerializeField]
-        private Direction m_Direction = Direction.LeftToRight;
         [SerializeField]
         private float m_Value;
-        [SerializeField]
-        private float m_Size = 0.2f;
         [SerializeField]
         private int m_NumberOfSteps;
         [SerializeField]
         private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 
         public float value
         {
@@ -1199,18 +993,6 @@ namespace UnityEngine.UI
                 return v;
             }
             set { Set(value, true); }
-        }
-
-        public float size
-        {
-            get { return m_Size; }
-            set { m_Size = Mathf.Clamp01(value); }
-        }
-
-        public int numberOfSteps
-        {
-            get { return m_NumberOfSteps; }
-            set { m_NumberOfSteps = value; }
         }
 
         public ScrollEvent onValueChanged
@@ -1250,20 +1032,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour, IScrollHandler, IDragHandler, IBeginDragHandler, IEndDragHandler
     {
-        public enum MovementType
-        {
-            Unrestricted = 0,
-            Elastic = 1,
-            Clamped = 2
-        }
-
-        public enum ScrollbarVisibility
-        {
-            Permanent = 0,
-            AutoHide = 1,
-            AutoHideAndExpandViewport = 2
-        }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
         {
@@ -1276,14 +1044,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_Vertical = true;
         [SerializeField]
-        private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField]
-        private float m_Elasticity = 0.1f;
-        [SerializeField]
-        private bool m_Inertia = true;
-        [SerializeField]
-        private float m_DecelerationRate = 0.135f;
-        [SerializeField]
         private float m_ScrollSensitivity = 1f;
         [SerializeField]
         private RectTransform m_Viewport;
@@ -1291,10 +1051,6 @@ namespace UnityEngine.UI
         private Scrollbar m_HorizontalScrollbar;
         [SerializeField]
         private Scrollbar m_VerticalScrollbar;
-        [SerializeField]
-        private ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField]
-        private ScrollbarVisibility m_VerticalScrollbarVisibility;
         [SerializeField]
         private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
@@ -1304,53 +1060,7 @@ namespace UnityEngine.UI
         private Scrollbar m_ListenedVertical;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get { return m_HorizontalScrollbarVisibility; } set { m_HorizontalScrollbarVisibility = value; } }
-        public ScrollbarVisibility verticalScrollbarVisibility { get { return m_VerticalScrollbarVisibility; } set { m_VerticalScrollbarVisibility = value; } }
-        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-        public Vector2 velocity
-        {
-            get { return m_Velocity; }
-            set { m_Velocity = value; }
-        }
-
-        public Scrollbar horizontalScrollbar
-        {
-            get { return m_HorizontalScrollbar; }
-            set
-            {
-                m_HorizontalScrollbar = value;
-                ListenToScrollbars();
-            }
-        }
-
-        public Scrollbar verticalScrollbar
-        {
-            get { return m_VerticalScrollbar; }
-            set
-            {
-                m_VerticalScrollbar = value;
-                ListenToScrollbars();
-            }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set
-            {
-                horizontalNormalizedPosition = value.x;
-                verticalNormalizedPosition = value.y;
-            }
-        }
 
         public float horizontalNormalizedPosition
         {
@@ -1447,11 +1157,6 @@ namespace UnityEngine.UI
             m_ListenedVertical = null;
             m_Velocity = Vector2.zero;
             base.OnDisable();
-        }
-
-        public virtual void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)
