@@ -193,22 +193,6 @@ namespace I2.Loc
             }
         }
 
-        public static string CurrentLanguageCode
-        {
-            get { return s_currentLanguageCode; }
-            set
-            {
-                foreach (KeyValuePair<string, string> pair in s_codes)
-                {
-                    if (string.Equals(pair.Value, value, StringComparison.OrdinalIgnoreCase))
-                    {
-                        CurrentLanguage = pair.Key;
-                        return;
-                    }
-                }
-            }
-        }
-
         private static void _setLanguage(string language)
         {
             s_currentLanguage = language;
@@ -269,31 +253,11 @@ namespace I2.Loc
             return bracket > 0 ? language.Substring(0, bracket).Trim() : language.Trim();
         }
 
-        public static List<string> GetAllLanguages(bool SkipDisabled = true)
-        {
-            return new List<string>(s_languages);
-        }
-
-        public static List<string> GetAllLanguagesCode(bool allowRegions = true, bool SkipDisabled = true)
-        {
-            return s_languages.Select(language => s_codes[language]).Where(code => !string.IsNullOrEmpty(code)).ToList();
-        }
-
-        public static List<string> GetTermsList()
-        {
-            return s_terms.Values.SelectMany(table => table.Keys).Distinct().ToList();
-        }
-
         public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
         {
             string translation;
             TryGetTranslation(Term, out translation, FixForRTL, maxLineLengthForRTL, ignoreRTLnumbers, applyParameters, localParametersRoot, overrideLanguage);
             return translation;
-        }
-
-        public static string GetTermTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
-        {
-            return GetTranslation(Term, FixForRTL, maxLineLengthForRTL, ignoreRTLnumbers, applyParameters, localParametersRoot, overrideLanguage);
         }
 
         // True when the term is in the table of the language; otherwise the translation is the term itself.

@@ -26,12 +26,6 @@ namespace I2.Loc
             set { SetTerm(value); }
         }
 
-        public string SecondaryTerm
-        {
-            get { return mTermSecondary; }
-            set { SetTerm(null, value); }
-        }
-
         public void SetTerm(string primary)
         {
             SetTerm(primary, null);
@@ -224,16 +218,6 @@ namespace I2.Loc
             mRTL_MaxLineLength = 0;
             mRTL_ConvertNumbers = false;
             m_DontLocalizeParameters = false;
-        }
-
-        public static implicit operator string(LocalizedString s)
-        {
-            return s.ToString();
-        }
-
-        public static implicit operator LocalizedString(string term)
-        {
-            return new LocalizedString(term);
         }
 
         public override string ToString()
