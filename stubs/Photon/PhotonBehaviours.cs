@@ -23,10 +23,6 @@ namespace Photon
 
     public class PunBehaviour : MonoBehaviour
     {
-        public virtual void OnConnectedToPhoton()
-        {
-        }
-
         public virtual void OnLeftRoom()
         {
         }
@@ -48,18 +44,6 @@ namespace Photon
         }
 
         public virtual void OnJoinedLobby()
-        {
-        }
-
-        public virtual void OnLeftLobby()
-        {
-        }
-
-        public virtual void OnFailedToConnectToPhoton(DisconnectCause cause)
-        {
-        }
-
-        public virtual void OnConnectionFail(DisconnectCause cause)
         {
         }
 

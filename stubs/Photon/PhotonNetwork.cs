@@ -90,11 +90,6 @@ public static class PhotonNetwork
         set { s_isMessageQueueRunning = value; }
     }
 
-    public static double time
-    {
-        get { return Time.unscaledTime; }
-    }
-
     public static int ServerTimestamp
     {
         get { return (int)(Time.unscaledTime * 1000.0); }
@@ -195,11 +190,6 @@ public static class PhotonNetwork
         }
     }
 
-    public static bool insideLobby
-    {
-        get { return !s_offlineMode && s_insideLobby; }
-    }
-
     public static bool inRoom
     {
         get { return connectionStateDetailed == ClientState.Joined && s_room != null; }
@@ -244,40 +234,6 @@ public static class PhotonNetwork
                 return true;
             }
             return s_room != null && s_room.MasterClientId == s_player.ID;
-        }
-    }
-
-    public static PhotonPlayer[] playerList
-    {
-        get
-        {
-            if (s_room == null)
-            {
-                return new PhotonPlayer[] { s_player };
-            }
-            List<PhotonPlayer> list = new List<PhotonPlayer>(s_room.Players);
-            list.Sort((a, b) => a.ID.CompareTo(b.ID));
-            return list.ToArray();
-        }
-    }
-
-    public static PhotonPlayer[] otherPlayers
-    {
-        get
-        {
-            List<PhotonPlayer> list = new List<PhotonPlayer>();
-            if (s_room != null)
-            {
-                foreach (PhotonPlayer p in s_room.Players)
-                {
-                    if (!p.IsLocal)
-                    {
-                        list.Add(p);
-                    }
-                }
-            }
-            list.Sort((a, b) => a.ID.CompareTo(b.ID));
-            return list.ToArray();
         }
     }
 
@@ -341,13 +297,6 @@ public static class PhotonNetwork
         s_player.ChangeLocalID(-1);
         s_state = ClientState.Disconnected;
         Server.Enqueue(false, null, "OnDisconnectedFromPhoton", null);
-    }
-
-    // ---- lobby ----
-
-    public static bool JoinLobby()
-    {
-        return JoinLobby(null);
     }
 
     /// <summary>Enters the lobby (on the master server, outside rooms): OnJoinedLobby and
@@ -645,13 +594,6 @@ public static class PhotonNetwork
         return true;
     }
 
-    // ---- objects ----
-
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
-    {
-        return Instantiate(prefabName, position, rotation, group, null);
-    }
-
     /// <summary>Instantiates the prefab from Resources for everyone in the room: its PhotonViews get new view
     /// ids owned by the local player and the data, and its MonoBehaviours get OnPhotonInstantiate.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
@@ -739,12 +681,6 @@ public static class PhotonNetwork
         }
         s_instantiated.Remove(targetGo);
         Object.Destroy(targetGo);
-    }
-
-    /// <summary>A view id for the local player: actor number * 1000 + a free sub id.</summary>
-    public static int AllocateViewID()
-    {
-        return AllocateViewID(s_player.ID);
     }
 
     internal static int AllocateSceneViewID()

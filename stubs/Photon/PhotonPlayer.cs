@@ -59,26 +59,6 @@ public class PhotonPlayer
 
     public Hashtable CustomProperties { get; internal set; }
 
-    /// <summary>Merges the given properties into this player's (null values remove a key) and raises
-    /// OnPhotonPlayerPropertiesChanged in the room. With expected values, nothing changes unless they match.</summary>
-    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
-    {
-        if (propertiesToSet == null || propertiesToSet.Count == 0)
-        {
-            return;
-        }
-        if (expectedValues != null && expectedValues.Count > 0 && !PhotonProperties.Matches(CustomProperties, expectedValues))
-        {
-            return;
-        }
-        Hashtable changed = PhotonProperties.MergeStringKeys(CustomProperties, propertiesToSet);
-        if (changed.Count > 0 && (PhotonNetwork.inRoom || PhotonNetwork.offlineMode))
-        {
-            PhotonPlayer player = this;
-            PhotonNetwork.Server.Enqueue(PhotonNetwork.offlineMode, null, "OnPhotonPlayerPropertiesChanged", new object[] { player, changed });
-        }
-    }
-
     internal void ChangeLocalID(int newID)
     {
         m_actorID = newID;

@@ -92,14 +92,6 @@ public enum MatchmakingMode : byte
     RandomMatching = 2
 }
 
-public enum ViewSynchronization
-{
-    Off,
-    ReliableDeltaCompressed,
-    Unreliable,
-    UnreliableOnChange
-}
-
 public enum CustomAuthenticationType : byte
 {
     Custom = 0,
@@ -114,8 +106,6 @@ public enum CustomAuthenticationType : byte
 /// <summary>Error codes the server answers operations with.</summary>
 internal static class ErrorCode
 {
-    public const int Ok = 0;
-    public const int OperationNotAllowedInCurrentState = -3;
     public const int InvalidOperation = -2;
     public const int GameFull = 32765;
     public const int GameClosed = 32764;
@@ -144,11 +134,6 @@ public class TypedLobby
         Type = type;
     }
 
-    public bool IsDefault
-    {
-        get { return Type == LobbyType.Default && string.IsNullOrEmpty(Name); }
-    }
-
     public override string ToString()
     {
         return string.Format("lobby '{0}'[{1}]", Name, Type);
@@ -160,12 +145,8 @@ public class RoomOptions
     public bool IsVisible = true;
     public bool IsOpen = true;
     public byte MaxPlayers;
-    public int PlayerTtl;
-    public int EmptyRoomTtl;
-    public bool CleanupCacheOnLeave = true;
     public Hashtable CustomRoomProperties;
     public string[] CustomRoomPropertiesForLobby = new string[0];
-    public bool PublishUserId;
 }
 
 /// <summary>Authentication values sent on connect: the UserId is what friends are found by.</summary>
@@ -176,11 +157,6 @@ public class AuthenticationValues
 
     public AuthenticationValues()
     {
-    }
-
-    public AuthenticationValues(string userId)
-    {
-        UserId = userId;
     }
 
     public override string ToString()
@@ -254,27 +230,6 @@ public class PhotonStream
         get { return m_write; }
     }
 
-    public bool isReading
-    {
-        get { return !m_write; }
-    }
-
-    public int Count
-    {
-        get { return m_data.Count; }
-    }
-
-    public void SetReadStream(object[] incomingData, byte pos = 0)
-    {
-        m_write = false;
-        m_data.Clear();
-        if (incomingData != null)
-        {
-            m_data.AddRange(incomingData);
-        }
-        m_currentItem = pos;
-    }
-
     public object ReceiveNext()
     {
         if (m_write)
@@ -292,15 +247,6 @@ public class PhotonStream
         return obj;
     }
 
-    public object PeekNext()
-    {
-        if (m_write || m_currentItem >= m_data.Count)
-        {
-            return null;
-        }
-        return m_data[m_currentItem];
-    }
-
     public void SendNext(object obj)
     {
         if (!m_write)
@@ -314,18 +260,5 @@ public class PhotonStream
     public object[] ToArray()
     {
         return m_data.ToArray();
-    }
-
-    public void Serialize<T>(ref T value)
-    {
-        if (m_write)
-        {
-            m_data.Add(value);
-        }
-        else if (m_currentItem < m_data.Count)
-        {
-            value = (T)m_data[m_currentItem];
-            m_currentItem++;
-        }
     }
 }

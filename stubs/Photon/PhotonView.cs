@@ -14,8 +14,6 @@ public class PhotonView : Photon.MonoBehaviour
     public int instantiationId;
     public object[] instantiationDataField;
     public bool isRuntimeInstantiated;
-    public ViewSynchronization synchronization;
-    public List<Component> ObservedComponents = new List<Component>();
 
     private bool m_didAwake;
     private int m_registeredId;
@@ -58,11 +56,6 @@ public class PhotonView : Photon.MonoBehaviour
     public bool isSceneView
     {
         get { return CreatorActorNr == 0; }
-    }
-
-    public int OwnerActorNr
-    {
-        get { return ownerId; }
     }
 
     /// <summary>The owner when it is in the room (null for a scene view).</summary>
@@ -130,16 +123,6 @@ public class PhotonView : Photon.MonoBehaviour
     public static PhotonView Get(Component component)
     {
         return component == null ? null : component.GetComponent<PhotonView>();
-    }
-
-    public static PhotonView Get(GameObject gameObj)
-    {
-        return gameObj == null ? null : gameObj.GetComponent<PhotonView>();
-    }
-
-    public static PhotonView Find(int viewID)
-    {
-        return PhotonNetwork.Server.GetView(viewID);
     }
 
     internal State Capture()

@@ -39,21 +39,6 @@ public class RoomInfo
         internal set { playerCountField = value; }
     }
 
-    public byte MaxPlayers
-    {
-        get { return maxPlayersField; }
-    }
-
-    public bool IsOpen
-    {
-        get { return openField; }
-    }
-
-    public bool IsVisible
-    {
-        get { return visibleField; }
-    }
-
     internal void CopyFlags(byte maxPlayers, bool open, bool visible)
     {
         maxPlayersField = maxPlayers;
@@ -186,11 +171,6 @@ public class Room : RoomInfo
         get { return m_players.Count; }
     }
 
-    public string[] PropertiesListedInLobby
-    {
-        get { return m_propertiesListedInLobby; }
-    }
-
     /// <summary>Merges the properties into the room's (string keys; null values remove a key). With expected
     /// values, nothing changes unless the room's current values match them. Everyone in the room gets
     /// OnPhotonCustomRoomPropertiesChanged with what changed.</summary>
@@ -209,11 +189,6 @@ public class Room : RoomInfo
         {
             PhotonNetwork.Server.Enqueue(IsOffline, null, "OnPhotonCustomRoomPropertiesChanged", new object[] { changed });
         }
-    }
-
-    public void SetPropertiesListedInLobby(string[] propsListedInLobby)
-    {
-        m_propertiesListedInLobby = propsListedInLobby == null ? new string[0] : (string[])propsListedInLobby.Clone();
     }
 
     /// <summary>What a lobby lists of this room: name, counts, flags and the lobby-listed properties only.</summary>

@@ -3,10 +3,5 @@ using UnityEngine;
 
 public class ServerSettings : ScriptableObject
 {
-    public string AppID = string.Empty;
-    public string VoiceAppID = string.Empty;
     public string ChatAppID = string.Empty;
-    public bool JoinLobby;
-    public PhotonLogLevel PunLogging = PhotonLogLevel.ErrorsOnly;
-    public ExitGames.Client.Photon.DebugLevel NetworkLogging = ExitGames.Client.Photon.DebugLevel.ERROR;
 }

@@ -25,11 +25,6 @@ namespace ExitGames.Client.Photon.Chat
 
         public bool IsPrivate { get; protected internal set; }
 
-        public int MessageCount
-        {
-            get { return Messages.Count; }
-        }
-
         public void Add(string sender, object message)
         {
             Senders.Add(sender);
@@ -59,13 +54,6 @@ namespace ExitGames.Client.Photon.Chat
             Senders.RemoveRange(0, excess);
             Messages.RemoveRange(0, excess);
             m_times.RemoveRange(0, excess);
-        }
-
-        public void ClearMessages()
-        {
-            Senders.Clear();
-            Messages.Clear();
-            m_times.Clear();
         }
 
         /// <summary>One line per message: "sender: message", prefixed with its time when TimeStampsEnabled.</summary>

@@ -44,11 +44,6 @@ namespace ExitGames.Client.Photon.Chat
             get { return State == ChatState.ConnectedToFrontEnd; }
         }
 
-        internal int Status
-        {
-            get { return m_status; }
-        }
-
         /// <summary>Connects to the in-process chat server; the state changes and OnConnected come in Service().
         /// Without an app id the server refuses (InvalidAuthentication).</summary>
         public bool Connect(string appId, string appVersion, AuthenticationValues authValues)

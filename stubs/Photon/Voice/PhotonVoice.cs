@@ -22,23 +22,6 @@ namespace ExitGames.Client.Photon.Voice
             {
                 get { return m_peak; }
             }
-
-            public void Process(float[] samples)
-            {
-                float peak = 0f;
-                if (samples != null)
-                {
-                    for (int i = 0; i < samples.Length; i++)
-                    {
-                        float a = samples[i] < 0 ? -samples[i] : samples[i];
-                        if (a > peak)
-                        {
-                            peak = a;
-                        }
-                    }
-                }
-                m_peak = peak;
-            }
         }
     }
 }
@@ -48,11 +31,6 @@ public class PhotonVoiceNetwork : MonoBehaviour
 {
     private static ClientState s_state = ClientState.PeerCreated;
     private static string s_roomName;
-
-    public static ClientState ClientState
-    {
-        get { return s_state; }
-    }
 
     /// <summary>Joins the voice room of the current PUN room (offline mode has no voice).</summary>
     public static bool Connect()
