@@ -40,14 +40,6 @@ namespace Sirenix.OdinInspector
         ExpandedFoldout
     }
 
-    public enum ButtonSizes
-    {
-        Small = 0,
-        Medium = 22,
-        Large = 31,
-        Gigantic = 62
-    }
-
     public enum TitleAlignments
     {
         Left,
@@ -77,8 +69,6 @@ namespace Sirenix.OdinInspector
     public sealed class ButtonAttribute : Attribute
     {
         public string Name;
-        public int ButtonHeight;
-        public bool Expanded;
 
         public ButtonAttribute()
         {
@@ -88,33 +78,13 @@ namespace Sirenix.OdinInspector
         {
             Name = name;
         }
-
-        public ButtonAttribute(ButtonSizes size)
-        {
-            ButtonHeight = (int)size;
-        }
-
-        public ButtonAttribute(string name, ButtonSizes buttonSize)
-        {
-            Name = name;
-            ButtonHeight = (int)buttonSize;
-        }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class RequiredAttribute : Attribute
     {
-        public string ErrorMessage;
-        public InfoMessageType MessageType = InfoMessageType.Error;
-
         public RequiredAttribute()
         {
-        }
-
-        public RequiredAttribute(string errorMessage, InfoMessageType messageType = InfoMessageType.Error)
-        {
-            ErrorMessage = errorMessage;
-            MessageType = messageType;
         }
     }
 
@@ -158,15 +128,8 @@ namespace Sirenix.OdinInspector
 
     public sealed class FoldoutGroupAttribute : PropertyGroupAttribute
     {
-        public bool Expanded;
-
         public FoldoutGroupAttribute(string groupName, float order = 0f) : base(groupName, order)
         {
-        }
-
-        public FoldoutGroupAttribute(string groupName, bool expanded, float order = 0f) : base(groupName, order)
-        {
-            Expanded = expanded;
         }
     }
 
@@ -176,7 +139,6 @@ namespace Sirenix.OdinInspector
 
         public string TabName;
         public bool UseFixedHeight;
-        public bool Paddingless;
 
         public TabGroupAttribute(string tab, bool useFixedHeight = false, float order = 0f) : this(DEFAULT_NAME, tab, useFixedHeight, order)
         {
@@ -189,25 +151,11 @@ namespace Sirenix.OdinInspector
         }
     }
 
-    public sealed class BoxGroupAttribute : PropertyGroupAttribute
-    {
-        public bool ShowLabel;
-        public bool CenterLabel;
-
-        public BoxGroupAttribute(string group = "_DefaultBoxGroup", bool showLabel = true, bool centerLabel = false, float order = 0f) : base(group, order)
-        {
-            ShowLabel = showLabel;
-            CenterLabel = centerLabel;
-        }
-    }
-
     public sealed class HorizontalGroupAttribute : PropertyGroupAttribute
     {
         public float Width;
         public int MarginLeft;
         public int MarginRight;
-        public string Title;
-        public float LabelWidth;
 
         public HorizontalGroupAttribute(string group = "_DefaultHorizontalGroup", float width = 0f, int marginLeft = 0, int marginRight = 0, float order = 0f) : base(group, order)
         {
@@ -215,39 +163,17 @@ namespace Sirenix.OdinInspector
             MarginLeft = marginLeft;
             MarginRight = marginRight;
         }
-
-        public HorizontalGroupAttribute(float width, int marginLeft = 0, int marginRight = 0, float order = 0f) : this("_DefaultHorizontalGroup", width, marginLeft, marginRight, order)
-        {
-        }
-    }
-
-    public sealed class VerticalGroupAttribute : PropertyGroupAttribute
-    {
-        public float PaddingTop;
-        public float PaddingBottom;
-
-        public VerticalGroupAttribute(string groupId = "_DefaultVerticalGroup", float order = 0f) : base(groupId, order)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class HideIfAttribute : Attribute
     {
         public string MemberName;
-        public object Value;
         public bool Animate;
 
         public HideIfAttribute(string memberName, bool animate = true)
         {
             MemberName = memberName;
-            Animate = animate;
-        }
-
-        public HideIfAttribute(string memberName, object optionalValue, bool animate = true)
-        {
-            MemberName = memberName;
-            Value = optionalValue;
             Animate = animate;
         }
     }
@@ -256,19 +182,11 @@ namespace Sirenix.OdinInspector
     public sealed class ShowIfAttribute : Attribute
     {
         public string MemberName;
-        public object Value;
         public bool Animate;
 
         public ShowIfAttribute(string memberName, bool animate = true)
         {
             MemberName = memberName;
-            Animate = animate;
-        }
-
-        public ShowIfAttribute(string memberName, object optionalValue, bool animate = true)
-        {
-            MemberName = memberName;
-            Value = optionalValue;
             Animate = animate;
         }
     }
@@ -279,19 +197,11 @@ namespace Sirenix.OdinInspector
         public string Message;
         public InfoMessageType InfoMessageType;
         public string VisibleIf;
-        public bool GUIAlwaysEnabled;
 
         public InfoBoxAttribute(string message, InfoMessageType infoMessageType = InfoMessageType.Info, string visibleIfMemberName = null)
         {
             Message = message;
             InfoMessageType = infoMessageType;
-            VisibleIf = visibleIfMemberName;
-        }
-
-        public InfoBoxAttribute(string message, string visibleIfMemberName)
-        {
-            Message = message;
-            InfoMessageType = InfoMessageType.Info;
             VisibleIf = visibleIfMemberName;
         }
     }
@@ -316,17 +226,6 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class TableListAttribute : Attribute
     {
-        public int NumberOfItemsPerPage;
-        public bool IsReadOnly;
-        public int DefaultMinColumnWidth = 40;
-        public bool ShowIndexLabels;
-        public bool DrawScrollView = true;
-        public int MinScrollViewHeight = 350;
-        public int MaxScrollViewHeight;
-        public bool AlwaysExpanded;
-        public bool HideToolbar;
-        public int CellPadding = 2;
-        public bool ShowPaging = true;
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
@@ -345,32 +244,13 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class TableMatrixAttribute : Attribute
     {
-        public bool IsReadOnly;
-        public bool ResizableColumns = true;
-        public string VerticalTitle;
-        public string HorizontalTitle;
         public string DrawElementMethod;
-        public int RowHeight;
-        public bool SquareCells;
-        public bool HideColumnIndices;
-        public bool HideRowIndices;
-        public bool RespectIndentLevel = true;
-        public bool Transpose;
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class ValueDropdownAttribute : Attribute
     {
         public string MemberName;
-        public int NumberOfItemsBeforeEnablingSearch = 10;
-        public bool IsUniqueList;
-        public bool DrawDropdownForListElements = true;
-        public bool ExcludeExistingValuesInList;
-        public bool AppendNextDrawer;
-        public bool DisableGUIInAppendedDrawer;
-        public bool ExpandAllMenuItems;
-        public bool FlattenTreeView;
-        public bool HideChildProperties;
 
         public ValueDropdownAttribute(string memberName)
         {
@@ -381,24 +261,10 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class ListDrawerSettingsAttribute : Attribute
     {
-        public bool HideAddButton;
-        public bool HideRemoveButton;
         public string ListElementLabelName;
-        public string CustomAddFunction;
-        public string CustomRemoveIndexFunction;
-        public string CustomRemoveElementFunction;
         public string OnBeginListElementGUI;
         public string OnEndListElementGUI;
-        public bool AlwaysAddDefaultValue;
-        public bool AddCopiesLastElement;
         public bool ShowIndexLabels;
-        public bool ShowItemCount = true;
-        public bool ShowPaging = true;
-        public int NumberOfItemsPerPage;
-        public bool Expanded;
-        public bool DraggableItems = true;
-        public bool IsReadOnly;
-        public bool OnTitleBarGUI;
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
@@ -428,7 +294,6 @@ namespace Sirenix.OdinInspector
     {
         public string MemberMethod;
         public string Label;
-        public string ShowIf;
 
         public InlineButtonAttribute(string memberMethod, string label = null)
         {
@@ -446,14 +311,9 @@ namespace Sirenix.OdinInspector
     public sealed class InlineEditorAttribute : Attribute
     {
         public InlineEditorModes Mode;
-        public bool Expanded;
         public bool DrawHeader;
         public bool DrawGUI;
         public bool DrawPreview;
-        public float MaxHeight;
-        public float PreviewWidth = 100f;
-        public float PreviewHeight = 35f;
-        public bool IncrementInlineEditorDrawerDepth = true;
 
         public InlineEditorAttribute(InlineEditorModes inlineEditorMode = InlineEditorModes.GUIOnly)
         {
@@ -486,8 +346,6 @@ namespace Sirenix.OdinInspector
         public string Condition;
         public string DefaultMessage;
         public InfoMessageType MessageType;
-        public bool IncludeChildren = true;
-        public bool ContinuousValidationCheck;
 
         public ValidateInputAttribute(string condition, string defaultMessage = null, InfoMessageType messageType = InfoMessageType.Error)
         {
@@ -500,25 +358,7 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public sealed class DictionaryDrawerSettingsAttribute : Attribute
     {
-        public string KeyLabel = "Key";
-        public string ValueLabel = "Value";
         public DictionaryDisplayOptions DisplayMode;
-        public bool IsReadOnly;
-    }
-
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
-    public sealed class PropertyOrderAttribute : Attribute
-    {
-        public float Order;
-
-        public PropertyOrderAttribute()
-        {
-        }
-
-        public PropertyOrderAttribute(float order)
-        {
-            Order = order;
-        }
     }
 }
 

@@ -16,16 +16,6 @@ namespace Sirenix.Utilities
             return source;
         }
 
-        public static IEnumerable<T> ForEach<T>(this IEnumerable<T> source, Action<T, int> action)
-        {
-            int index = 0;
-            foreach (T item in source)
-            {
-                action(item, index++);
-            }
-            return source;
-        }
-
         public static bool IsNullOrEmpty<T>(this IList<T> list)
         {
             return list == null || list.Count == 0;
