@@ -19,16 +19,6 @@ namespace Steamworks
             return false;
         }
 
-        public static bool IsSteamRunning()
-        {
-            return false;
-        }
-
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-        {
-            return false;
-        }
-
         public static void Shutdown()
         {
             m_initialized = false;
@@ -38,11 +28,6 @@ namespace Steamworks
         public static void RunCallbacks()
         {
             CallbackDispatcher.RunCallbacks();
-        }
-
-        internal static bool IsInitialized
-        {
-            get { return m_initialized; }
         }
     }
 
@@ -117,8 +102,6 @@ namespace Steamworks
 
     public abstract class Callback
     {
-        public abstract bool IsGameServer { get; }
-
         internal abstract void Dispatch(object data);
     }
 
@@ -139,16 +122,6 @@ namespace Steamworks
         public static Callback<T> Create(DispatchDelegate func)
         {
             return new Callback<T>(func, false);
-        }
-
-        public static Callback<T> CreateGameServer(DispatchDelegate func)
-        {
-            return new Callback<T>(func, true);
-        }
-
-        public override bool IsGameServer
-        {
-            get { return m_isGameServer; }
         }
 
         public void Register(DispatchDelegate func)
@@ -206,16 +179,6 @@ namespace Steamworks
         {
             return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
-
-        public static bool IsOverlayEnabled()
-        {
-            return false;
-        }
-
-        public static bool IsSteamRunningInVR()
-        {
-            return false;
-        }
     }
 
     public static class SteamUser
@@ -226,20 +189,11 @@ namespace Steamworks
             return CSteamID.Nil;
         }
 
-        public static bool BLoggedOn()
-        {
-            return false;
-        }
-
         // No ticket can be made without Steam: the ticket is empty and its handle invalid.
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
         {
             pcbTicket = 0;
             return HAuthTicket.Invalid;
-        }
-
-        public static void CancelAuthTicket(HAuthTicket hAuthTicket)
-        {
         }
     }
 
@@ -269,22 +223,6 @@ namespace Steamworks
             return true;
         }
 
-        public static void ClearRichPresence()
-        {
-            m_richPresence.Clear();
-        }
-
-        // The local user's rich presence reads back what was set; nobody else is known.
-        public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey)
-        {
-            string value;
-            if (steamIDFriend == SteamUser.GetSteamID() && pchKey != null && m_richPresence.TryGetValue(pchKey, out value))
-            {
-                return value;
-            }
-            return "";
-        }
-
         public static int GetFriendCount(EFriendFlags iFriendFlags)
         {
             return 0;
@@ -293,11 +231,6 @@ namespace Steamworks
         public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
         {
             return CSteamID.Nil;
-        }
-
-        public static string GetFriendPersonaName(CSteamID steamIDFriend)
-        {
-            return "";
         }
     }
 }

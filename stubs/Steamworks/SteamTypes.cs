@@ -50,26 +50,6 @@ namespace Steamworks
             m_AppId = value;
         }
 
-        public static explicit operator AppId_t(uint value)
-        {
-            return new AppId_t(value);
-        }
-
-        public static explicit operator uint(AppId_t that)
-        {
-            return that.m_AppId;
-        }
-
-        public static bool operator ==(AppId_t x, AppId_t y)
-        {
-            return x.m_AppId == y.m_AppId;
-        }
-
-        public static bool operator !=(AppId_t x, AppId_t y)
-        {
-            return x.m_AppId != y.m_AppId;
-        }
-
         public bool Equals(AppId_t other)
         {
             return m_AppId == other.m_AppId;
@@ -97,35 +77,10 @@ namespace Steamworks
 
         public ulong m_SteamID;
 
-        public CSteamID(ulong ulSteamID)
-        {
-            m_SteamID = ulSteamID;
-        }
-
         // An id is valid when it names an account: a non-zero account number.
         public bool IsValid()
         {
             return (m_SteamID & 0xFFFFFFFFUL) != 0;
-        }
-
-        public static explicit operator CSteamID(ulong value)
-        {
-            return new CSteamID(value);
-        }
-
-        public static explicit operator ulong(CSteamID that)
-        {
-            return that.m_SteamID;
-        }
-
-        public static bool operator ==(CSteamID x, CSteamID y)
-        {
-            return x.m_SteamID == y.m_SteamID;
-        }
-
-        public static bool operator !=(CSteamID x, CSteamID y)
-        {
-            return x.m_SteamID != y.m_SteamID;
         }
 
         public bool Equals(CSteamID other)
@@ -153,44 +108,14 @@ namespace Steamworks
     {
         public ulong m_GameID;
 
-        public CGameID(ulong GameID)
-        {
-            m_GameID = GameID;
-        }
-
         public CGameID(AppId_t nAppID)
         {
             m_GameID = nAppID.m_AppId & 0xFFFFFFUL;
         }
 
-        public AppId_t AppID()
-        {
-            return new AppId_t((uint)(m_GameID & 0xFFFFFFUL));
-        }
-
-        public bool IsValid()
-        {
-            return m_GameID != 0;
-        }
-
-        public static explicit operator CGameID(ulong value)
-        {
-            return new CGameID(value);
-        }
-
         public static explicit operator ulong(CGameID that)
         {
             return that.m_GameID;
-        }
-
-        public static bool operator ==(CGameID x, CGameID y)
-        {
-            return x.m_GameID == y.m_GameID;
-        }
-
-        public static bool operator !=(CGameID x, CGameID y)
-        {
-            return x.m_GameID != y.m_GameID;
         }
 
         public bool Equals(CGameID other)
@@ -223,21 +148,6 @@ namespace Steamworks
         public HAuthTicket(uint value)
         {
             m_HAuthTicket = value;
-        }
-
-        public static explicit operator uint(HAuthTicket that)
-        {
-            return that.m_HAuthTicket;
-        }
-
-        public static bool operator ==(HAuthTicket x, HAuthTicket y)
-        {
-            return x.m_HAuthTicket == y.m_HAuthTicket;
-        }
-
-        public static bool operator !=(HAuthTicket x, HAuthTicket y)
-        {
-            return x.m_HAuthTicket != y.m_HAuthTicket;
         }
 
         public bool Equals(HAuthTicket other)

@@ -17,7 +17,6 @@ namespace Steamworks
         private static readonly Dictionary<string, int> m_intStats = new Dictionary<string, int>();
         private static readonly Dictionary<string, float> m_floatStats = new Dictionary<string, float>();
         private static readonly Dictionary<string, int> m_intDefaults = new Dictionary<string, int>();
-        private static readonly Dictionary<string, float> m_floatDefaults = new Dictionary<string, float>();
         private static readonly HashSet<string> m_achieved = new HashSet<string>();
         private static readonly Dictionary<string, uint> m_unlockTimes = new Dictionary<string, uint>();
         private static readonly List<string> m_achievedSinceStore = new List<string>();
@@ -27,11 +26,6 @@ namespace Steamworks
         public static void DefineStat(string pchName, int defaultValue)
         {
             m_intDefaults[pchName] = defaultValue;
-        }
-
-        public static void DefineStat(string pchName, float defaultValue)
-        {
-            m_floatDefaults[pchName] = defaultValue;
         }
 
         // Driver: an achievement's display attributes ("name", "desc", "hidden").
@@ -65,20 +59,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool GetStat(string pchName, out float pData)
-        {
-            if (pchName == null)
-            {
-                pData = 0f;
-                return false;
-            }
-            if (!m_floatStats.TryGetValue(pchName, out pData))
-            {
-                m_floatDefaults.TryGetValue(pchName, out pData);
-            }
-            return true;
-        }
-
         public static bool SetStat(string pchName, int nData)
         {
             if (pchName == null)
@@ -86,16 +66,6 @@ namespace Steamworks
                 return false;
             }
             m_intStats[pchName] = nData;
-            return true;
-        }
-
-        public static bool SetStat(string pchName, float fData)
-        {
-            if (pchName == null)
-            {
-                return false;
-            }
-            m_floatStats[pchName] = fData;
             return true;
         }
 
@@ -147,17 +117,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool GetAchievementAndUnlockTime(string pchName, out bool pbAchieved, out uint punUnlockTime)
-        {
-            punUnlockTime = 0;
-            if (!GetAchievement(pchName, out pbAchieved))
-            {
-                return false;
-            }
-            m_unlockTimes.TryGetValue(pchName, out punUnlockTime);
-            return true;
-        }
-
         public static bool SetAchievement(string pchName)
         {
             if (pchName == null)
@@ -169,18 +128,6 @@ namespace Steamworks
                 m_unlockTimes[pchName] = SteamUtils.GetServerRealTime();
                 m_achievedSinceStore.Add(pchName);
             }
-            return true;
-        }
-
-        public static bool ClearAchievement(string pchName)
-        {
-            if (pchName == null)
-            {
-                return false;
-            }
-            m_achieved.Remove(pchName);
-            m_unlockTimes.Remove(pchName);
-            m_achievedSinceStore.Remove(pchName);
             return true;
         }
 
@@ -203,11 +150,6 @@ namespace Steamworks
                 default:
                     return "";
             }
-        }
-
-        public static uint GetNumAchievements()
-        {
-            return (uint)m_definitions.Count;
         }
 
         private static ulong _gameId()
