@@ -75,7 +75,6 @@ namespace PlayFab.ClientModels
         public string TitleId;
         public string SteamTicket;
         public bool? CreateAccount;
-        public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class LoginWithEmailAddressRequest : PlayFabRequestCommon
@@ -102,8 +101,6 @@ namespace PlayFab.ClientModels
         public string Email;
         public string Password;
         public string DisplayName;
-        public bool? RequireBothUsernameAndEmail;
-        public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class RegisterPlayFabUserResult : PlayFabResultCommon
@@ -233,7 +230,6 @@ namespace PlayFab.ClientModels
     public class GetLeaderboardAroundPlayerResult : PlayFabResultCommon
     {
         public List<PlayerLeaderboardEntry> Leaderboard;
-        public DateTime? NextReset;
         public int Version;
     }
 
@@ -243,8 +239,6 @@ namespace PlayFab.ClientModels
         public int StartPosition;
         public int? MaxResultsCount;
         public int? Version;
-        public bool? IncludeFacebookFriends;
-        public bool? IncludeSteamFriends;
     }
 
     public class GetFriendLeaderboardAroundPlayerRequest : PlayFabRequestCommon
@@ -253,14 +247,11 @@ namespace PlayFab.ClientModels
         public string StatisticName;
         public int? MaxResultsCount;
         public int? Version;
-        public bool? IncludeFacebookFriends;
-        public bool? IncludeSteamFriends;
     }
 
     public class GetFriendLeaderboardAroundPlayerResult : PlayFabResultCommon
     {
         public List<PlayerLeaderboardEntry> Leaderboard;
-        public DateTime? NextReset;
         public int Version;
     }
 
@@ -331,42 +322,15 @@ namespace PlayFab.ClientModels
         public string EventId;
     }
 
-    public enum CloudScriptRevisionOption
-    {
-        Live,
-        Latest,
-        Specific
-    }
-
     public class ExecuteCloudScriptRequest : PlayFabRequestCommon
     {
         public string FunctionName;
         public object FunctionParameter;
         public bool? GeneratePlayStreamEvent;
-        public CloudScriptRevisionOption? RevisionSelection;
-        public int? SpecificRevision;
-    }
-
-    public class ScriptExecutionError
-    {
-        public string Error;
-        public string Message;
-        public string StackTrace;
-    }
-
-    public class LogStatement
-    {
-        public string Level;
-        public string Message;
-        public object Data;
     }
 
     public class ExecuteCloudScriptResult : PlayFabResultCommon
     {
-        public string FunctionName;
         public object FunctionResult;
-        public ScriptExecutionError Error;
-        public List<LogStatement> Logs;
-        public int Revision;
     }
 }

@@ -91,11 +91,6 @@ namespace PlayFab
             return s_players.Values.FirstOrDefault(predicate);
         }
 
-        internal static IEnumerable<Player> AllPlayers
-        {
-            get { return s_players.Values; }
-        }
-
         // A PlayFab id: 16 upper-case hex digits derived from what identifies the account.
         internal static Player CreatePlayer(string identity)
         {
