@@ -7,9 +7,6 @@ namespace VRTK
 {
     public struct ControllerInteractionEventArgs
     {
-        public float buttonPressure;
-        public Vector2 touchpadAxis;
-        public float touchpadAngle;
     }
 
     public delegate void ControllerInteractionEventHandler(object sender, ControllerInteractionEventArgs e);
@@ -60,26 +57,6 @@ namespace VRTK
         {
             return triggerPressed || gripPressed || touchpadPressed || touchpadTwoPressed || buttonOnePressed ||
                    buttonTwoPressed || startMenuPressed;
-        }
-
-        public virtual void OnGripPressed(ControllerInteractionEventArgs e)
-        {
-            gripPressed = true;
-            ControllerInteractionEventHandler handler = GripPressed;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
-        }
-
-        public virtual void OnGripReleased(ControllerInteractionEventArgs e)
-        {
-            gripPressed = false;
-            ControllerInteractionEventHandler handler = GripReleased;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
         }
     }
 }

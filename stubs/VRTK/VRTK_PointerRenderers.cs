@@ -37,11 +37,6 @@ namespace VRTK
             return tracerVisibility == VisibilityStates.AlwaysOn || cursorVisibility == VisibilityStates.AlwaysOn || pointerVisible;
         }
 
-        public virtual void Toggle(bool pointerState, bool actualState)
-        {
-            pointerVisible = pointerState && actualState;
-        }
-
         /// <summary>Runs one update of the renderer (VRTK calls this from the active pointer each frame).</summary>
         public virtual void UpdateRenderer()
         {
@@ -137,10 +132,7 @@ namespace VRTK
     public class VRTK_StraightPointerRenderer : VRTK_BasePointerRenderer
     {
         public float maximumLength = 100f;
-        public float scaleFactor = 0.002f;
         public float cursorScaleMultiplier = 10f;
-        public bool cursorMatchTargetRotation;
-        public bool cursorDistanceRescale;
         public GameObject customTracer;
         public GameObject customCursor;
 
@@ -196,10 +188,6 @@ namespace VRTK
 
     public class VRTK_BezierPointerRenderer : VRTK_BasePointerRenderer
     {
-        public float maximumLength = 10f;
-        public int tracerDensity = 10;
-        public float cursorRadius = 0.5f;
-        public GameObject customTracer;
         public GameObject customCursor;
         public GameObject validLocationObject;
         public GameObject invalidLocationObject;

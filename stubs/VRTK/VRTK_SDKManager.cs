@@ -9,10 +9,6 @@ namespace VRTK
 {
     public class VRTK_SDKSetup : MonoBehaviour
     {
-        public GameObject actualBoundaries;
-        public GameObject actualHeadset;
-        public GameObject actualLeftController;
-        public GameObject actualRightController;
         public GameObject modelAliasLeftController;
         public GameObject modelAliasRightController;
     }
@@ -60,11 +56,6 @@ namespace VRTK
             }
         }
 
-        public VRTK_SDKSetup loadedSetup
-        {
-            get { return m_loadedSetup; }
-        }
-
         /// <summary>Subscribes to LoadedSetupChanged of the current and of any later manager.</summary>
         public static void SubscribeLoadedSetupChanged(LoadedSetupChangeEventHandler callback)
         {
@@ -100,14 +91,6 @@ namespace VRTK
         public void TryLoadSDKSetupFromList(bool tryUseLastLoadedSetup = true)
         {
             TryLoadSDKSetup(0, false, setups);
-        }
-
-        public void UnloadSDKSetup(bool disableVR = false)
-        {
-            if (m_loadedSetup != null)
-            {
-                _load(null, null);
-            }
         }
 
         protected virtual void Awake()

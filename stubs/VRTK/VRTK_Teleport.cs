@@ -8,7 +8,6 @@ namespace VRTK
 {
     public class VRTK_BasicTeleport : MonoBehaviour
     {
-        public float blinkTransitionSpeed = 0.6f;
         public bool headsetPositionCompensation = true;
 
         protected Transform headset;
@@ -54,8 +53,6 @@ namespace VRTK
 
     public class VRTK_HeightAdjustTeleport : VRTK_BasicTeleport
     {
-        public bool snapToNearestFloor = true;
-
         protected override Vector3 GetNewPosition(Vector3 tipPosition, Transform target, bool returnOriginalPosition)
         {
             Vector3 basePosition = base.GetNewPosition(tipPosition, target, returnOriginalPosition);
@@ -69,7 +66,5 @@ namespace VRTK
 
     public class VRTK_DashTeleport : VRTK_HeightAdjustTeleport
     {
-        public float normalLerpTime = 0.1f;
-        public float minSpeedMps = 50f;
     }
 }

@@ -11,9 +11,6 @@ namespace VRTK
     {
         public string displayText;
         public int fontSize = 14;
-        public Vector2 containerSize = new Vector2(0.1f, 0.03f);
-        public Transform drawLineFrom;
-        public Transform drawLineTo;
         public float lineWidth = 0.001f;
         public Color fontColor = Color.black;
         public Color containerColor = Color.black;
@@ -24,12 +21,6 @@ namespace VRTK
         {
             SetText("UITextFront");
             SetText("UITextReverse");
-        }
-
-        public virtual void UpdateText(string newText)
-        {
-            displayText = newText;
-            ResetTooltip();
         }
 
         protected virtual void SetText(string name)

@@ -7,11 +7,6 @@ namespace VRTK
 {
     public class VRTK_TunnelOverlay : MonoBehaviour
     {
-        public float minimumRotation = 0f;
-        public float maximumRotation = 45f;
-        public float minimumSpeed = 0f;
-        public float maximumSpeed = 1f;
-        public Color effectColor = Color.black;
         public float initialEffectSize = 0f;
         public float maximumEffectSize = 0.65f;
         public float featherSize = 0.1f;
