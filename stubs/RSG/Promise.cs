@@ -127,29 +127,10 @@ namespace RSG
 
         internal static EventHandler<ExceptionEventArgs> UnhandledExceptionHandler;
 
-        // Raised when a rejection reaches Done() with nobody to take it.
-        public static event EventHandler<ExceptionEventArgs> UnhandledException
-        {
-            add { UnhandledExceptionHandler += value; }
-            remove { UnhandledExceptionHandler -= value; }
-        }
-
         public Promise()
         {
             CurState = PromiseState.Pending;
             Id = PromiseHelpers.NextId();
-        }
-
-        public Promise(Action<Action, Action<Exception>> resolver) : this()
-        {
-            try
-            {
-                resolver(Resolve, Reject);
-            }
-            catch (Exception ex)
-            {
-                Reject(ex);
-            }
         }
 
         public int Id { get; private set; }
@@ -449,18 +430,6 @@ namespace RSG
             return promise;
         }
 
-        public static IPromise Rejected(Exception ex)
-        {
-            Promise promise = new Promise();
-            promise.Reject(ex);
-            return promise;
-        }
-
-        public static IPromise All(params IPromise[] promises)
-        {
-            return All((IEnumerable<IPromise>)promises);
-        }
-
         // Resolves when every promise has resolved; rejects with the first rejection.
         public static IPromise All(IEnumerable<IPromise> promises)
         {
@@ -493,11 +462,6 @@ namespace RSG
             return result;
         }
 
-        public static IPromise Race(params IPromise[] promises)
-        {
-            return Race((IEnumerable<IPromise>)promises);
-        }
-
         // Settles like the first of the promises to settle.
         public static IPromise Race(IEnumerable<IPromise> promises)
         {
@@ -526,11 +490,6 @@ namespace RSG
                     });
             }
             return result;
-        }
-
-        public static IPromise Sequence(params Func<IPromise>[] fns)
-        {
-            return Sequence((IEnumerable<Func<IPromise>>)fns);
         }
 
         // Runs each function after the promise of the previous one resolved.

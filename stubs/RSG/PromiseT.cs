@@ -19,18 +19,6 @@ namespace RSG
             Id = PromiseHelpers.NextId();
         }
 
-        public Promise(Action<Action<PromisedT>, Action<Exception>> resolver) : this()
-        {
-            try
-            {
-                resolver(Resolve, Reject);
-            }
-            catch (Exception ex)
-            {
-                Reject(ex);
-            }
-        }
-
         public int Id { get; private set; }
         public string Name { get; private set; }
         public PromiseState CurState { get; private set; }
@@ -361,18 +349,6 @@ namespace RSG
             return promise;
         }
 
-        public static IPromise<PromisedT> Rejected(Exception ex)
-        {
-            Promise<PromisedT> promise = new Promise<PromisedT>();
-            promise.Reject(ex);
-            return promise;
-        }
-
-        public static IPromise<IEnumerable<PromisedT>> All(params IPromise<PromisedT>[] promises)
-        {
-            return All((IEnumerable<IPromise<PromisedT>>)promises);
-        }
-
         // Resolves with every value, in the order of the promises, once all resolved; rejects with the first rejection.
         public static IPromise<IEnumerable<PromisedT>> All(IEnumerable<IPromise<PromisedT>> promises)
         {
@@ -406,11 +382,6 @@ namespace RSG
                     });
             }
             return result;
-        }
-
-        public static IPromise<PromisedT> Race(params IPromise<PromisedT>[] promises)
-        {
-            return Race((IEnumerable<IPromise<PromisedT>>)promises);
         }
 
         // Settles like the first of the promises to settle.
