@@ -25,9 +25,6 @@ namespace FullSerializer
     public sealed class fsData
     {
         private object m_value;
-
-        public static readonly fsData True = new fsData(true);
-        public static readonly fsData False = new fsData(false);
         public static readonly fsData Null = new fsData();
 
         public fsData()
@@ -75,11 +72,6 @@ namespace FullSerializer
             return new fsData(new List<fsData>());
         }
 
-        public static fsData CreateList(int capacity)
-        {
-            return new fsData(new List<fsData>(capacity));
-        }
-
         public fsDataType Type
         {
             get
@@ -95,12 +87,6 @@ namespace FullSerializer
         }
 
         public bool IsNull { get { return m_value == null; } }
-        public bool IsDouble { get { return m_value is double; } }
-        public bool IsInt64 { get { return m_value is long; } }
-        public bool IsBool { get { return m_value is bool; } }
-        public bool IsString { get { return m_value is string; } }
-        public bool IsDictionary { get { return m_value is Dictionary<string, fsData>; } }
-        public bool IsList { get { return m_value is List<fsData>; } }
 
         public double AsDouble { get { return _cast<double>(); } }
         public long AsInt64 { get { return _cast<long>(); } }
@@ -310,19 +296,9 @@ namespace FullSerializer
             return _print(data, Formatting.None);
         }
 
-        public static void CompressedJson(fsData data, StreamWriter outputStream)
-        {
-            outputStream.Write(CompressedJson(data));
-        }
-
         public static string PrettyJson(fsData data)
         {
             return _print(data, Formatting.Indented);
-        }
-
-        public static void PrettyJson(fsData data, StreamWriter outputStream)
-        {
-            outputStream.Write(PrettyJson(data));
         }
 
         private static string _print(fsData data, Formatting formatting)

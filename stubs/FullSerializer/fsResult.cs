@@ -15,48 +15,9 @@ namespace FullSerializer
 
         public static fsResult Success = new fsResult { m_success = true };
 
-        public static fsResult Warn(string warning)
-        {
-            return new fsResult { m_success = true, m_messages = new List<string> { warning } };
-        }
-
         public static fsResult Fail(string warning)
         {
             return new fsResult { m_success = false, m_messages = new List<string> { warning } };
-        }
-
-        public void AddMessage(string message)
-        {
-            if (m_messages == null)
-            {
-                m_messages = new List<string>();
-            }
-            m_messages.Add(message);
-        }
-
-        public void AddMessages(fsResult result)
-        {
-            if (result.m_messages == null)
-            {
-                return;
-            }
-            if (m_messages == null)
-            {
-                m_messages = new List<string>();
-            }
-            m_messages.AddRange(result.m_messages);
-        }
-
-        public fsResult Merge(fsResult other)
-        {
-            m_success = m_success && other.m_success;
-            AddMessages(other);
-            return this;
-        }
-
-        public static fsResult operator +(fsResult a, fsResult b)
-        {
-            return a.Merge(b);
         }
 
         public bool Failed
