@@ -16,16 +16,6 @@ namespace TypeReferences
         {
         }
 
-        public ClassTypeReference(string assemblyQualifiedClassName)
-        {
-            Type = !string.IsNullOrEmpty(assemblyQualifiedClassName) ? Type.GetType(assemblyQualifiedClassName) : null;
-        }
-
-        public ClassTypeReference(Type type)
-        {
-            Type = type;
-        }
-
         public static string GetClassRef(Type type)
         {
             return type != null ? type.FullName + ", " + type.Assembly.GetName().Name : "";
@@ -53,45 +43,15 @@ namespace TypeReferences
             }
         }
 
-        public static implicit operator string(ClassTypeReference typeReference)
-        {
-            return typeReference._classRef;
-        }
-
-        public static implicit operator Type(ClassTypeReference typeReference)
-        {
-            return typeReference.Type;
-        }
-
-        public static implicit operator ClassTypeReference(Type type)
-        {
-            return new ClassTypeReference(type);
-        }
-
         public override string ToString()
         {
             return Type != null ? Type.FullName : "(None)";
         }
     }
 
-    public enum ClassGrouping
-    {
-        None,
-        ByNamespace,
-        ByNamespaceFlat,
-        ByAddComponentMenu,
-    }
-
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public abstract class ClassTypeConstraintAttribute : Attribute
     {
-        public ClassGrouping Grouping = ClassGrouping.ByNamespaceFlat;
-        public bool AllowAbstract;
-
-        public virtual bool IsConstraintSatisfied(Type type)
-        {
-            return AllowAbstract || !type.IsAbstract;
-        }
     }
 
     // Only classes deriving from BaseType.
@@ -106,31 +66,6 @@ namespace TypeReferences
         public ClassExtendsAttribute(Type baseType)
         {
             BaseType = baseType;
-        }
-
-        public override bool IsConstraintSatisfied(Type type)
-        {
-            return base.IsConstraintSatisfied(type) && (BaseType == null || (BaseType.IsAssignableFrom(type) && type != BaseType));
-        }
-    }
-
-    // Only classes implementing InterfaceType.
-    public sealed class ClassImplementsAttribute : ClassTypeConstraintAttribute
-    {
-        public Type InterfaceType { get; private set; }
-
-        public ClassImplementsAttribute()
-        {
-        }
-
-        public ClassImplementsAttribute(Type interfaceType)
-        {
-            InterfaceType = interfaceType;
-        }
-
-        public override bool IsConstraintSatisfied(Type type)
-        {
-            return base.IsConstraintSatisfied(type) && (InterfaceType == null || InterfaceType.IsAssignableFrom(type));
         }
     }
 }
