@@ -44,24 +44,9 @@ public class SmartConsole : MonoBehaviour
         RegisterCommand(name, "", helpDescription, callback);
     }
 
-    public static void RegisterCommand(string name, ConsoleCommandFunction callback)
-    {
-        RegisterCommand(name, "", "", callback);
-    }
-
     public static void UnregisterCommand(string name)
     {
         s_commands.Remove(name);
-    }
-
-    public static bool HasCommand(string name)
-    {
-        return s_commands.ContainsKey(name);
-    }
-
-    public static IEnumerable<Command> Commands
-    {
-        get { return s_commands.Values; }
     }
 
     // Runs the command named by the line's first word; the callback gets the whole line.
@@ -88,11 +73,6 @@ public class SmartConsole : MonoBehaviour
         }
     }
 
-    public static void ExecuteCommand(string name, string parameters)
-    {
-        ExecuteLine(string.IsNullOrEmpty(parameters) ? name : name + " " + parameters);
-    }
-
     public static void WriteLine(string line)
     {
         s_outputHistory.Add(line);
@@ -107,10 +87,5 @@ public class SmartConsole : MonoBehaviour
     public static void Clear()
     {
         s_outputHistory.Clear();
-    }
-
-    public static IList<string> OutputHistory
-    {
-        get { return s_outputHistory.AsReadOnly(); }
     }
 }
