@@ -29,10 +29,7 @@ namespace UnityEngine.UI.Extensions
         public int StartingScreen = 0;
         public float PageStep = 1f;
         public float transitionSpeed = 7.5f;
-        public bool UseFastSwipe = false;
         public bool JumpOnEnable = true;
-        public GameObject NextButton;
-        public GameObject PrevButton;
 
         [SerializeField]
         private SelectionChangeStartEvent m_OnSelectionChangeStartEvent = new SelectionChangeStartEvent();
@@ -51,27 +48,10 @@ namespace UnityEngine.UI.Extensions
         private ScrollRect m_ScrollRect;
         private bool m_Started;
 
-        public SelectionChangeStartEvent OnSelectionChangeStartEvent
-        {
-            get { return m_OnSelectionChangeStartEvent; }
-            set { m_OnSelectionChangeStartEvent = value; }
-        }
-
-        public SelectionPageChangedEvent OnSelectionPageChangedEvent
-        {
-            get { return m_OnSelectionPageChangedEvent; }
-            set { m_OnSelectionPageChangedEvent = value; }
-        }
-
         public SelectionChangeEndEvent OnSelectionChangeEndEvent
         {
             get { return m_OnSelectionChangeEndEvent; }
             set { m_OnSelectionChangeEndEvent = value; }
-        }
-
-        public int CurrentPage
-        {
-            get { return m_CurrentPage; }
         }
 
         private Transform ScreensContainer
