@@ -15,31 +15,6 @@ namespace CurvedUI
 
     public class CurvedUISettings : MonoBehaviour
     {
-        [SerializeField]
-        private int m_Angle = 90;
-        [SerializeField]
-        private bool m_Interactable = true;
-        [SerializeField]
-        private bool m_BlocksRaycasts = true;
-
-        public int Angle
-        {
-            get { return m_Angle; }
-            set { m_Angle = value; }
-        }
-
-        public bool Interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
-
-        public bool BlocksRaycasts
-        {
-            get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
-        }
-
         // Each graphic below the canvas gets the (inert) curving effect once.
         public void AddEffectToChildren()
         {
