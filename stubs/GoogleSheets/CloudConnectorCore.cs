@@ -37,24 +37,11 @@ public class CloudConnectorCore
     }
 
     public static CallBackEventProcessed processedResponseCallback = new CallBackEventProcessed();
-    public static CallBackEventRaw rawResponseCallback = new CallBackEventRaw();
     public static CallBackEventRaw errorResponseCallback = new CallBackEventRaw();
-
-    public static bool debugMode;
 
     public static void GetAllTables(bool runtime = true)
     {
         _request(QueryType.getAllTables);
-    }
-
-    public static void GetTable(string tableTypeName, bool runtime = true)
-    {
-        _request(QueryType.getTable);
-    }
-
-    public static void GetObjectsByField(string objTypeName, string searchFieldName, string searchValue, bool runtime = true)
-    {
-        _request(QueryType.getObjects);
     }
 
     private static void _request(QueryType query)
