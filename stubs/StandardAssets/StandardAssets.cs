@@ -9,11 +9,6 @@ namespace UnityStandardAssets.ImageEffects
 {
     public class DepthOfField : MonoBehaviour
     {
-        public bool visualizeFocus;
-        public float focalLength = 10f;
-        public float focalSize = 0.05f;
-        public float aperture = 0.5f;
-        public Transform focalTransform;
     }
 }
 
@@ -21,7 +16,6 @@ namespace VRStandardAssets.Utils
 {
     public class VRCameraFade : MonoBehaviour
     {
-        public float fadeDuration = 2f;
         public Color fadeColor = Color.black;
 
         private bool m_isFading;
@@ -32,11 +26,6 @@ namespace VRStandardAssets.Utils
         private float m_elapsed;
 
         public event Action OnFadeComplete;
-
-        public bool IsFading
-        {
-            get { return m_isFading; }
-        }
 
         /// <summary>Opacity of the fade colour over the view: 0 clear, 1 fully faded.</summary>
         public float FadeAlpha
