@@ -13,19 +13,10 @@ namespace UnityEngine.Rendering.PostProcessing
         }
 
         public Antialiasing antialiasingMode = Antialiasing.None;
-        public SubpixelMorphologicalAntialiasing subpixelMorphologicalAntialiasing = new SubpixelMorphologicalAntialiasing();
     }
 
     [System.Serializable]
     public sealed class SubpixelMorphologicalAntialiasing
     {
-        public enum Quality
-        {
-            Low,
-            Medium,
-            High
-        }
-
-        public Quality quality = Quality.High;
     }
 }
