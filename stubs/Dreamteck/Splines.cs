@@ -11,14 +11,6 @@ namespace Dreamteck.Splines
         public Vector3 normal;
         public float size;
         public Color color;
-
-        public SplinePoint(Vector3 position, Vector3 normal)
-        {
-            this.position = position;
-            this.normal = normal;
-            size = 1f;
-            color = Color.white;
-        }
     }
 
     /// <summary>The result of evaluating a spline at a percent: position, normal, direction, size, colour.</summary>
