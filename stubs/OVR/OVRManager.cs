@@ -65,16 +65,6 @@ public class OVRGazePointer : MonoBehaviour
         }
     }
 
-    public Vector3 cursorDestination
-    {
-        get { return m_cursorDestination; }
-    }
-
-    public bool showRequested
-    {
-        get { return m_showRequested; }
-    }
-
     /// <summary>Places the cursor at the hit point of a ray from start.</summary>
     public void SetCursorStartDest(Vector3 start, Vector3 dest, Vector3 normal)
     {
