@@ -7,8 +7,5 @@ namespace Sigtrap.VrTunnellingPro
     public class Tunnelling : MonoBehaviour
     {
         public Transform motionTarget;
-        public Color effectColor = Color.black;
-        public float effectCoverage = 0.75f;
-        public float effectFeather = 0.1f;
     }
 }
