@@ -4,19 +4,14 @@ using UnityEngine;
 
 public class SteamVR_ControllerManager : MonoBehaviour
 {
-    public GameObject left;
-    public GameObject right;
 }
 
 public class SteamVR_TrackedObject : MonoBehaviour
 {
-    public bool isValid;
 }
 
 public class SteamVR_RenderModel : MonoBehaviour
 {
-    public string renderModelName;
-
     /// <summary>Reloads the controller model from the runtime; no runtime, so nothing is loaded.</summary>
     public void UpdateModel(bool force = false)
     {
