@@ -27,8 +27,4 @@ public static class DebugExtension
     public static void DrawBounds(Bounds bounds, float duration = 0, bool depthTest = true)
     {
     }
-
-    public static void DrawBounds(Bounds bounds, Color color, float duration = 0, bool depthTest = true)
-    {
-    }
 }
