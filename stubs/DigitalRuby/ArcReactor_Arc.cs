@@ -21,11 +21,6 @@ public class ArcReactor_Arc : MonoBehaviour
 
     private Vector3[] m_resultingShape = new Vector3[0];
 
-    public Vector3[] ResultingShape
-    {
-        get { return m_resultingShape; }
-    }
-
     /// <summary>Computes the arc's points from shapePoints (Catmull-Rom or straight segments).</summary>
     public void FillResultingShape()
     {
