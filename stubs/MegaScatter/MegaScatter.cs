@@ -12,7 +12,6 @@ public class MegaScatterCollisionObj
 public class MegaScatterMesh : MonoBehaviour
 {
     public List<MegaScatterCollisionObj> surfaces = new List<MegaScatterCollisionObj>();
-    public int seed;
 
     public int ScatterCount { get; private set; }
 
