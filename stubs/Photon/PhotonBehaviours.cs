@@ -67,10 +67,6 @@ namespace Photon
         {
         }
 
-        public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
-        {
-        }
-
         public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg)
         {
         }
@@ -80,10 +76,6 @@ namespace Photon
         }
 
         public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged)
-        {
-        }
-
-        public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
         {
         }
 
