@@ -32,7 +32,6 @@ namespace UnityEngine
     public partial class AudioClip : Object { }
     public partial class AudioSource : Behaviour { }
     public partial class TextAsset : Object { }
-    public partial class Font : Object { }
 
     // stubs/UnityEngine.UI
     public partial class RectTransform : Transform { }

@@ -5,12 +5,6 @@ using System;
 
 namespace UnityEngine.Playables
 {
-    public enum PlayState
-    {
-        Paused = 0,
-        Playing = 1,
-    }
-
     public abstract class PlayableAsset : ScriptableObject
     {
     }

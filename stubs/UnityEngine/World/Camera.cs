@@ -121,33 +121,12 @@ namespace UnityEngine
         {
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float halfHeight = HalfHeightAt(local.z);
-            float halfWidth = halfHeight * aspect;
-            float vx = halfWidth != 0f ? local.x / halfWidth * 0.5f + 0.5f : 0.5f;
-            float vy = halfHeight != 0f ? local.y / halfHeight * 0.5f + 0.5f : 0.5f;
-            return new Vector3(vx, vy, local.z);
-        }
-
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             float halfHeight = HalfHeightAt(position.z);
             float halfWidth = halfHeight * aspect;
             Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            return ViewportToScreenPoint(WorldToViewportPoint(position));
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect r = pixelRect;
-            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
