@@ -1,6 +1,4 @@
-// Stand-in for Kryz.CharacterStats: a stat with a base value and modifiers. The value is the base plus the
-// flat modifiers, times (1 + the sum of each run of additive percentages), times (1 + each multiplicative
-// percentage), applied in the modifiers' order and rounded to 4 decimals; it is recomputed when changed.
+// Stand-in for Kryz.CharacterStats: only its namespace, which a game file imports; the enum keeps it.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
