@@ -23,10 +23,6 @@ namespace Photon
 
     public class PunBehaviour : MonoBehaviour
     {
-        public virtual void OnConnectedToPhoton()
-        {
-        }
-
         public virtual void OnLeftRoom()
         {
         }
@@ -51,18 +47,6 @@ namespace Photon
         {
         }
 
-        public virtual void OnLeftLobby()
-        {
-        }
-
-        public virtual void OnFailedToConnectToPhoton(DisconnectCause cause)
-        {
-        }
-
-        public virtual void OnConnectionFail(DisconnectCause cause)
-        {
-        }
-
         public virtual void OnDisconnectedFromPhoton()
         {
         }
@@ -83,10 +67,6 @@ namespace Photon
         {
         }
 
-        public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
-        {
-        }
-
         public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg)
         {
         }
@@ -96,10 +76,6 @@ namespace Photon
         }
 
         public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged)
-        {
-        }
-
-        public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
         {
         }
 
