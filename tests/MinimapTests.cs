@@ -34,7 +34,7 @@ public class MinimapTests : IDisposable
         new GameObject("SDKManager").AddComponent<VRTK.VRTK_SDKManager>();
         LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
 
-        Transform assets = m_match.Tower.PrefabRoot.transform;
+        Transform assets = m_match.PrefabRoot.transform;
         m_shared = ScriptableObject.CreateInstance<MinimapDataShared>();
         m_shared.RegionPrefab = Ui("MinimapRegion", assets).gameObject;
         m_shared.MarkerPrefab = Ui("MinimapMarker", assets).gameObject;
@@ -46,9 +46,9 @@ public class MinimapTests : IDisposable
         m_shared.RegionBlendAmount = 0.5f;
         m_shared.NeutralRegionColor = Color.grey;
         m_shared.DarkShroudAOEColor = Color.black;
-        m_shared.DarkShroudEffectAlly = TowerArena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
-        m_shared.DarkShroudEffectEnemy = TowerArena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
-        TowerArena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
+        m_shared.DarkShroudEffectAlly = Arena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        m_shared.DarkShroudEffectEnemy = Arena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        Arena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
         m_shared.PFWOffsetSpeed = 2f;
         m_shared.OffscreenSpeed = 4f;
         m_shared.WorldRadius = 50f;
@@ -134,8 +134,8 @@ public class MinimapTests : IDisposable
 
     private StatusEffectTower TowerPrefab()
     {
-        StatusEffectTower prefab = m_match.Tower.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        StatusEffectTower prefab = m_match.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
+        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         return prefab;
     }
 
@@ -149,18 +149,18 @@ public class MinimapTests : IDisposable
         UnityEngine.AI.NavMesh.RemoveAllNavMeshData();
         UnityEngine.AI.NavMesh.AddNavMeshData(new UnityEngine.AI.NavMeshData(new Bounds(Vector3.zero, new Vector3(40f, 0f, 40f))));
         var go = new GameObject("Giant_Still");
-        go.transform.SetParent(m_match.Tower.PrefabRoot.transform, false);
+        go.transform.SetParent(m_match.PrefabRoot.transform, false);
         var agent = go.AddComponent<UnityEngine.AI.NavMeshAgent>();
         go.AddComponent<RALRENOR.Pathfinding.UnityPathfinder>().Agent = agent;
         go.AddComponent<CapsuleCollider>().radius = 0.05f;
         var unit = go.AddComponent<RALRENOR.Units.Giant>();
         unit.m_entityType = EntityType.Unit;
-        unit.AllBattleStats = TowerArena.Stats(20f);
-        unit.KeywordStats = TowerArena.Keywords();
-        unit.AudioPlayer = TowerArena.Audio<RALRENOR.Audio.UnitAudioPlayer>();
-        var list = new List<NetEntity>(m_match.Tower.Prefabs.EntityPrefabs);
+        unit.AllBattleStats = Arena.Stats(20f);
+        unit.KeywordStats = Arena.Keywords();
+        unit.AudioPlayer = Arena.Audio<RALRENOR.Audio.UnitAudioPlayer>();
+        var list = new List<NetEntity>(m_match.Prefabs.EntityPrefabs);
         list.Add(unit);
-        m_match.Tower.Prefabs.EntityPrefabs = list.ToArray();
+        m_match.Prefabs.EntityPrefabs = list.ToArray();
         typeof(NetManager).GetMethod("_cacheEntityPrefabStringTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NetManager.Instance, null);
         return unit;
     }
@@ -170,25 +170,25 @@ public class MinimapTests : IDisposable
     private Minimap War(int seat)
     {
         m_match.Seated();
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
+        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
+        Arena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
         m_match.Enter(GameManager.State.WaitingForFactionChoices);
         RALRENOR.UI.Controllers.HUDController.Instance.PlayerDataList = m_match.Gm.PlayerDataList;
         m_match.Gm.InfoMessageDisplay.ToggleVisibility(true); // the HUD shown, as the closing card widget shows it
         m_match.Chosen();
         m_match.Enter(GameManager.State.War);
-        var go = (GameObject)TowerArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
+        var go = (GameObject)Arena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
         return go.GetComponent<Minimap>();
     }
 
     private static GameObject Marker(Minimap minimap, Entity entity)
     {
-        return ((Dictionary<Entity, GameObject>)TowerArena.GetPrivate(minimap, "markers"))[entity];
+        return ((Dictionary<Entity, GameObject>)Arena.GetPrivate(minimap, "markers"))[entity];
     }
 
     private static Color Tint(Region region, Minimap minimap)
     {
-        return ((Dictionary<Region, GameObject>)TowerArena.GetPrivate(minimap, "regions"))[region].GetComponent<Image>().color;
+        return ((Dictionary<Region, GameObject>)Arena.GetPrivate(minimap, "regions"))[region].GetComponent<Image>().color;
     }
 
     private static int Shown(Transform parent)
@@ -207,7 +207,7 @@ public class MinimapTests : IDisposable
     public void MatchPutsUpTheMinimapWithTintedRegionsMarkersAndTheShroudArea()
     {
         Minimap minimap = War(1);
-        StatusEffectTower tower = m_match.Tower.Spawn(m_match.Gods[0], TowerPrefab(), new Vector3(10f, 0f, -20f), 0);
+        StatusEffectTower tower = m_match.Spawn(m_match.Gods[0], TowerPrefab(), new Vector3(10f, 0f, -20f), 0);
         FlagTower flag = m_match.FlagTowers(m_match.Gods[1], 1)[0];
         Region claimed = m_match.Gods[0].Seat.Regions[0];
         claimed.Claim(m_match.Gods[0]);
@@ -242,7 +242,7 @@ public class MinimapTests : IDisposable
         region.Claim(m_match.Gods[1]);
         Engine.RunFrames(2);
         Color beforeMarkers = Tint(region, minimap);
-        m_match.Tower.Spawn(m_match.Gods[1], TowerPrefab(), new Vector3(0f, 0f, 20f), 0);
+        m_match.Spawn(m_match.Gods[1], TowerPrefab(), new Vector3(0f, 0f, 20f), 0);
         Color owned = Tint(region, minimap);
         region.Unclaim(m_match.Gods[1]);
         Engine.RunFrames(2);
@@ -262,7 +262,7 @@ public class MinimapTests : IDisposable
         var units = new RALRENOR.Units.Giant[4];
         for (int i = 0; i < 4; ++i)
         {
-            units[i] = m_match.Tower.Spawn(m_match.Gods[i / 2], prefab, new Vector3(i * 3f, 0f, 0f));
+            units[i] = m_match.Spawn(m_match.Gods[i / 2], prefab, new Vector3(i * 3f, 0f, 0f));
         }
         units[0].AddStatusEffect(m_shared.DarkShroudEffectEnemy, EntityType.None);  // ours, shrouded by the enemy
         units[1].AddStatusEffect(m_shared.DarkShroudEffectAlly, EntityType.None);   // ours, shrouded by us
@@ -270,8 +270,8 @@ public class MinimapTests : IDisposable
         units[3].AddStatusEffect(m_shared.DarkShroudEffectEnemy, EntityType.None);  // theirs, shrouded by us
         Engine.RunFrames(2);
         bool[] seen = Array.ConvertAll(units, u => Marker(minimap, u).activeSelf);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Spectator);
-        TowerArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
+        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Spectator);
+        Arena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
         Engine.RunFrames(2);
 
         Assert.Equal(new[] { false, true, false, true }, seen);
