@@ -34,7 +34,7 @@ public static class Arena
 {
     const string ArenaScene = "HumanArena";
     const string MapScene = "HumanMap";
-    const int GroundLayer = 9;
+    const int GroundLayer = 12; // the table mesh layer (Player, DemonLordPathfinder)
     const int RegionLayer = 14;
     const int MediumAgent = 1; // the AI reads the regions on layer mask 16384 (GameRegionManager)
     const float HalfWidth = 4f;
@@ -102,8 +102,8 @@ public static class Arena
         PlayerParts(player, prefabs, sceneData.MapConfig.RadiusIndicatorPrefab);
         var playerData = ScriptableObject.CreateInstance<PlayerDataList>();
         playerData.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
-        playerData.EntityLayers = new List<LayerMask> { 1 << 11, 1 << 12 };
-        playerData.AttackLayers = new List<LayerMask> { 1 << 12, 1 << 11 };
+        playerData.EntityLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
+        playerData.AttackLayers = new List<LayerMask> { 1 << 11, 1 << 10 };
         Hud(canvas2D, playerData);
         var map = BuildMap(sceneData.MapConfig, SeatScroll(prefabs));
         SceneManager.sceneLoaded += (scene, mode) =>
