@@ -319,7 +319,7 @@ public static class Arena
             int uses;
             s_uses.TryGetValue(key, out uses);
             if (instance.NumUses > uses)
-                Debug.Log("#GM# " + god.Name + " cast " + instance.GetData().CardName);
+                Debug.Log("#GM# " + (string.IsNullOrEmpty(god.Name) ? "Seat " + god.SeatNumber : god.Name) + " cast " + instance.GetData().CardName);
             s_uses[key] = instance.NumUses;
         }
     }
@@ -456,6 +456,9 @@ public static class Arena
         var entity = (NetEntity)go.AddComponent(type);
         if (go.GetComponent<DemonLordPathfinder>() != null)
             go.GetComponent<DemonLordPathfinder>().ThisUnit = (Unit)entity;
+        var unit = entity as Unit;
+        if (unit != null)
+            unit.AudioPlayer = ScriptableObject.CreateInstance<RALRENOR.Audio.UnitAudioPlayer>();
         var tower = entity as Tower;
         if (tower != null)
         {
@@ -525,6 +528,7 @@ public static class Arena
         Resources.Register(player.GodPrefab.name, player.GodPrefab);
         player.RadiusIndicatorPrefab = radiusIndicator;
         player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
+        player.TowerTargettingIndicator.TargettingArc = Add<ArcReactor_Arc>("TargettingArc", prefabs);
         var cursor = Add<GameCursor>("Cursor", prefabs);
         cursor.GroundCursor = NewObject("GroundCursor", cursor.transform);
         cursor.MPCursor = Add<TextMeshProUGUI>("MPCursor", cursor.transform).gameObject;
@@ -539,7 +543,7 @@ public static class Arena
         widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
         widget.WidgetCardContainer = widget.transform;
         widget.Background = NewObject("Background", widget.transform);
-        widget.gameObject.AddComponent<Animator>();
+        widget.gameObject.AddComponent<Animator>().runtimeAnimatorController = WidgetAnimations();
         widget.EmptySlotCapPrefab = NewObject("EmptySlotCap", prefabs);
         widget.VisualScale = Vector3.one;
         widget.UnitSwapButton = Add<Button>("SwapButton", NewObject("SwapButtonHolder", widget.transform).transform).gameObject;
@@ -598,13 +602,32 @@ public static class Arena
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
     }
 
-    // Where the hand's cards sit: eight slots for each card order.
+    // The 2D hand's animator states: "Open" and "Close" triggers; the ChooserWidget2DAnimBehaviour tells the widget
+    // when the closing animation has ended (it then reopens with the next hand).
+    static RuntimeAnimatorController WidgetAnimations()
+    {
+        var controller = new RuntimeAnimatorController();
+        controller.AddParameter("Open", AnimatorControllerParameterType.Trigger);
+        controller.AddParameter("Close", AnimatorControllerParameterType.Trigger);
+        var closed = ScriptableObject.CreateInstance<ChooserWidget2DAnimBehaviour>();
+        closed.Event = ChooserWidget2DAnimBehaviour.AnimEvent.WidgetClosed;
+        closed.OnExit = true;
+        controller.AddState("Closed", 0.25f);
+        controller.AddState("Open", 0.25f);
+        controller.AddState("Closing", 0.25f, false, null, null, closed);
+        controller.AddTransition("Closed", "Open", -1f, "Open", AnimatorConditionMode.If, 0f);
+        controller.AddTransition("Open", "Closing", -1f, "Close", AnimatorConditionMode.If, 0f);
+        controller.AddTransition("Closing", "Closed", 1f);
+        return controller;
+    }
+
+    // Where the hand's cards sit: four slots for each card order (number keys 1-4 the secondary cards, 5-8 the primary).
     static ChooserWidgetLayout2D Layout(string name, Transform widget)
     {
         var layout = Add<ChooserWidgetLayout2D>(name, widget);
-        layout.PrimarySlots = new Transform[8];
-        layout.SecondarySlots = new Transform[8];
-        for (int i = 0; i < 8; i++)
+        layout.PrimarySlots = new Transform[4];
+        layout.SecondarySlots = new Transform[4];
+        for (int i = 0; i < 4; i++)
         {
             layout.PrimarySlots[i] = NewObject("Primary" + i, layout.transform).transform;
             layout.SecondarySlots[i] = NewObject("Secondary" + i, layout.transform).transform;
