@@ -72,7 +72,7 @@ public static class Arena
         new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
     };
 
-    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh, Player player, Transform canvas2D)
+    public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh, Player player, Transform canvas2D, ControllerProviderSO controllers)
     {
         var single = Add<SinglePlayerNavState>("SinglePlayerNavState", realm.transform);
         var practice = Add<SetupPracticeModeState>("SetupPracticeModeState", realm.transform);
@@ -202,6 +202,11 @@ public static class Arena
         Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
         Add<SpellManager>("SpellManager", mapSystems.transform);
         Add<StatusAreaEffectManager>("StatusAreaEffectManager", mapSystems.transform);
+        Add<ExplosionManager>("ExplosionManager", mapSystems.transform).ExplosionPrefabs.Add(prefabs.Find("FlagTowerExplosion").gameObject);
+        var impacts = Add<RALRENOR.Audio.CombatImpactAudioManager>("CombatImpactAudio", mapSystems.transform);
+        impacts.EntityTypes = new Dictionary<EntityType, RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair>(); // each card's entity: the default hit sounds
+        foreach (var card in Cards)
+            impacts.EntityTypes[(EntityType)card[2]] = new RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair();
         var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
         pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
         var gm = Add<GameManager>("GameManager", mapSystems.transform);
@@ -222,6 +227,7 @@ public static class Arena
         gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
         gm.BeginRoundControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.BeginRoundControllerPrefab.transform);
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
+        controllers.EndOfMatchController = EndOfMatch(prefabs, playerData, realm.FactionInfoList, room.MaskList);
         room.MapSystemsPrefab = mapSystems;
 
         var ai = NewObject("AIPlayer", prefabs);
@@ -466,6 +472,11 @@ public static class Arena
             tower.VisualsRoot = NewObject("Visuals", go.transform).transform;
             tower.VisualsRoot.gameObject.AddComponent<Animator>();
             tower.Visuals = new Renderer[0];
+            tower.DamagePFXPrefab = NewObject("DamagePFX", prefabs);
+            tower.DestroyedVisualsPrefab = NewObject(name + "Destroyed", prefabs).transform; // the ruin, its skull over it
+            var skull = Add<TowerSkull>("Skull", tower.DestroyedVisualsPrefab);
+            skull.SkullRenderer = skull.gameObject.AddComponent<MeshRenderer>();
+            skull.SkullRenderer.sharedMaterial = new Material(Shader.Find("Standard"));
             Add<CapsuleCollider>("Body", go.transform);
         }
         var trap = entity as Trap;
@@ -497,6 +508,9 @@ public static class Arena
             flag.CrownLocator = NewObject("Crown", go.transform).transform;
             flag.NumberLocator = NewObject("Number", go.transform).transform;
             flag.ShieldLocator = NewObject("Shield", go.transform).transform;
+            flag.ExplosionPrefab = NewObject("FlagTowerExplosion", prefabs);
+            flag.Exclamation = Add<Exclamation>("Exclamation", go.transform);
+            flag.Exclamation.gameObject.AddComponent<Animator>();
         }
         var spell = entity as Spell;
         if (spell != null)
@@ -687,6 +701,39 @@ public static class Arena
         projectile.AddComponent<Arrow>();
         Resources.Register(projectile.name, projectile);
         return projectile;
+    }
+
+    // The results page (EndOfMatchController.Create) on its own scroll: the header, a seat's panel (the page clones it
+    // for the second seat) with its score, XP texts and bar, and the XP rewards and level table it awards from.
+    static EndOfMatchController EndOfMatch(Transform prefabs, PlayerDataList playerData, FactionInfoList factions, MaskData masks)
+    {
+        var results = Add<EndOfMatchController>("EndOfMatch", prefabs);
+        results.PaperScrollPrefab = SeatScroll(prefabs);
+        results.Rewards = ScriptableObject.CreateInstance<XpRewards>();
+        results.GodLevels = Scene.Data<GodLevels>("GodLevels.json");
+        results.PlayerDataList = playerData;
+        results.FactionInfoList = factions;
+        results.StatueData = ScriptableObject.CreateInstance<StatueData>();
+        results.StatueData.StatueList = new List<StatueData.StatueAndLevel>();
+        results.MaskData = masks;
+        results.HeaderText = Add<TextMeshProUGUI>("Header", results.transform);
+        results.CloseMenuButton = Add<Button>("CloseMenuButton", results.transform);
+        results.Divider = NewObject("Divider", results.transform);
+        results.AudioSource = results.gameObject.AddComponent<AudioSource>();
+        results.ObjectsToHide = new List<GameObject>();
+        var seat = Add<EndOfMatchPlayerComponents>("Seat", results.transform);
+        seat.PlayerNameText = Add<TextMeshProUGUI>("PlayerName", seat.transform);
+        seat.ScoreText = Add<TextMeshProUGUI>("Score", seat.transform);
+        seat.StatusText = Add<TextMeshProUGUI>("Status", seat.transform);
+        seat.XpText = Add<TextMeshProUGUI>("Xp", seat.transform);
+        seat.TotalXpText = Add<TextMeshProUGUI>("TotalXp", seat.transform);
+        seat.StatusBox = Add<Image>("StatusBox", seat.transform).gameObject;
+        seat.StatusBox.AddComponent<Animator>();
+        seat.LevelUpBox = NewObject("LevelUpBox", seat.transform);
+        seat.XPBar = Add<PlayerXpBar>("XpBar", seat.transform);
+        seat.XPBar.FillImage = seat.XPBar.gameObject.AddComponent<Image>();
+        seat.TeamColored = new Graphic[0];
+        return results;
     }
 
     // A seat's scroll (the Begin Next Round page), laid out as the main one.

@@ -207,7 +207,7 @@ public static class Scene
         connecting.ReturnState = mainMenu;
         room.ErrorState = error;
         room.InRealmState = realm;
-        Arena.Build(prefabs.transform, realm, mainMenu, room, commonData, staticNavMesh, playerPrefab, canvas2D.transform);
+        Arena.Build(prefabs.transform, realm, mainMenu, room, commonData, staticNavMesh, playerPrefab, canvas2D.transform, controllerManager.VRControllers);
 
         boot.SetActive(true);
         ui.SetActive(true);

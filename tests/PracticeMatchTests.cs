@@ -1,0 +1,148 @@
+// A practice match against the AI as the start builds it (Scene.Build, Arena.cs), through Single Player → Practice →
+// Create into the offline match: the AI god casts cards in PrepareForWar and in War (J74/J75); a fallen flag tower
+// scores, and the match ends with the winner and the XP the results page awards (J23-J34, J111, J126); a tie after
+// the last round goes to sudden death, where the first flag tower to fall decides the match.
+using System;
+using System.Linq;
+using RALRENOR;
+using RALRENOR.AI;
+using RALRENOR.Entities;
+using RALRENOR.GameStates;
+using RALRENOR.Net;
+using RALRENOR.UI.Controllers;
+using UnityEngine;
+using Xunit;
+
+public class PracticeMatchTests : IDisposable
+{
+    private readonly CleanBoot m_boot = new CleanBoot();
+    private GameState m_root;
+
+    public void Dispose()
+    {
+        m_boot.Dispose();
+    }
+
+    [Fact]
+    public void TheAiGodCastsCardsInPrepareForWarAndInWar()
+    {
+        ToPracticeMatch();
+        var game = GameManager.Instance;
+
+        RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
+        RunUntil(() => AiCasts() > 0 || game.GameState != GameManager.State.PrepareForWar, 600);
+        int castInPrepare = AiCasts();
+        InputLines.Run("click ReadyButton");
+        RunUntil(() => game.GameState == GameManager.State.War, 600);
+        RunUntil(() => AiCasts() > castInPrepare || game.GameState != GameManager.State.War, 600);
+
+        Assert.True(castInPrepare > 0);
+        Assert.Equal(GameManager.State.War, game.GameState);
+        Assert.True(AiCasts() > castInPrepare);
+    }
+
+    [Fact]
+    public void AFallenFlagTowerScoresAndTheMatchEndsWithTheWinnerAndTheXpTheResultsAward()
+    {
+        ToPracticeMatch();
+        var game = ShortRounds();
+        int xpBefore = PlayerProfile.CurrentPlayer.DivinityPoints;
+        RunUntil(() => game.GameState == GameManager.State.War, 1200);
+
+        FlagTowerOf(1).TakeDamage(Player.LocalPlayer.God, Vector3.zero, 1000f, false, 0f, 0f, EntityType.Warrior);
+        Engine.RunFrames(5);
+        Assert.Equal(1, game.GetScoreForSeat(0));
+        Assert.Equal(0, game.GetScoreForSeat(1));
+
+        PlayRounds(game, GameManager.State.Results);
+        Assert.Equal(0, game.GetWinnerSeatNumber());
+        Assert.True(game.GetWinner().IsLocalPlayer());
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<EndOfMatchController>());
+        Assert.Equal(xpBefore + game.Rewards.GetTotalXpReward(1, game.GetTotalTowersPerSide(), true, false), PlayerProfile.CurrentPlayer.DivinityPoints);
+    }
+
+    [Fact]
+    public void ATieAfterTheLastRoundGoesToSuddenDeathWhereTheFirstFlagTowerToFallDecides()
+    {
+        ToPracticeMatch();
+        var game = ShortRounds();
+
+        PlayRounds(game, GameManager.State.SuddenDeath);
+        Assert.Equal(game.NumberOfRounds, game.RoundNumber);
+        Assert.Equal(0, game.GetScoreForSeat(0) + game.GetScoreForSeat(1));
+        Engine.RunFrames(60);
+        Assert.Equal(GameManager.State.SuddenDeath, game.GameState);
+
+        FlagTowerOf(0).TakeDamage(Player.LocalPlayer.God.GetOpponent(), Vector3.zero, 1000f, false, 0f, 0f, EntityType.Warrior);
+        RunUntil(() => game.GameState == GameManager.State.Results, 120);
+        Assert.Equal(GameManager.State.Results, game.GameState);
+        Assert.Equal(1, game.GetWinnerSeatNumber());
+    }
+
+    // The match's phases shortened so that its three rounds pass in a few seconds.
+    private static GameManager ShortRounds()
+    {
+        var game = GameManager.Instance;
+        game.PrepareForWarTime = 1f;
+        game.WarTime = 2f;
+        return game;
+    }
+
+    // Plays on as the local player does (Ready in each prepare, Begin Next Round after each round) until the state.
+    private static void PlayRounds(GameManager game, GameManager.State until)
+    {
+        for (int frame = 0; frame < 6000 && game.GameState != until; frame++)
+        {
+            if (frame % 30 == 0 && game.GameState == GameManager.State.PrepareForWar)
+                InputLines.Run("click ReadyButton");
+            if (frame % 30 == 0 && game.GameState == GameManager.State.RoundOver)
+                InputLines.Run("click BeginNextRoundButton");
+            Engine.Step();
+        }
+        Assert.Equal(until, game.GameState);
+    }
+
+    // One of the seat's flag towers, standing.
+    private static FlagTower FlagTowerOf(int seat)
+    {
+        return UnityEngine.Object.FindObjectsOfType<FlagTower>().First(tower => tower.OwnerGod.SeatNumber == seat && !tower.IsDestroyed());
+    }
+
+    // The cards the AI god has cast so far (its card instances' uses).
+    private static int AiCasts()
+    {
+        var ai = UnityEngine.Object.FindObjectOfType<AIPlayer>();
+        if (ai == null || ai.Cards == null)
+            return 0;
+        return ai.Cards.Sum(card => ai.GetCardInstanceList().GetCardInstance(card) != null ? ai.GetCardInstanceList().GetCardInstance(card).NumUses : 0);
+    }
+
+    // A returning user boots offline to the main menu, then Single Player → Practice (Human map, Human opponent,
+    // medium) → Create, and picks the Human faction at the seat's scroll.
+    private void ToPracticeMatch()
+    {
+        m_root = m_boot.ReturningPlayerToMainMenu();
+        InputLines.Run("wait 100");
+        InputLines.Run("click SinglePlayerButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click PracticeButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click HumanOpponent");
+        InputLines.Run("click MediumButton");
+        InputLines.Run("click CreateButton");
+        RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
+        InputLines.Run("wait 60");
+        InputLines.Run("click HumanFactionButton");
+    }
+
+    private static int RunUntil(Func<bool> done, int maxFrames)
+    {
+        int frames = 0;
+        while (frames < maxFrames && !done())
+        {
+            Engine.Step();
+            frames++;
+        }
+        return frames;
+    }
+}
