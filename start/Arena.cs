@@ -281,9 +281,9 @@ public static class Arena
     }
 
     // After each frame: what the match log shows and GameManager doesn't log itself (the phase when it changes, each
-    // card a god casts, the score when a flag tower falls, the winner, the XP the profile gains), then the AI brain's
-    // thread takes the frame's game state before the next frame runs, for at most a frame's time, as it would
-    // between the engine's frames.
+    // card a god casts, each tower destroyed, the score when a flag tower falls, the winner, the XP the profile
+    // gains), then the AI brain's thread takes the frame's game state before the next frame runs, for at most a
+    // frame's time, as it would between the engine's frames.
     static void FrameEnded()
     {
         var gm = GameManager.Instance;
@@ -297,6 +297,11 @@ public static class Arena
         {
             foreach (var god in Object.FindObjectsOfType<God>())
                 LogCasts(god);
+            foreach (var tower in Object.FindObjectsOfType<Tower>())
+            {
+                if (tower.IsDestroyed() && s_destroyed.Add(tower))
+                    Debug.Log("#GM# " + (tower.OwnerGod != null ? "Seat " + tower.OwnerGod.SeatNumber + "'s " : "") + tower.CardName + " was destroyed");
+            }
             string score = gm.GetScoreForSeat(0) + "-" + gm.GetScoreForSeat(1);
             if (s_score != null && score != s_score)
                 Debug.Log("#GM# A flag tower fell. Score: " + score);
@@ -336,6 +341,7 @@ public static class Arena
     static string s_score;
     static int s_xp = -1;
     static readonly Dictionary<string, int> s_uses = new Dictionary<string, int>();
+    static readonly HashSet<Tower> s_destroyed = new HashSet<Tower>();
     static readonly System.Reflection.FieldInfo s_instances = typeof(CardInstanceList).GetField("m_nameInstanceMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -424,6 +430,8 @@ public static class Arena
             Add<CameraPosition>(sides[s] + "OverviewCamera", map.transform).transform.position = new Vector3(0f, 20f, z * 2f);
             map.GetComponent<Map>().CameraDefaults[s] = view;
         }
+        // The units' health bars, built in one mesh.
+        Add<MeshFilter>("HealthBars", map.transform).gameObject.AddComponent<HealthBarBuilder>();
         var pointsOfInterest = map.AddComponent<PointsOfInterest>();
         pointsOfInterest.HomePosition = map.GetComponent<Map>().CameraDefaults[0];
         pointsOfInterest.TabTargetPosition = pointsOfInterest.HomePosition;
@@ -456,6 +464,14 @@ public static class Arena
             }
             else
                 go.AddComponent<UnityPathfinder>().Agent = agent;
+            // The unit's renderer plays the animator's states; the goals wait on their clips' events.
+            var unitRenderer = type == typeof(UndyingHorror) ? go.AddComponent<UndyingHorrorRenderer>() : go.AddComponent<BasicUnitRenderer>();
+            go.AddComponent<Animator>().runtimeAnimatorController = UnitAnimations();
+            unitRenderer.SkinnedRoot = go;
+            unitRenderer.DontUseAnimInstance = true;
+            unitRenderer.AttackAnimNames = new[] { "Attack" };
+            unitRenderer.Visuals = new Renderer[0];
+            unitRenderer.HealthBarPosition = go.transform;
         }
         if (typeof(Trap).IsAssignableFrom(type))
             Add<SphereCollider>("Trigger", go.transform).gameObject.AddComponent<TrapTrigger>();
@@ -522,6 +538,8 @@ public static class Arena
         if (asEntity != null)
         {
             asEntity.KeywordStats = ScriptableObject.CreateInstance<UnitKeywordStats>();
+            if (typeof(Unit).IsAssignableFrom(type) && !typeof(ProjectileUnit).IsAssignableFrom(type))
+                asEntity.KeywordStats.AttackModifier = AttackModifier.Melee; // units without projectiles strike in melee
             asEntity.KeywordStats.LevelUpStats = new UnitLevelUpStats { AmountPerLevel = new List<float> { 10f, 20f, 30f } };
             asEntity.AllBattleStats = ScriptableObject.CreateInstance<BattleStatLevels>();
             for (int level = 0; level < 4; level++)
@@ -616,6 +634,30 @@ public static class Arena
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
     }
 
+    // A unit's animations: it spawns, idles and attacks; the clips send the events that the unit goals listen for.
+    static RuntimeAnimatorController UnitAnimations()
+    {
+        var spawn = new AnimationClip { name = "Spawn", length = 1f };
+        spawn.events = new[] { UnitEvent("SpawnComplete", 1f) };
+        var attack = new AnimationClip { name = "Attack", length = 0.6f };
+        attack.events = new[] { UnitEvent("meleeAttack", 0.3f), UnitEvent("projectileReleased", 0.3f), UnitEvent("attackFinished", 0.6f) };
+        var controller = new RuntimeAnimatorController();
+        controller.AddParameter("Attack", AnimatorControllerParameterType.Trigger);
+        controller.AddState("Idle", 1f, true);
+        controller.AddState("Spawn", 0f, false, spawn);
+        controller.AddState("Attack", 0f, false, attack);
+        controller.AddTransition("Spawn", "Idle", 1f);
+        controller.AddTransition(null, "Attack", -1f, "Attack", AnimatorConditionMode.If, 0f);
+        controller.AddTransition("Attack", "Idle", 1f);
+        return controller;
+    }
+
+    // An animation event that BasicUnitRenderer passes on to the unit's listeners.
+    static AnimationEvent UnitEvent(string name, float time)
+    {
+        return new AnimationEvent { functionName = "OnAnimEventTriggered", stringParameter = name, time = time };
+    }
+
     // The 2D hand's animator states: "Open" and "Close" triggers; the ChooserWidget2DAnimBehaviour tells the widget
     // when the closing animation has ended (it then reopens with the next hand).
     static RuntimeAnimatorController WidgetAnimations()
@@ -698,6 +740,7 @@ public static class Arena
     static GameObject ProjectilePrefab(CardName name, Transform prefabs)
     {
         var projectile = Add<SphereCollider>(name + "Projectile", prefabs).gameObject;
+        projectile.AddComponent<Rigidbody>();
         projectile.AddComponent<Arrow>();
         Resources.Register(projectile.name, projectile);
         return projectile;

@@ -10,6 +10,7 @@ using RALRENOR.Entities;
 using RALRENOR.GameStates;
 using RALRENOR.Net;
 using RALRENOR.UI.Controllers;
+using RALRENOR.Units;
 using UnityEngine;
 using Xunit;
 
@@ -79,6 +80,35 @@ public class PracticeMatchTests : IDisposable
         Assert.Equal(1, game.GetWinnerSeatNumber());
     }
 
+    // J93 and the unit goals: Warriors the local player casts at war (key 5, the mouse on its side of the table,
+    // click) walk to the AI's side and damage its towers.
+    [Fact]
+    public void WarriorsCastFromTheHandWalkToTheEnemysTowersAndDamageThem()
+    {
+        ToPracticeMatch("EasyButton");
+        var game = GameManager.Instance;
+        RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
+        InputLines.Run("click ReadyButton");
+        RunUntil(() => game.GameState == GameManager.State.War, 600);
+        var enemyTowers = UnityEngine.Object.FindObjectsOfType<Tower>().Where(tower => tower.OwnerGod.SeatNumber == 1).ToDictionary(tower => tower, tower => tower.GetHealth());
+        InputLines.Run("wait 60");
+        InputLines.Run("key 5");
+
+        InputLines.Run("mouse 900 300");
+        InputLines.Run("click");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Warrior>(), warrior => warrior.OwnerGod.SeatNumber == 0);
+
+        Func<bool> damaged = () => enemyTowers.Any(pair => pair.Key.GetHealth() < pair.Value);
+        for (int cast = 1; cast < 12 && !damaged() && game.GameState == GameManager.State.War; cast++)
+        {
+            RunUntil(damaged, 250);
+            InputLines.Run("mouse " + (900 + cast % 3 * 100) + " 300");
+            InputLines.Run("click");
+        }
+        RunUntil(damaged, 250);
+        Assert.True(damaged());
+    }
+
     // The match's phases shortened so that its three rounds pass in a few seconds.
     private static GameManager ShortRounds()
     {
@@ -118,8 +148,8 @@ public class PracticeMatchTests : IDisposable
     }
 
     // A returning user boots offline to the main menu, then Single Player → Practice (Human map, Human opponent,
-    // medium) → Create, and picks the Human faction at the seat's scroll.
-    private void ToPracticeMatch()
+    // medium unless another difficulty is given) → Create, and picks the Human faction at the seat's scroll.
+    private void ToPracticeMatch(string difficulty = "MediumButton")
     {
         m_root = m_boot.ReturningPlayerToMainMenu();
         InputLines.Run("wait 100");
@@ -128,7 +158,7 @@ public class PracticeMatchTests : IDisposable
         InputLines.Run("click PracticeButton");
         InputLines.Run("wait 60");
         InputLines.Run("click HumanOpponent");
-        InputLines.Run("click MediumButton");
+        InputLines.Run("click " + difficulty);
         InputLines.Run("click CreateButton");
         RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
         InputLines.Run("wait 60");
