@@ -291,7 +291,7 @@ public static class Arena
         {
             Debug.Log("#GM# Phase: " + (s_phase = gm.GameState));
             if (s_phase == GameManager.State.Results && gm.GetWinner() != null)
-                Debug.Log("#GM# Winner: " + gm.GetWinner().Name + " (seat " + gm.GetWinnerSeatNumber() + ")");
+                Debug.Log("#GM# Winner: " + (string.IsNullOrEmpty(gm.GetWinner().Name) ? "Seat " + gm.GetWinnerSeatNumber() : gm.GetWinner().Name + " (seat " + gm.GetWinnerSeatNumber() + ")"));
         }
         if (gm != null)
         {
