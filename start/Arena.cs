@@ -303,7 +303,7 @@ public static class Arena
                     Debug.Log("#GM# " + (tower.OwnerGod != null ? "Seat " + tower.OwnerGod.SeatNumber + "'s " : "") + tower.CardName + " was destroyed");
             }
             string score = gm.GetScoreForSeat(0) + "-" + gm.GetScoreForSeat(1);
-            if (s_score != null && score != s_score)
+            if (s_score != null && score != s_score && score != "0-0") // a new match resets the score
                 Debug.Log("#GM# A flag tower fell. Score: " + score);
             s_score = score;
         }
