@@ -197,10 +197,10 @@ public class BootTests : IDisposable
 
         int introScenesBefore = LoadedScenes("Intro");
         PressAnyButton();
-        RunUntil(() => StatePath == "IntroCutsceneState", 60);
+        CleanBoot.RunUntil(() => StatePath == "IntroCutsceneState", 60);
         int introScenesDuring = LoadedScenes("Intro");
         bool playerCreated = Player.LocalPlayer != null;
-        int framesInIntro = RunUntil(() => StatePath.StartsWith("InRealmState"), 2000);
+        int framesInIntro = CleanBoot.RunUntil(() => StatePath.StartsWith("InRealmState"), 2000);
 
         Assert.Equal(introScenesBefore + 1, introScenesDuring);
         Assert.True(playerCreated);
@@ -218,7 +218,7 @@ public class BootTests : IDisposable
         Build();
 
         PressAnyButton();
-        RunUntil(() => StatePath == "InRealmState/MainMenuState", 300);
+        CleanBoot.RunUntil(() => StatePath == "InRealmState/MainMenuState", 300);
         InputLines.Run("wait 100");
 
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<PointsOfInterest>());
@@ -237,7 +237,7 @@ public class BootTests : IDisposable
 
         PressAnyButton();
 
-        Assert.True(RunUntil(() => StatePath == "InRealmState/AnnouncementsState", 300) < 300, StatePath);
+        Assert.True(CleanBoot.RunUntil(() => StatePath == "InRealmState/AnnouncementsState", 300) < 300, StatePath);
     }
 
     // ---- J7: main menu ----
@@ -267,7 +267,7 @@ public class BootTests : IDisposable
         UserInfo.Current.IgnorePlayfab = true;
         Build();
         PressAnyButton();
-        RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
+        CleanBoot.RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
         InputLines.Run("wait 100");
         var prompt = MainUI.Instance.PaperScroll.PeekPage();
 
@@ -298,7 +298,7 @@ public class BootTests : IDisposable
         Build();
         TitleConfig(config => config["Announcements"] = new JArray(new JObject { ["ID"] = 3, ["Body"] = "News" }));
         PressAnyButton();
-        RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
+        CleanBoot.RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
         InputLines.Run("wait 100");
         InputLines.Run("click " + button);
         return StatePath;
@@ -420,7 +420,7 @@ public class BootTests : IDisposable
     private void ToMainMenu()
     {
         PressAnyButton();
-        RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
+        CleanBoot.RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
         InputLines.Run("wait 100");
         InputLines.Run("click NoButton");
         InputLines.Run("wait 100");
@@ -431,20 +431,9 @@ public class BootTests : IDisposable
     {
         InputLines.Run("wait 10");
         InputLines.Run("key space");
-        RunUntil(() => StatePath != "SplashScreenState", 60);
+        CleanBoot.RunUntil(() => StatePath != "SplashScreenState", 60);
     }
 
-    // Runs frames until the condition holds; returns the frames run.
-    private static int RunUntil(Func<bool> done, int maxFrames)
-    {
-        int frames = 0;
-        while (frames < maxFrames && !done())
-        {
-            Engine.Step();
-            frames++;
-        }
-        return frames;
-    }
 
     // Scenes stay loaded from earlier tests (the scene manager stand-in has no reset): count this test's.
     private static int LoadedScenes(string name)

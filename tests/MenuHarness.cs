@@ -27,6 +27,18 @@ internal sealed class CleanBoot : IDisposable
         get { return m_dir.Path; }
     }
 
+    // Runs frames until the condition holds; returns the frames run.
+    public static int RunUntil(Func<bool> done, int maxFrames)
+    {
+        int frames = 0;
+        while (frames < maxFrames && !done())
+        {
+            Engine.Step();
+            frames++;
+        }
+        return frames;
+    }
+
     public CleanBoot(bool ignorePlayfab = true, bool ignoreSteam = true)
     {
         Engine.Reset();

@@ -30,12 +30,12 @@ public class PracticeMatchTests : IDisposable
         ToPracticeMatch();
         var game = GameManager.Instance;
 
-        RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
-        RunUntil(() => AiCasts() > 0 || game.GameState != GameManager.State.PrepareForWar, 600);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
+        CleanBoot.RunUntil(() => AiCasts() > 0 || game.GameState != GameManager.State.PrepareForWar, 600);
         int castInPrepare = AiCasts();
         InputLines.Run("click ReadyButton");
-        RunUntil(() => game.GameState == GameManager.State.War, 600);
-        RunUntil(() => AiCasts() > castInPrepare || game.GameState != GameManager.State.War, 600);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 600);
+        CleanBoot.RunUntil(() => AiCasts() > castInPrepare || game.GameState != GameManager.State.War, 600);
 
         Assert.True(castInPrepare > 0);
         Assert.Equal(GameManager.State.War, game.GameState);
@@ -48,7 +48,7 @@ public class PracticeMatchTests : IDisposable
         ToPracticeMatch();
         var game = ShortRounds();
         int xpBefore = PlayerProfile.CurrentPlayer.DivinityPoints;
-        RunUntil(() => game.GameState == GameManager.State.War, 1200);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 1200);
 
         FlagTowerOf(1).TakeDamage(Player.LocalPlayer.God, Vector3.zero, 1000f, false, 0f, 0f, EntityType.Warrior);
         Engine.RunFrames(5);
@@ -75,7 +75,7 @@ public class PracticeMatchTests : IDisposable
         Assert.Equal(GameManager.State.SuddenDeath, game.GameState);
 
         FlagTowerOf(0).TakeDamage(Player.LocalPlayer.God.GetOpponent(), Vector3.zero, 1000f, false, 0f, 0f, EntityType.Warrior);
-        RunUntil(() => game.GameState == GameManager.State.Results, 120);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 120);
         Assert.Equal(GameManager.State.Results, game.GameState);
         Assert.Equal(1, game.GetWinnerSeatNumber());
     }
@@ -87,9 +87,9 @@ public class PracticeMatchTests : IDisposable
     {
         ToPracticeMatch("EasyButton");
         var game = GameManager.Instance;
-        RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
         InputLines.Run("click ReadyButton");
-        RunUntil(() => game.GameState == GameManager.State.War, 600);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 600);
         var enemyTowers = UnityEngine.Object.FindObjectsOfType<Tower>().Where(tower => tower.OwnerGod.SeatNumber == 1).ToDictionary(tower => tower, tower => tower.GetHealth());
         InputLines.Run("wait 60");
         InputLines.Run("key 5");
@@ -101,11 +101,11 @@ public class PracticeMatchTests : IDisposable
         Func<bool> damaged = () => enemyTowers.Any(pair => pair.Key.GetHealth() < pair.Value);
         for (int cast = 1; cast < 12 && !damaged() && game.GameState == GameManager.State.War; cast++)
         {
-            RunUntil(damaged, 250);
+            CleanBoot.RunUntil(damaged, 250);
             InputLines.Run("mouse " + (900 + cast % 3 * 100) + " 300");
             InputLines.Run("click");
         }
-        RunUntil(damaged, 250);
+        CleanBoot.RunUntil(damaged, 250);
         Assert.True(damaged());
     }
 
@@ -160,19 +160,8 @@ public class PracticeMatchTests : IDisposable
         InputLines.Run("click HumanOpponent");
         InputLines.Run("click " + difficulty);
         InputLines.Run("click CreateButton");
-        RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
+        CleanBoot.RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
         InputLines.Run("wait 60");
         InputLines.Run("click HumanFactionButton");
-    }
-
-    private static int RunUntil(Func<bool> done, int maxFrames)
-    {
-        int frames = 0;
-        while (frames < maxFrames && !done())
-        {
-            Engine.Step();
-            frames++;
-        }
-        return frames;
     }
 }
