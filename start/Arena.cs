@@ -41,7 +41,7 @@ public static class Arena
     const float HalfDepth = 4f;
 
     // Each card: its entity class, its specific entity type and its card type (CardName order).
-    static readonly object[][] Cards =
+    internal static readonly object[][] Cards =
     {
         new object[] { CardName.Warrior, typeof(Warrior), EntityType.Warrior, CardType.Unit },
         new object[] { CardName.Wizard, typeof(Wizard), EntityType.Wizard, CardType.Unit },
@@ -71,6 +71,13 @@ public static class Arena
         new object[] { CardName.Fortify, typeof(FortifySpell), EntityType.None, CardType.MinorSpell },
         new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
     };
+
+    // What the other areas' files build on: the single-player page's state, the map systems prefab, the decks and
+    // the card prefabs.
+    public static SinglePlayerNavState SinglePlayer { get; private set; }
+    public static GameObject MapSystems { get; private set; }
+    public static Dictionary<Faction, CardList> Decks { get; private set; }
+    public static List<NetEntity> NetPrefabs { get; private set; }
 
     public static void Build(Transform prefabs, InRealmState realm, MainMenuState mainMenu, ActiveRoomState room, CommonData data, StaticNavMesh staticNavMesh, Player player, Transform canvas2D, ControllerProviderSO controllers)
     {
@@ -275,6 +282,10 @@ public static class Arena
         Resources.Register(ai.name, ai);
         Resources.Register("CommonData", data);
         Resources.Register("AIMapCommonData", aiMapData.CommonData);
+        SinglePlayer = single;
+        MapSystems = mapSystems;
+        Decks = decks;
+        NetPrefabs = netPrefabs;
         if (!s_watchingFrames)
             Engine.FrameEnded += FrameEnded;
         s_watchingFrames = true;
@@ -445,7 +456,7 @@ public static class Arena
 
     // A card's entity as its prefab has it: units a renderer, collider, body and agent; towers a visuals root and
     // a body; traps a trigger; projectile towers a launch point and a projectile.
-    static NetEntity CardPrefab(CardName name, Type type, Transform prefabs)
+    internal static NetEntity CardPrefab(CardName name, Type type, Transform prefabs)
     {
         var go = NewObject(name.ToString(), prefabs);
         go.AddComponent<PhotonView>();

@@ -34,6 +34,22 @@ public static class Scene
     // Seconds that the intro cutscene's timeline plays.
     public const float IntroTimelineLength = 10f;
 
+    // What the areas' files (Menus, Trials, Online, ArenaScreens, Ambient) build on: the prefabs' inactive holder,
+    // the states, the page provider, the game's data asset, the Player prefab, the 2D canvas and the realm's content.
+    public static Transform Prefabs { get; private set; }
+    public static GameState Root { get; private set; }
+    public static InRealmState Realm { get; private set; }
+    public static MainMenuState MainMenu { get; private set; }
+    public static FirstTimeUserState FirstTimeUser { get; private set; }
+    public static ActiveRoomState Room { get; private set; }
+    public static ControllerProviderSO Controllers { get; private set; }
+    public static CommonData CommonData { get; private set; }
+    public static Player LocalPlayerPrefab { get; private set; }
+    public static Transform Canvas2D { get; private set; }
+    public static GameObject Systems { get; private set; }
+    public static TheTrialsData TrialsData { get; private set; }
+    public static GameObject Realm3D { get; private set; }
+
     public static GameState Build()
     {
         Application.version = "1.0.0";
@@ -208,6 +224,24 @@ public static class Scene
         room.ErrorState = error;
         room.InRealmState = realm;
         Arena.Build(prefabs.transform, realm, mainMenu, room, commonData, staticNavMesh, playerPrefab, canvas2D.transform, controllerManager.VRControllers);
+        Prefabs = prefabs.transform;
+        Root = root;
+        Realm = realm;
+        MainMenu = mainMenu;
+        FirstTimeUser = firstTimeUser;
+        Room = room;
+        Controllers = controllerManager.VRControllers;
+        CommonData = commonData;
+        LocalPlayerPrefab = playerPrefab;
+        Canvas2D = canvas2D.transform;
+        Systems = systems;
+        TrialsData = trialsData;
+        Realm3D = realmContent;
+        Menus.Build();
+        Trials.Build();
+        Online.Build();
+        ArenaScreens.Build();
+        Ambient.Build();
 
         boot.SetActive(true);
         ui.SetActive(true);
@@ -321,7 +355,7 @@ public static class Scene
         return asset;
     }
 
-    private static GameObject NewObject(string name, Transform parent)
+    internal static GameObject NewObject(string name, Transform parent)
     {
         var go = new GameObject(name);
         if (parent != null)
@@ -329,7 +363,7 @@ public static class Scene
         return go;
     }
 
-    private static T Add<T>(string name, Transform parent) where T : Component
+    internal static T Add<T>(string name, Transform parent) where T : Component
     {
         return NewObject(name, parent).AddComponent<T>();
     }

@@ -167,8 +167,7 @@ internal sealed class MenuHarness : IDisposable
         return go.AddComponent<T>();
     }
 
-    // A page prefab: the controller with a child for each of its buttons, texts, images, toggles and scroll parts,
-    // kept (active) under an inactive holder, as assets are.
+    // A page prefab, built as the start builds pages (start/Pages.cs), under the test's inactive holder.
     public T Prefab<T>(string name) where T : Component
     {
         if (m_prefabs == null)
@@ -176,11 +175,7 @@ internal sealed class MenuHarness : IDisposable
             m_prefabs = new GameObject("TestPrefabs");
             m_prefabs.SetActive(false);
         }
-        var go = new GameObject(name);
-        go.transform.SetParent(m_prefabs.transform, false);
-        var controller = go.AddComponent<T>();
-        FillUiFields(controller);
-        return controller;
+        return Pages.Prefab<T>(name, m_prefabs.transform);
     }
 
     // The key mapping page prefab: its list, and the list's row with its warning mark.
@@ -202,42 +197,7 @@ internal sealed class MenuHarness : IDisposable
     // A child of the page with a RectTransform and the component.
     public static T UiPart<T>(Component parent, string name) where T : Component
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<RectTransform>();
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    private static readonly Type[] s_uiPartTypes =
-    {
-        typeof(Button), typeof(TextMeshProUGUI), typeof(Image), typeof(Toggle), typeof(RectTransform), typeof(TMP_InputField),
-        typeof(Scrollbar), typeof(ScrollRect), typeof(ScrollbarIncrementer), typeof(LocalizationParamsManager),
-    };
-
-    private static void FillUiFields(Component component)
-    {
-        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            object value = field.GetValue(component);
-            if (value != null && !(value is UnityEngine.Object && !(UnityEngine.Object)value))
-                continue;
-            var type = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
-            if (Array.IndexOf(s_uiPartTypes, type) >= 0)
-            {
-                var part = UiPart<RectTransform>(component, field.Name);
-                var filled = part.GetComponent(type) ?? part.gameObject.AddComponent(type);
-                field.SetValue(component, filled);
-                FillUiFields(filled);
-                if (filled is Button)
-                    ((Button)filled).targetGraphic = part.gameObject.AddComponent<Image>();
-                if (filled is ScrollRect)
-                    ((ScrollRect)filled).content = new GameObject("Content").AddComponent<RectTransform>();
-            }
-            else if (type == typeof(UIColorPalette))
-            {
-                field.SetValue(component, ScriptableObject.CreateInstance<UIColorPalette>());
-            }
-        }
+        return Pages.UiPart<T>(parent, name);
     }
 
     // The realm the menus belong to, without loading the realm's scene.
