@@ -124,6 +124,8 @@ public static class Scene
 
         var systems = NewObject("Systems", null);
         systems.SetActive(false);
+        // The developer launch overrides (-INIT script, -PROFILE, -EOM) read from the command line, before sign-in.
+        Add<InitFileLoader>("InitFileLoader", systems.transform).DebugObjects = new Object[] { UserInfo.Current };
         var commonData = ScriptableObject.CreateInstance<CommonData>();
         commonData.EntityData = new List<ChooserWidgetElementData>();
         commonData.ExtraEntities = new List<RALRENOR.Entities.Entity>();
