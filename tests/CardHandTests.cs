@@ -30,8 +30,8 @@ internal class CardTable
         AkSoundEngine.PostedEvents.Clear();
         typeof(DeckRepository).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
         Prefabs = Match.PrefabRoot;
-        Arena.SetPrivate(God, "m_isLocalPlayer", true);
-        Arena.SetPrivate(Player, "m_god", God);
+        TestArena.SetPrivate(God, "m_isLocalPlayer", true);
+        TestArena.SetPrivate(Player, "m_god", God);
         GameplayDataManager.Instance.Data.ChooserWidget2DVisuals = CardVisuals();
     }
 
@@ -161,7 +161,7 @@ internal class CardTable
 
     public void War()
     {
-        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
+        TestArena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
     }
 }
 
@@ -464,13 +464,13 @@ public class CardHandTests
     {
         var spikes = m_table.Card(CardName.Spikes, CardType.Trap, EntityType.Trap | EntityType.SpikesTrap);
         var trap = CardTable.Add<SpikesTrap>("Spikes", m_table.Prefabs.transform);
-        trap.AllBattleStats = Arena.Stats(10f);
+        trap.AllBattleStats = TestArena.Stats(10f);
         trap.AllBattleStats.BattleStats[0].UnitAttackMaxRange = 3f;
         spikes.Data.EntityPrefabs = new NetEntity[] { trap };
         spikes.SetDataProvider(m_table.Player);                  // as the hand's instantiated card has it
         m_table.God.GetCardInstanceList().AddCards(new List<ChooserWidgetElementData> { spikes.Data }, m_table.Player);
         GameCursor cursor = Cursor();
-        var ring = (RadiusIndicator)Arena.GetPrivate(cursor, "m_radiusIndicator");
+        var ring = (RadiusIndicator)TestArena.GetPrivate(cursor, "m_radiusIndicator");
 
         cursor.Show();
         cursor.SetActiveSelection(spikes);

@@ -13,7 +13,7 @@ public class CombatFeedbackTests
     [Fact]
     public void TowerHitPostsTheAttackersOnHitSoundUnlessEitherSideIsIgnored()
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         AkSoundEngine.PostedEvents.Clear();
         // The scene's audio manager with its attack and hit kinds per entity type.
         Object.DestroyImmediate(CombatImpactAudioManager.Instance.gameObject);

@@ -54,7 +54,7 @@ public class DebugToolTests : IDisposable
     {
         SmartConsole.UnregisterCommand("ai.enable");
         SmartConsole.UnregisterCommand("ai.disable");
-        new Arena();
+        new TestArena();
         new GameObject("TableCenter");
         var go = new GameObject("AI");
         go.SetActive(false);
@@ -149,8 +149,8 @@ public class DebugToolTests : IDisposable
     [Fact]
     public void HoldingPOnTheMasterFreezesTheHeartbeatClock()
     {
-        new Arena();
-        int Beat() { return (int)Arena.GetPrivate(NetManager.Instance, "m_heartbeatNumber"); }
+        new TestArena();
+        int Beat() { return (int)TestArena.GetPrivate(NetManager.Instance, "m_heartbeatNumber"); }
         Engine.RunFrames(50);
         int running = Beat();
         Input.SimulateKeyDown(KeyCode.P);
@@ -169,9 +169,9 @@ public class DebugToolTests : IDisposable
     [Fact]
     public void RecorderKeepsAFramePerUpdateAndPruneDropsUnchangedOnes()
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         var prefab = arena.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         Tower tower = arena.Spawn(arena.Gods[1], prefab, new Vector3(2f, 0f, 3f), 1);
         var recorder = new GameObject("Recorder").AddComponent<PlaybackRecorder>();
 

@@ -1,5 +1,5 @@
 // J35–J38, J57, J62: entities in a minimal arena — two seated gods, the managers the entities look up, towers spawned
-// through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does. The Arena here is the shared
+// through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does. The TestArena here is the shared
 // harness of the entity, tower, unit and match tests.
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,7 @@ internal class CardCosts : RALRENOR.GameModes.ICardInfoProvider
 // The minimal arena every entity test builds on: two seated gods, the managers the entities look up (net, map,
 // regions, entities, projectiles, leveling, combat audio, a static nav mesh with no baked path tables), the match's
 // card info, and helpers to make prefabs and spawn them as a cast card does.
-internal class Arena
+internal class TestArena
 {
     public God[] Gods = new God[2];
     public NetEntityList Prefabs;
@@ -83,7 +83,7 @@ internal class Arena
         throw new MissingMemberException(target.GetType().Name, name);
     }
 
-    public Arena()
+    public TestArena()
     {
         Engine.Reset();
         PhotonNetwork.ResetState();
@@ -317,11 +317,11 @@ internal class Arena
 
 public class EntityTests
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
 
     public EntityTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
     }
 
     [Fact]

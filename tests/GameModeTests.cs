@@ -24,7 +24,7 @@ public class GameModeTests : IDisposable
 
     public GameModeTests()
     {
-        new Arena(); // resets the engine; the GameManager whose RoundNumber picks the round
+        new TestArena(); // resets the engine; the GameManager whose RoundNumber picks the round
         ProgressSignIn.SignIn("trials-player"); // results send telemetry, which needs a signed-in player
         m_war = ScriptableObject.CreateInstance<GameModeData>();
         m_war.GameMode = GameMode.War;

@@ -24,8 +24,8 @@ public class LobbyViewTests
         GameManagerViewController view = LobbyScreen(3);
         typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(match.Spectator, new object[] { "god-spectator" });
         RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(match.Spectator);
-        Arena.SetPrivate(match.Spectator, "Name", "Loki");
-        Arena.SetPrivate(match.Gods[0], "Name", "Thor");
+        TestArena.SetPrivate(match.Spectator, "Name", "Loki");
+        TestArena.SetPrivate(match.Gods[0], "Name", "Thor");
         match.Gm.enabled = true;
         Engine.RunFrames(2);
         bool versusPanel = view.MultiplayerPanel.activeSelf && !view.PracticePanel.activeSelf && !view.QuickMatchPracticePanel.activeSelf;
@@ -80,10 +80,10 @@ public class LobbyViewTests
     {
         var match = new MatchArena();
         GameManagerViewController view = LobbyScreen(1);
-        Arena.SetPrivate(match.Gm, "m_numMatchesPlayed", GameManager.MAX_MATCHES_PLAYED);
-        Arena.SetPrivate(match.Gm, "m_numUniqueVisitors", 7);
-        Arena.SetPrivate(match.Gm, "m_numTotalBluePoints", GameManager.MAX_TEAM_SCORE);
-        Arena.SetPrivate(match.Gm, "m_arenaAge", 3725f);
+        TestArena.SetPrivate(match.Gm, "m_numMatchesPlayed", GameManager.MAX_MATCHES_PLAYED);
+        TestArena.SetPrivate(match.Gm, "m_numUniqueVisitors", 7);
+        TestArena.SetPrivate(match.Gm, "m_numTotalBluePoints", GameManager.MAX_TEAM_SCORE);
+        TestArena.SetPrivate(match.Gm, "m_arenaAge", 3725f);
         view.Update();
 
         Assert.Equal(">1000", view.NumMatchesPlayedText.text);

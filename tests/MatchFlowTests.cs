@@ -1,5 +1,5 @@
 // J21, J23–J34 match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
-// Arena of EntityTests, with what the match scene adds around it: the desktop HUD that shows the match info, the
+// TestArena of EntityTests, with what the match scene adds around it: the desktop HUD that shows the match info, the
 // narrator and music, the versus match settings, the local player, two seats of two regions, the room properties
 // the master keeps (C0, lb).
 using System;
@@ -17,7 +17,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-internal class MatchArena : Arena
+internal class MatchArena : TestArena
 {
     public readonly GameManager Gm;
     public readonly GameModeData Mode;
@@ -343,14 +343,14 @@ public class MatchFlowTests
         m_match.Enter(GameManager.State.PrepareForWar);
         GameManager gm = m_match.Gm;
         Engine.RunFrames(150);                     // the prepare message, then the timer runs
-        Arena.SetPrivate(m_match.Gods[0], "m_isLocalPlayer", true);
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[0]);
+        TestArena.SetPrivate(m_match.Gods[0], "m_isLocalPlayer", true);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[0]);
         gm.GodPressedReadyButton();
         gm.GodPressedReadyButton();
         Engine.Step();
         bool cancelled = !gm.IsGodReadyToPlay(m_match.Gods[0]);
         gm.GodPressedReadyButton();
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[1]);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[1]);
         gm.GodPressedReadyButton();
         float waited = m_match.RunUntil(GameManager.State.War, 1f);
 
@@ -416,8 +416,8 @@ public class MatchFlowTests
         RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(late);
         for (int i = 0; i < 2; ++i)
         {
-            Arena.SetPrivate(m_match.Seat(i), "GodID", null); // the arena seats its gods; here they come in
-            Arena.SetPrivate(m_match.Gods[i], "m_seat", null);
+            TestArena.SetPrivate(m_match.Seat(i), "GodID", null); // the arena seats its gods; here they come in
+            TestArena.SetPrivate(m_match.Gods[i], "m_seat", null);
         }
         m_match.Enter(GameManager.State.WaitingForArenaChoices);
         gm.OnGodAddedToRoom(m_match.Gods[0]);

@@ -31,8 +31,8 @@ public class MatchHudTests
             events[i].UseWwiseEvent = true;
             events[i].WwiseEvent = new AK.Wwise.Event { Name = "VO_" + hooks[i] };
         }
-        Arena.SetPrivate(Narrator.Instance.AudioPlayer, "m_hooks", System.Array.ConvertAll(hooks, h => (int)h));
-        Arena.SetPrivate(Narrator.Instance.AudioPlayer, "m_events", events);
+        TestArena.SetPrivate(Narrator.Instance.AudioPlayer, "m_hooks", System.Array.ConvertAll(hooks, h => (int)h));
+        TestArena.SetPrivate(Narrator.Instance.AudioPlayer, "m_events", events);
     }
 
     // ---- J107: in-match HUD ----

@@ -60,7 +60,7 @@ public class MatchRoundTests
         MeshRenderer border = Child<MeshRenderer>("Border", region);
         border.sharedMaterial = new Material(Shader.Find("Standard"));
         border.gameObject.AddComponent<Dreamteck.Splines.PathGenerator>();
-        Arena.SetPrivate(region, "m_visuals", border);
+        TestArena.SetPrivate(region, "m_visuals", border);
     }
 
     private static TMP_Text AutoPress(Component page)
@@ -92,9 +92,9 @@ public class MatchRoundTests
     // This machine's player plays in the god's seat, its camera held at a point of view (its controls aren't built here).
     private static void Local(God god)
     {
-        Arena.SetPrivate(god, "m_isLocalPlayer", true);
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", god);
-        Arena.SetPrivate(Player.LocalPlayer, "CameraLock", new CameraLock(god.transform, 0f));
+        TestArena.SetPrivate(god, "m_isLocalPlayer", true);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", god);
+        TestArena.SetPrivate(Player.LocalPlayer, "CameraLock", new CameraLock(god.transform, 0f));
     }
 
     // The other god's client sends its ReadyForNextRound (RPC 3) to everyone.
@@ -118,8 +118,8 @@ public class MatchRoundTests
             ids[i] = (int)hooks[i];
         }
         AudioPlayer player = Narrator.Instance.AudioPlayer;
-        Arena.SetPrivate(player, "m_hooks", ids);
-        Arena.SetPrivate(player, "m_events", events);
+        TestArena.SetPrivate(player, "m_hooks", ids);
+        TestArena.SetPrivate(player, "m_events", events);
     }
 
     private static List<string> Posted()
@@ -129,7 +129,7 @@ public class MatchRoundTests
 
     private void Settings(IMatchSettings settings)
     {
-        Arena.SetPrivate(ActiveRoomState.Instance, "m_matchSettings", settings);
+        TestArena.SetPrivate(ActiveRoomState.Instance, "m_matchSettings", settings);
     }
 
     // ---- J24: choose the arena ----
@@ -154,7 +154,7 @@ public class MatchRoundTests
         Assert.Equal("WaitingForPlayers(Clone)", waiting.name);
         Assert.Equal(State.ChangingArenas, Gm.GameState);
         Assert.Equal(Faction.Undead, ActiveRoomState.Instance.Room.Map);
-        Assert.NotNull(Arena.GetPrivate(ActiveRoomState.Instance, "m_loadOperation"));
+        Assert.NotNull(TestArena.GetPrivate(ActiveRoomState.Instance, "m_loadOperation"));
     }
 
     // J24: on disagreement the master draws between the two maps chosen, never a third.
@@ -202,7 +202,7 @@ public class MatchRoundTests
     {
         God god = Gods[1];
         Seat seat = god.Seat;
-        Arena.SetPrivate(god, "m_seat", null);
+        TestArena.SetPrivate(god, "m_seat", null);
 
         god.AssignSeat(seat, 1, false);
         God.GodState deciding = god.State;
@@ -282,7 +282,7 @@ public class MatchRoundTests
     {
         m_match.Chosen();
         m_match.FlagTowers(Gods[0], 0);
-        var stronghold = (FlagTower)Arena.GetPrivate(m_match, "m_flagPrefab");
+        var stronghold = (FlagTower)TestArena.GetPrivate(m_match, "m_flagPrefab");
         Gm.FactionInfoList.FactionInfos[Faction.Human].FactionStronghold = stronghold;
         Gm.FactionInfoList.FactionInfos[Faction.Undead].FactionStronghold = stronghold;
         Region[] seat1Regions = Gods[1].Seat.Regions;
@@ -299,7 +299,7 @@ public class MatchRoundTests
             }
         }
         seat1Regions[0].transform.parent.gameObject.SetActive(true);     // the map's regions, awake
-        Arena.GetPrivate(RegionManager.Instance, "m_regionList").GetType().GetMethod("CollectAllRegions").Invoke(Arena.GetPrivate(RegionManager.Instance, "m_regionList"), null);
+        TestArena.GetPrivate(RegionManager.Instance, "m_regionList").GetType().GetMethod("CollectAllRegions").Invoke(TestArena.GetPrivate(RegionManager.Instance, "m_regionList"), null);
         Gods[0].OnDecidedToPlay();
         Gods[1].OnDecidedToPlay();
 
@@ -313,7 +313,7 @@ public class MatchRoundTests
             for (int r = 0; r < 2; ++r)
             {
                 Region region = Gods[s].Seat.Regions[r];
-                Entity tower = towers.Find(t => Arena.GetPrivate(t, "m_region") == region);
+                Entity tower = towers.Find(t => TestArena.GetPrivate(t, "m_region") == region);
                 Assert.NotNull(tower);
                 Assert.Equal(region.FlagLocation.position.x, tower.transform.position.x, 3);
                 Assert.Equal(region.FlagLocation.position.z, tower.transform.position.z, 3);
@@ -376,7 +376,7 @@ public class MatchRoundTests
         Settings(new VersusMatchSettings(0.5f, Faction.Human, true));
         Local(Gods[0]);
         m_match.Chosen();
-        Arena.SetPrivate(m_match.Seat(1), "IsAI", true);
+        TestArena.SetPrivate(m_match.Seat(1), "IsAI", true);
         m_match.Enter(State.RoundOver);
         float start = Time.time;
         while (Time.time - start < 8f) Engine.Step();
@@ -396,7 +396,7 @@ public class MatchRoundTests
         m_match.Chosen();
         FlagTower flag = m_match.FlagTowers(Gods[1], 1)[0];
         StatusEffectTower plainPrefab = m_match.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
-        plainPrefab.AudioPlayer = Arena.Audio<TowerAudioPlayer>();
+        plainPrefab.AudioPlayer = TestArena.Audio<TowerAudioPlayer>();
         plainPrefab.DestroyedVisualsPrefab = flag.DestroyedVisualsPrefab;
         plainPrefab.DamagePFXPrefab = flag.DamagePFXPrefab;
         StatusEffectTower plain = m_match.Spawn(Gods[1], plainPrefab, new Vector3(10f, 0f, 30f), 1);
@@ -445,7 +445,7 @@ public class MatchRoundTests
         m_match.Seated();
         Gods[1].AssignSeat(Gods[1].Seat, 1, false);
         ActiveRoomState.Instance.Room.Map = Faction.Human;
-        Arena.SetPrivate(Gm, "m_finalMapChoice", (byte)Faction.Human);
+        TestArena.SetPrivate(Gm, "m_finalMapChoice", (byte)Faction.Human);
         m_match.Enter(State.WaitingForFactionChoices);
 
         Gm.RequestLeaveGame(Gods[1], GameManager.LeaveReason.LeftRoom);
@@ -522,12 +522,12 @@ public class MatchRoundTests
         Settings(new VersusMatchSettings(0.5f, Faction.Human, true));
         m_match.Chosen();
         m_match.Enter(State.War);
-        Arena.SetPrivate(Gm, "m_finishedLoadingArena", false);
+        TestArena.SetPrivate(Gm, "m_finishedLoadingArena", false);
 
         Gm.Pause();
         Engine.Step();
         float loading = Time.timeScale;
-        Arena.SetPrivate(Gm, "m_finishedLoadingArena", true);
+        TestArena.SetPrivate(Gm, "m_finishedLoadingArena", true);
         Engine.Step();
 
         Assert.Equal(1f, loading);

@@ -1,6 +1,6 @@
 // J146 match state replication (GameManager's bit-packed state, round, timers, queue and per-seat state with hashed
 // god ids) and J147 god identity and sync (God.OnPhotonInstantiate's instantiation data, OnPhotonSerializeView).
-// The master and a client are played one after the other in the Arena of EntityTests: what the master's GameManager
+// The master and a client are played one after the other in the TestArena of EntityTests: what the master's GameManager
 // serializes is handed to the GameManager of a fresh arena whose gods carry the same GUIDs.
 using System;
 using System.Collections;
@@ -15,30 +15,30 @@ using Xunit;
 public class MatchSyncTests
 {
     // An arena whose gods got their GUIDs as God.OnPhotonInstantiate gives them (id and hash), the map chosen.
-    private static Arena MatchRoom(params string[] guids)
+    private static TestArena MatchRoom(params string[] guids)
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         MethodInfo setGuid = typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic);
         for (int i = 0; i < guids.Length; ++i)
         {
             setGuid.Invoke(arena.Gods[i], new object[] { guids[i] });
-            Arena.SetPrivate(SeatState(i), "GodID", guids[i]);
+            TestArena.SetPrivate(SeatState(i), "GodID", guids[i]);
         }
-        Arena.SetPrivate(GameManager.Instance, "m_finalMapChoice", (byte)Faction.Undead);
-        Arena.SetPrivate(GameManager.Instance, "m_seats", new[] { arena.Gods[0].Seat, arena.Gods[1].Seat });
+        TestArena.SetPrivate(GameManager.Instance, "m_finalMapChoice", (byte)Faction.Undead);
+        TestArena.SetPrivate(GameManager.Instance, "m_seats", new[] { arena.Gods[0].Seat, arena.Gods[1].Seat });
         return arena;
     }
 
     private static object SeatState(int seat)
     {
-        return ((Array)Arena.GetPrivate(GameManager.Instance, "m_playingGods")).GetValue(seat);
+        return ((Array)TestArena.GetPrivate(GameManager.Instance, "m_playingGods")).GetValue(seat);
     }
 
     private static void Queue(God god, float sinceLastInvite)
     {
         typeof(GameManager).GetMethod("_addGodToQueue", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameManager.Instance, new object[] { god });
-        IList queue = (IList)Arena.GetPrivate(GameManager.Instance, "m_playerQueue");
-        Arena.SetPrivate(queue[queue.Count - 1], "TimeSinceLastInvite", sinceLastInvite);
+        IList queue = (IList)TestArena.GetPrivate(GameManager.Instance, "m_playerQueue");
+        TestArena.SetPrivate(queue[queue.Count - 1], "TimeSinceLastInvite", sinceLastInvite);
     }
 
     private static byte[] Serialize()
@@ -51,37 +51,37 @@ public class MatchSyncTests
     [Fact]
     public void MasterMatchStateIsRebuiltOnAClient()
     {
-        Arena master = MatchRoom("god-ares", "god-hera");
+        TestArena master = MatchRoom("god-ares", "god-hera");
         GameManager gm = GameManager.Instance;
-        Arena.SetPrivate(gm, "m_currState", GameManager.State.War);
+        TestArena.SetPrivate(gm, "m_currState", GameManager.State.War);
         gm.RoundNumber = 2;
-        Arena.SetPrivate(gm, "m_stateTimer", 37.5f);
-        Arena.SetPrivate(gm, "m_arenaAge", 120.25f);
-        Arena.SetPrivate(gm, "m_winningSeatNumber", 1);
-        Arena.SetPrivate(gm, "m_numMatchesPlayed", 5);
-        Arena.SetPrivate(gm, "m_numUniqueVisitors", 7);
-        Arena.SetPrivate(gm, "m_numTotalBluePoints", 300);
-        Arena.SetPrivate(gm, "m_numTotalRedPoints", 450);
-        Arena.SetPrivate(SeatState(0), "Faction", Faction.Undead);
-        Arena.SetPrivate(SeatState(0), "ReadyToPlay", true);
-        Arena.SetPrivate(SeatState(1), "Faction", Faction.Demon);
-        Arena.SetPrivate(SeatState(1), "Score", 2);
-        Arena.SetPrivate(SeatState(1), "Winner", true);
-        Arena.SetPrivate(SeatState(1), "XPAtMatchStart", 1234);
-        Arena.SetPrivate(SeatState(1), "Name", "Hera");
+        TestArena.SetPrivate(gm, "m_stateTimer", 37.5f);
+        TestArena.SetPrivate(gm, "m_arenaAge", 120.25f);
+        TestArena.SetPrivate(gm, "m_winningSeatNumber", 1);
+        TestArena.SetPrivate(gm, "m_numMatchesPlayed", 5);
+        TestArena.SetPrivate(gm, "m_numUniqueVisitors", 7);
+        TestArena.SetPrivate(gm, "m_numTotalBluePoints", 300);
+        TestArena.SetPrivate(gm, "m_numTotalRedPoints", 450);
+        TestArena.SetPrivate(SeatState(0), "Faction", Faction.Undead);
+        TestArena.SetPrivate(SeatState(0), "ReadyToPlay", true);
+        TestArena.SetPrivate(SeatState(1), "Faction", Faction.Demon);
+        TestArena.SetPrivate(SeatState(1), "Score", 2);
+        TestArena.SetPrivate(SeatState(1), "Winner", true);
+        TestArena.SetPrivate(SeatState(1), "XPAtMatchStart", 1234);
+        TestArena.SetPrivate(SeatState(1), "Name", "Hera");
         Queue(master.Gods[0], 4f);
         Queue(master.Gods[1], 9f);
         byte[] sent = Serialize();
 
-        Arena client = MatchRoom("god-ares", "god-hera");
-        Arena.SetPrivate(SeatState(0), "GodID", null);
-        Arena.SetPrivate(SeatState(1), "GodID", null);
+        TestArena client = MatchRoom("god-ares", "god-hera");
+        TestArena.SetPrivate(SeatState(0), "GodID", null);
+        TestArena.SetPrivate(SeatState(1), "GodID", null);
         gm = GameManager.Instance;
         Assert.True(gm.NetDeserialize(new GameNetReader(sent)));
 
-        Assert.Equal(GameManager.State.War, Arena.GetPrivate(gm, "m_pendState"));
+        Assert.Equal(GameManager.State.War, TestArena.GetPrivate(gm, "m_pendState"));
         Assert.Equal(2, gm.RoundNumber);
-        Assert.Equal(37.5f, (float)Arena.GetPrivate(gm, "m_stateTimer"));
+        Assert.Equal(37.5f, (float)TestArena.GetPrivate(gm, "m_stateTimer"));
         Assert.Equal(120, gm.GetArenaAge());
         Assert.Equal(new[] { 1, 5, 7, 300, 450 }, new[] { gm.GetWinnerSeatNumber(), gm.GetNumMatchesPlayed(), gm.GetNumUniqueVisitors(), gm.GetTotalBluePoints(), gm.GetTotalRedPoints() });
         Assert.Same(client.Gods[0], gm.GetGodInSeat(0));
@@ -91,7 +91,7 @@ public class MatchSyncTests
         Assert.True(gm.IsGodReadyToPlay(client.Gods[0]));
         Assert.Same(client.Gods[1], gm.GetWinner());
         Assert.Equal(2, gm.GetScoreForSeat(1));
-        Assert.Equal(1234, (int)Arena.GetPrivate(SeatState(1), "XPAtMatchStart"));
+        Assert.Equal(1234, (int)TestArena.GetPrivate(SeatState(1), "XPAtMatchStart"));
         Assert.Equal("Hera", gm.GetNameInSeat(1));
         Assert.Equal(2, gm.GetNumQueuedGods());
         Assert.Same(client.Gods[1], gm.GetGodAtQueuePosition(0));
@@ -102,22 +102,22 @@ public class MatchSyncTests
     {
         // "god-jgwv" and "god-qkca" have the same God.StringToHash.
         Assert.Equal(God.StringToHash("god-jgwv"), God.StringToHash("god-qkca"));
-        Arena master = MatchRoom("god-jgwv", "god-qkca");
-        Arena.SetPrivate(SeatState(0), "GodID", "god-qkca");
-        Arena.SetPrivate(SeatState(1), "GodID", "god-gone");
+        TestArena master = MatchRoom("god-jgwv", "god-qkca");
+        TestArena.SetPrivate(SeatState(0), "GodID", "god-qkca");
+        TestArena.SetPrivate(SeatState(1), "GodID", "god-gone");
         Queue(master.Gods[1], 1f);
         byte[] sameMap = Serialize();
-        Arena.SetPrivate(SeatState(1), "GodID", null);
-        Arena.SetPrivate(GameManager.Instance, "m_finalMapChoice", (byte)Faction.Demon);
+        TestArena.SetPrivate(SeatState(1), "GodID", null);
+        TestArena.SetPrivate(GameManager.Instance, "m_finalMapChoice", (byte)Faction.Demon);
         byte[] newMap = Serialize();
 
-        Arena client = MatchRoom("god-jgwv", "god-qkca");
+        TestArena client = MatchRoom("god-jgwv", "god-qkca");
         GameManager gm = GameManager.Instance;
         gm.NetDeserialize(new GameNetReader(sameMap));
         God seated = gm.GetGodInSeat(0);
-        string unknown = (string)Arena.GetPrivate(SeatState(1), "GodID");
+        string unknown = (string)TestArena.GetPrivate(SeatState(1), "GodID");
         God queued = gm.GetGodAtQueuePosition(0);
-        object pendingOnSameMap = Arena.GetPrivate(gm, "m_pendState");
+        object pendingOnSameMap = TestArena.GetPrivate(gm, "m_pendState");
         gm.NetDeserialize(new GameNetReader(newMap));
 
         Assert.Same(client.Gods[1], seated);
@@ -125,13 +125,13 @@ public class MatchSyncTests
         Assert.Null(unknown);
         Assert.Equal(Faction.Invalid, gm.GetPlayerFaction(0));
         Assert.Equal(GameManager.State.WaitingForArenaChoices, pendingOnSameMap);
-        Assert.Equal(GameManager.State.ChangingArenas, Arena.GetPrivate(gm, "m_pendState"));
+        Assert.Equal(GameManager.State.ChangingArenas, TestArena.GetPrivate(gm, "m_pendState"));
     }
 
     [Fact]
     public void InstantiationDataGivesTheGodItsIdentity()
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         var assets = new GameObject("Assets");
         assets.SetActive(false);
         var prefab = new GameObject("GodPrefab");
@@ -159,13 +159,13 @@ public class MatchSyncTests
     [Fact]
     public void SerializeViewCarriesMagicSeatStateXpAndHooksInIndexOrder()
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         var players = ScriptableObject.CreateInstance<PlayerDataList>();
         players.Colors = new List<TeamColors> { new TeamColors { PrimaryColor = Color.blue }, new TeamColors { PrimaryColor = Color.red } };
         players.EntityLayers = new List<LayerMask> { 1 << 8, 1 << 9 };
         players.AttackLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
         GameManager.Instance.PlayerDataList = players;
-        Arena.SetPrivate(GameManager.Instance, "m_seats", new[] { arena.Gods[0].Seat, arena.Gods[1].Seat });
+        TestArena.SetPrivate(GameManager.Instance, "m_seats", new[] { arena.Gods[0].Seat, arena.Gods[1].Seat });
         God sender = arena.Gods[1];
         sender.SetMagic(42.5f);
         sender.SetXPandLevel(2200, 8);

@@ -13,13 +13,13 @@ using Xunit;
 
 public class MatchTelemetryTests
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
     private readonly StatusEffectTower m_cannon;
     private readonly StatusEffectTower m_crypt;
 
     public MatchTelemetryTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
         ProgressSignIn.SignIn("match-telemetry-tester");
         typeof(SpellManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
         new GameObject("SpellManager").AddComponent<SpellManager>();
@@ -32,7 +32,7 @@ public class MatchTelemetryTests
 
     private static object SeatState(int seat)
     {
-        return ((Array)Arena.GetPrivate(GameManager.Instance, "m_playingGods")).GetValue(seat);
+        return ((Array)TestArena.GetPrivate(GameManager.Instance, "m_playingGods")).GetValue(seat);
     }
 
     private static void Call(string method)
@@ -62,17 +62,17 @@ public class MatchTelemetryTests
     [Fact]
     public void EndOfMatchCarriesScoresWinnerAndEachGodsDeploysPerRound()
     {
-        Arena.SetPrivate(SeatState(0), "Faction", Faction.Undead);
-        Arena.SetPrivate(SeatState(1), "Faction", Faction.Demon);
+        TestArena.SetPrivate(SeatState(0), "Faction", Faction.Undead);
+        TestArena.SetPrivate(SeatState(1), "Faction", Faction.Demon);
         Call("_setupMatchTelemetry");
         m_arena.Spawn(m_arena.Gods[0], m_cannon, new Vector3(0, 0, -5), 0);
         m_arena.Spawn(m_arena.Gods[0], m_cannon, new Vector3(1, 0, -5), 0);
         m_arena.Spawn(m_arena.Gods[1], m_crypt, new Vector3(0, 0, 5), 1);
         GameManager.Instance.RoundNumber = 1;
         m_arena.Spawn(m_arena.Gods[0], m_crypt, new Vector3(2, 0, -5), 0);
-        Arena.SetPrivate(SeatState(0), "Score", 1);
-        Arena.SetPrivate(SeatState(1), "Score", 2);
-        Arena.SetPrivate(SeatState(1), "Winner", true);
+        TestArena.SetPrivate(SeatState(0), "Score", 1);
+        TestArena.SetPrivate(SeatState(1), "Score", 2);
+        TestArena.SetPrivate(SeatState(1), "Winner", true);
 
         PlayFabLocalService.PlayerEvent sent = SendEndOfMatch();
         MatchPlayerData first = MatchPlayerData.Unpack((string)sent.Body["p0d"]);

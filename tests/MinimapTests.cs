@@ -46,9 +46,9 @@ public class MinimapTests : IDisposable
         m_shared.RegionBlendAmount = 0.5f;
         m_shared.NeutralRegionColor = Color.grey;
         m_shared.DarkShroudAOEColor = Color.black;
-        m_shared.DarkShroudEffectAlly = Arena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
-        m_shared.DarkShroudEffectEnemy = Arena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
-        Arena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
+        m_shared.DarkShroudEffectAlly = TestArena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        m_shared.DarkShroudEffectEnemy = TestArena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        TestArena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
         m_shared.PFWOffsetSpeed = 2f;
         m_shared.OffscreenSpeed = 4f;
         m_shared.WorldRadius = 50f;
@@ -135,7 +135,7 @@ public class MinimapTests : IDisposable
     private StatusEffectTower TowerPrefab()
     {
         StatusEffectTower prefab = m_match.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         return prefab;
     }
 
@@ -155,9 +155,9 @@ public class MinimapTests : IDisposable
         go.AddComponent<CapsuleCollider>().radius = 0.05f;
         var unit = go.AddComponent<RALRENOR.Units.Giant>();
         unit.m_entityType = EntityType.Unit;
-        unit.AllBattleStats = Arena.Stats(20f);
-        unit.KeywordStats = Arena.Keywords();
-        unit.AudioPlayer = Arena.Audio<RALRENOR.Audio.UnitAudioPlayer>();
+        unit.AllBattleStats = TestArena.Stats(20f);
+        unit.KeywordStats = TestArena.Keywords();
+        unit.AudioPlayer = TestArena.Audio<RALRENOR.Audio.UnitAudioPlayer>();
         var list = new List<NetEntity>(m_match.Prefabs.EntityPrefabs);
         list.Add(unit);
         m_match.Prefabs.EntityPrefabs = list.ToArray();
@@ -170,25 +170,25 @@ public class MinimapTests : IDisposable
     private Minimap War(int seat)
     {
         m_match.Seated();
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
-        Arena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Gods[seat]);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.MainGameplay);
         m_match.Enter(GameManager.State.WaitingForFactionChoices);
         RALRENOR.UI.Controllers.HUDController.Instance.PlayerDataList = m_match.Gm.PlayerDataList;
         m_match.Gm.InfoMessageDisplay.ToggleVisibility(true); // the HUD shown, as the closing card widget shows it
         m_match.Chosen();
         m_match.Enter(GameManager.State.War);
-        var go = (GameObject)Arena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
+        var go = (GameObject)TestArena.GetPrivate(RALRENOR.UI.Controllers.HUDController.Instance, "m_minimap");
         return go.GetComponent<Minimap>();
     }
 
     private static GameObject Marker(Minimap minimap, Entity entity)
     {
-        return ((Dictionary<Entity, GameObject>)Arena.GetPrivate(minimap, "markers"))[entity];
+        return ((Dictionary<Entity, GameObject>)TestArena.GetPrivate(minimap, "markers"))[entity];
     }
 
     private static Color Tint(Region region, Minimap minimap)
     {
-        return ((Dictionary<Region, GameObject>)Arena.GetPrivate(minimap, "regions"))[region].GetComponent<Image>().color;
+        return ((Dictionary<Region, GameObject>)TestArena.GetPrivate(minimap, "regions"))[region].GetComponent<Image>().color;
     }
 
     private static int Shown(Transform parent)
@@ -270,8 +270,8 @@ public class MinimapTests : IDisposable
         units[3].AddStatusEffect(m_shared.DarkShroudEffectEnemy, EntityType.None);  // theirs, shrouded by us
         Engine.RunFrames(2);
         bool[] seen = Array.ConvertAll(units, u => Marker(minimap, u).activeSelf);
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Spectator);
-        Arena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", m_match.Spectator);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_state", Player.PlayerState.Spectating);
         Engine.RunFrames(2);
 
         Assert.Equal(new[] { false, true, false, true }, seen);

@@ -14,11 +14,11 @@ using Xunit;
 
 public class NetTelemetryTests : IDisposable
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
 
     public NetTelemetryTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
         PlayfabConfig.Config = null;
     }
 
@@ -30,14 +30,14 @@ public class NetTelemetryTests : IDisposable
     // The JSON a SessionInfo or MatchInfo would post, read before it is posted.
     private static JObject Json(SessionNetTelemetry telemetry, bool currentMatch)
     {
-        object session = Arena.GetPrivate(telemetry, "m_SessionInfo");
+        object session = TestArena.GetPrivate(telemetry, "m_SessionInfo");
         object target = currentMatch ? session.GetType().GetMethod("GetCurrentMatch").Invoke(session, null) : session;
         return JObject.Parse((string)target.GetType().GetMethod("ToJson").Invoke(target, new object[] { false }));
     }
 
     private static int FailedPosts()
     {
-        return (int)Arena.GetPrivate(NetManager.Instance.NetTelemetryRequestManager, "m_ErrorCount");
+        return (int)TestArena.GetPrivate(NetManager.Instance.NetTelemetryRequestManager, "m_ErrorCount");
     }
 
     [Fact]

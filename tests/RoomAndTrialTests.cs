@@ -89,9 +89,9 @@ public class RoomAndTrialTests : IDisposable
     [Fact]
     public void VersusAgainstTheAiGivesItTheFactionDifficultyAndOnlyCardsUnlockedAtThePlayersLevel()
     {
-        new Arena();
+        new TestArena();
         CommonData common = Cards(("Skeleton", 2, 3), ("Lich", 6, 30));
-        object profileData = Arena.GetPrivate(PlayerProfile.CurrentPlayer, "m_profileData");
+        object profileData = TestArena.GetPrivate(PlayerProfile.CurrentPlayer, "m_profileData");
         profileData.GetType().GetField("Level").SetValue(profileData, 5);
         var versus = new VersusMatchSettings(0.8f, Faction.Undead, true);
         ActiveRoomState.Instance.MatchSettings = versus;
@@ -213,7 +213,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.Same(arena.Gods(0), point.m_owner); // Red: the local god's opponent
         Assert.Equal(0, beforeDelay);
         Assert.Equal(2, first.Length);
-        Assert.All(first, u => Assert.Equal(2, (int)Arena.GetPrivate(u, "m_level")));
+        Assert.All(first, u => Assert.Equal(2, (int)TestArena.GetPrivate(u, "m_level")));
         Assert.All(first, u => Assert.Equal(40f, u.Health));
         Assert.All(first, u => Assert.True(u.Modifiers.ForceInvulnerable));
         Assert.Equal(4, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
@@ -238,7 +238,7 @@ public class RoomAndTrialTests : IDisposable
         go.SetActive(false);
         go.transform.SetParent(parent.transform, false);
         T state = go.AddComponent<T>();
-        var subStates = (List<GameState>)Arena.GetPrivate(parent, "m_subStates");
+        var subStates = (List<GameState>)TestArena.GetPrivate(parent, "m_subStates");
         subStates.Add(state);
         typeof(GameState).GetProperty("ParentState").GetSetMethod(true).Invoke(state, new object[] { parent });
         return state;
@@ -330,8 +330,8 @@ public class RoomAndTrialTests : IDisposable
     // nearest entities; the towers themselves would need the path tables this arena lacks).
     private static void Towers(UnitArena arena)
     {
-        Arena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
-        var parents = (Dictionary<God, GameObject>)Arena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
+        TestArena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
+        var parents = (Dictionary<God, GameObject>)TestArena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
         for (int i = 0; i < 2; ++i)
         {
             parents[arena.Gods(i)] = new GameObject("EntityManager_God_" + i);

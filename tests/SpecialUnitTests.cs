@@ -19,7 +19,7 @@ public class SpecialUnitTests
     public SpecialUnitTests()
     {
         m_arena = new UnitArena();
-        Arena.DamageNumberPool();
+        TestArena.DamageNumberPool();
         Engine.RunFrames(2);
     }
 
@@ -34,7 +34,7 @@ public class SpecialUnitTests
         var skeleton = m_arena.UnitPrefab<Skeleton>("Skeleton_Test", UnitArena.Stats(5f, 0f));
         skeleton.SpreadsheetName = "skeleton";
         RisenCrypt crypt = m_arena.Arena.TowerPrefab<RisenCrypt>("Tower_Crypt", EntityType.CannonTower, 100f);
-        crypt.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        crypt.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         crypt.UnitToSpawn = skeleton;
         crypt.SpawnPositions = new List<Transform> { crypt.transform };
         crypt.EffectToScale = new GameObject("Glow");

@@ -60,9 +60,9 @@ public class StatusSpellTests
     [Fact]
     public void StatusEffectSpellGivesItsEffectsOnceToEnemiesAndFriendsInItsRadius()
     {
-        StatusEffect slow = Arena.Effect("Slowed", 1f, AttributeModifier.ModifierType.Slow, 0f);
-        StatusEffect armor = Arena.Effect("Armored", 1f, AttributeModifier.ModifierType.DamageReduction, 0f);
-        Arena.StatusEffectIndex(slow, armor);
+        StatusEffect slow = TestArena.Effect("Slowed", 1f, AttributeModifier.ModifierType.Slow, 0f);
+        StatusEffect armor = TestArena.Effect("Armored", 1f, AttributeModifier.ModifierType.DamageReduction, 0f);
+        TestArena.StatusEffectIndex(slow, armor);
         StatusEffectSpell prefab = SpellPrefab<StatusEffectSpell>("Spell_Status", 2f, 5f);
         prefab.SpellBattleStats.Armor = 4f;
         prefab.EnemyStatus = slow;
@@ -88,8 +88,8 @@ public class StatusSpellTests
     [Fact]
     public void StatusEffectAreaAddsTheEffectOnEntryRemovesItOnExitAndFromAllWhenTimeRunsOut()
     {
-        StatusEffect slow = Arena.Effect("Mired", 1f, AttributeModifier.ModifierType.Slow, 0f);
-        Arena.StatusEffectIndex(slow);
+        StatusEffect slow = TestArena.Effect("Mired", 1f, AttributeModifier.ModifierType.Slow, 0f);
+        TestArena.StatusEffectIndex(slow);
         StatusEffectAreaSpell prefab = SpellPrefab<StatusEffectAreaSpell>("Spell_Area", 2f, 2f);
         var areaGo = new GameObject("Area");
         areaGo.transform.SetParent(m_prefabRoot.transform, false);

@@ -22,9 +22,9 @@ public class ToastTests
         container.SetActive(false);
         TextMeshProUGUI title = new GameObject("Title").AddComponent<TextMeshProUGUI>();
         TextMeshProUGUI kind = new GameObject("Kind").AddComponent<TextMeshProUGUI>();
-        Arena.SetPrivate(toasts, "m_uiContainer", container);
-        Arena.SetPrivate(toasts, "m_titleText", title);
-        Arena.SetPrivate(toasts, "m_notificationKindText", kind);
+        TestArena.SetPrivate(toasts, "m_uiContainer", container);
+        TestArena.SetPrivate(toasts, "m_titleText", title);
+        TestArena.SetPrivate(toasts, "m_notificationKindText", kind);
         go.SetActive(true);
 
         toasts.QueueToastAchievement(EAchievementId.SoldierOfTheKingdom);

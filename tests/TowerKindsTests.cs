@@ -13,20 +13,20 @@ using Xunit;
 
 public class TowerKindsTests
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
 
     public TowerKindsTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
         GameManager.Instance.MaxMagic = 50f;
         // The seats the match scene holds, as GameManager finds them at the start.
         var seats = new List<Seat>();
         foreach (God god in m_arena.Gods)
         {
-            seats.Add((Seat)Arena.GetPrivate(god, "m_seat"));
+            seats.Add((Seat)TestArena.GetPrivate(god, "m_seat"));
         }
-        Arena.SetPrivate(GameManager.Instance, "m_seats", seats.ToArray());
-        Arena.DamageNumberPool();
+        TestArena.SetPrivate(GameManager.Instance, "m_seats", seats.ToArray());
+        TestArena.DamageNumberPool();
     }
 
     // The match scene's HUD (its tower trackers) and the boot UI's platform settings.
@@ -66,8 +66,8 @@ public class TowerKindsTests
     // This machine's player sits as god 0; its mana flies to the camera as loot.
     private static void LocalPlayer(God god)
     {
-        Arena.LocalPlayer();
-        Arena.SetPrivate(Player.LocalPlayer, "m_god", god);
+        TestArena.LocalPlayer();
+        TestArena.SetPrivate(Player.LocalPlayer, "m_god", god);
         god.ManaFloatingEffect = new GameObject("Mana");
         god.ManaFloatingEffect.SetActive(false);
         var flight = ScriptableObject.CreateInstance<LootShooterData>();
@@ -81,12 +81,12 @@ public class TowerKindsTests
     private FlagTower FlagPrefab()
     {
         FlagTower prefab = m_arena.TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         foreach (string locator in new[] { "CrownLocator", "NumberLocator", "ShieldLocator" })
         {
             var t = new GameObject(locator).transform;
             t.SetParent(prefab.transform, false);
-            Arena.SetPrivate(prefab, locator, t);
+            TestArena.SetPrivate(prefab, locator, t);
         }
         var exclamation = new GameObject("Exclamation");
         exclamation.transform.SetParent(prefab.transform, false);
@@ -119,7 +119,7 @@ public class TowerKindsTests
     private StatusEffectTower PlainPrefab()
     {
         StatusEffectTower prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Plain", EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         prefab.DamagePFXPrefab = new GameObject("Dust");
         return prefab;
     }
@@ -160,9 +160,9 @@ public class TowerKindsTests
         Assert.Equal(100f, far.Health, 3);
         Assert.Equal(magic + 12f, m_arena.Gods[0].MagicPool, 3);
         Assert.False(region.IsClaimed());
-        Array playing = (Array)Arena.GetPrivate(GameManager.Instance, "m_playingGods");
-        Assert.Equal(1, (int)Arena.GetPrivate(playing.GetValue(1), "Score"));
-        Assert.Equal(0, (int)Arena.GetPrivate(playing.GetValue(0), "Score"));
+        Array playing = (Array)TestArena.GetPrivate(GameManager.Instance, "m_playingGods");
+        Assert.Equal(1, (int)TestArena.GetPrivate(playing.GetValue(1), "Score"));
+        Assert.Equal(0, (int)TestArena.GetPrivate(playing.GetValue(0), "Score"));
         Assert.Single(Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "FlagBlast"));
         Assert.True(hud.Seat0Towers[0].TowerDestroyed.gameObject.activeSelf);
         Assert.False(hud.Seat1Towers[0].TowerDestroyed.gameObject.activeSelf);
@@ -172,7 +172,7 @@ public class TowerKindsTests
     public void ElectricityTowerZapsTheNearestEnemyTowerEachAttackTimeAndNeverOneOutOfRange()
     {
         ElectricityTower prefab = m_arena.TowerPrefab<ElectricityTower>("Tower_Electric", EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         prefab.Target = ElectricityTower.TargetType.Tower;
         var emitter = new GameObject("Emitter").transform;
         emitter.SetParent(prefab.transform, false);

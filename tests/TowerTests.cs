@@ -10,18 +10,18 @@ using Xunit;
 
 public class TowerTests
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
 
     public TowerTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
     }
 
     private ProjectileTower CannonPrefab(string name)
     {
         ProjectileTower prefab = m_arena.TowerPrefab<ProjectileTower>(name, EntityType.CannonTower, 100f);
         prefab.VisualsRoot.gameObject.AddComponent<Animator>();
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         var pivot = new GameObject("Pivot");
         pivot.transform.SetParent(prefab.transform, false);
         pivot.transform.forward = Vector3.forward;
@@ -50,7 +50,7 @@ public class TowerTests
     private StatusEffectTower PlainTowerPrefab(string name)
     {
         StatusEffectTower prefab = m_arena.TowerPrefab<StatusEffectTower>(name, EntityType.CannonTower, 100f);
-        prefab.AudioPlayer = Arena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         return prefab;
     }
 
@@ -66,8 +66,8 @@ public class TowerTests
         m_arena.StartWar();
         Engine.RunFrames(60);
 
-        Assert.Same(near, Arena.GetPrivate(cannon, "m_thingLockedOnto"));
-        Assert.Equal(near.NetId, (int)Arena.GetPrivate(cannon, "m_netIdOfTarget"));
+        Assert.Same(near, TestArena.GetPrivate(cannon, "m_thingLockedOnto"));
+        Assert.Equal(near.NetId, (int)TestArena.GetPrivate(cannon, "m_netIdOfTarget"));
         Assert.True(cannon.VisualsRoot.GetComponent<Animator>().GetBool("Fire"));
 
         // The fire animation's events: spawn the projectile at the launch point, then release it.
@@ -86,11 +86,11 @@ public class TowerTests
     [Fact]
     public void StrongestArmorModifierHoldsAndTheNextTakesOverWhenItExpires()
     {
-        StatusEffect granite = Arena.Effect("Granite", 1f, AttributeModifier.ModifierType.DamageReduction, 10f);
-        StatusEffect stone = Arena.Effect("Stone", 3f, AttributeModifier.ModifierType.DamageReduction, 4f);
-        Arena.LocalPlayer();
-        Arena.StatusEffectIndex(granite, stone);
-        Arena.SetPrivate(m_arena.Gods[0], "m_isLocalPlayer", true);
+        StatusEffect granite = TestArena.Effect("Granite", 1f, AttributeModifier.ModifierType.DamageReduction, 10f);
+        StatusEffect stone = TestArena.Effect("Stone", 3f, AttributeModifier.ModifierType.DamageReduction, 4f);
+        TestArena.LocalPlayer();
+        TestArena.StatusEffectIndex(granite, stone);
+        TestArena.SetPrivate(m_arena.Gods[0], "m_isLocalPlayer", true);
         StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[0], PlainTowerPrefab("Tower_Armored"), new Vector3(0, 0, -5), 0);
 
         tower.AddStatusEffect(stone, EntityType.Invalid);

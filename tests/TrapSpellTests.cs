@@ -17,7 +17,7 @@ using Xunit;
 public class TrapSpellTests
 {
     private readonly UnitArena m_units;
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
     private readonly GameObject m_prefabRoot;
     private readonly StatusEffectTower m_tower;
 
@@ -37,8 +37,8 @@ public class TrapSpellTests
     private static T Silent<T>() where T : AudioPlayer
     {
         var audio = ScriptableObject.CreateInstance<T>();
-        Arena.SetPrivate(audio, "m_hooks", new int[0]);
-        Arena.SetPrivate(audio, "m_events", new AudioEvent[0]);
+        TestArena.SetPrivate(audio, "m_hooks", new int[0]);
+        TestArena.SetPrivate(audio, "m_events", new AudioEvent[0]);
         return audio;
     }
 
@@ -94,7 +94,7 @@ public class TrapSpellTests
         var levels = ScriptableObject.CreateInstance<BattleStatLevels>();
         levels.BattleStats.Add(stats);
         trap.AllBattleStats = levels;
-        trap.KeywordStats = Arena.Keywords();
+        trap.KeywordStats = TestArena.Keywords();
         Register(trap);
         return trap;
     }

@@ -18,13 +18,13 @@ using Xunit;
 
 public class TrialVariantTests
 {
-    private readonly Arena m_arena;
+    private readonly TestArena m_arena;
     private readonly TheTrialsData m_data;
     private readonly List<FlagTower> m_towers = new List<FlagTower>();
 
     public TrialVariantTests()
     {
-        m_arena = new Arena();
+        m_arena = new TestArena();
         m_arena.StartFighting();
         EnemyTowerTracker.AiInstance = null;
         m_data = ScriptableObject.CreateInstance<TheTrialsData>();
@@ -45,9 +45,9 @@ public class TrialVariantTests
         var ai = new GameObject("AI");
         ai.SetActive(false);
         AIPlayer aiGod = ai.AddComponent<AIPlayer>();
-        Arena.SetPrivate(aiGod, "GodID", "god-1");
-        Arena.SetPrivate(aiGod, "m_seat", Arena.GetPrivate(m_arena.Gods[1], "m_seat"));
-        Arena.SetPrivate(aiGod, "m_popTracker", new EntityPopTracker()); // as God.Awake does; the AI's own Awake needs the whole match
+        TestArena.SetPrivate(aiGod, "GodID", "god-1");
+        TestArena.SetPrivate(aiGod, "m_seat", TestArena.GetPrivate(m_arena.Gods[1], "m_seat"));
+        TestArena.SetPrivate(aiGod, "m_popTracker", new EntityPopTracker()); // as God.Awake does; the AI's own Awake needs the whole match
         EnemyTowerTracker.AiInstance = aiGod;
         // The HUD a flag tower links its tracker to (as the match scene holds it, asleep until shown).
         var hud = new GameObject("HUD");
@@ -61,7 +61,7 @@ public class TrialVariantTests
         {
             var t = new GameObject(locator).transform;
             t.SetParent(prefab.transform, false);
-            Arena.SetPrivate(prefab, locator, t);
+            TestArena.SetPrivate(prefab, locator, t);
         }
         for (int i = 0; i < count; ++i)
         {

@@ -24,7 +24,7 @@ public class UnitAbilityTests
         m_arena = new UnitArena();
         m_prefabRoot = new GameObject("TestPrefabs");
         m_prefabRoot.SetActive(false);
-        Arena.DamageNumberPool();
+        TestArena.DamageNumberPool();
         Engine.RunFrames(2);
         m_arena.Arena.StartFighting();
     }
@@ -103,8 +103,8 @@ public class UnitAbilityTests
     [Fact]
     public void WitchRisesThenHexesEachEnemyInReachOnceWithItsSkull()
     {
-        StatusEffect hex = Arena.Effect("Hexed", 30f, AttributeModifier.ModifierType.Slow, 0.5f);
-        Arena.StatusEffectIndex(hex);
+        StatusEffect hex = TestArena.Effect("Hexed", 30f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TestArena.StatusEffectIndex(hex);
         BaseTowers();
         Witch prefab = WitchPrefab(hex);
         Giant first = Soldier(0, new Vector3(0, 0, 2));
@@ -118,7 +118,7 @@ public class UnitAbilityTests
         var hexed = new List<string>();
         for (int shot = 0; shot < 2; ++shot)
         {
-            Assert.True(UnitArena.RunUntil(() => Goal(witch) is WitchAttackEntityGoal && (bool)Arena.GetPrivate(Goal(witch), "m_attacking"), 120));
+            Assert.True(UnitArena.RunUntil(() => Goal(witch) is WitchAttackEntityGoal && (bool)TestArena.GetPrivate(Goal(witch), "m_attacking"), 120));
             UnitArena.AnimEvent(witch, "projectileReleased");
             Assert.True(UnitArena.RunUntil(() => first.Health + second.Health < 40f - 3f * shot, 300));
             hexed.Add(first.HasStatusEffect(hex) + " " + second.HasStatusEffect(hex));
@@ -165,15 +165,15 @@ public class UnitAbilityTests
     [Fact]
     public void IceGolemSmashesTheEnemyInItsConeNotTheOneBehindWhileItsAuraGrowsAndItsHealthDrains()
     {
-        StatusEffect chill = Arena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
-        Arena.StatusEffectIndex(chill);
+        StatusEffect chill = TestArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TestArena.StatusEffectIndex(chill);
         BaseTowers();
         Giant front = Soldier(0, new Vector3(0, 0, 1f));
         Giant behind = Soldier(0, new Vector3(0, 0, -1.2f));
         Giant outside = Soldier(0, new Vector3(2.5f, 0, 0));
         IceGolem golem = m_arena.Spawned(1, IceGolemPrefab(chill), Vector3.zero);
 
-        Assert.True(UnitArena.RunUntil(() => Goal(golem) is IceGolemAttackEntityGoal && (bool)Arena.GetPrivate(Goal(golem), "m_attacking"), 60));
+        Assert.True(UnitArena.RunUntil(() => Goal(golem) is IceGolemAttackEntityGoal && (bool)TestArena.GetPrivate(Goal(golem), "m_attacking"), 60));
         UnitArena.AnimEvent(golem, "meleeAttack");
         UnitArena.AnimEvent(golem, "attackFinished");
         bool behindChilled = behind.HasStatusEffect(chill), outsideChilled = outside.HasStatusEffect(chill);
@@ -196,8 +196,8 @@ public class UnitAbilityTests
     [Fact]
     public void IceGolemDrainedToDeathCountsItsDeathOnceThenShattersIntoGibsAndItsAuraLetsGo()
     {
-        StatusEffect chill = Arena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
-        Arena.StatusEffectIndex(chill);
+        StatusEffect chill = TestArena.Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f);
+        TestArena.StatusEffectIndex(chill);
         BaseTowers();
         Giant near = Soldier(0, new Vector3(0, 0, 3f));
         IceGolem prefab = IceGolemPrefab(chill);
@@ -333,7 +333,7 @@ public class UnitAbilityTests
     // The cocoon's hatch clip reaching its event (the animator calls it).
     private static void CocoonClipEvent(UndyingHorror horror)
     {
-        var cocoon = (UndyingHorrorCocoon)Arena.GetPrivate(horror, "m_cocoonInstance");
+        var cocoon = (UndyingHorrorCocoon)TestArena.GetPrivate(horror, "m_cocoonInstance");
         typeof(UndyingHorrorCocoon).GetMethod("_onAnimEventTriggered", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cocoon, null);
     }
 
@@ -439,7 +439,7 @@ public class UnitAbilityTests
         }
         WarBot warbot = m_arena.Spawned(1, WarBotPrefab(), Vector3.zero);
 
-        Assert.True(UnitArena.RunUntil(() => Goal(warbot) is WarbotAttackEntityGoal && (bool)Arena.GetPrivate(Goal(warbot), "m_attacking"), 60));
+        Assert.True(UnitArena.RunUntil(() => Goal(warbot) is WarbotAttackEntityGoal && (bool)TestArena.GetPrivate(Goal(warbot), "m_attacking"), 60));
         UnitArena.AnimEvent(warbot, "projectileReleased");
         Engine.RunFrames(30); // three ticks
         float[] ticked = { first.Health, second.Health, third.Health, friend.Health };

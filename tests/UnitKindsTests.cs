@@ -77,7 +77,7 @@ public class UnitKindsTests
     public UnitKindsTests()
     {
         m_arena = new UnitArena();
-        Arena.DamageNumberPool();
+        TestArena.DamageNumberPool();
         Engine.RunFrames(2);
     }
 

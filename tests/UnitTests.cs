@@ -18,11 +18,11 @@ using Xunit;
 internal class UnitArena
 {
     public const int MediumAgent = -1372625422;
-    public readonly Arena Arena;
+    public readonly TestArena Arena;
 
     public UnitArena()
     {
-        Arena = new Arena();
+        Arena = new TestArena();
         // The project's navigation settings: the agent types and areas the pathfinders look up by name.
         NavMesh.SetAgentType(0, "Small");
         NavMesh.SetAgentType(MediumAgent, "Medium");
@@ -35,11 +35,11 @@ internal class UnitArena
 
         // The seat-1 player is this machine's (the master's) player: only what the units read of it (its god). Towers of
         // other gods are hidden on spawn, so the towers under attack are the local player's.
-        Arena.LocalPlayer(Arena.Gods[1]);
+        TestArena.LocalPlayer(Arena.Gods[1]);
         Arena.Gods[1].SetLocalPlayer();
 
         // The impact-sound table, as the audio asset has it: a row for every kind of entity (no sounds here).
-        var impacts = (Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>)Arena.GetPrivate(CombatImpactAudioManager.Instance, "m_specificEntityTypes");
+        var impacts = (Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>)TestArena.GetPrivate(CombatImpactAudioManager.Instance, "m_specificEntityTypes");
         foreach (EntityType t in Enum.GetValues(typeof(EntityType)))
         {
             impacts[t & EntityType.TypeMask] = new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = CombatImpactAudioManager.EntityAudioType.Ignore };
@@ -65,7 +65,7 @@ internal class UnitArena
     public StatusEffectTower TowerPrefab(float health)
     {
         var tower = Arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, health);
-        tower.AudioPlayer = Arena.Audio<TowerAudioPlayer>();
+        tower.AudioPlayer = TestArena.Audio<TowerAudioPlayer>();
         return tower;
     }
 
@@ -84,8 +84,8 @@ internal class UnitArena
         var levels = ScriptableObject.CreateInstance<BattleStatLevels>();
         levels.BattleStats.Add(stats);
         unit.AllBattleStats = levels;
-        unit.KeywordStats = Arena.Keywords();
-        unit.AudioPlayer = Arena.Audio<UnitAudioPlayer>();
+        unit.KeywordStats = TestArena.Keywords();
+        unit.AudioPlayer = TestArena.Audio<UnitAudioPlayer>();
         Arena.AddPrefab(unit);
         return unit;
     }
@@ -225,8 +225,8 @@ public class UnitTests
         var levelUpLine = ScriptableObject.CreateInstance<AudioEvent>();
         levelUpLine.UseWwiseEvent = true;
         levelUpLine.WwiseEvent = new AK.Wwise.Event { Name = "Play_VO_GiantLevelUp" };
-        Arena.SetPrivate(lines, "m_hooks", new[] { (int)NarratorAudioPlayer.Hook.GiantLevelUp });
-        Arena.SetPrivate(lines, "m_events", new[] { levelUpLine });
+        TestArena.SetPrivate(lines, "m_hooks", new[] { (int)NarratorAudioPlayer.Hook.GiantLevelUp });
+        TestArena.SetPrivate(lines, "m_events", new[] { levelUpLine });
         narrator.AudioPlayer = lines;
         AkSoundEngine.PostedEvents.Clear();
 

@@ -59,7 +59,7 @@ public class VrAndAvatarTests : IDisposable
         bool focus = view.NonVRDepthOfFieldComponent.enabled;
         Engine.RunFrames(200);
         Vector3 zoomedAt = rig.position;
-        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.Results);
+        TestArena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.Results);
         Engine.RunFrames(200);
 
         Assert.Equal(1.4f, highlighted);
@@ -83,12 +83,12 @@ public class VrAndAvatarTests : IDisposable
         rig.Straight[1].PointerOrigin = rig.Hands[1];
         rig.Setup.SwitchPointerMode(ControllerSetup.PointerMode.RightHand);
         Match(GameManager.State.War);
-        Arena.LocalPlayer(); // spectating: no god of its own
+        TestArena.LocalPlayer(); // spectating: no god of its own
         var viewGo = new GameObject("ScaledViewManager");
         viewGo.SetActive(false);
         ScaledViewManager view = viewGo.AddComponent<ScaledViewManager>();
         viewGo.SetActive(true);
-        Arena.SetPrivate(view, "m_controllerSetup", rig.Setup); // what Player.GetPlayerControllerSetup gives
+        TestArena.SetPrivate(view, "m_controllerSetup", rig.Setup); // what Player.GetPlayerControllerSetup gives
         ScaledViewNode node = Node(new Vector3(4f, 2f, 6f));
         VRRig vrRig = rig.VrRig;
 
@@ -130,7 +130,7 @@ public class VrAndAvatarTests : IDisposable
         gm.AddComponent<GameManager>().FillrateCheckpoints = new List<MagicFillrateCheckpoint>();
         gm.SetActive(true);
         GameManager.Instance.enabled = false;
-        Arena.SetPrivate(GameManager.Instance, "m_currState", state);
+        TestArena.SetPrivate(GameManager.Instance, "m_currState", state);
     }
 
     // An observation node: a collider to point at and the camera position to move to.
@@ -264,7 +264,7 @@ public class VrAndAvatarTests : IDisposable
     [Fact]
     public void StraightPointerTargetsUiOutsideBattleAndGameplayInBattleAndHidesForNoInputOrScaledView()
     {
-        var arena = new Arena();
+        var arena = new TestArena();
         Rig rig = BuildRig();
         var ui = new GameObject("UiPolicy").AddComponent<VRTK_PolicyList>();
         var play = new GameObject("PlayPolicy").AddComponent<VRTK_PolicyList>();
@@ -276,13 +276,13 @@ public class VrAndAvatarTests : IDisposable
         Engine.Step(); // in a room, choosing arenas
         VRTK_PolicyList choosing = rig.Pointers[1].targetListPolicy;
         float roomCursor = beam.cursorScaleMultiplier;
-        Arena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
+        TestArena.SetPrivate(GameManager.Instance, "m_currState", GameManager.State.War);
         Engine.Step();
         VRTK_PolicyList war = rig.Pointers[1].targetListPolicy;
-        Arena.SetPrivate(GameManager.Instance, "Paused", true);
+        TestArena.SetPrivate(GameManager.Instance, "Paused", true);
         Engine.Step();
         VRTK_PolicyList paused = rig.Pointers[1].targetListPolicy;
-        Arena.ClearSingletons();
+        TestArena.ClearSingletons();
         Engine.Step();
 
         Assert.Same(ui, choosing);
@@ -333,8 +333,8 @@ public class VrAndAvatarTests : IDisposable
         var height = new GameObject("HeightAdjust").AddComponent<RALRENOR_HeightAdjustTeleport>();
         foreach (VRTK_BasicTeleport t in new VRTK_BasicTeleport[] { dash, height })
         {
-            Arena.SetPrivate(t, "playArea", playArea);
-            Arena.SetPrivate(t, "headset", headset);
+            TestArena.SetPrivate(t, "playArea", playArea);
+            TestArena.SetPrivate(t, "headset", headset);
         }
 
         dash.ForceTeleport(new Vector3(10f, 4f, 20f));
@@ -441,7 +441,7 @@ public class VrAndAvatarTests : IDisposable
         GameObject mask = GameObject.Find("MaskB(Clone)");
         God local = LocalGod();
         Transform eye = Camera.main.transform;
-        GameObject leftHand = (GameObject)Arena.GetPrivate(Player.LocalPlayer, "m_leftHand");
+        GameObject leftHand = (GameObject)TestArena.GetPrivate(Player.LocalPlayer, "m_leftHand");
 
         eye.position = new Vector3(1f, 2f, 3f);
         leftHand.transform.position = new Vector3(5f, 1f, 0f);
@@ -468,7 +468,7 @@ public class VrAndAvatarTests : IDisposable
         Assert.True(smoothed.x > 1.1f && smoothed.x < 10f, smoothed.ToString());
 
         // Hands put away (a gamepad): the remote hands hide.
-        Arena.SetPrivate(Player.LocalPlayer, "m_isUsingHands", false);
+        TestArena.SetPrivate(Player.LocalPlayer, "m_isUsingHands", false);
         Send(local, god);
         Engine.Step();
         Assert.False(remoteLeft.gameObject.activeSelf);
@@ -504,11 +504,11 @@ public class VrAndAvatarTests : IDisposable
     // controllers' (Player._setupHands).
     private static God LocalGod()
     {
-        Arena.LocalPlayer();
+        TestArena.LocalPlayer();
         Player player = Player.LocalPlayer;
-        Arena.SetPrivate(player, "m_isUsingHands", true);
-        Arena.SetPrivate(player, "m_leftHand", new GameObject("LocalLeft"));
-        Arena.SetPrivate(player, "m_rightHand", new GameObject("LocalRight"));
+        TestArena.SetPrivate(player, "m_isUsingHands", true);
+        TestArena.SetPrivate(player, "m_leftHand", new GameObject("LocalLeft"));
+        TestArena.SetPrivate(player, "m_rightHand", new GameObject("LocalRight"));
         God god = new GameObject("LocalGod").AddComponent<God>();
         MethodInfo serialize = typeof(Player).GetMethod("_serialize", BindingFlags.Instance | BindingFlags.NonPublic);
         god.RegisterSerializerHook(0, (Action<PhotonStream>)Delegate.CreateDelegate(typeof(Action<PhotonStream>), player, serialize));
@@ -520,11 +520,11 @@ public class VrAndAvatarTests : IDisposable
     // medal. beforeSpawn builds what the scene holds first (a controller rig, for the hand models).
     private static God RemoteGod(bool hands, Action beforeSpawn = null)
     {
-        new Arena();
-        new GameObject("Narrator").AddComponent<RALRENOR.UI.Narrator>().AudioPlayer = Arena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
+        new TestArena();
+        new GameObject("Narrator").AddComponent<RALRENOR.UI.Narrator>().AudioPlayer = TestArena.Audio<RALRENOR.Audio.NarratorAudioPlayer>();
         var profile = PlayerProfile.CreateNew();
         typeof(PlayerProfile).GetProperty("CurrentPlayer").GetSetMethod(true).Invoke(null, new object[] { profile });
-        Arena.SetPrivate(GameManager.Instance, "m_leaderBoard", new Leaderboard()); // as the room's "lb" gives it
+        TestArena.SetPrivate(GameManager.Instance, "m_leaderBoard", new Leaderboard()); // as the room's "lb" gives it
         PhotonNetwork.offlineMode = false; // out of the offline room: a view owned by player 2 is not ours
         if (beforeSpawn != null) beforeSpawn();
 

@@ -55,6 +55,7 @@ namespace UnityEngine
             s_coroutines.Clear();
             s_destroyQueue.Clear();
             s_invokes.Clear();
+            UnityEngine.AI.NavMesh.RemoveAllNavMeshData(); // the scene's baked navigation goes with it
             QuitRequested = false;
             Input.ResetInputAxes();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
