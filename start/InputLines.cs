@@ -7,6 +7,7 @@
 //   click           click the left mouse button where the mouse is
 //   click NAME      click the active button whose GameObject is named NAME
 //   quit            quit the game (Application.Quit, as the window's close button)
+//   console LINE    type LINE into the developer console (SmartConsole) and press Enter
 //   # ...           a comment
 using System;
 using UnityEngine;
@@ -53,6 +54,9 @@ public static class InputLines
                 break;
             case "quit":
                 Application.Quit();
+                break;
+            case "console":
+                SmartConsole.ExecuteLine(arg);
                 break;
             default:
                 Debug.LogWarning("Unknown input line: " + line);

@@ -1,6 +1,6 @@
 // Stand-in for SmartConsole, an in-game developer console (global namespace): a registry of named commands.
-// ExecuteLine runs the command named by the first word of a line, passing the whole line as its parameters,
-// as the console does; what the console prints goes to Debug.Log. The console's window is never shown here,
+// ExecuteLine (driver: what the console's window does with a typed line on Enter) echoes the line and runs the
+// command named by its first word, passing the whole line as its parameters; what the console prints goes to Debug.Log. The console's window is never shown here,
 // so IsOpen() is false.
 using System;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ public class SmartConsole : MonoBehaviour
         s_commands.Remove(name);
     }
 
-    // Runs the command named by the line's first word; the callback gets the whole line.
+    // Echoes the line, then runs the command named by its first word; the callback gets the whole line.
     public static void ExecuteLine(string inputLine)
     {
         if (string.IsNullOrEmpty(inputLine))
@@ -61,6 +61,7 @@ public class SmartConsole : MonoBehaviour
         {
             return;
         }
+        WriteLine("> " + line);
         string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         Command command;
         if (s_commands.TryGetValue(words[0], out command))

@@ -81,6 +81,7 @@ namespace RALRENOR
 
 			Instance = this;
 			DontDestroyOnLoad(gameObject);
+			RALRENORDebug.Init();
 
 			if (PlatformSettings == null)
 			{

@@ -23,6 +23,15 @@ namespace RALRENOR
         [System.Diagnostics.Conditional("DEBUG")]
         public static void Init()
         {
+            SmartConsole.RegisterCommand("mm.up", "Increase the player's MP rating by one", IncreaseMPRating);
+            SmartConsole.RegisterCommand("mm.down", "Decrease the player's MP rating by one", DecreaseMPRating);
+            SmartConsole.RegisterCommand("lobby.print", "Print the lobby names", PrintLobby);
+            SmartConsole.RegisterCommand("leaderboard.create", "Create the match's debug leaderboard", CreateLeaderboard);
+            SmartConsole.RegisterCommand("camera.rotspeed", "camera.rotspeed 90", "Set the desktop camera's rotation speed", SetRotationSpeed);
+            SmartConsole.RegisterCommand("camera.speed", "camera.speed 10", "Set the desktop camera's speed", SetCameraSpeed);
+            SmartConsole.RegisterCommand("boundingbox.disable", "Let the desktop camera leave its bounding box", DisableBoundingBox);
+            SmartConsole.RegisterCommand("boundingbox.enable", "Keep the desktop camera in its bounding box", EnableBoundingBox);
+            SmartConsole.RegisterCommand("objects.print", "objects.print NAME", "Print the object named NAME", PrintObjects);
         }
 
         public static void IncreaseMPRating(string param)
