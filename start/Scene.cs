@@ -244,6 +244,7 @@ public static class Scene
         Online.Build();
         ArenaScreens.Build();
         Ambient.Build();
+        DevTools.Build();
 
         boot.SetActive(true);
         ui.SetActive(true);

@@ -1,13 +1,16 @@
-// J160–J170: the developer's tools — console commands, the -INIT script, developer flags, the heartbeat freeze
-// key, the playback recorder, performance probes, value watchers and the localization checks.
+// J160–J170: the developer's tools — console commands typed in the start (its "console" line), the -INIT script,
+// developer flags and the start's developer banner, the heartbeat freeze key from the start's key lines, the playback
+// recorder, performance probes, value watchers and the localization checks.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using PlayFab;
 using RALRENOR;
 using RALRENOR.AI;
 using RALRENOR.Entities;
 using RALRENOR.GameModes.Trials;
+using RALRENOR.Net;
 using RALRENOR.OptNet;
 using RALRENOR.Util;
 using TMPro;
@@ -26,6 +29,7 @@ public class DebugToolTests : IDisposable
 
     public void Dispose()
     {
+        AIPlayer.AIEnabled = true;
         UserInfo.Current = null;
         m_dir.Dispose();
     }
@@ -49,48 +53,58 @@ public class DebugToolTests : IDisposable
 
     // ---- J160: console commands ----
 
-    [Fact]
-    public void AiConsoleCommandsRegisteredByTheAiSwitchIt()
+    // A returning player boots the start's scene to the main menu, then Single Player → Practice → Create, the Human
+    // faction, Ready: the practice match at war.
+    private static void ToWar(CleanBoot boot)
     {
-        SmartConsole.UnregisterCommand("ai.enable");
-        SmartConsole.UnregisterCommand("ai.disable");
-        new TestArena();
-        new GameObject("TableCenter");
-        var go = new GameObject("AI");
-        go.SetActive(false);
-        go.AddComponent<PhotonView>();
-        go.AddComponent<AIMoveController>();
-        go.AddComponent<AIPlayer>();
-        go.SetActive(true);
+        boot.ReturningPlayerToMainMenu();
+        foreach (string line in new[] { "wait 100", "click SinglePlayerButton", "wait 60", "click PracticeButton", "wait 60", "click HumanOpponent", "click MediumButton", "click CreateButton", "wait 300", "click HumanFactionButton" })
+            InputLines.Run(line);
+        CleanBoot.RunUntil(() => GameManager.Instance.GameState == GameManager.State.PrepareForWar, 600);
+        InputLines.Run("click ReadyButton");
+        CleanBoot.RunUntil(() => GameManager.Instance.GameState == GameManager.State.War, 600);
+    }
 
-        SmartConsole.ExecuteLine("ai.disable");
-        bool afterDisable = AIPlayer.AIEnabled;
-        SmartConsole.ExecuteLine("ai.enable");
-
-        Assert.False(afterDisable);
-        Assert.True(AIPlayer.AIEnabled);
+    private static int AiCasts()
+    {
+        var ai = UnityEngine.Object.FindObjectOfType<AIPlayer>();
+        return ai.Cards.Sum(card => ai.GetCardInstanceList().GetCardInstance(card) != null ? ai.GetCardInstanceList().GetCardInstance(card).NumUses : 0);
     }
 
     [Fact]
-    public void MpRatingCommandsChangeTheRatingAndSaveTheProfile()
+    public void AiDisableTypedInTheConsoleStopsTheAisCastsAtWarAndAiEnableResumesThem()
     {
-        ProgressSignIn.SignIn("rating-tester");
-        var levels = ScriptableObject.CreateInstance<GodLevels>();
-        levels.Levels = new[] { new GodLevels.UserLevel { Level = 1, XpRequiredPerLevel = 0 } };
-        var trials = ScriptableObject.CreateInstance<TheTrialsData>();
-        trials.Trials = new List<TrialData>();
-        SingletonBehaviour<TheTrialsBehaviour>.Instance.Data = trials;
-        PlayerProfile.ProfileFileName = "player.json";
-        PlayerProfile.LoadProfile(levels, trials);
-        Engine.RunFrames(3);
-        int before = PlayerProfile.CurrentPlayer.MPRating;
+        using (var boot = new CleanBoot())
+        {
+            ToWar(boot);
+            InputLines.Run("console ai.disable");
+            int casts = AiCasts();
+            Engine.RunFrames(600);
+            int castsWhileDisabled = AiCasts() - casts;
+            InputLines.Run("console ai.enable");
+            CleanBoot.RunUntil(() => AiCasts() > casts, 600);
 
-        RALRENORDebug.IncreaseMPRating("mm.up");
-        RALRENORDebug.IncreaseMPRating("mm.up");
-        RALRENORDebug.DecreaseMPRating("mm.down");
+            Assert.Equal(GameManager.State.War, GameManager.Instance.GameState);
+            Assert.Equal(0, castsWhileDisabled);
+            Assert.True(AiCasts() > casts);
+        }
+    }
 
-        Assert.Equal(before + 1, PlayerProfile.CurrentPlayer.MPRating);
-        Assert.Contains("\"MPRating\":" + (before + 1), File.ReadAllText("player.json").Replace(" ", ""));
+    [Fact]
+    public void MpRatingCommandsTypedInTheConsoleChangeTheRatingAndSaveTheProfile()
+    {
+        using (var boot = new CleanBoot())
+        {
+            boot.ReturningPlayerToMainMenu();
+            int before = PlayerProfile.CurrentPlayer.MPRating;
+
+            InputLines.Run("console mm.up");
+            InputLines.Run("console mm.up");
+            InputLines.Run("console mm.down");
+
+            Assert.Equal(before + 1, PlayerProfile.CurrentPlayer.MPRating);
+            Assert.Contains("\"MPRating\":" + (before + 1), File.ReadAllText(Path.Combine(boot.DataPath, "player.json")).Replace(" ", ""));
+        }
     }
 
     // ---- J161: command-line init ----
@@ -130,18 +144,17 @@ public class DebugToolTests : IDisposable
     // ---- J162: developer flags ----
 
     [Fact]
-    public void ObjectsUnderAFlagShowOnlyWhenTheFlagIsOn()
+    public void TheDeveloperBannerShowsOnlyWhileADeveloperSwitchIsOn()
     {
+        var canvas = new GameObject("Main2DUICanvas").transform;
+        GameObject ordinary = DevTools.Banner(canvas);
+        Engine.Step();
         UserInfo.Current.HideNames = true;
-        var hidden = new GameObject("NoDamageBadge");
-        hidden.AddComponent<DisableWithUserSetting>().DisableIfUserSettingNotSet = UserInfo.Settings.NoDamage;
-        var shown = new GameObject("StreamerBadge");
-        shown.AddComponent<DisableWithUserSetting>().DisableIfUserSettingNotSet = UserInfo.Settings.HideNames | UserInfo.Settings.DevAccount;
-
+        GameObject developer = DevTools.Banner(canvas);
         Engine.Step();
 
-        Assert.False(hidden.activeSelf);
-        Assert.True(shown.activeSelf);
+        Assert.False(ordinary.activeSelf);
+        Assert.True(developer.activeSelf);
     }
 
     // ---- J163: the master's P key freezes the heartbeat clock ----
@@ -153,10 +166,10 @@ public class DebugToolTests : IDisposable
         int Beat() { return (int)TestArena.GetPrivate(NetManager.Instance, "m_heartbeatNumber"); }
         Engine.RunFrames(50);
         int running = Beat();
-        Input.SimulateKeyDown(KeyCode.P);
+        InputLines.Run("hold P");
         Engine.RunFrames(50);
         int held = Beat();
-        Input.SimulateKeyUp(KeyCode.P);
+        InputLines.Run("release P");
         Engine.RunFrames(50);
 
         Assert.True(running > 0);
