@@ -215,7 +215,6 @@ public static class Scene
         mainMenu.AnnouncementsState = announcements;
         firstTimeUser.ControllerPrefab = firstTimeUserPrefab;
         firstTimeUser.NoState = mainMenu;
-        firstTimeUser.YesState = mainMenu;
         firstTimeUser.AnnouncementsState = announcements;
         announcements.MainMenuState = mainMenu;
         error.InRealmState = realm;

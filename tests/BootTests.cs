@@ -283,7 +283,7 @@ public class BootTests : IDisposable
     public void WithAnUnseenAnnouncementNoGoesToTheAnnouncementsButYesDoesNot()
     {
         Assert.Equal("InRealmState/AnnouncementsState", AnswerFirstTimePromptWithAnnouncement("NoButton"));
-        Assert.Equal("InRealmState/MainMenuState", AnswerFirstTimePromptWithAnnouncement("YesButton"));
+        Assert.Equal("InRealmState/TutorialIndexState", AnswerFirstTimePromptWithAnnouncement("YesButton"));
     }
 
     // A first-time user with an unseen announcement answers the prompt; returns the state path after.
@@ -423,6 +423,9 @@ public class BootTests : IDisposable
         CleanBoot.RunUntil(() => StatePath == "InRealmState/FirstTimeUserState", 2500);
         InputLines.Run("wait 100");
         InputLines.Run("click NoButton");
+        InputLines.Run("wait 100");
+        if (StatePath == "InRealmState/AnnouncementsState") // signed in: the title data's news first
+            InputLines.Run("click NextAndOkButton");
         InputLines.Run("wait 100");
     }
 

@@ -94,6 +94,9 @@ internal sealed class CleanBoot : IDisposable
         InputLines.Run("wait 100");
         InputLines.Run("click NoButton");
         InputLines.Run("wait 100");
+        if (Program.StatePath(root) == "InRealmState/AnnouncementsState") // signed in: the title data's news first
+            InputLines.Run("click NextAndOkButton");
+        InputLines.Run("wait 100");
         Xunit.Assert.Equal("InRealmState/MainMenuState", Program.StatePath(root));
     }
 }

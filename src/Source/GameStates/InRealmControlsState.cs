@@ -19,7 +19,7 @@ namespace RALRENOR.GameStates
         protected override void _onEnterState ()
         {
             ControllerSetup controllerJoy = FindObjectOfType<ControllerSetup>();
-            if (controllerJoy.controllerPlatform == ControllerSetup.ControllerPlatform.NonVRJoypad || controllerJoy.controllerPlatform == ControllerSetup.ControllerPlatform.NonVRMouseKeyboard)
+            if (controllerJoy.controllerPlatform == ControllerSetup.ControllerPlatform.NonVRJoypad || controllerJoy.controllerPlatform == ControllerSetup.ControllerPlatform.NonVRMouseKeyboard || controllerJoy.controllerPlatform == ControllerSetup.ControllerPlatform.NonVRKeyboard)
             {
                 m_showingKeymappings = true;
             }
