@@ -1,8 +1,9 @@
 // The boot-to-menu harness shared by MenuTests, MatchmakingTests, ScreenTests and SettingsScreenTests (and CleanBoot,
-// the clean start of every test that boots the start's scene): boots the
-// start's scene to the main menu (which gives the menu scroll, the player and the systems), then builds the states a
-// test needs under a realm of its own (a realm that doesn't load its scene) beside a room state that records what
-// it is asked to open, and page prefabs with their buttons, texts, images and toggles filled in.
+// the clean start of every test that boots the start's scene): boots the start's scene to the main menu (which gives
+// the menu scroll, the player, the systems and the realm's menu states that start/Menus.cs builds), and enters those
+// states; for pages the start does not build yet, it builds states under a realm of its own (a realm that doesn't load
+// its scene) beside a room state that records what it is asked to open, and page prefabs with their buttons, texts,
+// images and toggles filled in.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -84,14 +85,20 @@ internal sealed class CleanBoot : IDisposable
         return root;
     }
 
-    // A first-time user, from the boot scene through the splash and the intro, answers No to the first-time prompt:
-    // the realm's main menu.
-    public static void FirstTimeUserToRealm(GameState root)
+    // A first-time user, from the boot scene through the splash and the intro, to the first-time prompt.
+    public static void FirstTimeUserToPrompt(GameState root)
     {
         InputLines.Run("wait 10");
         InputLines.Run("key space");
         for (int i = 0; i < 3000 && Program.StatePath(root) != "InRealmState/FirstTimeUserState"; ++i) Engine.Step();
         InputLines.Run("wait 100");
+    }
+
+    // A first-time user, from the boot scene through the splash and the intro, answers No to the first-time prompt:
+    // the realm's main menu.
+    public static void FirstTimeUserToRealm(GameState root)
+    {
+        FirstTimeUserToPrompt(root);
         InputLines.Run("click NoButton");
         InputLines.Run("wait 100");
         if (Program.StatePath(root) == "InRealmState/AnnouncementsState") // signed in: the title data's news first
@@ -151,15 +158,16 @@ internal sealed class MenuHarness : IDisposable
         Menus.InitialSubState = Realm;
     }
 
-    // Wakes the tree (the first time), enters the state and runs the frames its page takes to scroll in.
+    // Enters the state (one of the start's realm, or of the test's tree, which wakes the first time) and runs the frames
+    // its page takes to scroll in.
     public void Enter(GameState state, int frames = 60)
     {
-        if (!Menus.gameObject.activeSelf)
+        if (Menus != null && !Menus.gameObject.activeSelf)
         {
             Menus.gameObject.SetActive(true);
             Engine.Step();
         }
-        Realm.SwitchState(state);
+        state.transform.parent.GetComponent<GameState>().SwitchState(state);
         Engine.RunFrames(frames);
     }
 
@@ -179,22 +187,6 @@ internal sealed class MenuHarness : IDisposable
             m_prefabs.SetActive(false);
         }
         return Pages.Prefab<T>(name, m_prefabs.transform);
-    }
-
-    // The key mapping page prefab: its list, and the list's row with its warning mark.
-    public KeyMappingScreenController KeyMappingScreenPrefab()
-    {
-        var row = Prefab<KeyMappingInfoController>("KeyMappingRow");
-        row.gameObject.AddComponent<RectTransform>();
-        row.Exclamation = new GameObject("Exclamation");
-        row.Exclamation.transform.SetParent(row.transform, false);
-        var list = Prefab<KeyMappingListController>("KeyMappingList");
-        list.keymappingInfoPrefab = row.gameObject;
-        var prefab = Prefab<KeyMappingScreenController>("KeyMappingScreen");
-        prefab.KeyMappingListControllerPrefab = list.gameObject;
-        prefab.Exclamation = new GameObject("Exclamation");
-        prefab.Exclamation.transform.SetParent(prefab.transform, false);
-        return prefab;
     }
 
     // A child of the page with a RectTransform and the component.

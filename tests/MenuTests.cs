@@ -1,4 +1,5 @@
-// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting, entered through the states each test
+// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting. The language and key mapping pages are
+// the start's (start/Menus.cs), entered from its settings page; the others are entered through the states each test
 // builds under MenuHarness's realm (the boot scene gives the menu scroll, the player and the systems; the room state
 // there records what it is asked to open).
 using System;
@@ -173,35 +174,28 @@ public class MenuTests : IDisposable
     [Fact]
     public void PickingALanguageRelocalizesHighlightsItAndBackSavesAndReturns()
     {
-        LocalizationManager.LoadTerms("English", new Dictionary<string, string> { { "TST_Practice", "Practice" } });
-        LocalizationManager.LoadTerms("French", new Dictionary<string, string> { { "TST_Practice", "Entraînement" } });
-        var label = new GameObject("Label");
-        var text = label.AddComponent<TextMeshProUGUI>();
-        label.AddComponent<Localize>().SetTerm("TST_Practice");
-        var state = m_harness.MenuState<LanguageSettingsState>("LanguageSettingsState");
-        var prefab = m_harness.Prefab<LanguageSettingsController>("LanguageMenu");
-        prefab.LanguageButtons = new[] { MenuHarness.UiPart<Button>(prefab, "English"), MenuHarness.UiPart<Button>(prefab, "French") };
-        foreach (var button in prefab.LanguageButtons)
-            button.gameObject.AddComponent<Image>();
-        state.LanguageControllerPrefab = prefab;
-        state.ReturnState = m_harness.MenuState<GameState>("Settings");
         System.IO.File.Delete("LocalSettings.json");
 
-        m_harness.Enter(state);
+        m_harness.Enter(Menus.Settings);
+        m_harness.Enter(Menus.Language);
         var menu = (LanguageSettingsController)MainUI.Instance.PaperScroll.PeekPage();
-        var englishText = text.text;
-        menu.LanguageButtons[1].onClick.Invoke();
-        var frenchText = text.text;
+        var title = menu.transform.Find("Title").GetComponent<TextMeshProUGUI>();
+        var languages = menu.LanguageButtons.Select(b => b.name).ToArray();
+        var englishTitle = title.text;
+        InputLines.Run("click French");
+        var frenchTitle = title.text;
         var colours = menu.LanguageButtons.Select(b => b.GetComponent<Image>().color).ToArray();
         menu.BackButton.onClick.Invoke();
         Engine.RunFrames(120);
 
-        Assert.Equal("Practice", englishText);
-        Assert.Equal("Entraînement", frenchText);
+        Assert.Equal(new[] { "English", "French" }, languages);
+        Assert.Equal("Languages", englishTitle);
+        Assert.Equal("Langues", frenchTitle);
         Assert.Equal("French", LocalizationManager.CurrentLanguage);
+        Assert.Equal("Paramètres", MainUI.Instance.PaperScroll.PeekPage().transform.Find("Title").GetComponent<TextMeshProUGUI>().text);
         Assert.Equal(new[] { menu.UnselectedLanguageColor, menu.CurrLanguageColor }, colours);
         Assert.True(System.IO.File.Exists("LocalSettings.json"));
-        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
         Assert.False(menu);
     }
 
@@ -218,15 +212,12 @@ public class MenuTests : IDisposable
 
         rows[forward].ChangeButton.onClick.Invoke();
         string whileWaiting = rows[forward].KeyTextField.text;
-        Input.SimulateKeyDown(KeyCode.S);
-        Engine.Step();
-        Input.SimulateKeyUp(KeyCode.S);
-        Engine.Step();
+        InputLines.Run("key S");
         var keysAfterChange = new[] { Mapped(forward), Mapped(backward) };
         var keyWhileOpen = Key(KeyMappingsData.KeySemantic.CamMoveBackward);
         bool marked = rows[backward].Exclamation.activeSelf && screen.Exclamation.activeSelf;
         bool applyAllowed = screen.ApplyButton.interactable;
-        screen.BackButton.onClick.Invoke();
+        InputLines.Run("click BackButton");
 
         Assert.Equal("-", whileWaiting);
         Assert.Equal(new[] { KeyCode.S, KeyCode.None }, keysAfterChange);
@@ -235,6 +226,7 @@ public class MenuTests : IDisposable
         Assert.False(applyAllowed);
         Assert.Equal(KeyCode.W, Key(KeyMappingsData.KeySemantic.CamMoveForward));
         Assert.Equal(KeyCode.S, Key(KeyMappingsData.KeySemantic.CamMoveBackward));
+        Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
     }
 
     [Fact]
@@ -279,14 +271,12 @@ public class MenuTests : IDisposable
         return Array.FindIndex(LocalSettings.KeyMappingData.KeyMappings, m => m.Semantic == semantic);
     }
 
-    // The key mapping page as InRealmControlsState opens it: instantiated, shown, pushed on the menu scroll.
+    // The start's key mapping page, as the desktop's Controls button in the settings opens it.
     private KeyMappingScreenController KeyMappingScreen()
     {
-        var screen = UnityEngine.Object.Instantiate(m_harness.KeyMappingScreenPrefab());
-        screen.Show();
-        MainUI.Instance.PaperScroll.PushPage(screen);
-        Engine.RunFrames(60);
-        return screen;
+        m_harness.Enter(Menus.Settings);
+        m_harness.Enter(Menus.Controls);
+        return (KeyMappingScreenController)MainUI.Instance.PaperScroll.PeekPage();
     }
 
     private static object Private(object target, string field)

@@ -1,6 +1,8 @@
-// J116/J119/J133/J134/J136/J137: realm screens reached from the menus, entered through the states each test builds
-// under MenuHarness's realm (the boot scene gives the menu scroll, the player and the systems), with page prefabs
-// whose buttons, texts and images are filled in. (J131, the achievements screen, is in SettingsScreenTests.)
+// J116/J119/J133/J134/J136/J137: realm screens reached from the menus. The settings, comfort, codex and announcements
+// pages are the start's (start/Menus.cs), entered as the menus open them in the start's scene booted to the main menu
+// by MenuHarness; the friends and players pages, which other areas build, through states each test builds under
+// MenuHarness's realm with page prefabs whose buttons, texts and images are filled in. (J131, the achievements screen,
+// is in SettingsScreenTests.)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,8 +38,7 @@ public class ScreenTests : IDisposable
     {
         Config("{\"Announcements\":[{\"ID\":4,\"Body\":\"Season two\"},{\"ID\":3,\"Body\":\"Old news\"}]}");
         var realm = m_harness.Root.GetSubStateWithName("InRealmState");
-        var announcements = (AnnouncementsState)realm.GetSubStateWithName("AnnouncementsState");
-        announcements.ControllerPrefab = m_harness.Prefab<AnnouncementsController>("AnnouncementsPage");
+        var announcements = Menus.Announcements;
         bool unseenBefore = PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
 
         realm.SwitchState(announcements);
@@ -80,48 +81,49 @@ public class ScreenTests : IDisposable
     // ---- J134: codex ----
 
     [Fact]
-    public void CodexOpensAUnitsStatPageWithItsLevelsAndItsInfoPageAndBackReturns()
+    public void CodexOpensAFactionsCardsWithTheirStatSheetValuesAndAnInfoPageAndBackReturns()
     {
-        var unit = UnitEntry();
-        var main = Navigation("CDX_Main", unit, Navigation("CDX_Spells"));
-        var codex = m_harness.MenuState<CodexState>("CodexState");
-        codex.MainPageData = main;
-        codex.NavControllerPrefab = CodexNavPrefab();
-        codex.ReturnState = m_harness.MenuState<GameState>("Menu");
-        codex.TutorialState = m_harness.MenuState<GameState>("Tutorial");
-        CodexPagePrefabs();
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
-        m_harness.Enter(codex);
-        var nav = (CodexNavPageController)MainUI.Instance.PaperScroll.PeekPage();
-        var buttons = nav.NavButtonArea.GetComponentsInChildren<CodexNavButtonController>();
-        buttons[0].NavButton.onClick.Invoke();
+        m_harness.Enter(Menus.Codex);
+        var main = (CodexNavPageController)MainUI.Instance.PaperScroll.PeekPage();
+        var factions = main.NavButtonArea.GetComponentsInChildren<CodexNavButtonController>();
+        factions[0].NavButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var human = (CodexNavPageController)MainUI.Instance.PaperScroll.PeekPage();
+        var cards = human.NavButtonArea.GetComponentsInChildren<CodexNavButtonController>();
+        cards.First(c => c.CodexEntry.PageTitle == "FireFromSky").NavButton.onClick.Invoke();
+        Engine.RunFrames(60);
+        var spell = Stats((CodexStatPageController)MainUI.Instance.PaperScroll.PeekPage());
+        InputLines.Run("click BackButton");
+        Engine.RunFrames(60);
+        cards.First(c => c.CodexEntry.PageTitle == "Warrior").NavButton.onClick.Invoke();
         Engine.RunFrames(60);
         var statPage = (CodexStatPageController)MainUI.Instance.PaperScroll.PeekPage();
         var stats = statPage.StatParent.GetComponentsInChildren<CodexStatController>();
+        var warrior = Stats(statPage);
         statPage.InfoButton.onClick.Invoke();
         Engine.RunFrames(60);
         var infoPage = MainUI.Instance.PaperScroll.PeekPage() as CodexInfoPageController;
         infoPage.BackButton.onClick.Invoke();
         Engine.RunFrames(60);
         var afterInfoBack = MainUI.Instance.PaperScroll.PeekPage();
-        statPage.BackButton.onClick.Invoke();
-        Engine.RunFrames(60);
-        var afterStatBack = MainUI.Instance.PaperScroll.PeekPage();
-        nav.BackButton.onClick.Invoke();
-        Engine.RunFrames(120);
+        for (int i = 0; i < 3; i++) // the stat page, the Humans page, the main page
+        {
+            InputLines.Run("click BackButton");
+            Engine.RunFrames(120);
+        }
 
-        Assert.Equal(2, buttons.Length);
-        Assert.Same(unit, buttons[0].CodexEntry);
-        Assert.Equal(new[] { "50", "0.67", "10/20", "3" }, stats.Select(s => s.StatNumber.text).ToArray());
-        Assert.Equal(new[] { "60", "75" }, stats[0].StarNumbers.Select(t => t.text).ToArray());
+        Assert.Equal(new[] { "Humans", "Undead", "Demons" }, factions.Select(f => f.ButtonText.text).ToArray());
+        Assert.Equal(new[] { "FireFromSky", "Spikes", "Lightning", "Cannon", "Warrior", "Wizard", "WarCleric", "Giant" }, cards.Select(c => c.ButtonText.text).ToArray());
+        Assert.Equal(new[] { "Mana cost 5", "Recharge (s) 30", "Radius 60", "Damage to units 80", "Damage to towers 40", "Duration (s) 0" }, spell);
+        Assert.Equal(new[] { "Health 100", "Attack (units/towers) 15/2", "Attacks per second 1.67", "Range 6", "Speed 16", "Mana cost 2", "Reserve 12" }, warrior);
         Assert.True(stats[0].LevelHighlight.activeSelf);
         Assert.False(stats[1].LevelHighlight.activeSelf);
-        Assert.Equal(new[] { "", "" }, stats[3].StarNumbers.Select(t => t.text ?? "").ToArray()); // the reserve has no levels
-        Assert.NotNull(infoPage);
+        Assert.All(stats, s => Assert.All(s.StarNumbers, t => Assert.True(string.IsNullOrEmpty(t.text)))); // the sheet has one level
+        Assert.Equal("CDX_Warrior_Info", infoPage.InfoText.GetComponent<I2.Loc.Localize>().Term);
         Assert.Same(statPage, afterInfoBack);
-        Assert.Same(nav, afterStatBack);
-        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Scene.MainMenu, Scene.Realm.CurrentSubState);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -163,51 +165,38 @@ public class ScreenTests : IDisposable
     // ---- J116: settings navigation ----
 
     [Fact]
-    public void SettingsPagesOpenTheirStatesAndLeavingForGraphicsOrBackSavesTheProfileSettings()
+    public void SettingsPagesOpenTheirStatesAndLeavingForGraphicsAudioLanguagesOrBackSavesTheProfileSettings()
     {
-        var settings = m_harness.MenuState<InRealmSettingsState>("InRealmSettingsState");
-        settings.NonVrControllerPrefab = m_harness.Prefab<SettingsNavigationController>("SettingsMenu");
-        settings.VrControllerPrefab = settings.NonVrControllerPrefab;
-        settings.ControlsState = m_harness.MenuState<GameState>("Controls");
-        settings.GraphicsState = m_harness.MenuState<GameState>("Graphics");
-        settings.AudioState = m_harness.MenuState<GameState>("Audio");
-        settings.LanguageState = m_harness.MenuState<GameState>("Languages");
-        settings.ComfortSettingsState = m_harness.MenuState<GameState>("Comfort");
-        settings.ReturnState = m_harness.MenuState<GameState>("Menu");
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
+        var comfort = PlayerProfile.CurrentPlayer.ComfortSettings;
         var visited = new List<string>();
+        var saved = new List<string>();
 
-        m_harness.Enter(settings);
+        m_harness.Enter(Menus.Settings);
         var menu = (SettingsNavigationController)MainUI.Instance.PaperScroll.PeekPage();
-        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 2;
-        foreach (var button in new[] { menu.ControlsButton, menu.ComfortSettingsButton, menu.AudioButton, menu.LanguagesButton })
+        foreach (var button in new[] { "ControlsButton", "GraphicsButton", "AudioButton", "LanguagesButton" })
         {
-            button.onClick.Invoke();
-            Engine.Step();
-            visited.Add(m_harness.Realm.CurrentSubState.name);
-            m_harness.Enter(settings);
+            comfort.TableOrbitIndex = visited.Count + 4;
+            InputLines.Run("click " + button);
+            Engine.RunFrames(60);
+            visited.Add(Scene.Realm.CurrentSubState.name);
+            saved.Add(SavedProfile().ComfortSettingsData);
+            InputLines.Run("click BackButton");
+            Engine.RunFrames(120);
         }
-        string savedComfortAfterAll = SavedProfile().ComfortSettingsData;
-        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 3;
-        menu.ControlsButton.onClick.Invoke();
-        Engine.Step();
-        string savedAfterControls = SavedProfile().ComfortSettingsData;
-        m_harness.Enter(settings);
-        menu.GraphicsButton.onClick.Invoke();
-        Engine.Step();
-        visited.Add(m_harness.Realm.CurrentSubState.name);
-        string savedAfterGraphics = SavedProfile().ComfortSettingsData;
-        m_harness.Enter(settings);
-        PlayerProfile.CurrentPlayer.ComfortSettings.TableOrbitIndex = 1;
-        menu.BackButton.onClick.Invoke();
+        comfort.TableOrbitIndex = 8;
+        InputLines.Run("click BackButton");
         Engine.RunFrames(120);
 
-        Assert.Equal(new[] { "Controls", "Comfort", "Audio", "Languages", "Graphics" }, visited);
-        Assert.Contains("\"TableOrbitIndex\":2", savedComfortAfterAll);
-        Assert.Contains("\"TableOrbitIndex\":2", savedAfterControls); // Controls leaves without saving
-        Assert.Contains("\"TableOrbitIndex\":3", savedAfterGraphics);
-        Assert.Contains("\"TableOrbitIndex\":1", SavedProfile().ComfortSettingsData);
-        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
+        Assert.Null(menu.CodexButton); // the realm's page has none; the arena's has one
+        Assert.NotNull(ControllerManager.Instance.Controllers.SettingsNavigationControllerArena.CodexButton);
+        Assert.Equal(new[] { "InRealmControlsState", "InRealmGraphicsState", "AudioSettingsState", "LanguageSettingsState" }, visited);
+        Assert.DoesNotContain("\"TableOrbitIndex\":4", saved[0]); // Controls leaves without saving
+        Assert.Contains("\"TableOrbitIndex\":5", saved[1]);
+        Assert.Contains("\"TableOrbitIndex\":6", saved[2]);
+        Assert.Contains("\"TableOrbitIndex\":7", saved[3]);
+        Assert.Contains("\"TableOrbitIndex\":8", SavedProfile().ComfortSettingsData);
+        Assert.Same(Scene.MainMenu, Scene.Realm.CurrentSubState);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -216,12 +205,10 @@ public class ScreenTests : IDisposable
     [Fact]
     public void ComfortChoicesAreHighlightedKeptInTheProfileAndGazeTurnsOffTheHandOnlyOptions()
     {
-        var comfort = m_harness.MenuState<RALRENOR.gameStates.InRealmComfortSettingsState>("ComfortState");
-        comfort.ComfortSettingsRealmNonVR = ComfortPrefab();
-        comfort.ReturnState = m_harness.MenuState<GameState>("Settings");
         var settings = PlayerProfile.CurrentPlayer.ComfortSettings;
 
-        m_harness.Enter(comfort);
+        m_harness.Enter(Menus.Settings);
+        m_harness.Enter(Menus.Comfort);
         var page = (ComfortSettingsController)MainUI.Instance.PaperScroll.PeekPage();
         bool saveOrbitShown = page.SaveOrbitPositionButton.gameObject.activeSelf;
         page.FortyOrbitButton.onClick.Invoke();
@@ -249,7 +236,7 @@ public class ScreenTests : IDisposable
         Assert.Contains("\"TableOrbitIndex\":3", saved.ComfortSettingsData);
         Assert.Contains("\"ControlMethodIndex\":" + (int)ControllerSetup.PointerMode.Gaze, saved.ComfortSettingsData);
         Assert.Contains("\"GlobalRadius\":1.5", saved.PersonalSpaceSettingsData);
-        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
     }
 
     // ---- J137: players in the arena ----
@@ -329,22 +316,10 @@ public class ScreenTests : IDisposable
 
     // ---- helpers ----
 
-    private ComfortSettingsController ComfortPrefab()
+    // A stat page's stats as shown: title and value.
+    private static string[] Stats(CodexStatPageController page)
     {
-        var page = m_harness.Prefab<ComfortSettingsController>("ComfortPage");
-        page.OrbitImages = Images(page, "Orbit", 4);
-        page.ControlMethodImages = Images(page, "ControlMethod", 3);
-        page.VignetteImages = Images(page, "Vignette", 2);
-        page.WristWidgetImages = Images(page, "WristWidget", 2);
-        page.ForwardDirImages = Images(page, "ForwardDir", 4);
-        page.ParamManager = page.MetresText.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-        page.SavedTextFadeTime = 1f;
-        return page;
-    }
-
-    private static List<Image> Images(Component page, string name, int count)
-    {
-        return Enumerable.Range(0, count).Select(i => MenuHarness.UiPart<Image>(page, name + i)).ToList();
+        return page.StatParent.GetComponentsInChildren<CodexStatController>().Select(s => s.StatTitle.text + " " + s.StatNumber.text).ToArray();
     }
 
     private PlayersInArenaController PlayersInArenaPrefab()
@@ -439,83 +414,5 @@ public class ScreenTests : IDisposable
         stats.UnitAttackStrengthMin = 1f;
         stats.UnitAttackStrengthMax = 2f;
         return stats;
-    }
-
-    // A unit's codex entry with three levels, and its card in the game's data.
-    private static CodexDataUnit UnitEntry()
-    {
-        var unit = ScriptableObject.CreateInstance<CodexDataUnit>();
-        unit.PageTitle = "CDX_Warrior";
-        unit.HasInfoPage = true;
-        unit.InfoPageText = "CDX_WarriorInfo";
-        unit.UnitStats = ScriptableObject.CreateInstance<BattleStatLevels>();
-        unit.UnitStats.BattleStats.Add(Stats("Warrior", 5f, 1.5f));
-        unit.UnitStats.BattleStats.Add(Stats("Warrior", 6f, 1.5f));
-        unit.UnitStats.BattleStats.Add(Stats("Warrior", 7.5f, 1.5f));
-        unit.StatsToShow = new List<UnitStatAndTitle>
-        {
-            new UnitStatAndTitle { Title = "CDX_Health", Stat = CodexDataUnit.Stats.MaxHealth, ShowLevels = true },
-            new UnitStatAndTitle { Title = "CDX_AttackRate", Stat = CodexDataUnit.Stats.AttackSpeedMax },
-            new UnitStatAndTitle { Title = "CDX_Attack", Stat = CodexDataUnit.Stats.UnitAttackStrengthMin, SecondMixStat = CodexDataUnit.Stats.UnitAttackStrengthMax },
-            new UnitStatAndTitle { Title = "CDX_Reserve", Stat = CodexDataUnit.Stats.MaxReserve },
-        };
-        var card = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
-        card.GoogleSheetsName = "Warrior";
-        card.MaxPopulation = 9;
-        card.NumUnits = 3;
-        card.EntityPrefabs = new NetEntity[0];
-        var element = new GameObject("human_warrior").AddComponent<ChooserWidgetElement>();
-        element.Data = card;
-        var common = GameplayDataManager.Instance.Data;
-        common.EntityData.Add(card);
-        common.AllCards.Add(element);
-        common.Init();
-        return unit;
-    }
-
-    private static CodexDataNavigation Navigation(string title, params CodexData[] links)
-    {
-        var nav = ScriptableObject.CreateInstance<CodexDataNavigation>();
-        nav.PageTitle = title;
-        nav.CodexLinks = links.ToList();
-        return nav;
-    }
-
-    private CodexNavPageController CodexNavPrefab()
-    {
-        var button = m_harness.Prefab<CodexNavButtonController>("CodexNavButton");
-        button.gameObject.AddComponent<RectTransform>();
-        var nav = m_harness.Prefab<CodexNavPageController>("CodexNav");
-        nav.NavButtonPrefab = button.gameObject;
-        nav.NavButtonArea = MenuHarness.UiPart<RectTransform>(nav, "NavButtonArea");
-        nav.NavButtonLayouts = new List<MenuLayout> { Layout(nav, 2) };
-        return nav;
-    }
-
-    // The codex pages the handlers open, in the controller provider.
-    private void CodexPagePrefabs()
-    {
-        var stat = m_harness.Prefab<CodexStatController>("CodexStat");
-        stat.gameObject.AddComponent<RectTransform>();
-        stat.StarNumbers = new TMP_Text[] { MenuHarness.UiPart<TextMeshProUGUI>(stat, "Star1"), MenuHarness.UiPart<TextMeshProUGUI>(stat, "Star2") };
-        stat.Stars = new GameObject[0];
-        stat.LevelHighlight = MenuHarness.UiPart<RectTransform>(stat, "LevelHighlight").gameObject;
-        stat.LevelHighlight.SetActive(false);
-        var page = m_harness.Prefab<CodexStatPageController>("CodexStatPage");
-        page.StatControllerPrefab = stat.gameObject;
-        page.StatParent = MenuHarness.UiPart<RectTransform>(page, "StatParent");
-        page.StatLayouts = new List<MenuLayout> { Layout(page, 4) };
-        var controllers = ControllerManager.Instance.Controllers;
-        controllers.CodexNavController = CodexNavPrefab();
-        controllers.UnitStatController = page;
-        controllers.SpellTowerStatController = page;
-        controllers.CodexInfoPageController = m_harness.Prefab<CodexInfoPageController>("CodexInfoPage");
-    }
-
-    private static MenuLayout Layout(Component page, int slots)
-    {
-        var layout = MenuHarness.UiPart<MenuLayout>(page, "Layout" + slots);
-        layout.PrimarySlots = Enumerable.Range(0, slots).Select(i => (Transform)MenuHarness.UiPart<RectTransform>(layout, "Slot" + i)).ToArray();
-        return layout;
     }
 }

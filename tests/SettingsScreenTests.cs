@@ -1,6 +1,6 @@
 // J91/J118/J120/J123/J131 (SettingsScreenTests): the tutorial videos, the graphics, controls and voice settings and
-// the achievements screen, each entered through its state under the MenuHarness realm (the boot scene gives the menu
-// scroll, the player, the camera rig and the systems). J115 (UiUtilityTests): the UI utilities those screens use.
+// the achievements screen: the start's states and pages (start/Menus.cs), each entered as its menu opens it, in the
+// start's scene booted to the main menu by MenuHarness. J115 (UiUtilityTests): the UI utilities those screens use.
 // ScreenTests has the settings navigation (J116) and SettingsTests the saved graphics applied at boot (J118's
 // GraphicsSettingsData.ApplySettings); these don't repeat them.
 using System;
@@ -17,7 +17,6 @@ using SSTP;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using Xunit;
 
 public class SettingsScreenTests : IDisposable
@@ -29,10 +28,6 @@ public class SettingsScreenTests : IDisposable
         Screen.SetResolution(1920, 1080, true); // the monitor's mode, as another test may have left it
         UnityEngine.XR.XRSettings.eyeTextureResolutionScale = 1f;
         m_harness = new MenuHarness();
-        LocalizationManager.LoadTerms("English", new Dictionary<string, string>
-        {
-            { "TST_Intro", "Introduction" }, { "TST_War", "War" }, { "TST_Sub1", "Build towers" }, { "TST_Sub2", "Send units" },
-        });
     }
 
     public void Dispose()
@@ -44,55 +39,65 @@ public class SettingsScreenTests : IDisposable
     // ---- J91: tutorial videos ----
 
     [Fact]
-    public void TutorialIndexPlaysTheChosenClipWithItsLatestSubtitleAndBackReturnsToTheIndex()
+    public void TheFirstTimeUsersYesOpensTheTutorialsWhoseClipPlaysWithItsSubtitlesAndBackReturnsToThePrompt()
     {
-        var (index, tutorial) = TutorialStates();
+        using (new CleanBoot()) // a first-time user's boot instead of the returning player's
+        {
+            var root = Scene.Build();
+            CleanBoot.FirstTimeUserToPrompt(root);
+            var prompt = MainUI.Instance.PaperScroll.PeekPage();
 
-        m_harness.Enter(index);
-        var indexPage = (TutorialIndexController)MainUI.Instance.PaperScroll.PeekPage();
-        indexPage.WarButton.onClick.Invoke();
-        Engine.RunFrames(60); // 1.2 s into the clip
-        var page = (TutorialController)MainUI.Instance.PaperScroll.PeekPage();
-        var shown = new List<string> { page.Subtitles.text };
-        Engine.RunFrames(50); // 2.2 s: after the "clear"
-        shown.Add(page.Subtitles.text);
-        Engine.RunFrames(50); // 3.2 s
-        shown.Add(page.Subtitles.text);
-        var playing = page.TutorialVideoPlayer.clip.name;
-        var arrows = new[] { page.PreviousVideoButton.enabled, page.NextVideoButton.enabled };
-        page.BackButton.onClick.Invoke();
-        Engine.RunFrames(120);
+            InputLines.Run("click YesButton");
+            InputLines.Run("wait 60");
+            var index = MainUI.Instance.PaperScroll.PeekPage();
+            InputLines.Run("click SpectatingButton");
+            Engine.RunFrames(60); // 1.2 s into the clip
+            var page = (TutorialController)MainUI.Instance.PaperScroll.PeekPage();
+            var shown = new List<string> { page.Subtitles.text };
+            Engine.RunFrames(260); // 6.4 s
+            shown.Add(page.Subtitles.text);
+            Engine.RunFrames(300); // 12.4 s: after the "clear"
+            shown.Add(page.Subtitles.text);
+            var playing = page.TutorialVideoPlayer.clip.name;
+            var arrows = new[] { page.PreviousVideoButton.enabled, page.NextVideoButton.enabled };
+            InputLines.Run("click BackButton");
+            InputLines.Run("wait 120");
+            var afterBack = new object[] { Program.StatePath(root), MainUI.Instance.PaperScroll.PeekPage() };
+            InputLines.Run("click BackButton");
+            InputLines.Run("wait 120");
 
-        Assert.Equal("War", page.HeaderText.text);
-        Assert.Equal("flat-war", playing);
-        Assert.Equal(new[] { "Build towers", "", "Send units" }, shown);
-        Assert.Equal(new[] { true, false }, arrows); // the last clip
-        Assert.False(page.TutorialVideoPlayer.isPlaying);
-        Assert.Same(index, m_harness.Realm.CurrentSubState);
-        Assert.Same(indexPage, MainUI.Instance.PaperScroll.PeekPage());
+            Assert.IsType<TutorialIndexController>(index);
+            Assert.Equal("Spectating", page.HeaderText.text);
+            Assert.Equal("flat-Spectating", playing);
+            Assert.Equal(new[] { "Watch a match from any point of view.", "Join the queue to play the next match.", "" }, shown);
+            Assert.Equal(new[] { true, false }, arrows); // the last clip
+            Assert.False(page.TutorialVideoPlayer.isPlaying);
+            Assert.Equal(new object[] { "InRealmState/TutorialIndexState", index }, afterBack);
+            Assert.Equal("InRealmState/FirstTimeUserState", Program.StatePath(root));
+            Assert.Same(prompt, MainUI.Instance.PaperScroll.PeekPage());
+        }
     }
 
     [Fact]
     public void VrPlayersGetTheVrClipsAndBackOverTheFirstTimeUserPageLeavesOnlyTheBottomPage()
     {
         BootstrapMainUI.Instance.PlatformSettings.UseVRControllers = true;
-        var (index, tutorial) = TutorialStates();
-        var firstTimeUser = UnityEngine.Object.Instantiate(m_harness.Prefab<FirstTimeUserController>("FirstTimeUser"));
+        var firstTimeUser = UnityEngine.Object.Instantiate(Scene.FirstTimeUser.ControllerPrefab);
         MainUI.Instance.PaperScroll.PushPage(firstTimeUser);
         Engine.RunFrames(60);
         var bottom = MainUI.Instance.PaperScroll.GetStackAsArray().Last();
 
-        m_harness.Enter(tutorial); // index 0, as the first-time user's Yes opens it
+        m_harness.Enter(Menus.Tutorial); // the first clip, straight over the first-time user's page
         var page = (TutorialController)MainUI.Instance.PaperScroll.PeekPage();
         var playing = page.TutorialVideoPlayer.clip.name;
         var arrows = new[] { page.PreviousVideoButton.enabled, page.NextVideoButton.enabled };
         page.BackButton.onClick.Invoke();
         Engine.RunFrames(120);
 
-        Assert.Equal("vr-intro", playing);
+        Assert.Equal("vr-Introduction", playing);
         Assert.Equal(new[] { false, true }, arrows);
         Assert.Equal(new[] { bottom }, MainUI.Instance.PaperScroll.GetStackAsArray());
-        Assert.Same(tutorial, m_harness.Realm.CurrentSubState); // no state change on this path
+        Assert.Same(Menus.Tutorial, Scene.Realm.CurrentSubState); // no state change on this path
     }
 
     // ---- J118: graphics settings ----
@@ -117,7 +122,7 @@ public class SettingsScreenTests : IDisposable
         Assert.Equal(new[] { "1920 x 1080", "MSAA 2x" }, shownAtFirst);
         Assert.Equal(new object[] { 1600, 4, "15" }, applied);
         Assert.Same(page, MainUI.Instance.PaperScroll.PeekPage());
-        Assert.Same(graphics, m_harness.Realm.CurrentSubState);
+        Assert.Same(graphics, Scene.Realm.CurrentSubState);
         string saved = File.ReadAllText("LocalSettings.json");
         Assert.Contains("\"resW\":1600", saved);
         Assert.Contains("\"aaAmount\":" + (int)GraphicsSettingsData.AAQuality.msaaX4, saved);
@@ -192,7 +197,7 @@ public class SettingsScreenTests : IDisposable
         var prompt = (ApplyChangesPromptController)MainUI.Instance.PaperScroll.PeekPage();
         prompt.NoButton.onClick.Invoke();
         Engine.RunFrames(120);
-        var afterNo = new object[] { m_harness.Realm.CurrentSubState.name, MainUI.Instance.PaperScroll.PeekPage(), Screen.fullScreen };
+        var afterNo = new object[] { Scene.Realm.CurrentSubState, MainUI.Instance.PaperScroll.PeekPage(), Screen.fullScreen };
         m_harness.Enter(graphics);
         page.EnableWindowedButton.onClick.Invoke();
         page.BackButton.onClick.Invoke();
@@ -203,9 +208,9 @@ public class SettingsScreenTests : IDisposable
         keep.YesButton.onClick.Invoke();
         Engine.RunFrames(120);
 
-        Assert.Equal(new object[] { "Settings", under, true }, afterNo);
+        Assert.Equal(new object[] { Menus.Settings, under, true }, afterNo);
         Assert.False(Screen.fullScreen);
-        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
         Assert.Same(under, MainUI.Instance.PaperScroll.PeekPage());
         Assert.Contains("\"fullScrn\":false", File.ReadAllText("LocalSettings.json"));
     }
@@ -233,14 +238,13 @@ public class SettingsScreenTests : IDisposable
         Assert.Equal(new[] { true, false, false, false }, pictures);
         Assert.Equal(new[] { false, true }, ticks);
         Assert.False(controls.m_qs);
-        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
     }
 
     [Fact]
     public void NonVrControlsOpenTheKeyMappingPageAFreshOneEachTime()
     {
-        SetPlatform(ControllerSetup.ControllerPlatform.NonVRMouseKeyboard);
-        var state = ControlsState();
+        var state = ControlsState(); // the desktop's rig: keyboard and mouse
         var under = MainUI.Instance.PaperScroll.PeekPage();
 
         m_harness.Enter(state);
@@ -298,7 +302,7 @@ public class SettingsScreenTests : IDisposable
 
         Assert.Equal(new[] { false, false, false }, opened);
         Assert.Equal(0.075f, raised, 4); // 0.01 + 0.02 of the 0-0.4 range
-        Assert.Equal("Settings", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Menus.Audio, Scene.Realm.CurrentSubState);
         var saved = PlayerProfile.LoadFromFile(Path.Combine(m_harness.DataPath, "player.json")).VoiceSettingsData;
         Assert.Contains("\"m_muteSelf\":true", saved);
         Assert.Contains("\"m_useNonVRPushToTalk\":true", saved);
@@ -334,16 +338,14 @@ public class SettingsScreenTests : IDisposable
             new AchievementPresentationData(EAchievementId.SoldierOfTheKingdom, "", "", 3, 10, false),
             new AchievementPresentationData(EAchievementId.CommanderOfTheKingdom, "", "", 0, 0, true));
         var icon = new AchievementIcons.AchievementIconPair { NormalIcon = NewSprite(), HighlightIcon = NewSprite() };
-        var state = m_harness.MenuState<AchievementsState>("AchievementsState");
-        state.ControllerPrefab = AchievementsPrefab();
-        state.ControllerPrefab.AchievementIcons.AchievementIcon[EAchievementId.SoldierOfTheKingdom] = icon;
-        state.ControllerPrefab.AchievementIcons.AchievementIcon[EAchievementId.CommanderOfTheKingdom] = icon;
-        state.ReturnState = m_harness.MenuState<GameState>("Menu");
+        var icons = Menus.Achievements.ControllerPrefab.AchievementIcons.AchievementIcon;
+        icons[EAchievementId.SoldierOfTheKingdom] = icon;
+        icons[EAchievementId.CommanderOfTheKingdom] = icon;
 
-        m_harness.Enter(state);
+        m_harness.Enter(Menus.Achievements);
         var page = (AchievementController)MainUI.Instance.PaperScroll.PeekPage();
         var human = Rows(page);
-        var icons = Rows(page, r => (r.AchievementIcon.sprite == icon.NormalIcon) + "/" + r.AchievementIconHighlight.gameObject.activeSelf
+        var shownIcons = Rows(page, r => (r.AchievementIcon.sprite == icon.NormalIcon) + "/" + r.AchievementIconHighlight.gameObject.activeSelf
             + "/" + (r.AchievementIconHighlight.sprite == icon.HighlightIcon));
         var arrows = new[] { page.PreviousCategory.interactable, page.NextCategory.interactable };
         page.NextCategory.onClick.Invoke();
@@ -353,71 +355,28 @@ public class SettingsScreenTests : IDisposable
         Engine.RunFrames(120);
 
         Assert.Equal(new[] { "ACH_Name_1 3/10", "ACH_Name_3 1/1" }, human);
-        Assert.Equal(new[] { "True/False/False", "True/True/True" }, icons);
+        Assert.Equal(new[] { "True/False/False", "True/True/True" }, shownIcons);
         Assert.Equal(new[] { false, true }, arrows);
         Assert.Equal(new[] { "ACH_Name_4 1/5" }, undead);
         Assert.Equal("2", category);
         Assert.True(page.PreviousCategory.interactable);
-        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(Scene.MainMenu, Scene.Realm.CurrentSubState);
     }
 
     // ---- helpers ----
 
-    private (TutorialIndexState, TutorialState) TutorialStates()
-    {
-        var set = ScriptableObject.CreateInstance<TutorialVideoSet>();
-        set.TutorialClips = new List<TutorialClip> { Clip("flat-intro", "TST_Intro"), Clip("flat-prepare", "TST_Intro"), Clip("flat-war", "TST_War") };
-        set.VRTutorialClips = new List<TutorialClip> { Clip("vr-intro", "TST_Intro"), Clip("vr-war", "TST_War") };
-        set.TutorialClips[2].SubtitleTimes = new List<TutorialTimeEntry>
-        {
-            new TutorialTimeEntry { Time = 3f, Subtitle = "TST_Sub2" },
-            new TutorialTimeEntry { Time = 0.5f, Subtitle = "TST_Sub1" },
-            new TutorialTimeEntry { Time = 2f, Subtitle = "Clear" },
-        };
-        var player = m_harness.Prefab<TutorialController>("TutorialPage");
-        player.VideoSet = set;
-        player.VideoImage = MenuHarness.UiPart<RawImage>(player, "VideoImage");
-        player.TutorialVideoPlayer = player.gameObject.AddComponent<VideoPlayer>();
-        var index = m_harness.MenuState<TutorialIndexState>("TutorialIndexState");
-        var tutorial = m_harness.MenuState<TutorialState>("TutorialState");
-        index.ControllerPrefab = m_harness.Prefab<TutorialIndexController>("TutorialIndexPage");
-        index.TutorialState = tutorial;
-        index.ReturnState = m_harness.MenuState<GameState>("Menu");
-        tutorial.ControllerPrefab = player;
-        tutorial.ReturnState = index;
-        return (index, tutorial);
-    }
-
-    private static TutorialClip Clip(string name, string title)
-    {
-        return new TutorialClip { Clip = new VideoClip(name, 60.0, 1024, 576), TitleLocTerm = title, SubtitleTimes = new List<TutorialTimeEntry>() };
-    }
-
+    // The start's graphics page, opened from its settings page, with no settings saved yet.
     private InRealmGraphicsState GraphicsState()
     {
-        var state = m_harness.MenuState<InRealmGraphicsState>("InRealmGraphicsState");
-        state.GraphicsControllerPrefab = m_harness.Prefab<GraphicsSettingsController>("GraphicsPage");
-        state.GraphicsControllerVRPrefab = state.GraphicsControllerPrefab;
-        state.ApplyChangesPrefab = m_harness.Prefab<ApplyChangesPromptController>("ApplyChangesPrompt");
-        state.KeepChangesPrefab = m_harness.Prefab<KeepChangesController>("KeepChanges");
-        state.Presets = ScriptableObject.CreateInstance<ShadowPresets>();
-        state.ReturnState = m_harness.MenuState<GameState>("Settings");
         File.Delete("LocalSettings.json");
-        return state;
+        m_harness.Enter(Menus.Settings);
+        return Menus.Graphics;
     }
 
     private InRealmControlsState ControlsState()
     {
-        var state = m_harness.MenuState<InRealmControlsState>("InRealmControlsState");
-        var view = m_harness.Prefab<ViewControlsMenuController>("ControlsPage");
-        view.OculusTouch = MenuHarness.UiPart<RectTransform>(view, "OculusTouch").gameObject;
-        view.Vive = MenuHarness.UiPart<RectTransform>(view, "Vive").gameObject;
-        view.PCMouseAndKeyboard = MenuHarness.UiPart<RectTransform>(view, "PCMouseAndKeyboard").gameObject;
-        view.Gamepad = MenuHarness.UiPart<RectTransform>(view, "Gamepad").gameObject;
-        state.ControllerPrefab = view;
-        state.KeyMappingControllerPrefab = m_harness.KeyMappingScreenPrefab();
-        state.ReturnState = m_harness.MenuState<GameState>("Settings");
-        return state;
+        m_harness.Enter(Menus.Settings);
+        return Menus.Controls;
     }
 
     // The platform the camera rig's controller setup reports (set per rig in the game's scenes).
@@ -428,26 +387,9 @@ public class SettingsScreenTests : IDisposable
 
     private VoiceSettingsState VoiceState()
     {
-        var state = m_harness.MenuState<VoiceSettingsState>("VoiceSettingsState");
-        var page = m_harness.Prefab<VoiceSettingsController>("VoicePage");
-        page.PushToTalkGO = page.PushToTalkButton.gameObject;
-        page.ThresholdUIRoot = page.Threshold.gameObject;
-        state.VoiceControllerPrefab = page;
-        state.ReturnState = m_harness.MenuState<GameState>("Settings");
-        return state;
-    }
-
-    private AchievementController AchievementsPrefab()
-    {
-        var row = m_harness.Prefab<AchievementInfoController>("AchievementRow");
-        row.gameObject.AddComponent<RectTransform>();
-        row.gameObject.SetActive(false); // rows are shown as a category needs them
-        var page = m_harness.Prefab<AchievementController>("AchievementsPage");
-        page.InfoPrefab = row.gameObject;
-        page.ItemsPerPage = 4;
-        page.AchievementIcons = ScriptableObject.CreateInstance<AchievementIcons>();
-        page.AchievementIcons.AchievementIcon = new Dictionary<EAchievementId, AchievementIcons.AchievementIconPair>();
-        return page;
+        m_harness.Enter(Menus.Settings);
+        m_harness.Enter(Menus.Audio);
+        return Menus.Voice;
     }
 
     // The platform's stat store (Steam's, where there is one): ready at once, with these achievements.
