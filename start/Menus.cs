@@ -335,7 +335,8 @@ public static partial class Menus
         var tutorial = Object.FindObjectOfType<TutorialController>();
         Show("Tutorial", tutorial == null ? null : tutorial.TutorialVideoPlayer.clip.name + (tutorial.TutorialVideoPlayer.isPlaying ? " playing" : " stopped") + ", subtitle: " + tutorial.Subtitles.text);
         var shop = Object.FindObjectOfType<MaskSelecta>();
-        Show("Mask shop", shop == null || !MaskSelecta.Enabled ? null : shop.PageTitle.text + " " + shop.PagingText.text
+        Show("Mask shop", shop == null || !MaskSelecta.Enabled ? null : shop.PageTitle.text + (shop.PagingText.gameObject.activeSelf ? " " + shop.PagingText.text : "")
+            + (shop.NoUnlockablesRemainingPanel.activeSelf ? ", none left to unlock" : "")
             + string.Concat(shop.PageLayout.LocatorList.Where(mask => mask.gameObject.activeSelf && mask.ItemVisuals != null).Select(mask => ", mask " + mask.ItemID + (mask.IsLocked ? " (" + mask.LockLevelText.text + ")" : "")))
             + string.Concat(new[] { shop.YourItemsIsolationText, shop.UnlockablesIsolationText, shop.NoCompetitionsRunningText }.Where(t => t.gameObject.activeInHierarchy).Select(t => ", " + t.text)));
         foreach (string file in new[] { "LocalSettings.json", "player.json" })
