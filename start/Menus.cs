@@ -297,8 +297,8 @@ public static partial class Menus
         return tab;
     }
 
-    // What the start logs after each frame, as the game logs little in its menus: the state, the page on top of the
-    // menu scroll with its texts, and what the pages change, each when it changes.
+    // What the start logs after each frame, as the game logs little in its menus: the state, and in the realm the page
+    // on top of the menu scroll with its texts and what the pages change, each when it changes.
     static readonly Dictionary<string, string> s_shown = new Dictionary<string, string>();
     static readonly string[] s_pageTexts = { "Title", "TitleText", "HeaderText", "CategoryText", "AnnouncementBody", "CountdownText" };
     static bool s_watchingFrames;
@@ -317,6 +317,8 @@ public static partial class Menus
         if (Scene.Root == null || profile == null)
             return;
         Show("State", Program.StatePath(Scene.Root));
+        if (!Scene.Realm.gameObject.activeInHierarchy)
+            return;
         var scroll = Object.FindObjectOfType<MainUI>();
         Show("Page", scroll != null ? PageShown(scroll.PaperScroll.PeekPage()) : null);
         Show("Language", I2.Loc.LocalizationManager.CurrentLanguage);
