@@ -1,6 +1,7 @@
 // The arena part of the first scene: the practice menu states, the offline room's states and system prefabs, the
-// map that the arena scene holds (a table, two seats with two regions each, camera anchors), the AI god prefab, and
-// the card prefabs and data that the decks name (Decks.txt). Missing art is a blank placeholder.
+// tables that the arena scenes hold (one for each faction's map and the neutral table of a versus room: two seats
+// with two regions each, flag-tower spots, camera anchors), each faction's stronghold, the AI god prefab, and the card
+// prefabs and data that the decks name (Decks.txt). Missing art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,8 +33,9 @@ using Object = UnityEngine.Object;
 
 public static class Arena
 {
-    const string ArenaScene = "HumanArena";
-    const string MapScene = "HumanMap";
+    // The tables: one for each faction's map (the practice setup's map toggles and the arena choice pick among them),
+    // and the neutral table where a versus room waits for the seats to choose.
+    static readonly Faction[] Tables = { Faction.Human, Faction.Undead, Faction.Demon, Faction.Neutral };
     const int GroundLayer = 12; // the table mesh layer (Player, DemonLordPathfinder)
     const int RegionLayer = 14;
     const int MediumAgent = 1; // the AI reads the regions on layer mask 16384 (GameRegionManager)
@@ -100,29 +102,23 @@ public static class Arena
         room.FactionInfoList = realm.FactionInfoList;
         room.MaskList = Scene.Data<MaskData>("MaskData.json");
 
-        var sceneData = ScriptableObject.CreateInstance<SceneData>();
-        sceneData.ArenaScene = new Utilities.SceneField { SceneName = ArenaScene };
-        sceneData.MapScene = new Utilities.SceneField { SceneName = MapScene };
-        sceneData.MapConfig = ScriptableObject.CreateInstance<MapConfig>();
-        sceneData.MapConfig.RadiusIndicatorPrefab = NewObject("RadiusIndicator", prefabs);
-        sceneData.MapConfig.RadiusIndicatorPrefab.AddComponent<RadiusIndicator>();
-        PlayerParts(player, prefabs, sceneData.MapConfig.RadiusIndicatorPrefab);
+        var config = ScriptableObject.CreateInstance<MapConfig>();
+        config.RadiusIndicatorPrefab = NewObject("RadiusIndicator", prefabs);
+        config.RadiusIndicatorPrefab.AddComponent<RadiusIndicator>();
+        PlayerParts(player, prefabs, config.RadiusIndicatorPrefab);
         var playerData = ScriptableObject.CreateInstance<PlayerDataList>();
         playerData.Colors = new List<TeamColors> { new TeamColors(), new TeamColors() };
         playerData.EntityLayers = new List<LayerMask> { 1 << 10, 1 << 11 };
         playerData.AttackLayers = new List<LayerMask> { 1 << 11, 1 << 10 };
         Hud(canvas2D, playerData);
-        var map = BuildMap(sceneData.MapConfig, SeatScroll(prefabs));
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == ArenaScene)
-                map.SetActive(true);
-        };
-        SceneManager.sceneUnloaded += scene =>
-        {
-            if (scene.name == ArenaScene)
-                map.SetActive(false);
-        };
+        Navigation();
+        var seatScroll = SeatScroll(prefabs);
+        var aiCommon = ScriptableObject.CreateInstance<AIMapCommonData>();
+        var aiMaps = new List<AIMapData>();
+        var tables = new Dictionary<Faction, SceneData>();
+        foreach (var faction in Tables)
+            tables[faction] = Table(faction, config, seatScroll, aiCommon, aiMaps, prefabs);
+        staticNavMesh.MapDatas = aiMaps.ToArray();
 
         var netList = ScriptableObject.CreateInstance<NetEntityList>();
         var netPrefabs = new List<NetEntity>();
@@ -146,6 +142,14 @@ public static class Arena
             data.EntityData.Add(element.Data);
             data.AllCards.Add(element);
         }
+        var strongholds = new Dictionary<Faction, NetEntity>();
+        foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon })
+        {
+            // Each faction's stronghold: the flag tower that God.OnEnterGame places on each of its seat's regions.
+            strongholds[faction] = Object.Instantiate(netPrefabs[(int)CardName.FlagTower], prefabs);
+            strongholds[faction].name = faction + "Stronghold";
+            netPrefabs.Add(strongholds[faction]);
+        }
         netList.EntityPrefabs = netPrefabs.ToArray();
         data.ChooserWidget2DVisuals = CardVisuals(prefabs);
         data.BattleSimInfo = Scene.Data<BattleSimInfo>("BattleSimInfo.json");
@@ -165,22 +169,14 @@ public static class Arena
             decks[(Faction)Enum.Parse(typeof(Faction), parts[0])] = CardList.Create(names, data);
         }
 
-        foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon })
+        foreach (var faction in Tables)
         {
             var info = new FactionInfoList.FactionInfo();
-            info.SceneData = sceneData;
-            info.FactionStronghold = netPrefabs[(int)CardName.FlagTower];
+            info.SceneData = tables[faction];
+            info.RandomlyChosen = faction != Faction.Neutral;
+            strongholds.TryGetValue(faction, out info.FactionStronghold);
             realm.FactionInfoList.FactionInfos[faction] = info;
         }
-
-        var aiMapData = ScriptableObject.CreateInstance<AIMapData>();
-        aiMapData.Faction = Faction.Human;
-        aiMapData.GridCount = (int)(HalfWidth / aiMapData.GridSize);
-        aiMapData.CommonData = ScriptableObject.CreateInstance<AIMapCommonData>();
-        var aiMap = map.AddComponent<AIMap>();
-        aiMap.AIMapData = aiMapData;
-        aiMap.CommonData = aiMapData.CommonData;
-        staticNavMesh.MapDatas = new[] { aiMapData };
 
         var roomSystems = NewObject("RoomSystems", prefabs);
         Add<PhotonView>("NetManager", roomSystems.transform).gameObject.AddComponent<NetManager>().Entities = netList;
@@ -200,8 +196,8 @@ public static class Arena
         oneUnit.PrefferedAgentType = MediumAgent + 1;
         oneUnit.FallbackAgentType = MediumAgent;
         NewObject("Slot", oneUnit.transform);
-        aiMapData.CommonData.FormationManager = Add<FormationManager>("FormationManager", mapSystems.transform);
-        aiMapData.CommonData.FormationManager.Formations = new[] { oneUnit.gameObject };
+        aiCommon.FormationManager = Add<FormationManager>("FormationManager", mapSystems.transform);
+        aiCommon.FormationManager.Formations = new[] { oneUnit.gameObject };
         Add<UnitGroupManager>("UnitGroupManager", mapSystems.transform);
         Add<EntityManager>("EntityManager", mapSystems.transform);
         Add<FortificationManager>("FortificationManager", mapSystems.transform);
@@ -214,8 +210,6 @@ public static class Arena
         impacts.EntityTypes = new Dictionary<EntityType, RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair>(); // each card's entity: the default hit sounds
         foreach (var card in Cards)
             impacts.EntityTypes[(EntityType)card[2]] = new RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair();
-        var pool = Add<ObjectPool>("DamageNumbers", mapSystems.transform);
-        pool.Prefab = Add<DamageNumber>("DamageNumber", prefabs).gameObject;
         var gm = Add<GameManager>("GameManager", mapSystems.transform);
         gm.gameObject.AddComponent<PhotonView>();
         gm.PlayerDataList = playerData;
@@ -229,6 +223,12 @@ public static class Arena
         gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
+        gm.ChooseArenaControllerPrefab.FactionInfoList = realm.FactionInfoList;
+        gm.ChooseArenaControllerPrefab.HumanButton = Add<Button>("HumanArenaButton", gm.ChooseArenaControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab.UndeadButton = Add<Button>("UndeadArenaButton", gm.ChooseArenaControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab.DemonButton = Add<Button>("DemonArenaButton", gm.ChooseArenaControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab.RandomButton = Add<Button>("RandomArenaButton", gm.ChooseArenaControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseArenaControllerPrefab.transform);
         gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
         gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
         gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
@@ -241,6 +241,7 @@ public static class Arena
         ai.AddComponent<PhotonView>();
         ai.AddComponent<AIMoveController>();
         var aiPlayer = ai.AddComponent<AIPlayer>();
+        ManaOrbs(aiPlayer, prefabs);
         aiPlayer.DifficultyList = Scene.Data<DifficultyList>("DifficultyList.json");
         aiPlayer.TacticsData = ScriptableObject.CreateInstance<AITacticsData>();
         aiPlayer.TacticsData.BrainOptions = ScriptableObject.CreateInstance<AIBrainOptions>();
@@ -249,16 +250,13 @@ public static class Arena
         aiPlayer.TacticsData.EntityExtraData.Data = new List<EntityExtraData>(); // one per card, indexed by CardName; no attack clips (-1)
         foreach (var card in Cards)
             aiPlayer.TacticsData.EntityExtraData.Data.Add(new EntityExtraData { CardNameForRef = (CardName)card[0], AvgAttackLength = -1f, AvgAttackTime = -1f });
-        aiPlayer.TacticsData.AICache = ScriptableObject.CreateInstance<AICache>();
-        aiPlayer.TacticsData.AICache.NoPooling = true;
-        aiPlayer.TacticsData.AICache.PoolInfos = new List<AICache.PoolInfo>();
-        aiPlayer.TacticsData.AICache.SetupPools();
+        aiPlayer.TacticsData.AICache = AICacheAsset();
         aiPlayer.TacticsData.FactionInfos = new List<AITacticsData.FactionInfo>();
         aiPlayer.AICache = aiPlayer.TacticsData.AICache;
         aiPlayer.TacticsData.CommonData = data;
-        aiPlayer.TacticsData.FormationManager = aiMapData.CommonData.FormationManager;
+        aiPlayer.TacticsData.FormationManager = aiCommon.FormationManager;
         aiPlayer.TacticsData.DifficultyList = aiPlayer.DifficultyList;
-        aiMapData.CommonData.TacticsData = aiPlayer.TacticsData;
+        aiCommon.TacticsData = aiPlayer.TacticsData;
         aiPlayer.MaskList = room.MaskList;
         var godArena = Add<GodEnterArena>("GodArena", prefabs);
         godArena.AnimatedObject = NewObject("Animated", godArena.transform);
@@ -271,17 +269,19 @@ public static class Arena
             aiPlayer.DefaultCards.Add(new AIPlayer.DefaultCardsForFaction { Faction = pair.Key, Cards = pair.Value });
         if (s_bakedPaths == null)
         {
-            // The AI's path tables for this map, baked once per run by the game's own baking code.
+            // The AI's path tables, baked once per run by the game's own baking code: the tables share one shape, so
+            // each map loads the same tables.
             var ground = new GameGroundTester();
-            string baked = Path.Combine(Path.GetTempPath(), aiMapData.MapDataID + ".bytes");
-            new StaticPathFinder(aiMapData, new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
+            string baked = Path.Combine(Path.GetTempPath(), aiMaps[0].MapDataID + ".bytes");
+            new StaticPathFinder(aiMaps[0], new PathCacheUtil(ground, new GamePathFinder()), ground).Save(baked);
             s_bakedPaths = File.ReadAllBytes(baked);
         }
-        Resources.Register(aiMapData.MapDataID, new TextAsset(s_bakedPaths));
+        foreach (var aiMapData in aiMaps)
+            Resources.Register(aiMapData.MapDataID, new TextAsset(s_bakedPaths));
         room.AIPlayerPrefab = ai;
         Resources.Register(ai.name, ai);
         Resources.Register("CommonData", data);
-        Resources.Register("AIMapCommonData", aiMapData.CommonData);
+        Resources.Register("AIMapCommonData", aiCommon);
         SinglePlayer = single;
         MapSystems = mapSystems;
         Decks = decks;
@@ -301,8 +301,9 @@ public static class Arena
         if (gm != null && gm.GameState != s_phase)
         {
             Debug.Log("#GM# Phase: " + (s_phase = gm.GameState));
-            if (s_phase == GameManager.State.Results && gm.GetWinner() != null)
-                Debug.Log("#GM# Winner: " + (string.IsNullOrEmpty(gm.GetWinner().Name) ? "Seat " + gm.GetWinnerSeatNumber() : gm.GetWinner().Name + " (seat " + gm.GetWinnerSeatNumber() + ")"));
+            var winner = gm.GetWinner(); // null once the winning god has left the room: then named by its seat
+            if (s_phase == GameManager.State.Results && gm.GetWinnerSeatNumber() >= 0)
+                Debug.Log("#GM# Winner: " + (winner == null || string.IsNullOrEmpty(winner.Name) ? "Seat " + gm.GetWinnerSeatNumber() : winner.Name + " (seat " + gm.GetWinnerSeatNumber() + ")"));
         }
         if (gm != null)
         {
@@ -357,6 +358,20 @@ public static class Arena
     static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
+    // The AI's object pools as the saved asset holds them: pooling off (each pool allocates), a pool info for each
+    // pool it names; its Awake sets the pools up.
+    public static AICache AICacheAsset()
+    {
+        return Engine.LoadAsset<AICache>(cache =>
+        {
+            cache.NoPooling = true;
+            cache.PoolInfos = new List<AICache.PoolInfo>();
+            cache.PathPoolInfo = new AICache.PoolInfo();
+            cache.AttributeModifierInfoPoolInfo = new AICache.PoolInfo();
+            cache.EntityStatPositionsPoolInfo = new AICache.PoolInfo();
+        });
+    }
+
     static SetupPracticeModeController PracticeSetup(Transform prefabs)
     {
         var setup = Add<SetupPracticeModeController>("SetupPracticeMode", prefabs);
@@ -381,19 +396,65 @@ public static class Arena
         return setup;
     }
 
-    // The arena's table: a NavMesh surface, a ground collider for the cursor, TableCenter, two seats with two regions each.
-    static GameObject BuildMap(MapConfig config, PaperScroll seatScroll)
+    // The project's navigation settings (the agent types and areas that the pathfinders look up by name) and the tables'
+    // NavMesh surface: the tables have one shape, so one surface serves whichever is loaded.
+    static void Navigation()
     {
-        var map = NewObject("HumanMap", null);
-        // The project's navigation settings: the agent types and areas that the pathfinders look up by name.
         NavMesh.SetAgentType(0, "Small");
         NavMesh.SetAgentType(MediumAgent, "Medium");
         NavMesh.SetAgentType(MediumAgent + 1, "MediumFormation");
         NavMesh.SetAgentType(MediumAgent + 2, "LargeFormation");
         NavMesh.SetAreaName(3, "Slow");
-        map.SetActive(false);
-        map.AddComponent<Map>().Config = config;
         NavMesh.AddNavMeshData(new NavMeshData(new Bounds(Vector3.zero, new Vector3(2f * HalfWidth, 0f, 2f * HalfDepth))));
+    }
+
+    // A faction's arena: its scenes (loading the arena scene makes a fresh copy of its table, unloading it destroys the
+    // copy, as a scene's objects are) and, for a faction's map, the AI's grid over the table.
+    static SceneData Table(Faction faction, MapConfig config, PaperScroll seatScroll, AIMapCommonData aiCommon, List<AIMapData> aiMaps, Transform prefabs)
+    {
+        var sceneData = ScriptableObject.CreateInstance<SceneData>();
+        sceneData.name = faction + "Arena";
+        sceneData.ArenaScene = new Utilities.SceneField { SceneName = faction + "Arena" };
+        sceneData.MapScene = new Utilities.SceneField { SceneName = faction + "Map" };
+        sceneData.MapConfig = config;
+        var map = BuildMap(faction + "Table", config, seatScroll, prefabs);
+        GameObject loaded = null;
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == sceneData.ArenaScene.SceneName && map != null) // (not a scene built before this one)
+            {
+                loaded = Object.Instantiate(map);
+                loaded.name = map.name;
+            }
+        };
+        SceneManager.sceneUnloaded += scene =>
+        {
+            if (scene.name == sceneData.ArenaScene.SceneName && loaded != null)
+                Object.Destroy(loaded);
+        };
+        if (faction == Faction.Neutral)
+            return sceneData;
+        var aiMapData = ScriptableObject.CreateInstance<AIMapData>();
+        aiMapData.name = faction + "AIMapData";
+        aiMapData.Faction = faction;
+        aiMapData.GridCount = (int)(HalfWidth / aiMapData.GridSize);
+        aiMapData.CommonData = aiCommon;
+        var aiMap = map.AddComponent<AIMap>();
+        aiMap.AIMapData = aiMapData;
+        aiMap.CommonData = aiCommon;
+        aiMaps.Add(aiMapData);
+        return sceneData;
+    }
+
+    // A table: a ground collider for the cursor, TableCenter, two seats with two regions each (a flag-tower spot in
+    // each), each seat's default view and overview, the tower views (each flag-tower spot seen from either side: a
+    // seat's views cycle, a region's view from the local seat is where its tower tracker moves the camera), the points
+    // of interest that a spectator's desktop camera steps through, an observation node for the scaled view, and the
+    // units' health bars.
+    static GameObject BuildMap(string name, MapConfig config, PaperScroll seatScroll, Transform prefabs)
+    {
+        var map = NewObject(name, prefabs);
+        map.AddComponent<Map>().Config = config;
         var ground = Add<BoxCollider>("Ground", map.transform);
         ground.size = new Vector3(2f * HalfWidth, 0.1f, 2f * HalfDepth);
         ground.gameObject.layer = GroundLayer;
@@ -401,6 +462,7 @@ public static class Arena
         map.AddComponent<RegionManager>().RegionLayer = 1 << RegionLayer;
         map.GetComponent<Map>().CameraDefaults = new CameraPosition[2];
         string[] sides = { "Blu", "Red" };
+        var regions = new Region[4];
         for (int s = 0; s < 2; s++)
         {
             float z = s == 0 ? -1f : 1f;
@@ -428,30 +490,74 @@ public static class Arena
                 region.FlagLocation = NewObject("Flag", region.transform).transform;
                 region.FlagLocation.localPosition = new Vector3(0f, 0f, z * HalfDepth / 4f);
                 seat.Regions[i] = region;
+                regions[region.ID] = region;
             }
             seat.Regions[0].AdjacentRegions = new[] { seat.Regions[1] };
             seat.Regions[1].AdjacentRegions = new[] { seat.Regions[0] };
-            var view = Add<CameraPosition>(sides[s] + "0", map.transform);
-            view.transform.position = new Vector3(0f, 10f, z * (HalfDepth + 6f));
-            view.transform.LookAt(Vector3.zero);
-            view.Next = view;
-            view.Prev = view;
-            view.Inverse = view;
+            var view = View(sides[s] + "Seat", map.transform, new Vector3(0f, 10f, z * (HalfDepth + 6f)), Vector3.zero);
             view.TowerPos = seat.Regions[0].FlagLocation;
-            Add<CameraPosition>(sides[s] + "OverviewCamera", map.transform).transform.position = new Vector3(0f, 20f, z * 2f);
+            view.Next = view.Prev = view.Inverse = view;
             map.GetComponent<Map>().CameraDefaults[s] = view;
+            View(sides[s] + "OverviewCamera", map.transform, new Vector3(0f, 20f, z * 2f), Vector3.zero);
         }
+        for (int s = 0; s < 2; s++)
+        {
+            // Seat s's tower views: Blu0..Blu3 (or Red0..Red3), one for each flag-tower spot, looked at from seat s's side.
+            var towerViews = new CameraPosition[4];
+            for (int r = 0; r < 4; r++)
+            {
+                Vector3 flag = regions[r].FlagLocation.position;
+                towerViews[r] = View(sides[s] + r, map.transform, new Vector3(flag.x, 4f, flag.z + (s == 0 ? -3f : 3f)), flag);
+                towerViews[r].TowerPos = regions[r].FlagLocation;
+                if (s == 0)
+                    regions[r].BlueCameraPosition = towerViews[r];
+                else
+                    regions[r].RedCameraPosition = towerViews[r];
+            }
+            for (int r = 0; r < 4; r++)
+            {
+                towerViews[r].Next = towerViews[(r + 1) % 4];
+                towerViews[r].Prev = towerViews[(r + 3) % 4];
+                towerViews[r].Inverse = towerViews[(r + 2) % 4]; // the facing seat's tower in the same lane
+            }
+        }
+        // A spectator's stops around the table (home the blue side, the tab key the red side), and the observation
+        // node that blinks a spectator into the scaled view.
+        var stops = new CameraPosition[4];
+        for (int i = 0; i < 4; i++)
+        {
+            float angle = i * Mathf.PI / 2f;
+            stops[i] = View("Spectate" + i, map.transform, new Vector3(Mathf.Sin(angle) * (HalfWidth + 8f), 12f, -Mathf.Cos(angle) * (HalfDepth + 8f)), Vector3.zero);
+        }
+        for (int i = 0; i < 4; i++)
+        {
+            stops[i].Next = stops[(i + 1) % 4];
+            stops[i].Prev = stops[(i + 3) % 4];
+            stops[i].Inverse = stops[(i + 2) % 4];
+        }
+        var node = View("ObservationNode", map.transform, new Vector3(HalfWidth + 2f, 3f, 0f), Vector3.zero);
+        node.gameObject.AddComponent<SphereCollider>().radius = 1f;
+        node.gameObject.AddComponent<ScaledViewNode>();
         // The units' health bars, built in one mesh.
         Add<MeshFilter>("HealthBars", map.transform).gameObject.AddComponent<HealthBarBuilder>();
         var pointsOfInterest = map.AddComponent<PointsOfInterest>();
-        pointsOfInterest.HomePosition = map.GetComponent<Map>().CameraDefaults[0];
-        pointsOfInterest.TabTargetPosition = pointsOfInterest.HomePosition;
+        pointsOfInterest.HomePosition = stops[0];
+        pointsOfInterest.TabTargetPosition = stops[2];
         var startingPositions = map.AddComponent<StartingPositionsMap>();
-        startingPositions.FirstRealmEnterPosition = pointsOfInterest.HomePosition;
-        startingPositions.ReturningToRealmPosition = pointsOfInterest.HomePosition;
-        startingPositions.SpectateGamePosition = pointsOfInterest.HomePosition;
-        startingPositions.NoGamePosition = pointsOfInterest.HomePosition;
+        startingPositions.FirstRealmEnterPosition = stops[0];
+        startingPositions.ReturningToRealmPosition = stops[0];
+        startingPositions.SpectateGamePosition = stops[0];
+        startingPositions.NoGamePosition = stops[0];
         return map;
+    }
+
+    // A camera anchor at a position, looking at a point.
+    static CameraPosition View(string name, Transform parent, Vector3 position, Vector3 target)
+    {
+        var view = Add<CameraPosition>(name, parent);
+        view.transform.position = position;
+        view.transform.LookAt(target);
+        return view;
     }
 
     // A card's entity as its prefab has it: units a renderer, collider, body and agent; towers a visuals root and
@@ -567,7 +673,7 @@ public static class Arena
     {
         player.GodPrefab = NewObject("God", prefabs);
         player.GodPrefab.AddComponent<PhotonView>();
-        player.GodPrefab.AddComponent<God>();
+        ManaOrbs(player.GodPrefab.AddComponent<God>(), prefabs);
         Resources.Register(player.GodPrefab.name, player.GodPrefab);
         player.RadiusIndicatorPrefab = radiusIndicator;
         player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
@@ -596,6 +702,29 @@ public static class Arena
         widget.WarLayout = Layout("WarLayout", widget.transform);
         player.ChooserWidgetPrefab2D = widget.gameObject;
         player.InputRaycastLayers = 1 << GroundLayer;
+    }
+
+    // What a god's prefab holds for the mana it is awarded (God.AddMagic): the orb that flies from where the mana came
+    // from, its flight (LootShooterData), and the locator on the god's chest that the orbs fly to.
+    static void ManaOrbs(God god, Transform prefabs)
+    {
+        var orb = prefabs.Find("ManaOrb");
+        if (orb == null)
+        {
+            orb = NewObject("ManaOrb", prefabs).transform;
+            orb.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        }
+        god.ManaFloatingEffect = orb.gameObject;
+        god.ManaFloatingData = ScriptableObject.CreateInstance<LootShooterData>();
+        god.ManaFloatingData.MinTime = 0.8f;
+        god.ManaFloatingData.MaxTime = 1.2f;
+        god.ManaFloatingData.SpeedCurve = new List<AnimationCurve> { AnimationCurve.EaseInOut(0f, 0f, 1f, 1f) };
+        god.ManaFloatingData.XOffsetCurve = new List<AnimationCurve> { AnimationCurve.Linear(0f, 0f, 1f, 0f) };
+        god.ManaFloatingData.YOffsetCurve = new List<AnimationCurve> { new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 2f), new Keyframe(1f, 0f)) };
+        god.ManaFloatingData.ZOffsetCurve = god.ManaFloatingData.XOffsetCurve;
+        god.ManaFloatingData.ScaleOutCurve = AnimationCurve.Linear(0f, 1f, 1f, 0.2f);
+        god.ChestLocator = NewObject("ChestLocator", god.transform);
+        god.ChestLocator.transform.localPosition = new Vector3(0f, 1.5f, 0f);
     }
 
     // The desktop HUD on the 2D canvas (hidden until the player enters a room): state text, timer, towers, ready button, queue.
@@ -741,6 +870,7 @@ public static class Arena
     static TowerTrackerUI TowerTracker(string name, Transform parent)
     {
         var tracker = Add<TowerTrackerUI>(name, parent);
+        tracker.gameObject.AddComponent<Button>().targetGraphic = tracker.gameObject.AddComponent<Image>(); // a click moves the camera to the tower
         tracker.TowerBG = Add<Image>("TowerBG", tracker.transform);
         tracker.TowerFG = Add<Image>("TowerFG", tracker.transform);
         tracker.TowerDestroyed = Add<Image>("TowerDestroyed", tracker.transform);
@@ -796,6 +926,7 @@ public static class Arena
         var scroll = Add<PaperScroll>("SeatScroll", prefabs);
         scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();
         scroll.PaperScrollAnimator.runtimeAnimatorController = Scene.ScrollAnimations(true);
+        scroll.PaperScrollAnimator.updateMode = AnimatorUpdateMode.UnscaledTime; // it closes while a pause stops the time
         Add<SkinnedMeshRenderer>("ScrollMesh", scroll.transform).sharedMaterial = new Material(Shader.Find("Standard"));
         var canvas = Add<Canvas>("Canvas", scroll.transform);
         scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();

@@ -1,6 +1,7 @@
 // The local Player prefab that IntroCutsceneState and InRealmState instantiate, made as the code expects it in
 // desktop (non-VR) mode: the Player with its non-VR camera settings, the game's mask list (blank masks) and its pause scroll (prefabs
-// beside it under the start's inactive holder), and the scaled-view manager that its Update reads, as a child.
+// beside it under the start's inactive holder; the scroll's pages are ArenaScreens'), and the scaled-view manager that its Update
+// reads, as a child.
 // Missing art is a blank placeholder.
 using System.IO;
 using RALRENOR;
@@ -21,11 +22,16 @@ public static class PlayerPrefab
         var maskPrefab = NewObject("Mask", parent);
         foreach (var mask in player.MaskList.MaskList)
             mask.MaskPrefab = maskPrefab;
+        // The pause scroll, laid out as the menu scroll; its model (animator, mesh) a child that can go on the scroll layer.
         player.PaperScrollPrefab = Add<PaperScroll>("PausePaperScroll", parent);
         player.PaperScrollPrefab.gameObject.AddComponent<FollowObject>();
         player.PaperScrollPrefab.PaperScrollAnimator = Add<Animator>("Model", player.PaperScrollPrefab.transform);
+        player.PaperScrollPrefab.PaperScrollAnimator.runtimeAnimatorController = Scene.ScrollAnimations(false);
+        player.PaperScrollPrefab.PaperScrollAnimator.updateMode = AnimatorUpdateMode.UnscaledTime; // it turns pages while the time is stopped
+        Add<SkinnedMeshRenderer>("ScrollMesh", player.PaperScrollPrefab.PaperScrollAnimator.transform).sharedMaterial = new Material(Shader.Find("Standard"));
         var scrollCanvas = Add<Canvas>("Canvas", player.PaperScrollPrefab.transform);
         player.PaperScrollPrefab.CanvasGroup = scrollCanvas.gameObject.AddComponent<CanvasGroup>();
+        player.PaperScrollPrefab.CurvedUISettings = scrollCanvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
         player.PaperScrollPrefab.ScrollSnap = Add<HorizontalScrollSnap>("Pages", scrollCanvas.transform);
         var scaledView = Add<ScaledViewManager>("ScaledViewManager", player.transform);
         scaledView.NonVRDepthOfFieldComponent = scaledView.gameObject.AddComponent<DepthOfField>();

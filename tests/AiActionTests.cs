@@ -48,10 +48,7 @@ public abstract class AiTable
     protected AiTable()
     {
         Engine.Reset();
-        var cache = ScriptableObject.CreateInstance<AICache>();
-        cache.PoolInfos = new List<AICache.PoolInfo>();
-        cache.NoPooling = true;
-        cache.SetupPools();
+        Arena.AICacheAsset();
 
         m_common = ScriptableObject.CreateInstance<CommonData>();
         m_common.CardToEntityMap = new List<EntityType>();

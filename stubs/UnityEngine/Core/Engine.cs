@@ -148,6 +148,19 @@ namespace UnityEngine
             s_assets.Add(o);
         }
 
+        // Driver: an asset as the engine loads one that the editor saved: its serialized values (set by `saved`) are
+        // in place before its Awake and OnEnable run.
+        public static T LoadAsset<T>(Action<T> saved) where T : ScriptableObject
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            Cloner.InitializeSerializedFields(asset);
+            saved(asset);
+            RegisterAsset(asset);
+            InvokeMessage(asset, "Awake", null);
+            InvokeMessage(asset, "OnEnable", null);
+            return asset;
+        }
+
         public static IEnumerable<GameObject> LiveGameObjects()
         {
             foreach (var go in s_gameObjects.ToArray())

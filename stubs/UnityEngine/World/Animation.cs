@@ -339,6 +339,13 @@ namespace UnityEngine
         }
     }
 
+    public enum AnimatorUpdateMode
+    {
+        Normal,
+        AnimatePhysics,
+        UnscaledTime
+    }
+
     public partial class Animator
     {
         private static readonly Dictionary<int, string> s_hashNames = new Dictionary<int, string>();
@@ -350,6 +357,7 @@ namespace UnityEngine
         private readonly HashSet<int> m_triggers = new HashSet<int>();
         private RuntimeAnimatorController m_controller;
         private float m_speed = 1f;
+        private AnimatorUpdateMode m_updateMode;
         private bool m_hasState;
         private int m_stateShortHash;
         private int m_stateFullHash;
@@ -372,6 +380,13 @@ namespace UnityEngine
         {
             get { return m_speed; }
             set { m_speed = value; }
+        }
+
+        // Set on a prefab: UnscaledTime animates while the game's time is stopped (a pause menu's scrolls).
+        public AnimatorUpdateMode updateMode
+        {
+            get { return m_updateMode; }
+            set { m_updateMode = value; }
         }
 
         public bool fireEvents { get; set; } = true;
@@ -480,7 +495,7 @@ namespace UnityEngine
         // Called each frame by the engine's frame loop.
         private void Update()
         {
-            Step(Time.deltaTime * m_speed);
+            Step((m_updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * m_speed);
         }
 
         private void Step(float dt)

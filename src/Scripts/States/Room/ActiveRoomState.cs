@@ -273,11 +273,11 @@ namespace RALRENOR.GameStates {
 		}
 
 		void _onUnloadComplete () {
-			NetManager.Instance.RemoveAllEntities();
-
 			Room.Gods.Clear();
 			DestroyImmediate(m_roomSystemObjects);
 			DestroyImmediate(m_mapSystemObjects);
+			// after the room's own entities (NetworkManager) have removed themselves as they were destroyed
+			NetManager.Instance.RemoveAllEntities();
 			if (PhotonNetwork.offlineMode || PhotonNetwork.room != null) {
 				PhotonNetwork.LeaveRoom();
 			}

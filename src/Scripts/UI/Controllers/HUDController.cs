@@ -593,6 +593,9 @@ namespace RALRENOR.UI.Controllers
 
         public void SetMinimap(GameObject prefab)
         {
+            if (StreamerView != null)
+                StreamerView.SetMinimap(prefab);
+
             if (m_minimap != null)
                 Destroy(m_minimap);
 
@@ -660,6 +663,7 @@ namespace RALRENOR.UI.Controllers
         [FormerlySerializedAs("BlueTowers")]  public TowerTrackerUI[] Seat0Towers;
         [FormerlySerializedAs("RedTowers")]  public TowerTrackerUI[] Seat1Towers;
         public PlayerDataList PlayerDataList;
+        public StreamerView StreamerView; // shows the table's minimap too
 
         [Header("Match Messages")]
         public Image RoundStatusMessage;
