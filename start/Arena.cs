@@ -222,17 +222,9 @@ public static class Arena
         gm.ChooseFactionControllerPrefab.DemonButton = Add<Button>("DemonFactionButton", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
         gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab = Add<ChooseArenaController>("ChooseArena", prefabs);
-        gm.ChooseArenaControllerPrefab.FactionInfoList = realm.FactionInfoList;
-        gm.ChooseArenaControllerPrefab.HumanButton = Add<Button>("HumanArenaButton", gm.ChooseArenaControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab.UndeadButton = Add<Button>("UndeadArenaButton", gm.ChooseArenaControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab.DemonButton = Add<Button>("DemonArenaButton", gm.ChooseArenaControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab.RandomButton = Add<Button>("RandomArenaButton", gm.ChooseArenaControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseArenaControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab = ChooseArenaPage(prefabs, realm.FactionInfoList);
         gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
-        gm.BeginRoundControllerPrefab = Add<BeginNextRoundController>("BeginNextRound", prefabs);
-        gm.BeginRoundControllerPrefab.BeginButton = Add<Button>("BeginNextRoundButton", gm.BeginRoundControllerPrefab.transform);
-        gm.BeginRoundControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.BeginRoundControllerPrefab.transform);
+        gm.BeginRoundControllerPrefab = BeginNextRoundPage(prefabs);
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
         controllers.EndOfMatchController = EndOfMatch(prefabs, playerData, realm.FactionInfoList, room.MaskList);
         room.MapSystemsPrefab = mapSystems;
@@ -357,6 +349,29 @@ public static class Arena
     static readonly System.Reflection.FieldInfo s_instances = typeof(CardInstanceList).GetField("m_nameInstanceMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_brain = typeof(AIPlayer).GetField("m_aiBrain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
     static readonly System.Reflection.FieldInfo s_thread = typeof(AIBrain).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    // A seat's Choose Arena page: a button for each faction's table and Random (among the tables a random pick may land
+    // on), pressed for the god when its countdown ends.
+    public static ChooseArenaController ChooseArenaPage(Transform prefabs, FactionInfoList factions)
+    {
+        var page = Add<ChooseArenaController>("ChooseArena", prefabs);
+        page.FactionInfoList = factions;
+        page.HumanButton = Add<Button>("HumanArenaButton", page.transform);
+        page.UndeadButton = Add<Button>("UndeadArenaButton", page.transform);
+        page.DemonButton = Add<Button>("DemonArenaButton", page.transform);
+        page.RandomButton = Add<Button>("RandomArenaButton", page.transform);
+        page.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", page.transform);
+        return page;
+    }
+
+    // A seat's Begin Next Round page, pressed for the god when its countdown ends.
+    public static BeginNextRoundController BeginNextRoundPage(Transform prefabs)
+    {
+        var page = Add<BeginNextRoundController>("BeginNextRound", prefabs);
+        page.BeginButton = Add<Button>("BeginNextRoundButton", page.transform);
+        page.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", page.transform);
+        return page;
+    }
 
     // The AI's object pools as the saved asset holds them: pooling off (each pool allocates), a pool info for each
     // pool it names; its Awake sets the pools up.
@@ -535,9 +550,7 @@ public static class Arena
             stops[i].Prev = stops[(i + 3) % 4];
             stops[i].Inverse = stops[(i + 2) % 4];
         }
-        var node = View("ObservationNode", map.transform, new Vector3(HalfWidth + 2f, 3f, 0f), Vector3.zero);
-        node.gameObject.AddComponent<SphereCollider>().radius = 1f;
-        node.gameObject.AddComponent<ScaledViewNode>();
+        ObservationNode(map.transform, new Vector3(HalfWidth + 2f, 3f, 0f));
         // The units' health bars, built in one mesh.
         Add<MeshFilter>("HealthBars", map.transform).gameObject.AddComponent<HealthBarBuilder>();
         var pointsOfInterest = map.AddComponent<PointsOfInterest>();
@@ -549,6 +562,14 @@ public static class Arena
         startingPositions.SpectateGamePosition = stops[0];
         startingPositions.NoGamePosition = stops[0];
         return map;
+    }
+
+    // An observation node: a spectator points at it and presses the action key to see the table from there, scaled.
+    public static ScaledViewNode ObservationNode(Transform parent, Vector3 position)
+    {
+        var node = View("ObservationNode", parent, position, Vector3.zero);
+        node.gameObject.AddComponent<SphereCollider>().radius = 1f;
+        return node.gameObject.AddComponent<ScaledViewNode>();
     }
 
     // A camera anchor at a position, looking at a point.
@@ -678,30 +699,49 @@ public static class Arena
         player.RadiusIndicatorPrefab = radiusIndicator;
         player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
         player.TowerTargettingIndicator.TargettingArc = Add<ArcReactor_Arc>("TargettingArc", prefabs);
+        player.CursorPrefab = CursorPrefab(prefabs, player.TowerTargettingIndicator).gameObject;
+        player.ChooserWidgetPrefab2D = HandWidget(prefabs).gameObject;
+        player.InputRaycastLayers = 1 << GroundLayer;
+    }
+
+    // The Player prefab's placement cursor: the ground marker, the mana number and dial, the refund and no-vision
+    // markers, where the selected card's model rides, and the tower's targetting arc.
+    public static GameCursor CursorPrefab(Transform prefabs, RALRENOR.Util.TargettingIndicator targetting)
+    {
         var cursor = Add<GameCursor>("Cursor", prefabs);
         cursor.GroundCursor = NewObject("GroundCursor", cursor.transform);
-        cursor.MPCursor = Add<TextMeshProUGUI>("MPCursor", cursor.transform).gameObject;
-        cursor.MPCursor.AddComponent<Image>();
+        cursor.MPCursor = Add<RectTransform>("MPCursor", cursor.transform).gameObject;
+        Add<TextMeshProUGUI>("MPText", cursor.MPCursor.transform);
+        Add<Image>("MPDial", cursor.MPCursor.transform);
         cursor.RefundCursor = NewObject("RefundCursor", cursor.transform);
         cursor.NoVisionIndicator = NewObject("NoVisionIndicator", cursor.transform);
-        cursor.UnitPosition = cursor.transform;
-        cursor.TowerTargettingIndicator = player.TowerTargettingIndicator;
-        player.CursorPrefab = cursor.gameObject;
+        cursor.NoVisionIndicator.SetActive(false);
+        cursor.UnitPosition = NewObject("UnitPosition", cursor.transform).transform;
+        cursor.TowerTargettingIndicator = targetting;
+        return cursor;
+    }
+
+    // The Player prefab's desktop hand: its card highlights, background, open/close animator, empty-slot caps, swap
+    // button, mana tracker (whole points and the dial's fraction), and its layouts for preparing and for war.
+    public static ChooserWidget2D HandWidget(Transform prefabs)
+    {
         var widget = Add<ChooserWidget2D>("ChooserWidget2D", prefabs);
-        widget.CardHighlightPrefab = NewObject("CardHighlight", prefabs);
-        widget.CardSelectedPrefab = NewObject("CardSelected", prefabs);
+        widget.CardHighlightPrefab = Add<RectTransform>("CardHighlight", prefabs).gameObject;
+        widget.CardSelectedPrefab = Add<RectTransform>("CardSelected", prefabs).gameObject;
         widget.WidgetCardContainer = widget.transform;
-        widget.Background = NewObject("Background", widget.transform);
+        widget.Background = Add<Image>("Background", widget.transform).gameObject;
         widget.gameObject.AddComponent<Animator>().runtimeAnimatorController = WidgetAnimations();
-        widget.EmptySlotCapPrefab = NewObject("EmptySlotCap", prefabs);
+        widget.EmptySlotCapPrefab = Add<RectTransform>("EmptySlotCap", prefabs).gameObject;
         widget.VisualScale = Vector3.one;
-        widget.UnitSwapButton = Add<Button>("SwapButton", NewObject("SwapButtonHolder", widget.transform).transform).gameObject;
+        widget.UnitSwapButton = Add<Button>("SwapButton", Add<RectTransform>("SwapButtonHolder", widget.transform).transform).gameObject;
         widget.UnitSwapButton.AddComponent<Image>();
         widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
-        widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform);
-        widget.WarLayout = Layout("WarLayout", widget.transform);
-        player.ChooserWidgetPrefab2D = widget.gameObject;
-        player.InputRaycastLayers = 1 << GroundLayer;
+        widget.MPTracker = Add<RectTransform>("MPTracker", widget.transform).gameObject;
+        Add<TextMeshProUGUI>("MPText", widget.MPTracker.transform);
+        Add<Image>("MPDial", widget.MPTracker.transform);
+        widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform, 0f);
+        widget.WarLayout = Layout("WarLayout", widget.transform, 100f);
+        return widget;
     }
 
     // What a god's prefab holds for the mana it is awarded (God.AddMagic): the orb that flies from where the mana came
@@ -728,7 +768,7 @@ public static class Arena
     }
 
     // The desktop HUD on the 2D canvas (hidden until the player enters a room): state text, timer, towers, ready button, queue.
-    static void Hud(Transform canvas2D, PlayerDataList playerData)
+    public static HUDController Hud(Transform canvas2D, PlayerDataList playerData)
     {
         var hudObject = NewObject("HUD", canvas2D);
         hudObject.SetActive(false);
@@ -772,6 +812,7 @@ public static class Arena
         hud.QueueController.AlarmView = NewObject("AlarmView", hud.QueueController.transform);
         hud.QueueController.InvitationTimerText = Add<TextMeshProUGUI>("InvitationTimerText", hud.QueueController.transform);
         hud.QueueController.QueueInfoText = Add<TextMeshProUGUI>("QueueInfoText", hud.QueueController.transform);
+        return hud;
     }
 
     // A unit's animations: it spawns, idles and attacks; the clips send the events that the unit goals listen for.
@@ -818,15 +859,18 @@ public static class Arena
     }
 
     // Where the hand's cards sit: four slots for each card order (number keys 1-4 the secondary cards, 5-8 the primary).
-    static ChooserWidgetLayout2D Layout(string name, Transform widget)
+    // The war layout's slots sit higher up the screen.
+    static ChooserWidgetLayout2D Layout(string name, Transform widget, float y)
     {
         var layout = Add<ChooserWidgetLayout2D>(name, widget);
         layout.PrimarySlots = new Transform[4];
         layout.SecondarySlots = new Transform[4];
         for (int i = 0; i < 4; i++)
         {
-            layout.PrimarySlots[i] = NewObject("Primary" + i, layout.transform).transform;
-            layout.SecondarySlots[i] = NewObject("Secondary" + i, layout.transform).transform;
+            layout.PrimarySlots[i] = Add<RectTransform>("Primary" + i, layout.transform);
+            layout.PrimarySlots[i].localPosition = new Vector3(i * 10f, y, 0f);
+            layout.SecondarySlots[i] = Add<RectTransform>("Secondary" + i, layout.transform);
+            layout.SecondarySlots[i].localPosition = new Vector3(i * 10f, y + 50f, 0f);
         }
         layout.ManaPosition = layout.transform;
         layout.InfoTogglePosition = layout.transform;
@@ -844,8 +888,9 @@ public static class Arena
         return type == CardType.Trap ? EntityType.Trap : EntityType.None;
     }
 
-    // A card's face in the desktop hand: cost and population texts, recharge timer.
-    static ChooserWidgetElementVisuals2D CardVisuals(Transform prefabs)
+    // A card's face in the desktop hand: cost and population texts (the cost flashes when it can't be paid), level
+    // stars, art, lock icon, recharge timer.
+    public static ChooserWidgetElementVisuals2D CardVisuals(Transform prefabs)
     {
         var visuals = Add<ChooserWidgetElementVisuals2D>("CardVisuals2D", prefabs);
         visuals.InfoBar = Add<ChooserWidgetElementInfoBar2D>("InfoBar", visuals.transform);
@@ -854,6 +899,8 @@ public static class Arena
         visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
         visuals.InfoBar.LevelContainer = NewObject("Level", visuals.InfoBar.transform);
         visuals.InfoBar.LevelStars = new[] { Add<Image>("Star0", visuals.InfoBar.transform), Add<Image>("Star1", visuals.InfoBar.transform) };
+        visuals.InfoBar.TotalFlashLength = 1f;
+        visuals.InfoBar.SingleFlashLength = 0.25f;
         visuals.CharacterArt = Add<Image>("Art", visuals.transform);
         visuals.LockIconPrefab = Add<TextMeshProUGUI>("Lock", prefabs).gameObject;
         visuals.SwapBorder = NewObject("SwapBorder", visuals.transform);
@@ -921,7 +968,7 @@ public static class Arena
     }
 
     // A seat's scroll (the Begin Next Round page), laid out as the main one.
-    static PaperScroll SeatScroll(Transform prefabs)
+    public static PaperScroll SeatScroll(Transform prefabs)
     {
         var scroll = Add<PaperScroll>("SeatScroll", prefabs);
         scroll.PaperScrollAnimator = scroll.gameObject.AddComponent<Animator>();

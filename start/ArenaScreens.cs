@@ -12,9 +12,6 @@ using UnityEngine.UI;
 
 public static class ArenaScreens
 {
-    // What tests reach: the minimap's shared data (its pools' prefabs, the Dark Shroud effects it hides units under).
-    public static MinimapDataShared MinimapShared { get; private set; }
-
     public static void Build()
     {
         var prefabs = Scene.Prefabs;
@@ -24,8 +21,9 @@ public static class ArenaScreens
         controllers.SkirmishPauseController = PausePage("SkirmishPause", false, prefabs);
         controllers.PlayersInArenaController = PlayersInArenaPage(prefabs);
 
-        Pools(Scene.Systems.transform, prefabs);
-        var minimap = MinimapPrefab(prefabs, MinimapShared);
+        // The boot scene's object pools live as long as the game (ObjectPoolManager finds them by their prefabs' names).
+        Pool("DamageNumbers", Scene.Add<DamageNumber>("DamageNumber", prefabs).gameObject, 32, Scene.Systems.transform);
+        var minimap = MinimapPrefab(prefabs, MinimapParts(Scene.Systems.transform, prefabs));
         foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon, Faction.Neutral })
             Scene.Realm.FactionInfoList.FactionInfos[faction].MinimapPrefab = minimap.gameObject;
 
@@ -103,29 +101,29 @@ public static class ArenaScreens
         return page;
     }
 
-    // The boot scene's object pools, which live as long as the game: damage numbers, and the minimap's regions,
-    // markers and spell areas (ObjectPoolManager finds them by their prefabs' names).
-    static void Pools(Transform systems, Transform prefabs)
+    // What the tables' minimaps share: the prefabs of their regions, markers and spell areas (with their pools, under
+    // `pools`), the region tints, the Dark Shroud effects it hides units under, and the world radius it maps.
+    public static MinimapDataShared MinimapParts(Transform pools, Transform prefabs)
     {
-        Pool("DamageNumbers", Scene.Add<DamageNumber>("DamageNumber", prefabs).gameObject, 32, systems);
-        MinimapShared = ScriptableObject.CreateInstance<MinimapDataShared>();
-        MinimapShared.RegionPrefab = UiImage("MinimapRegion", prefabs).gameObject;
-        MinimapShared.MarkerPrefab = UiImage("MinimapMarker", prefabs).gameObject;
-        UiImage("Overlay", MinimapShared.MarkerPrefab.transform);
-        Flash(MinimapShared.MarkerPrefab);
-        MinimapShared.SpellPrefab = UiImage("MinimapSpell", prefabs).gameObject;
-        Flash(UiImage("Overlay", MinimapShared.SpellPrefab.transform).gameObject);
-        MinimapShared.RegionBlendColor = Color.white;
-        MinimapShared.RegionBlendAmount = 0.5f;
-        MinimapShared.NeutralRegionColor = Color.grey;
-        MinimapShared.DarkShroudAOEColor = Color.black;
-        MinimapShared.DarkShroudEffectAlly = ShroudEffect("DarkShroudAlly", prefabs);
-        MinimapShared.DarkShroudEffectEnemy = ShroudEffect("DarkShroudEnemy", prefabs);
-        MinimapShared.PFWOffsetSpeed = 2f;
-        MinimapShared.OffscreenSpeed = 4f;
-        MinimapShared.WorldRadius = 8f; // the table's half diagonal, with room to spare
-        foreach (GameObject pooled in new[] { MinimapShared.RegionPrefab, MinimapShared.MarkerPrefab, MinimapShared.SpellPrefab })
-            Pool(pooled.name, pooled, 16, systems);
+        var shared = ScriptableObject.CreateInstance<MinimapDataShared>();
+        shared.RegionPrefab = UiImage("MinimapRegion", prefabs).gameObject;
+        shared.MarkerPrefab = UiImage("MinimapMarker", prefabs).gameObject;
+        UiImage("Overlay", shared.MarkerPrefab.transform);
+        Flash(shared.MarkerPrefab);
+        shared.SpellPrefab = UiImage("MinimapSpell", prefabs).gameObject;
+        Flash(UiImage("Overlay", shared.SpellPrefab.transform).gameObject);
+        shared.RegionBlendColor = Color.white;
+        shared.RegionBlendAmount = 0.5f;
+        shared.NeutralRegionColor = Color.grey;
+        shared.DarkShroudAOEColor = Color.black;
+        shared.DarkShroudEffectAlly = ShroudEffect("DarkShroudAlly", prefabs);
+        shared.DarkShroudEffectEnemy = ShroudEffect("DarkShroudEnemy", prefabs);
+        shared.PFWOffsetSpeed = 2f;
+        shared.OffscreenSpeed = 4f;
+        shared.WorldRadius = 8f; // the table's half diagonal, with room to spare
+        foreach (GameObject pooled in new[] { shared.RegionPrefab, shared.MarkerPrefab, shared.SpellPrefab })
+            Pool(pooled.name, pooled, 16, pools);
+        return shared;
     }
 
     static void Pool(string name, GameObject prefab, int size, Transform parent)

@@ -1,7 +1,7 @@
 // J103 card hand, J104 2D hand layout, J105 card elements, J106 placement cursor: the local player's desktop hand
-// (ChooserWidget2D with the Player as its data provider, god 0 of MatchFlowTests' MatchArena as its god), the card
-// prefabs a deck names, the DeckRepository of the room systems, the card face prefab (CommonData.ChooserWidget2DVisuals)
-// and the cursor, laid out as start/Arena.cs builds them for the practice arena.
+// (the start's Arena.HandWidget, with the Player as its data provider, god 0 of MatchFlowTests' MatchArena as its god),
+// the card prefabs a deck names, the DeckRepository of the room systems, the start's card face prefab
+// (Arena.CardVisuals, CommonData.ChooserWidget2DVisuals) and the cursor.
 using System;
 using System.Collections.Generic;
 using RALRENOR;
@@ -32,7 +32,7 @@ internal class CardTable
         Prefabs = Match.PrefabRoot;
         TestArena.SetPrivate(God, "m_isLocalPlayer", true);
         TestArena.SetPrivate(Player, "m_god", God);
-        GameplayDataManager.Instance.Data.ChooserWidget2DVisuals = CardVisuals();
+        GameplayDataManager.Instance.Data.ChooserWidget2DVisuals = Arena.CardVisuals(Prefabs.transform);
     }
 
     public static T Add<T>(string name, Transform parent) where T : Component
@@ -87,71 +87,13 @@ internal class CardTable
         go.SetActive(true);
     }
 
-    // A card's face in the desktop hand: cost and population texts, level stars, recharge timer, art, lock icon.
-    private ChooserWidgetElementVisuals2D CardVisuals()
-    {
-        var visuals = Add<ChooserWidgetElementVisuals2D>("CardVisuals2D", Prefabs.transform);
-        visuals.InfoBar = Add<ChooserWidgetElementInfoBar2D>("InfoBar", visuals.transform);
-        visuals.InfoBar.SpawnCostTextFirst = Add<TextMeshProUGUI>("SpawnCost", visuals.InfoBar.transform);
-        visuals.InfoBar.PopCapTextFirst = Add<TextMeshProUGUI>("PopCap", visuals.InfoBar.transform);
-        visuals.InfoBar.PopCapIcon = Add<TextMeshProUGUI>("PopCapIcon", visuals.InfoBar.transform);
-        visuals.InfoBar.LevelContainer = new GameObject("Level");
-        visuals.InfoBar.LevelContainer.transform.SetParent(visuals.InfoBar.transform, false);
-        visuals.InfoBar.LevelStars = new[] { Add<Image>("Star0", visuals.InfoBar.transform), Add<Image>("Star1", visuals.InfoBar.transform) };
-        visuals.InfoBar.TotalFlashLength = 1f;
-        visuals.InfoBar.SingleFlashLength = 0.25f;
-        visuals.gameObject.AddComponent<Animator>();
-        visuals.CharacterArt = Add<Image>("Art", visuals.transform);
-        visuals.LockIconPrefab = Add<TextMeshProUGUI>("Lock", Prefabs.transform).gameObject;
-        visuals.RechargeTimer = Add<ContextCursor>("RechargeTimer", visuals.transform);
-        visuals.RechargeTimer.Fillbar = Add<Image>("Fill", visuals.RechargeTimer.transform);
-        visuals.RechargeTimer.Backgroundbar = Add<Image>("Background", visuals.RechargeTimer.transform);
-        visuals.RechargeTimer.Border = Add<Image>("Border", visuals.RechargeTimer.transform);
-        visuals.RechargeStatusText = Add<TextMeshProUGUI>("RechargeStatus", visuals.transform);
-        visuals.UnitPositionLocator = visuals.transform;
-        return visuals;
-    }
-
     // The Player prefab's 2D hand, instantiated and given the player as its data provider (Player._setupChooserWidget).
     public ChooserWidget2D Widget()
     {
-        var widget = Add<ChooserWidget2D>("ChooserWidget2D", Prefabs.transform);
-        widget.CardHighlightPrefab = Add<RectTransform>("CardHighlight", Prefabs.transform).gameObject;
-        widget.CardSelectedPrefab = Add<RectTransform>("CardSelected", Prefabs.transform).gameObject;
-        widget.WidgetCardContainer = widget.transform;
-        widget.Background = Add<Image>("Background", widget.transform).gameObject;
-        widget.gameObject.AddComponent<Animator>();
-        widget.EmptySlotCapPrefab = Add<RectTransform>("EmptySlotCap", Prefabs.transform).gameObject;
-        var swapHolder = Add<RectTransform>("SwapButtonHolder", widget.transform);
-        widget.UnitSwapButton = Add<Button>("SwapButton", swapHolder.transform).gameObject;
-        widget.UnitSwapButton.AddComponent<Image>();
-        widget.UnitSwapButtonText = Add<TextMeshProUGUI>("SwapButtonText", widget.UnitSwapButton.transform);
-        widget.MPTracker = Add<RectTransform>("MPTracker", widget.transform).gameObject;
-        Add<TextMeshProUGUI>("MPText", widget.MPTracker.transform);
-        Add<Image>("MPDial", widget.MPTracker.transform);
-        widget.PrepareForWarLayout = Layout("PrepareForWarLayout", widget.transform, 0f);
-        widget.WarLayout = Layout("WarLayout", widget.transform, 100f);
-        var instance = UnityEngine.Object.Instantiate(widget.gameObject).GetComponent<ChooserWidget2D>();
+        var instance = UnityEngine.Object.Instantiate(Arena.HandWidget(Prefabs.transform).gameObject).GetComponent<ChooserWidget2D>();
         instance.SetDataProvider(Player);
         instance.OnItemSelected += (card, skipAudio) => { };   // the Player's selection handler
         return instance;
-    }
-
-    // Four slots for each card order, the war layout's slots higher up.
-    private static ChooserWidgetLayout2D Layout(string name, Transform widget, float y)
-    {
-        var layout = Add<ChooserWidgetLayout2D>(name, widget);
-        layout.PrimarySlots = new Transform[4];
-        layout.SecondarySlots = new Transform[4];
-        for (int i = 0; i < 4; i++)
-        {
-            layout.PrimarySlots[i] = Add<RectTransform>("Primary" + i, layout.transform);
-            layout.PrimarySlots[i].localPosition = new Vector3(i * 10f, y, 0f);
-            layout.SecondarySlots[i] = Add<RectTransform>("Secondary" + i, layout.transform);
-            layout.SecondarySlots[i].localPosition = new Vector3(i * 10f, y + 50f, 0f);
-        }
-        layout.ManaPosition = layout.transform;
-        return layout;
     }
 
     public CardInstance Instance(ChooserWidgetElement card)
@@ -511,23 +453,13 @@ public class CardHandTests
 
     // ---- helpers ----
 
-    // The Player prefab's cursor, instantiated as Player._setupCursor does.
+    // The start's Player prefab's cursor, instantiated as Player._setupCursor does.
     private GameCursor Cursor()
     {
         Transform prefabs = m_table.Prefabs.transform;
-        var cursor = CardTable.Add<GameCursor>("Cursor", prefabs);
-        cursor.GroundCursor = new GameObject("GroundCursor");
-        cursor.GroundCursor.transform.SetParent(cursor.transform, false);
-        cursor.MPCursor = CardTable.Add<RectTransform>("MPCursor", cursor.transform).gameObject;
-        CardTable.Add<TextMeshProUGUI>("MPText", cursor.MPCursor.transform);
-        CardTable.Add<Image>("MPDial", cursor.MPCursor.transform);
-        cursor.RefundCursor = new GameObject("RefundCursor");
-        cursor.NoVisionIndicator = new GameObject("NoVisionIndicator");
-        cursor.NoVisionIndicator.transform.SetParent(cursor.transform, false);
-        cursor.NoVisionIndicator.SetActive(false);
-        cursor.UnitPosition = CardTable.Add<Transform>("UnitPosition", cursor.transform);
-        cursor.TowerTargettingIndicator = CardTable.Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
-        cursor.TowerTargettingIndicator.TargettingArc = CardTable.Add<ArcReactor_Arc>("Arc", prefabs);
+        var targetting = CardTable.Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
+        targetting.TargettingArc = CardTable.Add<ArcReactor_Arc>("Arc", prefabs);
+        GameCursor cursor = Arena.CursorPrefab(prefabs, targetting);
         GameCursor instance = UnityEngine.Object.Instantiate(cursor.gameObject).GetComponent<GameCursor>();
         instance.Hide();
         instance.HideMagicText();

@@ -1,7 +1,7 @@
 // J21, J23–J34 match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
-// TestArena of EntityTests, with what the match scene adds around it: the desktop HUD that shows the match info, the
-// narrator and music, the versus match settings, the local player, two seats of two regions, the room properties
-// the master keeps (C0, lb).
+// TestArena of EntityTests, with what the match scene adds around it: the start's desktop HUD that shows the match info
+// (Arena.Hud) and seat scrolls (Arena.SeatScroll), the narrator and music, the versus match settings, the local player,
+// two seats of two regions, the room properties the master keeps (C0, lb).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -86,7 +86,7 @@ internal class MatchArena : TestArena
             seats[s] = Gods[s].Seat;
             // The master client plays in seat 0; the other god's owner is a remote player not known here.
             Gods[s].gameObject.AddComponent<PhotonView>().ownerId = s == 0 ? PhotonNetwork.player.ID : 0;
-            seats[s].Scroll = SeatScroll();
+            seats[s].Scroll = UnityEngine.Object.Instantiate(Arena.SeatScroll(PrefabRoot.transform)); // the start's seat scroll
             seats[s].Regions = new Region[2];
             for (int r = 0; r < 2; ++r)
             {
@@ -117,40 +117,12 @@ internal class MatchArena : TestArena
         type.GetProperty(property, BindingFlags.Public | BindingFlags.Static).GetSetMethod(true).Invoke(null, new[] { value });
     }
 
-    // The desktop HUD, asleep as the scene holds it before a room is entered.
-    private static void Hud()
+    // The start's desktop HUD, asleep as the scene holds it before a room is entered.
+    private void Hud()
     {
-        var go = new GameObject("HUD");
-        go.SetActive(false);
-        HUDController hud = go.AddComponent<HUDController>();
-        hud.StateInfoText = Child<TextMeshProUGUI>("StateInfo", go);
-        hud.TimerText = Child<TextMeshProUGUI>("Timer", go);
-        hud.TopUI = new GameObject("TopUI");
-        hud.Seat0Towers = new[] { Tracker(go), Tracker(go) };
-        hud.Seat1Towers = new[] { Tracker(go), Tracker(go) };
-        hud.RoundStatusMessage = Child<Image>("RoundStatus", go);
-        hud.RoundStatusMessage.gameObject.AddComponent<Animator>();
-        hud.MatchInfoMessageKeys = new Dictionary<MatchInfoText.Message, string>();
-        hud.FactionMessageParent = Child<Animator>("FactionMessage", go).gameObject;
-        hud.LeftFactionMessage = Child<Image>("Left", go);
-        hud.RightFactionMessage = Child<Image>("Right", go);
-        hud.VSMessage = Child<Image>("VS", go);
-        hud.ButtonReady = Child<Toggle>("Ready", Child<Animator>("ReadyHand", go).gameObject);
-        hud.ReadyButtonText = Child<TextMeshProUGUI>("ReadyText", go);
-        hud.LeftName = Child<TextMeshProUGUI>("LeftName", go);
-        hud.RightName = Child<TextMeshProUGUI>("RightName", go);
-        hud.StateInfoIcon = Child<Image>("StateIcon", go);
-        hud.StateInfoIcons = new Dictionary<GameManager.State, Sprite>();
+        var canvas = new GameObject("Main2DUICanvas");
+        HUDController hud = Arena.Hud(canvas.transform, Gm.PlayerDataList);
         typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, hud);
-    }
-
-    private static TowerTrackerUI Tracker(GameObject hud)
-    {
-        TowerTrackerUI tracker = Child<TowerTrackerUI>("Tracker", hud);
-        tracker.TowerBG = Child<Image>("BG", tracker.gameObject);
-        tracker.TowerFG = Child<Image>("FG", tracker.gameObject);
-        tracker.TowerDestroyed = Child<Image>("Destroyed", tracker.gameObject);
-        return tracker;
     }
 
     // Flag towers of a god in the arena's regions 0 and 1.
@@ -182,23 +154,6 @@ internal class MatchArena : TestArena
         return towers;
     }
     private FlagTower m_flagPrefab;
-
-    // A seat's scroll as the main one is laid out in the start scene.
-    private static PaperScroll SeatScroll()
-    {
-        var go = new GameObject("SeatScroll");
-        go.SetActive(false);
-        PaperScroll scroll = go.AddComponent<PaperScroll>();
-        scroll.PaperScrollAnimator = go.AddComponent<Animator>();
-        scroll.PaperScrollAnimator.runtimeAnimatorController = (RuntimeAnimatorController)typeof(Scene).GetMethod("PaperScrollAnimations", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        Child<SkinnedMeshRenderer>("ScrollMesh", go).sharedMaterial = new Material(Shader.Find("Standard"));
-        Canvas canvas = Child<Canvas>("Canvas", go);
-        scroll.CanvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
-        scroll.CurvedUISettings = canvas.gameObject.AddComponent<CurvedUI.CurvedUISettings>();
-        scroll.ScrollSnap = Child<UnityEngine.UI.Extensions.HorizontalScrollSnap>("Pages", canvas.gameObject);
-        go.SetActive(true);
-        return scroll;
-    }
 
     private static T Child<T>(string name, GameObject parent) where T : Component
     {

@@ -1,6 +1,6 @@
 // J24 choose the arena, J26 seats and god states, J27 place the strongholds, J31 round over and next round,
 // J33 leave, forfeit or restart, J34 pause: the master's GameManager in the MatchArena of MatchFlowTests, with the
-// scroll pages the match scene gives it (choose arena, waiting for players, begin next round) built here.
+// start's pages for the seats' scrolls (Arena.ChooseArenaPage, Arena.BeginNextRoundPage).
 using System.Collections.Generic;
 using RALRENOR;
 using RALRENOR.Audio;
@@ -63,28 +63,12 @@ public class MatchRoundTests
         TestArena.SetPrivate(region, "m_visuals", border);
     }
 
-    private static TMP_Text AutoPress(Component page)
-    {
-        TMP_Text text = Child<TextMeshProUGUI>("CountDown", page);
-        page.gameObject.AddComponent<AutoPressController>().CountDownTimerText = text;
-        return text;
-    }
-
+    // The start's pages for the seats' scrolls.
     private void ScrollPages()
     {
-        ChooseArenaController arena = Prefab<ChooseArenaController>("ChooseArena");
-        arena.FactionInfoList = Gm.FactionInfoList;
-        arena.HumanButton = Child<Button>("Human", arena);
-        arena.UndeadButton = Child<Button>("Undead", arena);
-        arena.DemonButton = Child<Button>("Demon", arena);
-        arena.RandomButton = Child<Button>("Random", arena);
-        AutoPress(arena);
-        Gm.ChooseArenaControllerPrefab = arena;
+        Gm.ChooseArenaControllerPrefab = Arena.ChooseArenaPage(m_match.PrefabRoot.transform, Gm.FactionInfoList);
         Gm.WaitingForPlayersControllerPrefab = Prefab<Controller>("WaitingForPlayers");
-        BeginNextRoundController begin = Prefab<BeginNextRoundController>("BeginNextRound");
-        begin.BeginButton = Child<Button>("Begin", begin);
-        AutoPress(begin);
-        Gm.BeginRoundControllerPrefab = begin;
+        Gm.BeginRoundControllerPrefab = Arena.BeginNextRoundPage(m_match.PrefabRoot.transform);
         Gm.ArenaChoiceTime = 3;
         Gm.NextRoundTime = 5;
     }

@@ -1,6 +1,6 @@
-// J109 minimap: the map's prefab (FactionInfo.MinimapPrefab) instantiated on the HUD of MatchFlowTests' MatchArena as
-// the match begins, with the three object pools it allocates from (regions, markers, spell areas), its small and
-// large MinimapData and the shared MinimapDataShared; driven by Minimap.Update through the match's states and by
+// J109 minimap: the start's map prefab (ArenaScreens.MinimapPrefab, FactionInfo.MinimapPrefab) instantiated on the HUD
+// of MatchFlowTests' MatchArena as the match begins, with the three object pools it allocates from (regions, markers,
+// spell areas), its small and large MinimapData and the shared MinimapDataShared (ArenaScreens.MinimapParts); driven by Minimap.Update through the match's states and by
 // GameManager.RegisterMinimapSpell (as the Dark Shroud spell calls it). The HUD that holds the map is shown here as
 // ChooserWidgetVR shows it (InfoMessageDisplay.ToggleVisibility), with the PlayerDataList its Awake reads.
 using System;
@@ -35,101 +35,16 @@ public class MinimapTests : IDisposable
         LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
 
         Transform assets = m_match.PrefabRoot.transform;
-        m_shared = ScriptableObject.CreateInstance<MinimapDataShared>();
-        m_shared.RegionPrefab = Ui("MinimapRegion", assets).gameObject;
-        m_shared.MarkerPrefab = Ui("MinimapMarker", assets).gameObject;
-        Ui("Overlay", m_shared.MarkerPrefab.transform);
-        Flash(m_shared.MarkerPrefab);
-        m_shared.SpellPrefab = Ui("MinimapSpell", assets).gameObject;
-        Flash(Ui("Overlay", m_shared.SpellPrefab.transform).gameObject);
-        m_shared.RegionBlendColor = Color.white;
-        m_shared.RegionBlendAmount = 0.5f;
-        m_shared.NeutralRegionColor = Color.grey;
-        m_shared.DarkShroudAOEColor = Color.black;
-        m_shared.DarkShroudEffectAlly = TestArena.Effect("DarkShroudAlly", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
-        m_shared.DarkShroudEffectEnemy = TestArena.Effect("DarkShroudEnemy", 10f, AttributeModifier.ModifierType.RangedUntargetable, 0f);
+        m_shared = ArenaScreens.MinimapParts(new GameObject("Pools").transform, assets);
         TestArena.StatusEffectIndex(m_shared.DarkShroudEffectAlly, m_shared.DarkShroudEffectEnemy);
-        m_shared.PFWOffsetSpeed = 2f;
-        m_shared.OffscreenSpeed = 4f;
-        m_shared.WorldRadius = 50f;
-        foreach (GameObject pooled in new[] { m_shared.RegionPrefab, m_shared.MarkerPrefab, m_shared.SpellPrefab })
-        {
-            Pool(pooled);
-        }
-
-        var prefab = new GameObject("Minimap");
-        prefab.transform.SetParent(assets, false);
-        prefab.AddComponent<RectTransform>();
-        Minimap minimap = prefab.AddComponent<Minimap>();
-        minimap.sharedData = m_shared;
-        minimap.smallData = Data(100f, 1f);
-        minimap.largeData = Data(200f, 2f);
-        minimap.regionSpritesSmall = new Sprite[14];
-        minimap.regionSpritesLarge = new Sprite[14];
-        for (int i = 0; i < 14; ++i)
-        {
-            minimap.regionSpritesSmall[i] = Sprite(10);
-            minimap.regionSpritesLarge[i] = Sprite(20);
-        }
         Faction map = RALRENOR.GameStates.ActiveRoomState.Instance.Room.Map;
-        m_match.Gm.FactionInfoList.FactionInfos[map].MinimapPrefab = prefab;
+        m_match.Gm.FactionInfoList.FactionInfos[map].MinimapPrefab = ArenaScreens.MinimapPrefab(assets, m_shared).gameObject;
         Engine.RunFrames(2); // the pools fill
     }
 
     public void Dispose()
     {
         m_dir.Dispose();
-    }
-
-    private static RectTransform Ui(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<RectTransform>();
-        go.AddComponent<Image>();
-        return go.GetComponent<RectTransform>();
-    }
-
-    private static void Flash(GameObject go)
-    {
-        MinimapMarkerFlash flash = go.AddComponent<MinimapMarkerFlash>();
-        flash.ScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        flash.FlashCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-    }
-
-    private static void Pool(GameObject prefab)
-    {
-        var go = new GameObject(prefab.name);
-        go.SetActive(false);
-        ObjectPool pool = go.AddComponent<ObjectPool>();
-        pool.Prefab = prefab;
-        pool.InitialPoolSize = 16;
-        pool.InsantiatesPerFrame = 16;
-        pool.GrowStepSize = 8;
-        go.SetActive(true);
-    }
-
-    private static Sprite Sprite(int size)
-    {
-        return UnityEngine.Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), Vector2.zero);
-    }
-
-    private static MinimapData Data(float radius, float scale)
-    {
-        MinimapData data = ScriptableObject.CreateInstance<MinimapData>();
-        data.MapRadius = radius;
-        data.Scale = Vector3.one * scale;
-        data.PositionTop = new Vector2(100f, -100f);
-        data.PositionBottom = new Vector2(100f, 100f);
-        data.PositionBottomPFW = new Vector2(100f, 200f);
-        foreach (FieldInfo f in typeof(MinimapData).GetFields())
-        {
-            if (f.FieldType == typeof(Sprite))
-            {
-                f.SetValue(data, Sprite(8));
-            }
-        }
-        return data;
     }
 
     private StatusEffectTower TowerPrefab()
@@ -225,11 +140,12 @@ public class MinimapTests : IDisposable
         Assert.Same(minimap.transform.Find("Towers"), towerMarker.transform.parent);
         Assert.Equal(m_match.Gods[0].Color, towerMarker.GetComponent<Image>().color);
         Vector3 at = tower.transform.position;
-        Assert.Equal(-at.x * 2f, towerMarker.transform.localPosition.x, 3);   // turned 180°, at 100/50 scale
-        Assert.Equal(-at.z * 2f, towerMarker.transform.localPosition.y, 3);
+        float scale = 100f / m_shared.WorldRadius;                                // the small map's radius over the world's
+        Assert.Equal(-at.x * scale, towerMarker.transform.localPosition.x, 3);  // turned 180°
+        Assert.Equal(-at.z * scale, towerMarker.transform.localPosition.y, 3);
         Assert.Same(minimap.transform.Find("FlagTowers"), Marker(minimap, flag).transform.parent);
         Assert.Equal(1, areas);
-        Assert.Equal(new Vector2(20f, 20f), areaSize);
+        Assert.Equal(new Vector2(10f, 10f) * scale, areaSize);
         Assert.Equal(0, Shown(spells));
     }
 

@@ -1,5 +1,6 @@
 // J112 toasts: queued achievement and message toasts shown one at a time, the achievement's with its voice-over —
-// ToastController.QueueToastAchievement/QueueArbitraryMessage, driven by its Update each frame.
+// ToastController.QueueToastAchievement/QueueArbitraryMessage on the start's camera rig (ArenaScreens.Toasts), driven by
+// its Update each frame.
 using System.Linq;
 using I2.Loc;
 using RALRENOR.Achievement;
@@ -15,17 +16,10 @@ public class ToastTests
     {
         Engine.Reset();
         AkSoundEngine.PostedEvents.Clear();
-        var go = new GameObject("Toasts");
-        go.SetActive(false);
-        ToastController toasts = go.AddComponent<ToastController>();
-        var container = new GameObject("Container");
-        container.SetActive(false);
-        TextMeshProUGUI title = new GameObject("Title").AddComponent<TextMeshProUGUI>();
-        TextMeshProUGUI kind = new GameObject("Kind").AddComponent<TextMeshProUGUI>();
-        TestArena.SetPrivate(toasts, "m_uiContainer", container);
-        TestArena.SetPrivate(toasts, "m_titleText", title);
-        TestArena.SetPrivate(toasts, "m_notificationKindText", kind);
-        go.SetActive(true);
+        ToastController toasts = ArenaScreens.Toasts(new GameObject("CameraRig").transform, new GameObject("Main2DUICanvas").transform);
+        var container = (GameObject)TestArena.GetPrivate(toasts, "m_uiContainer");
+        var title = (TextMeshProUGUI)TestArena.GetPrivate(toasts, "m_titleText");
+        var kind = (TextMeshProUGUI)TestArena.GetPrivate(toasts, "m_notificationKindText");
 
         toasts.QueueToastAchievement(EAchievementId.SoldierOfTheKingdom);
         toasts.QueueArbitraryMessage("MSG_Kind", "Hello", false);

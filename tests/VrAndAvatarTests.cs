@@ -46,7 +46,7 @@ public class VrAndAvatarTests : IDisposable
         Match(GameManager.State.War);
         Camera eye = Camera.main;
         float nearClip = eye.nearClipPlane;
-        ScaledViewNode node = Node(eye.transform.position + eye.transform.forward * 20f);
+        ScaledViewNode node = Arena.ObservationNode(null, eye.transform.position + eye.transform.forward * 20f); // the start's (a table holds one)
         ScaledViewManager view = ScaledViewManager.Instance;
         Transform rig = BootstrapMainUI.Instance.CameraRig.transform;
 
@@ -89,7 +89,7 @@ public class VrAndAvatarTests : IDisposable
         ScaledViewManager view = viewGo.AddComponent<ScaledViewManager>();
         viewGo.SetActive(true);
         TestArena.SetPrivate(view, "m_controllerSetup", rig.Setup); // what Player.GetPlayerControllerSetup gives
-        ScaledViewNode node = Node(new Vector3(4f, 2f, 6f));
+        ScaledViewNode node = Arena.ObservationNode(null, new Vector3(4f, 2f, 6f));
         VRRig vrRig = rig.VrRig;
 
         view.EnterScaledView(0.02f, node.transform.position, null);
@@ -131,19 +131,6 @@ public class VrAndAvatarTests : IDisposable
         gm.SetActive(true);
         GameManager.Instance.enabled = false;
         TestArena.SetPrivate(GameManager.Instance, "m_currState", state);
-    }
-
-    // An observation node: a collider to point at and the camera position to move to.
-    private static ScaledViewNode Node(Vector3 position)
-    {
-        var go = new GameObject("ScaledViewNode");
-        go.SetActive(false);
-        go.transform.position = position;
-        go.AddComponent<SphereCollider>().radius = 2f;
-        go.AddComponent<CameraPosition>();
-        ScaledViewNode node = go.AddComponent<ScaledViewNode>();
-        go.SetActive(true);
-        return node;
     }
 
     private static int Frames(float seconds)

@@ -67,7 +67,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             var o = other as Object;
-            if (o == null && other != null)
+            if (ReferenceEquals(o, null) && other != null) // not an engine object; a destroyed one compares as Unity does
                 return false;
             return this == o;
         }

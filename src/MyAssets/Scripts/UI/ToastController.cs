@@ -120,6 +120,9 @@ namespace RALRENOR.UI
 			}
 
 			if( m_uiContainer != null ) {
+				// shown first: as its texts wake, their Localize would re-apply an earlier toast's term over this one's
+				m_uiContainer.SetActive( true );
+
 				if( m_notificationKindText != null ) {
 					var kindText = p.KindLocTerm ?? string.Empty;
 					m_notificationKindText.SetLocTerm( kindText );
@@ -129,8 +132,6 @@ namespace RALRENOR.UI
 				} else {
 					m_titleText.SetText( p.TitleText );
 				}
-
-				m_uiContainer.SetActive( true );
 			}
 
 			m_toastState = targetState;
