@@ -91,6 +91,7 @@ public static class Arena
         single.SinglePlayerControllerPrefab = Add<SinglePlayerController>("SinglePlayer", prefabs);
         single.SinglePlayerControllerPrefab.BackButton = Add<Button>("BackButton", single.SinglePlayerControllerPrefab.transform);
         single.SinglePlayerControllerPrefab.PracticeButton = Add<Button>("PracticeButton", single.SinglePlayerControllerPrefab.transform);
+        single.SinglePlayerControllerPrefab.AutoDestroy = true; // cleared from the menu scroll as an arena loads, the state makes a new one
         practice.ReturnState = single;
         practice.ControllerPrefab = PracticeSetup(prefabs);
 

@@ -1,7 +1,10 @@
 // A practice match against the AI as the start builds it (Scene.Build, Arena.cs), through Single Player → Practice →
 // Create into the offline match: the AI god casts cards in PrepareForWar and in War (J74/J75); a fallen flag tower
-// scores, and the match ends with the winner and the XP the results page awards (J23-J34, J111, J126); a tie after
-// the last round goes to sudden death, where the first flag tower to fall decides the match.
+// scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page awards
+// (J23-J34, J28, J111, J126); a tie after the last round goes to sudden death, where the first flag tower to fall
+// decides the match; on the table the practice setup chose, a tower tracker moves the camera to its tower (J107),
+// Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's Quit goes back to the realm, where
+// a second match starts on another table (J16, J20).
 using System;
 using System.Linq;
 using RALRENOR;
@@ -54,6 +57,7 @@ public class PracticeMatchTests : IDisposable
         Engine.RunFrames(5);
         Assert.Equal(1, game.GetScoreForSeat(0));
         Assert.Equal(0, game.GetScoreForSeat(1));
+        Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<LootShooter>());   // the fallen tower's mana flying to its god
 
         PlayRounds(game, GameManager.State.Results);
         Assert.Equal(0, game.GetWinnerSeatNumber());
@@ -109,6 +113,51 @@ public class PracticeMatchTests : IDisposable
         Assert.True(damaged());
     }
 
+    // The Undead table as the practice setup chose it; the tower tracker's click, the pause that stops the match's time,
+    // the forfeit and its results, the realm again, and a second practice on the Demon table.
+    [Fact]
+    public void PracticeOnTheChosenTablePausesForfeitsAndReturnsToTheRealmForASecondMatch()
+    {
+        ToPracticeMatch("MediumButton", "Undead", "Demon");
+        var game = GameManager.Instance;
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
+        string table = UnityEngine.Object.FindObjectOfType<RALRENOR.Maps.Map>().name;
+        Faction faction = Player.LocalPlayer.God.Faction;
+        Region towerRegion = Player.LocalPlayer.God.GetOpponent().Seat.Regions.First(region => region.HUDIndex == 0);
+        InputLines.Run("click Seat1Tower0");
+        InputLines.Run("wait 150");
+        Vector3 camera = BootstrapMainUI.Instance.CameraRig.transform.position;
+        Vector3 view = towerRegion.BlueCameraPosition.transform.position;
+
+        InputLines.Run("key Escape");
+        InputLines.Run("wait 60");
+        float pausedTime = Time.timeScale;
+        InputLines.Run("click ForfeitButton");
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 300);
+        GameManager.State results = game.GameState;
+        int winner = game.GetWinnerSeatNumber();
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.WaitingForFactionChoices, 1500); // the results shown
+        InputLines.Run("key Escape");
+        InputLines.Run("wait 60");
+        InputLines.Run("click QuitRoomButton");
+        CleanBoot.RunUntil(() => Program.StatePath(m_root) == "InRealmState/MainMenuState", 1000);
+        string realm = Program.StatePath(m_root);
+        InputLines.Run("wait 300"); // the camera flies in and the menu scroll opens
+        ToPracticeMatch("MediumButton", "Demon", "Human", false);
+        CleanBoot.RunUntil(() => GameManager.Instance.GameState == GameManager.State.PrepareForWar, 600);
+
+        Assert.Equal("UndeadTable", table);
+        Assert.Equal(Faction.Demon, faction);
+        Assert.True(new Vector2(view.x - camera.x, view.z - camera.z).magnitude < 0.5f, camera + " vs " + view); // over the tower's view
+        Assert.Equal(0f, pausedTime);
+        Assert.Equal(GameManager.State.Results, results);
+        Assert.Equal(1, winner);
+        Assert.Equal("InRealmState/MainMenuState", realm);
+        Assert.Equal("DemonTable", UnityEngine.Object.FindObjectOfType<RALRENOR.Maps.Map>().name);
+        Assert.Equal(GameManager.State.PrepareForWar, GameManager.Instance.GameState);
+        Assert.Equal(Faction.Human, Player.LocalPlayer.God.Faction);
+    }
+
     // The match's phases shortened so that its three rounds pass in a few seconds.
     private static GameManager ShortRounds()
     {
@@ -147,21 +196,24 @@ public class PracticeMatchTests : IDisposable
         return ai.Cards.Sum(card => ai.GetCardInstanceList().GetCardInstance(card) != null ? ai.GetCardInstanceList().GetCardInstance(card).NumUses : 0);
     }
 
-    // A returning user boots offline to the main menu, then Single Player → Practice (Human map, Human opponent,
-    // medium unless another difficulty is given) → Create, and picks the Human faction at the seat's scroll.
-    private void ToPracticeMatch(string difficulty = "MediumButton")
+    // A returning user boots offline to the main menu (unless already there), then Single Player → Practice (the
+    // map, a Human opponent, medium unless another difficulty is given) → Create, and picks a faction at the seat's
+    // scroll (Human unless another is given).
+    private void ToPracticeMatch(string difficulty = "MediumButton", string map = "Human", string faction = "Human", bool boot = true)
     {
-        m_root = m_boot.ReturningPlayerToMainMenu();
+        if (boot)
+            m_root = m_boot.ReturningPlayerToMainMenu();
         InputLines.Run("wait 100");
         InputLines.Run("click SinglePlayerButton");
         InputLines.Run("wait 60");
         InputLines.Run("click PracticeButton");
         InputLines.Run("wait 60");
+        InputLines.Run("click " + map + "Map");
         InputLines.Run("click HumanOpponent");
         InputLines.Run("click " + difficulty);
         InputLines.Run("click CreateButton");
         CleanBoot.RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
         InputLines.Run("wait 60");
-        InputLines.Run("click HumanFactionButton");
+        InputLines.Run("click " + faction + "FactionButton");
     }
 }
