@@ -38,7 +38,8 @@ public static class ArenaScreens
     }
 
     // After each frame, what the in-match screens show that the game doesn't log itself: the table that is loaded, the
-    // minimap's size and corner, the pause scroll's top page, and whether the match's time runs.
+    // minimap's size and corner, a spectator's camera stop, the pause scroll's top page, the stats recorded, and whether
+    // the match's time runs.
     static void FrameEnded()
     {
         var map = UnityEngine.Object.FindObjectOfType<RALRENOR.Maps.Map>();
@@ -59,12 +60,39 @@ public static class ArenaScreens
         if (page != s_pausePage)
             Debug.Log(page != null ? "#GM# Pause scroll: " + page : "#GM# Pause scroll closed");
         s_pausePage = page;
+        var stops = RALRENOR.Net.GameManager.Instance != null && map != null ? map.GetComponent<PointsOfInterest>() : null;
+        string stop = stops != null && stops.CurrentPosition != null ? stops.CurrentPosition.name : null;
+        if (stop != s_stop && stop != null)
+            Debug.Log("#GM# Spectator's camera stop: " + stop);
+        s_stop = stop;
+        string stats = StatsRecorded();
+        if (stats != s_stats && stats != null)
+            Debug.Log("#GM# Stats recorded: " + stats);
+        s_stats = stats;
         bool timeRuns = Time.timeScale > 0f;
         if (timeRuns != s_timeRuns && RALRENOR.Net.GameManager.Instance != null)
             Debug.Log(timeRuns ? "#GM# The match's time runs" : "#GM# The match's time stopped");
         s_timeRuns = timeRuns;
     }
 
+    // The stats that the scene's stat storage holds (NullStatsAndAchievements, the storage without Steam), e.g. a
+    // match's results: "matchesLost 1, ...".
+    static string StatsRecorded()
+    {
+        var storage = UnityEngine.Object.FindObjectOfType(s_storageType);
+        var values = storage != null ? (System.Collections.IDictionary)s_storageStats.GetValue(storage) : null;
+        if (values == null || values.Count == 0)
+            return null;
+        var recorded = new List<string>();
+        foreach (System.Collections.DictionaryEntry stat in values)
+            recorded.Add(stat.Key + " " + stat.Value);
+        return string.Join(", ", recorded);
+    }
+
+    static readonly Type s_storageType = typeof(Player).Assembly.GetType("RALRENOR.Achievement.StorageImpl.NullStatsAndAchievements");
+    static readonly FieldInfo s_storageStats = s_storageType.GetField("m_IntStats", BindingFlags.Instance | BindingFlags.NonPublic);
+    static string s_stats;
+    static string s_stop;
     static bool s_watchingFrames;
     static string s_table;
     static string s_minimap;
