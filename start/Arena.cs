@@ -693,16 +693,23 @@ public static class Arena
     // What the Player prefab holds for the arena: its god, cursor, card widget and the layers its input ray hits.
     static void PlayerParts(Player player, Transform prefabs, GameObject radiusIndicator)
     {
-        player.GodPrefab = NewObject("God", prefabs);
-        player.GodPrefab.AddComponent<PhotonView>();
-        ManaOrbs(player.GodPrefab.AddComponent<God>(), prefabs);
-        Resources.Register(player.GodPrefab.name, player.GodPrefab);
+        player.GodPrefab = GodPrefab(prefabs);
         player.RadiusIndicatorPrefab = radiusIndicator;
         player.TowerTargettingIndicator = Add<RALRENOR.Util.TargettingIndicator>("TargettingIndicator", prefabs);
         player.TowerTargettingIndicator.TargettingArc = Add<ArcReactor_Arc>("TargettingArc", prefabs);
         player.CursorPrefab = CursorPrefab(prefabs, player.TowerTargettingIndicator).gameObject;
         player.ChooserWidgetPrefab2D = HandWidget(prefabs).gameObject;
         player.InputRaycastLayers = 1 << GroundLayer;
+    }
+
+    // The local player's god, which PhotonNetwork.Instantiate makes by name as the player enters a room.
+    public static GameObject GodPrefab(Transform prefabs)
+    {
+        var god = NewObject("God", prefabs);
+        god.AddComponent<PhotonView>();
+        ManaOrbs(god.AddComponent<God>(), prefabs);
+        Resources.Register(god.name, god);
+        return god;
     }
 
     // The Player prefab's placement cursor: the ground marker, the mana number and dial, the refund and no-vision

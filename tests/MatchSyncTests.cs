@@ -1,5 +1,6 @@
 // J146 match state replication (GameManager's bit-packed state, round, timers, queue and per-seat state with hashed
-// god ids) and J147 god identity and sync (God.OnPhotonInstantiate's instantiation data, OnPhotonSerializeView).
+// god ids) and J147 god identity and sync (God.OnPhotonInstantiate's instantiation data on the start's god prefab,
+// OnPhotonSerializeView).
 // The master and a client are played one after the other in the TestArena of EntityTests: what the master's GameManager
 // serializes is handed to the GameManager of a fresh arena whose gods carry the same GUIDs.
 using System;
@@ -132,16 +133,10 @@ public class MatchSyncTests
     public void InstantiationDataGivesTheGodItsIdentity()
     {
         var arena = new TestArena();
-        var assets = new GameObject("Assets");
-        assets.SetActive(false);
-        var prefab = new GameObject("GodPrefab");
-        prefab.transform.SetParent(assets.transform, false);
-        prefab.AddComponent<PhotonView>();
-        prefab.AddComponent<God>();
-        Resources.Register("GodPrefab", prefab);
+        Arena.GodPrefab(arena.PrefabRoot.transform); // the start's
 
         // As Player.OnEnterRoom sends it: GUID, mask, XP, level, name, controller platform, hands.
-        GameObject go = PhotonNetwork.Instantiate("GodPrefab", Vector3.zero, Quaternion.identity, 0,
+        GameObject go = PhotonNetwork.Instantiate("God", Vector3.zero, Quaternion.identity, 0,
             new object[] { "player-athena", 3, 1500, 6, "Athena", (int)ControllerSetup.ControllerPlatform.SteamVR, false });
         God god = go.GetComponent<God>();
 
