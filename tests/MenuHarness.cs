@@ -53,6 +53,7 @@ internal sealed class CleanBoot : IDisposable
         PlayfabConfig.Config = null;
         GoogleSheetDatabase.ActiveStatVersion = -1;
         QuitGameController.Quitting = false;
+        ((System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear(); // the boot scene's pools (ArenaScreens)
         UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
         UserInfo.Current.IgnorePlayfab = ignorePlayfab;
         UserInfo.Current.IgnoreSteam = ignoreSteam;
