@@ -148,7 +148,7 @@ public static class Scene
         Add<LeaderboardManager>("LeaderboardManager", systems.transform);
         Add<PlayfabRetryer>("PlayfabRetryer", systems.transform);
         Add<RaycasterManager>("RaycasterManager", systems.transform);
-        var trialsData = ScriptableObject.CreateInstance<TheTrialsData>();
+        var trialsData = Data<TheTrialsData>(Trials.DataFile);
         Add<TheTrialsBehaviour>("TheTrials", systems.transform).Data = trialsData;
         Add<NullStatsAndAchievements>("StatStorage", systems.transform);
         var delayedSystems = Add<SystemObjectsInstantiator>("DelayedSystemObjects", systems.transform);

@@ -184,7 +184,7 @@ namespace RALRENOR.UI.Controllers
 
 				if (locked)
 				{
-					var lockButton = button.LockButton(UIData.LockButtonOverlay, "MNU_Lvl", ("X", matchData.UnlockLevel.ToString()));
+					var lockButton = button.LockButton(UIData.LockButtonOverlay, "MNU_Lvl", "X", matchData.UnlockLevel.ToString());
 					lockButton.transform.localScale = Vector3.one * 0.8f;
 				}
 				else if (!playable)

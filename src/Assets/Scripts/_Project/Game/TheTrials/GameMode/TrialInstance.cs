@@ -240,7 +240,7 @@ namespace RALRENOR.GameModes.Trials
 		/// <param name="startTrialStars">Start trial stars.</param>
 		public string GetStarsEarnedFractionString( int startTrialStars )
 		{
-			return StarsEarned + "/" + TrialData.TotalStars;
+			return startTrialStars + "/" + TrialData.TotalStars;
 		}
 	}
 }
