@@ -111,7 +111,17 @@ public static class Trials
             opponent.Mask = Scene.NewObject(opponent.NameTerm + "Mask", prefabs);
         data.FactionInfo = Scene.Realm.FactionInfoList;
         foreach (var info in data.FactionInfo.FactionInfos.Values)
+        {
             info.TowerShieldMaterial = new Material(Shader.Find("Standard"));
+            // The stronghold's health bar, which a shield hides.
+            var stronghold = info.FactionStronghold as Tower;
+            if (stronghold != null && stronghold.HealthBar == null)
+            {
+                stronghold.HealthBar = Scene.Add<TowerHealthBar>("HealthBar", stronghold.transform);
+                stronghold.HealthBar.HealthBarGUI = Pages.UiPart<Image>(stronghold.HealthBar, "Fill");
+                stronghold.HealthBar.DistanceScaler = new DistanceScaler();
+            }
+        }
         data.OrderlyDestructionNumberPrefab = Scene.NewObject("OrderlyDestructionNumber", prefabs);
         Scene.Add<TextMeshPro>("Number", data.OrderlyDestructionNumberPrefab.transform);
         data.KingRevealedPrefab = Scene.Add<Animator>("KingRevealed", prefabs).gameObject;

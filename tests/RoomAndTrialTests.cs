@@ -1,7 +1,7 @@
 // J18 join a friend's game (the "-joingame" friend status → InRealmState.AutoJoinRoom → OnConnectedToMaster →
 // ConnectToArena, in the start's booted realm), J84 versus (VersusMatchSettings.SetupAI and its card costs),
-// J86 trials hub (TrialSelectState/TrialSelectController: the list in view order with progress, Play starts the
-// trial's next match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
+// J86 trials hub (the start's Trials page, TrialSelectState/TrialSelectController: the shipped trials in view order
+// with their stars and medals, Play starts the trial's next match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
 // The realm tests boot the start's scene to the main menu and give the realm a room state that records what it is
 // asked to open instead of loading the arena.
 using System;
@@ -114,38 +114,30 @@ public class RoomAndTrialTests : IDisposable
     // ---- J86: trials hub ----
 
     [Fact]
-    public void TrialListShowsTrialsInViewOrderAndPlayStartsTheTrialsNextMatch()
+    public void TrialListShowsTheTrialsInViewOrderWithTheirStarsAndPlayStartsTheTrialsNextMatch()
     {
         BootToMainMenu();
-        GameplayDataManager.Instance.Data.GameModeDatas = new Dictionary<GameMode, GameModeData> { { GameMode.War, ScriptableObject.CreateInstance<GameModeData>() } };
-        var data = ScriptableObject.CreateInstance<TheTrialsData>();
-        data.Medals = new List<Sprite> { null, null, null };
-        data.Trials = new List<TrialData> { Trial("Second", 2, Faction.Demon), Trial("Hidden", 0, Faction.Human), Trial("First", 1, Faction.Undead) };
-        var trials = new TheTrialsInstance(data);
-        trials.Trials[0].MatchResults.Add(new RALRENOR.GameModes.Trials.MatchResult(data.Trials[0].Matches[0], 3, 1, 2, 100f));
-        TrialSelectState select = TrialSelect();
-        m_realm.SwitchState(select);
+        TrialData war = Scene.TrialsData.Trials[0];
+        TheTrialsInstance.Instance.Trials[0].MatchResults.Add(new RALRENOR.GameModes.Trials.MatchResult(war.Matches[0], 2, 0, 3, 100f));
+        InputLines.Run("wait 100");
+        InputLines.Run("click SinglePlayerButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click TrialsButton");
+        InputLines.Run("wait 60");
+
+        TrialInfoController[] rows = UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Where(r => r.Trial != null).OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
+        string[] shown = rows.Select(r => r.Trial.TrialData.DevTitle + " " + r.ProgressTextField.text + (r.MedalImage.gameObject.activeSelf ? " medal" : "") + (r.ActionButton.interactable ? "" : " closed")).ToArray();
+        rows[0].ActionButton.onClick.Invoke();
         Engine.Step();
 
-        TrialInfoController[] rows = UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Where(r => r.Trial != null).ToArray();
-        TrialInfoController first = rows.Single(r => r.Trial.TrialData.Title == "First");
-        TrialInfoController second = rows.Single(r => r.Trial.TrialData.Title == "Second");
-        string secondProgress = second.ProgressTextField.text;
-        second.ActionButton.onClick.Invoke();
-        Engine.Step();
-
-        Assert.Equal(new[] { "First", "Second" }, rows.Select(r => r.Trial.TrialData.Title).OrderBy(t => t));
-        Assert.True(first.transform.GetSiblingIndex() < second.transform.GetSiblingIndex());
-        Assert.Equal("2/9", secondProgress);
-        Assert.True(second.MedalImage.gameObject.activeSelf);
-        Assert.False(first.MedalImage.gameObject.activeSelf);
+        Assert.Equal(new[] { "War 1 3/6 medal", "Orderly Destruction 1 0/6", "Kill the King 1 0/6", "War 2 0/3 closed" }, shown);
         Assert.Same(m_room, m_root.CurrentSubState);
         Assert.True(PhotonNetwork.offlineMode);
         Assert.Equal("trials", m_room.Room.Name);
-        Assert.Equal(Faction.Demon, m_room.Room.Map);
+        Assert.Equal(Faction.Undead, m_room.Room.Map); // the next match's table
         Assert.False(m_room.RoomExists);
-        Assert.Same(trials.Trials[0], TheTrialsInstance.Instance.CurrentTrial);
-        Assert.Same(data.Trials[0].Matches[1], ((TheTrialsMatchSettings)m_room.MatchSettings).MatchData);
+        Assert.Same(TheTrialsInstance.Instance.Trials[0], TheTrialsInstance.Instance.CurrentTrial);
+        Assert.Same(war.Matches[1], ((TheTrialsMatchSettings)m_room.MatchSettings).MatchData);
     }
 
     // ---- J90: unit viewer ----
@@ -244,39 +236,6 @@ public class RoomAndTrialTests : IDisposable
         return state;
     }
 
-    private TrialSelectState TrialSelect()
-    {
-        var assets = new GameObject("TrialAssets");
-        assets.SetActive(false);
-        var list = Child<TrialListController>("TrialList", assets);
-        list.ContentContainer = Child<RectTransform>("Content", list.gameObject);
-        var info = Child<TrialInfoController>("TrialInfo", assets);
-        info.gameObject.AddComponent<RectTransform>();
-        info.TrialNameTextField = Child<TextMeshProUGUI>("Name", info.gameObject);
-        info.ChapterTextField = Child<TextMeshProUGUI>("Chapter", info.gameObject);
-        info.ProgressTextField = Child<TextMeshProUGUI>("Progress", info.gameObject);
-        info.ActionButtonText = Child<TextMeshProUGUI>("ActionText", info.gameObject);
-        info.MedalImage = Child<Image>("Medal", info.gameObject);
-        info.ActionButton = Child<Button>("Action", info.gameObject);
-        info.ParamsManager = info.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-        var page = Child<TrialSelectController>("TrialSelect", assets);
-        page.TrialListControllerPrefab = list.gameObject;
-        page.TrialInfoPrefab = info.gameObject;
-        page.TrailListContainer = Child<RectTransform>("Container", page.gameObject);
-        var state = SubState<TrialSelectState>("TrialSelectState", m_realm);
-        state.ControllerPrefab = page;
-        state.ReturnState = m_realm.MainMenuState;
-        return state;
-    }
-
-    private static TrialData Trial(string title, int viewOrder, Faction map)
-    {
-        var trial = new TrialData { Title = title, ViewOrder = viewOrder, Enabled = true, GameMode = GameMode.War, StarsForMedal = new[] { 2, 4, 6 } };
-        for (int i = 0; i < 3; ++i)
-            trial.Matches.Add(new MatchData { Name = title + i, Map = map, ShieldedTowers = new int[0], Rounds = new List<MatchData.RoundData>() });
-        return trial;
-    }
-
     // The cards (name, cost, unlock level) in the game's data, as GameplayDataManager holds them.
     private static CommonData Cards(params (string name, int cost, int unlock)[] cards)
     {
@@ -349,13 +308,6 @@ public class RoomAndTrialTests : IDisposable
         region.transform.position = point;
         RegionManager.Instance.RegionLayer = 1 << 10;
         return RegionManager.Instance.GetRegionUnderPoint(point);
-    }
-
-    private static T Child<T>(string name, GameObject parent) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     // The room state: keeps what the realm set on it instead of loading the arena.

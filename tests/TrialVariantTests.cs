@@ -1,179 +1,189 @@
-// J88 trials variants: Orderly Destruction (tower groups fall in order; shields drop through IShieldDestroyer;
-// numbers on the towers) and Kill the King (hidden king revealed when damaged, flees at round end), driven through
-// IGameModeInstance.OnPrepareForWarStart/Update/OnRoundOver as GameManager calls them, on an AI god's flag towers
-// spawned in the TowerTests arena.
+// Trials played on the start's scene from the shipped trials data (start/Trials.cs, TheTrialsData.json), on the Human
+// table: Single Player → Trials → a trial's Play → its hub (J86: description, match grid, the match's page) → match 1
+// → Play. J87 the match by the trial's settings (the faction choice, the hand's cards without the excluded ones, the
+// AI's deck and difficulty, magic multipliers, "name cX rY hZ wW" card overrides); J88 Orderly Destruction (the next
+// stronghold shielded until the one before falls, numbers on the strongholds) and Kill the King (the hidden king
+// revealed when damaged, fleeing at round end); J33 restart replays the trial; J89 the stars recorded and saved in
+// the profile's file, J111 the results' trial panel, and the hub's match grid showing them.
 using System;
-using System.Collections.Generic;
-using System.Reflection;
+using System.IO;
+using System.Linq;
 using RALRENOR;
 using RALRENOR.AI;
-using RALRENOR.GameModes;
 using RALRENOR.GameModes.Trials;
+using RALRENOR.GameStates;
 using RALRENOR.Net;
-using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
-using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-public class TrialVariantTests
+public class TrialVariantTests : IDisposable
 {
-    private readonly TestArena m_arena;
-    private readonly TheTrialsData m_data;
-    private readonly List<FlagTower> m_towers = new List<FlagTower>();
+    private readonly CleanBoot m_boot = new CleanBoot();
 
-    public TrialVariantTests()
+    public void Dispose()
     {
-        m_arena = new TestArena();
-        m_arena.StartFighting();
-        EnemyTowerTracker.AiInstance = null;
-        m_data = ScriptableObject.CreateInstance<TheTrialsData>();
-        m_data.Trials = new List<TrialData>();
-        m_data.FactionInfo = ScriptableObject.CreateInstance<FactionInfoList>();
-        m_data.FactionInfo.FactionInfos[Faction.Invalid] = new FactionInfoList.FactionInfo();
-        m_data.FactionInfo.FactionInfos[Faction.Human] = new FactionInfoList.FactionInfo();
-        m_data.OrderlyDestructionNumberPrefab = Prefab("Number", true);
-        m_data.KingRevealedPrefab = Prefab("KingRevealed", false);
-        m_data.KingRevealedPrefab.AddComponent<Animator>();
-        m_data.NoKingPrefab = Prefab("NoKing", false);
-        new TheTrialsInstance(m_data);
-    }
-
-    // Enemy flag towers 1..n, numbered by the tracker's sort (x * 1.1 + z).
-    private void EnemyTowers(int count)
-    {
-        var ai = new GameObject("AI");
-        ai.SetActive(false);
-        AIPlayer aiGod = ai.AddComponent<AIPlayer>();
-        TestArena.SetPrivate(aiGod, "GodID", "god-1");
-        TestArena.SetPrivate(aiGod, "m_seat", TestArena.GetPrivate(m_arena.Gods[1], "m_seat"));
-        TestArena.SetPrivate(aiGod, "m_popTracker", new EntityPopTracker()); // as God.Awake does; the AI's own Awake needs the whole match
-        EnemyTowerTracker.AiInstance = aiGod;
-        // The HUD a flag tower links its tracker to (as the match scene holds it, asleep until shown).
-        var hud = new GameObject("HUD");
-        hud.SetActive(false);
-        HUDController controller = hud.AddComponent<HUDController>();
-        controller.Seat0Towers = new[] { hud.AddComponent<TowerTrackerUI>() };
-        controller.Seat1Towers = new[] { hud.AddComponent<TowerTrackerUI>() };
-        typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, controller);
-        FlagTower prefab = m_arena.TowerPrefab<FlagTower>("Tower_Flag", EntityType.FlagTower, 100f);
-        foreach (string locator in new[] { "CrownLocator", "NumberLocator", "ShieldLocator" })
-        {
-            var t = new GameObject(locator).transform;
-            t.SetParent(prefab.transform, false);
-            TestArena.SetPrivate(prefab, locator, t);
-        }
-        for (int i = 0; i < count; ++i)
-        {
-            FlagTower tower = m_arena.Spawn<FlagTower>(aiGod, prefab, new Vector3(i * 3f, 0f, 5f), 1);
-            var bar = new GameObject("HealthBar");
-            bar.SetActive(false);
-            tower.HealthBar = bar.AddComponent<TowerHealthBar>();
-            tower.HealthBar.HealthBarGUI = bar.AddComponent<UnityEngine.UI.Image>();
-            m_towers.Add(tower);
-        }
-    }
-
-    private static GameObject Prefab(string name, bool withText)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        if (withText)
-        {
-            var text = new GameObject("Text");
-            text.transform.SetParent(go.transform, false);
-            text.AddComponent<TextMeshPro>();
-        }
-        return go;
-    }
-
-    private MatchData Match(IMatchModeData mode, params int[] shielded)
-    {
-        return new MatchData { ModeData = mode, ShieldedTowers = shielded };
-    }
-
-    private static string NumberOn(FlagTower tower)
-    {
-        return tower.NumberLocator.GetComponentInChildren<TMP_Text>(true).text;
+        m_boot.Dispose();
     }
 
     [Fact]
-    public void OrderlyDestructionDropsTheNextGroupsShieldsOnlyWhenTheGroupBeforeHasFallen()
+    public void AMatchPlaysByItsTrialsSettingsAndItsStarsAreRecordedSavedAndShown()
     {
-        EnemyTowers(3);
-        var mode = new OrderlyDestructionGameMode(Match(new OrderedDestructionMatchData { Towers = new[] { new[] { 1 }, new[] { 2, 3 } } }, 2, 3));
-        IGameModeInstance instance = mode;
+        GameManager game = ToTrialMatch("Kill the King 1");
+        var choose = UnityEngine.Object.FindObjectOfType<ChooseFactionController>();
+        bool allFactions = choose.HumanButton.interactable && choose.UndeadButton.interactable && choose.DemonButton.interactable;
+        InputLines.Run("click HumanFactionButton");
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 1200);
+        var settings = (TheTrialsMatchSettings)game.MatchSettings;
+        var ai = UnityEngine.Object.FindObjectOfType<AIPlayer>();
+        var room = ActiveRoomState.Instance;
 
-        instance.OnPrepareForWarStart(0);
-        instance.Update();
-        bool shieldedWhileFirstStands = m_towers[1].Modifiers.Invulnerable && !m_towers[2].Modifiers.Targetable;
-        m_towers[1].TakeDamage(m_arena.Gods[0], Vector3.zero, 500f, false);
-        float shieldedHealth = m_towers[1].Health;
-        m_towers[0].Die();
-        instance.Update();
+        Assert.True(allFactions);
+        Assert.Equal(new[] { CardName.Cannon, CardName.Spikes, CardName.Giant, CardName.Warrior, CardName.FireFromSky },
+            UnityEngine.Object.FindObjectOfType<ChooserWidget>().PlayerDeck.GetAllCards().Select(c => c.Data.CardName));
+        Assert.True(settings.IsLocked(CardName.Wizard));
+        Assert.Equal(Faction.Human, ai.Faction);
+        Assert.Equal(new[] { CardName.Warrior, CardName.Wizard }, ai.Cards.Select(c => c.CardName));
+        Assert.Equal(0f, ai.DynamicSkillLevel);
+        Assert.Equal(8f, ai.DifficultyInfo.MaxTimeBeforeSpawning);
+        Assert.Equal(3f, room.GetSpawnCost(CardName.Giant, false));
+        Assert.Equal(6f, room.GetSpawnCost(CardName.Giant, true));
+        Assert.Equal(100, room.GetHealthDelta(CardName.Giant, false));
+        Assert.Equal(14, room.GetMaxPopulation(CardName.Warrior, true));
+        Assert.Equal(2f, room.GetWeightMult(CardName.Wizard));
 
-        Assert.True(shieldedWhileFirstStands);
-        Assert.Equal(100f, shieldedHealth);
-        Assert.False(m_towers[1].Modifiers.Invulnerable);
-        Assert.True(m_towers[2].Modifiers.Targetable);
-        Assert.Equal(new[] { "1", "2", "2" }, new[] { NumberOn(m_towers[0]), NumberOn(m_towers[1]), NumberOn(m_towers[2]) });
-        Assert.Equal(2, mode.GetTowerOrderlyDestructionNumber(m_towers[2]));
-        Assert.False(instance.UserWon);
-        Assert.False(instance.UserLost);
+        InputLines.Run("click ReadyButton");
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 600);
+        Engine.RunFrames(5);
+        float magicRates = Player.LocalPlayer.God.MagicFillRate / ai.MagicFillRate;
+        var mode = (KillTheKingGameMode)game.GameModeInstance;
+        FlagTower king = EnemyStrongholds()[0];
+        bool shownBeforeDamage = mode.DoesTowerHaveTheKing(king);
+        Damage(king, 0.75f);
+        Engine.RunFrames(5);
+        bool shownWhenDamaged = mode.DoesTowerHaveTheKing(king);
+        Damage(king, 2f);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 300);
+        TrialRewardPanel panel = null;
+        CleanBoot.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<TrialRewardPanel>()) != null && panel.MedalPanel.StarCount.text == "3/6", 1500);
+
+        Assert.Equal(2f / 0.8f, magicRates, 3);
+        Assert.False(shownBeforeDamage);
+        Assert.True(shownWhenDamaged);
+        Assert.Equal(0, game.GetWinnerSeatNumber());
+        Assert.Equal(3, TheTrialsInstance.Instance.CurrentTrial.MatchResults.Single().Stars);
+        Assert.Equal(3, panel.Stars.Count(star => star.color == Color.red));
+        Assert.Equal("3/6", panel.MedalPanel.StarCount.text);
+
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.TheTrialsChooseMatch, 3000);
+        Engine.RunFrames(5);
+        TheTrialsMatchInfoButton[] grid = UnityEngine.Object.FindObjectsOfType<TheTrialsMatchInfoButton>().OrderBy(b => b.Index).ToArray();
+        Assert.Equal(2, grid.Length);
+        Assert.True(grid[0].Score.gameObject.activeSelf);
+        Assert.Equal(3, grid[0].Stars.Count(star => star.transform.GetChild(0).GetComponent<Graphic>().color == Color.red));
+        Assert.False(grid[1].GetComponentInChildren<Button>().interactable); // match 2 opens at level 3
+        TheTrialsInstance saved = PlayerProfile.LoadFromFile(Path.Combine(m_boot.DataPath, "player.json")).LoadTrialsSettings();
+        Assert.Equal(3, saved.Trials.Single(t => t.TrialData.DevTitle == "Kill the King 1").StarsEarned);
     }
 
     [Fact]
-    public void OrderlyDestructionIsLostByBreakingTheOrderAndWonWhenAllGroupsFall()
+    public void OrderlyDestructionShieldsTheNextStrongholdUntilTheOneBeforeFalls()
     {
-        EnemyTowers(3);
-        var order = new OrderedDestructionMatchData { Towers = new[] { new[] { 1 }, new[] { 2, 3 } } };
-        var mode = new OrderlyDestructionGameMode(Match(order));
-        mode.OnPrepareForWarStart(0); // the tracker takes the enemy's towers while all stand
+        GameManager game = ToTrialMatch("Orderly Destruction 1");
+        bool factionChoice = UnityEngine.Object.FindObjectOfType<ChooseFactionController>() != null;
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 1200);
+        InputLines.Run("click ReadyButton");
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 600);
+        Engine.RunFrames(5);
+        var mode = (OrderlyDestructionGameMode)game.GameModeInstance;
+        FlagTower[] towers = EnemyStrongholds();
+        bool secondShielded = towers[1].Modifiers.Invulnerable && !towers[1].Modifiers.Targetable;
+        Damage(towers[1], 2f);
+        bool secondStands = !towers[1].IsDestroyed();
+        Damage(towers[0], 2f);
+        Engine.RunFrames(5);
+        bool secondOpen = towers[1].Modifiers.Targetable && !towers[1].Modifiers.Invulnerable;
+        Damage(towers[1], 2f);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 300);
 
-        m_towers[2].Die();
-        bool lostOutOfOrder = mode.UserLost;
-        m_towers[0].Die();
-        bool lostAfterFirst = mode.UserLost;
-        bool wonWithOneLeft = mode.UserWon;
-        m_towers[1].Die();
-
-        Assert.True(lostOutOfOrder);
-        Assert.False(lostAfterFirst);
-        Assert.False(wonWithOneLeft);
-        Assert.True(mode.UserWon);
-        Assert.True(mode.UserLosesAtEnd);
+        Assert.False(factionChoice); // the trial locks the player's roster: it begins at once
+        Assert.Equal(Faction.Human, Player.LocalPlayer.God.Faction);
+        Assert.Equal(new[] { 1, 2 }, towers.Select(mode.GetTowerOrderlyDestructionNumber));
+        Assert.True(secondShielded);
+        Assert.True(secondStands);
+        Assert.True(secondOpen);
+        Assert.Equal(0, game.GetWinnerSeatNumber());
+        Assert.Equal(3, TheTrialsInstance.Instance.CurrentTrial.MatchResults.Single().Stars); // won in the first round
     }
 
     [Fact]
-    public void KillTheKingRevealsTheDamagedKingThenItFleesToAHealthyTowerAtRoundEnd()
+    public void TheKingFleesADamagedStrongholdAtRoundEndAndARestartReplaysTheTrial()
     {
-        EnemyTowers(3);
-        GameManager.Instance.MaxMagic = 10f;
-        var mode = new KillTheKingGameMode(Match(new KillTheKingMatchData { Towers = new[] { 2 } }));
-        IGameModeInstance instance = mode;
+        GameManager game = ToTrialMatch("Kill the King 1");
+        InputLines.Run("click HumanFactionButton");
+        game.PrepareForWarTime = 1f;
+        game.WarTime = 2f;
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 1200);
+        var mode = (KillTheKingGameMode)game.GameModeInstance;
+        FlagTower[] towers = EnemyStrongholds();
+        Damage(towers[0], 0.75f);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.RoundOver, 300);
+        bool fledFromFirst = !mode.DoesTowerHaveTheKing(towers[0]) && mode.DoesTowerNotHaveTheKing(towers[0]);
+        for (int wait = 0; wait < 20 && game.GameState != GameManager.State.War; wait++)
+        {
+            InputLines.Run("click BeginNextRoundButton");
+            InputLines.Run("wait 30");
+        }
+        Damage(towers[0], 2f);
+        Engine.RunFrames(5);
+        GameManager.State afterEmptyStronghold = game.GameState;
 
-        instance.OnPrepareForWarStart(0);
-        MessageInfo hidden = instance.Update();
-        bool shownBeforeFound = mode.DoesTowerHaveTheKing(m_towers[1]);
-        m_towers[1].TakeDamage(m_arena.Gods[0], Vector3.zero, 60f, false);
-        m_towers[0].TakeDamage(m_arena.Gods[0], Vector3.zero, 70f, false);
-        MessageInfo found = instance.Update();
-        bool shownWhenFound = mode.DoesTowerHaveTheKing(m_towers[1]);
-        bool crowned = m_towers[1].CrownLocator.childCount == 1;
-        instance.Update();
-        MessageInfo fled = instance.OnRoundOver();
+        game.RequestLeaveGame(Player.LocalPlayer.God, GameManager.LeaveReason.Restart);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.ChangingArenas, 300);
 
-        Assert.Null(hidden);
-        Assert.False(shownBeforeFound);
-        Assert.Equal(MatchInfoText.Message.KingIsFound, found.Message);
-        Assert.True(shownWhenFound);
-        Assert.True(crowned);
-        Assert.Equal(1, m_towers[0].CrownLocator.childCount); // the damaged tower shows it holds no king
-        Assert.True(mode.DoesTowerNotHaveTheKing(m_towers[0]));
-        Assert.Equal(MatchInfoText.Message.KingHasFled, fled.Message);
-        Assert.False(mode.DoesTowerHaveTheKing(m_towers[2]));
-        Assert.False(instance.UserWon);
-        m_towers[2].Die();
-        Assert.True(instance.UserWon); // the king fled to the one healthy tower
+        Assert.True(fledFromFirst);
+        Assert.Equal(GameManager.State.War, afterEmptyStronghold); // the king had left it: no win
+        Assert.Equal(GameManager.State.ChangingArenas, game.GameState); // the trial's arena reloads for the replay
+        Assert.Equal(0, game.RoundNumber);
+        Assert.Equal(0, game.GetScoreForSeat(0));
+        Assert.NotSame(mode, game.GameModeInstance);
+        Assert.Empty(TheTrialsInstance.Instance.CurrentTrial.MatchResults.Where(r => r.IsWin));
+    }
+
+    // A returning player: Single Player → Trials → the trial's Play → its hub: Next, match 1 → Play; returns when the
+    // match waits for the faction choices.
+    private GameManager ToTrialMatch(string trial)
+    {
+        m_boot.ReturningPlayerToMainMenu();
+        InputLines.Run("wait 100");
+        InputLines.Run("click SinglePlayerButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click TrialsButton");
+        InputLines.Run("wait 60");
+        UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Single(row => row.Trial != null && row.Trial.TrialData.DevTitle == trial).ActionButton.onClick.Invoke();
+        CleanBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<TrialDescriptionController>() != null, 1200);
+        InputLines.Run("wait 60");
+        InputLines.Run("click TrialNextButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click MatchButton");
+        InputLines.Run("wait 60");
+        InputLines.Run("click MatchPlayButton");
+        CleanBoot.RunUntil(() => GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
+        InputLines.Run("wait 60");
+        return GameManager.Instance;
+    }
+
+    // The local player's damage to a tower: a part of its full health.
+    private static void Damage(Tower tower, float part)
+    {
+        tower.TakeDamage(Player.LocalPlayer.God, Vector3.zero, tower.CurrentBattleStats.MaxHealth * part, false);
+    }
+
+    // The AI's flag towers in the order the trial numbers them (EnemyTowerTracker: x * 1.1 + z).
+    private static FlagTower[] EnemyStrongholds()
+    {
+        return UnityEngine.Object.FindObjectsOfType<FlagTower>().Where(tower => tower.OwnerGod == EnemyTowerTracker.AiInstance)
+            .OrderBy(tower => tower.Position.x * 1.1f + tower.Position.z).ToArray();
     }
 }
