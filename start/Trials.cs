@@ -52,7 +52,7 @@ public static class Trials
 
     // The trials and their matches (the part of the asset that Odin serializes): each side's cards are the
     // "name cX rY hZ wW" lines that MatchData.RoundData.CardInfo reads, per faction; the match's mode data names its type.
-    public static void LoadTrials(TheTrialsData data, string json)
+    static void LoadTrials(TheTrialsData data, string json)
     {
         var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, Converters = { new PlayerDataConverter() } };
         data.Trials = JObject.Parse(json)["Trials"].ToObject<List<TrialData>>(JsonSerializer.Create(settings));
@@ -97,15 +97,10 @@ public static class Trials
     // materials, and the markers the modes put on the enemy's towers (Orderly Destruction's numbers, the king's crown).
     static void DataAssets(TheTrialsData data, Transform prefabs)
     {
-        data.Medals = new List<Sprite>();
-        data.MedalFills = new List<Sprite>();
-        for (int i = 0; i < 3; i++)
-        {
-            data.Medals.Add(Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
-            data.MedalFills.Add(Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
-        }
-        data.ManaBoostedSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
-        data.LockSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+        data.Medals = new List<Sprite> { Blank(), Blank(), Blank() };
+        data.MedalFills = new List<Sprite> { Blank(), Blank(), Blank() };
+        data.ManaBoostedSprite = Blank();
+        data.LockSprite = Blank();
         data.Opponents = Scene.Data<TrialOpponents>("TrialOpponents.json");
         foreach (var opponent in data.Opponents.Opponents)
             opponent.Mask = Scene.NewObject(opponent.NameTerm + "Mask", prefabs);
@@ -128,6 +123,11 @@ public static class Trials
         data.KingRevealedPrefab.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         data.KingRevealedPrefab.GetComponent<Animator>().runtimeAnimatorController.AddParameter("Out", AnimatorControllerParameterType.Bool);
         data.NoKingPrefab = Scene.NewObject("NoKing", prefabs);
+    }
+
+    static Sprite Blank()
+    {
+        return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
     }
 
     // The Trials page on the main scroll: the list, a row for each trial shown (name, chapter, stars, medal, Play).

@@ -138,6 +138,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.False(m_room.RoomExists);
         Assert.Same(TheTrialsInstance.Instance.Trials[0], TheTrialsInstance.Instance.CurrentTrial);
         Assert.Same(war.Matches[1], ((TheTrialsMatchSettings)m_room.MatchSettings).MatchData);
+        Assert.IsType<WarGameMode>(m_room.MatchSettings.GameModeInstance);
     }
 
     // ---- J90: unit viewer ----
