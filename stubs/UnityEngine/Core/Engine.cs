@@ -56,6 +56,7 @@ namespace UnityEngine
             s_destroyQueue.Clear();
             s_invokes.Clear();
             UnityEngine.AI.NavMesh.RemoveAllNavMeshData(); // the scene's baked navigation goes with it
+            Physics.ResetTriggers();
             QuitRequested = false;
             Input.ResetInputAxes();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
@@ -93,6 +94,7 @@ namespace UnityEngine
             {
                 Time.fixedTime += Time.deltaTime;
                 Broadcast(behaviours, "FixedUpdate");
+                Physics.SimulateTriggers();
             }
             Time.deltaTime = dt;
 

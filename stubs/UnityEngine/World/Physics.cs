@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's physics queries (PhysX): rays, sphere and box sweeps and overlaps, tested
 // exactly against the world-space shapes of every enabled collider on an active GameObject, honouring layer
-// masks and trigger interaction; hits come nearest first. Rigidbody keeps its values (no simulation).
+// masks and trigger interaction; hits come nearest first. Each step sends the trigger messages of overlapping
+// trigger colliders. Rigidbody keeps its values (no simulation).
 using System;
 using System.Collections.Generic;
 
@@ -295,6 +296,55 @@ namespace UnityEngine
             }
             hitInfo = hits[0];
             return true;
+        }
+
+        // ---- Trigger messages ----
+
+        private static readonly HashSet<KeyValuePair<Collider, Collider>> s_triggerContacts = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        // One physics step's trigger messages, as PhysX sends them: a trigger collider and another collider that
+        // overlap, one of the two with a Rigidbody, send OnTriggerEnter to the scripts of both GameObjects (each
+        // given the other collider), OnTriggerStay on each later step, and OnTriggerExit once they part.
+        internal static void SimulateTriggers()
+        {
+            var touching = new HashSet<KeyValuePair<Collider, Collider>>();
+            List<Candidate> all = Candidates(~0, QueryTriggerInteraction.Collide);
+            foreach (Candidate trigger in all)
+            {
+                if (!trigger.Collider.isTrigger)
+                    continue;
+                foreach (Candidate other in all)
+                {
+                    if (other.Collider == trigger.Collider || (other.Collider.isTrigger && touching.Contains(new KeyValuePair<Collider, Collider>(other.Collider, trigger.Collider))))
+                        continue;
+                    if (trigger.Collider.GetComponentInParent<Rigidbody>() == null && other.Collider.GetComponentInParent<Rigidbody>() == null)
+                        continue;
+                    if (trigger.Shape.Overlaps(other.Shape))
+                        touching.Add(new KeyValuePair<Collider, Collider>(trigger.Collider, other.Collider));
+                }
+            }
+            foreach (var pair in touching)
+                TriggerMessage(pair, s_triggerContacts.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in s_triggerContacts)
+            {
+                if (!touching.Contains(pair))
+                    TriggerMessage(pair, "OnTriggerExit");
+            }
+            s_triggerContacts.Clear();
+            s_triggerContacts.UnionWith(touching);
+        }
+
+        private static void TriggerMessage(KeyValuePair<Collider, Collider> pair, string message)
+        {
+            if (pair.Key != null && pair.Value != null)
+                pair.Key.gameObject.SendMessage(message, pair.Value, SendMessageOptions.DontRequireReceiver);
+            if (pair.Key != null && pair.Value != null)
+                pair.Value.gameObject.SendMessage(message, pair.Key, SendMessageOptions.DontRequireReceiver);
+        }
+
+        internal static void ResetTriggers()
+        {
+            s_triggerContacts.Clear();
         }
 
         // ---- Shared machinery ----

@@ -289,6 +289,20 @@ namespace UnityEngine
         }
 
         // Does this shape overlap the given oriented box?
+        // True when this shape and the other share a point.
+        public bool Overlaps(PhysicsShape other)
+        {
+            switch (Kind)
+            {
+                case PhysicsShapeKind.Sphere:
+                    return other.DistanceTo(Center) <= Radius;
+                case PhysicsShapeKind.Capsule:
+                    return SegmentDistanceTo(other, PointA, PointB) <= Radius;
+                default:
+                    return other.OverlapsBox(Center, Rotation, HalfExtents);
+            }
+        }
+
         public bool OverlapsBox(Vector3 center, Quaternion rotation, Vector3 halfExtents)
         {
             PhysicsShape box = Box(center, rotation, halfExtents);
