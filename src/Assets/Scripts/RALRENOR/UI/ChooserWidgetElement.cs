@@ -717,7 +717,7 @@ namespace RALRENOR
             if (trialsMatchSettings != null)
                 return trialsMatchSettings.IsLocked(Data.CardName);
             var level = PlayerProfile.CurrentPlayer.Level;
-            return Data.UnlockLevel > level;
+            return Data.UnlockLevel > level && !UserInfo.Current.UnlockAll;
         }
 
         protected bool m_lockedVisuals;
