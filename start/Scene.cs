@@ -252,6 +252,8 @@ public static class Scene
         var bakedStats = new VersionedStats();
         JsonUtil.Deserialize(File.ReadAllText(Path.Combine(DataFolder, "Stats_V_1_Uncompressed.json")), ref bakedStats);
         GoogleSheetDatabase.ParseStatsFromJson(bakedStats.StatDictionary);
+        if (UnitViewer.Building) // the unit viewer's developer scene holds its own states (start/UnitViewer.cs)
+            return UnitViewer.BuildScene();
         statesObject.SetActive(true);
         return root;
     }
