@@ -409,7 +409,7 @@ public static class UnitViewer
 
     // What an entity class reads of its own prefab beyond what every card's prefab holds: effects, projectiles,
     // beams, status effects, the minions it summons. Explosions that ExplosionManager plays by name go into its list.
-    internal static void Parts(NetEntity entity, Transform prefabs, List<GameObject> explosions)
+    public static void Parts(NetEntity entity, Transform prefabs, List<GameObject> explosions)
     {
         var go = entity.gameObject;
         var renderer = go.GetComponent<RALRENOR.Units.Renderers.BasicUnitRenderer>();

@@ -1,6 +1,7 @@
-// J45, J50, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — spawned
-// through EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the
-// animation events their clips would fire are handed to the current goal, as UnitTests does.
+// J45, J50, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — their own
+// parts as the start builds them (UnitViewer.Parts), spawned through EntityManager.SpawnEntities as a cast card does,
+// run by their own Awake goal lists on the master; the animation events their clips would fire are handed to the
+// current goal, as UnitTests does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -35,10 +36,8 @@ public class SpecialUnitTests
         skeleton.SpreadsheetName = "skeleton";
         RisenCrypt crypt = m_arena.Arena.TowerPrefab<RisenCrypt>("Tower_Crypt", EntityType.CannonTower, 100f);
         crypt.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
+        m_arena.Arena.Parts(crypt);
         crypt.UnitToSpawn = skeleton;
-        crypt.SpawnPositions = new List<Transform> { crypt.transform };
-        crypt.EffectToScale = new GameObject("Glow");
-        crypt.EffectToScale.transform.SetParent(crypt.transform, false);
         UnitBattleStats stats = crypt.AllBattleStats.BattleStats[0];
         stats.MinionSpawnTime = 1f;
         stats.MinionSpawnCap = 2;
@@ -78,11 +77,7 @@ public class SpecialUnitTests
         stats.MaxTargets = 1;
         Lich prefab = m_arena.UnitPrefab<Lich>("Lich_Test", stats);
         prefab.gameObject.AddComponent<PlainUnitRenderer>();
-        var beam = new GameObject("LichBeam");
-        beam.transform.SetParent(prefab.transform, false);
-        prefab.LichBeam = beam.AddComponent<ArcReactor_Arc>();
-        prefab.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        prefab.ParticleAttractPoint = prefab.transform;
+        m_arena.Arena.Parts(prefab);
         StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
         m_arena.Arena.StartFighting();
         m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);

@@ -1,5 +1,6 @@
 // J58, J61, J63: flag towers, the electricity tower and pooled projectiles in EntityTests' Arena — towers spawned through
-// EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop.
+// EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop; the
+// electricity tower's own parts as the start builds them (UnitViewer.Parts).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -174,11 +175,7 @@ public class TowerKindsTests
         ElectricityTower prefab = m_arena.TowerPrefab<ElectricityTower>("Tower_Electric", EntityType.CannonTower, 100f);
         prefab.AudioPlayer = TestArena.Audio<RALRENOR.Audio.TowerAudioPlayer>();
         prefab.Target = ElectricityTower.TargetType.Tower;
-        var emitter = new GameObject("Emitter").transform;
-        emitter.SetParent(prefab.transform, false);
-        prefab.LightningEmitters = new[] { emitter };
-        prefab.LightningPrefab = new GameObject("Lightning");
-        prefab.LightningPrefab.AddComponent<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>();
+        m_arena.Parts(prefab);
         RALRENOR.Units.Data.UnitBattleStats stats = UnitBattleStatsOf(prefab);
         stats.TowerAttackMaxRange = 6f;
         stats.TowerAttackStrengthMin = stats.TowerAttackStrengthMax = 25f;

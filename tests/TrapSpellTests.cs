@@ -1,6 +1,7 @@
 // J58, J59, J62, J64–J66: traps, cast spells, Fire From Sky, Fortify, flag towers and tower attack slots, in the
 // UnitArena (EntityTests' arena with a nav board and the seat-1 god as this machine's player): entities spawned through
-// EntityManager.SpawnEntities, spells cast through SpellManager.InvokeSpellForGod as the host does.
+// EntityManager.SpawnEntities, spells cast through SpellManager.InvokeSpellForGod as the host does; the spells' own
+// parts (fireball, pulse) as the start builds them (UnitViewer.Parts).
 using System.Collections.Generic;
 using System.Reflection;
 using RALRENOR;
@@ -186,9 +187,7 @@ public class TrapSpellTests
         FireFromSkySpell prefab = SpellPrefab<FireFromSkySpell>("Spell_FireFromSky", 3f);
         prefab.SpellBattleStats.UnitDamage = 40f;
         prefab.SpellBattleStats.TowerDamage = 25f;
-        GameObject fireballPrefab = PrefabObject("Fireball");
-        fireballPrefab.AddComponent<FireFromSkyFireball>().AudioEvent = new AK.Wwise.Event();
-        prefab.FireballPrefab = fireballPrefab;
+        m_arena.Parts(prefab);
         Register(prefab);
         StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[1], m_tower, new Vector3(0, 0, -2), 1);
         Giant near = Soldier(1, new Vector3(1, 0, 1));
@@ -227,15 +226,8 @@ public class TrapSpellTests
         spell.SpellBattleStats.Heal = heal;
         spell.DestroyDelay = 10f;
         spell.PulseDelay = 0.1f;
-        GameObject ring = Child(spell.gameObject, "HealAOE");
-        ring.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-        spell.PulseVisual = new PulseVisual
-        {
-            PulseSpeed = 5f,
-            LowQualityObject = ring,
-            SpeedSlowCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f),
-            FadeOutCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f)
-        };
+        m_arena.Parts(spell);
+        TestArena.StatusEffectIndex(spell.FriendlyStatus);
         UnitBattleStats beamStats = UnitArena.Stats(10f, 0f);
         beamStats.TowerAttackStrengthMin = beamStats.TowerAttackStrengthMax = 0f;
         beamStats.UnitAttackStrengthMin = beamStats.UnitAttackStrengthMax = 0f;

@@ -1,7 +1,7 @@
 // J47 (Witch), J48 (Ice Golem), J49 (Demon Lord), J52 (Undying Horror), J53 (WarBot): units with their own goal
-// lists, in UnitTests' UnitArena — spawned through EntityManager.SpawnEntities as a cast card does, run by their own
-// Awake goal lists on the master; the animation events their clips would fire are handed to the current goal, as
-// UnitTests does.
+// lists, in UnitTests' UnitArena — their own parts as the start builds them (UnitViewer.Parts), spawned through
+// EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the animation
+// events their clips would fire are handed to the current goal, as UnitTests does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -37,38 +37,16 @@ public class UnitAbilityTests
         m_arena.Arena.Spawn(m_arena.Gods(1), tower, new Vector3(15, 0, 15), 1);
     }
 
-    // A prefab object under the inactive root, its clones woken by Instantiate.
-    private GameObject Prefab(string name)
+    // A projectile prefab under Resources, as the unit prefabs name them.
+    private T ProjectilePrefab<T>(string name) where T : Projectile
     {
         var go = new GameObject(name);
         go.transform.SetParent(m_prefabRoot.transform, false);
-        return go;
-    }
-
-    // A projectile prefab under Resources, as the unit prefabs name them.
-    private T ProjectilePrefab<T>(string name, float radius = 0.05f) where T : Projectile
-    {
-        GameObject go = Prefab(name);
         go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = radius;
+        go.AddComponent<SphereCollider>().radius = 0.05f;
         T projectile = go.AddComponent<T>();
         Resources.Register(name, projectile);
         return projectile;
-    }
-
-    // An effect the ExplosionManager plays by name.
-    private static T Blast<T>(string name) where T : Component
-    {
-        var go = new GameObject(name);
-        ExplosionManager.Instance.ExplosionPrefabs.Add(go);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    private static GameObject Blast(string name)
-    {
-        var go = new GameObject(name);
-        ExplosionManager.Instance.ExplosionPrefabs.Add(go);
-        return go;
     }
 
     private Giant Soldier(int god, Vector3 pos, float health = 20f)
@@ -88,13 +66,7 @@ public class UnitAbilityTests
         stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 2f; // longer than the skull's flight
         Witch prefab = m_arena.UnitPrefab<Witch>("Witch_Test", stats);
         prefab.gameObject.AddComponent<PlainUnitRenderer>();
-        prefab.WitchSpawnEffect = Blast("WitchRise");
-        prefab.WitchDeath = new GameObject("WitchDeath");
-        WitchSkull skull = ProjectilePrefab<WitchSkull>("WitchSkull_Test", 0.1f);
-        skull.Visuals = new GameObject("SkullVisuals");
-        skull.Visuals.transform.SetParent(skull.transform, false);
-        skull.FlySpeed = 2f;
-        prefab.ProjectilePrefab = skull.gameObject;
+        m_arena.Arena.Parts(prefab);
         prefab.ProjectileLaunchPoint = prefab.transform;
         prefab.AttackStatusEffect = hex;
         return prefab;
@@ -137,7 +109,6 @@ public class UnitAbilityTests
         // Graphics settings as loaded at boot (the golem's Update sets its projector by them).
         typeof(LocalSettings).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(LocalSettings), true));
         new GameObject("StatusAreaEffectManager").AddComponent<StatusAreaEffectManager>();
-        RuntimePerformanceConfigs.Instance.Desktop.IceGolemBrokenSpike = Prefab("IceSpikeBroken");
         UnitBattleStats stats = UnitArena.Stats(20f, 0f);
         stats.UnitAttackMaxRange = stats.UnitEngagementRange = 5f;
         stats.SecondaryAttackRange = 1.5f;
@@ -152,13 +123,9 @@ public class UnitAbilityTests
         prefab.gameObject.AddComponent<PlainUnitRenderer>();
         prefab.KeywordStats.AttackModifier = AttackModifier.AreaOfEffect | AttackModifier.Cone;
         prefab.KeywordStats.ConeDegrees = 90f;
-        prefab.UnbrokenIceSpike = Prefab("IceSpike");
-        prefab.DeathGibs = Prefab("IceGibs");
-        prefab.ProjectilePrefab = ProjectilePrefab<IceGolemAttack>("IceShot_Test").gameObject;
+        m_arena.Arena.Parts(prefab);
         prefab.ProjectileLaunchPoint = prefab.transform;
-        StatusEffectArea aura = prefab.gameObject.AddComponent<StatusEffectArea>();
-        aura.Status = chill;
-        aura.Indefinite = true;
+        prefab.GetComponent<StatusEffectArea>().Status = chill;
         return prefab;
     }
 
@@ -241,12 +208,7 @@ public class UnitAbilityTests
         pathfinder.Agent = prefab.GetComponent<UnityEngine.AI.NavMeshAgent>();
         pathfinder.FlightMovement = prefab.gameObject.AddComponent<AmbientFlightMovement>();
         pathfinder.ThisUnit = prefab;
-        prefab.SwipeEffect = Prefab("Swipe").AddComponent<ParticleSystem>();
-        prefab.LandingExplosion = Blast<Explosion>("DemonLanding");
-        prefab.DivebombOffsetCurve = AnimationCurve.Constant(0f, 1f, 0f);
-        prefab.DiveSpeed = 4f;
-        prefab.SpawnRiseSpeed = 2f;
-        prefab.SpawnRiseDeceleration = 1f;
+        m_arena.Arena.Parts(prefab);
         return prefab;
     }
 
@@ -303,30 +265,9 @@ public class UnitAbilityTests
         renderer.DontUseAnimInstance = true;
         renderer.SkinnedRoot = prefab.gameObject;
         prefab.gameObject.AddComponent<Animator>();
-        GameObject cocoonGo = Prefab("Cocoon");
-        UndyingHorrorCocoon cocoon = cocoonGo.AddComponent<UndyingHorrorCocoon>();
-        cocoon.CocoonAnimator = cocoonGo.AddComponent<Animator>();
-        cocoon.SpawnCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        cocoon.ScaleUpTime = 0.2f;
-        cocoon.HatchExplosion = Blast<Explosion>("CocoonHatch");
-        cocoon.PopInEffect = Blast<Explosion>("CocoonPopIn");
-        cocoon.ExplosionPoint = cocoonGo.transform;
-        prefab.HorrorCocoon = cocoon;
-        UndyingHorrorBody body = Prefab("HorrorBody").AddComponent<UndyingHorrorBody>();
-        body.FlightTime = 0.4f;
-        prefab.HorrorBody = body;
-        prefab.CocoonExplosion = Blast<Explosion>("CocoonBurst");
-        foreach (string drip in new[] { "Drip", "RisingDrip" })
-        {
-            var go = new GameObject(drip);
-            go.transform.SetParent(prefab.transform, false);
-            ParticleSystem ps = go.AddComponent<ParticleSystem>();
-            if (drip == "Drip") { prefab.DripEffect = ps; } else { prefab.RisingDripEffect = ps; }
-        }
+        m_arena.Arena.Parts(prefab);
         prefab.ProjectilePrefab = ProjectilePrefab<Arrow>("HorrorShot_Test").gameObject;
         prefab.ProjectileLaunchPoint = prefab.transform;
-        prefab.SpawnRiseSpeed = 1f;
-        prefab.RiseDecelearation = 4f;
         return prefab;
     }
 
@@ -389,36 +330,7 @@ public class UnitAbilityTests
         stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.25f; // between damage ticks
         WarBot prefab = m_arena.UnitPrefab<WarBot>("WarBot_Test", stats);
         prefab.gameObject.AddComponent<PlainUnitRenderer>();
-        var spine = new GameObject("Spine");
-        spine.transform.SetParent(prefab.transform, false);
-        prefab.SpineTransform = spine.transform;
-        prefab.ProjectileLaunchPoint = spine.transform;
-        Laser laser = ProjectilePrefab<Laser>("Laser_Test");
-        laser.LaserBeam = Prefab("LaserBeam").AddComponent<ArcReactor_Arc>();
-        laser.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        laser.LaserRadius = 0.1f;
-        prefab.ProjectilePrefab = laser.gameObject;
-        GameObject reticle = Prefab("Reticle");
-        prefab.WarbotVisuals = reticle.AddComponent<WarBotTargettingVisuals>();
-        prefab.WarbotVisuals.particleEffect = reticle.AddComponent<ParticleSystem>();
-        foreach (string name in new[] { "ChargeUp", "Overheat", "Sparks", "SmokeLarge", "SmokeSmall" })
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(prefab.transform, false);
-            ParticleSystem ps = go.AddComponent<ParticleSystem>();
-            if (name == "ChargeUp") { prefab.ChargeUpEffect = ps; }
-            else if (name == "Overheat") { prefab.OverheatEffect = ps; }
-            else if (name == "Sparks") { prefab.SparkEffect = ps; }
-            else if (name == "SmokeLarge") { prefab.SmokeEffectLarge = ps; }
-            else { prefab.SmokeEffectSmall = ps; }
-        }
-        prefab.DeathExplosion = Blast<Explosion>("WarBotBlast");
-        prefab.LanceTime = 0.1f;
-        prefab.LineOfSightTimer = 1f;
-        prefab.TrackingSpeedMultiplier = 1f;
-        prefab.UpperTargetAngleLimit = prefab.LowerTargetAngleLimit = 60f;
-        prefab.TargetInFrontAngleLimit = 10f;
-        prefab.MinInterval = prefab.MaxInterval = 5f;
+        m_arena.Arena.Parts(prefab);
         return prefab;
     }
 

@@ -1,6 +1,7 @@
-// J44–J55: the special units (ranged, cleric, necromancer, bomber, formations) in UnitTests' UnitArena — spawned
-// through EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the
-// animation events their clips would fire are handed to the current goal, as UnitTests does.
+// J44–J55: the special units (ranged, cleric, necromancer, bomber, formations) in UnitTests' UnitArena — their own
+// parts as the start builds them (UnitViewer.Parts), spawned through EntityManager.SpawnEntities as a cast card does,
+// run by their own Awake goal lists on the master; the animation events their clips would fire are handed to the
+// current goal, as UnitTests does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -132,12 +133,7 @@ public class UnitKindsTests
         // Graphics settings as loaded at boot (low-quality effects: the pulse's disc, not a projector).
         FieldInfo settings = typeof(LocalSettings).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
         settings.SetValue(null, Activator.CreateInstance(typeof(LocalSettings), true));
-        var aoe = new GameObject("HealAOE");
-        aoe.transform.SetParent(clericPrefab.transform, false);
-        aoe.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-        AnimationCurve flat = AnimationCurve.Constant(0f, 1f, 1f);
-        clericPrefab.PulseVisual = new PulseVisual { LowQualityObject = aoe, PulseSpeed = 4f, FadeOutCurve = flat, SpeedSlowCurve = flat };
-        clericPrefab.WarClericHeal = new GameObject("HealEffect");
+        m_arena.Arena.Parts(clericPrefab);
         var giantPrefab = m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f));
         m_arena.Arena.StartFighting();
         // The cleric's side is this machine's player (seat 1); the enemy is on the board first, as its towers would be.
@@ -197,11 +193,10 @@ public class UnitKindsTests
         GameObject formation = Formations("Formation_Necro", Vector3.zero, new Vector3(-1, 0, -1), new Vector3(1, 0, -1), new Vector3(0, 0, -2));
         var minionPrefab = m_arena.UnitPrefab<NecroSpawn>("NecroSpawn_Test", UnitArena.Stats(5f, 0f));
         var necroPrefab = m_arena.UnitPrefab<Necromancer>("Necromancer_Test", UnitArena.Stats(20f, 0f));
-        necroPrefab.MovementFormation = formation;
-        SummonProperties summon = necroPrefab.gameObject.AddComponent<SummonProperties>();
+        m_arena.Arena.Parts(necroPrefab);
+        SummonProperties summon = necroPrefab.GetComponent<SummonProperties>();
         summon.Minion = minionPrefab;
-        summon.Formation = formation;
-        summon.minionsPerSummon = 3;
+        summon.Formation = necroPrefab.MovementFormation = formation;
         m_arena.Arena.StartFighting();
         Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 0f)), new Vector3(0, 0, 8));
         Necromancer necro = m_arena.Spawned(1, necroPrefab, new Vector3(0, 0, -5));
@@ -239,7 +234,7 @@ public class UnitKindsTests
     {
         var towerPrefab = m_arena.TowerPrefab(100f);
         var bomberPrefab = m_arena.UnitPrefab<Bomber>("Bomber_Test", UnitArena.Stats(20f, 2f));
-        bomberPrefab.BomberDeath = new GameObject("BomberDeath_Test");
+        m_arena.Arena.Parts(bomberPrefab);
         bomberPrefab.gameObject.AddComponent<PlainUnitRenderer>().ExplosionName = "BomberBlast";
         ExplosionManager.Instance.ExplosionPrefabs.Add(new GameObject("BomberBlast"));
         m_arena.Arena.StartFighting();
@@ -254,7 +249,7 @@ public class UnitKindsTests
         Assert.True(blast.z > 2f);
         Assert.True(bomber.NotReallyDead);
         Assert.Equal(95f, tower.Health, 3);
-        GameObject parachute = GameObject.Find("BomberDeath_Test(Clone)");
+        GameObject parachute = GameObject.Find("BomberDeath(Clone)");
         Assert.NotNull(parachute);
         Assert.Equal(blast, parachute.transform.position);
         Assert.Equal(1, blasts);
