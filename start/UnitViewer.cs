@@ -42,6 +42,12 @@ public static class UnitViewer
     // The scene's root state with the unit viewer under it, the viewer opponent god, the spawn points and their buttons.
     internal static GameState BuildScene()
     {
+        // The gameplay data that a unit's landing reads (the auto-gib distance off the NavMesh and its damage).
+        if (Scene.CommonData.GameData == null)
+        {
+            Scene.CommonData.GameData = ScriptableObject.CreateInstance<GameData>();
+            Scene.CommonData.GameData.AutoGibDamage = new GameData.TakeDamageInfo();
+        }
         EntityPrefabs(Scene.Prefabs);
         var statesObject = NewObject("GameStates", null);
         statesObject.SetActive(false);
@@ -92,11 +98,19 @@ public static class UnitViewer
             // What a unit is doing: its goal when it changes, and whom it aims at.
             var asUnit = entity as RALRENOR.Units.Unit;
             var goal = asUnit != null && asUnit.GetGoalSelector() != null ? asUnit.GetGoalSelector().CurrentGoal : null;
-            if (goal != null && goal.GetType().Name != seen.Goal && !entity.IsDestroyed())
+            if (goal != null && goal.GetType().Name != seen.Goal && goal.GetType().Name != "SpawnGoal" && !goal.GetType().Name.EndsWith("DieGoal"))
             {
                 seen.Goal = goal.GetType().Name;
                 var target = goal is RALRENOR.Units.Goals.ITargetEntityGoal ? ((RALRENOR.Units.Goals.ITargetEntityGoal)goal).Target : null;
                 Log(entity, "turns to " + seen.Goal + (target != null ? " (" + Whose(target.OwnerGod) + "'s " + target.name.Replace("(Clone)", "") + ")" : ""));
+            }
+            // What a tower aims at.
+            var aimed = LockedOnto(entity);
+            if (aimed != seen.Aim && !entity.IsDestroyed())
+            {
+                seen.Aim = aimed;
+                if (aimed != null)
+                    Log(entity, "aims at " + Whose(aimed.OwnerGod) + "'s " + aimed.name.Replace("(Clone)", ""));
             }
             // Damage and healing, summed over a second or so (a drain or a channel ticks every frame).
             float health = Health(entity);
@@ -157,6 +171,18 @@ public static class UnitViewer
         }
     }
 
+    // The target a shooting tower has locked onto (ProjectileTower's and ElectricityTower's own field), if any.
+    static Entity LockedOnto(Entity entity)
+    {
+        for (var type = entity.GetType(); type != null && entity is Tower; type = type.BaseType)
+        {
+            var field = type.GetField("m_thingLockedOnto", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+            if (field != null)
+                return field.GetValue(entity) as Entity;
+        }
+        return null;
+    }
+
     static void Log(Entity entity, string what)
     {
         Debug.Log("#GM# " + Whose(entity.OwnerGod) + "'s " + entity.name.Replace("(Clone)", "") + " " + what);
@@ -198,6 +224,7 @@ public static class UnitViewer
         public float Healing;
         public float NextReport;
         public string Goal;
+        public Entity Aim;
         public HashSet<string> Effects;
         public Dictionary<string, float> Lost;
     }
@@ -468,6 +495,7 @@ public static class UnitViewer
         {
             var cocoon = Add<UndyingHorrorCocoon>("Cocoon", prefabs);
             cocoon.CocoonAnimator = cocoon.gameObject.AddComponent<Animator>();
+            cocoon.CocoonAnimator.runtimeAnimatorController = CocoonAnimations();
             cocoon.SpawnCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             cocoon.ScaleUpTime = 0.2f;
             cocoon.HatchExplosion = Blast<Explosion>("CocoonHatch", prefabs, explosions);
@@ -547,12 +575,17 @@ public static class UnitViewer
             go.AddComponent<DeathOMaticScript>();
             demonWorm.AttackStatusEffect = Effect("Burning", 3f, AttributeModifier.ModifierType.DamageOverTime, 1f, prefabs);
         }
+        if (entity is TowerDestroyer)
+            ((TowerDestroyer)entity).Target = ProjectileTower.TargetType.Tower; // it shoots at towers
         var riftBombard = entity as RiftBombard;
         if (riftBombard != null)
             riftBombard.VoidEffect = Add<ParticleSystem>("Void", go.transform);
         var fortifyAttacker = entity as FortifyAttacker;
         if (fortifyAttacker != null)
+        {
             fortifyAttacker.ChildParticles = new[] { Add<ParticleSystem>("Shield", go.transform) };
+            go.AddComponent<RALRENOR.Pathfinding.ImmoblePathFinder>(); // it hangs over its tower
+        }
         var crypt = entity as RisenCrypt;
         if (crypt != null)
         {
@@ -625,6 +658,8 @@ public static class UnitViewer
         if (fortify != null)
         {
             fortify.PulseVisual = Pulse(go.transform, 5f);
+            fortify.PulseDelay = 0.5f;
+            fortify.DestroyDelay = 3f; // the pulse outlives the spell's own effect
         }
         if (fortify != null)
             fortify.FriendlyStatus = Effect("Fortified", 5f, AttributeModifier.ModifierType.DamageReduction, 0f, prefabs);
@@ -693,8 +728,16 @@ public static class UnitViewer
     {
         if (entity is Skeleton || entity is HammerKnight)
             entity.KeywordStats.Charger = true;
+        if (entity is FortifyAttacker)
+            entity.KeywordStats.NoPathfinder = true;
         foreach (var stats in entity.AllBattleStats.BattleStats)
         {
+            if (entity is Skeleton || entity is HammerKnight)
+            {
+                stats.UnitChargeRange = 2.5f;
+                stats.UnitChargeRangeMin = 1f;
+                stats.ChargeModifier = 2f;
+            }
             if (entity is RisenCrypt)
             {
                 stats.MinionSpawnTime = 8f;
@@ -750,9 +793,33 @@ public static class UnitViewer
                 stats.MaxTargets = 2;
                 stats.FlightTurnSpeed = 360f;
             }
+            if (entity is FortifyAttacker)
+                stats.HealthDrainTime = 8f; // it fades with the spell
+            if (entity is Bomber)
+            {
+                stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 4f;
+                stats.TowerAttackStrengthMin = stats.TowerAttackStrengthMax = 4f;
+            }
+            if (entity is WarCleric)
+                stats.UnitAttackMaxRange = 1.5f; // the healing pulse's reach
+            if (entity is TowerDestroyer)
+                stats.UnitAttackMaxRange = stats.TowerAttackMaxRange = 6f;
             if (entity is Trap && stats.UnitAttackMinRange <= 0f)
                 stats.UnitAttackMinRange = stats.UnitAttackMaxRange; // the trigger's reach
         }
+    }
+
+    // The cocoon's animator: it idles, and hatching plays the clip whose event tells the cocoon it has hatched.
+    static RuntimeAnimatorController CocoonAnimations()
+    {
+        var hatch = new AnimationClip { name = "Hatch", length = 0.5f };
+        hatch.events = new[] { new AnimationEvent { functionName = "_onAnimEventTriggered", time = 0.4f } };
+        var controller = new RuntimeAnimatorController();
+        controller.AddParameter("Hatch", AnimatorControllerParameterType.Trigger);
+        controller.AddState("Idle", 1f, true);
+        controller.AddState("Hatch", 0f, false, hatch);
+        controller.AddTransition("Idle", "Hatch", -1f, "Hatch", AnimatorConditionMode.If, 0f);
+        return controller;
     }
 
     // A healing or shielding pulse: the ring that grows from the caster at its speed.
