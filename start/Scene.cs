@@ -148,7 +148,7 @@ public static class Scene
         Add<LeaderboardManager>("LeaderboardManager", systems.transform);
         Add<PlayfabRetryer>("PlayfabRetryer", systems.transform);
         Add<RaycasterManager>("RaycasterManager", systems.transform);
-        var trialsData = ScriptableObject.CreateInstance<TheTrialsData>();
+        var trialsData = Data<TheTrialsData>(Trials.DataFile);
         Add<TheTrialsBehaviour>("TheTrials", systems.transform).Data = trialsData;
         Add<NullStatsAndAchievements>("StatStorage", systems.transform);
         var delayedSystems = Add<SystemObjectsInstantiator>("DelayedSystemObjects", systems.transform);
@@ -251,6 +251,8 @@ public static class Scene
         var bakedStats = new VersionedStats();
         JsonUtil.Deserialize(File.ReadAllText(Path.Combine(DataFolder, "Stats_V_1_Uncompressed.json")), ref bakedStats);
         GoogleSheetDatabase.ParseStatsFromJson(bakedStats.StatDictionary);
+        if (UnitViewer.Building) // the unit viewer's developer scene holds its own states (start/UnitViewer.cs)
+            return UnitViewer.BuildScene();
         statesObject.SetActive(true);
         return root;
     }
