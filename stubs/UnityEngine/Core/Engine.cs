@@ -56,6 +56,7 @@ namespace UnityEngine
             s_destroyQueue.Clear();
             s_invokes.Clear();
             UnityEngine.AI.NavMesh.RemoveAllNavMeshData(); // the scene's baked navigation goes with it
+            Physics.ResetTriggers();
             QuitRequested = false;
             Input.ResetInputAxes();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
@@ -93,6 +94,7 @@ namespace UnityEngine
             {
                 Time.fixedTime += Time.deltaTime;
                 Broadcast(behaviours, "FixedUpdate");
+                Physics.SimulateTriggers();
             }
             Time.deltaTime = dt;
 
@@ -146,6 +148,19 @@ namespace UnityEngine
         internal static void RegisterAsset(Object o)
         {
             s_assets.Add(o);
+        }
+
+        // Driver: an asset as the engine loads one that the editor saved: its serialized values (set by `saved`) are
+        // in place before its Awake and OnEnable run.
+        public static T LoadAsset<T>(Action<T> saved) where T : ScriptableObject
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            Cloner.InitializeSerializedFields(asset);
+            saved(asset);
+            RegisterAsset(asset);
+            InvokeMessage(asset, "Awake", null);
+            InvokeMessage(asset, "OnEnable", null);
+            return asset;
         }
 
         public static IEnumerable<GameObject> LiveGameObjects()
