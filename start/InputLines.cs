@@ -4,6 +4,7 @@
 //   hold K          hold key K down until "release K"
 //   release K       let key K go
 //   mouse X Y       move the mouse to screen position X, Y
+//   type TEXT       type TEXT (into the focused input field)
 //   click           click the left mouse button where the mouse is
 //   click NAME      click the active button whose GameObject is named NAME
 //   quit            quit the game (Application.Quit, as the window's close button)
@@ -35,6 +36,9 @@ public static class InputLines
                 break;
             case "release":
                 Input.SimulateKeyUp(Input.KeyFromName(arg));
+                break;
+            case "type":
+                Input.SimulateTyping(arg);
                 break;
             case "mouse":
                 var xy = arg.Split(' ');

@@ -1,9 +1,10 @@
 // J173: the operator's stat file — GoogleSheetDatabase.CreateStatsJson turns the sheets it parsed into the
 // compressed, encoded title-data file the clients decode; ProcessPrizeManager.ProcessPrizes walks last week's
-// top XP players (the PlayFab stand-in has no cloud scripts, so each getPrizes call fails and is logged).
+// top XP players and gives each the masks of their tiers through the getPrizes and setPrizes cloud scripts.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -101,34 +102,34 @@ public class OperatorStatTests : IDisposable
     [Fact]
     public void PrizesGoToLastWeeksTopPlayersOneEveryTwoSeconds()
     {
-        PostXp("alice", 500);
-        PostXp("bob", 300);
+        string alice = PostXp("alice", 500);
+        string bob = PostXp("bob", 300);
         PlayFabLocalService.ResetStatistic("xp"); // the weekly reset
-        PostXp("carol", 900); // this week only
-        var output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
+        string carol = PostXp("carol", 900); // this week only
         float[] checkpoints = { 2.2f, 3.5f, 4.5f, 8f };
-        var calls = new List<int>();
-        try
+        var awarded = new List<int>();
+
+        new GameObject("Prizes").AddComponent<ProcessPrizeManager>().ProcessPrizes(1, 2, 3, 1, 10, 100);
+        float start = Time.time;
+        foreach (float checkpoint in checkpoints)
         {
-            new GameObject("Prizes").AddComponent<ProcessPrizeManager>().ProcessPrizes(1, 2, 3, 1, 10, 100);
-            float start = Time.time;
-            foreach (float checkpoint in checkpoints)
+            while (Time.time - start < checkpoint)
             {
-                while (Time.time - start < checkpoint)
-                {
-                    Engine.Step();
-                }
-                calls.Add(output.ToString().Split(new[] { "getPrizes cannot run" }, StringSplitOptions.None).Length - 1);
+                Engine.Step();
             }
-        }
-        finally
-        {
-            Console.SetOut(console);
+            awarded.Add(new[] { alice, bob, carol }.Count(id => PrizesOf(id) != null));
         }
 
-        Assert.Equal(new[] { 1, 1, 2, 2 }, calls);
-        Assert.Contains("#PRIZES#", output.ToString());
+        Assert.Equal(new[] { 1, 1, 2, 2 }, awarded);
+        Assert.Equal(new List<int> { 1, 2, 3 }, PrizesOf(alice).MaskPrizes.Owned); // first place: every tier's mask
+        Assert.Equal(1, PrizesOf(alice).MaskPrizes.MaskIndex);
+        Assert.Equal(new List<int> { 2, 3 }, PrizesOf(bob).MaskPrizes.Owned);
+    }
+
+    // The prizes the backend keeps for a player (the "prizes" user data that the player's profile loads).
+    private static Prizes PrizesOf(string playFabId)
+    {
+        UserDataRecord record;
+        return PlayFabLocalService.FindById(playFabId).Data.TryGetValue("prizes", out record) ? JsonUtility.FromJson<Prizes>(record.Value) : null;
     }
 }

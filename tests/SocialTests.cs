@@ -1,6 +1,6 @@
-// J135/J138/J139: the friends service on the in-process PlayFab and Photon (the PlayFab stand-in has no cloud
-// scripts, so invites and accepts can only fail: their error path and debounce are what is reachable), text chat
-// between two chat windows connected to the in-process chat server, and the local player's voice settings.
+// J135/J138/J139: the friends service on the in-process PlayFab and Photon (the invite, accept, unfriend and status
+// cloud scripts run on the PlayFab stand-in), text chat between two chat windows connected to the in-process chat
+// server, and the local player's voice settings.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon.Chat;
@@ -71,22 +71,41 @@ public class SocialTests : IDisposable
     }
 
     [Fact]
-    public void AFailedInviteReportsItsErrorOnceAndFreesTheServiceForTheNextRequest()
+    public void AnAcceptedInviteBefriendsBothPlayersAndUnfriendingPartsThem()
     {
         string ann = SignIn("ann", "Ann", true);
-        SignIn("me", "Thor", false);
+        string me = SignIn("me", "Thor", false);
         var friends = new GameObject("FriendsManager").AddComponent<FriendsManager>();
-        var errors = new List<PlayFabErrorCode>();
         int answers = 0;
 
-        friends.InviteFriend(ann, r => answers++, e => errors.Add(e.Error));
-        friends.InviteFriend(ann, r => answers++, e => errors.Add(e.Error)); // a second click while it is busy
+        friends.InviteFriend(ann, r => answers++);
+        friends.InviteFriend(ann, r => answers++); // a second click while it is busy
         Engine.RunFrames(3);
-        friends.AcceptInvite(ann, r => answers++, e => errors.Add(e.Error));
+        string sent = Listed(friends);
+        SignIn("ann", "Ann", false);
+        string received = Listed(friends);
+        friends.AcceptInvite(me, r => answers++);
+        Engine.RunFrames(3);
+        friends.SetStatus(FriendStatus.eStatus.InArena, "STORM HALL", Faction.Undead, 7);
+        Engine.RunFrames(3);
+        string annSees = Listed(friends);
+        SignIn("me", "Thor", false);
+        string iSee = Listed(friends);
+        FriendStatus annStatus = null;
+        friends.GetStatus(ann, r => annStatus = JsonUtility.FromJson<FriendStatus>(r.data));
+        Engine.RunFrames(3);
+        friends.UnFriend(ann, r => answers++);
         Engine.RunFrames(3);
 
-        Assert.Equal(0, answers);
-        Assert.Equal(new[] { PlayFabErrorCode.CloudScriptNotFound, PlayFabErrorCode.CloudScriptNotFound }, errors);
+        Assert.Equal(3, answers);
+        Assert.Equal("Ann:InviteSent", sent);
+        Assert.Equal("Thor:InviteRequested", received);
+        Assert.Equal("Thor:RALRENORFriends", annSees);
+        Assert.Equal("Ann:RALRENORFriends", iSee);
+        Assert.Equal("STORM HALL", annStatus.RoomName);
+        Assert.Equal("", Listed(friends));
+        SignIn("ann", "Ann", false);
+        Assert.Equal("", Listed(friends));
     }
 
     // ---- J138: text chat ----
@@ -187,6 +206,14 @@ public class SocialTests : IDisposable
         PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = displayName }, r => { }, e => { });
         Engine.RunFrames(2);
         return PlayfabAuthenticator.PlayFabID;
+    }
+
+    // The friends list as the service gets it: name and relationship of each entry.
+    private static string Listed(FriendsManager friends)
+    {
+        friends.GetFriends();
+        Engine.RunFrames(3);
+        return string.Join(",", friends.FriendList.ConvertAll(f => f.PlayfabFriend.TitleDisplayName + ":" + f.GetStatus()));
     }
 
     private static void AddFriend(string playFabId)

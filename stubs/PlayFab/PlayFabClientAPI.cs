@@ -1,8 +1,8 @@
 // Stand-in for the PlayFab client SDK's PlayFabClientAPI: sign-in and the client calls the game makes,
 // answered by the in-process service (PlayFabLocalService). As in the SDK, each call answers on a later
 // frame through onSuccess or onError; calls that need a signed-in client throw PlayFabException when there
-// is none, and sign-in calls throw when no title id is set. There are no cloud scripts here, and no Steam:
-// ExecuteCloudScript answers CloudScriptNotFound, LoginWithSteam fails as an invalid ticket does.
+// is none, and sign-in calls throw when no title id is set. ExecuteCloudScript runs the title's cloud script
+// (PlayFabCloudScript.cs). There is no Steam: LoginWithSteam fails as an invalid ticket does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -492,7 +492,7 @@ namespace PlayFab
 
         private static HashSet<string> _friendCircle(PlayFabLocalService.Player self)
         {
-            HashSet<string> circle = new HashSet<string>(self.Friends);
+            HashSet<string> circle = new HashSet<string>(self.Friends.Keys);
             circle.Add(self.Id);
             return circle;
         }
@@ -577,12 +577,12 @@ namespace PlayFab
         {
             PlayFabLocalService.Player self = _requireLogin();
             List<ClientModels.FriendInfo> friends = new List<ClientModels.FriendInfo>();
-            foreach (string friendId in self.Friends)
+            foreach (KeyValuePair<string, List<string>> entry in self.Friends)
             {
-                PlayFabLocalService.Player friend = PlayFabLocalService.FindById(friendId);
+                PlayFabLocalService.Player friend = PlayFabLocalService.FindById(entry.Key);
                 if (friend != null)
                 {
-                    friends.Add(new ClientModels.FriendInfo { FriendPlayFabId = friend.Id, TitleDisplayName = friend.DisplayName, Username = friend.Username });
+                    friends.Add(new ClientModels.FriendInfo { FriendPlayFabId = friend.Id, TitleDisplayName = friend.DisplayName, Username = friend.Username, Tags = new List<string>(entry.Value) });
                 }
             }
             _succeed("GetFriendsList", request, new GetFriendsListResult { Friends = friends }, resultCallback, errorCallback, customData, null);
@@ -624,10 +624,10 @@ namespace PlayFab
                 _fail(api, _invalidParam("FriendPlayFabId", "A player cannot add themselves as a friend."), errorCallback, customData);
                 return;
             }
-            bool created = !self.Friends.Contains(friend.Id);
+            bool created = !self.Friends.ContainsKey(friend.Id);
             if (created)
             {
-                self.Friends.Add(friend.Id);
+                self.Friends.Add(friend.Id, new List<string>());
             }
             _succeed(api, request, new AddFriendResult { Created = created }, resultCallback, errorCallback, customData, null);
         }
@@ -695,10 +695,18 @@ namespace PlayFab
             _succeed("WritePlayerEvent", request, new WriteEventResponse { EventId = eventId }, resultCallback, errorCallback, customData, null);
         }
 
+        // Runs a handler of the title's cloud script (PlayFabCloudScript) as the signed-in player; its answer is the
+        // function's result. A name the script has no handler for fails as the service does.
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            _requireLogin();
-            _fail("ExecuteCloudScript", _error(PlayFabErrorCode.CloudScriptNotFound, "No cloud script is available for this title: " + request.FunctionName + " cannot run", 400), errorCallback, customData);
+            PlayFabLocalService.Player player = _requireLogin();
+            object result;
+            if (!PlayFabCloudScript.Run(request.FunctionName, player, request.FunctionParameter, out result))
+            {
+                _fail("ExecuteCloudScript", _error(PlayFabErrorCode.CloudScriptNotFound, "No cloud script handler named " + request.FunctionName, 400), errorCallback, customData);
+                return;
+            }
+            _succeed("ExecuteCloudScript", request, new ExecuteCloudScriptResult { FunctionResult = result }, resultCallback, errorCallback, customData, null);
         }
 
         // Plumbing

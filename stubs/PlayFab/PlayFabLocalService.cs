@@ -24,7 +24,8 @@ namespace PlayFab
             public DateTime? LastLogin;
             public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
             public uint DataVersion;
-            public readonly List<string> Friends = new List<string>();
+            // The friends list: each friend's PlayFab id and the tags on the entry (the cloud scripts' invite states).
+            public readonly Dictionary<string, List<string>> Friends = new Dictionary<string, List<string>>();
         }
 
         internal sealed class StatisticEntry

@@ -252,6 +252,11 @@ namespace TMPro
             }
         }
 
+        public SubmitEvent onEndEdit
+        {
+            get { return m_OnEndEdit; }
+        }
+
         public bool isFocused
         {
             get { return m_AllowInput; }

@@ -91,6 +91,16 @@ namespace RALRENOR
 			{
 				EventSystem = FindObjectOfType<EventSystem>();
 			}
+
+			// Joining a friend's game: Steam starts the game with the connect string of the friend's presence.
+			string[] args = System.Environment.GetCommandLineArgs();
+			int joinGame = System.Array.IndexOf(args, "-joingame");
+			if (joinGame >= 0 && joinGame + 1 < args.Length)
+			{
+				FriendStatus friendStatus = new FriendStatus();
+				JsonUtil.Deserialize(args[joinGame + 1], ref friendStatus);
+				FriendStatus = friendStatus;
+			}
 		}
 
 		private void OnDestroy()

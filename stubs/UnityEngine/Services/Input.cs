@@ -156,6 +156,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Characters typed this frame (inputString), as a keyboard types them.</summary>
+        public static void SimulateTyping(string text)
+        {
+            s_inputString += text;
+        }
+
         public static void SimulateKeyUp(KeyCode key)
         {
             if (s_held.Remove(key))

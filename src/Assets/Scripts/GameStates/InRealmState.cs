@@ -356,6 +356,7 @@ namespace RALRENOR.GameStates
 		{
 			SceneManager.sceneLoaded -= _onSceneLoaded;
 			_initScene();
+			if (m_friendStatus != null) return; // joining a friend's arena: the main menu would disconnect
 
 			bool isFirstTime = PlayerProfile.CurrentPlayer.FirstTimeUser;
 			if (!m_seenAnnouncements && !isFirstTime &&
