@@ -99,21 +99,22 @@ public static class Online
         room.QuickJoinRoomState = inRoom;
 
         // The arena scene's lobby screen: a copy comes with each load of the arena scene and goes with its unload.
-        string arenaScene = factions[Faction.Human].SceneData.ArenaScene.SceneName;
+        var arenaScenes = new HashSet<string>();
+        foreach (var pair in factions)
+        {
+            if (pair.Key != Faction.Invalid)
+                arenaScenes.Add(pair.Value.SceneData.ArenaScene.SceneName);
+        }
         var lobbyPrefab = LobbyScreen(Scene.Prefabs, Scene.TrialsData, Scene.CommonData);
         GameObject lobby = null;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (scene.name == arenaScene)
-            {
-                // The page prefabs are hidden at boot (ControllerManager hides every controller); the scene's copy is awake.
+            if (arenaScenes.Contains(scene.name))
                 lobby = Object.Instantiate(lobbyPrefab.gameObject);
-                lobby.SetActive(true);
-            }
         };
         UnityEngine.SceneManagement.SceneManager.sceneUnloaded += scene =>
         {
-            if (scene.name == arenaScene)
+            if (arenaScenes.Contains(scene.name))
                 Object.Destroy(lobby);
         };
 
@@ -140,24 +141,42 @@ public static class Online
     }
 
     // After each frame: what the online log shows and the game doesn't log itself: the chat window's channel when its
-    // text changes, and the local god's microphone when it starts or stops sending.
+    // text changes, the local god's microphone when it starts or stops sending, the weekly leaderboard while it shows.
     static void FrameEnded()
     {
         var chat = ChatController.Instance;
         string text = chat != null ? chat.CurrentChannelText.text : null;
         if (text != null && text != s_chatText)
-            Debug.Log("#CHAT# " + text.Replace("\n", " | "));
+        {
+            var shown = System.Array.Find(chat.GetComponentsInChildren<ChannelSelector>(), selector => selector.GetComponent<Toggle>().isOn);
+            Debug.Log("#CHAT# " + (shown != null ? shown.Channel + ": " : "") + text.TrimEnd().Replace("\n", " | "));
+        }
         s_chatText = text;
         var god = Player.LocalPlayer != null ? Player.LocalPlayer.God : null;
         bool sending = god != null && god.VoiceRecorder != null && god.VoiceRecorder.IsTransmitting;
         if (sending != s_sending)
             Debug.Log("#MIC# " + (sending ? "Sending" : "Not sending"));
         s_sending = sending;
+        var weekly = Object.FindObjectOfType<WeeklyLeaderboardController>();
+        string board = null;
+        if (weekly != null && weekly.LeaderboardViewObject.activeSelf)
+        {
+            board = "Weekly leaderboard: champion " + weekly.ChampionText.text + " " + weekly.ChampionScore.text + " |";
+            foreach (var entry in weekly.CurrentLeaderboardEntries)
+            {
+                if (entry.gameObject.activeSelf)
+                    board += " " + entry.EntryText.text + " " + entry.NameText.text + " " + entry.ScoreText.text;
+            }
+        }
+        if (board != null && board != s_board)
+            Debug.Log("#LB# " + board);
+        s_board = board;
     }
 
     static bool s_watchingFrames;
     static string s_chatText;
     static bool s_sending;
+    static string s_board;
 
     // The seat's arena vote of a versus arena opened on the neutral table: a button per map and Random, which its
     // countdown presses.
@@ -187,6 +206,7 @@ public static class Online
     public static GameManagerViewController LobbyScreen(Transform holder, RALRENOR.GameModes.Trials.TheTrialsData trials, CommonData data)
     {
         var view = Pages.Prefab<GameManagerViewController>("ArenaLobby", holder);
+        view.ShouldDisable = false; // a part of the arena scene, not a page: the boot's hiding of the pages leaves it
         view.JoinQueueButton.name = "LobbyJoinQueueButton";
         view.LeaveQueueButton.name = "LobbyLeaveQueueButton";
         view.FactionImages = new Dictionary<Faction, Sprite>();
@@ -215,6 +235,7 @@ public static class Online
     public static WeeklyLeaderboardController WeeklyLeaderboard(Transform holder)
     {
         var weekly = Pages.Prefab<WeeklyLeaderboardController>("WeeklyLeaderboard", holder);
+        weekly.ShouldDisable = false;
         weekly.LeaderboardViewObject = Scene.NewObject("LeaderboardView", weekly.transform);
         weekly.BusySpinner = Scene.NewObject("BusySpinner", weekly.transform);
         weekly.CurrentLeaderboardEntries = Entries("Top", weekly.NumEntries, weekly.LeaderboardViewObject.transform);
