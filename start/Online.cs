@@ -98,7 +98,8 @@ public static class Online
         room.JoinRoomState = joining;
         room.QuickJoinRoomState = inRoom;
 
-        // The arena scene's lobby screen: a copy comes with each load of the arena scene and goes with its unload.
+        // The arena scene's lobby screen: a copy comes with each load of the arena scene and goes with its unload (while
+        // this build's prefab lasts: a scene built again, as the tests do, leaves the old handlers behind).
         var arenaScenes = new HashSet<string>();
         foreach (var pair in factions)
         {
@@ -109,7 +110,7 @@ public static class Online
         GameObject lobby = null;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (arenaScenes.Contains(scene.name))
+            if (lobbyPrefab != null && arenaScenes.Contains(scene.name))
                 lobby = Object.Instantiate(lobbyPrefab.gameObject);
         };
         UnityEngine.SceneManagement.SceneManager.sceneUnloaded += scene =>

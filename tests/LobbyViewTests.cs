@@ -1,8 +1,12 @@
 // J113 arena lobby screen (GameManagerViewController.Awake/Update as the master's GameManager finds and drives it:
 // mode panels, join/leave queue, queue list, counters, phase labels, player names and scores; QueueEntryController),
-// J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage).
+// J132 weekly leaderboard (the updateStat cloud script's sums, WeeklyLeaderboardController), both as the start builds
+// them; J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage).
+using System.Linq;
 using System.Reflection;
 using I2.Loc;
+using PlayFab;
+using PlayFab.ClientModels;
 using RALRENOR;
 using RALRENOR.GameModes;
 using RALRENOR.Net;
@@ -21,7 +25,7 @@ public class LobbyViewTests
     public void LobbyScreenJoinsTheQueueAndShowsQueueArenaAndSeats()
     {
         var match = new MatchArena();
-        GameManagerViewController view = LobbyScreen(3);
+        GameManagerViewController view = LobbyScreen();
         typeof(God).GetMethod("_setGUID", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(match.Spectator, new object[] { "god-spectator" });
         RALRENOR.GameStates.ActiveRoomState.Instance.Room.Gods.Add(match.Spectator);
         TestArena.SetPrivate(match.Spectator, "Name", "Loki");
@@ -55,7 +59,7 @@ public class LobbyViewTests
     public void LobbyScreenShowsThePhaseItsTimerAndTheChosenFactions()
     {
         var match = new MatchArena();
-        GameManagerViewController view = LobbyScreen(1);
+        GameManagerViewController view = LobbyScreen();
         match.Chosen();
         match.Enter(GameManager.State.PrepareForWar);
         Engine.RunFrames(150); // the prepare message, then the timer runs
@@ -79,7 +83,7 @@ public class LobbyViewTests
     public void LobbyCountersShowCapsAndHours()
     {
         var match = new MatchArena();
-        GameManagerViewController view = LobbyScreen(1);
+        GameManagerViewController view = LobbyScreen();
         TestArena.SetPrivate(match.Gm, "m_numMatchesPlayed", GameManager.MAX_MATCHES_PLAYED);
         TestArena.SetPrivate(match.Gm, "m_numUniqueVisitors", 7);
         TestArena.SetPrivate(match.Gm, "m_numTotalBluePoints", GameManager.MAX_TEAM_SCORE);
@@ -91,6 +95,31 @@ public class LobbyViewTests
         Assert.Equal(">50000", view.TotalBluePointsText.text);
         Assert.Equal("0", view.TotalRedPointsText.text);
         Assert.StartsWith("1:02:0", view.ArenaAgeText.text);
+    }
+
+    // ---- J132: the weekly leaderboard ----
+
+    // The XP of each match goes to the weekly statistic through the updateStat cloud script; the board lists this week's
+    // sums, and last week's leader is the champion.
+    [Fact]
+    public void WeeklyLeaderboardListsThisWeeksXpAndCrownsLastWeeksLeader()
+    {
+        Engine.Reset();
+        ProgressSignIn.SignIn("alice");
+        new GameObject("LeaderboardManager").AddComponent<SSTP.LeaderboardManager>();
+        XpPushed("alice", "Alice", 300);
+        PlayFabLocalService.ResetStatistic("xp"); // the weekly reset
+        XpPushed("bob", "Bob", 120, 80);
+        XpPushed("me", "Thor", 150);
+
+        var weekly = UnityEngine.Object.Instantiate(Online.WeeklyLeaderboard(Assets()));
+        weekly.ShowLeaderboard();
+        Engine.RunFrames(5);
+        var rows = weekly.CurrentLeaderboardEntries.Where(e => e.gameObject.activeSelf).Select(e => e.EntryText.text + " " + e.NameText.text + " " + e.ScoreText.text);
+
+        Assert.Equal(new[] { "1. Bob 200", "2. Thor 150" }, rows);
+        Assert.Equal("Alice", weekly.ChampionText.text);
+        Assert.Equal("300", weekly.ChampionScore.text);
     }
 
     // ---- J114: streamer view ----
@@ -160,45 +189,32 @@ public class LobbyViewTests
         return loc != null ? loc.Term : null;
     }
 
-    // The lobby page as the arena scene holds it, with its weekly leaderboard prefab and the number of queue rows.
-    private static GameManagerViewController LobbyScreen(int queueRows)
+    // The lobby page as the arena scene holds it (the start's builder), awake.
+    private static GameManagerViewController LobbyScreen()
     {
-        var assets = new GameObject("LobbyAssets");
-        assets.SetActive(false);
-        var weekly = Child<WeeklyLeaderboardController>("WeeklyLeaderboard", assets);
-        weekly.LeaderboardViewObject = new GameObject("LeaderboardView");
-        weekly.LeaderboardViewObject.transform.SetParent(weekly.transform, false);
-        weekly.TimeLeftText = Child<TextMeshProUGUI>("TimeLeft", weekly.gameObject);
-
-        var go = new GameObject("ArenaLobby");
-        go.SetActive(false);
-        GameManagerViewController view = go.AddComponent<GameManagerViewController>();
-        view.WeeklyLeaderboardControllerPrefab = weekly;
-        foreach (FieldInfo field in typeof(GameManagerViewController).GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            if (field.FieldType == typeof(TMP_Text))
-                field.SetValue(view, Child<TextMeshProUGUI>(field.Name, go));
-            else if (field.FieldType == typeof(Button))
-                field.SetValue(view, Child<Button>(field.Name, go));
-            else if (field.FieldType == typeof(GameObject) && field.Name != "ArenaView")
-                field.SetValue(view, new GameObject(field.Name));
-        }
-        view.ArenaView = new GameObject("ArenaView");
-        view.QueueEntries = new QueueEntryController[queueRows];
-        for (int i = 0; i < queueRows; ++i)
-        {
-            view.QueueEntries[i] = Child<QueueEntryController>("Queue" + i, go);
-            view.QueueEntries[i].NameText = Child<TextMeshProUGUI>("Name", view.QueueEntries[i].gameObject);
-        }
-        view.LeaderBoardEntries = new LeaderBoardEntryController[0];
-        go.SetActive(true);
-        return view;
+        return UnityEngine.Object.Instantiate(Online.LobbyScreen(Assets(), ScriptableObject.CreateInstance<RALRENOR.GameModes.Trials.TheTrialsData>(), ScriptableObject.CreateInstance<CommonData>()));
     }
 
-    private static T Child<T>(string name, GameObject parent) where T : Component
+    // A holder for prefabs: inactive, as assets are.
+    private static Transform Assets()
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
+        var assets = new GameObject("Assets");
+        assets.SetActive(false);
+        return assets.transform;
+    }
+
+    // A player signs in with a custom id and has the XP of each match pushed to the weekly statistic.
+    private static string XpPushed(string customId, string name, params int[] xp)
+    {
+        PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.IsAuthenticated = false;
+        UserInfo.Current.PlayFabCustomID = customId;
+        new PlayfabAuthenticator().Authenticate();
+        Engine.RunFrames(3);
+        PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = name }, r => { }, e => { });
+        foreach (int matchXp in xp)
+            SSTP.LeaderboardManager.Instance.UpdateStatistic("xp", matchXp);
+        Engine.RunFrames(3);
+        return PlayfabAuthenticator.PlayFabID;
     }
 }
