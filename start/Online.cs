@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using RALRENOR;
 using RALRENOR.GameStates;
-using RALRENOR.Pathfinding;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
 using TMPro;
@@ -31,7 +30,6 @@ public static class Online
         var hud = Scene.Canvas2D.Find("HUD").GetComponent<HUDController>();
         foreach (var mic in new[] { hud.BlueMicController, hud.RedMicController, hud.SpectatorMicController })
             MicHud(mic);
-        ChooseArena(Arena.MapSystems.GetComponentInChildren<RALRENOR.Net.GameManager>(true).ChooseArenaControllerPrefab, Scene.Realm.FactionInfoList);
         // The god's voice: its microphone recorder, the speaker of its voice and the source it plays from.
         var god = Scene.LocalPlayerPrefab.GodPrefab;
         god.AddComponent<PhotonVoiceRecorder>();
@@ -45,13 +43,7 @@ public static class Online
         error.ControllerPrefab = ErrorPage("ErrorMenu", Scene.Prefabs);
         connecting.ControllerPrefab = Pages.Prefab<ConnectToNetworkMenuController>("ConnectToNetworkMenu", Scene.Prefabs);
 
-        // A created arena opens on the neutral table until its match picks a map (the Human table here); a random
-        // map (Quick Match's Play AI) is one of those whose AI data the scene holds.
         var factions = realm.FactionInfoList.FactionInfos;
-        var mapDatas = Scene.Systems.GetComponentInChildren<StaticNavMesh>(true).MapDatas;
-        factions[Faction.Neutral] = new FactionInfoList.FactionInfo { SceneData = factions[Faction.Human].SceneData, FactionStronghold = factions[Faction.Human].FactionStronghold, RandomlyChosen = false };
-        foreach (var pair in factions)
-            pair.Value.RandomlyChosen &= System.Array.Exists(mapDatas, data => data.Faction == pair.Key);
 
         var quickMatch = Scene.Add<QuickMatchState>("QuickMatchState", realm.transform);
         var joinRoom = Scene.Add<JoinRoomState>("JoinRoomState", realm.transform);
@@ -178,18 +170,6 @@ public static class Online
     static string s_chatText;
     static bool s_sending;
     static string s_board;
-
-    // The seat's arena vote of a versus arena opened on the neutral table: a button per map and Random, which its
-    // countdown presses.
-    static void ChooseArena(ChooseArenaController page, FactionInfoList factions)
-    {
-        page.FactionInfoList = factions;
-        page.HumanButton = Scene.Add<Button>("HumanArenaButton", page.transform);
-        page.UndeadButton = Scene.Add<Button>("UndeadArenaButton", page.transform);
-        page.DemonButton = Scene.Add<Button>("DemonArenaButton", page.transform);
-        page.RandomButton = Scene.Add<Button>("RandomArenaButton", page.transform);
-        page.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Scene.Add<TextMeshProUGUI>("CountDown", page.transform);
-    }
 
     // A desktop mic HUD (hidden until the local god's voice is set up): the speaking lines, the background that
     // shows push-to-talk held, the muted tick, the input level and threshold sliders, the push-to-talk or open-mic text.
