@@ -1,5 +1,5 @@
-// J11/J12/J13/J14/J15 (online menus): connecting to Photon, quick match, the arena list, creating an arena and its
-// Photon room, through the start's scene (signed in with a custom id, so that the game stays online) and its input
+// J11/J12/J13/J14/J15/J18 (online menus): connecting to Photon, quick match, the arena list, creating an arena and its
+// Photon room, joining a friend's arena at launch, through the start's scene (signed in with a custom id, so that the game stays online) and its input
 // lines; other players' arenas are rooms of the in-process Photon server.
 using System;
 using System.Linq;
@@ -14,11 +14,16 @@ using Xunit;
 public class MatchmakingTests : IDisposable
 {
     private readonly CleanBoot m_boot = new CleanBoot(ignorePlayfab: false);
-    private readonly GameState m_root;
+    private GameState m_root;
 
     public MatchmakingTests()
     {
         UserInfo.Current.CreateAccount = true;
+    }
+
+    // A returning player signs in and opens the main menu.
+    private void SignedInToMainMenu()
+    {
         m_root = m_boot.ReturningPlayerToMainMenu();
         InputLines.Run("click NextAndOkButton"); // the title's unseen announcement
         InputLines.Run("wait 100");
@@ -40,6 +45,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void QuickMatchConnectsAsThePlayerBehindTheConnectingPage()
     {
+        SignedInToMainMenu();
         InputLines.Run("click QuickMatchButton");
         bool pagePushed = MainUI.Instance.PaperScroll.PeekPage() is ConnectToNetworkMenuController;
         InputLines.Run("wait 60");
@@ -54,6 +60,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void LosingTheConnectionWhileConnectingShowsTheErrorPageWhoseBackReturnsToTheMainMenu()
     {
+        SignedInToMainMenu();
         InputLines.Run("click ArenasButton");
         PhotonNetwork.Disconnect();
         InputLines.Run("wait 60");
@@ -72,6 +79,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void QuickMatchWidensTheRatingUntilARoomOfThisStatVersionMatchesAndEntersIt()
     {
+        SignedInToMainMenu();
         int version = GoogleSheetDatabase.ActiveStatVersion;
         RemoteRoom("Old stats", 1000, 0, version - 1);
         RemoteRoom("Queued", 1000, 3, version);
@@ -94,6 +102,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void AfterTheWideningsTheOptionsShowAndAllowingQueuesFindsAQueuedRoom()
     {
+        SignedInToMainMenu();
         RemoteRoom("Queued", 1000, 3, GoogleSheetDatabase.ActiveStatVersion);
 
         InputLines.Run("click QuickMatchButton");
@@ -116,6 +125,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void PlayAiOpensAVersusArenaWhereTheAiGodTakesTheOtherSeat()
     {
+        SignedInToMainMenu();
         InputLines.Run("click QuickMatchButton");
         InputLines.Run("wait 1700");
         InputLines.Run("click PlayAIButton");
@@ -136,6 +146,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void ArenaListShowsTheLobbysRoomsRefusesOneOfAnotherStatVersionAndJoinsTheOther()
     {
+        SignedInToMainMenu();
         int version = GoogleSheetDatabase.ActiveStatVersion;
         RemoteRoom("Alpha", 900, 1, version);
         RemoteRoom("Beta", 1000, 0, version - 1);
@@ -165,6 +176,7 @@ public class MatchmakingTests : IDisposable
     [Fact]
     public void ATakenRandomNameIsRetriedWithANumericSuffixAndAPrivateArenaIsHidden()
     {
+        SignedInToMainMenu();
         InputLines.Run("click ArenasButton");
         InputLines.Run("wait 150");
         InputLines.Run("click CreateRoomButton");
@@ -187,6 +199,25 @@ public class MatchmakingTests : IDisposable
         Assert.Equal(32, ((string)room.CustomProperties["idr"]).Length);
         Assert.True(ActiveRoomState.Instance.Room.Joined);
         Assert.Equal("ActiveRoomState/InRoomState", StatePath);
+    }
+
+    // ---- J18: join a friend's game ----
+
+    // The friend status that "-joingame" gives at launch takes the realm, once loaded, into the friend's arena.
+    [Fact]
+    public void AFriendsStatusFromTheLaunchConnectsTheRealmAndEntersTheirArena()
+    {
+        RemoteRoom("STORM HALL", 1000, 2, 1);
+        m_root = Scene.Build();
+        BootstrapMainUI.Instance.FriendStatus = new SSTP.FriendStatus(SSTP.FriendStatus.eStatus.InArena, "STORM HALL", Faction.Human, 1);
+        InputLines.Run("wait 10");
+        InputLines.Run("key space");
+        CleanBoot.RunUntil(() => StatePath == "ActiveRoomState/InRoomState", 4000);
+
+        Assert.Equal("ActiveRoomState/InRoomState", StatePath);
+        Assert.Equal("STORM HALL", PhotonNetwork.room.Name);
+        Assert.IsType<VersusMatchSettings>(ActiveRoomState.Instance.MatchSettings);
+        Assert.Null(BootstrapMainUI.Instance.FriendStatus);
     }
 
     // ---- helpers ----
