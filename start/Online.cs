@@ -24,6 +24,8 @@ public static class Online
         var settings = ScriptableObject.CreateInstance<ServerSettings>();
         settings.ChatAppID = ChatAppId;
         Resources.Register("PhotonServerSettings", settings);
+        // The title's XP statistic: its leaderboard (the weekly board) resets every week.
+        PlayFab.PlayFabLocalService.SetWeeklyReset(RALRENOR.UI.Controllers.WeeklyLeaderboardController.WEEKLY_LB_STAT);
         // NetManager outlives the rooms (the connecting page sets its telemetry in the realm): a system of the boot scene.
         Scene.Room.RoomSystemsPrefab.transform.Find("NetManager").SetParent(Scene.Systems.transform, false);
         Chat(Scene.Canvas2D.parent.Find("Chat").GetComponent<ChatController>());
@@ -154,7 +156,7 @@ public static class Online
         string board = null;
         if (weekly != null && weekly.LeaderboardViewObject.activeSelf)
         {
-            board = "Weekly leaderboard: champion " + weekly.ChampionText.text + " " + weekly.ChampionScore.text + " |";
+            board = "Weekly leaderboard: " + weekly.TimeLeftText.text + ", champion " + weekly.ChampionText.text + " " + weekly.ChampionScore.text + " |";
             foreach (var entry in weekly.CurrentLeaderboardEntries)
             {
                 if (entry.gameObject.activeSelf)

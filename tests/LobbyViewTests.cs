@@ -100,7 +100,7 @@ public class LobbyViewTests
     // ---- J132: the weekly leaderboard ----
 
     // The XP of each match goes to the weekly statistic through the updateStat cloud script; the board lists this week's
-    // sums, and last week's leader is the champion.
+    // sums, last week's leader is the champion, and the countdown runs to the next reset.
     [Fact]
     public void WeeklyLeaderboardListsThisWeeksXpAndCrownsLastWeeksLeader()
     {
@@ -109,17 +109,19 @@ public class LobbyViewTests
         new GameObject("LeaderboardManager").AddComponent<SSTP.LeaderboardManager>();
         XpPushed("alice", "Alice", 300);
         PlayFabLocalService.ResetStatistic("xp"); // the weekly reset
+        PlayFabLocalService.SetWeeklyReset("xp"); // the next one, on Monday
         XpPushed("bob", "Bob", 120, 80);
         XpPushed("me", "Thor", 150);
 
         var weekly = UnityEngine.Object.Instantiate(Online.WeeklyLeaderboard(Assets()));
         weekly.ShowLeaderboard();
-        Engine.RunFrames(5);
+        Engine.RunFrames(60); // the countdown shows each second
         var rows = weekly.CurrentLeaderboardEntries.Where(e => e.gameObject.activeSelf).Select(e => e.EntryText.text + " " + e.NameText.text + " " + e.ScoreText.text);
 
         Assert.Equal(new[] { "1. Bob 200", "2. Thor 150" }, rows);
         Assert.Equal("Alice", weekly.ChampionText.text);
         Assert.Equal("300", weekly.ChampionScore.text);
+        Assert.Matches(@"^Ends In 0\d:\d\d:\d\d:\d\d$", weekly.TimeLeftText.text); // the countdown to Monday's reset
     }
 
     // ---- J114: streamer view ----

@@ -395,6 +395,7 @@ namespace PlayFab
             GetLeaderboardResult result = new GetLeaderboardResult
             {
                 Leaderboard = ranking.Skip(request.StartPosition).Take(max).ToList(),
+                NextReset = _nextReset(request.StatisticName),
                 Version = version
             };
             _succeed(api, request, result, resultCallback, errorCallback, customData, null);
@@ -452,6 +453,7 @@ namespace PlayFab
             GetLeaderboardResult result = new GetLeaderboardResult
             {
                 Leaderboard = ranking.Skip(request.StartPosition).Take(max).ToList(),
+                NextReset = _nextReset(request.StatisticName),
                 Version = version
             };
             _succeed(api, request, result, resultCallback, errorCallback, customData, null);
@@ -534,6 +536,13 @@ namespace PlayFab
                 entries.Add(_entry(mustInclude.Id, 0, entries.Count));
             }
             return entries;
+        }
+
+        // When a statistic that resets weekly next starts a new version.
+        private static DateTime? _nextReset(string statisticName)
+        {
+            PlayFabLocalService.Statistic statistic = PlayFabLocalService.FindStatistic(statisticName);
+            return statistic != null && statistic.Weekly ? statistic.NextReset : (DateTime?)null;
         }
 
         private static PlayerLeaderboardEntry _entry(string playFabId, int value, int position)

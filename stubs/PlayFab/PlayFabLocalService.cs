@@ -1,6 +1,6 @@
 // Stand-in for the PlayFab service itself: the title's players, their data, statistics, friends and events,
 // kept in this process. PlayFabClientAPI reads and writes it; nothing is canned: what was written is what is
-// read back. Reset() and ResetStatistic() are drivers for the start and the tests.
+// read back. Reset(), ResetStatistic() and SetWeeklyReset() are drivers for the start and the tests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +36,9 @@ namespace PlayFab
 
         internal sealed class Statistic
         {
+            // A statistic that resets weekly starts a new version each Monday 00:00 UTC (NextReset).
+            public bool Weekly;
+            public DateTime NextReset;
             public int CurrentVersion;
             public readonly List<Dictionary<string, StatisticEntry>> Versions = new List<Dictionary<string, StatisticEntry>> { new Dictionary<string, StatisticEntry>() };
         }
@@ -115,11 +118,35 @@ namespace PlayFab
             return player;
         }
 
+        // Driver: the title's settings for a statistic: it resets every week, Monday 00:00 UTC.
+        public static void SetWeeklyReset(string statisticName)
+        {
+            Statistic statistic = GetOrCreateStatistic(statisticName);
+            statistic.Weekly = true;
+            statistic.NextReset = _nextMonday(DateTime.UtcNow);
+        }
+
+        private static DateTime _nextMonday(DateTime after)
+        {
+            DateTime day = after.Date.AddDays(1);
+            while (day.DayOfWeek != DayOfWeek.Monday)
+            {
+                day = day.AddDays(1);
+            }
+            return DateTime.SpecifyKind(day, DateTimeKind.Utc);
+        }
+
+        // The statistic, rolled over to a new version when its weekly reset has passed.
         internal static Statistic FindStatistic(string name)
         {
             Statistic statistic;
             if (name != null && s_statistics.TryGetValue(name, out statistic))
             {
+                if (statistic.Weekly && DateTime.UtcNow >= statistic.NextReset)
+                {
+                    statistic.NextReset = _nextMonday(DateTime.UtcNow);
+                    ResetStatistic(name);
+                }
                 return statistic;
             }
             return null;
