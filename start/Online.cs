@@ -13,12 +13,7 @@ public static class Online
     // The chat app id that the project's PhotonServerSettings asset holds.
     const string ChatAppId = "towers-chat";
 
-    public static QuickMatchState QuickMatch { get; private set; }
-    public static JoinRoomState JoinRoom { get; private set; }
-    public static CreateRoomState CreateRoom { get; private set; }
-    public static SocialState Social { get; private set; }
-    public static FriendsListState FriendsList { get; private set; }
-
+    // The online states under the realm and the room, their pages, and what the boot scene's chat, HUD and god lack.
     public static void Build()
     {
         var settings = ScriptableObject.CreateInstance<ServerSettings>();
@@ -42,10 +37,8 @@ public static class Online
         var mainMenu = Scene.MainMenu;
         var error = (ErrorState)realm.ErrorState;
         var connecting = mainMenu.ConnectToNetworkState;
-        error.ControllerPrefab = ErrorPage("ErrorMenu", Scene.Prefabs);
+        error.ControllerPrefab = Pages.Prefab<ErrorMenuController>("ErrorMenu", Scene.Prefabs);
         connecting.ControllerPrefab = Pages.Prefab<ConnectToNetworkMenuController>("ConnectToNetworkMenu", Scene.Prefabs);
-
-        var factions = realm.FactionInfoList.FactionInfos;
 
         var quickMatch = Scene.Add<QuickMatchState>("QuickMatchState", realm.transform);
         var joinRoom = Scene.Add<JoinRoomState>("JoinRoomState", realm.transform);
@@ -95,7 +88,7 @@ public static class Online
         // The arena scene's lobby screen: a copy comes with each load of the arena scene and goes with its unload (while
         // this build's prefab lasts: a scene built again, as the tests do, leaves the old handlers behind).
         var arenaScenes = new HashSet<string>();
-        foreach (var pair in factions)
+        foreach (var pair in realm.FactionInfoList.FactionInfos)
         {
             if (pair.Key != Faction.Invalid)
                 arenaScenes.Add(pair.Value.SceneData.ArenaScene.SceneName);
@@ -116,12 +109,6 @@ public static class Online
         if (!s_watchingFrames)
             Engine.FrameEnded += FrameEnded;
         s_watchingFrames = true;
-
-        QuickMatch = quickMatch;
-        JoinRoom = joinRoom;
-        CreateRoom = createRoom;
-        Social = social;
-        FriendsList = friendsList;
     }
 
     // The chat window's parts that the boot scene leaves out: a channel toggle to copy for each channel (a label, the
@@ -249,12 +236,6 @@ public static class Online
             Scene.Add<TextMeshProUGUI>("Label", parts[i].transform);
         }
         return parts;
-    }
-
-    // The error page: a title, a message, Back and OK.
-    public static ErrorMenuController ErrorPage(string name, Transform holder)
-    {
-        return Pages.Prefab<ErrorMenuController>(name, holder);
     }
 
     // The arena list page: the paged room list with its rows (an arena's name, its players and Play).

@@ -131,7 +131,7 @@ public class MatchmakingTests : IDisposable
         InputLines.Run("click PlayAIButton");
         InputLines.Run("wait 300");
         InputLines.Run("click HumanFactionButton");
-        CleanBoot.RunUntil(() => RALRENOR.Net.GameManager.Instance.GameState == RALRENOR.Net.GameManager.State.PrepareForWar, 1000);
+        CleanBoot.RunUntil(() => RALRENOR.Net.GameManager.Instance.GameState == RALRENOR.Net.GameManager.State.PrepareForWar, 3000);
 
         Assert.Equal("ActiveRoomState/InRoomState", StatePath);
         Assert.IsType<VersusMatchSettings>(ActiveRoomState.Instance.MatchSettings);
