@@ -143,16 +143,19 @@ public static class Online
         string board = null;
         if (weekly != null && weekly.LeaderboardViewObject.activeSelf)
         {
-            board = "Weekly leaderboard: " + weekly.TimeLeftText.text + ", champion " + weekly.ChampionText.text + " " + weekly.ChampionScore.text + " |";
+            board = "champion " + weekly.ChampionText.text + " " + weekly.ChampionScore.text + " |";
             foreach (var entry in weekly.CurrentLeaderboardEntries)
             {
                 if (entry.gameObject.activeSelf)
                     board += " " + entry.EntryText.text + " " + entry.NameText.text + " " + entry.ScoreText.text;
             }
         }
-        if (board != null && board != s_board)
-            Debug.Log("#LB# " + board);
-        s_board = board;
+        // Once the countdown shows, when the board changes (not with each second of the countdown).
+        bool counting = board != null && weekly.TimeLeftText.text.StartsWith("Ends In");
+        if (counting && board != s_board)
+            Debug.Log("#LB# Weekly leaderboard: " + weekly.TimeLeftText.text + ", " + board);
+        if (counting || board == null)
+            s_board = board;
     }
 
     static bool s_watchingFrames;
