@@ -260,7 +260,7 @@ public static class ArenaScreens
 
     // The streamer view: the headset's desktop window, a camera feed kept to the screen's aspect with the table's
     // minimap over it (the HUD hands it the minimap). Off on the desktop, whose screen is the game's own view.
-    static StreamerView StreamerView(Transform canvas2D)
+    public static StreamerView StreamerView(Transform canvas2D)
     {
         var view = Scene.Add<StreamerView>("StreamerView", canvas2D);
         view.gameObject.SetActive(false);

@@ -1,7 +1,8 @@
 // J113 arena lobby screen (GameManagerViewController.Awake/Update as the master's GameManager finds and drives it:
 // mode panels, join/leave queue, queue list, counters, phase labels, player names and scores; QueueEntryController),
 // J132 weekly leaderboard (the updateStat cloud script's sums, WeeklyLeaderboardController), both as the start builds
-// them; J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage).
+// them; J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage),
+// the start's (ArenaScreens.StreamerView), shown as on a headset's desktop window.
 using System.Linq;
 using System.Reflection;
 using I2.Loc;
@@ -130,7 +131,8 @@ public class LobbyViewTests
     public void StreamerViewHoldsOneMinimapCopyAndDropsItForNone()
     {
         Engine.Reset();
-        var view = new GameObject("StreamerView").AddComponent<StreamerView>();
+        StreamerView view = StreamerView();
+        int parts = view.transform.childCount; // the screen and the camera feed
         var assets = new GameObject("Assets");
         assets.SetActive(false);
         var prefab = new GameObject("Minimap");
@@ -141,31 +143,27 @@ public class LobbyViewTests
         view.SetMinimap(prefab);
         view.SetMinimap(prefab);
         Engine.Step();
-        Transform copy = view.transform.GetChild(0);
+        Transform copy = view.transform.GetChild(parts);
         int childrenAfterTwo = view.transform.childCount;
         view.SetMinimap(null);
         Engine.Step();
 
-        Assert.Equal(1, childrenAfterTwo);
+        Assert.Equal(parts + 1, childrenAfterTwo);
         Assert.Equal(Vector3.zero, copy.localPosition);
         Assert.Equal(Vector3.one, copy.localScale);
-        Assert.Equal(0, view.transform.childCount);
+        Assert.Equal(parts, view.transform.childCount);
     }
 
     [Fact]
     public void StreamerCameraFeedFillsTheImageAndTheImageKeepsTheFeedsAspect()
     {
         Engine.Reset();
-        var screen = new GameObject("StreamerScreen");
-        screen.SetActive(false);
-        var image = screen.AddComponent<RawImage>();
-        var rect = screen.GetComponent<RectTransform>() ?? screen.AddComponent<RectTransform>();
-        var fix = screen.AddComponent<StreamerViewAspectRatioFix>();
-        fix.xLeft = 0.5f;
-        fix.xRight = 1f;
-        screen.SetActive(true);
-        var feeder = new GameObject("StreamerCamera").AddComponent<StreamerViewCameraFeeder>();
-        feeder.targetImage = image;
+        StreamerView view = StreamerView();
+        var fix = view.GetComponentInChildren<StreamerViewAspectRatioFix>();
+        fix.xLeft = 0.5f; // the window on the screen's right half
+        var image = fix.GetComponent<RawImage>();
+        var rect = fix.GetComponent<RectTransform>();
+        var feeder = view.GetComponentInChildren<StreamerViewCameraFeeder>();
         rect.sizeDelta = new Vector2(7f, 7f);
         Engine.Step();
         Vector2 sizeWithoutFeed = rect.sizeDelta;
@@ -189,6 +187,14 @@ public class LobbyViewTests
     {
         Localize loc = text.GetComponent<Localize>();
         return loc != null ? loc.Term : null;
+    }
+
+    // The start's streamer view, on as a headset's desktop window has it.
+    private static StreamerView StreamerView()
+    {
+        StreamerView view = ArenaScreens.StreamerView(new GameObject("Main2DUICanvas").transform);
+        view.gameObject.SetActive(true);
+        return view;
     }
 
     // The lobby page as the arena scene holds it (the start's builder), awake.

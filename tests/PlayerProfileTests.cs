@@ -1,4 +1,6 @@
-// J125: the player profile — loaded from PlayFab merged with the local file, or from the local JSON; saved to both.
+// J125: the player profile — loaded from PlayFab merged with the local file, or from the local JSON; saved to both —
+// against the start's level table and trials asset (GodLevels.json, Scene.TrialsData) in the start's scene booted to the
+// main menu.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,31 +13,22 @@ using Xunit;
 
 public class PlayerProfileTests : IDisposable
 {
-    private readonly ScratchDirectory m_dir = new ScratchDirectory();
+    private readonly CleanBoot m_boot = new CleanBoot();
     private readonly GodLevels m_levels;
     private readonly TheTrialsData m_trials;
 
     public PlayerProfileTests()
     {
-        Engine.Reset();
+        m_boot.ReturningPlayerToMainMenu();
         ProgressSignIn.SignIn("profile-tester");
-        m_levels = ScriptableObject.CreateInstance<GodLevels>();
-        m_levels.Levels = new[]
-        {
-            new GodLevels.UserLevel { Level = 1, XpRequiredPerLevel = 0 },
-            new GodLevels.UserLevel { Level = 2, XpRequiredPerLevel = 300 },
-            new GodLevels.UserLevel { Level = 3, XpRequiredPerLevel = 500 },
-            new GodLevels.UserLevel { Level = 4, XpRequiredPerLevel = 800 },
-        };
-        m_trials = ScriptableObject.CreateInstance<TheTrialsData>();
-        m_trials.Trials = new List<TrialData>();
-        SingletonBehaviour<TheTrialsBehaviour>.Instance.Data = m_trials;
+        m_levels = Scene.Data<GodLevels>("GodLevels.json"); // levels 0-9
+        m_trials = Scene.TrialsData;
         PlayerProfile.ProfileFileName = "player.json";
     }
 
     public void Dispose()
     {
-        m_dir.Dispose();
+        m_boot.Dispose();
     }
 
     private static string _onlineData()
@@ -77,17 +70,17 @@ public class PlayerProfileTests : IDisposable
         PlayerProfile.GodLevels = m_levels;
         PlayerProfile.TheTrialsData = m_trials;
         PlayerProfile beyondTable = PlayerProfile.CreateNew();
-        beyondTable.SetSerializedData("{\"VersionNumber\":1,\"Level\":9,\"DivinityPoints\":70}");
+        beyondTable.SetSerializedData("{\"VersionNumber\":1,\"Level\":12,\"DivinityPoints\":70}");
         PlayerProfile tooMuchXp = PlayerProfile.CreateNew();
         tooMuchXp.SetSerializedData("{\"VersionNumber\":1,\"Level\":2,\"DivinityPoints\":900}");
 
         PlayerProfile capped = PlayerProfile.CreateNew().MergeProfiles(beyondTable);
         PlayerProfile trimmed = PlayerProfile.CreateNew().MergeProfiles(tooMuchXp);
 
-        Assert.Equal(4, capped.Level);
+        Assert.Equal(9, capped.Level);
         Assert.Equal(0, capped.DivinityPoints);
         Assert.Equal(2, trimmed.Level);
-        Assert.Equal(500 - 5, trimmed.DivinityPoints);
+        Assert.Equal(700 - 5, trimmed.DivinityPoints);
     }
 
     [Fact]

@@ -1,9 +1,9 @@
-// J18 join a friend's game (the "-joingame" friend status → InRealmState.AutoJoinRoom → OnConnectedToMaster →
-// ConnectToArena, in the start's booted realm), J84 versus (VersusMatchSettings.SetupAI and its card costs),
-// J86 trials hub (the start's Trials page, TrialSelectState/TrialSelectController: the shipped trials in view order
-// with their stars and medals, Play starts the trial's next match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
-// The realm tests boot the start's scene to the main menu and give the realm a room state that records what it is
-// asked to open instead of loading the arena.
+// J18 join a friend's game (InRealmState.OnConnectedToMaster → ConnectToArena in the start's booted realm: only a
+// friend status takes the connection into an arena; its launch path is MatchmakingTests'), J84 versus
+// (VersusMatchSettings.SetupAI and its card costs), J86 trials hub (the start's Trials page, TrialSelectState/
+// TrialSelectController: the shipped trials in view order with their stars and medals, Play starts the trial's next
+// match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
+// The realm tests boot the start's scene to the main menu; the room they open is the start's room state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,7 @@ public class RoomAndTrialTests : IDisposable
     private CleanBoot m_boot; // for the tests that boot the start's scene
     private GameState m_root;
     private InRealmState m_realm;
-    private RecordingRoomState m_room;
+    private ActiveRoomState m_room;
 
     public void Dispose()
     {
@@ -40,31 +40,6 @@ public class RoomAndTrialTests : IDisposable
     }
 
     // ---- J18: join a friend's game ----
-
-    [Fact]
-    public void FriendsJoinGameStatusConnectsAndOpensTheirArenaForVersus()
-    {
-        BootToMainMenu();
-        var published = new FriendStatus(FriendStatus.eStatus.InArena, "STORM HALL", Faction.Undead, 7);
-        var status = new FriendStatus();
-        RALRENOR.JsonUtil.Deserialize(RALRENOR.JsonUtil.Serialize(published), ref status); // the connect string's status
-        BootstrapMainUI.Instance.FriendStatus = status;
-
-        m_realm.AutoJoinRoom(status);
-        Engine.RunFrames(10);
-
-        Assert.True(PhotonNetwork.connected);
-        Assert.Equal(Player.LocalPlayer.PlayerGUID, PhotonNetwork.AuthValues.UserId);
-        Assert.Same(m_room, m_root.CurrentSubState);
-        Assert.Equal("STORM HALL", m_room.Room.Name);
-        Assert.Equal(Faction.Undead, m_room.Room.Map);
-        Assert.Equal(7, m_room.Room.StatVersion);
-        Assert.True(m_room.RoomExists);
-        Assert.False(m_room.JoinedAsSpectator);
-        Assert.False(m_room.MatchSettings.HasAI);
-        Assert.IsType<VersusMatchSettings>(m_room.MatchSettings);
-        Assert.Null(BootstrapMainUI.Instance.FriendStatus);
-    }
 
     // Connecting from the menus (no friend status) leaves the realm where it is; a status without a known map or
     // stat version opens a neutral arena of stat version 0.
@@ -220,21 +195,7 @@ public class RoomAndTrialTests : IDisposable
         m_root = m_boot.ReturningPlayerToMainMenu();
         Assert.Equal("InRealmState/MainMenuState", Program.StatePath(m_root));
         m_realm = (InRealmState)m_root.CurrentSubState;
-        m_room = SubState<RecordingRoomState>("RecordingRoom", m_root);
-        m_realm.ActiveRoomState = m_room;
-    }
-
-    // A state added to a tree that is awake: registered with its parent as the parent's Awake does for its children.
-    private static T SubState<T>(string name, GameState parent) where T : GameState
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.SetParent(parent.transform, false);
-        T state = go.AddComponent<T>();
-        var subStates = (List<GameState>)TestArena.GetPrivate(parent, "m_subStates");
-        subStates.Add(state);
-        typeof(GameState).GetProperty("ParentState").GetSetMethod(true).Invoke(state, new object[] { parent });
-        return state;
+        m_room = Scene.Room;
     }
 
     // The cards (name, cost, unlock level) in the game's data, as GameplayDataManager holds them.
@@ -309,21 +270,5 @@ public class RoomAndTrialTests : IDisposable
         region.transform.position = point;
         RegionManager.Instance.RegionLayer = 1 << 10;
         return RegionManager.Instance.GetRegionUnderPoint(point);
-    }
-
-    // The room state: keeps what the realm set on it instead of loading the arena.
-    private class RecordingRoomState : ActiveRoomState
-    {
-        protected override void _onEnterState()
-        {
-        }
-
-        protected override void _onUpdateState(float delta)
-        {
-        }
-
-        protected override void _onExitState()
-        {
-        }
     }
 }

@@ -1,8 +1,7 @@
 // J116/J119/J133/J134/J136/J137: realm screens reached from the menus. The settings, comfort, codex and announcements
-// pages are the start's (start/Menus.cs), entered as the menus open them in the start's scene booted to the main menu
-// by MenuHarness; the friends and players pages, which other areas build, through states each test builds under
-// MenuHarness's realm with page prefabs whose buttons, texts and images are filled in. (J131, the achievements screen,
-// is in SettingsScreenTests.)
+// pages (start/Menus.cs), the social and friends list states and pages (start/Online.cs) and the pause menu's players
+// page (start/ArenaScreens.cs) are the start's, entered as the menus open them in the start's scene booted to the main
+// menu by MenuHarness. (J131, the achievements screen, is in SettingsScreenTests.)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -252,7 +251,6 @@ public class ScreenTests : IDisposable
         var friends = SSTP.FriendsManager.Instance.FriendList;
         friends.Add(new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = "pf-ann", Tags = new List<string> { SSTP.SSTPFriend.TAG_FRIENDED } }));
         friends.Add(new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = "pf-bob", Tags = new List<string> { SSTP.SSTPFriend.TAG_INVITE_REQUESTED } }));
-        ControllerManager.Instance.Controllers.PlayersInArenaController = PlayersInArenaPrefab();
 
         var page = UnityEngine.Object.Instantiate(ControllerManager.Instance.Controllers.PlayersInArenaController);
         page.Init(MainUI.Instance.PaperScroll);
@@ -285,9 +283,10 @@ public class ScreenTests : IDisposable
         friends.Add(Friend("pf-ann", "Ann", SSTP.SSTPFriend.TAG_INVITE_SENT));
         friends.Add(Friend("pf-bob", "", SSTP.SSTPFriend.TAG_INVITE_REQUESTED));
         friends.Add(Friend("pf-cid", "Cid", SSTP.SSTPFriend.TAG_INVITE_SENT));
-        var state = m_harness.MenuState<FriendsListState>("FriendsListState");
-        state.ControllerPrefab = FriendsListPrefab(2);
-        state.ReturnState = m_harness.MenuState<GameState>("Social");
+        var social = (SocialState)Scene.MainMenu.SocialState;
+        var state = (FriendsListState)social.FriendsListState;
+        state.ControllerPrefab.FriendListViewportControllerPrefab.GetComponent<FriendsListViewportController>().ItemsPerPage = 2; // the third friend on page two
+        m_harness.Enter(social);
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
         m_harness.Enter(state);
@@ -310,7 +309,7 @@ public class ScreenTests : IDisposable
         Assert.False(canGoBackAPage);
         Assert.Equal(new[] { "Cid: " + sent, "-" }, secondPage);
         Assert.False(viewport.PageRight.interactable);
-        Assert.Equal("Social", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(social, Scene.Realm.CurrentSubState);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -320,18 +319,6 @@ public class ScreenTests : IDisposable
     private static string[] Stats(CodexStatPageController page)
     {
         return page.StatParent.GetComponentsInChildren<CodexStatController>().Select(s => s.StatTitle.text + " " + s.StatNumber.text).ToArray();
-    }
-
-    private PlayersInArenaController PlayersInArenaPrefab()
-    {
-        var row = m_harness.Prefab<PlayerInfoController>("PlayerInfo");
-        row.NewFriendNotification = MenuHarness.UiPart<NewFriendNotification>(row, "NewFriend");
-        row.InviteSentNotification = MenuHarness.UiPart<InviteSentNotification>(row, "InviteSent");
-        var list = m_harness.Prefab<PlayerListController>("PlayerList");
-        var page = m_harness.Prefab<PlayersInArenaController>("PlayersInArena");
-        page.PlayerListControllerPrefab = list.gameObject;
-        page.PlayerInfoPrefab = row.gameObject;
-        return page;
     }
 
     // A god in the room, as a scene holds it (not woken: the list only reads it).
@@ -348,12 +335,11 @@ public class ScreenTests : IDisposable
         return god;
     }
 
-    // The arena's room as the active room state holds it once it has been entered.
+    // The arena's room as the start's room state holds it once it has been entered.
     private void SetActiveRoom(RALRENOR.Room room)
     {
-        var state = m_harness.MenuState<ActiveRoomState>("ArenaRoom");
-        state.Room = room;
-        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, state);
+        Scene.Room.Room = room;
+        typeof(ActiveRoomState).GetProperty("Instance").SetValue(null, Scene.Room);
         m_activeRoomSet = true;
     }
 
@@ -365,32 +351,6 @@ public class ScreenTests : IDisposable
     private static SSTP.SSTPFriend Friend(string id, string name, string tag)
     {
         return new SSTP.SSTPFriend(new PlayFab.ClientModels.FriendInfo { FriendPlayFabId = id, TitleDisplayName = name, Tags = new List<string> { tag } });
-    }
-
-    private FriendsListController FriendsListPrefab(int perPage)
-    {
-        var row = m_harness.Prefab<FriendInfoController>("FriendInfo");
-        row.gameObject.AddComponent<RectTransform>();
-        row.NewFriendNotification = MenuHarness.UiPart<NewFriendNotification>(row, "NewFriend");
-        row.InviteSentNotification = MenuHarness.UiPart<InviteSentNotification>(row, "InviteSent");
-        var viewport = m_harness.Prefab<FriendsListViewportController>("FriendsViewport");
-        viewport.ItemsPerPage = perPage;
-        viewport.InfoPrefab = row.gameObject;
-        viewport.ScrollbarIncrementer = Scrollbar(viewport);
-        var page = m_harness.Prefab<FriendsListController>("FriendsList");
-        page.FriendListViewportControllerPrefab = viewport.gameObject;
-        return page;
-    }
-
-    private static ScrollbarIncrementer Scrollbar(Component list)
-    {
-        var incrementer = MenuHarness.UiPart<ScrollbarIncrementer>(list, "Scrollbar");
-        incrementer.Scrollbar = MenuHarness.UiPart<Scrollbar>(incrementer, "Bar");
-        incrementer.ScrollRect = MenuHarness.UiPart<ScrollRect>(incrementer, "ScrollRect");
-        incrementer.ScrollRect.content = MenuHarness.UiPart<RectTransform>(incrementer.ScrollRect, "Content");
-        incrementer.IncrementButton = MenuHarness.UiPart<Button>(incrementer, "Up");
-        incrementer.DecrementButton = MenuHarness.UiPart<Button>(incrementer, "Down");
-        return incrementer;
     }
 
     private PlayerProfile SavedProfile()

@@ -1,6 +1,7 @@
 // J135/J138/J139: the friends service on the in-process PlayFab and Photon (the invite, accept, unfriend and status
-// cloud scripts run on the PlayFab stand-in), text chat between two chat windows connected to the in-process chat
-// server, and the local player's voice settings.
+// cloud scripts run on the PlayFab stand-in), text chat between the start's chat window (MainUI's, opened by the realm
+// of the start's scene booted to the main menu) and a copy of it, both connected to the in-process chat server, and the
+// local player's voice settings.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon.Chat;
@@ -113,35 +114,39 @@ public class SocialTests : IDisposable
     [Fact]
     public void ChatReachesTheOtherWindowInGlobalAndArenaMessagesOnlyThoseInTheArena()
     {
-        PhotonNetwork.PhotonServerSettings.ChatAppID = Guid.NewGuid().ToString();
-        LoadSettings();
-        var thor = Chat("Thor");
-        var freya = Chat("Freya");
-        Engine.RunFrames(5);
+        using (var boot = new CleanBoot())
+        {
+            boot.ReturningPlayerToMainMenu(); // Thor's game: his chat window opens once the camera has flown in
+            var thor = ChatController.Instance;
+            var freyas = UnityEngine.Object.Instantiate(thor.gameObject, thor.transform.parent); // as the scene holds it
+            CleanBoot.RunUntil(() => thor.gameObject.activeSelf, 200);
+            var freya = Open(freyas, "Freya");
+            Engine.RunFrames(5);
 
-        Say(thor, "hello");
-        string freyaGlobal = freya.CurrentChannelText.text;
-        var keyWhileTyping = LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward);
-        thor.ArenaJoined("STORM HALL");
-        Engine.RunFrames(2);
-        Say(thor, "good game");
-        string freyaAfterArenaMessage = freya.CurrentChannelText.text;
-        freya.ArenaJoined("STORM HALL");
-        Engine.RunFrames(2);
-        string freyaArena = freya.CurrentChannelText.text;
-        thor.ArenaLeft("STORM HALL");
-        Engine.RunFrames(2);
-        thor.InputFieldChat.DeactivateInputField();
-        Engine.RunFrames(2);
+            Say(thor, "hello");
+            string freyaGlobal = freya.CurrentChannelText.text;
+            var keyWhileTyping = LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward);
+            thor.ArenaJoined("STORM HALL");
+            Engine.RunFrames(2);
+            Say(thor, "good game");
+            string freyaAfterArenaMessage = freya.CurrentChannelText.text;
+            freya.ArenaJoined("STORM HALL");
+            Engine.RunFrames(2);
+            string freyaArena = freya.CurrentChannelText.text;
+            thor.ArenaLeft("STORM HALL");
+            Engine.RunFrames(2);
+            thor.InputFieldChat.DeactivateInputField();
+            Engine.RunFrames(2);
 
-        Assert.Contains("hello", freyaGlobal);
-        Assert.Contains("Thor", freyaGlobal);
-        Assert.Equal(KeyCode.None, keyWhileTyping);
-        Assert.DoesNotContain("good game", freyaAfterArenaMessage);
-        Assert.Contains("good game", freyaArena);
-        Assert.Contains("hello", thor.CurrentChannelText.text); // back on Global
-        Assert.DoesNotContain("good game", thor.CurrentChannelText.text);
-        Assert.Equal(KeyCode.W, LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward));
+            Assert.Contains("hello", freyaGlobal);
+            Assert.Contains("Thor", freyaGlobal);
+            Assert.Equal(KeyCode.None, keyWhileTyping);
+            Assert.DoesNotContain("good game", freyaAfterArenaMessage);
+            Assert.Contains("good game", freyaArena);
+            Assert.Contains("hello", thor.CurrentChannelText.text); // back on Global
+            Assert.DoesNotContain("good game", thor.CurrentChannelText.text);
+            Assert.Equal(KeyCode.W, LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward));
+        }
     }
 
     // ---- J139: voice chat ----
@@ -230,41 +235,14 @@ public class SocialTests : IDisposable
         return value;
     }
 
-    // A chat window as the HUD holds it, woken (it hides itself), then opened.
-    private static ChatController Chat(string userName)
+    // Another player's chat window (a copy of the start's), woken (it hides itself), then opened under the player's name.
+    private static ChatController Open(GameObject window, string userName)
     {
-        var go = new GameObject("Chat " + userName);
-        go.SetActive(false);
-        var chat = go.AddComponent<ChatController>();
+        var chat = window.GetComponent<ChatController>();
         chat.UserName = userName;
-        chat.HistoryLengthToFetch = 10;
-        chat.ChatCanvas = Part<GraphicRaycaster>(go, "ChatCanvas").gameObject;
-        chat.ChatCanvas.SetActive(LocalSettings.ChatData.Enabled);
-        chat.ButtonsPanel = Part<GraphicRaycaster>(go, "ButtonsPanel").gameObject;
-        chat.SettingsPanel = Part<RectTransform>(go, "SettingsPanel").gameObject;
-        chat.InputFieldChat = Part<TMP_InputField>(go, "InputFieldChat");
-        chat.CurrentChannelText = Part<TextMeshProUGUI>(go, "CurrentChannelText");
-        chat.ChannelToggleToInstantiate = Part<Toggle>(go, "ChannelToggle");
-        chat.ChannelToggleToInstantiate.gameObject.AddComponent<ChannelSelector>();
-        chat.ChannelToggleToInstantiate.gameObject.SetActive(false);
-        go.SetActive(true);
-        go.SetActive(true);
+        window.SetActive(true);
+        window.SetActive(true);
         return chat;
-    }
-
-    // The local settings as the splash screen loads them (their graphics go to the boot camera rig).
-    private static void LoadSettings()
-    {
-        var main = new GameObject("BootstrapMainUI").AddComponent<BootstrapMainUI>();
-        var rig = new GameObject("CameraRig");
-        rig.SetActive(false);
-        main.CameraRig = rig.AddComponent<VRRig>();
-        var eye = new GameObject("Camera");
-        eye.transform.SetParent(rig.transform);
-        eye.AddComponent<Camera>();
-        eye.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
-        typeof(LocalSettings).GetField("m_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-        LocalSettings.LoadSettings(ScriptableObject.CreateInstance<ShadowPresets>());
     }
 
     private static void Say(ChatController chat, string text)
@@ -272,13 +250,5 @@ public class SocialTests : IDisposable
         chat.InputFieldChat.text = text;
         chat.OnClickSend();
         Engine.RunFrames(3);
-    }
-
-    private static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<RectTransform>();
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 }

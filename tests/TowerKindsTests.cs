@@ -1,6 +1,6 @@
 // J58, J61, J63: flag towers, the electricity tower and pooled projectiles in EntityTests' Arena — towers spawned through
 // EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop; the
-// electricity tower's own parts as the start builds them (UnitViewer.Parts).
+// desktop HUD's tower trackers (Arena.Hud) and the electricity tower's own parts (UnitViewer.Parts) as the start builds them.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -30,28 +30,14 @@ public class TowerKindsTests
         TestArena.DamageNumberPool();
     }
 
-    // The match scene's HUD (its tower trackers) and the boot UI's platform settings.
+    // The start's desktop HUD (its tower trackers, Arena.Hud), asleep as the scene holds it, its trackers full as the
+    // match's start leaves them (GameManager._initHud); and the boot UI's platform settings.
     private static HUDController Hud()
     {
-        var hud = new GameObject("HUD");
-        hud.SetActive(false);
-        HUDController controller = hud.AddComponent<HUDController>();
-        controller.Seat0Towers = new[] { Tracker(hud) };
-        controller.Seat1Towers = new[] { Tracker(hud) };
-        typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, controller);
-        return controller;
-    }
-
-    private static TowerTrackerUI Tracker(GameObject hud)
-    {
-        var go = new GameObject("Tracker");
-        go.transform.SetParent(hud.transform, false);
-        TowerTrackerUI tracker = go.AddComponent<TowerTrackerUI>();
-        tracker.TowerBG = new GameObject("BG").AddComponent<UnityEngine.UI.Image>();
-        tracker.TowerFG = new GameObject("FG").AddComponent<UnityEngine.UI.Image>();
-        tracker.TowerDestroyed = new GameObject("Destroyed").AddComponent<UnityEngine.UI.Image>();
-        tracker.TowerDestroyed.gameObject.SetActive(false);
-        return tracker;
+        HUDController hud = Arena.Hud(new GameObject("Main2DUICanvas").transform, GameManager.Instance.PlayerDataList);
+        typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, hud);
+        hud.ResetTowersToFull();
+        return hud;
     }
 
     private static void BootUi(bool skull)
