@@ -1,7 +1,7 @@
-// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting. The language and key mapping pages are
-// the start's (start/Menus.cs), entered from its settings page; the others are entered through the states each test
-// builds under MenuHarness's realm (the boot scene gives the menu scroll, the player and the systems; the room state
-// there records what it is asked to open).
+// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting, in the start's scene booted to the main
+// menu by MenuHarness: the single-player and practice pages (start/Arena.cs), the create-arena page (start/Online.cs),
+// the language and key mapping pages (start/Menus.cs), entered as the menus open them; the room they open is the
+// start's room state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,29 +39,27 @@ public class MenuTests : IDisposable
     [Fact]
     public void SinglePlayerMenuGoesToPracticeOrTrialsAndBackPopsItsPage()
     {
-        var nav = m_harness.MenuState<SinglePlayerNavState>("SinglePlayerNavState");
-        nav.SinglePlayerControllerPrefab = m_harness.Prefab<SinglePlayerController>("SinglePlayerMenu");
-        nav.ReturnState = m_harness.MenuState<GameState>("Menu");
-        nav.TrialSelectState = m_harness.MenuState<GameState>("Trials");
-        nav.SetupPracticeModeState = m_harness.MenuState<GameState>("Practice");
+        var nav = Arena.SinglePlayer;
         var pageUnder = MainUI.Instance.PaperScroll.PeekPage();
 
-        m_harness.Enter(nav);
-        var menu = (SinglePlayerController)MainUI.Instance.PaperScroll.PeekPage();
-        menu.PracticeButton.onClick.Invoke();
-        Engine.Step();
-        var afterPractice = m_harness.Realm.CurrentSubState.name;
-        m_harness.Enter(nav);
-        menu.TheTrials.onClick.Invoke();
-        Engine.Step();
-        var afterTrials = m_harness.Realm.CurrentSubState.name;
-        m_harness.Enter(nav);
-        menu.BackButton.onClick.Invoke();
+        InputLines.Run("click SinglePlayerButton");
+        Engine.RunFrames(60);
+        InputLines.Run("click PracticeButton");
+        var afterPractice = Scene.Realm.CurrentSubState;
+        Engine.RunFrames(60);
+        InputLines.Run("click BackButton"); // the practice page's
+        Engine.RunFrames(120);
+        InputLines.Run("click TrialsButton");
+        var afterTrials = Scene.Realm.CurrentSubState;
+        Engine.RunFrames(60);
+        InputLines.Run("click BackButton"); // the trials page's
+        Engine.RunFrames(120);
+        InputLines.Run("click BackButton");
         Engine.RunFrames(120);
 
-        Assert.Equal("Practice", afterPractice);
-        Assert.Equal("Trials", afterTrials);
-        Assert.Equal("Menu", m_harness.Realm.CurrentSubState.name);
+        Assert.Same(nav.SetupPracticeModeState, afterPractice);
+        Assert.Same(nav.TrialSelectState, afterTrials);
+        Assert.Same(Scene.MainMenu, Scene.Realm.CurrentSubState);
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
@@ -70,38 +68,27 @@ public class MenuTests : IDisposable
     [Fact]
     public void PracticeStartsFromTheDefaultsAndCreateOpensAnOfflinePracticeRoomWithTheChoices()
     {
-        var setup = m_harness.MenuState<SetupPracticeModeState>("SetupPracticeModeState");
-        var prefab = m_harness.Prefab<SetupPracticeModeController>("PracticeMenu");
-        prefab.MapFactions = new[] { Faction.Human, Faction.Undead, Faction.Demon };
-        prefab.MapToggle = ToggleGroupOf(prefab, "MapToggle", 3);
-        prefab.OpponentToggle = ToggleGroupOf(prefab, "OpponentToggle", 3);
-        prefab.DifficultyButtonImages = new List<Image> { MenuHarness.UiPart<Image>(prefab, "Easy"), MenuHarness.UiPart<Image>(prefab, "Medium"), MenuHarness.UiPart<Image>(prefab, "Hard") };
-        prefab.Defaults = ScriptableObject.CreateInstance<PracticeDefaults>();
-        prefab.Defaults.Map = Faction.Demon;
-        prefab.Defaults.AIFaction = Faction.Undead;
-        prefab.Defaults.Difficulty = 0.5f;
-        setup.ControllerPrefab = prefab;
-
-        m_harness.Enter(setup);
+        InputLines.Run("click SinglePlayerButton");
+        Engine.RunFrames(60);
+        InputLines.Run("click PracticeButton");
+        Engine.RunFrames(60);
         var menu = (SetupPracticeModeController)MainUI.Instance.PaperScroll.PeekPage();
         var defaults = new object[] { menu.SelectedMapFaction, menu.OpponentFaction, menu.Difficulty };
         var highlighted = menu.DifficultyButtonImages.Select(i => i.enabled).ToArray();
-        menu.MapToggle.GetComponentsInChildren<Toggle>()[1].isOn = true;
-        menu.OpponentToggle.GetComponentsInChildren<Toggle>()[2].isOn = true;
-        menu.HardButton.onClick.Invoke();
-        menu.PlayButton.onClick.Invoke();
-        Engine.Step();
+        foreach (var line in new[] { "click UndeadMap", "click DemonOpponent", "click HardButton", "click CreateButton" })
+            InputLines.Run(line);
 
-        Assert.Equal(new object[] { Faction.Demon, Faction.Undead, 0.5f }, defaults);
-        Assert.Equal(new[] { false, true, false }, highlighted);
+        Assert.Equal(new object[] { Faction.Human, Faction.Undead, 0f }, defaults); // PracticeDefaults.json
+        Assert.Equal(new[] { true, false, false }, highlighted);
         Assert.Equal(new[] { false, false, true }, menu.DifficultyButtonImages.Select(i => i.enabled).ToArray());
         Assert.True(PhotonNetwork.offlineMode);
-        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
-        Assert.Equal(ScriptLocalization.MNU_Practice, m_harness.Room.Room.Name);
-        Assert.Equal(Faction.Undead, m_harness.Room.Room.Map);
-        Assert.True(m_harness.Room.IsPracticeRoom);
-        Assert.False(m_harness.Room.RoomExists);
-        var match = Assert.IsType<PracticeMatchSettings>(m_harness.Room.MatchSettings);
+        var room = Scene.Room;
+        Assert.Same(room, m_harness.Root.CurrentSubState);
+        Assert.Equal(ScriptLocalization.MNU_Practice, room.Room.Name);
+        Assert.Equal(Faction.Undead, room.Room.Map);
+        Assert.True(room.IsPracticeRoom);
+        Assert.False(room.RoomExists);
+        var match = Assert.IsType<PracticeMatchSettings>(room.MatchSettings);
         Assert.Equal(Faction.Demon, Private(match, "m_opponentFaction"));
         Assert.Equal(1f, Private(match, "m_difficulty"));
     }
@@ -112,27 +99,24 @@ public class MenuTests : IDisposable
     public void CreateArenaNamesItFromTheRoomNamesAndOpensAPrivateVersusRoom()
     {
         RoomNames(new[] { "TST_Adj_Storm" }, new[] { "TST_Noun_Hall" });
-        var create = m_harness.MenuState<CreateRoomState>("CreateRoomState");
-        create.ControllerPrefab = m_harness.Prefab<CreateRoomController>("CreateRoomMenu");
-        create.ControllerPrefab.ArenaToggle = ToggleGroupOf(create.ControllerPrefab, "ArenaToggle", 2);
 
-        m_harness.Enter(create);
+        m_harness.Enter(((JoinRoomState)Scene.MainMenu.CreateOrJoinRoomState).CreateRoomState);
         var menu = (CreateRoomController)MainUI.Instance.PaperScroll.PeekPage();
         var nameShown = menu.RoomName;
         var typeAtFirst = menu.ArenaType;
-        menu.ArenaToggle.GetComponentsInChildren<Toggle>()[1].isOn = true;
-        menu.Createbutton.onClick.Invoke();
-        Engine.Step();
+        InputLines.Run("click PrivateToggle");
+        InputLines.Run("click Createbutton");
 
         Assert.Equal("STORMY HALL", nameShown);
         Assert.Equal(CreateRoomController.eArenaType.Public, typeAtFirst);
-        Assert.Same(m_harness.Room, m_harness.Menus.CurrentSubState);
-        Assert.Equal("STORMY HALL", m_harness.Room.Room.Name);
-        Assert.Equal(CreateRoomController.eArenaType.Private, m_harness.Room.Room.ArenaType);
-        Assert.Equal(7, m_harness.Room.Room.StatVersion);
-        Assert.False(m_harness.Room.RoomExists);
-        Assert.False(m_harness.Room.IsPracticeRoom);
-        Assert.IsType<VersusMatchSettings>(m_harness.Room.MatchSettings);
+        var room = Scene.Room;
+        Assert.Same(room, m_harness.Root.CurrentSubState);
+        Assert.Equal("STORMY HALL", room.Room.Name);
+        Assert.Equal(CreateRoomController.eArenaType.Private, room.Room.ArenaType);
+        Assert.Equal(7, room.Room.StatVersion);
+        Assert.False(room.RoomExists);
+        Assert.False(room.IsPracticeRoom);
+        Assert.IsType<VersusMatchSettings>(room.MatchSettings);
     }
 
     // ---- J17: room model ----
@@ -305,19 +289,5 @@ public class MenuTests : IDisposable
         go.SetActive(false);
         go.AddComponent<DebugRoomNameInit>().RoomNameData = names;
         go.SetActive(true);
-    }
-
-    // A toggle group with its toggles as children, all off. (The toggles are left out of the group: the engine
-    // stand-in counts a child toggle as enabled during its page's Awake, before its OnEnable has registered it with
-    // the group, so turning it on there fails; in Unity it is not yet active and enabled at that point.)
-    private static ToggleGroup ToggleGroupOf(Component page, string name, int count)
-    {
-        var group = MenuHarness.UiPart<ToggleGroup>(page, name);
-        for (int i = 0; i < count; i++)
-        {
-            var toggle = MenuHarness.UiPart<Toggle>(group, name + i);
-            toggle.isOn = false;
-        }
-        return group;
     }
 }
