@@ -6,16 +6,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RALRENOR;
 using RALRENOR.GameStates;
 using RALRENOR.OptNet;
 using RALRENOR.UI;
 using RALRENOR.UI.Controllers;
 using RALRENOR.Units.Data;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class ScreenTests : IDisposable

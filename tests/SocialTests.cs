@@ -10,9 +10,7 @@ using PlayFab.ClientModels;
 using RALRENOR;
 using RALRENOR.UI.Controllers;
 using SSTP;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class SocialTests : IDisposable
