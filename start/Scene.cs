@@ -49,6 +49,7 @@ public static class Scene
     public static GameObject Systems { get; private set; }
     public static TheTrialsData TrialsData { get; private set; }
     public static GameObject Realm3D { get; private set; }
+    public static Camera MainCamera { get; private set; }
 
     public static GameState Build()
     {
@@ -238,6 +239,7 @@ public static class Scene
         Systems = systems;
         TrialsData = trialsData;
         Realm3D = realmContent;
+        MainCamera = mainCamera;
         Menus.Build();
         Trials.Build();
         Online.Build();

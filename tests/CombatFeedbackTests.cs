@@ -1,6 +1,7 @@
 // J156 combat impact sounds (a tower hit through Tower.TakeDamage → CombatImpactAudioManager.PlayAudioEvent posts
-// Play_<Attack>_Hits_<Hit>), J110 health bars (HealthBarBuilder.AddHealthBar/RemoveHealthBar/Update build one mesh of
-// the visible bars and their level stars) and damage numbers (DamageNumber.SetDamageNumber).
+// Play_<Attack>_Hits_<Hit> from the start's impact table), J110 health bars (HealthBarBuilder.AddHealthBar/
+// RemoveHealthBar/Update build one mesh of the visible bars and their level stars) and damage numbers
+// (DamageNumber.SetDamageNumber).
 using System.Collections.Generic;
 using RALRENOR;
 using RALRENOR.Audio;
@@ -11,21 +12,16 @@ using Xunit;
 public class CombatFeedbackTests
 {
     [Fact]
-    public void TowerHitPostsTheAttackersOnHitSoundUnlessEitherSideIsIgnored()
+    public void TowerHitPostsTheAttackersOnHitSoundFromTheStartsTableAndNoneWithoutAnAttacker()
     {
         var arena = new TestArena();
         AkSoundEngine.PostedEvents.Clear();
-        // The scene's audio manager with its attack and hit kinds per entity type.
+        // The scene's audio manager with the start's attack and hit kinds per entity type.
         Object.DestroyImmediate(CombatImpactAudioManager.Instance.gameObject);
         typeof(CombatImpactAudioManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
         var audio = new GameObject("CombatAudio");
         audio.SetActive(false);
-        audio.AddComponent<CombatImpactAudioManager>().EntityTypes = new Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>
-        {
-            { EntityType.Unit | EntityType.Giant, new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = CombatImpactAudioManager.EntityAudioType.Punch } },
-            { EntityType.Archer, new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = CombatImpactAudioManager.EntityAudioType.Ignore } },
-            { EntityType.Tower | EntityType.CannonTower, new CombatImpactAudioManager.EntityAudioHitPair { HitAudioType = CombatImpactAudioManager.EntityAudioType.Stone } },
-        };
+        audio.AddComponent<CombatImpactAudioManager>().EntityTypes = Ambient.ImpactTable();
         audio.SetActive(true);
         var prefab = arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
         arena.StartFighting();
@@ -36,9 +32,9 @@ public class CombatFeedbackTests
         tower.TakeDamage(arena.Gods[0], Vector3.zero, 10f, false, entityType: EntityType.Archer);
         tower.TakeDamage(arena.Gods[0], Vector3.zero, 10f, false, entityType: EntityType.None);
 
-        AkPostedEvent posted = Assert.Single(AkSoundEngine.PostedEvents, e => e.EventName != null && e.EventName.Contains("_Hits_"));
-        Assert.Equal("Play_Punch_Hits_Stone", posted.EventName);
-        Assert.Same(tower.gameObject, posted.GameObject);
+        var hits = AkSoundEngine.PostedEvents.FindAll(e => e.EventName != null && e.EventName.Contains("_Hits_"));
+        Assert.Equal(new[] { "Play_Punch_Hits_Stone", "Play_Arrow_Hits_Stone" }, hits.ConvertAll(e => e.EventName).ToArray());
+        Assert.Same(tower.gameObject, hits[0].GameObject);
     }
 
     [Fact]

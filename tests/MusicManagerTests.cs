@@ -1,4 +1,5 @@
-// J153: match music — Play(Category) posts the category's Wwise event, crossfading out the one before; Stop.
+// J153: match music — Play(Category) posts the category's Wwise event (the start's music manager's), crossfading out the
+// one before; Stop.
 using UnityEngine;
 using Xunit;
 
@@ -12,12 +13,7 @@ public class MusicManagerTests
         AkSoundEngine.PostedEvents.Clear();
         AkSoundEngine.EventActions.Clear();
         m_music = new GameObject("Music").AddComponent<MusicManager>();
-        m_music.PeacetimeMusicEvent = new AK.Wwise.Event { Name = "Play_Music_Peacetime" };
-        m_music.PrepareForWarMusicEvent = new AK.Wwise.Event { Name = "Play_Music_Prepare" };
-        m_music.WarMusicEvent = new AK.Wwise.Event { Name = "Play_Music_War" };
-        m_music.WinMusicEvent = new AK.Wwise.Event { Name = "Play_Music_Win" };
-        m_music.LostMusicEvent = new AK.Wwise.Event { Name = "Play_Music_Lost" };
-        m_music.SuddenDeathMusicEvent = new AK.Wwise.Event { Name = "Play_Music_SuddenDeath" };
+        Ambient.Music(m_music); // the events the start's systems give it
     }
 
     [Fact]
@@ -48,7 +44,7 @@ public class MusicManagerTests
             m_music.Play(category);
         }
 
-        Assert.Equal(new[] { "Play_Music_Peacetime", "Play_Music_Prepare", "Play_Music_War", "Play_Music_Win", "Play_Music_Lost", "Play_Music_SuddenDeath" },
+        Assert.Equal(new[] { "Play_Music_Peacetime", "Play_Music_PrepareForWar", "Play_Music_War", "Play_Music_Win", "Play_Music_Lost", "Play_Music_SuddenDeath" },
             AkSoundEngine.PostedEvents.ConvertAll(e => e.EventName).ToArray());
     }
 

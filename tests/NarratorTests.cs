@@ -24,14 +24,6 @@ public class NarratorTests
         m_narrator.AudioPlayer = m_player;
     }
 
-    private static AudioEvent WwiseEvent(string name)
-    {
-        var e = ScriptableObject.CreateInstance<AudioEvent>();
-        e.UseWwiseEvent = true;
-        e.WwiseEvent = new AK.Wwise.Event { Name = name };
-        return e;
-    }
-
     // The hook table is serialized data set in the inspector.
     private void SetHooks(Hook[] hooks, AudioEvent[] events)
     {
@@ -43,7 +35,7 @@ public class NarratorTests
     [Fact]
     public void HookPlaysItsMappedWwiseEventOnTheNarrator()
     {
-        SetHooks(new[] { Hook.YouLost, Hook.YouWon }, new[] { WwiseEvent("Play_VO_YouLost"), WwiseEvent("Play_VO_YouWon") });
+        Ambient.NarratorLines(m_player); // the lines the start's narrator has
 
         Narrator.Instance.Play(Hook.YouWon);
 

@@ -1,8 +1,8 @@
 // J71 unit rendering and animation (BasicUnitRenderer on a spawned unit, its events from RALRENORAnimationBehaviour,
 // hit flashes; the baked SimpleAnimator from LoadFromStream), J73 visual effect utilities (ObjectPool/ObjectPoolManager,
-// LootShooter.Fire, DelayedActionBehaviour.AddAction, Explosion), J157 ambient creatures (pigs turned demonic through
-// FireFromSkyManager.OnSpellTriggered) and J158 ambient effects and scene look (AmbientEffectManager.Update,
-// TransitionMaskFX.TransitionIn/TransitionOut).
+// LootShooter.Fire, DelayedActionBehaviour.AddAction, Explosion), J157 ambient creatures (the start's table: pigs turned
+// demonic and a chicken roasted through FireFromSkyManager.OnSpellTriggered) and J158 ambient effects and scene look
+// (the start's AmbientEffectManager.Update, TransitionMaskFX.TransitionIn/TransitionOut).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -250,124 +250,88 @@ public class WorldEffectsTests
 
     // ---- J157 ----
 
-    private static AmbientPig Pig(string name, Vector3 pos, BoxCollider pen, GameObject mate)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.position = pos;
-        var agent = go.AddComponent<UnityEngine.AI.NavMeshAgent>();
-        var walk = go.AddComponent<AmbientNavMeshWalkMovement>();
-        walk.Agent = agent;
-        walk.BoundsCollider = pen;
-        var pig = go.AddComponent<AmbientPig>();
-        pig.AmbientMovement = walk;
-        pig.Animator = go.AddComponent<Animator>();
-        pig.PigModel = new GameObject("Pig");
-        pig.PigModel.transform.SetParent(go.transform, false);
-        pig.DemonPigModel = new GameObject("DemonPig");
-        pig.DemonPigModel.transform.SetParent(go.transform, false);
-        pig.DemonPigModel.SetActive(false);
-        pig.DemonPigAnimator = pig.DemonPigModel.AddComponent<Animator>();
-        pig.MutatePFX = new GameObject("Mutate");
-        pig.MutatePFX.SetActive(false);
-        pig.PigMate = mate;
-        pig.IdleTimeRange = pig.SplootTimeRange = pig.RollTimeRange = new Vector2(5f, 5f);
-        pig.RoastedWwiseEvent = "Play_Pig_Mutate";
-        go.SetActive(true);
-        return pig;
-    }
-
+    // The start's table: two pigs and a chicken in their pen in the no man's land, with their listeners.
     [Fact]
-    public void FireFromSkyTurnsThePigsInItsBlastDemonicAndStopsTheAmbienceOnlyWhenAllAre()
+    public void FireFromSkyTurnsThePigsInItsBlastDemonicRoastsTheChickenAndStopsEachAmbienceOnlyWhenAllAreCaught()
     {
         UnityEngine.AI.NavMesh.RemoveAllNavMeshData();
-        var pen = new GameObject("Pen").AddComponent<BoxCollider>();
-        pen.size = new Vector3(0.2f, 0.2f, 0.2f);
-        pen.transform.position = new Vector3(0f, 0f, 0f);
-        var mate = new GameObject("Mate");
-        mate.transform.position = new Vector3(50f, 0f, 0f);
-        AmbientPig near = Pig("Near", Vector3.zero, pen, mate);
-        AmbientPig far = Pig("Far", Vector3.zero, pen, mate);
-        var listenerGo = new GameObject("Pigs");
-        listenerGo.SetActive(false);
-        var listener = listenerGo.AddComponent<AmbientPigListener>();
-        listener.PigList = new List<AmbientPig> { near, far };
-        listener.PigAmbWwiseEventStart = "Play_Pigs";
-        listener.PigAmbWwiseEventStop = "Stop_Pigs";
-        listenerGo.SetActive(true);
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        GameObject table = Ambient.TableLife(prefabs.transform);
+        table.SetActive(true);
         Engine.RunFrames(2);
-        far.transform.position = new Vector3(20f, 0f, 0f);
+        var pigs = table.GetComponentInChildren<AmbientPigListener>().PigList;
+        AmbientPig near = pigs[0], far = pigs[1];
+        AmbientChicken chicken = table.GetComponentInChildren<AmbientChicken>();
+        Vector3 blast = near.transform.position;
+        far.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(blast + new Vector3(20f, 0f, 0f));
+        chicken.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(blast);
 
-        FireFromSkyManager.Instance.TriggerSpell(Vector3.zero, 3f);
+        FireFromSkyManager.Instance.TriggerSpell(blast, 3f);
         bool facing = near.CurrentBehaviour == AmbientPig.PigBehaviour.FacingDestiny && near.MutatePFX.activeSelf;
-        bool stoppedAfterFirst = AkSoundEngine.PostedEvents.Exists(e => e.EventName == "Stop_Pigs");
+        bool pigsStoppedAfterFirst = AkSoundEngine.PostedEvents.Exists(e => e.EventName == "Stop_Pigs_Ambience");
         Engine.RunFrames(120); // 1.5 s of facing its destiny
-        far.transform.position = Vector3.zero;
-        FireFromSkyManager.Instance.TriggerSpell(Vector3.zero, 3f);
+        far.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(blast);
+        FireFromSkyManager.Instance.TriggerSpell(blast, 3f);
 
         Assert.True(facing);
-        Assert.False(stoppedAfterFirst);
+        Assert.False(pigsStoppedAfterFirst);
         Assert.True(near.IsDemon);
         Assert.True(near.DemonPigModel.activeSelf);
         Assert.False(near.PigModel.activeSelf);
         Assert.Same(near.DemonPigAnimator, near.Animator);
         Assert.Equal(AmbientPig.PigBehaviour.FacingDestiny, far.CurrentBehaviour);
         Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Play_Pig_Mutate" && e.GameObject == near.gameObject);
-        Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Stop_Pigs");
+        Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Stop_Pigs_Ambience");
+        Assert.Equal(AmbientChicken.ChickenBehaviour.Roasted, chicken.CurrentBehaviour);
+        Assert.False(chicken.ChickenModel.activeSelf);
+        Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Play_Chicken_Roast" && e.GameObject == chicken.gameObject);
+        Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Stop_Chickens_Ambience");
     }
 
     // ---- J158 ----
 
-    private class Ember : AmbientEffect
-    {
-        public Vector3 Rotation;
-        public override void SetupEffect(Vector3 rotation) { Rotation = rotation; }
-        public void End() { _endEffect(); Destroy(gameObject); }
-    }
-
+    // The start's realm effects: risen crypt effects at three spawn points, each lasting a few seconds.
     [Fact]
-    public void AmbientEffectsAppearAtTheOneSpawnPointEachSpawnTimeAndOnlyWhenItIsFree()
+    public void AmbientEffectsAppearAtFreeSpawnPointsAfterTheirSpawnTimeAndFreeThemWhenTheyEnd()
     {
-        var root = new GameObject("Effects");
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var root = new GameObject("Realm");
         root.SetActive(false);
-        var manager = root.AddComponent<AmbientEffectManager>();
-        var point = new GameObject("Point").transform;
-        point.position = new Vector3(1, 0, 2);
-        var prefabGo = new GameObject("EmberPrefab");
-        prefabGo.SetActive(false);
-        manager.SpawnPositions = new List<Transform> { point };
-        manager.EffectsToInstantiate = new List<AmbientEffect> { prefabGo.AddComponent<Ember>() };
-        manager.MinSpawnTime = manager.MaxSpawnTime = 0.5f;
-        manager.MaxRotationY = 90f;
+        AmbientEffectManager manager = Ambient.Effects(root.transform, prefabs.transform);
         root.SetActive(true);
 
-        Engine.RunFrames(15);
-        int beforeTime = point.childCount;
-        Engine.RunFrames(60);
-        int whileTaken = point.childCount;
-        var first = point.GetComponentInChildren<Ember>(true);
-        first.End();
-        Engine.RunFrames(60);
+        Engine.RunFrames(90); // 1.8 s, within the shortest spawn time
+        int early = root.GetComponentsInChildren<AmbientEffect>().Length;
+        var seen = new HashSet<AmbientEffect>();
+        int mostAtAPoint = 0;
+        for (int frame = 0; frame < 1500; frame++)
+        {
+            Engine.Step();
+            foreach (Transform point in manager.SpawnPositions)
+                mostAtAPoint = Math.Max(mostAtAPoint, point.GetComponentsInChildren<AmbientEffect>().Length);
+            seen.UnionWith(root.GetComponentsInChildren<AmbientEffect>());
+        }
 
-        Assert.Equal(0, beforeTime);
-        Assert.Equal(1, whileTaken);
-        Assert.InRange(first.Rotation.y, 0f, 90f);
-        Assert.Equal(0f, first.Rotation.x);
-        Assert.Equal(1, point.childCount);
-        Assert.NotSame(first, point.GetComponentInChildren<Ember>(true));
+        Assert.Equal(0, early);
+        Assert.Equal(1, mostAtAPoint);
+        Assert.True(seen.Count > manager.SpawnPositions.Count); // points freed by ended effects were taken again
+        foreach (var effect in seen)
+        {
+            Vector3 turn = ((RisenCryptAmbientEffect)effect).RootForRotation.localEulerAngles;
+            Assert.Equal(0f, turn.x, 3);
+            Assert.Equal(0f, turn.z, 3);
+        }
     }
 
     [Fact]
     public void TransitionMaskFadesOverItsTimeEachWayAndSaysWhenDone()
     {
-        var go = new GameObject("Mask");
-        go.SetActive(false);
-        var fx = go.AddComponent<TransitionMaskFX>();
-        fx.MaskObject = new GameObject("MaskMesh");
-        MeshRenderer mesh = fx.MaskObject.AddComponent<MeshRenderer>();
-        mesh.sharedMaterial = new Material(Shader.Find("Standard"));
-        fx.MaxTime = 1f;
-        go.SetActive(true);
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        TransitionMaskFX fx = UnityEngine.Object.Instantiate(Ambient.TransitionMaskPrefab(prefabs.transform));
+        MeshRenderer mesh = fx.MaskObject.GetComponent<MeshRenderer>();
         int done = 0;
         fx.OnTransitionComplete += () => done++;
 

@@ -1,6 +1,8 @@
 // Stand-in for Unity's audio (UnityEngine.AudioSource, AudioClip, AudioListener, AudioRolloffMode and
 // UnityEngine.Audio's AudioMixer, AudioMixerGroup, AudioMixerSnapshot): no sound is output. Values set are kept;
 // a source plays from Play until its clip's length has passed in game time (Time.time), scaled by its pitch.
+// Every clip a source starts is recorded in AudioSource.Played (a stand-in addition, as the Wwise stand-in's
+// AkSoundEngine.PostedEvents).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Audio;
@@ -57,6 +59,9 @@ namespace UnityEngine
         private float m_startTime;
         private float m_pausedAt;
         private float m_oneShotEnd = -1f;
+
+        /// <summary>Every clip started by Play or PlayOneShot, with its source, in order (stand-in addition).</summary>
+        public static readonly List<KeyValuePair<AudioSource, AudioClip>> Played = new List<KeyValuePair<AudioSource, AudioClip>>();
 
         public AudioClip clip
         {
@@ -127,6 +132,10 @@ namespace UnityEngine
             m_playing = m_clip != null;
             m_paused = false;
             m_startTime = Time.time;
+            if (m_playing)
+            {
+                Played.Add(new KeyValuePair<AudioSource, AudioClip>(this, m_clip));
+            }
         }
 
         public void Play(ulong delay)
@@ -148,6 +157,7 @@ namespace UnityEngine
             }
             float end = Time.time + clip.length / Mathf.Max(Mathf.Abs(m_pitch), 0.0001f);
             m_oneShotEnd = Mathf.Max(m_oneShotEnd, end);
+            Played.Add(new KeyValuePair<AudioSource, AudioClip>(this, clip));
         }
     }
 
