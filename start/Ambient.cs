@@ -461,10 +461,13 @@ public static class Ambient
 
     // ---- After each frame ----
 
-    // A fireball falls under gravity (the engine's physics, which the stand-in doesn't simulate) until it strikes a
-    // collider; then the start logs what the stand-ins recorded and what the ambient life and the bloom chose.
+    // While the start's scene is there: a fireball falls under gravity (the engine's physics, which the stand-in
+    // doesn't simulate) until it strikes a collider; then the start logs what the stand-ins recorded and what the
+    // ambient life and the bloom chose.
     static void FrameEnded()
     {
+        if (s_table == null)
+            return;
         foreach (var fireball in Object.FindObjectsOfType<FireFromSkyFireball>())
             Fall(fireball);
         var posted = AkSoundEngine.PostedEvents;
