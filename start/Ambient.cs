@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using AnimationEvent = UnityEngine.AnimationEvent;
+using Impact = RALRENOR.Audio.CombatImpactAudioManager.EntityAudioType;
 using Object = UnityEngine.Object;
 
 public static class Ambient
@@ -179,20 +180,17 @@ public static class Ambient
     // and are flesh unless listed, towers shoot and are stone, traps are never struck.
     public static Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair> ImpactTable()
     {
-        var attacks = new Dictionary<EntityType, CombatImpactAudioManager.EntityAudioType>
+        var attacks = new Dictionary<EntityType, Impact>
         {
-            { EntityType.Giant, CombatImpactAudioManager.EntityAudioType.Punch }, { EntityType.Hulk, CombatImpactAudioManager.EntityAudioType.Punch },
-            { EntityType.UndyingHorror, CombatImpactAudioManager.EntityAudioType.Punch }, { EntityType.IceGolem, CombatImpactAudioManager.EntityAudioType.Ice },
-            { EntityType.Archer, CombatImpactAudioManager.EntityAudioType.Arrow }, { EntityType.ArcherGuard, CombatImpactAudioManager.EntityAudioType.Arrow },
+            { EntityType.Giant, Impact.Punch }, { EntityType.Hulk, Impact.Punch }, { EntityType.UndyingHorror, Impact.Punch },
+            { EntityType.IceGolem, Impact.Ice }, { EntityType.Archer, Impact.Arrow }, { EntityType.ArcherGuard, Impact.Arrow },
         };
-        var hits = new Dictionary<EntityType, CombatImpactAudioManager.EntityAudioType>
+        var hits = new Dictionary<EntityType, Impact>
         {
-            { EntityType.Warrior, CombatImpactAudioManager.EntityAudioType.Metal }, { EntityType.HammerKnight, CombatImpactAudioManager.EntityAudioType.Metal },
-            { EntityType.FortifyAttacker, CombatImpactAudioManager.EntityAudioType.Metal }, { EntityType.WarBot, CombatImpactAudioManager.EntityAudioType.Metal },
-            { EntityType.Skeleton, CombatImpactAudioManager.EntityAudioType.Bone }, { EntityType.Lich, CombatImpactAudioManager.EntityAudioType.Bone },
-            { EntityType.Necromancer, CombatImpactAudioManager.EntityAudioType.Bone }, { EntityType.NecroSpawn, CombatImpactAudioManager.EntityAudioType.Bone },
-            { EntityType.Hulk, CombatImpactAudioManager.EntityAudioType.Ooze }, { EntityType.UndyingHorror, CombatImpactAudioManager.EntityAudioType.Ooze },
-            { EntityType.IceGolem, CombatImpactAudioManager.EntityAudioType.Ice },
+            { EntityType.Warrior, Impact.Metal }, { EntityType.HammerKnight, Impact.Metal }, { EntityType.FortifyAttacker, Impact.Metal },
+            { EntityType.WarBot, Impact.Metal }, { EntityType.Skeleton, Impact.Bone }, { EntityType.Lich, Impact.Bone },
+            { EntityType.Necromancer, Impact.Bone }, { EntityType.NecroSpawn, Impact.Bone }, { EntityType.Hulk, Impact.Ooze },
+            { EntityType.UndyingHorror, Impact.Ooze }, { EntityType.IceGolem, Impact.Ice },
         };
         var table = new Dictionary<EntityType, CombatImpactAudioManager.EntityAudioHitPair>();
         foreach (EntityType type in Enum.GetValues(typeof(EntityType)))
@@ -200,11 +198,11 @@ public static class Ambient
             if (type >= EntityType.TypeMask)
                 continue;
             bool unit = type < EntityType.FlagTower, tower = type >= EntityType.FlagTower && type < EntityType.SpikesTrap;
-            CombatImpactAudioManager.EntityAudioType attack, hit;
+            Impact attack, hit;
             if (!attacks.TryGetValue(type, out attack))
-                attack = unit ? CombatImpactAudioManager.EntityAudioType.Sword : CombatImpactAudioManager.EntityAudioType.Default;
+                attack = unit ? Impact.Sword : Impact.Default;
             if (!hits.TryGetValue(type, out hit))
-                hit = unit ? CombatImpactAudioManager.EntityAudioType.Flesh : tower ? CombatImpactAudioManager.EntityAudioType.Stone : CombatImpactAudioManager.EntityAudioType.Ignore;
+                hit = unit ? Impact.Flesh : tower ? Impact.Stone : Impact.Ignore;
             table[type] = new CombatImpactAudioManager.EntityAudioHitPair { AttackAudioType = attack, HitAudioType = hit };
         }
         return table;
@@ -232,6 +230,8 @@ public static class Ambient
             if (!done.Add(data))
                 continue;
             int look = Array.IndexOf(sceneFactions, pair.Key);
+            if (look < 0)
+                continue;
             data.SkyMaterial = pair.Key == Faction.Invalid ? skies.FetchSkyMaterial(SkyType.SceneType.PlayerRealm) : skies.FetchSkyMaterial(pair.Key);
             data.fogColour = fogColours[look];
             data.fogMode = pair.Key == Faction.Undead ? FogMode.ExponentialSquared : FogMode.Linear;
