@@ -4,9 +4,11 @@
 //   hold K          hold key K down until "release K"
 //   release K       let key K go
 //   mouse X Y       move the mouse to screen position X, Y
+//   type TEXT       type TEXT (into the focused input field)
 //   click           click the left mouse button where the mouse is
 //   click NAME      click the active button whose GameObject is named NAME
 //   quit            quit the game (Application.Quit, as the window's close button)
+//   console LINE    type LINE into the developer console (SmartConsole) and press Enter
 //   # ...           a comment
 using System;
 using UnityEngine;
@@ -36,6 +38,9 @@ public static class InputLines
             case "release":
                 Input.SimulateKeyUp(Input.KeyFromName(arg));
                 break;
+            case "type":
+                Input.SimulateTyping(arg);
+                break;
             case "mouse":
                 var xy = arg.Split(' ');
                 Input.SimulateMousePosition(new Vector3(float.Parse(xy[0]), float.Parse(xy[1]), 0f));
@@ -53,6 +58,9 @@ public static class InputLines
                 break;
             case "quit":
                 Application.Quit();
+                break;
+            case "console":
+                SmartConsole.ExecuteLine(arg);
                 break;
             default:
                 Debug.LogWarning("Unknown input line: " + line);

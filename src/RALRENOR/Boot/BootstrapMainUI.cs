@@ -81,6 +81,7 @@ namespace RALRENOR
 
 			Instance = this;
 			DontDestroyOnLoad(gameObject);
+			RALRENORDebug.Init();
 
 			if (PlatformSettings == null)
 			{
@@ -90,6 +91,16 @@ namespace RALRENOR
 			if (EventSystem == null)
 			{
 				EventSystem = FindObjectOfType<EventSystem>();
+			}
+
+			// Joining a friend's game: Steam starts the game with the connect string of the friend's presence.
+			string[] args = System.Environment.GetCommandLineArgs();
+			int joinGame = System.Array.IndexOf(args, "-joingame");
+			if (joinGame >= 0 && joinGame + 1 < args.Length)
+			{
+				FriendStatus friendStatus = new FriendStatus();
+				JsonUtil.Deserialize(args[joinGame + 1], ref friendStatus);
+				FriendStatus = friendStatus;
 			}
 		}
 
