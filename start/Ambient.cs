@@ -144,14 +144,6 @@ public static class Ambient
         return audioEvent;
     }
 
-    // An animator state's sound, posted as the state begins (the scrolls' opening and closing).
-    public static AudioStateBehavior StateSound(string wwiseEvent)
-    {
-        var sound = ScriptableObject.CreateInstance<AudioStateBehavior>();
-        sound.onEnterEvent = wwiseEvent;
-        return sound;
-    }
-
     // A hook's silent clips: three takes, played in a random order that doesn't repeat one.
     static AudioEvent ClipEvent(string name)
     {

@@ -332,9 +332,9 @@ public static class Scene
         controller.AddParameter("ScrollLeft", AnimatorControllerParameterType.Trigger);
         controller.AddParameter("ScrollRight", AnimatorControllerParameterType.Trigger);
         controller.AddState("Closed", 0.5f);
-        controller.AddState("Opening", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollStartedOpening, true), Ambient.StateSound("Play_UI_Scroll_Open"));
+        controller.AddState("Opening", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollStartedOpening, true));
         controller.AddState("Opened", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollOpened, true));
-        controller.AddState("Closing", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollClosed, false), Ambient.StateSound("Play_UI_Scroll_Close"));
+        controller.AddState("Closing", 0.5f, false, null, null, ScrollEvent(PaperScrollAnimBehaviour.AnimEvent.ScrollClosed, false));
         controller.AddTransition("Closed", "Opening", -1f, "Opened", AnimatorConditionMode.If, 0f);
         controller.AddTransition("Opening", "Opened", 1f);
         controller.AddTransition("Opened", "Closing", -1f, "Opened", AnimatorConditionMode.IfNot, 0f);
