@@ -490,7 +490,7 @@ public static class Ambient
                     Debug.Log("#AMBIENT# " + effect.name + " appears at " + effect.transform.parent.name + ", turned " + effect.GetComponent<RisenCryptAmbientEffect>().RootForRotation.localEulerAngles);
             }
         }
-        if (s_table != null && s_table.activeInHierarchy)
+        if (s_table.activeInHierarchy)
         {
             foreach (var pig in s_table.GetComponentsInChildren<AmbientPig>())
                 LogAnimal(pig, pig.CurrentBehaviour + (pig.IsDemon ? " (demon)" : ""));
@@ -523,7 +523,7 @@ public static class Ambient
             fireball.transform.position += step;
     }
 
-    // Music, the narrator's lines and stops are logged each time; any other sound the first time it plays.
+    // Music and the narrator's lines are logged each time; any other sound the first time it plays.
     static void LogSound(string sound, GameObject source)
     {
         bool always = source != null && ((MusicManager.Instance != null && source == MusicManager.Instance.gameObject) || (Narrator.Instance != null && source == Narrator.Instance.gameObject));
