@@ -459,6 +459,43 @@ public static class Ambient
         return chicken;
     }
 
+    // ---- The Witches Tower's spirits (--scene spirits) ----
+
+    // The spirits' own scene: the Witches Tower's floor and ceiling, the spirit that wanders between them, the marker of
+    // its next waypoint, and the camera that the spirit manager keeps turned to the spirit (it takes the main camera,
+    // so it stands in a scene of its own). Returns the scene's root state, which has no sub-states.
+    public static RALRENOR.GameStates.GameState BuildSpirits()
+    {
+        var scene = Scene.NewObject("WitchesTowerScene", null);
+        scene.SetActive(false);
+        var camera = Scene.Add<Camera>("Main Camera", scene.transform);
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 6f, -20f);
+        var manager = Scene.Add<SpiritManager>("SpiritManager", scene.transform);
+        manager.WitchesTower = Scene.NewObject("WitchesTower", scene.transform).transform;
+        manager.WitchesTowerCeiling = Scene.NewObject("WitchesTowerCeiling", manager.WitchesTower).transform;
+        manager.WitchesTowerCeiling.localPosition = new Vector3(0f, 12f, 0f);
+        manager.MinRadius = 4f;
+        manager.MaxRadius = 8f;
+        manager.WaypoinyVisualization = Scene.NewObject("Waypoint", scene.transform);
+        manager.path = new List<Transform>();
+        var spirit = Scene.Add<Spirit>("Spirit", scene.transform);
+        spirit.SpiritOverlord = manager;
+        spirit.Speed = 3f;
+        spirit.SinSpeed = 0.02f;
+        spirit.transform.position = new Vector3(6f, 4f, 0f);
+        spirit.WaypointDistance = 1f;
+        manager.Spirit = spirit.transform;
+        scene.SetActive(true);
+        // Once a second: where the spirit is, the waypoint it heads for, and whether the camera looks at it.
+        Engine.FrameEnded += () =>
+        {
+            if (Time.frameCount % 50 == 0)
+                Debug.Log("#SPIRIT# at " + spirit.transform.position + ", heading for " + manager.WaypoinyVisualization.transform.position + ", camera on it: " + (Vector3.Angle(camera.transform.forward, spirit.transform.position - camera.transform.position) < 1f));
+        };
+        return Scene.NewObject("GameStates", null).AddComponent<RALRENOR.GameStates.GameState>();
+    }
+
     // ---- After each frame ----
 
     // While the start's scene is there: a fireball falls under gravity (the engine's physics, which the stand-in
