@@ -207,12 +207,13 @@ public static class Ambient
     {
         var skies = ScriptableObject.CreateInstance<SkyData>();
         skies.SkyMatList = new List<SkyType>();
-        var sceneTypes = new[] { SkyType.SceneType.PlayerRealm, SkyType.SceneType.HumanArena, SkyType.SceneType.UndeadArena, SkyType.SceneType.DemonArena };
-        var sceneFactions = new[] { Faction.Invalid, Faction.Human, Faction.Undead, Faction.Demon };
-        var fogColours = new[] { new Color(0.6f, 0.7f, 0.8f), new Color(0.7f, 0.75f, 0.6f), new Color(0.3f, 0.4f, 0.35f), new Color(0.5f, 0.2f, 0.1f) };
+        // The online arenas' neutral table has no scene type of its own: it is listed as a Human arena.
+        var sceneTypes = new[] { SkyType.SceneType.PlayerRealm, SkyType.SceneType.HumanArena, SkyType.SceneType.UndeadArena, SkyType.SceneType.DemonArena, SkyType.SceneType.HumanArena };
+        var sceneFactions = new[] { Faction.Invalid, Faction.Human, Faction.Undead, Faction.Demon, Faction.Neutral };
+        var fogColours = new[] { new Color(0.6f, 0.7f, 0.8f), new Color(0.7f, 0.75f, 0.6f), new Color(0.3f, 0.4f, 0.35f), new Color(0.5f, 0.2f, 0.1f), new Color(0.6f, 0.6f, 0.6f) };
         for (int i = 0; i < sceneTypes.Length; i++)
         {
-            var sky = new Material(Shader.Find("Skybox/6 Sided")) { name = sceneTypes[i] + "Sky" };
+            var sky = new Material(Shader.Find("Skybox/6 Sided")) { name = (sceneFactions[i] == Faction.Neutral ? "Neutral" : sceneTypes[i].ToString()) + "Sky" };
             skies.SkyMatList.Add(new SkyType { SkyMaterial = sky, sceneType = sceneTypes[i], Faction = sceneFactions[i] });
         }
         var done = new HashSet<SceneData>(); // a scene that several factions share takes the first one's look
