@@ -74,9 +74,10 @@ public static class Arena
         new object[] { CardName.DarkShroud, typeof(StatusEffectSpell), EntityType.None, CardType.MinorSpell },
     };
 
-    // What the other areas' files build on: the single-player page's state, the map systems prefab, the decks and
-    // the card prefabs.
+    // What the other areas' files build on: the single-player page's state, the room and map systems prefabs, the decks
+    // and the card prefabs.
     public static SinglePlayerNavState SinglePlayer { get; private set; }
+    public static GameObject RoomSystems { get; private set; }
     public static GameObject MapSystems { get; private set; }
     public static Dictionary<Faction, CardList> Decks { get; private set; }
     public static List<NetEntity> NetPrefabs { get; private set; }
@@ -187,6 +188,24 @@ public static class Arena
         deckRepository.UndeadCardList = decks[Faction.Undead];
         deckRepository.DemonCardList = decks[Faction.Demon];
         deckRepository.ReservesCardList = ScriptableObject.CreateInstance<CardList>();
+        // GameManager runs the room's matches: it lives as long as the room, while each arena load (an arena choice, a
+        // trial's restart) replaces the map systems under it.
+        var gm = Add<GameManager>("GameManager", roomSystems.transform);
+        gm.gameObject.AddComponent<PhotonView>();
+        gm.PlayerDataList = playerData;
+        gm.FactionInfoList = realm.FactionInfoList;
+        gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
+        gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
+        gm.ChooseFactionControllerPrefab.FactionInfoList = realm.FactionInfoList;
+        gm.ChooseFactionControllerPrefab.HumanButton = Add<Button>("HumanFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.UndeadButton = Add<Button>("UndeadFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.DemonButton = Add<Button>("DemonFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
+        gm.ChooseArenaControllerPrefab = ChooseArenaPage(prefabs, realm.FactionInfoList);
+        gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
+        gm.BeginRoundControllerPrefab = BeginNextRoundPage(prefabs);
+        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
         room.RoomSystemsPrefab = roomSystems;
         var mapSystems = NewObject("MapSystems", prefabs);
         // A card's units spawn in the formation that fits their number (one unit a card here).
@@ -211,22 +230,6 @@ public static class Arena
         impacts.EntityTypes = new Dictionary<EntityType, RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair>(); // each card's entity: the default hit sounds
         foreach (var card in Cards)
             impacts.EntityTypes[(EntityType)card[2]] = new RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair();
-        var gm = Add<GameManager>("GameManager", mapSystems.transform);
-        gm.gameObject.AddComponent<PhotonView>();
-        gm.PlayerDataList = playerData;
-        gm.FactionInfoList = realm.FactionInfoList;
-        gm.Rewards = ScriptableObject.CreateInstance<XpRewards>();
-        gm.ChooseFactionControllerPrefab = Add<ChooseFactionController>("ChooseFaction", prefabs);
-        gm.ChooseFactionControllerPrefab.FactionInfoList = realm.FactionInfoList;
-        gm.ChooseFactionControllerPrefab.HumanButton = Add<Button>("HumanFactionButton", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseFactionControllerPrefab.UndeadButton = Add<Button>("UndeadFactionButton", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseFactionControllerPrefab.DemonButton = Add<Button>("DemonFactionButton", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseFactionControllerPrefab.RandomButton = Add<Button>("RandomFactionButton", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseFactionControllerPrefab.gameObject.AddComponent<AutoPressController>().CountDownTimerText = Add<TextMeshProUGUI>("CountDown", gm.ChooseFactionControllerPrefab.transform);
-        gm.ChooseArenaControllerPrefab = ChooseArenaPage(prefabs, realm.FactionInfoList);
-        gm.WaitingForPlayersControllerPrefab = Add<Controller>("WaitingForPlayers", prefabs);
-        gm.BeginRoundControllerPrefab = BeginNextRoundPage(prefabs);
-        JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Scene.DataFolder, "GameManager.json")), gm);
         controllers.EndOfMatchController = EndOfMatch(prefabs, playerData, realm.FactionInfoList, room.MaskList);
         room.MapSystemsPrefab = mapSystems;
 
@@ -276,6 +279,7 @@ public static class Arena
         Resources.Register("CommonData", data);
         Resources.Register("AIMapCommonData", aiCommon);
         SinglePlayer = single;
+        RoomSystems = roomSystems;
         MapSystems = mapSystems;
         Decks = decks;
         NetPrefabs = netPrefabs;

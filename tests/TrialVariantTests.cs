@@ -141,13 +141,24 @@ public class TrialVariantTests : IDisposable
 
         game.RequestLeaveGame(Player.LocalPlayer.God, GameManager.LeaveReason.Restart);
         CleanBoot.RunUntil(() => game.GameState == GameManager.State.ChangingArenas, 300);
+        GameManager.State reloading = game.GameState;
+        int round = game.RoundNumber;
+        int score = game.GetScoreForSeat(0);
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.WaitingForFactionChoices, 600); // the trial's arena reloaded
+        InputLines.Run("wait 60");
+        InputLines.Run("click HumanFactionButton");
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 1200);
 
         Assert.True(fledFromFirst);
         Assert.Equal(GameManager.State.War, afterEmptyStronghold); // the king had left it: no win
-        Assert.Equal(GameManager.State.ChangingArenas, game.GameState); // the trial's arena reloads for the replay
+        Assert.Equal(GameManager.State.ChangingArenas, reloading); // the trial's arena reloads for the replay
+        Assert.Equal(0, round);
+        Assert.Equal(0, score);
+        Assert.Same(game, GameManager.Instance); // the room's GameManager replays the trial on the reloaded table
+        Assert.Equal(GameManager.State.War, game.GameState);
         Assert.Equal(0, game.RoundNumber);
-        Assert.Equal(0, game.GetScoreForSeat(0));
         Assert.NotSame(mode, game.GameModeInstance);
+        Assert.Equal(2, EnemyStrongholds().Count(tower => !tower.IsDestroyed()));
         Assert.Empty(TheTrialsInstance.Instance.CurrentTrial.MatchResults.Where(r => r.IsWin));
     }
 
