@@ -51,7 +51,7 @@ public static class Arena
         new object[] { CardName.Giant, typeof(Giant), EntityType.Giant, CardType.Unit },
         new object[] { CardName.Bomber, typeof(Bomber), EntityType.Bomber, CardType.Unit },
         new object[] { CardName.FortifyAttacker, typeof(FortifyAttacker), EntityType.FortifyAttacker, CardType.Unit },
-        new object[] { CardName.TowerDestroyer, typeof(TowerDestroyer), EntityType.TowerDestroyer, CardType.Unit },
+        new object[] { CardName.TowerDestroyer, typeof(TowerDestroyer), EntityType.TowerDestroyer, CardType.Tower },
         new object[] { CardName.Skeleton, typeof(Skeleton), EntityType.Skeleton, CardType.Unit },
         new object[] { CardName.Necromancer, typeof(Necromancer), EntityType.Necromancer, CardType.Unit },
         new object[] { CardName.Necro_Spawn, typeof(NecroSpawn), EntityType.NecroSpawn, CardType.Unit },
@@ -124,9 +124,10 @@ public static class Arena
 
         var netList = ScriptableObject.CreateInstance<NetEntityList>();
         var netPrefabs = new List<NetEntity>();
+        var explosions = new List<GameObject>();
         foreach (var card in Cards)
         {
-            var prefab = CardPrefab((CardName)card[0], (Type)card[1], prefabs);
+            var prefab = CardPrefab((CardName)card[0], (Type)card[1], prefabs, explosions);
             netPrefabs.Add(prefab);
             data.CardToEntityMap.Add((EntityType)card[2]);
             if ((CardName)card[0] == CardName.FlagTower)
@@ -144,6 +145,10 @@ public static class Arena
             data.EntityData.Add(element.Data);
             data.AllCards.Add(element);
         }
+        // What the entities' parts spawn: the Necromancer's minions, the Risen Crypt's skeletons, Fortify's beams.
+        netPrefabs[(int)CardName.Necromancer].GetComponent<SummonProperties>().Minion = netPrefabs[(int)CardName.Necro_Spawn];
+        ((RisenCrypt)netPrefabs[(int)CardName.RisenCrypt]).UnitToSpawn = (Entity)netPrefabs[(int)CardName.Skeleton];
+        ((FortifySpell)netPrefabs[(int)CardName.Fortify]).SpawnedEntity = netPrefabs[(int)CardName.FortifyAttacker];
         var strongholds = new Dictionary<Faction, NetEntity>();
         foreach (var faction in new[] { Faction.Human, Faction.Undead, Faction.Demon })
         {
@@ -217,7 +222,14 @@ public static class Arena
         oneUnit.FallbackAgentType = MediumAgent;
         NewObject("Slot", oneUnit.transform);
         aiCommon.FormationManager = Add<FormationManager>("FormationManager", mapSystems.transform);
-        aiCommon.FormationManager.Formations = new[] { oneUnit.gameObject };
+        var formations = new List<GameObject> { oneUnit.gameObject }; // and the formations that the summoners' minions take
+        foreach (var prefab in netPrefabs)
+        {
+            var summon = prefab.GetComponent<SummonProperties>();
+            if (summon != null)
+                formations.Add(summon.Formation);
+        }
+        aiCommon.FormationManager.Formations = formations.ToArray();
         Add<UnitGroupManager>("UnitGroupManager", mapSystems.transform);
         Add<EntityManager>("EntityManager", mapSystems.transform);
         Add<FortificationManager>("FortificationManager", mapSystems.transform);
@@ -225,7 +237,10 @@ public static class Arena
         Add<ProjectileManager>("ProjectileManager", mapSystems.transform);
         Add<SpellManager>("SpellManager", mapSystems.transform);
         Add<StatusAreaEffectManager>("StatusAreaEffectManager", mapSystems.transform);
-        Add<ExplosionManager>("ExplosionManager", mapSystems.transform).ExplosionPrefabs.Add(prefabs.Find("FlagTowerExplosion").gameObject);
+        var explosionManager = Add<ExplosionManager>("ExplosionManager", mapSystems.transform);
+        explosionManager.ExplosionPrefabs.Add(prefabs.Find("FlagTowerExplosion").gameObject);
+        explosionManager.ExplosionPrefabs.AddRange(explosions);
+        Add<StatusEffectClientManager>("StatusEffectClientManager", mapSystems.transform); // the status effects' index for the network
         var impacts = Add<RALRENOR.Audio.CombatImpactAudioManager>("CombatImpactAudio", mapSystems.transform);
         impacts.EntityTypes = new Dictionary<EntityType, RALRENOR.Audio.CombatImpactAudioManager.EntityAudioHitPair>(); // each card's entity: the default hit sounds
         foreach (var card in Cards)
@@ -587,10 +602,13 @@ public static class Arena
     }
 
     // A card's entity as its prefab has it: units a renderer, collider, body and agent; towers a visuals root and
-    // a body; traps a trigger; projectile towers a launch point and a projectile.
-    internal static NetEntity CardPrefab(CardName name, Type type, Transform prefabs)
+    // a body; traps a trigger; projectile towers a launch point and a projectile; and the entity's own parts, moves and
+    // special values (below). The effects that it plays by name go into the explosions list. An entity kind without a
+    // card (CardName.Invalid) is named by its kind.
+    internal static NetEntity CardPrefab(CardName card, Type type, Transform prefabs, List<GameObject> explosions, string name = null)
     {
-        var go = NewObject(name.ToString(), prefabs);
+        name = name ?? card.ToString();
+        var go = NewObject(name, prefabs);
         go.AddComponent<PhotonView>();
         go.AddComponent<AudioSource>();
         if (typeof(Unit).IsAssignableFrom(type))
@@ -674,7 +692,7 @@ public static class Arena
         var spell = entity as Spell;
         if (spell != null)
         {
-            spell.GoogleSheetSpellName = name.ToString();
+            spell.GoogleSheetSpellName = name;
             spell.SpellBattleStats = ScriptableObject.CreateInstance<SpellBattleStats>();
         }
         var asEntity = entity as Entity;
@@ -688,11 +706,454 @@ public static class Arena
             for (int level = 0; level < 4; level++)
                 asEntity.AllBattleStats.BattleStats.Add(new UnitBattleStats());
             asEntity.m_entityType = typeof(Unit).IsAssignableFrom(type) ? EntityType.Unit : typeof(Tower).IsAssignableFrom(type) ? EntityType.Tower : EntityType.Trap;
-            asEntity.CardName = name;
-            asEntity.SpreadsheetName = name.ToString().ToLower();
+            asEntity.CardName = card;
+            asEntity.SpreadsheetName = name.ToLower();
+            Specials(asEntity);
         }
+        Parts(entity, prefabs, explosions);
+        if (unit != null)
+            Moves(unit);
         return entity;
     }
+
+    // What an entity class reads of its own prefab beyond what every card's prefab holds: effects, projectiles,
+    // beams, status effects, the minions it summons. Explosions that ExplosionManager plays by name go into its list.
+    public static void Parts(NetEntity entity, Transform prefabs, List<GameObject> explosions)
+    {
+        var go = entity.gameObject;
+        var renderer = go.GetComponent<RALRENOR.Units.Renderers.BasicUnitRenderer>();
+        if (renderer != null)
+            renderer.ExplosionPrefab = Blast(entity.name + "Explosion", prefabs, explosions); // where its shot lands, or it blows up
+        var warCleric = entity as WarCleric;
+        if (warCleric != null)
+        {
+            warCleric.PulseVisual = Pulse(go.transform, 4f);
+            warCleric.WarClericHeal = NewObject("WarClericHeal", prefabs);
+        }
+        var bomber = entity as Bomber;
+        if (bomber != null)
+            bomber.BomberDeath = NewObject("BomberDeath", prefabs);
+        var lich = entity as Lich;
+        if (lich != null)
+        {
+            lich.LichBeam = Add<ArcReactor_Arc>("LichBeam", prefabs);
+            lich.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            lich.ParticleAttractPoint = go.transform;
+            lich.DeathSpawnLocation = go.transform;
+            lich.LichDeath = Add<ParticleSystem>("LichDeath", go.transform);
+        }
+        var demonMage = entity as DemonMage;
+        if (demonMage != null)
+        {
+            demonMage.OrbVisuals = NewObject("Orb", prefabs);
+            demonMage.ChannelingPosition = NewObject("ChannelingPosition", go.transform).transform;
+            demonMage.ChannelingEffect = Add<ParticleSystem>("ChannelingEffect", prefabs);
+            demonMage.DemonLightning = Add<ArcReactor_Arc>("DemonLightning", prefabs);
+            demonMage.TeleportArc = Add<ArcReactor_Arc>("TeleportArc", prefabs);
+            demonMage.ChargeUpCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            demonMage.CastedScaleInCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            demonMage.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        }
+        var demonLord = entity as DemonLord;
+        if (demonLord != null)
+        {
+            demonLord.SwipeEffect = Add<ParticleSystem>("Swipe", prefabs);
+            demonLord.LandingExplosion = Blast<Explosion>("DemonLanding", prefabs, explosions);
+            demonLord.DivebombOffsetCurve = AnimationCurve.Constant(0f, 1f, 0f);
+            demonLord.DiveSpeed = 4f;
+            demonLord.SpawnRiseSpeed = 2f;
+            demonLord.SpawnRiseDeceleration = 1f;
+        }
+        var necromancer = entity as Necromancer;
+        if (necromancer != null)
+        {
+            var summon = go.AddComponent<SummonProperties>();
+            summon.Formation = FormationPrefab("Formation_Necro", prefabs, Vector3.zero, new Vector3(-0.3f, 0f, -0.3f), new Vector3(0.3f, 0f, -0.3f), new Vector3(0f, 0f, -0.6f),
+                new Vector3(-0.6f, 0f, -0.6f), new Vector3(0.6f, 0f, -0.6f), new Vector3(-0.3f, 0f, -0.9f), new Vector3(0.3f, 0f, -0.9f), new Vector3(0f, 0f, -1.2f), new Vector3(-0.6f, 0f, -1.2f), new Vector3(0.6f, 0f, -1.2f));
+            necromancer.MovementFormation = summon.Formation;
+        }
+        var horror = entity as UndyingHorror;
+        if (horror != null)
+        {
+            var cocoon = Add<UndyingHorrorCocoon>("Cocoon", prefabs);
+            cocoon.CocoonAnimator = cocoon.gameObject.AddComponent<Animator>();
+            cocoon.CocoonAnimator.runtimeAnimatorController = CocoonAnimations();
+            cocoon.SpawnCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            cocoon.ScaleUpTime = 0.2f;
+            cocoon.HatchExplosion = Blast<Explosion>("CocoonHatch", prefabs, explosions);
+            cocoon.PopInEffect = Blast<Explosion>("CocoonPopIn", prefabs, explosions);
+            cocoon.ExplosionPoint = cocoon.transform;
+            horror.HorrorCocoon = cocoon;
+            horror.HorrorBody = Add<UndyingHorrorBody>("HorrorBody", prefabs);
+            horror.HorrorBody.FlightTime = 0.4f;
+            horror.CocoonExplosion = Blast<Explosion>("CocoonBurst", prefabs, explosions);
+            horror.DripEffect = Add<ParticleSystem>("Drip", go.transform);
+            horror.RisingDripEffect = Add<ParticleSystem>("RisingDrip", go.transform);
+            horror.SpawnRiseSpeed = 1f;
+            horror.RiseDecelearation = 4f;
+        }
+        var witch = entity as Witch;
+        if (witch != null)
+        {
+            witch.WitchSpawnEffect = Blast("WitchRise", prefabs, explosions);
+            witch.WitchDeath = NewObject("WitchDeath", prefabs);
+            var skull = Projectile<WitchSkull>("WitchSkull", prefabs);
+            skull.Visuals = NewObject("SkullVisuals", skull.transform);
+            skull.FlySpeed = 2f;
+            witch.ProjectilePrefab = skull.gameObject;
+            witch.AttackStatusEffect = Effect("Hexed", 5f, AttributeModifier.ModifierType.Slow, 0.5f, prefabs);
+        }
+        var golem = entity as IceGolem;
+        if (golem != null)
+        {
+            golem.UnbrokenIceSpike = NewObject("IceSpike", prefabs);
+            RuntimePerformanceConfigs.Instance.Desktop.IceGolemBrokenSpike = NewObject("IceSpikeBroken", prefabs);
+            golem.DeathGibs = NewObject("IceGibs", prefabs);
+            golem.ProjectilePrefab = Projectile<IceGolemAttack>("IceShot", prefabs).gameObject;
+            var aura = go.AddComponent<StatusEffectArea>();
+            aura.Status = Effect("Chilled", 1f, AttributeModifier.ModifierType.Slow, 0.5f, prefabs);
+            aura.Indefinite = true;
+        }
+        var warBot = entity as WarBot;
+        if (warBot != null)
+        {
+            warBot.SpineTransform = NewObject("Spine", go.transform).transform;
+            warBot.ProjectileLaunchPoint = warBot.SpineTransform;
+            var laser = Projectile<Laser>("Laser", prefabs);
+            laser.LaserBeam = Add<ArcReactor_Arc>("LaserBeam", prefabs);
+            laser.BeamCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            laser.LaserRadius = 0.1f;
+            warBot.ProjectilePrefab = laser.gameObject;
+            warBot.WarbotVisuals = Add<WarBotTargettingVisuals>("Reticle", prefabs);
+            warBot.WarbotVisuals.particleEffect = warBot.WarbotVisuals.gameObject.AddComponent<ParticleSystem>();
+            warBot.ChargeUpEffect = Add<ParticleSystem>("ChargeUp", go.transform);
+            warBot.OverheatEffect = Add<ParticleSystem>("Overheat", go.transform);
+            warBot.SparkEffect = Add<ParticleSystem>("Sparks", go.transform);
+            warBot.SmokeEffectLarge = Add<ParticleSystem>("SmokeLarge", go.transform);
+            warBot.SmokeEffectSmall = Add<ParticleSystem>("SmokeSmall", go.transform);
+            warBot.DeathExplosion = Blast<Explosion>("WarBotBlast", prefabs, explosions);
+            warBot.LanceTime = 0.1f;
+            warBot.LineOfSightTimer = 1f;
+            warBot.TrackingSpeedMultiplier = 1f;
+            warBot.UpperTargetAngleLimit = 60f;
+            warBot.LowerTargetAngleLimit = 60f;
+            warBot.TargetInFrontAngleLimit = 10f;
+            warBot.MinInterval = 5f;
+            warBot.MaxInterval = 5f;
+        }
+        var hammerKnight = entity as HammerKnight;
+        if (hammerKnight != null)
+            hammerKnight.attackParticleEffect = Add<ParticleSystem>("HammerImpact", go.transform);
+        var fleshLobber = entity as FleshLobber;
+        if (fleshLobber != null)
+        {
+            fleshLobber.RocksPrefab = NewObject("LobberRocks", prefabs);
+            go.AddComponent<RALRENOR.Util.DeathOMaticScript>();
+        }
+        var demonWorm = entity as DemonWorm;
+        if (demonWorm != null)
+        {
+            demonWorm.RocksPrefab = NewObject("WormRocks", prefabs);
+            go.AddComponent<RALRENOR.Util.DeathOMaticScript>();
+            demonWorm.AttackStatusEffect = Effect("Burning", 3f, AttributeModifier.ModifierType.DamageOverTime, 1f, prefabs);
+        }
+        if (entity is TowerDestroyer)
+            ((TowerDestroyer)entity).Target = ProjectileTower.TargetType.Tower; // it shoots at towers
+        var riftBombard = entity as RiftBombard;
+        if (riftBombard != null)
+            riftBombard.VoidEffect = Add<ParticleSystem>("Void", go.transform);
+        var fortifyAttacker = entity as FortifyAttacker;
+        if (fortifyAttacker != null)
+        {
+            fortifyAttacker.ChildParticles = new[] { Add<ParticleSystem>("Shield", go.transform) };
+            go.AddComponent<RALRENOR.Pathfinding.ImmoblePathFinder>(); // it hangs over its tower
+        }
+        var crypt = entity as RisenCrypt;
+        if (crypt != null)
+        {
+            crypt.SpawnPositions = new List<Transform> { NewObject("SpawnPosition", go.transform).transform };
+            crypt.SpawnPositions[0].localPosition = new Vector3(0f, 0f, 0.4f);
+            crypt.EffectToScale = NewObject("Glow", go.transform);
+            crypt.EffectMinScale = 0.5f;
+            crypt.EffectMaxScale = 1f;
+        }
+        var totem = entity as RageTotem;
+        if (totem != null)
+        {
+            totem.StatusEffectToUse = Effect("Enraged", 5f, AttributeModifier.ModifierType.DamageIncrease, 0f, prefabs);
+            totem.StatusEffectToUse.AttributeModifiers.Add(new AttributeModifier { TypeOfModifier = AttributeModifier.ModifierType.MoveSpeedIncrease });
+            totem.StatusEffectToUse.AttributeModifiers.Add(new AttributeModifier { TypeOfModifier = AttributeModifier.ModifierType.AttackSpeedIncrease });
+            totem.VisualField = NewObject("Field", go.transform);
+            totem.FireMesh = Add<MeshRenderer>("Fire", go.transform);
+            totem.FireMesh.sharedMaterial = new Material(Shader.Find("Standard"));
+            totem.TotemMesh = Add<MeshRenderer>("Totem", go.transform);
+            totem.TotemMesh.sharedMaterial = new Material(Shader.Find("Standard"));
+            totem.FireColors = new RageTotemColorSet();
+            totem.VoidColors = new RageTotemColorSet();
+            totem.BurstEffect = Add<ParticleSystem>("Burst", go.transform);
+            totem.UsesRoot = NewObject("TotemUses", go.transform).transform;
+            totem.UsesText = Add<TMPro.TextMeshPro>("UsesText", totem.UsesRoot);
+        }
+        var electricity = entity as ElectricityTower;
+        if (electricity != null)
+        {
+            electricity.LightningEmitters = new[] { NewObject("Emitter", go.transform).transform };
+            electricity.LightningPrefab = Add<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>("ElectricBolt", prefabs).gameObject;
+        }
+        var lightning = entity as LightningTrap;
+        if (lightning != null)
+        {
+            lightning.LightningPrefab = Add<DigitalRuby.ThunderAndLightning.LightningBoltPrefabScript>("LightningStrike", prefabs).gameObject;
+            lightning.LightningParticleEffect = NewObject("LightningSparks", prefabs);
+        }
+        var trigger = go.GetComponentInChildren<TrapTrigger>(true);
+        if (trigger != null)
+            trigger.GetComponent<Collider>().isTrigger = true; // an enemy walking into it sets the trap off
+        var statusTrap = entity as StatusEffectTrap;
+        if (statusTrap != null)
+            statusTrap.StatusEffectToApply = Effect("ManaCatalysed", 5f, AttributeModifier.ModifierType.ManaCatalyst, 0f, prefabs);
+        var catalyst = entity as ManaCatalyst;
+        if (catalyst != null)
+        {
+            catalyst.TriggerEffect = Add<ParticleSystem>("CatalystTrigger", prefabs);
+            catalyst.ExplosionEffect = Add<ParticleSystem>("CatalystBurst", prefabs);
+        }
+        var scatter = entity as ScatterSpikeTrap;
+        if (scatter != null)
+        {
+            scatter.ScatterObject = Add<MegaScatterObject>("Scatter", go.transform);
+            scatter.ScatterObject.shape = NewObject("ScatterShape", scatter.ScatterObject.transform);
+            for (int i = 0; i < 4; i++)
+                Add<Spike>("Spike" + i, scatter.ScatterObject.transform).gameObject.AddComponent<Animator>();
+            scatter.SpecialHitSpike = Add<Spike>("HitSpike", prefabs);
+            scatter.SpecialHitSpike.gameObject.AddComponent<Animator>();
+        }
+        var fireFromSky = entity as FireFromSkySpell;
+        if (fireFromSky != null)
+        {
+            fireFromSky.FireballPrefab = Add<FireFromSkyFireball>("Fireball", prefabs).gameObject;
+            fireFromSky.FireballPrefab.GetComponent<FireFromSkyFireball>().AudioEvent = new AK.Wwise.Event();
+            fireFromSky.FireballPrefab.AddComponent<SphereCollider>().radius = 0.2f;
+            fireFromSky.FireballPrefab.AddComponent<Rigidbody>();
+        }
+        var fortify = entity as FortifySpell;
+        if (fortify != null)
+        {
+            fortify.PulseVisual = Pulse(go.transform, 5f);
+            fortify.PulseDelay = 0.5f;
+            fortify.DestroyDelay = 3f; // the pulse outlives the spell's own effect
+        }
+        if (fortify != null)
+            fortify.FriendlyStatus = Effect("Fortified", 5f, AttributeModifier.ModifierType.DamageReduction, 0f, prefabs);
+        var statusSpell = entity as StatusEffectSpell;
+        if (statusSpell != null && fortify == null)
+        {
+            statusSpell.EnemyStatus = Effect("Shrouded", 5f, AttributeModifier.ModifierType.Slow, 0f, prefabs);
+            statusSpell.EnemyStatus.AttributeModifiers.Add(new AttributeModifier { TypeOfModifier = AttributeModifier.ModifierType.DamageOverTime });
+        }
+    }
+
+    // The moves of a unit's own goals in its animator (Arena.CardPrefab's, which spawns, idles and attacks): each a state
+    // that the renderer's trigger enters, whose clip sends the events that the goal waits for.
+    static void Moves(RALRENOR.Units.Unit unit)
+    {
+        var animator = unit.GetComponent<Animator>();
+        if (animator == null || animator.runtimeAnimatorController == null)
+            return;
+        var controller = animator.runtimeAnimatorController;
+        var spawn = System.Array.Find(controller.animationClips, clip => clip.name == "Spawn");
+        if (unit is Witch)
+            spawn.events = new[] { UnitEvent("bobStarted", 0.5f), UnitEvent("cackle", 0.6f), UnitEvent("SpawnComplete", 1f) };
+        if (unit is DemonLord)
+        {
+            spawn.events = new[] { UnitEvent("leaveGround", 0.1f), UnitEvent("riseFinished", 0.8f), UnitEvent("SpawnComplete", 1f) };
+            Move(controller, "Launch", 1f, UnitEvent("leaveGround", 0.2f), UnitEvent("launchComplete", 0.8f));
+            Move(controller, "Divebomb", 0.5f, UnitEvent("divebombStart", 0.1f));
+            Move(controller, "EndDivebomb", 0.5f, UnitEvent("landingComplete", 0.4f));
+            Move(controller, "Land", 0.6f, UnitEvent("landingStart", 0.1f), UnitEvent("landingComplete", 0.5f));
+            Move(controller, "EndLand", 0.3f);
+        }
+        if (unit is IceGolem)
+        {
+            unit.GetComponent<RALRENOR.Units.Renderers.BasicUnitRenderer>().AttackAnimNames = new[] { "Attack", "Attack2" };
+            Move(controller, "Attack2", 0.6f, UnitEvent("meleeAttack", 0.3f), UnitEvent("attackFinished", 0.6f));
+        }
+        if (unit is Necromancer)
+            Move(controller, "Summon", 1f, UnitEvent("summonStarted", 0.3f), UnitEvent("summonFinished", 0.8f));
+        // A charge (a Skeleton's leap too) and its blow.
+        Move(controller, "Charge", 0.5f);
+        Move(controller, "ChargeAttack", 0.6f, UnitEvent("meleeAttack", 0.3f), UnitEvent("attackFinished", 0.6f));
+    }
+
+    // A move that a trigger of its name enters from any state, back to idle when its clip ends.
+    static void Move(RuntimeAnimatorController controller, string name, float length, params AnimationEvent[] events)
+    {
+        var clip = new AnimationClip { name = name, length = length };
+        clip.events = events;
+        controller.AddParameter(name, AnimatorControllerParameterType.Trigger);
+        controller.AddState(name, 0f, false, clip);
+        controller.AddTransition(null, name, -1f, name, AnimatorConditionMode.If, 0f);
+        controller.AddTransition(name, "Idle", 1f);
+    }
+
+    // The values that an entity's own moves read and the shipped sheet leaves empty (the viewer reads its own sheet,
+    // "UnitViewer", which the shipped data lacks, so its entities keep their prefabs' values): the keywords of the
+    // chargers, the crypt's spawning, the totem's rage, the catalyst's uses and mana, the horror's cocoon, the demon
+    // lord's dive, and the kinds' own attacks.
+    internal static void Specials(Entity entity)
+    {
+        if (entity is Skeleton || entity is HammerKnight)
+            entity.KeywordStats.Charger = true;
+        if (entity is FortifyAttacker)
+            entity.KeywordStats.NoPathfinder = true;
+        foreach (var stats in entity.AllBattleStats.BattleStats)
+        {
+            if (entity is Skeleton || entity is HammerKnight)
+            {
+                stats.UnitChargeRange = 2.5f;
+                stats.UnitChargeRangeMin = 1f;
+                stats.ChargeModifier = 2f;
+            }
+            if (entity is RisenCrypt)
+            {
+                stats.MinionSpawnTime = 8f;
+                stats.MinionSpawnCap = 2;
+            }
+            if (entity is RageTotem)
+            {
+                stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 10f;
+                stats.EnrageMovement = 0.3f;
+                stats.EnrageAttackSpeed = 0.3f;
+                stats.EnrageDamageIncrease = 0.5f;
+                stats.StatusEffectDuration = 5f;
+            }
+            if (entity is ManaCatalyst)
+            {
+                stats.NumUses = 2;
+                stats.ResetTime = 2f;
+                stats.UnitAttackMaxRange = 1f;
+                stats.ManaPerUnit = 1f;
+                stats.StatusEffectDuration = 5f;
+            }
+            if (entity is UndyingHorror)
+            {
+                stats.CocoonHealth = 10f;
+                stats.RespawnTime = 5f;
+                stats.SecondaryAttackRadius = 1f;
+                stats.SecondaryAttackStrength = 3f;
+            }
+            if (entity is DemonLord)
+            {
+                stats.UnitChargeRange = 3f;
+                stats.ChargeModifier = 2f;
+                stats.SecondaryAttackRange = 5f;
+                stats.SecondaryAttackRadius = 1.5f;
+                stats.SecondaryAttackStrength = 5f;
+            }
+            if (entity is IceGolem)
+            {
+                stats.UnitAttackMaxRange = stats.UnitEngagementRange = 2.5f;
+                stats.SecondaryAttackRange = 1f;
+                stats.SecondaryAttackStrength = 3f;
+                stats.SecondaryAttackStartup = stats.SecondaryAttackTime = 0.5f;
+                stats.HealthDrainTime = 60f;
+                stats.RadiusIncreaseMin = 0.5f;
+                stats.RadiusIncreaseMax = 1.5f;
+                stats.RadiusIncreaseTime = 5f;
+            }
+            if (entity is WarBot)
+            {
+                stats.SecondaryAttackRadius = 3f;
+                stats.FiringTimer = 2f;
+                stats.DamageRadius = 0.1f;
+                stats.MaxTargets = 2;
+                stats.FlightTurnSpeed = 360f;
+            }
+            if (entity is FortifyAttacker)
+                stats.HealthDrainTime = 8f; // it fades with the spell
+            if (entity is Bomber)
+            {
+                stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 4f;
+                stats.TowerAttackStrengthMin = stats.TowerAttackStrengthMax = 4f;
+            }
+            if (entity is WarCleric)
+                stats.UnitAttackMaxRange = 1.5f; // the healing pulse's reach
+            if (entity is TowerDestroyer)
+                stats.UnitAttackMaxRange = stats.TowerAttackMaxRange = 6f;
+            if (entity is Trap && stats.UnitAttackMinRange <= 0f)
+                stats.UnitAttackMinRange = stats.UnitAttackMaxRange; // the trigger's reach
+        }
+    }
+
+    // The cocoon's animator: it idles, and hatching plays the clip whose event tells the cocoon it has hatched.
+    static RuntimeAnimatorController CocoonAnimations()
+    {
+        var hatch = new AnimationClip { name = "Hatch", length = 0.5f };
+        hatch.events = new[] { new AnimationEvent { functionName = "_onAnimEventTriggered", time = 0.4f } };
+        var controller = new RuntimeAnimatorController();
+        controller.AddParameter("Hatch", AnimatorControllerParameterType.Trigger);
+        controller.AddState("Idle", 1f, true);
+        controller.AddState("Hatch", 0f, false, hatch);
+        controller.AddTransition("Idle", "Hatch", -1f, "Hatch", AnimatorConditionMode.If, 0f);
+        return controller;
+    }
+
+    // A healing or shielding pulse: the ring that grows from the caster at its speed.
+    static PulseVisual Pulse(Transform parent, float speed)
+    {
+        var ring = Add<MeshRenderer>("HealAOE", parent);
+        ring.sharedMaterial = new Material(Shader.Find("Standard"));
+        return new PulseVisual { LowQualityObject = ring.gameObject, PulseSpeed = speed, FadeOutCurve = AnimationCurve.Constant(0f, 1f, 1f), SpeedSlowCurve = AnimationCurve.Constant(0f, 1f, 1f) };
+    }
+
+    // A formation template whose children are its slots (the first where the leader stands).
+    static GameObject FormationPrefab(string name, Transform prefabs, params Vector3[] slots)
+    {
+        var formation = Add<Formation>(name, prefabs);
+        formation.CatchUpSpeedRatio = 1.5f;
+        formation.SlowDownAmount = 0.5f;
+        formation.CatchUpDistanceCutoff = 5f;
+        formation.SpawnTarget = RALRENOR.Units.Formation.PreferredSpawnTarget.Tower;
+        foreach (var slot in slots)
+            NewObject("Slot", formation.transform).transform.localPosition = slot;
+        return formation.gameObject;
+    }
+
+    // A projectile that ProjectileManager loads from Resources by name.
+    static T Projectile<T>(string name, Transform prefabs) where T : RALRENOR.Projectiles.Projectile
+    {
+        var projectile = Add<SphereCollider>(name, prefabs);
+        projectile.radius = 0.05f;
+        projectile.gameObject.AddComponent<Rigidbody>();
+        var component = projectile.gameObject.AddComponent<T>();
+        Resources.Register(name, component);
+        return component;
+    }
+
+    // An effect that ExplosionManager plays by name.
+    static GameObject Blast(string name, Transform prefabs, List<GameObject> explosions)
+    {
+        var blast = NewObject(name, prefabs);
+        explosions.Add(blast);
+        return blast;
+    }
+
+    static T Blast<T>(string name, Transform prefabs, List<GameObject> explosions) where T : Component
+    {
+        return Blast(name, prefabs, explosions).AddComponent<T>();
+    }
+
+    // A status effect that an attack or an area gives: one attribute modifier, on units and towers alike.
+    static StatusEffect Effect(string name, float seconds, AttributeModifier.ModifierType type, float amount, Transform prefabs)
+    {
+        var effect = Add<StatusEffect>(name, prefabs);
+        effect.EffectName = name;
+        effect.Time = seconds;
+        effect.AttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        effect.TowerAttributeModifiers = new List<AttributeModifier> { new AttributeModifier { TypeOfModifier = type, Amount = amount } };
+        return effect;
+    }
+
 
     // What the Player prefab holds for the arena: its god, cursor, card widget and the layers its input ray hits.
     static void PlayerParts(Player player, Transform prefabs, GameObject radiusIndicator)
@@ -937,7 +1398,7 @@ public static class Arena
     }
 
     // A projectile fired by name (ProjectileManager loads it from Resources).
-    static GameObject ProjectilePrefab(CardName name, Transform prefabs)
+    static GameObject ProjectilePrefab(string name, Transform prefabs)
     {
         var projectile = Add<SphereCollider>(name + "Projectile", prefabs).gameObject;
         projectile.AddComponent<Rigidbody>();

@@ -244,6 +244,8 @@ public static class Scene
         ArenaScreens.Build();
         Ambient.Build();
         DevTools.Build();
+        if (UnitViewer.Building) // the viewer's NetManager wakes with its room (start/UnitViewer.cs)
+            UnitViewer.NetManagerInRoom();
 
         boot.SetActive(true);
         ui.SetActive(true);

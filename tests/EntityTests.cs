@@ -181,10 +181,10 @@ internal class TestArena
     public GameObject PrefabRoot { get { return m_prefabRoot; } }
 
     // An entity prefab's own parts (effects, projectiles, beams, status effects), as the start builds them
-    // (UnitViewer.Parts); the effects that ExplosionManager plays join the scene's list.
+    // (Arena.Parts); the effects that ExplosionManager plays join the scene's list.
     public void Parts(NetEntity prefab)
     {
-        UnitViewer.Parts(prefab, m_prefabRoot.transform, ExplosionManager.Instance.ExplosionPrefabs);
+        Arena.Parts(prefab, m_prefabRoot.transform, ExplosionManager.Instance.ExplosionPrefabs);
     }
 
     // An audio player with no hooks: plays nothing.

@@ -1,5 +1,5 @@
 // J47 (Witch), J48 (Ice Golem), J49 (Demon Lord), J52 (Undying Horror), J53 (WarBot): units with their own goal
-// lists, in UnitTests' UnitArena — their own parts as the start builds them (UnitViewer.Parts), spawned through
+// lists, in UnitTests' UnitArena — their own parts as the start builds them (Arena.Parts), spawned through
 // EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the animation
 // events their clips would fire are handed to the current goal, as UnitTests does.
 using System;
