@@ -133,6 +133,9 @@ public static class Scene
         commonData.CardToEntityMap = new List<EntityType>();
         commonData.AllCards = new List<ChooserWidgetElement>();
         commonData.LocalizationSettings = ScriptableObject.CreateInstance<LocalizationSettings>();
+        // The gameplay data that a leaping unit's landing reads (the auto-gib distance off the NavMesh and its damage).
+        commonData.GameData = ScriptableObject.CreateInstance<GameData>();
+        commonData.GameData.AutoGibDamage = new GameData.TakeDamageInfo();
         Add<GameplayDataManager>("GameplayDataManager", systems.transform).Data = commonData;
         var staticNavMesh = Add<StaticNavMesh>("StaticNavMesh", systems.transform);
         var controllerManager = Add<ControllerManager>("ControllerManager", systems.transform);

@@ -42,12 +42,6 @@ public static class UnitViewer
     // The scene's root state with the unit viewer under it, the viewer opponent god, the spawn points and their buttons.
     internal static GameState BuildScene()
     {
-        // The gameplay data that a unit's landing reads (the auto-gib distance off the NavMesh and its damage).
-        if (Scene.CommonData.GameData == null)
-        {
-            Scene.CommonData.GameData = ScriptableObject.CreateInstance<GameData>();
-            Scene.CommonData.GameData.AutoGibDamage = new GameData.TakeDamageInfo();
-        }
         EntityPrefabs(Scene.Prefabs);
         var statesObject = NewObject("GameStates", null);
         statesObject.SetActive(false);

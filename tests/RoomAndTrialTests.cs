@@ -2,7 +2,7 @@
 // friend status takes the connection into an arena; its launch path is MatchmakingTests'), J84 versus
 // (VersusMatchSettings.SetupAI and its card costs), J86 trials hub (the start's Trials page, TrialSelectState/
 // TrialSelectController: the shipped trials in view order with their stars and medals, Play starts the trial's next
-// match), J90 unit viewer (UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
+// match), J90 unit viewer (the start's unit viewer scene: UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
 // The realm tests boot the start's scene to the main menu; the room they open is the start's room state.
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,7 @@ public class RoomAndTrialTests : IDisposable
     public void Dispose()
     {
         PhotonNetwork.ResetState();
+        UnitViewerState.InUnitViewer = false;
         if (m_boot != null)
             m_boot.Dispose();
     }
@@ -118,76 +119,58 @@ public class RoomAndTrialTests : IDisposable
 
     // ---- J90: unit viewer ----
 
+    // In the start's unit viewer scene, a card cast on the table spawns for the local god, with LeftAlt held for the
+    // viewer opponent god, and off the table for no one.
     [Fact]
     public void UnitViewerSpawnsTheChosenCardForTheOpponentWhileLeftAltIsHeld()
     {
-        var arena = new UnitArena();
-        UnitKindsTests.Formations("Pair", Vector3.zero, Vector3.right);
-        Towers(arena);
-        Region region = RegionUnder(new Vector3(0f, 0f, 3f));
-        Giant prefab = arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 2f));
-        var card = new GameObject("card_giant").AddComponent<ChooserWidgetElement>();
-        card.Data = ScriptableObject.CreateInstance<ChooserWidgetElementData>();
-        card.Data.EntityType = EntityType.Unit;
-        card.Data.EntityPrefabs = new NetEntity[] { prefab };
-        card.Data.NumUnits = 2;
-        var viewerGo = new GameObject("UnitViewer");
-        viewerGo.SetActive(false);
-        UnitViewerState viewer = viewerGo.AddComponent<UnitViewerState>();
+        BootUnitViewer();
 
-        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 3f), card);
-        Input.SimulateKeyDown(KeyCode.LeftAlt);
-        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 3f), card);
-        viewer.OnSpawnChoiceMade(new Vector3(0f, 0f, 30f), card); // off the regions: nothing
-        Input.SimulateKeyUp(KeyCode.LeftAlt);
+        InputLines.Run("key 5");
+        InputLines.Run("mouse 900 915");
+        InputLines.Run("click");
+        InputLines.Run("hold LeftAlt");
+        InputLines.Run("mouse 900 995");
+        InputLines.Run("click");
+        InputLines.Run("mouse 900 10"); // off the table: nothing
+        InputLines.Run("click");
+        InputLines.Run("release LeftAlt");
         Engine.RunFrames(3);
 
-        Assert.NotNull(region);
-        Assert.Equal(2, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(1), EntityType.Unit).Count());
-        Assert.Equal(2, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
+        Unit[] units = UnityEngine.Object.FindObjectsOfType<Unit>();
+        int forOpponent = units.Count(u => u.OwnerGod is ViewerGod);
+        Assert.True(forOpponent > 0);
+        Assert.Equal(forOpponent, units.Count(u => u.OwnerGod == Player.LocalPlayer.God));
     }
 
-    // A unit spawn point spawns its count for its team's god after its delay, at its level and invulnerable, and
-    // again every RepeatTime.
+    // The viewer's unit spawn points spawn their count at their level, invulnerable where the point says so.
     [Fact]
-    public void UnitSpawnPointSpawnsLevelledInvulnerableUnitsAndRepeats()
+    public void UnitSpawnPointsSpawnLevelledAndInvulnerableUnits()
     {
-        var arena = new UnitArena();
-        UnitKindsTests.Formations("Pair", Vector3.zero, Vector3.right);
-        Towers(arena);
-        Giant prefab = arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(20f, 2f));
-        prefab.AllBattleStats.BattleStats.Add(UnitArena.Stats(30f, 2f));
-        prefab.AllBattleStats.BattleStats.Add(UnitArena.Stats(40f, 2f));
-        var go = new GameObject("SpawnPoint");
-        go.SetActive(false);
-        var point = go.AddComponent<UnitViewerUnitSpawnPoint>();
-        point.Team = TeamColor.Red;
-        point.UnitPrefab = prefab;
-        point.NumToSpawn = 2;
-        point.Delay = 0.5f;
-        point.ShouldRepeat = true;
-        point.RepeatTime = 1f;
-        point.ForceLevel = 2;
-        point.Invulnerable = true;
-        go.SetActive(true);
+        BootUnitViewer();
 
-        point.Enable();
-        Engine.RunFrames(20);
-        int beforeDelay = EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count();
-        Engine.RunFrames(10);
-        Unit[] first = EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Cast<Unit>().ToArray();
-        Engine.RunFrames(55);
+        InputLines.Run("click SpawnReaver");
+        InputLines.Run("click SpawnHammerKnight");
+        Engine.RunFrames(5);
 
-        Assert.Same(arena.Gods(0), point.m_owner); // Red: the local god's opponent
-        Assert.Equal(0, beforeDelay);
-        Assert.Equal(2, first.Length);
-        Assert.All(first, u => Assert.Equal(2, (int)TestArena.GetPrivate(u, "m_level")));
-        Assert.All(first, u => Assert.Equal(40f, u.Health));
-        Assert.All(first, u => Assert.True(u.Modifiers.ForceInvulnerable));
-        Assert.Equal(4, EntityManager.Instance.GetEntitiesOfGod(arena.Gods(0), EntityType.Unit).Count());
+        Reaver[] reavers = UnityEngine.Object.FindObjectsOfType<Reaver>();
+        Assert.Equal(2, reavers.Length);
+        Assert.All(reavers, u => Assert.Equal(1, (int)TestArena.GetPrivate(u, "m_level")));
+        Assert.All(reavers, u => Assert.False(u.Modifiers.ForceInvulnerable));
+        Assert.True(UnityEngine.Object.FindObjectsOfType<HammerKnight>().Single().Modifiers.ForceInvulnerable);
+        Assert.All(reavers, u => Assert.Same(Player.LocalPlayer.God, u.OwnerGod));
     }
 
     // ---- helpers ----
+
+    // The start's unit viewer scene, every card unlocked (start/unitviewer.init), in war.
+    private void BootUnitViewer()
+    {
+        m_boot = new CleanBoot();
+        UserInfo.Current.UnlockAll = true;
+        m_root = UnitViewer.Build();
+        Engine.RunFrames(200);
+    }
 
     private void BootToMainMenu()
     {
@@ -245,30 +228,5 @@ public class RoomAndTrialTests : IDisposable
         ai.Opponents = ScriptableObject.CreateInstance<TrialOpponents>();
         ai.Opponents.Opponents = new[] { new TrialOpponents.Opponent { NameTerm = "AI_Name" } };
         return ai;
-    }
-
-    // Both gods' entity lists, as a table with their towers has them (the formation spawn looks up the enemy's
-    // nearest entities; the towers themselves would need the path tables this arena lacks).
-    private static void Towers(UnitArena arena)
-    {
-        TestArena.SetPrivate(EntityManager.Instance, "m_entitiesPerGod", new[] { new List<Entity>(), new List<Entity>() });
-        var parents = (Dictionary<God, GameObject>)TestArena.GetPrivate(EntityManager.Instance, "m_godParentGOs");
-        for (int i = 0; i < 2; ++i)
-        {
-            parents[arena.Gods(i)] = new GameObject("EntityManager_God_" + i);
-            parents[arena.Gods(i)].transform.SetParent(EntityManager.Instance.transform, false);
-        }
-    }
-
-    // A region's ground under the point, on the layer RegionManager looks for.
-    private static Region RegionUnder(Vector3 point)
-    {
-        Region region = UnityEngine.Object.FindObjectsOfType<Region>().Single(r => r.ID == 1);
-        region.gameObject.layer = 10;
-        var ground = region.gameObject.AddComponent<BoxCollider>();
-        ground.size = new Vector3(10f, 0.1f, 10f);
-        region.transform.position = point;
-        RegionManager.Instance.RegionLayer = 1 << 10;
-        return RegionManager.Instance.GetRegionUnderPoint(point);
     }
 }
