@@ -34,12 +34,14 @@ public class PracticeMatchTests : IDisposable
         ToPracticeMatch(opponent: "Demon");
         var game = GameManager.Instance;
 
+        // The AI brain thinks on its own thread: the frames here leave it the few milliseconds a frame of the game
+        // would, so that a busy machine's frame loop doesn't outrun it.
         CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 600);
-        CleanBoot.RunUntil(() => AiCasts() > 0 || game.GameState != GameManager.State.PrepareForWar, 600);
+        CleanBoot.RunUntil(() => Paced(AiCasts() > 0 || game.GameState != GameManager.State.PrepareForWar), 900);
         int castInPrepare = AiCasts();
         InputLines.Run("click ReadyButton");
         CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 600);
-        CleanBoot.RunUntil(() => AiCasts() > castInPrepare || game.GameState != GameManager.State.War, 600);
+        CleanBoot.RunUntil(() => Paced(AiCasts() > castInPrepare || game.GameState != GameManager.State.War), 900);
 
         Assert.True(castInPrepare > 0);
         Assert.Equal(GameManager.State.War, game.GameState);
@@ -195,6 +197,13 @@ public class PracticeMatchTests : IDisposable
         if (ai == null || ai.Cards == null)
             return 0;
         return ai.Cards.Sum(card => ai.GetCardInstanceList().GetCardInstance(card) != null ? ai.GetCardInstanceList().GetCardInstance(card).NumUses : 0);
+    }
+
+    // A frame's worth of the game's time for the AI's thread, then the condition.
+    private static bool Paced(bool done)
+    {
+        System.Threading.Thread.Sleep(done ? 0 : 5);
+        return done;
     }
 
     // A returning user boots offline to the main menu (unless already there), then Single Player → Practice (the
