@@ -141,6 +141,7 @@ public static class Arena
             element.Data.CardType = (CardType)card[3];
             element.Data.EntityPrefabs = new[] { prefab };
             element.Data.NumUnits = 1;
+            element.Data.TooltipStatsToShow = TooltipStats((CardType)card[3]);
             element.Data.SpawningOptions = (CardType)card[3] == CardType.Unit ? ChooserWidgetElementData.SpawnOptions.OnlySpawnOnNavMesh : ChooserWidgetElementData.SpawnOptions.DefaultSpawnBehaviour;
             data.EntityData.Add(element.Data);
             data.AllCards.Add(element);
@@ -1361,6 +1362,18 @@ public static class Arena
         return type == CardType.Trap ? EntityType.Trap : EntityType.None;
     }
 
+    // The stat pills that a card's expanded tooltip shows.
+    static List<WidgetTooltipInfo.TooltipStats> TooltipStats(CardType type)
+    {
+        if (type == CardType.Unit)
+            return new List<WidgetTooltipInfo.TooltipStats> { WidgetTooltipInfo.TooltipStats.Health, WidgetTooltipInfo.TooltipStats.TroopDPS, WidgetTooltipInfo.TooltipStats.TowerDPS };
+        if (type == CardType.Tower)
+            return new List<WidgetTooltipInfo.TooltipStats> { WidgetTooltipInfo.TooltipStats.Health, WidgetTooltipInfo.TooltipStats.TroopDPS, WidgetTooltipInfo.TooltipStats.Range };
+        if (type == CardType.Trap)
+            return new List<WidgetTooltipInfo.TooltipStats> { WidgetTooltipInfo.TooltipStats.TroopDamage, WidgetTooltipInfo.TooltipStats.TrapUses };
+        return new List<WidgetTooltipInfo.TooltipStats> { WidgetTooltipInfo.TooltipStats.RechargeTime, WidgetTooltipInfo.TooltipStats.Duration };
+    }
+
     // A card's face in the desktop hand: cost and population texts (the cost flashes when it can't be paid), level
     // stars, art, lock icon, recharge timer.
     public static ChooserWidgetElementVisuals2D CardVisuals(Transform prefabs)
@@ -1384,6 +1397,28 @@ public static class Arena
         visuals.RechargeTimer.Border = Add<Image>("Border", visuals.RechargeTimer.transform);
         visuals.RechargeStatusText = Add<TextMeshProUGUI>("RechargeStatus", visuals.transform);
         visuals.UnitPositionLocator = visuals.transform;
+        // The tooltips that a card hovered for a moment shows: its name, or with expanded tooltips (HUD settings) its
+        // name, text and stat pills.
+        visuals.TooltipAppearTime = 0.5f;
+        visuals.TooltipNamePrefab = Add<TextMeshProUGUI>("NameTooltip", prefabs).gameObject;
+        visuals.TooltipNamePrefab.AddComponent<Animator>();
+        var info = Add<WidgetTooltipInfo>("InfoTooltip", prefabs);
+        info.gameObject.AddComponent<RectTransform>();
+        info.gameObject.AddComponent<Animator>();
+        info.Title = Add<TextMeshProUGUI>("Title", info.transform).gameObject;
+        info.Info = Add<TextMeshProUGUI>("Info", info.transform).gameObject;
+        for (int i = 0; i < WidgetTooltipInfo.MAX_TOOLTIPS; i++)
+        {
+            var pill = Add<WidgetTooltipStat>("StatPill" + i, info.transform);
+            pill.StatIcon = Add<Image>("Icon", pill.transform);
+            pill.Value = Add<TextMeshProUGUI>("Value", pill.transform);
+            pill.Title = Add<TextMeshProUGUI>("Title", pill.transform);
+            info.StatPills[i] = pill;
+        }
+        info.StatPillInfo = new Dictionary<WidgetTooltipInfo.TooltipStats, StatNameAndSprite>();
+        foreach (WidgetTooltipInfo.TooltipStats stat in Enum.GetValues(typeof(WidgetTooltipInfo.TooltipStats)))
+            info.StatPillInfo[stat] = new StatNameAndSprite { StatNameKey = "MNU_Tooltip_" + stat };
+        visuals.TooltipInfoPrefab = info.gameObject;
         return visuals;
     }
 

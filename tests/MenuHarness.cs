@@ -35,8 +35,20 @@ internal sealed class CleanBoot : IDisposable
 
     public CleanBoot(bool ignorePlayfab = true, bool ignoreSteam = true)
     {
+        // The AI brains' threads of another boot stop as their AI players go; they finish before this boot's AI
+        // thinks (the brains share static working lists).
+        var aiThreads = new System.Collections.Generic.List<System.Threading.Thread>();
+        foreach (var ai in UnityEngine.Object.FindObjectsOfType<RALRENOR.AI.AIPlayer>())
+        {
+            object brain = typeof(RALRENOR.AI.AIPlayer).GetField("m_aiBrain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai);
+            if (brain != null && brain.GetType().GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(brain) is System.Threading.Thread thread)
+                aiThreads.Add(thread);
+        }
         Engine.Reset();
+        foreach (var thread in aiThreads)
+            thread.Join(5000);
         Input.ResetInputAxes(); // keys held at the end of another test
+        Input.SimulateMousePosition(Vector3.zero); // and where it left the mouse
         typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFab.PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
@@ -46,6 +58,7 @@ internal sealed class CleanBoot : IDisposable
         PlayfabConfig.Config = null;
         GoogleSheetDatabase.ActiveStatVersion = -1;
         QuitGameController.Quitting = false;
+        RALRENOR.AI.AIUtil.CommonData = null; // the AI's card data, kept from another boot or test
         RALRENOR.Achievement.AchievementManager.Destroy(null); // the stat storage of another boot made it
         ((System.Collections.IDictionary)typeof(ObjectPoolManager).GetField("m_pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear(); // the boot scene's pools (ArenaScreens)
         UserInfo.Current = ScriptableObject.CreateInstance<UserInfo>();
