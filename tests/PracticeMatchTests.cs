@@ -1,10 +1,10 @@
 // A practice match against the AI as the start builds it (Scene.Build, Arena.cs), through Single Player → Practice →
-// Create into the offline match: the AI god (a Demon) casts cards in PrepareForWar and in War (J74/J75); a fallen flag
-// tower scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page
-// awards (J23-J34, J28, J111, J126); a tie after the last round goes to sudden death, where the first flag tower to
-// fall decides the match; on the table the practice setup chose, a tower tracker moves the camera to its tower (J107),
-// Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's Quit goes back to the realm, where a
-// second match starts on another table (J16, J20).
+// Create into the offline match: the AI god casts cards in PrepareForWar and in War (J74/J75); a fallen flag tower
+// scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page awards
+// (J23-J34, J28, J111, J126); a tie after the last round goes to sudden death, where the first flag tower to fall
+// decides the match; on the table the practice setup chose, a tower tracker moves the camera to its tower (J107),
+// Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's Quit goes back to the realm, where
+// a second match starts on another table (J16, J20).
 using System;
 using System.Linq;
 using RALRENOR;
@@ -27,11 +27,10 @@ public class PracticeMatchTests : IDisposable
         m_boot.Dispose();
     }
 
-    // A Demon AI, with the cards that a new player's level unlocks.
     [Fact]
     public void TheAiGodCastsCardsInPrepareForWarAndInWar()
     {
-        ToPracticeMatch(opponent: "Demon");
+        ToPracticeMatch();
         var game = GameManager.Instance;
 
         // The AI brain thinks on its own thread: the frames here leave it the few milliseconds a frame of the game
@@ -207,9 +206,9 @@ public class PracticeMatchTests : IDisposable
     }
 
     // A returning user boots offline to the main menu (unless already there), then Single Player → Practice (the
-    // map, an opponent, Human and medium unless others are given) → Create, and picks a faction at the seat's scroll
-    // (Human unless another is given).
-    private void ToPracticeMatch(string difficulty = "MediumButton", string map = "Human", string faction = "Human", bool boot = true, string opponent = "Human")
+    // map, a Human opponent, medium unless another difficulty is given) → Create, and picks a faction at the seat's
+    // scroll (Human unless another is given).
+    private void ToPracticeMatch(string difficulty = "MediumButton", string map = "Human", string faction = "Human", bool boot = true)
     {
         if (boot)
             m_root = m_boot.ReturningPlayerToMainMenu();
@@ -219,7 +218,7 @@ public class PracticeMatchTests : IDisposable
         InputLines.Run("click PracticeButton");
         InputLines.Run("wait 60");
         InputLines.Run("click " + map + "Map");
-        InputLines.Run("click " + opponent + "Opponent");
+        InputLines.Run("click HumanOpponent");
         InputLines.Run("click " + difficulty);
         InputLines.Run("click CreateButton");
         CleanBoot.RunUntil(() => GameManager.Instance != null && GameManager.Instance.GameState == GameManager.State.WaitingForFactionChoices, 600);
