@@ -35,18 +35,8 @@ internal sealed class CleanBoot : IDisposable
 
     public CleanBoot(bool ignorePlayfab = true, bool ignoreSteam = true)
     {
-        // The AI brains' threads of another boot stop as their AI players go; they finish before this boot's AI
-        // thinks (the brains share static working lists).
-        var aiThreads = new System.Collections.Generic.List<System.Threading.Thread>();
-        foreach (var ai in UnityEngine.Object.FindObjectsOfType<RALRENOR.AI.AIPlayer>())
-        {
-            object brain = typeof(RALRENOR.AI.AIPlayer).GetField("m_aiBrain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai);
-            if (brain != null && brain.GetType().GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(brain) is System.Threading.Thread thread)
-                aiThreads.Add(thread);
-        }
+        StopAiBrains();
         Engine.Reset();
-        foreach (var thread in aiThreads)
-            thread.Join(5000);
         Input.ResetInputAxes(); // keys held at the end of another test
         Input.SimulateMousePosition(Vector3.zero); // and where it left the mouse
         typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
@@ -67,8 +57,25 @@ internal sealed class CleanBoot : IDisposable
         Application.SetPersistentDataPath(m_dir.Path);
     }
 
+    // The AI brains' threads of a boot stop and finish before another boot's AI thinks: the brains share static
+    // working lists and pools.
+    private static void StopAiBrains()
+    {
+        foreach (var ai in UnityEngine.Object.FindObjectsOfType<RALRENOR.AI.AIPlayer>())
+        {
+            var brain = (RALRENOR.AI.AIBrain)typeof(RALRENOR.AI.AIPlayer).GetField("m_aiBrain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai);
+            if (brain == null)
+                continue;
+            var thread = (System.Threading.Thread)typeof(RALRENOR.AI.AIBrain).GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(brain);
+            brain.ShutDown();
+            if (thread != null)
+                thread.Join(5000);
+        }
+    }
+
     public void Dispose()
     {
+        StopAiBrains();
         LocalizationManager.CurrentLanguage = "English";
         PlayfabConfig.Config = null;
         PhotonNetwork.ResetState();
