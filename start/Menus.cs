@@ -351,14 +351,15 @@ public static partial class Menus
         }
     }
 
-    // A page's name and the texts it shows first.
+    // A page's name and the texts it shows first (a codex page's stats, the achievements page's rows with their progress).
     static string PageShown(Controller page)
     {
         if (page == null)
             return null;
         var texts = s_pageTexts.Select(name => page.transform.Find(name)).Where(t => t != null && t.gameObject.activeSelf).Select(t => t.GetComponent<TMP_Text>().text);
         var stats = page.GetComponentsInChildren<CodexStatController>().Select(stat => stat.StatTitle.text + " " + stat.StatNumber.text);
-        return page.name.Replace("(Clone)", "") + string.Concat(texts.Concat(stats).Where(text => !string.IsNullOrEmpty(text)).Select(text => " | " + text));
+        var achievements = page.GetComponentsInChildren<AchievementInfoController>().Select(row => row.AchievementTitle.text + " " + row.Progress.text);
+        return page.name.Replace("(Clone)", "") + string.Concat(texts.Concat(stats).Concat(achievements).Where(text => !string.IsNullOrEmpty(text)).Select(text => " | " + text));
     }
 
     static void Show(string label, string value)

@@ -154,7 +154,11 @@ public static class Scene
         Add<RaycasterManager>("RaycasterManager", systems.transform);
         var trialsData = Data<TheTrialsData>(Trials.DataFile);
         Add<TheTrialsBehaviour>("TheTrials", systems.transform).Data = trialsData;
-        Add<NullStatsAndAchievements>("StatStorage", systems.transform);
+        // The stat storage: the Steam build's where a Steam client runs (--steam NAME, Steam.cs), else the one without a platform.
+        if (Steam.Running)
+            Steam.Build(systems.transform);
+        else
+            Add<NullStatsAndAchievements>("StatStorage", systems.transform);
         var delayedSystems = Add<SystemObjectsInstantiator>("DelayedSystemObjects", systems.transform);
         delayedSystems.DelayInstantiation = true;
         delayedSystems.SystemObjectPrefabs = new GameObject[0];

@@ -2,7 +2,7 @@
 // answered by the in-process service (PlayFabLocalService). As in the SDK, each call answers on a later
 // frame through onSuccess or onError; calls that need a signed-in client throw PlayFabException when there
 // is none, and sign-in calls throw when no title id is set. ExecuteCloudScript runs the title's cloud script
-// (PlayFabCloudScript.cs). There is no Steam: LoginWithSteam fails as an invalid ticket does.
+// (PlayFabCloudScript.cs). LoginWithSteam accepts only the tickets that the Steamworks stand-in's client issued.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -62,17 +62,32 @@ namespace PlayFab
         public static void LoginWithSteam(LoginWithSteamRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
             _requireTitleId(request.TitleId);
-            PlayFabError error;
             if (string.IsNullOrEmpty(request.SteamTicket))
             {
-                error = _invalidParam("SteamTicket", "The SteamTicket field is required.");
+                _fail("LoginWithSteam", _invalidParam("SteamTicket", "The SteamTicket field is required."), errorCallback, customData);
+                return;
             }
-            else
+            // Steam vouches only for a ticket that its client issued (the Steamworks stand-in): any other is rejected.
+            Steamworks.CSteamID steamId;
+            if (!Steamworks.SteamUser.AuthenticateUserTicket(request.SteamTicket, out steamId))
             {
-                // No Steam here to vouch for a ticket: every ticket is rejected.
-                error = _error(PlayFabErrorCode.InvalidSteamTicket, "Steam API AuthenticateUserTicket error response: invalid ticket", 400);
+                _fail("LoginWithSteam", _error(PlayFabErrorCode.InvalidSteamTicket, "Steam API AuthenticateUserTicket error response: invalid ticket", 400), errorCallback, customData);
+                return;
             }
-            _fail("LoginWithSteam", error, errorCallback, customData);
+            PlayFabLocalService.Player player = PlayFabLocalService.FindBy(p => p.SteamId == steamId.ToString());
+            bool created = false;
+            if (player == null)
+            {
+                if (request.CreateAccount != true)
+                {
+                    _fail("LoginWithSteam", _error(PlayFabErrorCode.AccountNotFound, "User not found", 400), errorCallback, customData);
+                    return;
+                }
+                player = PlayFabLocalService.CreatePlayer("steam:" + steamId);
+                player.SteamId = steamId.ToString();
+                created = true;
+            }
+            _login("LoginWithSteam", request, player, created, null, resultCallback, errorCallback, customData);
         }
 
         public static void LoginWithEmailAddress(LoginWithEmailAddressRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)

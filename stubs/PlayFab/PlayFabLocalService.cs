@@ -16,6 +16,7 @@ namespace PlayFab
         {
             public string Id;
             public string CustomId;
+            public string SteamId;
             public string Username;
             public string Email;
             public string Password;

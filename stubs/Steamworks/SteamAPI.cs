@@ -1,8 +1,11 @@
 // Stand-in for Steamworks.NET (SteamAPI, Callback<T>, SteamUserStats, SteamUser, SteamFriends, SteamUtils):
-// there is no Steam client here, so SteamAPI.Init() returns false and the user is not signed in (invalid
-// SteamID, invalid auth tickets, no friends). Stats and achievements are kept in this process: what is set
-// is read back, and the calls that Steam answers asynchronously queue their callbacks, which are delivered
-// to the handlers made with Callback<T>.Create when SteamAPI.RunCallbacks() runs.
+// no Steam client runs here unless the driver SteamAPI.RunClient(name) starts one (the start's --steam NAME).
+// Without one, SteamAPI.Init() returns false and the user is not signed in (invalid SteamID, invalid auth
+// tickets, no friends). With one, Init() succeeds and NAME is signed in: a valid SteamID, NAME as the persona
+// name, and auth tickets issued for that user, which the PlayFab stand-in's LoginWithSteam accepts. Stats,
+// achievements and rich presence are kept in this process: what is set is read back, and the calls that Steam
+// answers asynchronously queue their callbacks, which are delivered to the handlers made with
+// Callback<T>.Create when SteamAPI.RunCallbacks() runs.
 using System;
 using System.Collections.Generic;
 
@@ -11,12 +14,26 @@ namespace Steamworks
     public static class SteamAPI
     {
         private static bool m_initialized;
+        // The persona name of the user signed in to the Steam client that runs here; null while none runs.
+        internal static string m_personaName;
 
-        // No Steam client runs here: initialisation always fails, as it does when Steam is not started.
+        // Fails while no Steam client runs, as it does when Steam is not started.
         public static bool Init()
         {
+            m_initialized = m_personaName != null;
+            return m_initialized;
+        }
+
+        // Driver: a Steam client runs with personaName signed in (the start's --steam NAME); null: none runs, as at
+        // first. Either way the client starts afresh: no tickets, rich presence, stats, achievements or callbacks.
+        public static void RunClient(string personaName)
+        {
+            m_personaName = personaName;
             m_initialized = false;
-            return false;
+            CallbackDispatcher.Clear();
+            SteamUser.ForgetTickets();
+            SteamFriends.ClearRichPresence();
+            SteamUserStats.Clear();
         }
 
         public static void Shutdown()
@@ -36,6 +53,15 @@ namespace Steamworks
     {
         private static readonly Queue<object> m_pending = new Queue<object>();
         private static readonly Dictionary<Type, List<Callback>> m_registered = new Dictionary<Type, List<Callback>>();
+
+        internal static void Clear()
+        {
+            lock (m_pending)
+            {
+                m_pending.Clear();
+            }
+            m_registered.Clear();
+        }
 
         internal static void Enqueue(object data)
         {
@@ -183,17 +209,51 @@ namespace Steamworks
 
     public static class SteamUser
     {
-        // Nobody is signed in to Steam here: the id is invalid.
+        // The tickets issued (as the game sends them: lower-case hex) and the user each was issued for.
+        private static readonly Dictionary<string, CSteamID> m_tickets = new Dictionary<string, CSteamID>();
+        private static uint m_lastTicket;
+
+        // Without a Steam client nobody is signed in: the id is invalid. The signed-in user's account number is made
+        // from the persona name, so that a name keeps its id from run to run.
         public static CSteamID GetSteamID()
         {
-            return CSteamID.Nil;
+            if (SteamAPI.m_personaName == null)
+            {
+                return CSteamID.Nil;
+            }
+            uint account = 17;
+            foreach (char c in SteamAPI.m_personaName)
+            {
+                account = account * 31 + c;
+            }
+            return new CSteamID { m_SteamID = 76561197960265728UL + Math.Max(account, 1u) };
         }
 
-        // No ticket can be made without Steam: the ticket is empty and its handle invalid.
+        // Without a Steam client no ticket can be made: the ticket is empty and its handle invalid.
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
         {
             pcbTicket = 0;
-            return HAuthTicket.Invalid;
+            byte[] ticket = Guid.NewGuid().ToByteArray();
+            if (SteamAPI.m_personaName == null || cbMaxTicket < ticket.Length)
+            {
+                return HAuthTicket.Invalid;
+            }
+            Array.Copy(ticket, pTicket, ticket.Length);
+            pcbTicket = (uint)ticket.Length;
+            m_tickets[BitConverter.ToString(ticket).Replace("-", "").ToLowerInvariant()] = GetSteamID();
+            return new HAuthTicket(++m_lastTicket);
+        }
+
+        // What Steam's web API AuthenticateUserTicket answers a backend (the PlayFab stand-in): the user that a ticket
+        // was issued for, if this client issued it.
+        internal static bool AuthenticateUserTicket(string ticketHex, out CSteamID steamId)
+        {
+            return m_tickets.TryGetValue(ticketHex.ToLowerInvariant(), out steamId);
+        }
+
+        internal static void ForgetTickets()
+        {
+            m_tickets.Clear();
         }
     }
 
@@ -203,7 +263,7 @@ namespace Steamworks
 
         public static string GetPersonaName()
         {
-            return "";
+            return SteamAPI.m_personaName ?? "";
         }
 
         public static bool SetRichPresence(string pchKey, string pchValue)
@@ -221,6 +281,11 @@ namespace Steamworks
                 m_richPresence[pchKey] = pchValue;
             }
             return true;
+        }
+
+        internal static void ClearRichPresence()
+        {
+            m_richPresence.Clear();
         }
 
         public static int GetFriendCount(EFriendFlags iFriendFlags)

@@ -1,5 +1,5 @@
 // Stand-in for the Steamworks.NET sample script SteamManager (global namespace): the component that starts
-// Steam and pumps its callbacks each frame. There is no Steam client here, so SteamAPI.Init() fails and
+// Steam and pumps its callbacks each frame. Without a Steam client (SteamAPI.RunClient) SteamAPI.Init() fails and
 // SteamManager.Initialized stays false; the game treats that as playing without Steam.
 using Steamworks;
 using UnityEngine;

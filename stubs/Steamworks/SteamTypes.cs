@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET (value types, enums and callback structs): the ids, handles and results that
-// the game passes around. There is no Steam client here; ids made by the stand-in are invalid (zero).
+// the game passes around.
 using System;
 
 namespace Steamworks

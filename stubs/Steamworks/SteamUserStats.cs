@@ -34,6 +34,14 @@ namespace Steamworks
             m_definitions[pchName] = new AchievementDefinition { DisplayName = displayName ?? "", Description = description ?? "", Hidden = hidden };
         }
 
+        // The client started afresh (SteamAPI.RunClient): nothing defined, set or achieved.
+        internal static void Clear()
+        {
+            ResetAllStats(true);
+            m_intDefaults.Clear();
+            m_definitions.Clear();
+        }
+
         // Asks for the user's stats; UserStatsReceived_t follows on the next SteamAPI.RunCallbacks().
         public static bool RequestCurrentStats()
         {
