@@ -10,7 +10,7 @@ using RALRENOR.UI.Controllers;
 using UnityEngine;
 
 // The engine and the boot's statics made clean for a test that boots the start's scene (settings, sign-in, network,
-// user info, quitting, the input axes), a scratch folder as the persistent data path; all put back on Dispose.
+// Steam, user info, quitting, the input axes), a scratch folder as the persistent data path; all put back on Dispose.
 internal sealed class CleanBoot : IDisposable
 {
     private readonly ScratchDirectory m_dir = new ScratchDirectory();
@@ -42,7 +42,9 @@ internal sealed class CleanBoot : IDisposable
         typeof(LocalSettings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // settings loaded by another test
         PlayFab.PlayFabLocalService.Reset();
         PhotonNetwork.ResetState();
+        Steamworks.SteamAPI.RunClient(null); // no Steam client, as at first
         PlayfabAuthenticator.PlayFabID = null;
+        PlayfabAuthenticator.SteamID = null;
         PlayfabAuthenticator.IsAuthenticated = false;
         PlayfabAuthenticator.ShowOfflineMessage = false;
         PlayfabConfig.Config = null;
@@ -79,6 +81,7 @@ internal sealed class CleanBoot : IDisposable
         LocalizationManager.CurrentLanguage = "English";
         PlayfabConfig.Config = null;
         PhotonNetwork.ResetState();
+        Steamworks.SteamAPI.RunClient(null);
         Application.SetPersistentDataPath(m_previousDataPath);
         PlayFab.PlayFabSettings.TitleDataPath = null;
         m_dir.Dispose();
