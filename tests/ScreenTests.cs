@@ -111,7 +111,7 @@ public class ScreenTests : IDisposable
         }
 
         Assert.Equal(new[] { "Humans", "Undead", "Demons" }, factions.Select(f => f.ButtonText.text).ToArray());
-        Assert.Equal(new[] { "FireFromSky", "Spikes", "Lightning", "Cannon", "Warrior", "Wizard", "WarCleric", "Giant" }, cards.Select(c => c.ButtonText.text).ToArray());
+        Assert.Equal(new[] { "Fire From Sky", "Spikes", "Lightning", "Cannon", "Warrior", "Wizard", "War Cleric", "Giant" }, cards.Select(c => c.ButtonText.text).ToArray());
         Assert.Equal(new[] { "Mana cost 5", "Recharge (s) 30", "Radius 60", "Damage to units 80", "Damage to towers 40", "Duration (s) 0" }, spell);
         Assert.Equal(new[] { "Health 100", "Attack (units/towers) 15/2", "Attacks per second 1.67", "Range 6", "Speed 16", "Mana cost 2", "Reserve 12" }, warrior);
         Assert.True(stats[0].LevelHighlight.activeSelf);
