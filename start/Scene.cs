@@ -152,6 +152,8 @@ public static class Scene
         Add<LeaderboardManager>("LeaderboardManager", systems.transform);
         Add<PlayfabRetryer>("PlayfabRetryer", systems.transform);
         Add<RaycasterManager>("RaycasterManager", systems.transform);
+        // The parameters that the game's texts share (the seats' names and colours, the round, the strongholds lost).
+        Add<RALRENORGlobalLocParameters>("GlobalLocParameters", systems.transform);
         var trialsData = Data<TheTrialsData>(Trials.DataFile);
         Add<TheTrialsBehaviour>("TheTrials", systems.transform).Data = trialsData;
         // The stat storage: the Steam build's where a Steam client runs (--steam NAME, Steam.cs), else the one without a platform.
