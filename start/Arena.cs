@@ -1,6 +1,6 @@
 // The arena part of the first scene: the practice menu states, the offline room's states and system prefabs, the
 // tables that the arena scenes hold (one for each faction's map and the neutral table of a versus room: two seats
-// with two regions each, flag-tower spots, camera anchors), each faction's stronghold, the AI god prefab, and the card
+// with four regions each, flag-tower spots, camera anchors), each faction's stronghold, the AI god prefab, and the card
 // prefabs and data that the decks name (Decks.txt). Missing art is a blank placeholder.
 using System;
 using System.Collections.Generic;
@@ -333,9 +333,15 @@ public static class Arena
             s_score = score;
         }
         var profile = PlayerProfile.CurrentPlayer;
-        if (profile != null && s_xp >= 0 && profile.DivinityPoints != s_xp)
-            Debug.Log("#GM# XP awarded: " + (profile.DivinityPoints - s_xp) + " (total " + profile.DivinityPoints + ", level " + profile.Level + ")");
+        if (profile != null && s_xp >= 0 && (profile.DivinityPoints != s_xp || profile.Level != s_level))
+        {
+            int awarded = profile.DivinityPoints - s_xp; // and what each level gained took (the points start again at 0)
+            for (int level = s_level + 1; level <= profile.Level; level++)
+                awarded += (s_levels ?? (s_levels = Scene.Data<GodLevels>("GodLevels.json"))).GetLevel(level).XpRequiredPerLevel;
+            Debug.Log("#GM# XP awarded: " + awarded + " (total " + profile.DivinityPoints + ", level " + profile.Level + ")");
+        }
         s_xp = profile != null ? profile.DivinityPoints : -1;
+        s_level = profile != null ? profile.Level : 0;
 
         var ai = gm != null ? Object.FindObjectOfType<AIPlayer>() : null;
         var brain = ai != null ? s_brain.GetValue(ai) : null;
@@ -365,6 +371,8 @@ public static class Arena
     static byte[] s_bakedPaths;
     static string s_score;
     static int s_xp = -1;
+    static int s_level;
+    static GodLevels s_levels;
     static readonly Dictionary<string, int> s_uses = new Dictionary<string, int>();
     static readonly HashSet<Tower> s_destroyed = new HashSet<Tower>();
     static readonly System.Reflection.FieldInfo s_instances = typeof(CardInstanceList).GetField("m_nameInstanceMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -482,11 +490,11 @@ public static class Arena
         return sceneData;
     }
 
-    // A table: a ground collider for the cursor, TableCenter, two seats with two regions each (a flag-tower spot in
-    // each), each seat's default view and overview, the tower views (each flag-tower spot seen from either side: a
-    // seat's views cycle, a region's view from the local seat is where its tower tracker moves the camera), the points
-    // of interest that a spectator's desktop camera steps through, an observation node for the scaled view, and the
-    // units' health bars.
+    // A table: a ground collider for the cursor, TableCenter, two seats with four regions each side by side (a
+    // flag-tower spot in each, adjacent to its neighbours), each seat's default view and overview, the tower views (each
+    // flag-tower spot seen from either side: a seat's views cycle, a region's view from the local seat is where its tower
+    // tracker moves the camera), the points of interest that a spectator's desktop camera steps through, an observation
+    // node for the scaled view, and the units' health bars.
     static GameObject BuildMap(string name, MapConfig config, PaperScroll seatScroll, Transform prefabs)
     {
         var map = NewObject(name, prefabs);
@@ -498,7 +506,7 @@ public static class Arena
         map.AddComponent<RegionManager>().RegionLayer = 1 << RegionLayer;
         map.GetComponent<Map>().CameraDefaults = new CameraPosition[2];
         string[] sides = { "Blu", "Red" };
-        var regions = new Region[4];
+        var regions = new Region[8];
         for (int s = 0; s < 2; s++)
         {
             float z = s == 0 ? -1f : 1f;
@@ -510,15 +518,15 @@ public static class Arena
             seat.ScrollPosition = NewObject("ScrollPosition", seat.transform).transform;
             seat.ScrollPosition.position = new Vector3(0f, 3f, z * (HalfDepth + 2f));
             seat.ScrollPrefab = seatScroll;
-            seat.Regions = new Region[2];
-            for (int i = 0; i < 2; i++)
+            seat.Regions = new Region[4];
+            for (int i = 0; i < 4; i++)
             {
                 var region = Add<Region>(sides[s] + "Region" + i, map.transform);
-                region.ID = s * 2 + i;
+                region.ID = s * 4 + i;
                 region.HUDIndex = i;
                 region.CanBeOwned = true;
-                region.transform.position = new Vector3((i == 0 ? -0.5f : 0.5f) * HalfWidth, 0f, z * HalfDepth / 2f);
-                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(HalfWidth, 0.1f, HalfDepth);
+                region.transform.position = new Vector3((i - 1.5f) * HalfWidth / 2f, 0f, z * HalfDepth / 2f);
+                region.gameObject.AddComponent<BoxCollider>().size = new Vector3(HalfWidth / 2f, 0.1f, HalfDepth);
                 region.gameObject.layer = RegionLayer;
                 var border = Add<MeshRenderer>("Border", region.transform);
                 border.sharedMaterial = new Material(Shader.Find("Standard"));
@@ -528,8 +536,8 @@ public static class Arena
                 seat.Regions[i] = region;
                 regions[region.ID] = region;
             }
-            seat.Regions[0].AdjacentRegions = new[] { seat.Regions[1] };
-            seat.Regions[1].AdjacentRegions = new[] { seat.Regions[0] };
+            for (int i = 0; i < 4; i++)
+                seat.Regions[i].AdjacentRegions = i == 0 ? new[] { seat.Regions[1] } : i == 3 ? new[] { seat.Regions[2] } : new[] { seat.Regions[i - 1], seat.Regions[i + 1] };
             var view = View(sides[s] + "Seat", map.transform, new Vector3(0f, 10f, z * (HalfDepth + 6f)), Vector3.zero);
             view.TowerPos = seat.Regions[0].FlagLocation;
             view.Next = view.Prev = view.Inverse = view;
@@ -538,9 +546,9 @@ public static class Arena
         }
         for (int s = 0; s < 2; s++)
         {
-            // Seat s's tower views: Blu0..Blu3 (or Red0..Red3), one for each flag-tower spot, looked at from seat s's side.
-            var towerViews = new CameraPosition[4];
-            for (int r = 0; r < 4; r++)
+            // Seat s's tower views: Blu0..Blu7 (or Red0..Red7), one for each flag-tower spot, looked at from seat s's side.
+            var towerViews = new CameraPosition[8];
+            for (int r = 0; r < 8; r++)
             {
                 Vector3 flag = regions[r].FlagLocation.position;
                 towerViews[r] = View(sides[s] + r, map.transform, new Vector3(flag.x, 4f, flag.z + (s == 0 ? -3f : 3f)), flag);
@@ -550,11 +558,11 @@ public static class Arena
                 else
                     regions[r].RedCameraPosition = towerViews[r];
             }
-            for (int r = 0; r < 4; r++)
+            for (int r = 0; r < 8; r++)
             {
-                towerViews[r].Next = towerViews[(r + 1) % 4];
-                towerViews[r].Prev = towerViews[(r + 3) % 4];
-                towerViews[r].Inverse = towerViews[(r + 2) % 4]; // the facing seat's tower in the same lane
+                towerViews[r].Next = towerViews[(r + 1) % 8];
+                towerViews[r].Prev = towerViews[(r + 7) % 8];
+                towerViews[r].Inverse = towerViews[(r + 4) % 8]; // the facing seat's tower in the same lane
             }
         }
         // A spectator's stops around the table (home the blue side, the tab key the red side), and the observation
@@ -1252,9 +1260,9 @@ public static class Arena
         hud.TimerText = Add<TextMeshProUGUI>("TimerText", hud.transform);
         hud.TopUI = NewObject("TopUI", hud.transform);
         hud.PlayerDataList = playerData;
-        hud.Seat0Towers = new TowerTrackerUI[2];
-        hud.Seat1Towers = new TowerTrackerUI[2];
-        for (int i = 0; i < 2; i++)
+        hud.Seat0Towers = new TowerTrackerUI[4];
+        hud.Seat1Towers = new TowerTrackerUI[4];
+        for (int i = 0; i < 4; i++)
         {
             hud.Seat0Towers[i] = TowerTracker("Seat0Tower" + i, hud.TopUI.transform);
             hud.Seat1Towers[i] = TowerTracker("Seat1Tower" + i, hud.TopUI.transform);

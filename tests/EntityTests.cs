@@ -129,7 +129,7 @@ internal class TestArena
         map.AddComponent<Map>().Config = config;
         map.SetActive(true);
 
-        for (int i = 0; i < 2; ++i)
+        for (int i = 0; i < 4; ++i)
         {
             var region = new GameObject("Region" + i).AddComponent<Region>();
             region.ID = i;

@@ -1,7 +1,7 @@
 // J21, J23–J34 match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
 // TestArena of EntityTests, with what the match scene adds around it: the start's desktop HUD that shows the match info
 // (Arena.Hud) and seat scrolls (Arena.SeatScroll), the narrator and music, the versus match settings, the local player,
-// two seats of two regions, the room properties the master keeps (C0, lb).
+// two seats of four regions, the room properties the master keeps (C0, lb).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -87,13 +87,13 @@ internal class MatchArena : TestArena
             // The master client plays in seat 0; the other god's owner is a remote player not known here.
             Gods[s].gameObject.AddComponent<PhotonView>().ownerId = s == 0 ? PhotonNetwork.player.ID : 0;
             seats[s].Scroll = UnityEngine.Object.Instantiate(Arena.SeatScroll(PrefabRoot.transform)); // the start's seat scroll
-            seats[s].Regions = new Region[2];
-            for (int r = 0; r < 2; ++r)
+            seats[s].Regions = new Region[4];
+            for (int r = 0; r < 4; ++r)
             {
                 Region region = Child<Region>("Seat" + s + "Region" + r, seatRegions);
-                region.ID = 10 + s * 2 + r;
+                region.ID = 4 + s * 4 + r; // after the arena's regions 0-3
                 region.FlagLocation = new GameObject("Flag").transform;
-                region.FlagLocation.position = new Vector3(r * 4f - 2f, 0f, s == 0 ? -6f : 6f);
+                region.FlagLocation.position = new Vector3(r * 2f - 3f, 0f, s == 0 ? -6f : 6f);
                 seats[s].Regions[r] = region;
             }
         }
@@ -125,7 +125,7 @@ internal class MatchArena : TestArena
         typeof(HUDController).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, hud);
     }
 
-    // Flag towers of a god in the arena's regions 0 and 1.
+    // Flag towers of a god in the arena's regions 0, 1, …
     public FlagTower[] FlagTowers(God god, int count)
     {
         if (m_flagPrefab == null)
@@ -320,18 +320,21 @@ public class MatchFlowTests
     {
         m_match.Chosen();
         m_match.Enter(GameManager.State.War);
-        FlagTower[] towers = m_match.FlagTowers(m_match.Gods[1], 2);
+        FlagTower[] towers = m_match.FlagTowers(m_match.Gods[1], 4);
         Engine.RunFrames(60);
-        towers[0].Die();
+        for (int i = 0; i < 3; ++i)
+        {
+            towers[i].Die();
+        }
         Engine.RunFrames(10);
-        int afterOne = m_match.Gm.GetScoreForSeat(0);
+        int afterThree = m_match.Gm.GetScoreForSeat(0);
         GameManager.State stillWar = m_match.State();
-        towers[1].Die();
+        towers[3].Die();
         m_match.RunUntil(GameManager.State.Results, 10f);
 
-        Assert.Equal(1, afterOne);
+        Assert.Equal(3, afterThree);
         Assert.Equal(GameManager.State.War, stillWar);
-        Assert.Equal(2, m_match.Gm.GetScoreForSeat(0));
+        Assert.Equal(4, m_match.Gm.GetScoreForSeat(0));
         Assert.Equal(0, m_match.Gm.GetScoreForSeat(1));
         Assert.Same(m_match.Gods[0], m_match.Gm.GetWinner());
         Assert.Equal(0, m_match.Gm.GetWinnerSeatNumber());

@@ -72,7 +72,7 @@ public class MatchHudTests
         HUDController hud = HUDController.Instance;
         TowerTrackerUI tracker = hud.Seat1Towers[0];
         hud.gameObject.SetActive(true);
-        hud.SetNumberOfTowers(2);                               // the trackers shown, as the match has them
+        hud.SetNumberOfTowers(4);                               // the trackers shown, as the match has them
 
         hud.LinkFlagTowerToUI(tower, 1, 0);
         tower.Health = tower.GetOriginalHealth() * 0.25f;

@@ -270,7 +270,7 @@ public class MatchRoundTests
         Gm.FactionInfoList.FactionInfos[Faction.Human].FactionStronghold = stronghold;
         Gm.FactionInfoList.FactionInfos[Faction.Undead].FactionStronghold = stronghold;
         Region[] seat1Regions = Gods[1].Seat.Regions;
-        for (int r = 0; r < 2; ++r)
+        for (int r = 0; r < 4; ++r)
         {
             Gods[0].Seat.Regions[r].HUDIndex = r;
             seat1Regions[r].HUDIndex = r;
@@ -293,8 +293,8 @@ public class MatchRoundTests
         for (int s = 0; s < 2; ++s)
         {
             List<Entity> towers = EntityManager.Instance.GetEntitiesOfGod(Gods[s], EntityType.FlagTower);
-            Assert.Equal(2, towers.Count);
-            for (int r = 0; r < 2; ++r)
+            Assert.Equal(4, towers.Count);
+            for (int r = 0; r < 4; ++r)
             {
                 Region region = Gods[s].Seat.Regions[r];
                 Entity tower = towers.Find(t => TestArena.GetPrivate(t, "m_region") == region);

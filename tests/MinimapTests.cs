@@ -134,7 +134,7 @@ public class MinimapTests : IDisposable
         Vector2 areaSize = spells.GetChild(0).GetComponent<RectTransform>().sizeDelta;
         Engine.RunFrames(60);
 
-        Assert.Equal(4, Shown(minimap.transform.Find("Map")));
+        Assert.Equal(8, Shown(minimap.transform.Find("Map")));   // four regions a seat
         Assert.Equal(Color.Lerp(m_match.Gods[0].TeamColor, Color.white, 0.5f), Tint(claimed, minimap));
         Assert.Equal(Color.grey, Tint(m_match.Gods[0].Seat.Regions[1], minimap));
         Assert.Same(minimap.transform.Find("Towers"), towerMarker.transform.parent);

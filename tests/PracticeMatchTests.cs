@@ -1,10 +1,10 @@
 // A practice match against the AI as the start builds it (Scene.Build, Arena.cs), through Single Player → Practice →
 // Create into the offline match: the AI god casts cards in PrepareForWar and in War (J74/J75); a fallen flag tower
 // scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page awards
-// (J23-J34, J28, J111, J126); a tie after the last round goes to sudden death, where the first flag tower to fall
-// decides the match; on the table the practice setup chose, a tower tracker moves the camera to its tower (J107),
-// Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's Quit goes back to the realm, where
-// a second match starts on another table (J16, J20).
+// (J23-J34, J28, J111, J126); taking all four of the AI's ends it at once; a tie after the last round goes to sudden
+// death, where the first flag tower to fall decides the match; on the table the practice setup chose, a tower tracker
+// moves the camera to its tower (J107), Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's
+// Quit goes back to the realm, where a second match starts on another table (J16, J20).
 using System;
 using System.Linq;
 using RALRENOR;
@@ -65,7 +65,34 @@ public class PracticeMatchTests : IDisposable
         Assert.Equal(0, game.GetWinnerSeatNumber());
         Assert.True(game.GetWinner().IsLocalPlayer());
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<EndOfMatchController>());
-        Assert.Equal(xpBefore + game.Rewards.GetTotalXpReward(1, game.GetTotalTowersPerSide(), true, false), PlayerProfile.CurrentPlayer.DivinityPoints);
+        Assert.Equal(xpBefore + 150 + 30 + 30, PlayerProfile.CurrentPlayer.DivinityPoints); // played, one tower of four, the win
+    }
+
+    // The table's four flag towers a side, as the game's rules count them: the HUD shows four trackers a seat, and
+    // taking all four of the AI's ends the match at once, a domination on the results, with the towers' XP cap.
+    [Fact]
+    public void TakingAllFourOfTheAisFlagTowersEndsTheMatchAsADominationWithTheTowersXpCap()
+    {
+        ToPracticeMatch();
+        var game = GameManager.Instance;
+        int xpBefore = PlayerProfile.CurrentPlayer.DivinityPoints;
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.War, 1200);
+        var hud = HUDController.Instance;
+        int trackers = hud.Seat0Towers.Count(t => t.gameObject.activeSelf) + hud.Seat1Towers.Count(t => t.gameObject.activeSelf);
+
+        for (int tower = 0; tower < 4; tower++)
+        {
+            FlagTowerOf(1).TakeDamage(Player.LocalPlayer.God, Vector3.zero, 1000f, false, 0f, 0f, EntityType.Warrior);
+            Engine.RunFrames(5);
+        }
+        CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 120);
+
+        Assert.Equal(8, trackers);
+        Assert.Equal(GameManager.State.Results, game.GameState);
+        Assert.Equal(0, game.RoundNumber);
+        Assert.Equal("MNU_WinDomination", UnityEngine.Object.FindObjectOfType<EndOfMatchController>().HeaderText.GetComponent<I2.Loc.Localize>().Term);
+        Assert.Equal(1, PlayerProfile.CurrentPlayer.Level); // 150 + 120 + 30: the 300 that level 1 takes
+        Assert.Equal(xpBefore + 150 + 120 + 30 - 300, PlayerProfile.CurrentPlayer.DivinityPoints);
     }
 
     [Fact]

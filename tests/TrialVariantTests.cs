@@ -104,12 +104,16 @@ public class TrialVariantTests : IDisposable
         Damage(towers[0], 2f);
         Engine.RunFrames(5);
         bool secondOpen = towers[1].Modifiers.Targetable && !towers[1].Modifiers.Invulnerable;
-        Damage(towers[1], 2f);
+        for (int next = 1; next < towers.Length; next++)
+        {
+            Damage(towers[next], 2f);
+            Engine.RunFrames(5);
+        }
         CleanBoot.RunUntil(() => game.GameState == GameManager.State.Results, 300);
 
         Assert.False(factionChoice); // the trial locks the player's roster: it begins at once
         Assert.Equal(Faction.Human, Player.LocalPlayer.God.Faction);
-        Assert.Equal(new[] { 1, 2 }, towers.Select(mode.GetTowerOrderlyDestructionNumber));
+        Assert.Equal(new[] { 1, 2, 3, 4 }, towers.Select(mode.GetTowerOrderlyDestructionNumber));
         Assert.True(secondShielded);
         Assert.True(secondStands);
         Assert.True(secondOpen);
@@ -158,7 +162,7 @@ public class TrialVariantTests : IDisposable
         Assert.Equal(GameManager.State.War, game.GameState);
         Assert.Equal(0, game.RoundNumber);
         Assert.NotSame(mode, game.GameModeInstance);
-        Assert.Equal(2, EnemyStrongholds().Count(tower => !tower.IsDestroyed()));
+        Assert.Equal(4, EnemyStrongholds().Count(tower => !tower.IsDestroyed()));
         Assert.Empty(TheTrialsInstance.Instance.CurrentTrial.MatchResults.Where(r => r.IsWin));
     }
 
