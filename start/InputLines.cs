@@ -7,6 +7,7 @@
 //   type TEXT       type TEXT (into the focused input field)
 //   click           click the left mouse button where the mouse is
 //   click NAME      click the active button whose GameObject is named NAME
+//   click NAME N    click the N-th (from 1) active button named NAME in hierarchy order (a list's rows as shown)
 //   quit            quit the game (Application.Quit, as the window's close button)
 //   console LINE    type LINE into the developer console (SmartConsole) and press Enter
 //   # ...           a comment
@@ -48,8 +49,12 @@ public static class InputLines
             case "click":
                 if (arg.Length > 0)
                 {
-                    if (!EventSystem.SimulateClick(arg))
-                        Debug.LogWarning("No active button named " + arg);
+                    int n = 0;
+                    var nameAndN = arg.Split(' ');
+                    if (nameAndN.Length == 2 && int.TryParse(nameAndN[1], out n))
+                        arg = nameAndN[0];
+                    if (!EventSystem.SimulateClick(arg, n))
+                        Debug.LogWarning("No active button named " + arg + (n > 0 ? " (" + n + ")" : ""));
                     break;
                 }
                 Input.SimulateMouseButtonDown(0);

@@ -103,8 +103,7 @@ public class RoomAndTrialTests : IDisposable
 
         TrialInfoController[] rows = UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Where(r => r.Trial != null).OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
         string[] shown = rows.Select(r => r.Trial.TrialData.DevTitle + " " + r.ProgressTextField.text + (r.MedalImage.gameObject.activeSelf ? " medal" : "") + (r.ActionButton.interactable ? "" : " closed")).ToArray();
-        rows[0].ActionButton.onClick.Invoke();
-        Engine.Step();
+        InputLines.Run("click PlayTrialButton 1");
 
         Assert.Equal(new[] { "War 1 3/6 medal", "Orderly Destruction 1 0/6", "Kill the King 1 0/6", "War 2 0/3 closed" }, shown);
         Assert.Same(m_room, m_root.CurrentSubState);

@@ -30,7 +30,7 @@ public class TrialVariantTests : IDisposable
     [Fact]
     public void AMatchPlaysByItsTrialsSettingsAndItsStarsAreRecordedSavedAndShown()
     {
-        GameManager game = ToTrialMatch("Kill the King 1");
+        GameManager game = ToTrialMatch(3); // Kill the King 1
         var choose = UnityEngine.Object.FindObjectOfType<ChooseFactionController>();
         bool allFactions = choose.HumanButton.interactable && choose.UndeadButton.interactable && choose.DemonButton.interactable;
         InputLines.Run("click HumanFactionButton");
@@ -90,7 +90,7 @@ public class TrialVariantTests : IDisposable
     [Fact]
     public void OrderlyDestructionShieldsTheNextStrongholdUntilTheOneBeforeFalls()
     {
-        GameManager game = ToTrialMatch("Orderly Destruction 1");
+        GameManager game = ToTrialMatch(2); // Orderly Destruction 1
         bool factionChoice = UnityEngine.Object.FindObjectOfType<ChooseFactionController>() != null;
         CleanBoot.RunUntil(() => game.GameState == GameManager.State.PrepareForWar, 1200);
         InputLines.Run("click ReadyButton");
@@ -124,7 +124,7 @@ public class TrialVariantTests : IDisposable
     [Fact]
     public void TheKingFleesADamagedStrongholdAtRoundEndAndARestartReplaysTheTrial()
     {
-        GameManager game = ToTrialMatch("Kill the King 1");
+        GameManager game = ToTrialMatch(3); // Kill the King 1
         InputLines.Run("click HumanFactionButton");
         game.PrepareForWarTime = 1f;
         game.WarTime = 2f;
@@ -166,9 +166,9 @@ public class TrialVariantTests : IDisposable
         Assert.Empty(TheTrialsInstance.Instance.CurrentTrial.MatchResults.Where(r => r.IsWin));
     }
 
-    // A returning player: Single Player → Trials → the trial's Play → its hub: Next, match 1 → Play; returns when the
-    // match waits for the faction choices.
-    private GameManager ToTrialMatch(string trial)
+    // A returning player: Single Player → Trials → Play on the list's row-th open trial → its hub: Next, match 1 → Play;
+    // returns when the match waits for the faction choices.
+    private GameManager ToTrialMatch(int row)
     {
         m_boot.ReturningPlayerToMainMenu();
         InputLines.Run("wait 100");
@@ -176,7 +176,7 @@ public class TrialVariantTests : IDisposable
         InputLines.Run("wait 60");
         InputLines.Run("click TrialsButton");
         InputLines.Run("wait 60");
-        UnityEngine.Object.FindObjectsOfType<TrialInfoController>().Single(row => row.Trial != null && row.Trial.TrialData.DevTitle == trial).ActionButton.onClick.Invoke();
+        InputLines.Run("click PlayTrialButton " + row);
         CleanBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<TrialDescriptionController>() != null, 1200);
         InputLines.Run("wait 60");
         InputLines.Run("click TrialNextButton");

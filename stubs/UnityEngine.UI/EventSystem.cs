@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems core: UIBehaviour, EventSystem, the event data classes and
 // RaycastResult. The EventSystem keeps the selection and runs its input module each frame; the driver
-// method EventSystem.SimulateClick(name) (not Unity API) lets the start click a named button or toggle.
+// method EventSystem.SimulateClick(name[, n]) (not Unity API) lets the start click a named button or toggle.
 using System;
 using System.Collections.Generic;
 
@@ -431,10 +431,11 @@ namespace UnityEngine.EventSystems
         }
 
         // Driver for the start (not Unity API): a pointer click on the active, interactable Selectable whose
-        // GameObject has this name (the most recently enabled one if several). Returns whether one was found.
-        public static bool SimulateClick(string gameObjectName)
+        // GameObject has this name (the most recently enabled one if several; with n > 0 the n-th of them, from 1, in
+        // hierarchy order). Returns whether one was found.
+        public static bool SimulateClick(string gameObjectName, int n = 0)
         {
-            UnityEngine.UI.Selectable target = UnityEngine.UI.Selectable.FindForClick(gameObjectName);
+            UnityEngine.UI.Selectable target = UnityEngine.UI.Selectable.FindForClick(gameObjectName, n);
             if (target == null)
             {
                 return false;

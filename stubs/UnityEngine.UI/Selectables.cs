@@ -529,10 +529,12 @@ namespace UnityEngine.UI
         }
 
         // For EventSystem.SimulateClick: the active, interactable selectable on an active object of that name,
-        // the most recently enabled one if several.
-        internal static Selectable FindForClick(string gameObjectName)
+        // the most recently enabled one if several; with n > 0, the n-th of them (from 1) in hierarchy order (depth
+        // first, children in sibling order: a list's rows as the page shows them).
+        internal static Selectable FindForClick(string gameObjectName, int n)
         {
             Selectable best = null;
+            var found = new List<Selectable>();
             for (int i = 0; i < s_Selectables.Count; ++i)
             {
                 Selectable sel = s_Selectables[i];
@@ -544,12 +546,28 @@ namespace UnityEngine.UI
                 {
                     continue;
                 }
+                found.Add(sel);
                 if (best == null || sel.m_EnableOrder > best.m_EnableOrder)
                 {
                     best = sel;
                 }
             }
-            return best;
+            if (n <= 0)
+            {
+                return best;
+            }
+            found.Sort((a, b) => string.CompareOrdinal(SiblingPath(a.transform), SiblingPath(b.transform)));
+            return n <= found.Count ? found[n - 1] : null;
+        }
+
+        private static string SiblingPath(Transform t)
+        {
+            string path = "";
+            for (; t != null; t = t.parent)
+            {
+                path = t.GetSiblingIndex().ToString("D6") + "/" + path;
+            }
+            return path;
         }
     }
 
