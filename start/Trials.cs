@@ -303,7 +303,7 @@ public static class Trials
                 if (tower.OwnerGod == EnemyTowerTracker.AiInstance && !tower.IsDestroyed())
                 {
                     var marks = new List<string>();
-                    if (mode.IsTowerShielded(tower))
+                    if (mode.IsTowerShielded(tower) && tower.Modifiers.Invulnerable)
                         marks.Add("shielded");
                     if (mode.GetTowerOrderlyDestructionNumber(tower) > 0)
                         marks.Add("number " + mode.GetTowerOrderlyDestructionNumber(tower));
