@@ -337,7 +337,7 @@ public static class Arena
         {
             int awarded = profile.DivinityPoints - s_xp; // and what each level gained took (the points start again at 0)
             for (int level = s_level + 1; level <= profile.Level; level++)
-                awarded += (s_levels ?? (s_levels = Scene.Data<GodLevels>("GodLevels.json"))).GetLevel(level).XpRequiredPerLevel;
+                awarded += Scene.Controllers.EndOfMatchController.GodLevels.GetLevel(level).XpRequiredPerLevel;
             Debug.Log("#GM# XP awarded: " + awarded + " (total " + profile.DivinityPoints + ", level " + profile.Level + ")");
         }
         s_xp = profile != null ? profile.DivinityPoints : -1;
@@ -372,7 +372,6 @@ public static class Arena
     static string s_score;
     static int s_xp = -1;
     static int s_level;
-    static GodLevels s_levels;
     static readonly Dictionary<string, int> s_uses = new Dictionary<string, int>();
     static readonly HashSet<Tower> s_destroyed = new HashSet<Tower>();
     static readonly System.Reflection.FieldInfo s_instances = typeof(CardInstanceList).GetField("m_nameInstanceMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
