@@ -168,6 +168,10 @@ namespace RALRENOR.AI
 			m_getClosestTowerByPath.Clear();
 			m_weightPathWithinRangeElecCached.Clear();
 			m_getAllNecroCache.Clear();
+			m_sightBlockedByTowerCache.Clear();
+			m_getClosestFlagTowerByPath.Clear();
+			m_getInFrontTowerPosCache.Clear();
+			m_coverWeights.Clear();
 			foreach(var god in m_godCache)
 			{
 				god.FrontLineAttackPaths = null;
@@ -440,6 +444,7 @@ namespace RALRENOR.AI
 		public float WeightCanSeeClosestTower(IGod god, Vector3 pos)
 		{
 			var closestTower = GetClosestEntityWithinRange(god, EntityType.FlagTower, pos, 20f);
+			if (closestTower == null) return 0;
 			var getInFront = GetInFrontTowerPos(god, closestTower);
 			if (getInFront != null && CanSeePosition(pos, getInFront.Value))
 			{
