@@ -77,15 +77,13 @@ public class VRPopupManager : MonoBehaviour
     public void _positionPopup( VRPopup popup )
     {
         Transform playerCamera;
+        Vector3 heightOffset = Vector3.zero;
 
         if( Player.LocalPlayer == null )
         {
             playerCamera = Camera.main.transform;
             
-            playerCamera.transform.position = new Vector3(
-                playerCamera.transform.position.x,
-                playerCamera.transform.position.y - 4,
-                playerCamera.transform.position.z );
+            heightOffset = new Vector3( 0, -4, 0 );
         }
         else
         {
@@ -93,7 +91,7 @@ public class VRPopupManager : MonoBehaviour
         }
         
         Vector3 positionOffset = Quaternion.AngleAxis( popup.CameraAngleAdjust, playerCamera.right ) * playerCamera.forward;
-        Vector3 targetPosition = playerCamera.transform.position + (positionOffset * popup.DistanceFromCamera);
+        Vector3 targetPosition = playerCamera.transform.position + heightOffset + (positionOffset * popup.DistanceFromCamera);
 
         popup.transform.position = targetPosition;
     }
