@@ -127,7 +127,7 @@ public class PracticeMatchTests : IDisposable
         InputLines.Run("wait 60");
         InputLines.Run("key 5");
 
-        InputLines.Run("mouse 900 300");
+        InputLines.Run("mouse 900 217");
         InputLines.Run("click");
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Warrior>(), warrior => warrior.OwnerGod.SeatNumber == 0);
 
@@ -135,7 +135,7 @@ public class PracticeMatchTests : IDisposable
         for (int cast = 1; cast < 12 && !damaged() && game.GameState == GameManager.State.War; cast++)
         {
             CleanBoot.RunUntil(damaged, 250);
-            InputLines.Run("mouse " + (900 + cast % 3 * 100) + " 300");
+            InputLines.Run("mouse " + (900 + cast % 3 * 100) + " 217");
             InputLines.Run("click");
         }
         CleanBoot.RunUntil(damaged, 250);

@@ -126,10 +126,10 @@ public class RoomAndTrialTests : IDisposable
         BootUnitViewer();
 
         InputLines.Run("key 5");
-        InputLines.Run("mouse 900 915");
+        InputLines.Run("mouse 903 839");
         InputLines.Run("click");
         InputLines.Run("hold LeftAlt");
-        InputLines.Run("mouse 900 995");
+        InputLines.Run("mouse 902 938");
         InputLines.Run("click");
         InputLines.Run("mouse 900 10"); // off the table: nothing
         InputLines.Run("click");

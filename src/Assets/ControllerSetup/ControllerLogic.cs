@@ -471,10 +471,12 @@ public abstract class ControllerLogic
 				if (m_towerTransitionTarget == null)
 				{
 					m_isCameraMovingToOverview = false;
+					m_isCameraTransitioning = false;
 				}
 				else if (RALRENOR.Player.LocalPlayer.IsSpectating)
 				{
 					m_isCameraMovingToOverview = false;
+					m_isCameraTransitioning = false;
 				}
 				else
 				{
@@ -632,7 +634,7 @@ public abstract class ControllerLogic
 	{
 		Vector3 center = map.TableCenter.position;
 		float height = settings.MaxHeight - settings.MinHeight;
-		center.y = height;
+		center.y = (settings.MaxHeight + settings.MinHeight) * 0.5f;
 		return new Bounds(center, new Vector3(settings.MaxX * 2, height, settings.MaxZ * 2));
 	}
 
