@@ -41,6 +41,7 @@ namespace RALRENOR.Shop
         {
             Highlight.SetActive(false);
             m_image.color = m_originalColor*DimAmount;
+            transform.localScale = m_originalScale;
             m_selected = false;
         }
 
