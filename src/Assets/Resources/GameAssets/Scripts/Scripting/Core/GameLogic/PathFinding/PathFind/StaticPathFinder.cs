@@ -278,10 +278,10 @@ public class StaticPathFinder : IAIPathFinder, IMapStatusChecker, IGroundTester 
 	// Sightcheck between w1 and w2, to check whether the target is visible by our character
 	public bool CanSeeCheck(Vector3 w1, Vector3 w2) {
 		var groundTester = new RALRENOR.Pathfinding.GameGroundTester();
-		w1 = groundTester.ToGround(w1).Value;
+		w1 = groundTester.ToGround(w1) ?? w1;
 		NavMeshHit hit;
 		NavMesh.FindClosestEdge(w1, out hit, PathUtil.FilterSmallWalkable);
-		w2 = groundTester.ToGround(w2).Value;
+		w2 = groundTester.ToGround(w2) ?? w2;
 
 		// Sight Check
 		var actualPos1 = groundTester.ToGround(w1);
