@@ -130,6 +130,39 @@ public class AiBattleSimTests : AiTable
         Assert.Equal(20f, Assert.Single(sim.Teams[1].Entities).Health);
     }
 
+    // A slowing area over four units, simulated twice on the same working entities: each unit holds one copy of it with its 3 modifiers.
+    [Fact]
+    public void AStatusAreaGivesEachUnitInsideItsOwnCopyOfTheEffectSimulationAfterSimulation()
+    {
+        var tactics = CreateTactics(BakePathFinder(canSee: true));
+        var slow = new StatusEffectInfo { Name = "Slowed", RemainingTime = 5f };
+        for (int i = 0; i < 3; i++)
+            slow.UnitAttributeModifiers.Add(new AttributeModifierInfo { TypeOfModifier = AttributeModifier.ModifierType.Slow, Amount = 0.5f });
+        var skeletons = new List<TestEntity>();
+        for (int i = 0; i < 4; i++)
+            skeletons.Add(Unit(CardName.Skeleton, EntityType.Skeleton, Stats("Skeleton", 6, 1, 0), new Vector3(i * 0.5f, 0, -2f), m_human));
+        var warrior = Unit(CardName.Warrior, EntityType.Warrior, Stats("Warrior", 20, 4, 0), new Vector3(0, 0, 3f), m_ai);
+        var param = new AITactics.BattleSimParam
+        {
+            God = m_ai,
+            SimTime = 1f,
+            StartEntities = new[] { skeletons, new List<TestEntity> { warrior } },
+            GameInfo = new SimGameInfo(new List<StatusEffectAreaInfo> { new StatusEffectAreaInfo(slow, new Vector3(0.75f, 0, -2f), 10f, 2f, m_human.SeatNumber) })
+        };
+        var working = tactics.CreateWorkingEntitiesBuffer();
+
+        var counts = new List<int>();
+        for (int run = 0; run < 2; run++)
+        {
+            var sim = tactics.CreateBattleSimFromGame(param, null, null, working);
+            sim.Process();
+            foreach (var unit in sim.Teams[0].Entities)
+                counts.Add(Assert.Single(unit.RuntimeData.StatusEffects).UnitAttributeModifiers.Count);
+        }
+
+        Assert.Equal(new[] { 3, 3, 3, 3, 3, 3, 3, 3 }, counts);
+    }
+
     [Fact]
     public void RepelPushesOverlappingUnitsApartAndBigOnesHoldTheirGround()
     {

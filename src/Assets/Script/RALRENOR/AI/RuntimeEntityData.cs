@@ -224,10 +224,7 @@ namespace RALRENOR.AI
 
 		public void CloneInto(StatusEffectInfo statusEffectInfo)
 		{
-			_cloneList(UnitAttributeModifiers, statusEffectInfo.UnitAttributeModifiers);
-			_cloneList(TowerAttributeModifiers, statusEffectInfo.TowerAttributeModifiers);
-			statusEffectInfo.Reset(Name, Indefinite, RemainingTime, statusEffectInfo.UnitAttributeModifiers,
-				statusEffectInfo.TowerAttributeModifiers);
+			statusEffectInfo.Reset(this);
 		}
 
 		public override string ToString()
