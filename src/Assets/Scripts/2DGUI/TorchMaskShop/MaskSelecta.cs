@@ -334,8 +334,13 @@ namespace RALRENOR
 					break;
 				}
 				case Tab.Competition:
+				{
 					CompetitionIsolationPanel.SetActive(true);
+					MaskData.MaskAndLevel prize = _getMask(m_activeMasks[m_isolatedItemIndex].ItemID);
+					if (prize != null)
+						CompetitionIsolationText.SetLocTerm("MNU_Competition_Details", "X", prize.UnlockLevel);
 					break;
+				}
 			}
 		}
 
