@@ -47,6 +47,7 @@ namespace RALRENOR.AI
                 RubberBandBound = RubberBandBound,
                 RubberBandDifficulty = RubberBandDifficulty,
                 ActionClumpingFactor = ActionClumpingFactor,
+                MagicMult = MagicMult,
                 DisabledActions = DisabledActions,
                 CardModifiers = CardModifiers
             };
