@@ -43,6 +43,14 @@ namespace RALRENOR.AI
                 }
             }
 
+            if (high == null)
+            {
+                return Infos[Infos.Length - 1];
+            }
+            if (lowIndex < 0)
+            {
+                return high;
+            }
             var low = Infos[lowIndex];
 
             var t = MathUtil.MapToRange(difficulty, low.Difficulty, high.Difficulty, 0, 1);
