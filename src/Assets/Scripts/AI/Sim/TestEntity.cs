@@ -177,6 +177,13 @@ namespace RALRENOR.AI
 		public void AddStatusEffect(StatusEffect statusEffect)
 		{
 			RuntimeData.AddStatusEffect(statusEffect);
+			m_attributeModifiers = null;
+		}
+
+		public void AddStatusEffect(StatusEffectInfo statusEffectInfo)
+		{
+			RuntimeData.AddStatusEffect(statusEffectInfo);
+			m_attributeModifiers = null;
 		}
 
 		public bool HasStatusEffect(StatusEffect statusEffect)

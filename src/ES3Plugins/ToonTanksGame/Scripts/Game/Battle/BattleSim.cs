@@ -255,7 +255,7 @@ namespace RALRENOR.AI.Sim
                         {
                             if ( !effectedEntity.RuntimeData.StatusEffects.Exists(se => se.Name == area.StatusEffect.Name) )
                             {
-                                effectedEntity.RuntimeData.AddStatusEffect(area.StatusEffect);   
+                                effectedEntity.AddStatusEffect(area.StatusEffect);   
                             }
                         }
                         else
