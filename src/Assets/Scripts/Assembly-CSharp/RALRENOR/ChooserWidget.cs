@@ -1098,7 +1098,6 @@ namespace RALRENOR
                 if(PrimaryCards[i] == m_selectedCard){
                     m_selectedCardIndex = i;
                     m_currentCardOrder = CardOrder.Primary;
-                    OnItemSelected(m_selectedCard);
 
                     _setWidgetState(card, previousCardType);
 
@@ -1111,7 +1110,6 @@ namespace RALRENOR
                 if(SecondaryCards[i] == m_selectedCard){
                     m_selectedCardIndex = i;
                     m_currentCardOrder = CardOrder.Secondary;
-                    OnItemSelected(m_selectedCard);
 
                     _setWidgetState(card, previousCardType);
 
