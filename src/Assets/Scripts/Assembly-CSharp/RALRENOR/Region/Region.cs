@@ -109,7 +109,7 @@ namespace RALRENOR
 				m_currentColor = Color.Lerp(m_originalColor, m_targetColor, m_colorLerp);
 			}
 
-			if (m_fadingIn)
+			if (m_fadingIn && m_visuals)
 			{
 				m_elapedFadeTime += deltaTime;
 				var lerp = Mathf.Clamp01(m_elapedFadeTime/m_fadeInTime);
