@@ -53,6 +53,13 @@ namespace RALRENOR.UI.Controllers
         public void Clear()
         {
             m_keymappings.Clear();
+            foreach (KeyMappingInfoController controller in m_keymappingControllers)
+            {
+                if (controller != null)
+                {
+                    Destroy(controller.gameObject);
+                }
+            }
             m_keymappingControllers.Clear();
         }
 
