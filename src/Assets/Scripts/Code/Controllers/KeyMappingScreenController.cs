@@ -156,6 +156,8 @@ namespace RALRENOR.UI.Controllers
 
             base._onShown();
 
+            m_isClosing = false;
+
             m_keymappingListController.Clear();
 
             m_originalMappings = new List<KeyCode>();
