@@ -76,6 +76,15 @@ namespace RALRENOR
             {
                 m_simplifiedSlotList.AddLast(i);
             }
+            for(int i=0; m_simplifiedSlots && i < units.Count && m_simplifiedSlotList.Count > 0; i++)
+            {
+                if (units[i] == m_commander)
+                {
+                    continue;
+                }
+                units[i].DesiredPosition = m_simplifiedSlotList.First.Value;
+                m_simplifiedSlotList.RemoveFirst();
+            }
         }
 
         public void AddUnit(Unit unit)
