@@ -213,8 +213,8 @@ namespace RALRENOR.Units.Goals
         {
             Vector3 currentPos = m_unit.GetPos();
 
-            float dist = (m_landingPos - currentPos).sqrMagnitude;
-            return dist / (m_landSpeed * m_landSpeed);
+            float dist = (m_landingPos - currentPos).magnitude;
+            return dist / m_landSpeed;
         }
     }
 }
