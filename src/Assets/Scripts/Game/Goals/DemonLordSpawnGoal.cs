@@ -47,7 +47,7 @@ namespace RALRENOR.Units.Goals
             }
             else if(eventName == LEAVE_GROUND)
             {
-                m_launchState = DemonLord.LaunchState.JUMPING;
+                m_launchState = DemonLord.LaunchState.RISING;
             }
         }
 
