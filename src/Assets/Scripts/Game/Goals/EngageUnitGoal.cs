@@ -80,7 +80,7 @@ namespace RALRENOR.Units.Goals
                         {
                             _moveToTarget();
 
-                            if (m_distanceToDestCutoffSquared <= m_unitFormation.FormationDisbandDistance)
+                            if ((m_unit.GetPos() - m_bestEntityToEngage.GetPos()).sqrMagnitude <= m_distanceToDestCutoffSquared)
                             {
                                 m_unit.UnitGroup.SetActive(false);
                             }
@@ -160,7 +160,7 @@ namespace RALRENOR.Units.Goals
                 return false;
             }
 
-            Entity best = m_unit.GetBestUnitToEngage(GetCachedAgentType(), m_bestEntityToEngage, false, true,null,m_engageRangeMax,m_engageRangeMin);
+            Entity best = m_unit.GetBestUnitToEngage(GetCachedAgentType(), m_bestEntityToEngage, false, true,m_filter,m_engageRangeMax,m_engageRangeMin);
 
             if(m_bestEntityToEngage != best)
             {
