@@ -287,8 +287,8 @@ namespace RALRENOR.Units.Goals
         {
             Vector3 currentPos = m_unit.GetPos();
 
-            float dist = (m_landingPos - currentPos).sqrMagnitude;
-            return dist / (m_diveSpeed * m_diveSpeed);
+            float dist = (m_landingPos - currentPos).magnitude;
+            return dist / m_diveSpeed;
         }
 
         private bool _ensureSightCheck()
