@@ -3622,7 +3622,7 @@ namespace RALRENOR.Net
                     
                     if (seat != null && seat.Scroll != null)
                     {
-                        if ( !god.IsLocalPlayer() || ScrollManager.Instance.Peek() == m_seats[i].Scroll )
+                        if ( !god || !god.IsLocalPlayer() || ScrollManager.Instance.Peek() == m_seats[i].Scroll )
                         {
                             m_seats[i].Scroll.Close();
                         }
