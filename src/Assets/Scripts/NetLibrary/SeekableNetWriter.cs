@@ -23,7 +23,7 @@ namespace RALRENOR.OptNet
         public void Seek(long offset, SeekOrigin origin)
         {
             if (origin == SeekOrigin.Current) {
-                offset -= memoryStream.Position;
+                offset += memoryStream.Position;
             } else if (origin == SeekOrigin.End) {
                 offset = memoryStream.Length - offset;
             }
