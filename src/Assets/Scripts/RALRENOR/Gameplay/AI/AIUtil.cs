@@ -125,7 +125,7 @@ namespace RALRENOR.AI
 
 		public static ChooserWidgetElementData GetCardData(List<ChooserWidgetElementData> cards, string cardName)
 		{
-			return GetCardData(GetCardName(cardName));
+			return GetCardData(cards, GetCardName(cardName));
 		}
 
 		public static ChooserWidgetElementData GetCardData(List<ChooserWidgetElementData> cards, CardName cardName)
