@@ -47,6 +47,7 @@ namespace RALRENOR.Util
                 if (delayedAction.IsReady())
                 {
                     anyActions = true;
+                    delayedAction.Invoked = true;
                     delayedAction.Action.Invoke();
                 }
             }
@@ -61,13 +62,14 @@ namespace RALRENOR.Util
             m_delayedActions.Clear();
         }
 
-        static Predicate<DelayedAction> s_actionReady = (da) => da.IsReady();
+        static Predicate<DelayedAction> s_actionReady = (da) => da.Invoked;
 
         private class DelayedAction
         {
             public Action Action;
             public float Delay;
             public Func<bool> WhenTrue;
+            public bool Invoked;
 
             public bool IsReady()
             {
