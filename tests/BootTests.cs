@@ -151,6 +151,26 @@ public class BootTests : IDisposable
         Assert.True(menu.SinglePlayerButton.interactable);
     }
 
+    // A client above the minimum version (1.0.0 against 0.9.5) stays online with the online buttons on.
+    [Fact]
+    public void ClientAboveTheMinimumVersionStaysOnlineWithTheOnlineButtonsOn()
+    {
+        SignInWithCustomId();
+        Build();
+        TitleConfig(config => config["MinVersionForOnline"] = "0.9.5");
+
+        InputLines.Run("wait 10");
+        string text = ContinueText();
+        ToMainMenu();
+        var menu = (MainMenuController)MainUI.Instance.PaperScroll.PeekPage();
+
+        Assert.False(PlayfabAuthenticator.ShowOfflineMessage);
+        Assert.Equal(LocalizationManager.GetTranslation("MNU_PressAnyButton"), text);
+        Assert.True(menu.QuickMatchButton.interactable);
+        Assert.True(menu.ArenasButton.interactable);
+        Assert.True(menu.FriendsButton.interactable);
+    }
+
     // ---- J3: PlayFab sign-in ----
 
     [Fact]

@@ -159,7 +159,13 @@ namespace RALRENOR.GameStates
 							configKey = UserInfo.Current.CustomConfigKey;
 						}
 					   // Pull config value from Key:Value store. (Configuring this corresponds to the PlayfabConfig class)
-					   string jsonString = result.Data[configKey];
+					   string jsonString;
+						if (!result.Data.TryGetValue(configKey, out jsonString))
+						{
+							RALRENORLog.Critical("#Stats# config key not found:" + configKey);
+							promise.Reject(new Exception("#Stats# config key not found:" + configKey));
+							return;
+						}
 						PlayfabConfig.Create();
 						JsonUtil.Deserialize(jsonString, ref PlayfabConfig.Config);
 
@@ -171,9 +177,14 @@ namespace RALRENOR.GameStates
 							string versionRecieved = Application.version;							
 							string[] splitConfigVersion = PlayfabConfig.Config.MinVersionForOnline.Split('.');
 							string[] splitRecievedVersion = versionRecieved.Split('.');
-							int configInt = Convert.ToInt32(splitConfigVersion[2]);
-							int recievedInt = Convert.ToInt32(splitRecievedVersion[2]);
-							if(configInt > recievedInt)
+							int compare = 0;
+							for (int i = 0; i < Math.Max(splitConfigVersion.Length, splitRecievedVersion.Length) && compare == 0; i++)
+							{
+								int configInt = i < splitConfigVersion.Length ? Convert.ToInt32(splitConfigVersion[i]) : 0;
+								int recievedInt = i < splitRecievedVersion.Length ? Convert.ToInt32(splitRecievedVersion[i]) : 0;
+								compare = configInt.CompareTo(recievedInt);
+							}
+							if(compare > 0)
 							{
 								_forceLocalStats("MNU_ForceUpdate");
 							}
