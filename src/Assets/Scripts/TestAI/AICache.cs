@@ -125,7 +125,7 @@ namespace RALRENOR.AI
             var db = PoolInfos.Find( pi => pi.Type == typeof( T ) && pi.Tag == tag );
             if( db == null )
             {
-                db = new PoolInfo { Type = typeof( T ), PoolType = PoolType.None, Size = 99 };
+                db = new PoolInfo { Type = typeof( T ), PoolType = PoolType.None, Size = 99, Tag = tag };
                 PoolInfos.Add( db );
             }
             return _addPool( objectGenerator, db );
@@ -133,7 +133,7 @@ namespace RALRENOR.AI
 
         private IObjectPool<T> _addPool<T>( Func<T> objectGenerator, PoolInfo poolInfo )
         {
-            var poolType = poolInfo != null ? poolInfo.PoolType : PoolType.Cycling;
+            var poolType = poolInfo != null ? poolInfo.PoolType : PoolType.None;
             if( NoPooling )
                 poolType = PoolType.None;
 
