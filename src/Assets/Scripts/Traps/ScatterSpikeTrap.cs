@@ -13,7 +13,7 @@ namespace RALRENOR
 
         private float        m_heightCutoff;
         private bool         m_usingNavCutoff;
-        private Spike[]      m_spikes;
+        private Spike[]      m_spikes = new Spike[ 0 ];
         private System.Collections.Generic.List< Entity > m_entitiesInRange;
         private System.Collections.Generic.List<Entity > m_hitEntities;
         private Spike[]      m_specialHitSpikes;
@@ -55,7 +55,7 @@ namespace RALRENOR
             {
                 m_specialHitSpikes[ i ] = Instantiate( SpecialHitSpike );
                 m_specialHitSpikes[ i ].OverrideDelay( 0f );
-                m_specialHitSpikes[ i ].transform.parent = ScatterObject.transform;
+                m_specialHitSpikes[ i ].transform.parent = ScatterObject ? ScatterObject.transform : transform;
             }
         }
 
