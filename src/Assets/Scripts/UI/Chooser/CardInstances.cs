@@ -166,6 +166,7 @@ namespace RALRENOR
                 pair.Value.IsSwappedOut = false;
             }
             m_stringInstanceMap.Clear();
+            m_nameInstanceMap.Clear();
         }
 
         public void OnRoundStart()
