@@ -132,6 +132,7 @@ namespace RALRENOR.UI
 						LocalSettings.HUDData.minimapState = HUDSettingsData.MinimapState.Off;
 						break;
 				}
+				needToRefresh = true;
 				LocalSettings.SaveSettings();
 			}
 
@@ -432,6 +433,7 @@ namespace RALRENOR.UI
 			}
 
 			// finally, refresh base and objects
+			baseObject.GetComponent<RectTransform>().sizeDelta = new Vector2(data.BaseSprite.rect.width, data.BaseSprite.rect.height);
 			baseObject.GetComponent<Image>().sprite = data.BaseSprite;
 
 			AddRegions();
