@@ -55,7 +55,7 @@ namespace RALRENOR.GameStates
                 m_controller.AddEventHandler(MainMenuController.Event.SettingsPressed, _onSettings);
             }
 
-            if (PlayfabConfig.Config != null && PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen)) {
+            if (PlayfabConfig.Config != null && PlayerProfile.CurrentPlayer != null && PlayfabConfig.Config.HasUnseenAnnouncement(PlayerProfile.CurrentPlayer.LastAnnouncementSeen)) {
                 m_controller.ShowAnnouncementsButton();
             } else {
                 m_controller.HideAnnouncementsButton();
