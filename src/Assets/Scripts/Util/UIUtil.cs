@@ -100,8 +100,14 @@ namespace RALRENOR
 			candidate = candidate.ToLower();
 
 			// Matches regex better
-			if (System.Text.RegularExpressions.Regex.IsMatch(candidate, filter))
-				return 1.1f;
+			try
+			{
+				if (System.Text.RegularExpressions.Regex.IsMatch(candidate, filter))
+					return 1.1f;
+			}
+			catch (System.ArgumentException)
+			{
+			}
 
 			// Matches start better
 			if (candidate.StartsWith(filter))
