@@ -87,6 +87,9 @@ namespace RALRENOR.Units.Goals
             if (unitToProtect != null)
             {
                 if (m_bestEntityToEngage == null || !m_preferMobileUnit || 
+                    m_bestEntityToEngage.IsDestroyed() ||
+                    !m_unit.IsEntityWithinEngagementRange(m_bestEntityToEngage, -1) ||
+                    !_canFollowEntity(m_bestEntityToEngage) ||
                     IsMobile(unitToProtect) && !IsMobile(m_bestEntityToEngage))
                 { 
                     m_bestEntityToEngage = unitToProtect;
