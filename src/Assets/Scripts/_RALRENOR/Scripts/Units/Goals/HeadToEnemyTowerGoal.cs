@@ -95,7 +95,7 @@ namespace RALRENOR.Units.Goals
 
                         m_unit.SetAnimationSpeed(m_unit.Renderer.GetMovementAnimationOffset());
                     }
-                    else if (m_unit.UnitGroup.GetGroupEngagedEntity() != null
+                    else if (m_towerToHeadTo != null && m_unit.UnitGroup.GetGroupEngagedEntity() != null
                         && m_towerToHeadTo != m_unit.UnitGroup.GetGroupEngagedEntity())
                     {
                         //The tower was destroyed or the enemy tower is different, break out of the group and move to our own formation.

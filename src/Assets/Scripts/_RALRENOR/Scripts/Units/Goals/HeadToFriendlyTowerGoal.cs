@@ -81,7 +81,7 @@ namespace RALRENOR.Units.Goals
                     else
                     {
                         if (m_unitFormation.AlwaysObeyCommander || !m_unit.UnitGroup.IsActive() || m_unit.UnitGroup.GetGroupEngagedEntity() == null
-                            || m_bestEntityToEngage == m_unit.UnitGroup.GetGroupEngagedEntity())
+                            || m_bestEntityToEngage == null || m_bestEntityToEngage == m_unit.UnitGroup.GetGroupEngagedEntity())
                         {
                             return;
                         }
