@@ -348,16 +348,17 @@ public class GoogleSheetDatabase : MonoBehaviour
 			return null;
 		}
 
+		ChooserData chooserData = s_chooserData[gameType];
 		string[] entityTypes =
 		{
-			UNIT_STAT_NAME,
-			TOWER_STAT_NAME,
-			TRAP_STAT_NAME,
+			UnitTableName(gameType, chooserData) ?? UNIT_STAT_NAME,
+			TowerTableName(gameType, chooserData) ?? TOWER_STAT_NAME,
+			TrapTableName(gameType, chooserData) ?? TRAP_STAT_NAME,
 		};
 
 		foreach (string e in entityTypes)
 		{
-			if (s_entityTables[e].ContainsKey(unit.ToLower()))
+			if (s_entityTables.ContainsKey(e) && s_entityTables[e].ContainsKey(unit.ToLower()))
 			{
 				return s_entityTables[e][unit.ToLower()];
 			}
@@ -423,7 +424,7 @@ public class GoogleSheetDatabase : MonoBehaviour
 		
 		string sheetNameToUse = s_useTestData && s_spellTestData != "" ? s_spellTestData.ToLower() : s_chooserData["Game"].SpellSheet.ToLower();
 		string tableName = "";
-		tableName =  SPELL_STAT_NAME;
+		tableName = s_spellTables.ContainsKey("spell_" + sheetNameToUse) ? "spell_" + sheetNameToUse : SPELL_STAT_NAME;
 		
 		if (!s_spellTables.ContainsKey(tableName))
 		{
@@ -557,6 +558,9 @@ public class GoogleSheetDatabase : MonoBehaviour
 	public static void ParseData(CloudConnectorCore.QueryType query, List<string> objTypeNames, List<string> jsonData)
 	{
 		_parseStatsFromGoogle(query, objTypeNames, jsonData);
+
+		if (query == CloudConnectorCore.QueryType.getAllTables)
+			s_hasStats = true;
 
 		if(OnDataRetrieved != null)
 			OnDataRetrieved();
