@@ -254,13 +254,19 @@ namespace RALRENOR
         {
             if (disabled)
             {
-                CharacterArt.color = DisableSwapColor;
+                if (CharacterArt)
+                {
+                    CharacterArt.color = DisableSwapColor;
+                }
                 m_infoBar.SetPopCapTextColor(DisableSwapColor);
                 m_infoBar.SetSpawnCostTextColor(DisableSwapColor);
             }
             else
             {
-                CharacterArt.color = m_initialCharacterColor;
+                if (CharacterArt)
+                {
+                    CharacterArt.color = m_initialCharacterColor;
+                }
                 m_infoBar.ResetPopCapTextColor();
                 m_infoBar.ResetSpawnCostTextColor();
             }
