@@ -178,7 +178,7 @@ public static class MathUtil {
             index = 0;
             return;
         }
-        index = Mathf.Min((int)(t*(float)len), len-2);
+        index = Mathf.Min((int)(t*(float)(len-1)), len-2);
         t -= (float)index / (float)(len-1);
         t *= (float)(len-1);
         tout = t;
