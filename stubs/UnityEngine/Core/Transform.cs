@@ -137,6 +137,12 @@ namespace UnityEngine
             return Quaternion.Inverse(rotation) * direction;
         }
 
+        public Vector3 InverseTransformVector(Vector3 vector)
+        {
+            var matrix = worldToLocalMatrix;
+            return matrix.MultiplyPoint3x4(vector) - matrix.MultiplyPoint3x4(Vector3.zero);
+        }
+
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);

@@ -33,6 +33,11 @@ public class ParticleSeek : MonoBehaviour
             }
 
 			Vector3 deltaPos = m_directionToTarget * Force * Time.deltaTime;
+			if (m_ps.main.simulationSpace == ParticleSystemSimulationSpace.Local) {
+				deltaPos = transform.InverseTransformVector (deltaPos);
+			} else if (m_ps.main.simulationSpace == ParticleSystemSimulationSpace.Custom) {
+				deltaPos = m_ps.main.customSimulationSpace.InverseTransformVector (deltaPos);
+			}
 			
 			p.position += deltaPos;
             ps[i] = p;
