@@ -28,14 +28,14 @@ namespace RALRENOR.Entities.AI
         
         public FSM(IState initialState)
         {
-            m_currState = initialState;
+            m_pendingState = initialState;
         }
 
         public void Update(float delta)
         {
             if (m_pendingState != null)
             {
-                m_currState.OnExit();
+                m_currState?.OnExit();
                 m_currState = m_pendingState;
                 m_currState.OnEnter();
                 m_pendingState = null;
