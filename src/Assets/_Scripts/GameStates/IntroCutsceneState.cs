@@ -47,6 +47,9 @@ namespace RALRENOR.GameStates
 
         protected override void _onEnterState()
         {
+            m_timelineFinished = false;
+            m_hasFaded = false;
+            m_currTime = 0f;
             SceneManager.sceneLoaded += _onSceneLoaded;
 
             SceneManager.LoadScene(IntroScene,LoadSceneMode.Additive);
