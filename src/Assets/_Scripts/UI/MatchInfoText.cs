@@ -330,6 +330,7 @@ namespace RALRENOR.UI
                     if (m_timerDigits[i] != null) {
                         Destroy(m_timerDigits[i]);
                         m_timerDigits[i] = null;
+                        m_timerDigitNumbers[i] = -1;
                     }
                 }
                 m_timerDigits[2] = Instantiate(DigitsText[iNum], TimerPosition);
