@@ -195,7 +195,7 @@ namespace RALRENOR.Units.Goals
 				AkSoundEngine.SetRTPCValue(CHARGE_LOOP_RTPC, 1 - TimeUntilNextAttack / m_beamPowerUpTime,  m_warbot.gameObject);
 
 				//Checking if the targetted entity is in front of the warbot, charging up as needed
-				if (TimeUntilNextAttack <= 0 && _isTargetInFront()) {
+				if (TimeUntilNextAttack <= 0 && m_bestEntityToAttack != null && !m_bestEntityToAttack.IsDestroyed() && _isTargetInFront()) {
 					_performAttack();
 					m_maxUnitRange = m_warbot.CurrentBattleStats.SecondaryAttackRadius;
 					m_maxTowerRange = m_warbot.CurrentBattleStats.SecondaryAttackRadius;
