@@ -43,6 +43,7 @@ namespace RALRENOR.Units.Goals {
 				return;
 			}
 
+			m_cleric.PathSetAvoidancePriority(m_prevPriority);
 			Begin(ref m_context);
 		}
 
