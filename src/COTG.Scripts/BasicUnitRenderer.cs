@@ -392,7 +392,10 @@ namespace RALRENOR.Units.Renderers
             else if (m_animator)
                 m_animator.Play(animNameHashCode, -1, m_animStartTime);
 
-            SetAnimationSpeed(speed);
+            if (!m_frozen)
+            {
+                SetAnimationSpeed(speed);
+            }
         }
 
         public override void InternalSetAnim(int animNameHashCode, float speed, bool shouldForce, float normalizedStartTime = 0.0f)
@@ -410,7 +413,10 @@ namespace RALRENOR.Units.Renderers
             m_currentAnim = animNameHashCode;
 
             _startAnim(m_currentAnim);
-            SetAnimationSpeed(speed);
+            if (!m_frozen)
+            {
+                SetAnimationSpeed(speed);
+            }
         }
 
         public override void SetAnimationSpeed(float speed, bool freeze = false)
