@@ -152,6 +152,7 @@ namespace RALRENOR.UI.Controllers
 
         public void StartTransition(string transitionName, TransitionMode mode = TransitionMode.Queued)
         {
+            transitionName = transitionName.ToLower();
             if (!m_transitions.ContainsKey(transitionName))
             {
                 _triggerTransitionEvents(transitionName);
@@ -170,7 +171,7 @@ namespace RALRENOR.UI.Controllers
 
         public void AddTransitionEventHandler(string transitionName, TransitionEventHandler handler)
         {
-            m_transitions[transitionName].Handlers.Add(handler);
+            m_transitions[transitionName.ToLower()].Handlers.Add(handler);
         }
 
         public virtual void OnBackPressed()
@@ -251,7 +252,13 @@ namespace RALRENOR.UI.Controllers
             }
             else
             {
-                _triggerTransitionEvents(transitionName);
+                string finishedTransition = m_currentTransition.Name;
+                m_currentTransition = null;
+                _triggerTransitionEvents(finishedTransition);
+                if (m_currentTransition == null && m_queuedTransitions.Count > 0)
+                {
+                    StartTransition(m_queuedTransitions.Dequeue());
+                }
             }
         }
 
@@ -269,9 +276,11 @@ namespace RALRENOR.UI.Controllers
             TransitionData transitionData;
             if(m_transitions.TryGetValue(transition, out transitionData))
             {
-                for(int i=0; i<transitionData.Handlers.Count; ++i)
+                List<TransitionEventHandler> handlers = transitionData.Handlers;
+                transitionData.Handlers = new List<TransitionEventHandler>();
+                for(int i=0; i<handlers.Count; ++i)
                 {
-                    transitionData.Handlers[i].Invoke(this, transition);
+                    handlers[i].Invoke(this, transition);
                 }
             }
         }
