@@ -44,7 +44,7 @@ public class AmbientChicken : AmbientEntity
     {
         m_anim = Animator;
         m_animInst = GetComponentInChildren<AnimInst>();
-        if (m_anim && UseAnimInstancing)
+        if (m_anim && m_animInst && UseAnimInstancing)
         {
             m_anim.enabled = false;
             SkinnedMeshRenderer skr = GetComponentInChildren<SkinnedMeshRenderer>();
