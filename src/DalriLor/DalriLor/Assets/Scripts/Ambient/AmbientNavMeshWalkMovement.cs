@@ -41,6 +41,7 @@ public class AmbientNavMeshWalkMovement : AmbientMovement
     public override void SetWayPoint(Vector3 waypoint)
     {
         m_endPoint = waypoint;
+        Agent.isStopped = false;
         Agent.SetDestination(m_endPoint);
     }
 
@@ -71,9 +72,13 @@ public class AmbientNavMeshWalkMovement : AmbientMovement
 
         if (BoundsCollider == null)
         {
-            randX = UnityEngine.Random.Range(NavMesh.mesh.bounds.min.x, NavMesh.mesh.bounds.max.x);
-            randZ = UnityEngine.Random.Range(NavMesh.mesh.bounds.min.z, NavMesh.mesh.bounds.max.z);
-            randY = NavMesh.mesh.bounds.max.y;
+            Vector3 worldPoint = NavMesh.transform.TransformPoint(new Vector3(
+                UnityEngine.Random.Range(NavMesh.mesh.bounds.min.x, NavMesh.mesh.bounds.max.x),
+                NavMesh.mesh.bounds.max.y,
+                UnityEngine.Random.Range(NavMesh.mesh.bounds.min.z, NavMesh.mesh.bounds.max.z)));
+            randX = worldPoint.x;
+            randZ = worldPoint.z;
+            randY = worldPoint.y;
         }
         else
         {
