@@ -285,6 +285,12 @@ namespace RALRENOR.AI.Sim
             _filter(otherTeam.Entities, m_otherEntities, _isActiveAndTargetableAction);
             _filter(otherTeam.Units, m_attackableUnits, _isActiveAndTargetableAction);
         
+            while ( m_entityWasDestroyed )
+            {
+                m_entityWasDestroyed = false;
+                _removeAllDestroyed(attackingTeam);
+                _removeAllDestroyed(otherTeam);
+            }
             m_entityWasDestroyed = false;
 
             _endSample();
@@ -411,7 +417,7 @@ namespace RALRENOR.AI.Sim
                 if ( bi.Target != null || e.NoTargetAttacks )
                 {
                     bool canAttack = (e.NoTargetAttacks || _withinRangeToTarget(e, bi)) &&
-                                     (!straightLine || m_tactics.CanSeePosition(e.Position, bi.Target.Position));
+                                     (!straightLine || bi.Target == null || m_tactics.CanSeePosition(e.Position, bi.Target.Position));
                     if ( canAttack )
                     {
                         if ( bi.Target != null )
@@ -561,6 +567,7 @@ namespace RALRENOR.AI.Sim
                         {
                             float damage = bs.UnitAttackStrengthMax;
                             otherEntity2.Health -= damage;
+                            m_entityWasDestroyed |= otherEntity2.IsDestroyed();
                         }
                     }
                 }
@@ -821,7 +828,7 @@ namespace RALRENOR.AI.Sim
 
             if ( findDestroyed )
             {
-                e.RuntimeData.StatusEffects.RemoveAll(attMod => attMod.RemainingTime < 0);
+                e.RuntimeData.StatusEffects.RemoveAll(attMod => attMod.RemainingTime < 0 && !attMod.Indefinite);
             }
         }
 
