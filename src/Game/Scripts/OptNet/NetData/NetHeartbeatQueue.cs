@@ -17,9 +17,10 @@ public class NetHeartbeatQueue {
     public void AddHeartbeat(NetHeartbeat heartbeat) {
         NetHeartbeat frontHeartbeat;
         bool heartbeatInQueue = false;
-        if(m_queue.TryFirst(out frontHeartbeat)) {
-            if(frontHeartbeat.HeartbeatNumber == heartbeat.HeartbeatNumber) {
+        foreach(NetHeartbeat queuedHeartbeat in m_queue) {
+            if(queuedHeartbeat.HeartbeatNumber == heartbeat.HeartbeatNumber) {
                 heartbeatInQueue = true;
+                break;
             }
         }
 
