@@ -72,6 +72,10 @@ public class ControllerSetup : MonoBehaviour
         {
             _setPointer(m_straightRendererToGetPointerOriginFrom);
         }
+        if (m_bezierRendererToGetPointerOriginFrom != null)
+        {
+            _setPointer(m_bezierRendererToGetPointerOriginFrom);
+        }
         _ensureSubmitIsCorrect();
     }
 
@@ -96,6 +100,8 @@ public class ControllerSetup : MonoBehaviour
     public void SwitchPointerMode(PointerMode mode = PointerMode.Gaze)
     {
         pointerMode = mode;
+        m_straightRendererToGetPointerOriginFrom = null;
+        m_bezierRendererToGetPointerOriginFrom = null;
 
         var leftPointer = VRTK_SDKManager.instance.scriptAliasLeftController.GetComponent<VRTK_Pointer>();
         var rightPointer = VRTK_SDKManager.instance.scriptAliasRightController.GetComponent<VRTK_Pointer>();
