@@ -35,7 +35,7 @@ namespace RALRENOR.GameModes.Trials
             {
                 int towerId = m_matchData.ShieldedTowers[i];
                 FlagTower flagTower = _getTowerFromId(towerId);
-                if (tower == flagTower)
+                if (tower == flagTower && m_towerShieldsMats.ContainsKey(towerId))
                     return true;
             }
             return false;
