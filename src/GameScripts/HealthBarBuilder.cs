@@ -13,10 +13,10 @@ public class HealthBarBuilder : MonoBehaviour
   private Mesh m_mesh;
   private List<HealthBar> m_healthBars = new List<HealthBar>();
 
-  private Color32[] m_colors = new Color32[1024];
-  private Vector3[] m_verts = new Vector3[1024];
-  private Vector2[] m_uvs = new Vector2[1024];
-  private Vector2[] m_uvs2 = new Vector2[1024];
+  private Color32[] m_colors = new Color32[MAX_HEALTH_BARS * 8];
+  private Vector3[] m_verts = new Vector3[MAX_HEALTH_BARS * 8];
+  private Vector2[] m_uvs = new Vector2[MAX_HEALTH_BARS * 8];
+  private Vector2[] m_uvs2 = new Vector2[MAX_HEALTH_BARS * 8];
   private int[] m_tris = new int[1536];
 
   private Vector3[] m_healthBarVerts = new Vector3[4];
