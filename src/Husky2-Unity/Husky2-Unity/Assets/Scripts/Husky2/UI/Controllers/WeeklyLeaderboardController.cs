@@ -251,6 +251,7 @@ namespace RALRENOR.UI.Controllers
 			{
 				m_indexMainBackupBeforeFriend = m_currentIndex;
 			}
+			m_currentIndex = -1;
 			_getMyLeaderboard(WEEKLY_LB_STAT);
 		}
 
@@ -448,6 +449,10 @@ namespace RALRENOR.UI.Controllers
 				{
 					_getFriendsByIndex(statName, m_indexFriendBackupBeforeTop10);
 					m_indexFriendBackupBeforeTop10 = -1;
+				}
+				else if(m_currentIndex > -1)
+				{
+					_getFriendsByIndex(statName, m_currentIndex);
 				}
 				else
 				{
