@@ -140,6 +140,10 @@ namespace RALRENOR.Units.Goals
 							_dealDamage(entity);
 
 						}
+						else
+						{
+							return;
+						}
 
 					}else{
 						_dealDamage(entity);
