@@ -103,6 +103,32 @@ public class SpecialUnitTests
         Assert.False(lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal);
     }
 
+    [Fact]
+    public void LichWhoseTargetDiesBeforeTheFirstTickWaitsForTheChannelEndWithoutErrors()
+    {
+        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
+        stats.UnitAttackMaxRange = stats.UnitEngagementRange = stats.DamageRadius = 3f;
+        stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.5f;
+        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.5f;
+        Lich prefab = m_arena.UnitPrefab<Lich>("Lich_Test", stats);
+        prefab.gameObject.AddComponent<PlainUnitRenderer>();
+        m_arena.Arena.Parts(prefab);
+        StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
+        m_arena.Arena.StartFighting();
+        m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);
+        m_arena.Arena.Spawn(m_arena.Gods(1), enemyTower, new Vector3(15, 0, 15), 1);
+        Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(10f, 0f)), new Vector3(0, 0, 2));
+        Lich lich = m_arena.Spawned(1, prefab, Vector3.zero);
+
+        Assert.True(UnitArena.RunUntil(() => lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal, 60));
+        UnitArena.AnimEvent(lich, "onChannelStart");
+        enemy.TakeDamage(m_arena.Gods(1), Vector3.zero, 50f, false);
+        int errors = Debug.ErrorCount;
+        Engine.RunFrames(60);
+
+        Assert.Equal(errors, Debug.ErrorCount);
+    }
+
     // The gameplay data the leap's landing reads (the auto-gib distance off the NavMesh), as the boot scene loads it.
     private static void GameplayData()
     {

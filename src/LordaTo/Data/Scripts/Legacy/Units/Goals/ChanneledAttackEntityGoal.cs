@@ -64,6 +64,8 @@ namespace RALRENOR.Units.Goals
 
 			m_channelStarted = false;
 			m_channeling = true;
+			m_channelHasTicked = false;
+			m_finishIsPending = false;
 
 			m_channelingUnit.PathDisable();
 			_lookAtEngagedEntity();
@@ -121,7 +123,7 @@ namespace RALRENOR.Units.Goals
 			_updateChannelingStatus();
 
 			m_timeUntilNextAttack -= delta;
-			if (m_timeUntilNextAttack <= 0)
+			if (m_timeUntilNextAttack <= 0 && !m_finishIsPending)
 			{
 				if (!m_channelHasTicked)
 				{
