@@ -162,10 +162,13 @@ namespace RALRENOR.UI.Controllers
                 var info = AchievementPresentationInfo.GetFor( id );
                 var category = ( int )info.Category;
 
+                var data = m_statQuery.GetPresentationData( id );
+                if( data == null ) {
+                    continue;
+                }
+
                 // tally the counts per category
                 m_categoryCounts[category]++;
-
-                var data = m_statQuery.GetPresentationData( id );
 
                 // keep both lists sorted by category
                 if( m_achievementPresentationData.Count == 0 ) {
