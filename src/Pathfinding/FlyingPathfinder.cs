@@ -211,6 +211,8 @@ namespace RALRENOR.Pathfinding
         public void WarpTo(float x, float y, float z)
         {
             m_position = new Vector3(x, y, z);
+            ThisUnit.transform.position = m_position;
+            FlightMovement.UpdatePointBeforeWobble();
         }
 
         Vector3 m_desiredDirection;
