@@ -205,7 +205,7 @@ namespace RALRENOR.GameModes.Trials
 						string rawInt = card[i].Substring(1);
 						int value;
 						int.TryParse(rawInt, out value);
-						float valueF = float.Parse(rawInt);
+						float valueF = float.Parse(rawInt, System.Globalization.CultureInfo.InvariantCulture);
 						switch (prefix)
 						{
 							case 'c':                                                                                          CostDelta   = valueF;  break;
