@@ -13,11 +13,13 @@ public class ChooserWidget2DAnimBehaviour : StateMachineBehaviour
     public bool OnExit;
 
     private ChooserWidget2D m_widget;
+    private bool m_exiting;
 
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         if (OnEnter)
         {
+            m_exiting = false;
             _sendEvent(animator);
         }
     }
@@ -26,6 +28,7 @@ public class ChooserWidget2DAnimBehaviour : StateMachineBehaviour
     {
         if (OnExit)
         {
+            m_exiting = true;
             _sendEvent(animator);
         }
     }
@@ -38,7 +41,7 @@ public class ChooserWidget2DAnimBehaviour : StateMachineBehaviour
         }
         if (m_widget != null)
         {
-            m_widget.OnAnimEvent(Event, OnExit);
+            m_widget.OnAnimEvent(Event, m_exiting);
         }
     }
 }
