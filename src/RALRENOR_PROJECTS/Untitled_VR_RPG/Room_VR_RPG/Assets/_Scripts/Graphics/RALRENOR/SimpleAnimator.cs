@@ -391,7 +391,9 @@ namespace RALRENOR.Gfx
                                 if (transitions[stateTransition].Conditions[condition].ComparatorBoolValue ==
                                     _getBoolParam(transitions[stateTransition].Conditions[condition].ParameterHash, out parameterIndex))
                                 {
-                                    if (m_parameters[parameterIndex].IsTrigger)
+                                    if (m_parameters[parameterIndex].IsTrigger &&
+                                        (!transitions[stateTransition].HasExitTime ||
+                                         m_currState.NormalizedTime >= transitions[stateTransition].ExitTime))
                                     {
                                         m_triggerIndices[m_numTriggersToReset++] = parameterIndex;
                                     }
@@ -489,7 +491,7 @@ namespace RALRENOR.Gfx
                 
                 if(oldTime > m_currState.NormalizedTime || eventTime > oldTime)
                 {
-                    if( eventTime <= m_currState.NormalizedTime )
+                    if( eventTime <= m_currState.NormalizedTime || (oldTime > m_currState.NormalizedTime && eventTime > oldTime) )
                     {
                         m_eventListener.HandleEvent(m_currState.Clip.Events[i].Name, m_currState.Clip.Events[i].StringParam);
                     }                    
