@@ -167,12 +167,12 @@ public class AttributeModifier : IComparable
 
     public override bool Equals(object obj)
     {
-        return (obj.GetType() == typeof(AttributeModifier) && obj as AttributeModifier == this);
+        return (obj != null && obj.GetType() == typeof(AttributeModifier) && obj as AttributeModifier == this);
     }
 
     public int CompareTo(object obj)
     {
-        if (obj.GetType() == typeof(AttributeModifier))
+        if (obj != null && obj.GetType() == typeof(AttributeModifier))
         {
             AttributeModifier otherDebuff = obj as AttributeModifier;
 
