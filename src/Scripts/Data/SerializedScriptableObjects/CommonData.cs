@@ -335,6 +335,7 @@ namespace RALRENOR
 
         public UnitBattleStats GetBattleStats(ChooserWidgetElementData c)
         {
+            _checkInit();
             if(m_statsByCard.TryGetValue(c, out var stats))
             {
                 return stats.BattleStats;
