@@ -267,7 +267,9 @@ namespace RALRENOR.Units {
       }
 
       _updateArc();
-      _updateImpact();
+      if (m_unitImpact) {
+        _updateImpact();
+      }
 
       if (ArcAttackParam.OnFirePrefab) {
         Vector3[] arcPos = _getArcPos(m_target);
