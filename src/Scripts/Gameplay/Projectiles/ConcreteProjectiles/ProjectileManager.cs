@@ -97,7 +97,7 @@ namespace RALRENOR.Projectiles
 
             if(directFlight)
             {
-                return diff * (2f * distanceXZ / time);
+                return diff / time;
             }
 
             float velY = diffY / time - 0.5f * Physics.gravity.y * time;
