@@ -121,13 +121,13 @@ public class StatusEffectClientManager : MonoBehaviour {
                     StatusEffect friendlyStatus = effectAreaSpell.FriendlyStatusEffects.Status;
                     if (friendlyStatus) {
                         friendlyStatus.SetClientDuration(spellObj.SpellBattleStats.Duration);
-                        m_statusEffects.Add(friendlyStatus.EffectName, friendlyStatus);
+                        m_statusEffects[friendlyStatus.EffectName] = friendlyStatus;
                     }
 
                     StatusEffect enemyStatus = effectAreaSpell.OpponentStatusEffects.Status;
                     if (enemyStatus) {
                         enemyStatus.SetClientDuration(spellObj.SpellBattleStats.Duration);
-                        m_statusEffects.Add(enemyStatus.EffectName, enemyStatus);
+                        m_statusEffects[enemyStatus.EffectName] = enemyStatus;
                     }
                 }
                 else if (spellObj is StatusEffectSpell statusEffectSpell) {
@@ -135,13 +135,13 @@ public class StatusEffectClientManager : MonoBehaviour {
                     StatusEffect friendlyStatus = statusEffectSpell.FriendlyStatus;
                     if (friendlyStatus) {
                         friendlyStatus.SetClientDuration(spellObj.SpellBattleStats.Duration);
-                        m_statusEffects.Add(friendlyStatus.EffectName, friendlyStatus);
+                        m_statusEffects[friendlyStatus.EffectName] = friendlyStatus;
                     }
                     
                     StatusEffect enemyStatus = statusEffectSpell.EnemyStatus;
                     if (enemyStatus) {
                         enemyStatus.SetClientDuration(spellObj.SpellBattleStats.Duration);
-                        m_statusEffects.Add(enemyStatus.EffectName, enemyStatus);
+                        m_statusEffects[enemyStatus.EffectName] = enemyStatus;
                     }
                 }
             }
@@ -151,35 +151,35 @@ public class StatusEffectClientManager : MonoBehaviour {
                 if (unitObj is ProjectileUnit projectileUnit) {
 
                     if (projectileUnit.ProjectileStatusEffectArea != null) {
-                        m_statusEffects.Add( projectileUnit.ProjectileStatusEffectArea.Status.EffectName ,
-                            projectileUnit.ProjectileStatusEffectArea.Status);
+                        m_statusEffects[projectileUnit.ProjectileStatusEffectArea.Status.EffectName] =
+                            projectileUnit.ProjectileStatusEffectArea.Status;
                     }
 
                     if (projectileUnit.AttackStatusEffect != null) {
-                        m_statusEffects.Add(projectileUnit.AttackStatusEffect.EffectName, projectileUnit.AttackStatusEffect);
+                        m_statusEffects[projectileUnit.AttackStatusEffect.EffectName] = projectileUnit.AttackStatusEffect;
                     }
                 }
                 else if (unitObj != null && unitObj.AttackStatusEffect) {
-                    m_statusEffects.Add(unitObj.AttackStatusEffect.EffectName, unitObj.AttackStatusEffect);
+                    m_statusEffects[unitObj.AttackStatusEffect.EffectName] = unitObj.AttackStatusEffect;
                 }
 
                 var statusEffectArea = unitObj.GetComponent<StatusEffectArea>();
                 if (statusEffectArea != null) {
-                    m_statusEffects.Add(statusEffectArea.Status.EffectName, statusEffectArea.Status);
+                    m_statusEffects[statusEffectArea.Status.EffectName] = statusEffectArea.Status;
                 }
             }
             else if (cardEntity is StatusEffectTrap trapObj) {
                 
                 if (trapObj.StatusEffectToApply) {
                     trapObj.StatusEffectToApply.SetClientDuration(trapObj.CurrentBattleStats.StatusEffectDuration);
-                    m_statusEffects.Add(trapObj.StatusEffectToApply.EffectName, trapObj.StatusEffectToApply);
+                    m_statusEffects[trapObj.StatusEffectToApply.EffectName] = trapObj.StatusEffectToApply;
                 }
 
             }
             else if (cardEntity is StatusEffectTower towerObj) {
                 if (towerObj != null && towerObj.StatusEffectToUse) {
                     towerObj.StatusEffectToUse.SetClientDuration(towerObj.CurrentBattleStats.StatusEffectDuration);
-                    m_statusEffects.Add(towerObj.StatusEffectToUse.EffectName, towerObj.StatusEffectToUse);
+                    m_statusEffects[towerObj.StatusEffectToUse.EffectName] = towerObj.StatusEffectToUse;
                 }
             }
         }
@@ -190,7 +190,7 @@ public class StatusEffectClientManager : MonoBehaviour {
             if (factionInfo) {
                 var mapConfig = factionInfo.MapConfig;
                 if (mapConfig && mapConfig.SpecialZoneStatusEffect) {
-                    m_statusEffects.Add(mapConfig.SpecialZoneStatusEffect.EffectName, mapConfig.SpecialZoneStatusEffect);
+                    m_statusEffects[mapConfig.SpecialZoneStatusEffect.EffectName] = mapConfig.SpecialZoneStatusEffect;
                 }
             }
         }
