@@ -1248,7 +1248,7 @@ namespace RALRENOR
             {
                 NetworkManager.Instance.RemoveAwardManaHandler(m_god.AwardMP);
 
-                GameObject.Destroy(m_god);
+                GameObject.Destroy(m_god.gameObject);
             }
             m_god = null;
             _setState(PlayerState.InRealm);
