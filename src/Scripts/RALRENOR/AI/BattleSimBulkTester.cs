@@ -29,7 +29,8 @@ namespace RALRENOR.AI
 
             public void Reset(List<SimAction> actions)
             {
-                Actions = actions;
+                Actions.Clear();
+                Actions.AddRange(actions);
             }
 
             public void Add(SimAction action)
@@ -233,11 +234,25 @@ namespace RALRENOR.AI
         {
             if (m_testCases.CheckBounds(TRACER_TEMPLATE_INDEX))
             {
-                SimTestCase tracesActions = m_testCasePool.GetObject();
-                tracesActions.Reset(m_testCases[TRACER_TEMPLATE_INDEX].Actions);
-                m_testCases.Add(tracesActions);
-                m_testCases.Add(tracesActions);
+                SimTestCase template = m_testCases[TRACER_TEMPLATE_INDEX];
+                m_testCases.Add(_createTracer(template));
+                m_testCases.Add(_createTracer(template));
             }
+        }
+
+        private SimTestCase _createTracer(SimTestCase template)
+        {
+            SimTestCase tracer = m_testCasePool.GetObject();
+            tracer.Reset();
+
+            foreach (SimAction action in template.Actions)
+            {
+                SimAction copy = m_actionPool.GetObject();
+                copy.Reset(action.Card, action.Position, action.CastTime);
+                tracer.Add(copy);
+            }
+
+            return tracer;
         }
 
         private void _checkTracer()
