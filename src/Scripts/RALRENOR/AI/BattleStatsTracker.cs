@@ -207,7 +207,7 @@ namespace RALRENOR.AI
 
         public Vector3 GetEntityPosAtTime(TestEntity entity, float time)
         {
-            int i = (int)(time + 0.5f);
+            int i = (int)time;
             EntityStat entityStat = _getStats(entity);
             List<Vector3> positions = entityStat.Positions;
             Vector3 result;
