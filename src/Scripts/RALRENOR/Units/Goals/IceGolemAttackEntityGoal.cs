@@ -241,6 +241,10 @@ namespace RALRENOR.Units.Goals
                     {
                         _dealDamage(entity);
                     }
+                    else
+                    {
+                        return;
+                    }
                 }
                 else
                 {
