@@ -188,7 +188,7 @@ namespace RALRENOR.Units.Goals
                 m_attacking = true;
             }
 
-            Vector3 vecToTarget = m_target.GetPos() - m_unit.GetPos();
+            Vector3 vecToTarget = (m_target == null || m_target.IsDestroyed() ? m_targetPos : m_target.GetPos()) - m_unit.GetPos();
             vecToTarget.y = 0;
 
             Vector3 toApply = Vector3.Lerp(m_unit.GetForwardDirection(), vecToTarget, delta * m_unit.CurrentBattleStats.TurnSpeed);
@@ -239,10 +239,7 @@ namespace RALRENOR.Units.Goals
 
         private void _resetUnit()
         {
-            if (s_originalLayer == -1)
-            {
-                s_originalLayer = GameManager.Instance.PlayerDataList.GetEntityLayerByIndex(m_unit.OwnerGod.SeatNumber);
-            }
+            s_originalLayer = GameManager.Instance.PlayerDataList.GetEntityLayerByIndex(m_unit.OwnerGod.SeatNumber);
 
             GameData gameData = GameplayDataManager.Instance.Data.GameData;
             float autoGibNavDist = gameData.AutoGibNavDist;
