@@ -110,6 +110,24 @@ public class TowerTests
     }
 
     [Fact]
+    public void WeakerArmorModifierExpiringFirstLeavesTheStrongestCountedOnce()
+    {
+        StatusEffect granite = TestArena.Effect("Granite", 3f, AttributeModifier.ModifierType.DamageReduction, 10f);
+        StatusEffect stone = TestArena.Effect("Stone", 1f, AttributeModifier.ModifierType.DamageReduction, 4f);
+        TestArena.LocalPlayer();
+        TestArena.StatusEffectIndex(granite, stone);
+        TestArena.SetPrivate(m_arena.Gods[0], "m_isLocalPlayer", true);
+        StatusEffectTower tower = m_arena.Spawn(m_arena.Gods[0], PlainTowerPrefab("Tower_Armored"), new Vector3(0, 0, -5), 0);
+
+        tower.AddStatusEffect(granite, EntityType.Invalid);
+        tower.AddStatusEffect(stone, EntityType.Invalid);
+        Engine.RunFrames(60);
+
+        Assert.True(tower.HasStatusEffect(granite) && !tower.HasStatusEffect(stone));
+        Assert.Equal(10f, tower.CurrentKeywordStats.DamageReduction, 3);
+    }
+
+    [Fact]
     public void RegionsAreClaimedByNameFoundUnderAPointAndCountedPerGod()
     {
         Region[] regions = { RegionManager.Instance.GetRegionWithID(0), RegionManager.Instance.GetRegionWithID(1) };

@@ -222,14 +222,15 @@ public class StatusEffectManager
 
                 if (_listContainsModifier(modifierGroup, modifierToRemove))
                 {
-                    if (modifierGroup.Values[0] == modifierToRemove)
+                    bool removedHead = modifierGroup.Values[0] == modifierToRemove;
+                    if (removedHead)
                     {
                         modifierToRemove.RemoveFromEntity(m_ownerEntity);
                     }
 
                     modifierGroup.Remove(modifierToRemove);
 
-                    if (modifierGroup.Count > 0)
+                    if (removedHead && modifierGroup.Count > 0)
                     {
                         modifierGroup.Values[0].AddToEntity(m_ownerEntity);
                     }
@@ -277,14 +278,15 @@ public class StatusEffectManager
 
                     if (_listContainsModifier(modifierGroup, modifierToRemove))
                     {
-                        if (modifierGroup.Values[0] == modifierToRemove)
+                        bool removedHead = modifierGroup.Values[0] == modifierToRemove;
+                        if (removedHead)
                         {
                             modifierToRemove.RemoveFromEntity(m_ownerEntity);
                         }
 
                         modifierGroup.Remove(modifierToRemove);
 
-                        if (modifierGroup.Count > 0)
+                        if (removedHead && modifierGroup.Count > 0)
                         {
                             modifierGroup.Values[0].AddToEntity(m_ownerEntity);
                         }
