@@ -137,7 +137,7 @@ namespace RALRENOR.UI.Controllers
         }
         public void _onGetStatusError(PlayFabError error)
         {
-            _getUpdatedStatus();
+            _setOnlineStatus(new FriendStatus());
         }
 
         public void ToggleOkColors()
