@@ -27,7 +27,7 @@ namespace RALRENOR.UI.Controllers
                 }
 
                 HUDController[] controllers = Resources.FindObjectsOfTypeAll<HUDController>();
-                if (controllers != null)
+                if (controllers != null && controllers.Length > 0)
                 {
                     s_instance = controllers[0];
                 }
