@@ -110,11 +110,13 @@ namespace RALRENOR.GameStates {
 			Player.LocalPlayer.DisableControllerLogic();
 			SingletonBehaviour<RaycasterManager>.Instance.DisableGraphicRaycasters();
 			HUDController.Instance.Hide();
-			if (GameManager.Instance.Paused && GameManager.Instance.AIPlayerPresent) {
+			if (GameManager.Instance != null && GameManager.Instance.Paused && GameManager.Instance.AIPlayerPresent) {
 				Player.LocalPlayer.ForceQuit();
 			}
 			DestroyAllAI();
-			GameManager.Instance.Disabled = true;
+			if (GameManager.Instance != null) {
+				GameManager.Instance.Disabled = true;
+			}
 			TheTrialsController.DestroyMenu();
 			LoadToRealm(_onUnloadComplete);
 		}

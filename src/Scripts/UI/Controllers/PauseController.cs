@@ -119,7 +119,7 @@ namespace RALRENOR.UI.Controllers
 
 		void _quitToRealmPressed()
 		{
-			if(RALRENOR.Net.GameManager.Instance.GameState == RALRENOR.Net.GameManager.State.ChangingArenas)
+			if(RALRENOR.Net.GameManager.Instance != null && RALRENOR.Net.GameManager.Instance.GameState == RALRENOR.Net.GameManager.State.ChangingArenas)
 			{
 				return;
 			}
