@@ -365,4 +365,18 @@ public class UnitAbilityTests
         Assert.Equal(spent, second.Health);
         Assert.Null(UnityEngine.Object.FindObjectOfType<Laser>());
     }
+
+    // On the master, a target that leaves the WarBot's reach is let go once its line-of-sight time (1 s) has run out.
+    [Fact]
+    public void WarBotLetsGoOfATargetThatLeftItsReachOnceItsLineOfSightTimeRunsOut()
+    {
+        BaseTowers();
+        Giant target = Soldier(0, new Vector3(0, 0, 1.5f));
+        WarBot warbot = m_arena.Spawned(1, WarBotPrefab(), Vector3.zero);
+        Assert.True(UnitArena.RunUntil(() => Goal(warbot) is WarbotAttackEntityGoal, 60));
+
+        target.SetPos(new Vector3(0, 0, -10f)); // out of its 4 m reach
+
+        Assert.True(UnitArena.RunUntil(() => !warbot.EntityInAngularAndAttackRange(target), 75)); // 1.5 s of frames
+    }
 }

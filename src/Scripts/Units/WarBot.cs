@@ -208,7 +208,7 @@ namespace RALRENOR.Units
             entityPos.y += entity.GetVerticalTargetOffset() + m_projectilePrefab.LaserRadius;
             //account for height difference between warbot's pivot point and the entity
             Vector3 launchPointToEntity = entityPos - warbotFiring;
-            Vector3 xzToEntity = new Vector3(launchPointToEntity.x, warbotFiring.y, launchPointToEntity.z);
+            Vector3 xzToEntity = new Vector3(launchPointToEntity.x, 0f, launchPointToEntity.z);
             float angleToEntity = Vector3.Angle(xzToEntity, launchPointToEntity);
             //determines whether or not the entity is below or above the warbot
             if (entityPos.y - warbotFiring.y > 0f)
@@ -388,6 +388,11 @@ namespace RALRENOR.Units
                         m_firedProjectile.GetComponent<Laser>().UpdateLifetime(LineOfSightTimer);
                     }
                 }
+            }
+
+            if (PhotonNetwork.isMasterClient && m_lostLineOfSight && m_lineOfSightTimer > 0f)
+            {
+                m_lineOfSightTimer = Mathf.Max(0f, m_lineOfSightTimer - Time.deltaTime);
             }
 
             if (IsDead() && !m_playChargingSfx)
