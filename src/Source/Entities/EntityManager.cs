@@ -452,7 +452,7 @@ namespace RALRENOR.Entities
         public Entity GetClosestEntityWithinRange(God god, Vector3 pos, float range, 
             EntityType ofType, WithinRangeParams withinRangeParams)
         {
-            if (god == null || god.SeatNumber < 0 || god.SeatNumber > 1)
+            if (god == null || god.SeatNumber < 0 || god.SeatNumber > 1 || m_entitiesPerGod[god.SeatNumber] == null)
             {
                 return null;
             }
@@ -465,7 +465,7 @@ namespace RALRENOR.Entities
         {
             s_reusableSortedResult.Clear();
 
-            if ( god == null || god.SeatNumber < 0 || god.SeatNumber > 1 ) { return s_reusableSortedResult; }
+            if ( god == null || god.SeatNumber < 0 || god.SeatNumber > 1 || m_entitiesPerGod[god.SeatNumber] == null ) { return s_reusableSortedResult; }
 
             return GetEntitiesWithinRangeSorted(m_entitiesPerGod[god.SeatNumber], pos, range, ofType, 
                 withinRangeParams);
@@ -762,6 +762,7 @@ namespace RALRENOR.Entities
             float posY = pos.y;
             float posZ = pos.z;
 
+            inst._collectEntityPositions();
             int entityPositionIndex = 0;
             if( entitiesLen > 0 )
             {
