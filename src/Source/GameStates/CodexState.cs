@@ -235,7 +235,7 @@ namespace RALRENOR.GameStates
                         secondaryEntity = (Entity)unitData.EntityPrefabs[0];
                     }
                     if (secondaryEntity)
-                        return 1 / (statsToTakeFrom.TimeBetweenAttacksMax + secondaryEntity.SecondaryAttackAnimationOffset) * statsToTakeFrom.TowerAttackStrengthMax * HEALTH_MULTIPLIER;
+                        return 1 / (statsToTakeFrom.SecondaryAttackTime + secondaryEntity.SecondaryAttackAnimationOffset) * statsToTakeFrom.SecondaryAttackStrength * HEALTH_MULTIPLIER;
                     return 0f;
                 case CodexDataUnit.Stats.EnrageDamageTaken:
 
@@ -290,7 +290,7 @@ namespace RALRENOR.GameStates
                     {
                         Unit unit = fortifySpell.SpawnedEntity as Units.Unit;
                         if(unit!=null)
-                        return unit.CurrentBattleStats.UnitAttackStrengthMax / unit.CurrentBattleStats.TimeBetweenAttacksMax;
+                        return unit.CurrentBattleStats.UnitAttackStrengthMax / unit.CurrentBattleStats.TimeBetweenAttacksMax * HEALTH_MULTIPLIER;
                     }
                     return 0.0f;
 
