@@ -34,7 +34,6 @@ namespace RALRENOR.GameStates
                 m_keymappingsScreenController.AddEventHandler(KeyMappingScreenController.Event.BackButtonPressed, _onBackButtonPressed);
                 m_keymappingsScreenController.AddEventHandler(KeyMappingScreenController.Event.ApplyButtonPressed, _onApplyButtonPressed);
            
-                MainUI.Instance.PaperScroll.PushPage(m_keymappingsScreenController);
             }
             if (m_showingKeymappings)
             {
