@@ -371,6 +371,10 @@ namespace RALRENOR.UI.Controllers
         public void AddMessageToSelectedChannel(string msg)
         {
             ChatChannel channel = null;
+            if (ChatClient == null)
+            {
+                return;
+            }
             bool found = ChatClient.TryGetChannel(m_activeChannel, out channel);
             if (!found)
             {
