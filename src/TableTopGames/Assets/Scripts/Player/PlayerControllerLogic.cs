@@ -281,14 +281,14 @@ public class PlayerControllerLogic : ControllerLogic
 
 		float camSpeed = m_cameraController.CameraSpeed;
 		PlayerProfile player = PlayerProfile.CurrentPlayer;
-		if(player.ComfortSettings.TableOrbit > 0) {
+		if(player != null && player.ComfortSettings.TableOrbit > 0) {
 			camSpeed = player.ComfortSettings.TableOrbit;
 			
 			if(m_cameraCooldownTimer > 0) {
 				return;
 			}
 		}
-		_updateOrbit(camSpeed, player.ComfortSettings.TableOrbitCooldown);
+		_updateOrbit(camSpeed, player != null ? player.ComfortSettings.TableOrbitCooldown : 0f);
 	}
 
 	private void _updateOrbit(float camSpeed, float tableOrbitCooldown)
@@ -576,7 +576,7 @@ public class PlayerControllerLogic : ControllerLogic
 	public override void Update() {
 		base.Update ();
         
-		m_cameraController.VRControls.EnableResetView = true;
+		if (m_cameraController.VRControls != null) { m_cameraController.VRControls.EnableResetView = true; }
 		if(m_cameraController.DisableVR == true) {
 			_updatePosRotNonVRCamera();
 			return;
