@@ -95,7 +95,7 @@ namespace RALRENOR.AI.Sim
                         }
 
                         // we (may) need to check if the path to the entity is straight
-                        if (attacker.EngageAlongGround && !_isStraightPath(pathFinder, attacker, entity))
+                        if (attacker.EngageAlongGround && pathFinder != null && !_isStraightPath(pathFinder, attacker, entity))
                         {
                             continue;
                         }
