@@ -50,6 +50,7 @@ namespace RALRENOR.AI.Sim
                 {
                     m_tactics.CastUnitCard(m_sim, m_minion, m_owner.Position, m_owner.OwnerGod,
                         numToCast, pool: s_entityPool);
+                    m_minionCount += numToCast;
                 }
 
                 m_timer = m_timer - m_properties.summonTimer;
