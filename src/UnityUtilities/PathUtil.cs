@@ -82,7 +82,7 @@ namespace RALRENOR.Pathfinding {
 				var len = MathUtil.Distance(p1, p2);
 				//the dist > len case happens if the len is computed as 0
 				if (dist <= len + 0.001f) {
-					return Vector3.Lerp(p1, p2, dist / len);
+					return Vector3.Lerp(p1, p2, len > 0f ? dist / len : 0f);
 				}
 
 				dist -= len;
