@@ -18,7 +18,7 @@ namespace RALRENOR
                 if (!this.m_hasCalculated)
                 {
                     this.GrabOculusBoundary();
-                    this.m_hasCalculated = true;
+                    this.m_hasCalculated = this.m_aBoundaryCorners.Length > 0;
                 }
                 return this.m_aBoundaryCorners;
             }
@@ -31,7 +31,7 @@ namespace RALRENOR
                 if (!this.m_hasCalculated)
                 {
                     this.GrabOculusBoundary();
-                    this.m_hasCalculated = true;
+                    this.m_hasCalculated = this.m_aBoundaryCorners.Length > 0;
                 }
                 return this.m_vBoundaryCenter;
             }
@@ -49,6 +49,7 @@ namespace RALRENOR
             this.m_vBoundaryCenter = Vector3.zero;
             if (boundaryGeometry.PointsCount == 0)
             {
+                this.m_aBoundaryCorners = new Vector3[0];
                 return;
             }
             this.m_aBoundaryCorners = new Vector3[boundaryGeometry.PointsCount];
