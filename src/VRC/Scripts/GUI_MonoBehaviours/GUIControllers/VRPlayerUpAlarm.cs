@@ -60,6 +60,7 @@ namespace RALRENOR.UI.Controllers
 					{
 						_showButtons();
 					}
+					InvitationTimerText.gameObject.SetActive(true);
 					InvitationTimerText.text = GameManager.Instance.GetLocalInvitationTimer().ToString();
 				}
 			}
