@@ -358,6 +358,7 @@ namespace RALRENOR.UI
 				{
 					callbackOnHideComplete();
 				}
+				callbackOnHideComplete = null;
 				m_closedCallback = null;
 			}
 
@@ -460,6 +461,11 @@ namespace RALRENOR.UI
 
 		void _doPendingPushes()
 		{
+			if (m_numPendingPops != 0)
+			{
+				return;
+			}
+
 			for (int i = 0; i < m_pendingPushes.Count; ++i)
 			{
 				PushPage(m_pendingPushes[i]);
