@@ -627,12 +627,15 @@ public class SpectatorControllerLogic : ControllerLogic
         if (!Enabled)
             return;
 
+        bool gazeTeleport = false;
+
         if (m_controllerSetup.pointerMode == ControllerSetup.PointerMode.Gaze && m_controllerPlatform != ControllerSetup.ControllerPlatform.NonVRKeyboard)
         {
             if (!Application.isFocused)
             {
                 if (GamepadInputHelper.Get(GamepadInputHelper.GamepadButtons.BUTTON_B))
                 {
+                    gazeTeleport = true;
                     this._switchToTelport();
                 }
                 else
@@ -644,6 +647,7 @@ public class SpectatorControllerLogic : ControllerLogic
             {
                 if (Input.GetButton("Cancel"))
                 {
+                    gazeTeleport = true;
                     this._switchToTelport();
                 }
                 else
@@ -656,7 +660,7 @@ public class SpectatorControllerLogic : ControllerLogic
         switch (m_controllerPlatform)
         {
             case ControllerSetup.ControllerPlatform.Oculus:
-                if (m_leftEvents.buttonTwoPressed || m_rightEvents.buttonTwoPressed)
+                if (m_leftEvents.buttonTwoPressed || m_rightEvents.buttonTwoPressed || gazeTeleport)
                 {
                     this._switchToTelport();
                 }
@@ -666,7 +670,7 @@ public class SpectatorControllerLogic : ControllerLogic
                 }
                 break;
             case ControllerSetup.ControllerPlatform.SteamVR:
-                if (m_leftEvents.buttonTwoPressed || m_rightEvents.buttonTwoPressed)
+                if (m_leftEvents.buttonTwoPressed || m_rightEvents.buttonTwoPressed || gazeTeleport)
                 {
                     this._switchToTelport();
                 }
@@ -710,7 +714,7 @@ public class SpectatorControllerLogic : ControllerLogic
     {
         ControllerSetup setup = m_controllerSetup;
 
-        if (setup.pointerMode == ControllerSetup.PointerMode.Gaze || setup.pointerMode == ControllerSetup.PointerMode.LeftHandBezier)
+        if (setup.pointerMode == ControllerSetup.PointerMode.Gaze || setup.pointerMode == ControllerSetup.PointerMode.LeftHand || setup.pointerMode == ControllerSetup.PointerMode.LeftHandBezier)
         {
             setup.SwitchPointerMode(ControllerSetup.PointerMode.LeftHandBezier);
         }
