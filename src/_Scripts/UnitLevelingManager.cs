@@ -82,7 +82,7 @@ namespace RALRENOR
 
         public bool AtExactSpawnThreshold(EntityType type, God forGod)
         {
-            return _getDesiredEntry(forGod, type) is var _entry && ((_entry.CurrentLevel != 0) && _entry.AtExactSpawnThreshold());
+            return _getDesiredEntry(forGod, type) is UnitLevelEntry _entry && ((_entry.CurrentLevel != 0) && _entry.AtExactSpawnThreshold());
         }
 
         public bool TypeAlreadySpawned(EntityType type, God forGod)
@@ -498,6 +498,8 @@ namespace RALRENOR
         {
             m_godIndexCounts[0] = 0;
             m_godIndexCounts[1] = 0;
+            m_clientLocalIndexCounts[0] = 0;
+            m_clientLocalIndexCounts[1] = 0;
         }
 
         public UnitLevelAndProgress GetLocalLevelProgress(EntityType type, God god)
@@ -530,7 +532,7 @@ namespace RALRENOR
             int seatNumber = god.SeatNumber == -1 ? 0 : god.SeatNumber;
             int seatOffset = UnitLevelingManager.ENTRIES_PER_GOD_MAX * seatNumber;
 
-            int entryCount = m_godIndexCounts[ seatNumber ];
+            int entryCount = m_clientLocalIndexCounts[ seatNumber ];
 
             for( int i = 0; i < entryCount; i++ )
             {
@@ -543,6 +545,7 @@ namespace RALRENOR
             }
 
             var newEntry = m_clientLocalUnitLevels_ARRAY[ seatOffset + entryCount ];
+            m_clientLocalIndexCounts[ seatNumber ]++;
             newEntry.Type = type;
             newEntry.God = god;
             newEntry.Level = 0;
@@ -554,6 +557,7 @@ namespace RALRENOR
         private UnitLevelEntry[] m_typesOfEntitiesSpawned_ARRAY = new UnitLevelEntry[UnitLevelingManager.ENTRIES_PER_GOD_MAX * 2];
         private UnitLevelAndProgress[] m_clientLocalUnitLevels_ARRAY = new UnitLevelAndProgress[UnitLevelingManager.ENTRIES_PER_GOD_MAX * 2];
         private int[] m_godIndexCounts = new int[2];
+        private int[] m_clientLocalIndexCounts = new int[2];
         private const int ENTRIES_PER_GOD_MAX = 16;
 
         private UnitLevelEntry _debugEnsureValidEntry(God god, EntityType type, UnitKeywordStats stats, List<UnitBattleStats> battleStats)
