@@ -149,7 +149,7 @@ public class ComfortSettingsHandlers
         Vector3 globalCameraPos = Camera.main.transform.position;
         Vector3 vrRigPos = vrRig.transform.position;
         Vector3 delta = globalCameraPos - vrRigPos;
-        vrRig.VRControls.CameraDelta = delta;
+        vrRig.VRControls.CameraDelta = Quaternion.Inverse(vrRig.transform.rotation) * delta;
         vrRig.VRControls.PositionCameraWithinTrackingSpace(globalCameraPos);
         vrRig.CameraHeight = globalCameraPos.y;
         vrRig.CameraRadius = Mathf.Abs(globalCameraPos.z);

@@ -143,7 +143,7 @@ namespace RALRENOR
             var trackingSpaceEyePosition = m_cameraController.transform.position;
             
             Vector3 cameraOffset = centerEyePosition - trackingSpaceEyePosition;
-            cameraOffset = m_cameraController.transform.rotation * cameraOffset;
+            cameraOffset = Quaternion.Inverse(m_cameraController.transform.rotation) * cameraOffset;
 
             CameraDelta = cameraOffset;
         }
@@ -154,7 +154,7 @@ namespace RALRENOR
         /// <param name="wantedPos">The target position which the player is to move to</param>
         public void PositionCameraWithinTrackingSpace(Vector3 wantedPos)
         {
-            Vector3 wantedPlayerPos = wantedPos - CameraDelta;
+            Vector3 wantedPlayerPos = wantedPos - m_cameraController.transform.rotation * CameraDelta;
             m_cameraController.transform.position = wantedPlayerPos;
         }
         
