@@ -55,6 +55,7 @@ namespace RALRENOR.OptNet
         Size = size;
         Data = data;
         if (Data != null) m_initialReaderPosition = data.Position;
+        m_initData = null;
     }
 
     public int GetRemainingBytes()
