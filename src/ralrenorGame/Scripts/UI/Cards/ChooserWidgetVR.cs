@@ -327,6 +327,7 @@ namespace RALRENOR
 
             MenuLayout[] layouts = (m_currentGameState == GameState.Prepare) ? PrepareWidgetLayouts : WarWidgetLayouts;
             int numLayouts = layouts.Length;
+            m_activeWidgetLayout = null;
             for (int i = 0; i < numLayouts; i++)
             {
                 if (numPrimaryCards == layouts[i].PrimarySlots.Length &&
