@@ -418,4 +418,21 @@ public class EntityTests
         Assert.Equal(new Entity[] { ours }, deaths.ToArray());
         Assert.Equal(new Entity[] { ours }, spawns.ToArray());
     }
+
+    // A tower already destroyed that takes another hit does not die a second time.
+    [Fact]
+    public void AFurtherHitOnADestroyedTowerGivesNoSecondDeath()
+    {
+        var prefab = m_arena.TowerPrefab<StatusEffectTower>("Tower_Test", EntityType.CannonTower, 100f);
+        m_arena.StartFighting();
+        var deaths = new List<Entity>();
+        God mine = m_arena.Gods[0];
+        EntityManager.Instance.AddToNewEntitiesCallback(new EntityCallback(Entity.EntityCallbackType.DEATH, (e, v) => deaths.Add(e), EntityType.Any, mine), EntityType.Tower);
+
+        StatusEffectTower ours = m_arena.Spawn(mine, prefab, new Vector3(0, 0, -5), 0);
+        ours.TakeDamage(m_arena.Gods[1], Vector3.zero, 200f, false);
+        ours.TakeDamage(m_arena.Gods[1], Vector3.zero, 50f, false);
+
+        Assert.Equal(new Entity[] { ours }, deaths.ToArray());
+    }
 }

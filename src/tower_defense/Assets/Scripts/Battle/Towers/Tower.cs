@@ -386,7 +386,8 @@ namespace RALRENOR
             {
                 damage = 0.0f;
             }
-            float prevHealthAmount = Mathf.Min(damage, Health);
+            bool wasAlive = Health > 0.0f;
+            float prevHealthAmount = Mathf.Min(damage, Mathf.Max(Health, 0.0f));
             Health -= damage;
             var numSamples = 1 + (int)(damage / 5.0f);
 
@@ -398,7 +399,7 @@ namespace RALRENOR
                 _sendRPC((int)TowerRPC.TriggerDamageEffect);
             }
 
-            if (Health <= 0.0f && m_callbackFunctions[(int)EntityCallbackType.DEATH] != null)
+            if (wasAlive && Health <= 0.0f && m_callbackFunctions[(int)EntityCallbackType.DEATH] != null)
                 _invokeCallback(EntityCallbackType.DEATH, entityType, 1f * CurrentBattleStats.ExpKillModifier);
             if (m_callbackFunctions[(int)EntityCallbackType.RECEIVED_DAMAGE] != null)
                 _invokeCallback(EntityCallbackType.RECEIVED_DAMAGE, entityType, prevHealthAmount * CurrentBattleStats.ExpDamageModifier);
@@ -408,7 +409,8 @@ namespace RALRENOR
         public override void TakeDamageOverTime(God attackingGod, Vector3 pos, float damage, EntityType entityType)
         {
             if (UserInfo.Current.NoDamage) { damage = 0f; }
-            float prevHealthAmount = Mathf.Min(damage, Health);
+            bool wasAlive = Health > 0.0f;
+            float prevHealthAmount = Mathf.Min(damage, Mathf.Max(Health, 0.0f));
             Health -= damage;
 
             int numSamples = 1 + (int)(damage / 5.0f);
@@ -421,7 +423,7 @@ namespace RALRENOR
                 _sendRPC((int)TowerRPC.TriggerDamageEffect);
             }
 
-            if (Health <= 0.0f && m_callbackFunctions[(int)EntityCallbackType.DEATH] != null)
+            if (wasAlive && Health <= 0.0f && m_callbackFunctions[(int)EntityCallbackType.DEATH] != null)
                 _invokeCallback(EntityCallbackType.DEATH, entityType, 1.0f * CurrentBattleStats.ExpKillModifier);
             if (m_callbackFunctions[(int)EntityCallbackType.RECEIVED_DOT_DAMAGE] != null)
                 _invokeCallback(EntityCallbackType.RECEIVED_DOT_DAMAGE, entityType, prevHealthAmount * CurrentBattleStats.ExpDamageModifier);
