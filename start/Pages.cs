@@ -55,7 +55,7 @@ public static class Pages
                 if (filled is Button)
                     ((Button)filled).targetGraphic = part.gameObject.AddComponent<Image>();
                 if (filled is ScrollRect)
-                    ((ScrollRect)filled).content = new GameObject("Content").AddComponent<RectTransform>();
+                    ((ScrollRect)filled).content = UiPart<RectTransform>(filled, "Content");
             }
             else if (type == typeof(UIColorPalette))
             {
