@@ -1138,7 +1138,7 @@ namespace RALRENOR.OptNet
 
         private void _writeVarInt(NetWriter netWriter, int value, Action<int, int> updateStatFunction)
         {
-            netWriter.WriteVarInt((int)value);
+            netWriter.WriteVarInt(value);
         }
 
         private static int _readVarInt(InPlaceBinaryReader netReader)

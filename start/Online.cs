@@ -35,7 +35,7 @@ public static class Online
 
         var realm = Scene.Realm;
         var mainMenu = Scene.MainMenu;
-        var error = (ErrorState)realm.ErrorState;
+        var error = realm.ErrorState;
         var connecting = mainMenu.ConnectToNetworkState;
         error.ControllerPrefab = Pages.Prefab<ErrorMenuController>("ErrorMenu", Scene.Prefabs);
         connecting.ControllerPrefab = Pages.Prefab<ConnectToNetworkMenuController>("ConnectToNetworkMenu", Scene.Prefabs);

@@ -440,8 +440,7 @@ namespace UnityEngine.EventSystems
             {
                 return false;
             }
-            EventSystem system = current;
-            PointerEventData eventData = new PointerEventData(system);
+            PointerEventData eventData = new PointerEventData(current);
             eventData.button = PointerEventData.InputButton.Left;
             eventData.pointerId = PointerInputModule.kMouseLeftId;
             eventData.clickCount = 1;

@@ -33,11 +33,9 @@ public class FlyCamController : MonoBehaviour
 		}
 
 		Transform view = Camera.main != null ? Camera.main.transform : transform;
-		Vector3 viewForward = view.forward;
-		Vector3 viewRight = view.right;
 
-		move += viewForward * (forward * MoveSpeed);
-		move += viewRight * (sideways * MoveSpeed);
+		move += view.forward * (forward * MoveSpeed);
+		move += view.right * (sideways * MoveSpeed);
 		move += Vector3.up * (vertical * VerticalSpeed);
 
 		if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))

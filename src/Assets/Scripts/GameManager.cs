@@ -3402,7 +3402,7 @@ namespace RALRENOR.Net
 
         protected override bool _onNetSerialize(GameNetWriter writer)
         {
-            int packed = (((int)m_currState) & 0xFF) | (((int)RoundNumber) & 0xFF) << 8;
+            int packed = (((int)m_currState) & 0xFF) | (RoundNumber & 0xFF) << 8;
             writer.BackingWriter.WriteInt32(packed);
             writer.BackingWriter.Write(m_stateTimer);
             writer.BackingWriter.Write(m_arenaAge);

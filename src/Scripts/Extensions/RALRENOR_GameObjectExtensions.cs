@@ -39,7 +39,7 @@ public static class RALRENOR_GameObjectExtensions
     
     public static void UpdateLayerRecursively(this GameObject go, int layer)
     {
-        go.layer = (int)layer;
+        go.layer = layer;
         for (int i = 0, cnt = go.transform.childCount; i < cnt; i++)
         {
             go.transform.GetChild(i).gameObject.UpdateLayerRecursively(layer);

@@ -250,7 +250,7 @@ public class NetHeartbeat {
                 
                 var createData = EntityDestroyData.Alloc(heartbeatDelta,
                                                             entityId,
-                                                            (int)dataSize);
+                                                            dataSize);
 
                 m_entityDestroysQueue.Enqueue(createData);
             }
