@@ -344,7 +344,7 @@ namespace RALRENOR.OptNet
             Telemetry.LogEntityDeleted(e.NetId);
         }
 
-        public NetEntity CreateNetEntity(NetEntity entityPrefab, Vector3 initPos, Quaternion initRot, INetData customInitData, int netId, string lanronixTag = "")
+        public NetEntity CreateNetEntity(NetEntity entityPrefab, Vector3 initPos, Quaternion initRot, INetData customInitData, int netId, string popCapTag = "")
         {
             if (!m_reversePrefabStringTableLookup.ContainsKey(entityPrefab.gameObject.name))
             {
@@ -355,7 +355,7 @@ namespace RALRENOR.OptNet
 
             NetWriter netWriter     = new NetWriter(0);
             GameNetWriter gameNetWriter = new GameNetWriter(netWriter, m_dataStats); // using our netwriter
-            gameNetWriter.BackingWriter.Write(lanronixTag);
+            gameNetWriter.BackingWriter.Write(popCapTag);
             gameNetWriter.WriteEffectPosition3d(initPos);
             gameNetWriter.WriteRotation(initRot);
             netWriter.Append(customInitData);
@@ -377,7 +377,7 @@ namespace RALRENOR.OptNet
         // animHash/animStartTime: optional initial animation state (used to omit state from creation messages)
         private NetEntity _createNetEntity(int prefabIdx, GameNetReader reader, NetIdType netId, int animHash = -1, float animStartTime = 0.0f)
         {
-            string lanronixTag = reader.BackingReader.ReadString();
+            string popCapTag = reader.BackingReader.ReadString();
             Vector3 pos = reader.ReadEffectPosition3d();
             Quaternion rot = reader.ReadRotation();
             ObjectPool pool = ObjectPoolManager.GetPool(m_cachedPrefabTable[prefabIdx].name);
@@ -402,7 +402,7 @@ namespace RALRENOR.OptNet
                 Rigidbody netEntityRB = netEnt.GetComponent<Rigidbody>();
             }
 
-            netEnt.SetPopcapTag(lanronixTag);
+            netEnt.SetPopcapTag(popCapTag);
 
             netEnt.OnNetCreate(netId, prefabIdx, reader);
             // Set initial state if we have an overriding state.

@@ -256,7 +256,7 @@ namespace RALRENOR
                 }
                 else
                 {
-                    Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
+                    Narrator.Instance.Play(faction == Faction.Human ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
                 }
 
                 _getDesiredLevelAndProgress(isClientsGod == true ? localGod : localGod.GetOpponent(), type).Level++;
@@ -284,7 +284,7 @@ namespace RALRENOR
                     return NarratorAudioPlayer.Hook.ArcherLevelUp;
 
                 case EntityType.Bomb:
-                    return (faction == Faction.Initium) ? NarratorAudioPlayer.Hook.BomberLevelUpHuman : NarratorAudioPlayer.Hook.BomberLevelUpUndead;
+                    return (faction == Faction.Human) ? NarratorAudioPlayer.Hook.BomberLevelUpHuman : NarratorAudioPlayer.Hook.BomberLevelUpUndead;
 
                 case EntityType.Giant:
                     return NarratorAudioPlayer.Hook.GiantLevelUp;
@@ -703,7 +703,7 @@ namespace RALRENOR
                     }
                     else
                     {
-                        Narrator.Instance.Play(faction == Faction.Initium ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
+                        Narrator.Instance.Play(faction == Faction.Human ? NarratorAudioPlayer.Hook.EnemyUnitLevelUpHuman : NarratorAudioPlayer.Hook.EnemyUnitLevelUpUndead);
                     }
                 }
 

@@ -4247,7 +4247,7 @@ namespace RALRENOR.Net
         {
             public readonly string  GodId;
             public readonly bool    IsWinner;
-            public readonly bool    Leftmatch;
+            public readonly bool    LeftMatch;
             public readonly Faction Faction;
             public readonly int     Score;
 
@@ -4255,7 +4255,7 @@ namespace RALRENOR.Net
             {
                 GodId     = godId;
                 IsWinner  = isWinner;
-                Leftmatch = leftMatch;
+                LeftMatch = leftMatch;
                 Faction   = faction;
                 Score     = score;
             }

@@ -94,7 +94,7 @@ namespace RALRENOR.Achievement
             {
                 if (matchStates[i].GodId == results.LocalPlayerGodId)
                     myIndex = i;
-                someLeftMatch = someLeftMatch || matchStates[i].Leftmatch;
+                someLeftMatch = someLeftMatch || matchStates[i].LeftMatch;
             }
 
             bool isSpectating = Player.LocalPlayer.IsSpectating;

@@ -23,7 +23,7 @@ public class WarBotTargettingVisuals : MonoBehaviour
     private Vector3 m_sourcePos;
 
     private Vector3 m_centerPoint;
-    private Vector3 m_currenLocaltOffset;
+    private Vector3 m_currentLocalOffset;
     private Vector3 m_previousLocalOffset;
 
     private Entity m_targetEntity;
@@ -95,7 +95,7 @@ public class WarBotTargettingVisuals : MonoBehaviour
         {
             case TargettingState.BlinkingInPlace:
                 
-                Vector3 globalPoint = Quaternion.LookRotation(fromUnitVec, Vector3.up) * m_currenLocaltOffset;
+                Vector3 globalPoint = Quaternion.LookRotation(fromUnitVec, Vector3.up) * m_currentLocalOffset;
 
                 particleEffect.transform.position = m_centerPoint + globalPoint;
                 particleEffect.transform.forward = fromUnitVec;
@@ -114,7 +114,7 @@ public class WarBotTargettingVisuals : MonoBehaviour
                     _getNewPosition(m_sourcePos, fromUnitVec);
                     
                     m_currentState = TargettingState.LerpingToPosition;
-                    m_lerpTotalTime = Vector3.Distance(m_currenLocaltOffset, m_previousLocalOffset);
+                    m_lerpTotalTime = Vector3.Distance(m_currentLocalOffset, m_previousLocalOffset);
                     m_lerpTotalTime /= LerpSpeed;
                     m_lerpCounter = 0.0f;
                 }
@@ -167,8 +167,8 @@ public class WarBotTargettingVisuals : MonoBehaviour
             return;
         }
 
-        float lerpPositionX = Mathf.Lerp(m_previousLocalOffset.x, m_currenLocaltOffset.x, uT);
-        float lerpPositionY = Mathf.Lerp(m_previousLocalOffset.y, m_currenLocaltOffset.y, uT);
+        float lerpPositionX = Mathf.Lerp(m_previousLocalOffset.x, m_currentLocalOffset.x, uT);
+        float lerpPositionY = Mathf.Lerp(m_previousLocalOffset.y, m_currentLocalOffset.y, uT);
 
         Vector3 globalPoint = Quaternion.LookRotation(fromUnitVec, Vector3.up) * new Vector3(lerpPositionX, lerpPositionY, (m_calculatedOffset) + OffsetFromCenter);
         particleEffect.transform.position = m_centerPoint + globalPoint;
@@ -184,8 +184,8 @@ public class WarBotTargettingVisuals : MonoBehaviour
                                     Random.Range(-localSquare, localSquare),
                                     (m_calculatedOffset) + OffsetFromCenter);
 
-        m_previousLocalOffset = m_currenLocaltOffset;
-        m_currenLocaltOffset = (newPosInSphere);
+        m_previousLocalOffset = m_currentLocalOffset;
+        m_currentLocalOffset = (newPosInSphere);
         newPosInSphere = Quaternion.LookRotation(planeNormal, Vector3.up).normalized * newPosInSphere;
 
         return SourcePos + newPosInSphere;

@@ -12,7 +12,7 @@ namespace RALRENOR.AI
         private AITactics m_tactics;
         private EntityType m_entityType;
         private Func<TestEntity, bool> m_filter;
-        private VectorI2Comparerer m_vectorI2Comparerer;
+        private VectorI2Comparer m_vectorI2Comparer;
         private AIMapData m_aiMap;
 
         public void Reset(AITactics tactics, float radius, EntityType entityType, Func<TestEntity, bool> entityFilter,

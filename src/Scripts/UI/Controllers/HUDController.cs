@@ -62,8 +62,8 @@ namespace RALRENOR.UI.Controllers
             // We need the names to show before the controller is shown.
             for (int playerNumber = 0; playerNumber < 2; playerNumber++)
             {
-                string majorsango = LocalizationManager.GetTranslation("MNU_THREE_QUESTIONS");
-                SetPlayerName(majorsango, playerNumber, false);
+                string placeholderName = LocalizationManager.GetTranslation("MNU_THREE_QUESTIONS");
+                SetPlayerName(placeholderName, playerNumber, false);
             }
 
             ButtonReady.onValueChanged.AddListener(ReadyButtonPress);

@@ -503,7 +503,7 @@ namespace RALRENOR.OptNet {
                     RpcUseByType = new SortedList<string, UseInfoWithAverage>(m_RpcUseByRecipientType.Count),
                 };
 
-                for (Faction f = Faction.Human; f <= Faction.Jedi; ++f) {
+                for (Faction f = Faction.Human; f <= Faction.Demon; ++f) {
                     int factionUse = ((mp.Faction0 == f) ? 1 : 0) +
                                      ((mp.Faction1 == f) ? 1 : 0);
 

@@ -52,7 +52,7 @@ namespace RALRENOR.AI
 		public override string ToString() { return X + "," + Y; }
 	}
 
-	public struct VectorI2Comparerer : IEqualityComparer<VectorI2>
+	public struct VectorI2Comparer : IEqualityComparer<VectorI2>
 	{
 		public bool Equals(VectorI2 x, VectorI2 y)
 		{

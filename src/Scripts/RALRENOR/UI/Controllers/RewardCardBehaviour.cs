@@ -17,20 +17,20 @@ namespace RALRENOR.UI.Controllers
 
         private GameObject m_base;
         private GameObject m_textBase;
-        private StatueData.StatueAndLevel m_currentStatueAndevel;
+        private StatueData.StatueAndLevel m_currentStatueAndLevel;
         private MaskData.MaskAndLevel m_currentMaskAndLevel;
 
         public void SpawnRewardModel(int level, Color color)
         {
             RALRENOR_GameObjectExtensions.DestroyIf(ref m_base, -1f);
 
-            m_currentStatueAndevel = StatueData.GetStatueForLevel(level);
-            if (m_currentStatueAndevel != null)
+            m_currentStatueAndLevel = StatueData.GetStatueForLevel(level);
+            if (m_currentStatueAndLevel != null)
             {
                 m_base = GameObject.Instantiate<GameObject>(RewardSplosionPrefab, transform.parent);
                 m_base.transform.SetIdentityLocal();
                 m_base.transform.localScale = Vector3.one * RewardLocalScale;
-                GameObject go = GameObject.Instantiate<GameObject>(m_currentStatueAndevel.StatuePrefab, m_base.transform);
+                GameObject go = GameObject.Instantiate<GameObject>(m_currentStatueAndLevel.StatuePrefab, m_base.transform);
                 m_base.UpdateLayerRecursively();
             }
         }
@@ -69,9 +69,9 @@ namespace RALRENOR.UI.Controllers
             m_textBase = GameObject.Instantiate(RewardTextPrefab, RewardTextLocator.transform);
             var textMesh = m_textBase.GetComponentInChildren<TMPro.TextMeshProUGUI>();
 
-            if(m_currentStatueAndevel != null)
+            if(m_currentStatueAndLevel != null)
             {
-                textMesh.SetLocTerm(m_currentStatueAndevel.TitleStringID);
+                textMesh.SetLocTerm(m_currentStatueAndLevel.TitleStringID);
 
             }
             else if (m_currentMaskAndLevel != null)

@@ -1,8 +1,7 @@
 namespace RALRENOR
 {
 	/// <summary>
-	/// A deck, a god's faction, and a map or arena. Initium is the Human faction's other name and Jedi marks the
-	/// last playable faction.
+	/// A deck, a god's faction, and a map or arena.
 	/// </summary>
 	public enum Faction
 	{
@@ -12,8 +11,5 @@ namespace RALRENOR
 		Neutral = 3,
 		Realm = 4,
 		Invalid = -1,
-
-		Initium = Human,
-		Jedi = Demon
 	}
 }
