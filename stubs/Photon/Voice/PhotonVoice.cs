@@ -7,10 +7,10 @@ namespace ExitGames.Client.Photon.Voice
 {
     public static class AudioUtil
     {
-        /// <summary>Level meter of a recorder (the game's copy names the peak "OOCurrentPeakAmp").</summary>
+        /// <summary>Level meter of a recorder.</summary>
         public interface ILevelMeter
         {
-            float OOCurrentPeakAmp { get; }
+            float CurrentPeakAmp { get; }
         }
 
         /// <summary>Meter over the samples it is given; with no microphone it is never given any.</summary>
@@ -18,7 +18,7 @@ namespace ExitGames.Client.Photon.Voice
         {
             private float m_peak;
 
-            public float OOCurrentPeakAmp
+            public float CurrentPeakAmp
             {
                 get { return m_peak; }
             }

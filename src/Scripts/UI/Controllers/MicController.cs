@@ -109,7 +109,7 @@ namespace RALRENOR.UI.Controllers
 
 				if (pushToTalk)
 				{
-					volume = m_levelMeter.OOCurrentPeakAmp;
+					volume = m_levelMeter.CurrentPeakAmp;
 
 					if (volume > m_lastBarValue)
 					{

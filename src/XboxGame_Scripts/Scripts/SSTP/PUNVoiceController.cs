@@ -73,7 +73,7 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 		{
 			return true;
 		}
-		return recorder.LevelMeter.OOCurrentPeakAmp >= m_currentThreshold;
+		return recorder.LevelMeter.CurrentPeakAmp >= m_currentThreshold;
 	}
 
 	/// <summary>Raises the threshold a step; saveToSettings keeps it in the player's voice settings. Returns it mapped onto 0-1.</summary>
@@ -103,7 +103,7 @@ public class PUNVoiceController : SingletonBehaviour<PUNVoiceController>
 			PhotonVoiceRecorder recorder = _findLocalRecorder();
 			if (recorder != null)
 			{
-				m_calibrationPeak = Mathf.Max(m_calibrationPeak, recorder.LevelMeter.OOCurrentPeakAmp);
+				m_calibrationPeak = Mathf.Max(m_calibrationPeak, recorder.LevelMeter.CurrentPeakAmp);
 			}
 
 			m_calibrationTimeLeft -= Time.unscaledDeltaTime;
