@@ -60,7 +60,7 @@ public static class Ambient
         s_watchingFrames = true;
     }
 
-    // ---- Sounds (J153-J156) ----
+    // ---- Sounds ----
 
     static AK.Wwise.Event Wwise(string name)
     {
@@ -200,7 +200,7 @@ public static class Ambient
         return table;
     }
 
-    // ---- The scenes' look (J158) ----
+    // ---- The scenes' look ----
 
     // Each scene's data: the sky its scene type or faction takes (SkyData), its fog, bloom and transition mask.
     static void SceneLooks(FactionInfoList factions, TransitionMaskFX mask)
@@ -291,7 +291,7 @@ public static class Ambient
         }
     }
 
-    // ---- The ambient life (J157, J158) ----
+    // ---- The ambient life ----
 
     // The realm's life: birds flocking over it, a lake with fish, an eel and a ray, a fisherman on its shore, a ghost
     // over the graveyard, and ambient effects at its spawn points.

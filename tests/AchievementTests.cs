@@ -1,4 +1,4 @@
-// J128–J130: achievement tracking on the in-memory stat store (NullStatsAndAchievements, the store used where
+// Achievement tracking on the in-memory stat store (NullStatsAndAchievements, the store used where
 // Steam is absent), the evaluator's thresholds and progress, and the reset. The achievement classes are internal
 // to Assembly-CSharp, so they are reached by name.
 using System;

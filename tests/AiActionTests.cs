@@ -1,6 +1,6 @@
-// J76 game-to-AI model (GameRegionManager, AITactics._createTestEntities), J77 AI action list (CreateDefaultList,
-// CalculateActions, GetBestAction and its weighting wrappers), J78 map tactics (spawnable front-line points, safe distance),
-// J79/J80 attack and defence by simulation (AttackBattleSimAction / DefenseBattleSimAction.Calculate).
+// The game-to-AI model (GameRegionManager, AITactics._createTestEntities), the AI action list (CreateDefaultList,
+// CalculateActions, GetBestAction and its weighting wrappers), map tactics (spawnable front-line points, safe distance),
+// and attack and defence by simulation (AttackBattleSimAction / DefenseBattleSimAction.Calculate).
 // The table: a 4 m square (grid -4..4 at 0.5 m), the human owns the near half (z < 0.25), the AI the far half.
 using System;
 using System.Collections.Generic;

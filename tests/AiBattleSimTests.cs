@@ -1,5 +1,5 @@
-// J81 battle simulator (AITactics.CreateBattleSimFromGame, BattleSim.Process, Repel), J83 static path tables
-// (StaticPathFinder loaded from baked MapPathData bytes), J82 difficulty interpolation (DifficultyList).
+// The battle simulator (AITactics.CreateBattleSimFromGame, BattleSim.Process, Repel), static path tables
+// (StaticPathFinder loaded from baked MapPathData bytes) and difficulty interpolation (DifficultyList).
 using System;
 using System.Collections.Generic;
 using System.IO;

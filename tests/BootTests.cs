@@ -1,4 +1,4 @@
-// J1–J10: boot and front end, through the start's first scene (Scene.Build) and its input lines — the
+// Boot and front end, through the start's first scene (Scene.Build) and its input lines — the
 // game-state tree, the splash screen's sign-in and loading, the intro, the realm, the main menu, the
 // first-time-user prompt, the menu pages and quitting.
 using System;
@@ -28,7 +28,7 @@ public class BootTests : IDisposable
         m_boot.Dispose();
     }
 
-    // ---- J1: game-state tree ----
+    // ---- game-state tree ----
 
     [Fact]
     public void BootEntersTheSplashScreenOnTheFirstUpdate()
@@ -75,7 +75,7 @@ public class BootTests : IDisposable
         Assert.Throws<Exception>(() => root.SwitchState(b1));
     }
 
-    // ---- J2: splash screen boot ----
+    // ---- splash screen boot ----
 
     [Fact]
     public void SplashWaitsForAKeyThenFadesAFirstTimeUserToTheIntro()
@@ -171,7 +171,7 @@ public class BootTests : IDisposable
         Assert.True(menu.FriendsButton.interactable);
     }
 
-    // ---- J3: PlayFab sign-in ----
+    // ---- PlayFab sign-in ----
 
     [Fact]
     public void BootSignsInWithTheCustomIdOnTheLiveTitleAndSavesTheProfileThere()
@@ -190,7 +190,7 @@ public class BootTests : IDisposable
         Assert.True(data.ContainsKey("data"));
     }
 
-    // ---- J4: game balance stats ----
+    // ---- game balance stats ----
 
     [Fact]
     public void BootLoadsTheStatsFromTitleDataAndCachesThem()
@@ -207,7 +207,7 @@ public class BootTests : IDisposable
         Assert.Equal(6, GoogleSheetDatabase.GetCostForEntity("Giant"));
     }
 
-    // ---- J5: intro cutscene ----
+    // ---- intro cutscene ----
 
     [Fact]
     public void FirstTimeUserWatchesTheIntroThenEntersTheRealm()
@@ -228,7 +228,7 @@ public class BootTests : IDisposable
         Assert.Equal(introScenesBefore, LoadedScenes("Intro"));
     }
 
-    // ---- J6: realm hub ----
+    // ---- realm hub ----
 
     [Fact]
     public void RealmLoadsItsSceneAppliesTheProfileAndOpensTheMenuScroll()
@@ -260,7 +260,7 @@ public class BootTests : IDisposable
         Assert.True(CleanBoot.RunUntil(() => StatePath == "InRealmState/AnnouncementsState", 300) < 300, StatePath);
     }
 
-    // ---- J7: main menu ----
+    // ---- main menu ----
 
     [Fact]
     public void MainMenuShowsThePlayerAndBackOpensTheQuitPage()
@@ -279,7 +279,7 @@ public class BootTests : IDisposable
         Assert.IsType<QuitGameController>(MainUI.Instance.PaperScroll.PeekPage());
     }
 
-    // ---- J8: first-time-user prompt ----
+    // ---- first-time-user prompt ----
 
     [Fact]
     public void FirstTimeUserAnsweringNoReachesTheMainMenuAndIsNoLongerFirstTime()
@@ -324,7 +324,7 @@ public class BootTests : IDisposable
         return StatePath;
     }
 
-    // ---- J9: menu pages ----
+    // ---- menu pages ----
 
     [Fact]
     public void APagePushedOnTheMainScrollPopsBackToThePageUnderIt()
@@ -350,7 +350,7 @@ public class BootTests : IDisposable
         Assert.False(Engine.QuitRequested);
     }
 
-    // ---- J10: quit the game ----
+    // ---- quit the game ----
 
     [Fact]
     public void EscapeThenYesQuitsOnceSessionEndIsWritten()
@@ -436,7 +436,7 @@ public class BootTests : IDisposable
     }
 
     // The way boot.txt goes: a first-time user watches the intro and answers No to the prompt. (A returning
-    // user's menu scroll does not show in the start: see the report.)
+    // user's menu scroll does not show in the start.)
     private void ToMainMenu()
     {
         PressAnyButton();

@@ -1,4 +1,4 @@
-// J103 card hand, J104 2D hand layout, J105 card elements, J106 placement cursor: the local player's desktop hand
+// The card hand, 2D hand layout, card elements and placement cursor: the local player's desktop hand
 // (the start's Arena.HandWidget, with the Player as its data provider, god 0 of MatchFlowTests' MatchArena as its god),
 // the card prefabs a deck names, the DeckRepository of the room systems, the start's card face prefab
 // (Arena.CardVisuals, CommonData.ChooserWidget2DVisuals) and the cursor.
@@ -111,7 +111,7 @@ public class CardHandTests
 {
     private readonly CardTable m_table = new CardTable();
 
-    // ---- J103: card hand ----
+    // ---- card hand ----
 
     // The Player switches the deck to its god's faction on entering the game; the hand follows the phase.
     [Fact]
@@ -227,7 +227,7 @@ public class CardHandTests
         Assert.True(m_table.Instance(bomber).IsSwappedOut);
     }
 
-    // ---- J104: 2D hand layout ----
+    // ---- 2D hand layout ----
 
     // Prepare opens the prepare layout (cards in its slots, caps in the empty ones); war closes the hand, locks
     // spawning, and once the close animation ends reopens it with the war hand in the war layout.
@@ -302,7 +302,7 @@ public class CardHandTests
         Assert.False(widget.UnitSwapButton.transform.parent.gameObject.activeSelf);
     }
 
-    // ---- J105: card elements ----
+    // ---- card elements ----
 
     // Per-player card state: recharge ticks down (not while swapped out), round start charges a StartCharged card,
     // a limited spell runs out of uses, affordability and population come from the provider.
@@ -397,7 +397,7 @@ public class CardHandTests
         Assert.Equal(2, AkSoundEngine.PostedEvents.FindAll(e => e.EventName == "Play_VO_Mana_Cost").Count);
     }
 
-    // ---- J106: placement cursor ----
+    // ---- placement cursor ----
 
     // The selected card's model rides the cursor with its range ring; an invalid spot hides the ring until the
     // spot is valid again; hiding the cursor drops the model.

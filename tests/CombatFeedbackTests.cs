@@ -1,5 +1,5 @@
-// J156 combat impact sounds (a tower hit through Tower.TakeDamage → CombatImpactAudioManager.PlayAudioEvent posts
-// Play_<Attack>_Hits_<Hit> from the start's impact table), J110 health bars (HealthBarBuilder.AddHealthBar/
+// Combat impact sounds (a tower hit through Tower.TakeDamage → CombatImpactAudioManager.PlayAudioEvent posts
+// Play_<Attack>_Hits_<Hit> from the start's impact table), health bars (HealthBarBuilder.AddHealthBar/
 // RemoveHealthBar/Update build one mesh of the visible bars and their level stars) and damage numbers
 // (DamageNumber.SetDamageNumber).
 using System.Collections.Generic;

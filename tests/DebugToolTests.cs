@@ -1,4 +1,4 @@
-// J160–J170: the developer's tools — console commands typed in the start (its "console" line), the -INIT script,
+// The developer's tools — console commands typed in the start (its "console" line), the -INIT script,
 // developer flags and the start's developer banner, the heartbeat freeze key from the start's key lines, the playback
 // recorder, performance probes, value watchers and the localization checks.
 using System;
@@ -51,7 +51,7 @@ public class DebugToolTests : IDisposable
         return output.ToString();
     }
 
-    // ---- J160: console commands ----
+    // ---- console commands ----
 
     // A returning player boots the start's scene to the main menu, then Single Player → Practice → Create, the Human
     // faction, Ready: the practice match at war.
@@ -107,7 +107,7 @@ public class DebugToolTests : IDisposable
         }
     }
 
-    // ---- J161: command-line init ----
+    // ---- command-line init ----
 
     [Fact]
     public void InitFileSetsFieldsByNameSkipsBadLinesAndRunsTheUsersScript()
@@ -141,7 +141,7 @@ public class DebugToolTests : IDisposable
         Assert.Contains("FPSTracker.Smoothness(Single)", fields);
     }
 
-    // ---- J162: developer flags ----
+    // ---- developer flags ----
 
     [Fact]
     public void TheDeveloperBannerShowsOnlyWhileADeveloperSwitchIsOn()
@@ -157,7 +157,7 @@ public class DebugToolTests : IDisposable
         Assert.True(developer.activeSelf);
     }
 
-    // ---- J163: the master's P key freezes the heartbeat clock ----
+    // ---- the master's P key freezes the heartbeat clock ----
 
     [Fact]
     public void HoldingPOnTheMasterFreezesTheHeartbeatClock()
@@ -177,7 +177,7 @@ public class DebugToolTests : IDisposable
         Assert.True(Beat() >= running + 4, "resumes after release: " + Beat());
     }
 
-    // ---- J166: playback recorder ----
+    // ---- playback recorder ----
 
     [Fact]
     public void RecorderKeepsAFramePerUpdateAndPruneDropsUnchangedOnes()
@@ -209,7 +209,7 @@ public class DebugToolTests : IDisposable
         Assert.Equal(tower.GetPos(), recording.Frames[1].Teams[1].Entities[0].Position);
     }
 
-    // ---- J168: performance probes ----
+    // ---- performance probes ----
 
     [Fact]
     public void FpsTrackerSettlesOnTheFrameRateAndTheChangerSetsScaleAndRate()
@@ -228,7 +228,7 @@ public class DebugToolTests : IDisposable
         Assert.Equal(0, QualitySettings.vSyncCount);
     }
 
-    // ---- J169: value watcher ----
+    // ---- value watcher ----
 
     [Fact]
     public void WatcherLogsOnlyMembersThatChanged()
@@ -250,7 +250,7 @@ public class DebugToolTests : IDisposable
         Assert.Equal("", quiet);
     }
 
-    // ---- J170: localization checks ----
+    // ---- localization checks ----
 
     [Fact]
     public void UnlocalizedTextTurnsMagentaAndMixedCaseTextGreen()

@@ -1,4 +1,4 @@
-// J94 desktop keyboard and mouse: in the realm the non-VR camera moves with W and S
+// Desktop keyboard and mouse: in the realm the non-VR camera moves with W and S
 // (ControllerLogic.UpdatePosRotNonVRCamera via PlayerControllerLogic.Update), through the start's boot scene.
 using System;
 using RALRENOR;

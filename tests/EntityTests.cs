@@ -1,4 +1,4 @@
-// J35–J38, J57, J62: entities in a minimal arena — two seated gods, the managers the entities look up, towers spawned
+// Entities in a minimal arena — two seated gods, the managers the entities look up, towers spawned
 // through EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does. The TestArena here is the shared
 // harness of the entity, tower, unit and match tests.
 using System;

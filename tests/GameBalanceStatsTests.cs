@@ -1,4 +1,4 @@
-// J4: game balance stats — PlayFab title data Stats_PC (versioned, zlib + base64) or the cached Stats.json,
+// Game balance stats — PlayFab title data Stats_PC (versioned, zlib + base64) or the cached Stats.json,
 // served through the cost, unlock level, pop cap and range getters and ActiveStatVersion.
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
-// J85 practice match settings (the AI's magic multiplier and card overrides by difficulty), J89 trials stars and
+// Practice match settings (the AI's magic multiplier and card overrides by difficulty), trials stars and
 // progress (TheTrialsMatchSettings.OnMatchOver → CalculateStars → TheTrialsInstance.AddMatchResult, the best result
 // kept, local and cloud progress merged by TheTrialsInstance.Merge, medals), on the start's scene: the shipped trials
-// and game modes' data, the cards of the decks. (J87, a trial match by its settings: TrialVariantTests.)
+// and game modes' data, the cards of the decks. (A trial match by its settings: TrialVariantTests.)
 using System;
 using System.Collections.Generic;
 using RALRENOR;
@@ -33,7 +33,7 @@ public class GameModeTests : IDisposable
         m_boot.Dispose();
     }
 
-    // ---- J85: practice ----
+    // ---- practice ----
 
     [Fact]
     public void PracticeGivesTheAiItsDifficultysMagicAndCardOverridesOnly()
@@ -61,7 +61,7 @@ public class GameModeTests : IDisposable
         Assert.Equal(2f, cards.GetSpawnCost(CardName.Warrior, true));
     }
 
-    // ---- J89: stars and progress ----
+    // ---- stars and progress ----
 
     [Fact]
     public void WinningAMatchRecordsItsStarsAndAWorseReplayKeepsTheBest()

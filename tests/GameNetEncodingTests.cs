@@ -1,4 +1,4 @@
-// J143: the game's compact wire encodings (GameNetWriter/GameNetReader): health, yaw-only or full rotations,
+// The game's compact wire encodings (GameNetWriter/GameNetReader): health, yaw-only or full rotations,
 // timers, table-packed positions and god ids, and the value ranges they refuse.
 using System;
 using RALRENOR.OptNet;

@@ -1,7 +1,7 @@
-// J113 arena lobby screen (GameManagerViewController.Awake/Update as the master's GameManager finds and drives it:
+// The arena lobby screen (GameManagerViewController.Awake/Update as the master's GameManager finds and drives it:
 // mode panels, join/leave queue, queue list, counters, phase labels, player names and scores; QueueEntryController),
-// J132 weekly leaderboard (the updateStat cloud script's sums, WeeklyLeaderboardController), both as the start builds
-// them; J114 streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage),
+// the weekly leaderboard (the updateStat cloud script's sums, WeeklyLeaderboardController), both as the start builds
+// them; the streamer view (StreamerView.SetMinimap, StreamerViewAspectRatioFix.Update, StreamerViewCameraFeeder.OnRenderImage),
 // the start's (ArenaScreens.StreamerView), shown as on a headset's desktop window.
 using System.Linq;
 using System.Reflection;
@@ -20,7 +20,7 @@ using Xunit;
 
 public class LobbyViewTests
 {
-    // ---- J113: the arena lobby screen ----
+    // ---- the arena lobby screen ----
 
     [Fact]
     public void LobbyScreenJoinsTheQueueAndShowsQueueArenaAndSeats()
@@ -98,7 +98,7 @@ public class LobbyViewTests
         Assert.StartsWith("1:02:0", view.ArenaAgeText.text);
     }
 
-    // ---- J132: the weekly leaderboard ----
+    // ---- the weekly leaderboard ----
 
     // The XP of each match goes to the weekly statistic through the updateStat cloud script; the board lists this week's
     // sums, last week's leader is the champion, and the countdown runs to the next reset.
@@ -125,7 +125,7 @@ public class LobbyViewTests
         Assert.Matches(@"^Ends In 0\d:\d\d:\d\d:\d\d$", weekly.TimeLeftText.text); // the countdown to Monday's reset
     }
 
-    // ---- J114: streamer view ----
+    // ---- streamer view ----
 
     [Fact]
     public void StreamerViewHoldsOneMinimapCopyAndDropsItForNone()

@@ -1,4 +1,4 @@
-// J127: masks by unlock level and rank — the level-up reward and the best mask a level allows, prizes excluded.
+// Masks by unlock level and rank — the level-up reward and the best mask a level allows, prizes excluded.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// J21, J23–J34 match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
+// Match flow: the master's GameManager driven frame by frame (GameManager.Update → _updateState) in the
 // TestArena of EntityTests, with what the match scene adds around it: the start's desktop HUD that shows the match info
 // (Arena.Hud) and seat scrolls (Arena.SeatScroll), the narrator and music, the versus match settings, the local player,
 // two seats of four regions, the room properties the master keeps (C0, lb).
@@ -237,7 +237,7 @@ public class MatchFlowTests
         m_match = new MatchArena();
     }
 
-    // J23 + J25: from the faction choices, through the master-client check and the faction display, to the round and the war.
+    // From the faction choices, through the master-client check and the faction display, to the round and the war.
     [Fact]
     public void MatchStepsFromFactionChoicesThroughItsTimedStatesIntoWar()
     {
@@ -265,7 +265,7 @@ public class MatchFlowTests
         Assert.True(gm.MatchHasBegun());
     }
 
-    // J28: the round's fill-rate schedule during the war, God.Update refilling at that rate, clamped at MaxMagic.
+    // The round's fill-rate schedule during the war, God.Update refilling at that rate, clamped at MaxMagic.
     [Fact]
     public void WarRefillsMagicByTheRoundsScheduleUpToTheCap()
     {
@@ -290,7 +290,7 @@ public class MatchFlowTests
         Assert.Equal(10f, god.MagicPool);          // MaxMagic
     }
 
-    // J29: war starts as soon as both gods are ready, before the prepare timer runs out; a second press cancels.
+    // War starts as soon as both gods are ready, before the prepare timer runs out; a second press cancels.
     [Fact]
     public void WarStartsWhenBothGodsAreReadyBeforeTheTimer()
     {
@@ -314,7 +314,7 @@ public class MatchFlowTests
         Assert.Equal(God.GodState.PrepareForWar, m_match.Gods[0].State);
     }
 
-    // J30: each destroyed flag tower scores for the opponent; taking all of them ends the match with a winner.
+    // Each destroyed flag tower scores for the opponent; taking all of them ends the match with a winner.
     [Fact]
     public void TakingAllEnemyFlagTowersWinsTheMatch()
     {
@@ -341,7 +341,7 @@ public class MatchFlowTests
         Assert.False(m_match.Gm.FightingEnabled);
     }
 
-    // J30: level after the last round goes to sudden death, where the next tower to fall decides.
+    // A level score after the last round goes to sudden death, where the next tower to fall decides.
     [Fact]
     public void ATieAfterTheLastRoundGoesToSuddenDeathAndTheNextTowerDecides()
     {
@@ -364,7 +364,7 @@ public class MatchFlowTests
         Assert.Same(m_match.Gods[1], m_match.Gm.GetWinner());
     }
 
-    // J21: a seat invitation not answered within InvitationTime (+3 s grace) passes to the longest-waiting god.
+    // A seat invitation not answered within InvitationTime (+3 s grace) passes to the longest-waiting god.
     [Fact]
     public void UnansweredInvitationPassesToTheGodWaitingLongest()
     {

@@ -1,6 +1,6 @@
-// J107 in-match HUD and J108 3D match info text: the desktop HUD of MatchFlowTests' MatchArena driven by the master's
+// The in-match HUD and the 3D match info text: the desktop HUD of MatchFlowTests' MatchArena driven by the master's
 // GameManager (its IInfoMessageDisplay), a tower tracker, and the 3D MatchInfoText laid out with the digit, colon,
-// ready-button and message prefabs it instantiates. J109 (minimap) is not covered here (see the report).
+// ready-button and message prefabs it instantiates. The minimap is covered by MinimapTests.
 using System.Collections.Generic;
 using System.Reflection;
 using RALRENOR;
@@ -35,7 +35,7 @@ public class MatchHudTests
         TestArena.SetPrivate(Narrator.Instance.AudioPlayer, "m_events", events);
     }
 
-    // ---- J107: in-match HUD ----
+    // ---- in-match HUD ----
 
     // The prepare-for-war timer runs down on the HUD as minutes:seconds, red under ten, the narrator counting the
     // last seconds.
@@ -105,7 +105,7 @@ public class MatchHudTests
         Assert.Throws<System.Exception>(() => hud.SetPlayerName("Eve", 2, false));
     }
 
-    // ---- J108: 3D match info text ----
+    // ---- 3D match info text ----
 
     // The 3D timer shows minutes, tens and ones digits behind a colon; under ten a single red digit that the
     // narrator says; at zero nothing. The HUD timer follows.

@@ -1,5 +1,5 @@
-// J24 choose the arena, J26 seats and god states, J27 place the strongholds, J31 round over and next round,
-// J33 leave, forfeit or restart, J34 pause: the master's GameManager in the MatchArena of MatchFlowTests, with the
+// Choose the arena; seats and god states; place the strongholds; round over and next round;
+// leave, forfeit or restart; pause: the master's GameManager in the MatchArena of MatchFlowTests, with the
 // start's pages for the seats' scrolls (Arena.ChooseArenaPage, Arena.BeginNextRoundPage).
 using System.Collections.Generic;
 using RALRENOR;
@@ -116,9 +116,9 @@ public class MatchRoundTests
         TestArena.SetPrivate(ActiveRoomState.Instance, "m_matchSettings", settings);
     }
 
-    // ---- J24: choose the arena ----
+    // ---- choose the arena ----
 
-    // J24: each god picks on its seat's scroll; when they agree the master loads that arena.
+    // Each god picks on its seat's scroll; when they agree the master loads that arena.
     [Fact]
     public void GodsAgreeingOnAnArenaMakeTheMasterLoadIt()
     {
@@ -141,7 +141,7 @@ public class MatchRoundTests
         Assert.NotNull(TestArena.GetPrivate(ActiveRoomState.Instance, "m_loadOperation"));
     }
 
-    // J24: on disagreement the master draws between the two maps chosen, never a third.
+    // On disagreement the master draws between the two maps chosen, never a third.
     [Fact]
     public void DisagreeingGodsGetOneOfTheTwoChosenArenas()
     {
@@ -155,7 +155,7 @@ public class MatchRoundTests
         Assert.Contains(ActiveRoomState.Instance.Room.Map, new[] { Faction.Human, Faction.Undead });
     }
 
-    // J24: the choice timer counts down on the page; at zero Random is pressed for the god.
+    // The choice timer counts down on the page; at zero Random is pressed for the god.
     [Fact]
     public void ArenaChoiceTimerCountsDownAndAutoPressesRandom()
     {
@@ -178,9 +178,9 @@ public class MatchRoundTests
         Assert.Contains(Gods[0].ArenaChosen, new[] { Faction.Human, Faction.Undead, Faction.Demon });
     }
 
-    // ---- J26: seats and god states ----
+    // ---- seats and god states ----
 
-    // J26: a god given a seat takes the seat's colour and layers and decides whether to play; vacating returns it to the spectators.
+    // A god given a seat takes the seat's colour and layers and decides whether to play; vacating returns it to the spectators.
     [Fact]
     public void SeatedGodTakesTheSeatsColourAndLayersAndVacatingMakesItASpectator()
     {
@@ -203,7 +203,7 @@ public class MatchRoundTests
         Assert.Equal(God.GodState.Spectating, god.State);
     }
 
-    // J26: in a match against the AI the seat is taken without an invitation, and leaving it keeps the god's state.
+    // In a match against the AI the seat is taken without an invitation, and leaving it keeps the god's state.
     [Fact]
     public void InAnAIMatchASeatIsJoinedAtOnceAndVacatingKeepsTheState()
     {
@@ -220,7 +220,7 @@ public class MatchRoundTests
         Assert.Equal(God.GodState.AutoJoinedGame, god.State);
     }
 
-    // J26: a seat assigned while the new arena is loading (no seat object yet) is taken up when the load is done.
+    // A seat assigned while the new arena is loading (no seat object yet) is taken up when the load is done.
     [Fact]
     public void SeatAssignedWhileTheArenaLoadsIsTakenUpWhenItHasLoaded()
     {
@@ -240,7 +240,7 @@ public class MatchRoundTests
         Assert.Equal(Color.red, Gods[1].GetColor());
     }
 
-    // J26: a seat wakes with its own scroll under its scroll position, its indicator beam hidden.
+    // A seat wakes with its own scroll under its scroll position, its indicator beam hidden.
     [Fact]
     public void SeatWakesWithItsOwnScrollAndItsBeamHidden()
     {
@@ -258,9 +258,9 @@ public class MatchRoundTests
         Assert.False(seat.IndicatorBeam.activeSelf);
     }
 
-    // ---- J27: place the strongholds ----
+    // ---- place the strongholds ----
 
-    // J27: when the match begins each playing god gets its faction's stronghold at the flag location of each of its seat's regions.
+    // When the match begins each playing god gets its faction's stronghold at the flag location of each of its seat's regions.
     [Fact]
     public void MatchBeginPlacesAStrongholdInEachSeatRegion()
     {
@@ -305,9 +305,9 @@ public class MatchRoundTests
         }
     }
 
-    // ---- J31: round over and next round ----
+    // ---- round over and next round ----
 
-    // J31: after the round each seat gets the Begin Next Round page; both pressing it starts the next round.
+    // After the round each seat gets the Begin Next Round page; both pressing it starts the next round.
     [Fact]
     public void BothGodsPressingBeginNextRoundStartsTheNextRound()
     {
@@ -330,7 +330,7 @@ public class MatchRoundTests
         Assert.Equal(1, Gm.RoundNumber);
     }
 
-    // J31: unanswered, the Begin page counts down with the narrator and presses itself.
+    // Unanswered, the Begin page counts down with the narrator and presses itself.
     [Fact]
     public void BeginNextRoundCountsDownAndPressesItself()
     {
@@ -352,7 +352,7 @@ public class MatchRoundTests
         Assert.Equal(State.RoundOver, m_match.State());
     }
 
-    // J31: against the AI, the human's press readies the AI too, and no countdown runs.
+    // Against the AI, the human's press readies the AI too, and no countdown runs.
     [Fact]
     public void AgainstTheAIThePlayersPressAloneStartsTheNextRound()
     {
@@ -373,7 +373,7 @@ public class MatchRoundTests
         Assert.Equal(1, Gm.RoundNumber);
     }
 
-    // J31: at round over the ruins of fallen ordinary towers are cleared; a flag tower's ruin stays.
+    // At round over the ruins of fallen ordinary towers are cleared; a flag tower's ruin stays.
     [Fact]
     public void RoundOverClearsFallenTowerRuinsButNotFlagTowerRuins()
     {
@@ -401,9 +401,9 @@ public class MatchRoundTests
         Assert.False(flagRuin == null);
     }
 
-    // ---- J33: leave, forfeit or restart ----
+    // ---- leave, forfeit or restart ----
 
-    // J33: a playing god's forfeit during the war gives the match to the other; a spectator's request changes nothing.
+    // A playing god's forfeit during the war gives the match to the other; a spectator's request changes nothing.
     [Fact]
     public void ForfeitDuringTheWarGivesTheMatchToTheOpponent()
     {
@@ -422,7 +422,7 @@ public class MatchRoundTests
         Assert.Equal(0, Gm.GetWinnerSeatNumber());
     }
 
-    // J33: leaving while the match is still being set up frees the seat and takes the room back to the lobby table.
+    // Leaving while the match is still being set up frees the seat and takes the room back to the lobby table.
     [Fact]
     public void LeavingDuringSetupFreesTheSeatAndReturnsToTheLobbyTable()
     {
@@ -442,9 +442,9 @@ public class MatchRoundTests
         Assert.Equal(Faction.Neutral, ActiveRoomState.Instance.Room.Map);
     }
 
-    // ---- J34: pause ----
+    // ---- pause ----
 
-    // J34: against the AI, taking the headset off stops time and putting it back on restarts it.
+    // Against the AI, taking the headset off stops time and putting it back on restarts it.
     [Fact]
     public void HeadsetRemovalPausesAnAIMatchUntilItIsPutBack()
     {
@@ -464,7 +464,7 @@ public class MatchRoundTests
         Assert.True(Gm.CanResumeGame());
     }
 
-    // J34: a versus match never stops time for one player's headset.
+    // A versus match never stops time for one player's headset.
     [Fact]
     public void HeadsetRemovalDoesNotPauseAVersusMatch()
     {
@@ -478,7 +478,7 @@ public class MatchRoundTests
         Assert.False(Gm.CanResumeGame());
     }
 
-    // J34: putting the headset back on doesn't resume a game the player paused from the menu.
+    // Putting the headset back on doesn't resume a game the player paused from the menu.
     [Fact]
     public void HeadsetBackOnLeavesAMenuPauseInPlace()
     {
@@ -499,7 +499,7 @@ public class MatchRoundTests
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // J34: a pause asked for while the arena is still loading stops time once the load is done.
+    // A pause asked for while the arena is still loading stops time once the load is done.
     [Fact]
     public void PauseDuringTheArenaLoadStopsTimeWhenLoaded()
     {

@@ -1,5 +1,5 @@
-// J146 match state replication (GameManager's bit-packed state, round, timers, queue and per-seat state with hashed
-// god ids) and J147 god identity and sync (God.OnPhotonInstantiate's instantiation data on the start's god prefab,
+// Match state replication (GameManager's bit-packed state, round, timers, queue and per-seat state with hashed
+// god ids) and god identity and sync (God.OnPhotonInstantiate's instantiation data on the start's god prefab,
 // OnPhotonSerializeView).
 // The master and a client are played one after the other in the TestArena of EntityTests: what the master's GameManager
 // serializes is handed to the GameManager of a fresh arena whose gods carry the same GUIDs.

@@ -1,4 +1,4 @@
-// J151 match telemetry: GameManager._setupMatchTelemetry begins end_of_match and counts each god's deploys per round
+// Match telemetry: GameManager._setupMatchTelemetry begins end_of_match and counts each god's deploys per round
 // through the entity lifecycle callbacks; _sendMatchTelemetry fills in scores, packed per-player MatchPlayerData, the
 // last round and the winner's faction, ends the event and dispatches it to PlayFab.
 using System;

@@ -1,4 +1,4 @@
-// J11/J12/J13/J14/J15/J18 (online menus): connecting to Photon, quick match, the arena list, creating an arena and its
+// Online menus: connecting to Photon, quick match, the arena list, creating an arena and its
 // Photon room, joining a friend's arena at launch, through the start's scene (signed in with a custom id, so that the game stays online) and its input
 // lines; other players' arenas are rooms of the in-process Photon server.
 using System;
@@ -40,7 +40,7 @@ public class MatchmakingTests : IDisposable
         get { return Program.StatePath(m_root); }
     }
 
-    // ---- J11: connect to Photon ----
+    // ---- connect to Photon ----
 
     [Fact]
     public void QuickMatchConnectsAsThePlayerBehindTheConnectingPage()
@@ -74,7 +74,7 @@ public class MatchmakingTests : IDisposable
         Assert.Equal("InRealmState/MainMenuState", StatePath);
     }
 
-    // ---- J12: quick match ----
+    // ---- quick match ----
 
     [Fact]
     public void QuickMatchWidensTheRatingUntilARoomOfThisStatVersionMatchesAndEntersIt()
@@ -141,7 +141,7 @@ public class MatchmakingTests : IDisposable
         Assert.Equal(RALRENOR.Net.GameManager.State.PrepareForWar, RALRENOR.Net.GameManager.Instance.GameState);
     }
 
-    // ---- J13: browse and join arenas ----
+    // ---- browse and join arenas ----
 
     [Fact]
     public void ArenaListShowsTheLobbysRoomsRefusesOneOfAnotherStatVersionAndJoinsTheOther()
@@ -171,7 +171,7 @@ public class MatchmakingTests : IDisposable
         Assert.Equal("ActiveRoomState/InRoomState", StatePath);
     }
 
-    // ---- J14, J15: create an arena and its Photon room ----
+    // ---- create an arena and its Photon room ----
 
     [Fact]
     public void ATakenRandomNameIsRetriedWithANumericSuffixAndAPrivateArenaIsHidden()
@@ -201,7 +201,7 @@ public class MatchmakingTests : IDisposable
         Assert.Equal("ActiveRoomState/InRoomState", StatePath);
     }
 
-    // ---- J18: join a friend's game ----
+    // ---- join a friend's game ----
 
     // The friend status that "-joingame" gives at launch takes the realm, once loaded, into the friend's arena.
     [Fact]

@@ -1,4 +1,4 @@
-// J14/J17/J19/J20/J121/J122: realm menus that open a room or change a setting, in the start's scene booted to the main
+// Realm menus that open a room or change a setting, in the start's scene booted to the main
 // menu by MenuHarness: the single-player and practice pages (start/Arena.cs), the create-arena page (start/Online.cs),
 // the language and key mapping pages (start/Menus.cs), entered as the menus open them; the room they open is the
 // start's room state.
@@ -34,7 +34,7 @@ public class MenuTests : IDisposable
         m_harness.Dispose();
     }
 
-    // ---- J19: single-player menu ----
+    // ---- single-player menu ----
 
     [Fact]
     public void SinglePlayerMenuGoesToPracticeOrTrialsAndBackPopsItsPage()
@@ -63,7 +63,7 @@ public class MenuTests : IDisposable
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
-    // ---- J20: practice setup ----
+    // ---- practice setup ----
 
     [Fact]
     public void PracticeStartsFromTheDefaultsAndCreateOpensAnOfflinePracticeRoomWithTheChoices()
@@ -93,7 +93,7 @@ public class MenuTests : IDisposable
         Assert.Equal(1f, Private(match, "m_difficulty"));
     }
 
-    // ---- J14: create an arena ----
+    // ---- create an arena ----
 
     [Fact]
     public void CreateArenaNamesItFromTheRoomNamesAndOpensAPrivateVersusRoom()
@@ -119,7 +119,7 @@ public class MenuTests : IDisposable
         Assert.IsType<VersusMatchSettings>(room.MatchSettings);
     }
 
-    // ---- J17: room model ----
+    // ---- room model ----
 
     [Fact]
     public void RoomCountsPlayersAndHumansFindsGodsAndKeepsTheChosenMapInTheRoomProperties()
@@ -153,7 +153,7 @@ public class MenuTests : IDisposable
         Assert.NotNull(strangerRemoved);
     }
 
-    // ---- J122: language ----
+    // ---- language ----
 
     [Fact]
     public void PickingALanguageRelocalizesHighlightsItAndBackSavesAndReturns()
@@ -183,7 +183,7 @@ public class MenuTests : IDisposable
         Assert.False(menu);
     }
 
-    // ---- J121: key rebinding ----
+    // ---- key rebinding ----
 
     [Fact]
     public void ATakenKeyMarksItsOldActionBlocksApplyAndBackRestoresTheKeys()

@@ -1,4 +1,4 @@
-// J109 minimap: the start's map prefab (ArenaScreens.MinimapPrefab, FactionInfo.MinimapPrefab) instantiated on the HUD
+// The minimap: the start's map prefab (ArenaScreens.MinimapPrefab, FactionInfo.MinimapPrefab) instantiated on the HUD
 // of MatchFlowTests' MatchArena as the match begins, with the three object pools it allocates from (regions, markers,
 // spell areas), its small and large MinimapData and the shared MinimapDataShared (ArenaScreens.MinimapParts); driven by Minimap.Update through the match's states and by
 // GameManager.RegisterMinimapSpell (as the Dark Shroud spell calls it). The HUD that holds the map is shown here as
@@ -116,7 +116,7 @@ public class MinimapTests : IDisposable
         return n;
     }
 
-    // J109: the match begins and the HUD puts up the map; in the war the regions take their owner's tint, towers are
+    // The match begins and the HUD puts up the map; in the war the regions take their owner's tint, towers are
     // marked where they stand, turned for seat 1, and a Dark Shroud cast shows its area until it runs out.
     [Fact]
     public void MatchPutsUpTheMinimapWithTintedRegionsMarkersAndTheShroudArea()

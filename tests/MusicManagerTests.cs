@@ -1,4 +1,4 @@
-// J153: match music — Play(Category) posts the category's Wwise event (the start's music manager's), crossfading out the
+// Match music — Play(Category) posts the category's Wwise event (the start's music manager's), crossfading out the
 // one before; Stop.
 using UnityEngine;
 using Xunit;

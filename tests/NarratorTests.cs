@@ -1,4 +1,4 @@
-// J154: the narrator plays hooks (Wwise events or clips) or Wwise events, announces mana costs,
+// The narrator plays hooks (Wwise events or clips) or Wwise events, announces mana costs,
 // and picks the match-up comment for two factions.
 using System.Reflection;
 using RALRENOR;

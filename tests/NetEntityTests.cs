@@ -1,5 +1,5 @@
-// J140 heartbeat replication (master send, client delay smoothing, late joiners), J141 networked entities (prefab
-// table, net id ranges, pools, removal by the master), J142 entity RPCs and state hooks, J145 game event messages.
+// Heartbeat replication (master send, client delay smoothing, late joiners), networked entities (prefab
+// table, net id ranges, pools, removal by the master), entity RPCs and state hooks, game event messages.
 // The master and the client are played one after the other in this process: what the master's NetManager sends by
 // CmdNetworkHeartbeat is tapped, then handed, as sent by the room's master, to a fresh NetManager on a client.
 using System;

@@ -1,4 +1,4 @@
-// J140 (as far as built): heartbeats parse their creates, RPCs and destroys and hand them out by heartbeat delta;
+// Heartbeat replication (as far as built): heartbeats parse their creates, RPCs and destroys and hand them out by heartbeat delta;
 // the client queue replays heartbeats in number order.
 using System.Collections.Generic;
 using System.IO;

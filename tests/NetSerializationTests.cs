@@ -1,4 +1,4 @@
-// J143: opt-net serialization — zig-zag var-ints, seekable writers and readers, pooled in-place readers.
+// Opt-net serialization — zig-zag var-ints, seekable writers and readers, pooled in-place readers.
 using System.Collections.Generic;
 using System.IO;
 using RALRENOR.OptNet;

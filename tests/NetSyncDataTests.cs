@@ -1,4 +1,4 @@
-// J144: pooled sync values interpolated between two heartbeat snapshots (NetSyncData).
+// Pooled sync values interpolated between two heartbeat snapshots (NetSyncData).
 using System.Collections.Generic;
 using RALRENOR.OptNet;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J148 net telemetry: SessionNetTelemetry, set on NetManager as InRoomState does, counts what NetManager sends (entity
+// Net telemetry: SessionNetTelemetry, set on NetManager as InRoomState does, counts what NetManager sends (entity
 // creation bytes, serialization bytes, RPC bytes and uses by recipient type) per match and outside matches, and
 // NetTelemetryRequestManager.PostTelemetry posts only when the title config enables it, backing off after a failure
 // (there is no network here, so every post fails at the end of its frame); a match ended before its id came still closes.

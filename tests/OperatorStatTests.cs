@@ -1,4 +1,4 @@
-// J173: the operator's stat file — GoogleSheetDatabase.CreateStatsJson turns the sheets it parsed into the
+// The operator's stat file — GoogleSheetDatabase.CreateStatsJson turns the sheets it parsed into the
 // compressed, encoded title-data file the clients decode; ProcessPrizeManager.ProcessPrizes walks last week's
 // top XP players and gives each the masks of their tiers through the getPrizes and setPrizes cloud scripts.
 using System;

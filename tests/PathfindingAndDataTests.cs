@@ -1,5 +1,5 @@
-// J70 unit pathfinding (the backend a Unit picks by its keywords, UnityPathfinder, ImmoblePathFinder, PathUtil's path
-// measures and snapping raycast, NavMeshPolyRegion clipped by the mesh) and J72 card and stat data (CommonData's card
+// Unit pathfinding (the backend a Unit picks by its keywords, UnityPathfinder, ImmoblePathFinder, PathUtil's path
+// measures and snapping raycast, NavMeshPolyRegion clipped by the mesh) and card and stat data (CommonData's card
 // lookups, ChooserWidgetElementData.GetStatsFromGoogleSheets, CardList.Create/Merge, DeckRepository, RuleHelper).
 using System;
 using System.Collections.Generic;
@@ -152,7 +152,7 @@ public class PathfindingAndDataTests
         Assert.Equal(stoppedAt, go.transform.position);
     }
 
-    // ---- J72: card and stat data ----
+    // ---- card and stat data ----
 
     // A card as the game's data holds it: chooser element -> card data -> stats prefab (never woken).
     private static ChooserWidgetElement Card(CommonData common, CardName name, EntityType type, CardType cardType, out NetEntity prefab)

@@ -1,4 +1,4 @@
-// J125: the player profile — loaded from PlayFab merged with the local file, or from the local JSON; saved to both —
+// The player profile — loaded from PlayFab merged with the local file, or from the local JSON; saved to both —
 // against the start's level table and trials asset (GodLevels.json, Scene.TrialsData) in the start's scene booted to the
 // main menu.
 using System;

@@ -1,4 +1,4 @@
-// J92 local player, J96 spectator points of interest, J98 VR rig fades (desktop), J102 personal space: through the
+// The local player, spectator points of interest, VR rig fades (desktop) and personal space: through the
 // start's boot scene (Scene.Build) to the realm, where the local Player lives, or the game's own components.
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ public class PlayerTests : IDisposable
         m_boot.Dispose();
     }
 
-    // ---- J92: local player ----
+    // ---- local player ----
 
     [Fact]
     public void SignedInPlayerTakesThePlayFabIdAsItsGuidAndSendsSessionStart()
@@ -52,7 +52,7 @@ public class PlayerTests : IDisposable
         Assert.NotEqual("custom-guid", PlayfabAuthenticator.PlayFabID);
     }
 
-    // ---- J96: spectator points of interest (realm, desktop) ----
+    // ---- spectator points of interest (realm, desktop) ----
 
     [Fact]
     public void NextAndPreviousViewKeysFlyTheRealmCameraBetweenPointsOfInterest()
@@ -74,7 +74,7 @@ public class PlayerTests : IDisposable
         Assert.True(Vector3.Distance(rig.position, home) < 0.5f, rig.position + " vs " + home);
     }
 
-    // ---- J95: controllers and gamepad (desktop joypad, gaze pointer) ----
+    // ---- controllers and gamepad (desktop joypad, gaze pointer) ----
 
     [Fact]
     public void WithAJoypadTheRightTriggerSubmitsTheSelectedButtonOncePerPull()
@@ -105,7 +105,7 @@ public class PlayerTests : IDisposable
         Assert.Equal(2, clicks);
     }
 
-    // ---- J98: VR rig fades ----
+    // ---- VR rig fades ----
 
     [Fact]
     public void RigFadeOutCompletesAfterItsDurationAndFadeInClearsTheView()
@@ -147,7 +147,7 @@ public class PlayerTests : IDisposable
         Assert.Equal(0f, rig.Fader.FadeAlpha);
     }
 
-    // ---- J102: personal space ----
+    // ---- personal space ----
 
     [Fact]
     public void AnotherPlayersMaskFadesWhenTheLocalPlayerComesCloseAndReturnsWhenHeLeaves()

@@ -1,4 +1,4 @@
-// J3: PlayFab sign-in — custom ID, Steam and offline logins, retryable errors and re-authentication.
+// PlayFab sign-in — custom ID, Steam and offline logins, retryable errors and re-authentication.
 using System;
 using PlayFab;
 using UnityEngine;

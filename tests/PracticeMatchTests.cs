@@ -1,10 +1,10 @@
 // A practice match against the AI as the start builds it (Scene.Build, Arena.cs), through Single Player → Practice →
-// Create into the offline match: the AI god casts cards in PrepareForWar and in War (J74/J75); a fallen flag tower
-// scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page awards
-// (J23-J34, J28, J111, J126); taking all four of the AI's ends it at once; a tie after the last round goes to sudden
+// Create into the offline match: the AI god casts cards in PrepareForWar and in War; a fallen flag tower
+// scores, its mana flies to the owner's god, and the match ends with the winner and the XP the results page awards;
+// taking all four of the AI's ends it at once; a tie after the last round goes to sudden
 // death, where the first flag tower to fall decides the match; on the table the practice setup chose, a tower tracker
-// moves the camera to its tower (J107), Escape pauses the match (J34), a forfeit ends it (J33), and the pause scroll's
-// Quit goes back to the realm, where a second match starts on another table (J16, J20).
+// moves the camera to its tower, Escape pauses the match, a forfeit ends it, and the pause scroll's
+// Quit goes back to the realm, where a second match starts on another table.
 using System;
 using System.Linq;
 using RALRENOR;
@@ -113,7 +113,7 @@ public class PracticeMatchTests : IDisposable
         Assert.Equal(1, game.GetWinnerSeatNumber());
     }
 
-    // J93 and the unit goals: Warriors the local player casts at war (key 5, the mouse on its side of the table,
+    // Playing a card at the cursor and the unit goals: Warriors the local player casts at war (key 5, the mouse on its side of the table,
     // click) walk to the AI's side and damage its towers.
     [Fact]
     public void WarriorsCastFromTheHandWalkToTheEnemysTowersAndDamageThem()

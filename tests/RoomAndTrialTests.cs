@@ -1,8 +1,8 @@
-// J18 join a friend's game (InRealmState.OnConnectedToMaster → ConnectToArena in the start's booted realm: only a
-// friend status takes the connection into an arena; its launch path is MatchmakingTests'), J84 versus
-// (VersusMatchSettings.SetupAI and its card costs), J86 trials hub (the start's Trials page, TrialSelectState/
+// Join a friend's game (InRealmState.OnConnectedToMaster → ConnectToArena in the start's booted realm: only a
+// friend status takes the connection into an arena; its launch path is MatchmakingTests'), versus
+// (VersusMatchSettings.SetupAI and its card costs), the trials hub (the start's Trials page, TrialSelectState/
 // TrialSelectController: the shipped trials in view order with their stars and medals, Play starts the trial's next
-// match), J90 unit viewer (the start's unit viewer scene: UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
+// match), the unit viewer (the start's unit viewer scene: UnitViewerState.OnSpawnChoiceMade, UnitViewerUnitSpawnPoint).
 // The realm tests boot the start's scene to the main menu; the room they open is the start's room state.
 using System;
 using System.Collections.Generic;
@@ -40,7 +40,7 @@ public class RoomAndTrialTests : IDisposable
             m_boot.Dispose();
     }
 
-    // ---- J18: join a friend's game ----
+    // ---- join a friend's game ----
 
     // Connecting from the menus (no friend status) leaves the realm where it is; a status without a known map or
     // stat version opens a neutral arena of stat version 0.
@@ -60,7 +60,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.Equal(0, m_room.Room.StatVersion);
     }
 
-    // ---- J84: versus ----
+    // ---- versus ----
 
     [Fact]
     public void VersusAgainstTheAiGivesItTheFactionDifficultyAndOnlyCardsUnlockedAtThePlayersLevel()
@@ -87,7 +87,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.True(versus.DoChooseFaction);
     }
 
-    // ---- J86: trials hub ----
+    // ---- trials hub ----
 
     [Fact]
     public void TrialListShowsTheTrialsInViewOrderWithTheirStarsAndPlayStartsTheTrialsNextMatch()
@@ -116,7 +116,7 @@ public class RoomAndTrialTests : IDisposable
         Assert.IsType<WarGameMode>(m_room.MatchSettings.GameModeInstance);
     }
 
-    // ---- J90: unit viewer ----
+    // ---- unit viewer ----
 
     // In the start's unit viewer scene, a card cast on the table spawns for the local god, with LeftAlt held for the
     // viewer opponent god, and off the table for no one.

@@ -1,7 +1,7 @@
-// J116/J119/J133/J134/J136/J137: realm screens reached from the menus. The settings, comfort, codex and announcements
+// Realm screens reached from the menus. The settings, comfort, codex and announcements
 // pages (start/Menus.cs), the social and friends list states and pages (start/Online.cs) and the pause menu's players
 // page (start/ArenaScreens.cs) are the start's, entered as the menus open them in the start's scene booted to the main
-// menu by MenuHarness. (J131, the achievements screen, is in SettingsScreenTests.)
+// menu by MenuHarness. (The achievements screen is in SettingsScreenTests.)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,7 @@ public class ScreenTests : IDisposable
         m_harness.Dispose();
     }
 
-    // ---- J133: title config and announcements ----
+    // ---- title config and announcements ----
 
     [Fact]
     public void AnnouncementsPageShowsTheNewestAndOkAcknowledgesItAndGoesToTheMainMenu()
@@ -74,7 +74,7 @@ public class ScreenTests : IDisposable
         Assert.Equal(5, PlayerProfile.CurrentPlayer.LastAnnouncementSeen);
     }
 
-    // ---- J134: codex ----
+    // ---- codex ----
 
     [Fact]
     public void CodexOpensAFactionsCardsWithTheirStatSheetValuesAndAnInfoPageAndBackReturns()
@@ -158,7 +158,7 @@ public class ScreenTests : IDisposable
         Assert.Equal(new[] { "3", "2.5", "0.33" }, new[] { 2.999f, 2.5f, 1f / 3f }.Select(StringUtil.GetCodexFormattedNumber).ToArray());
     }
 
-    // ---- J116: settings navigation ----
+    // ---- settings navigation ----
 
     [Fact]
     public void SettingsPagesOpenTheirStatesAndLeavingForGraphicsAudioLanguagesOrBackSavesTheProfileSettings()
@@ -196,7 +196,7 @@ public class ScreenTests : IDisposable
         Assert.Same(pageUnder, MainUI.Instance.PaperScroll.PeekPage());
     }
 
-    // ---- J119: comfort settings ----
+    // ---- comfort settings ----
 
     [Fact]
     public void ComfortChoicesAreHighlightedKeptInTheProfileAndGazeTurnsOffTheHandOnlyOptions()
@@ -235,7 +235,7 @@ public class ScreenTests : IDisposable
         Assert.Same(Menus.Settings, Scene.Realm.CurrentSubState);
     }
 
-    // ---- J137: players in the arena ----
+    // ---- players in the arena ----
 
     [Fact]
     public void PlayersInTheArenaListsTheOthersWithFriendBadgesMutesThemAndDropsThoseWhoLeave()
@@ -271,7 +271,7 @@ public class ScreenTests : IDisposable
         Assert.Equal(new[] { "Bob" }, afterLeaving);
     }
 
-    // ---- J136: friends screens ----
+    // ---- friends screens ----
 
     [Fact]
     public void FriendsListPagesTheFriendsShowsInviteStatesAndBackReturns()

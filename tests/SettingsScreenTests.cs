@@ -1,8 +1,8 @@
-// J91/J118/J120/J123/J131 (SettingsScreenTests): the tutorial videos, the graphics, controls and voice settings and
+// SettingsScreenTests: the tutorial videos, the graphics, controls and voice settings and
 // the achievements screen: the start's states and pages (start/Menus.cs), each entered as its menu opens it, in the
-// start's scene booted to the main menu by MenuHarness. J115 (UiUtilityTests): the UI utilities those screens use.
-// ScreenTests has the settings navigation (J116) and SettingsTests the saved graphics applied at boot (J118's
-// GraphicsSettingsData.ApplySettings); these don't repeat them.
+// start's scene booted to the main menu by MenuHarness. UiUtilityTests: the UI utilities those screens use.
+// ScreenTests has the settings navigation and SettingsTests the saved graphics applied at boot
+// (GraphicsSettingsData.ApplySettings); these don't repeat them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +36,7 @@ public class SettingsScreenTests : IDisposable
         m_harness.Dispose();
     }
 
-    // ---- J91: tutorial videos ----
+    // ---- tutorial videos ----
 
     [Fact]
     public void TheFirstTimeUsersYesOpensTheTutorialsWhoseClipPlaysWithItsSubtitlesAndBackReturnsToThePrompt()
@@ -100,7 +100,7 @@ public class SettingsScreenTests : IDisposable
         Assert.Same(Menus.Tutorial, Scene.Realm.CurrentSubState); // no state change on this path
     }
 
-    // ---- J118: graphics settings ----
+    // ---- graphics settings ----
 
     [Fact]
     public void AppliedGraphicsAskToBeKeptAndYesSavesThem()
@@ -215,7 +215,7 @@ public class SettingsScreenTests : IDisposable
         Assert.Contains("\"fullScrn\":false", File.ReadAllText("LocalSettings.json"));
     }
 
-    // ---- J120: controls view ----
+    // ---- controls view ----
 
     [Fact]
     public void VrControlsShowTheOculusPictureAndTheSavedTogglesAndQuickSelectFlipsTheProfileSetting()
@@ -283,7 +283,7 @@ public class SettingsScreenTests : IDisposable
         Assert.False(rig.TooltipHelperLeft.gameObject.activeSelf || rig.TooltipHelperRight.gameObject.activeSelf);
     }
 
-    // ---- J123: voice settings ----
+    // ---- voice settings ----
 
     [Fact]
     public void VoiceSettingsToggleMuteAndPushToTalkStepTheThresholdAndBackSavesThem()
@@ -327,7 +327,7 @@ public class SettingsScreenTests : IDisposable
         Assert.Equal(0f, PlayerProfile.CurrentPlayer.VoiceSettings.m_threshold);
     }
 
-    // ---- J131: achievements screen ----
+    // ---- achievements screen ----
 
     [Fact]
     public void AchievementsArePagedByCategoryWithProgressAndTheHighlightForTheAchievedOnes()
@@ -437,7 +437,7 @@ public class SettingsScreenTests : IDisposable
     }
 }
 
-// J115: the UI utilities, on bare objects (no scene needed).
+// The UI utilities, on bare objects (no scene needed).
 public class UiUtilityTests
 {
     public UiUtilityTests()

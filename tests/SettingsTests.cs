@@ -1,4 +1,4 @@
-// J124/J117/J118/J121: LocalSettings.json — saved keys merged with the defaults and revertible, audio volumes
+// LocalSettings.json — saved keys merged with the defaults and revertible, audio volumes
 // sent to the Wwise RTPCs, graphics (shadow preset, anti-aliasing, render scale) applied to the camera rig.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// J135/J138/J139: the friends service on the in-process PlayFab and Photon (the invite, accept, unfriend and status
+// The friends service on the in-process PlayFab and Photon (the invite, accept, unfriend and status
 // cloud scripts run on the PlayFab stand-in), text chat between the start's chat window (MainUI's, opened by the realm
 // of the start's scene booted to the main menu) and a copy of it, both connected to the in-process chat server, and the
 // local player's voice settings.
@@ -32,7 +32,7 @@ public class SocialTests : IDisposable
         m_dir.Dispose();
     }
 
-    // ---- J135: friends service ----
+    // ---- friends service ----
 
     [Fact]
     public void FriendsAreListedByNameWithTheirPhotonPresenceAndOwnStatusIsPublished()
@@ -107,7 +107,7 @@ public class SocialTests : IDisposable
         Assert.Equal("", Listed(friends));
     }
 
-    // ---- J138: text chat ----
+    // ---- text chat ----
 
     [Fact]
     public void ChatReachesTheOtherWindowInGlobalAndArenaMessagesOnlyThoseInTheArena()
@@ -147,7 +147,7 @@ public class SocialTests : IDisposable
         }
     }
 
-    // ---- J139: voice chat ----
+    // ---- voice chat ----
 
     [Fact]
     public void OpenMicSendsOnlyAboveTheThresholdAndPushToTalkOrMuteStartSilent()

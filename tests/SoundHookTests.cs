@@ -1,5 +1,5 @@
-// J155 sound hooks (ButtonAudioPlayer.Play → AudioPlayer._playEvent → AudioEvent.Play: a Wwise event through
-// the Wwise stand-in, or the hook's Unity clips in a non-repeating order) and J152 logging (RALRENORLog
+// Sound hooks (ButtonAudioPlayer.Play → AudioPlayer._playEvent → AudioEvent.Play: a Wwise event through
+// the Wwise stand-in, or the hook's Unity clips in a non-repeating order) and logging (RALRENORLog
 // suppression, RALRENORDebug header logs).
 using System;
 using System.IO;

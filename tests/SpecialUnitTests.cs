@@ -1,4 +1,4 @@
-// J45, J50, J61 (Risen Crypt): special units and the crypt that raises them, in UnitTests' UnitArena — their own
+// Special units and the Risen Crypt that raises them, in UnitTests' UnitArena — their own
 // parts as the start builds them (Arena.Parts), spawned through EntityManager.SpawnEntities as a cast card does,
 // run by their own Awake goal lists on the master; the animation events their clips would fire are handed to the
 // current goal, as UnitTests does.

@@ -1,4 +1,4 @@
-// J67: status spells cast through SpellManager.InvokeSpellForGod (as a cast spell card does) in UnitTests' UnitArena:
+// Status spells cast through SpellManager.InvokeSpellForGod (as a cast spell card does) in UnitTests' UnitArena:
 // a one-shot StatusEffectSpell and an area spell whose StatusEffectArea adds the effect on entry and removes it on exit.
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// J3 and J130 with a Steam client running (the start's --steam NAME): the boot signs in to PlayFab with the ticket that
+// PlayFab sign-in and the Steam stats and achievements with a Steam client running (the start's --steam NAME): the boot signs in to PlayFab with the ticket that
 // Steam issued and the profile takes the Steam persona name; the Steam stat storage (SteamStatsAndAchievements, which the
 // start's scene holds where Steam runs) unlocks an achievement from play, Steam stores it and its toast shows.
 using System;

@@ -1,4 +1,4 @@
-// J149/J150: queued PlayFab player events with parameters and counters, dispatched to PlayFab; session_end
+// Queued PlayFab player events with parameters and counters, dispatched to PlayFab; session_end
 // with the session times when the game asks to quit.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// J112 toasts and VR popups: an achievement presented by the AchievementManager (J128) shows on the start's camera rig
+// Toasts and VR popups: an achievement presented by the AchievementManager shows on the start's camera rig
 // as a desktop toast (ArenaScreens.Toasts), queued with message toasts and shown one at a time, the achievement's with
 // its voice-over — ToastController.QueueToastAchievement/QueueArbitraryMessage, driven by its Update each frame; on an
 // Oculus rig it pops up in the world instead (VRPopupManager.TriggerAchievementPopup, the start's achievement popup).

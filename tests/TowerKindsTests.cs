@@ -1,4 +1,4 @@
-// J58, J61, J63: flag towers, the electricity tower and pooled projectiles in EntityTests' Arena — towers spawned through
+// Flag towers, the electricity tower and pooled projectiles in EntityTests' Arena — towers spawned through
 // EntityManager.SpawnEntities as God.RpcSpawnTower does on the master, frames driven by the engine loop; the
 // desktop HUD's tower trackers (Arena.Hud) and the electricity tower's own parts (UnitViewer.Parts) as the start builds them.
 using System;

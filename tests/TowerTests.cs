@@ -1,4 +1,4 @@
-// J58, J60, J62, J64–J69: towers, traps, spells, status effects and regions in the minimal arena of EntityTests'
+// Towers, traps, spells, status effects and regions in the minimal arena of EntityTests'
 // Arena: two seated gods, the managers the entities look up, entities spawned through
 // EntityManager.SpawnEntities → NetManager.CreateNetEntity as a cast card does.
 using RALRENOR;

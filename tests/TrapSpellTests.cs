@@ -1,4 +1,4 @@
-// J58, J59, J62, J64–J66: traps, cast spells, Fire From Sky, Fortify, flag towers and tower attack slots, in the
+// Traps, cast spells, Fire From Sky, Fortify, flag towers and tower attack slots, in the
 // UnitArena (EntityTests' arena with a nav board and the seat-1 god as this machine's player): entities spawned through
 // EntityManager.SpawnEntities, spells cast through SpellManager.InvokeSpellForGod as the host does; the spells' own
 // parts (fireball, pulse) as the start builds them (Arena.Parts).

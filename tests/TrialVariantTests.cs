@@ -1,10 +1,10 @@
 // Trials played on the start's scene from the shipped trials data (start/Trials.cs, TheTrialsData.json), on the Human
-// table: Single Player → Trials → a trial's Play → its hub (J86: description, match grid, the match's page) → match 1
-// → Play. J87 the match by the trial's settings (the faction choice, the hand's cards without the excluded ones, the
-// AI's deck and difficulty, magic multipliers, "name cX rY hZ wW" card overrides); J88 Orderly Destruction (the next
+// table: Single Player → Trials → a trial's Play → its hub (description, match grid, the match's page) → match 1
+// → Play. The match by the trial's settings (the faction choice, the hand's cards without the excluded ones, the
+// AI's deck and difficulty, magic multipliers, "name cX rY hZ wW" card overrides); Orderly Destruction (the next
 // stronghold shielded until the one before falls, numbers on the strongholds) and Kill the King (the hidden king
-// revealed when damaged, fleeing at round end); J33 restart replays the trial; J89 the stars recorded and saved in
-// the profile's file, J111 the results' trial panel, and the hub's match grid showing them.
+// revealed when damaged, fleeing at round end); a restart replays the trial; the stars recorded and saved in
+// the profile's file, the results' trial panel, and the hub's match grid showing them.
 using System;
 using System.IO;
 using System.Linq;

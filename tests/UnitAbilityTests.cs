@@ -1,4 +1,4 @@
-// J47 (Witch), J48 (Ice Golem), J49 (Demon Lord), J52 (Undying Horror), J53 (WarBot): units with their own goal
+// The Witch, Ice Golem, Demon Lord, Undying Horror and WarBot: units with their own goal
 // lists, in UnitTests' UnitArena — their own parts as the start builds them (Arena.Parts), spawned through
 // EntityManager.SpawnEntities as a cast card does, run by their own Awake goal lists on the master; the animation
 // events their clips would fire are handed to the current goal, as UnitTests does.
@@ -56,7 +56,7 @@ public class UnitAbilityTests
 
     private static object Goal(Unit unit) { return unit.GetGoalSelector().CurrentGoal; }
 
-    // ---------- J47 Witch ----------
+    // ---------- Witch ----------
 
     private Witch WitchPrefab(StatusEffect hex)
     {
@@ -102,7 +102,7 @@ public class UnitAbilityTests
         Assert.Equal(17f, second.Health, 3);
     }
 
-    // ---------- J48 Ice Golem ----------
+    // ---------- Ice Golem ----------
 
     private IceGolem IceGolemPrefab(StatusEffect chill)
     {
@@ -189,7 +189,7 @@ public class UnitAbilityTests
         Assert.False(near.HasStatusEffect(chill));
     }
 
-    // ---------- J49 Demon Lord ----------
+    // ---------- Demon Lord ----------
 
     private DemonLord DemonLordPrefab()
     {
@@ -247,7 +247,7 @@ public class UnitAbilityTests
         Assert.IsType<DemonLordGroundedAttackGoal>(Goal(demon));
     }
 
-    // ---------- J52 Undying Horror ----------
+    // ---------- Undying Horror ----------
 
     private UndyingHorror HorrorPrefab()
     {
@@ -315,7 +315,7 @@ public class UnitAbilityTests
         Assert.False(Goal(horror) is UndyingCocoonGoal);
     }
 
-    // ---------- J53 WarBot ----------
+    // ---------- WarBot ----------
 
     private WarBot WarBotPrefab()
     {

@@ -1,4 +1,4 @@
-// J44–J55: the special units (ranged, cleric, necromancer, bomber, formations) in UnitTests' UnitArena — their own
+// The special units (ranged, cleric, necromancer, bomber, formations) in UnitTests' UnitArena — their own
 // parts as the start builds them (Arena.Parts), spawned through EntityManager.SpawnEntities as a cast card does,
 // run by their own Awake goal lists on the master; the animation events their clips would fire are handed to the
 // current goal, as UnitTests does.

@@ -1,4 +1,4 @@
-// J39–J56: units in the minimal arena of EntityTests — unit prefabs spawned through EntityManager.SpawnEntities as a
+// Units in the minimal arena of EntityTests — unit prefabs spawned through EntityManager.SpawnEntities as a
 // cast card does, run by their own Awake goal lists on the master; agents move straight at their speed.
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,9 @@
-// J97 spectator scaled view (ScaledViewNode.Update → ScaledViewManager.EnterScaledView/ExitScaledView: the desktop
-// zoom through the start's boot scene, the VR blink on a hand-built rig), J99 pointer modes (ControllerSetup and the
-// game's straight and bezier pointer renderers), J100 VR locomotion and comfort (the game's VRTK overrides:
-// teleport compensation, the pointer origin follower, the tunnelling vignette), J101 avatars (a remote god's
+// The spectator scaled view (ScaledViewNode.Update → ScaledViewManager.EnterScaledView/ExitScaledView: the desktop
+// zoom through the start's boot scene, the VR blink on a hand-built rig), pointer modes (ControllerSetup and the
+// game's straight and bezier pointer renderers), VR locomotion and comfort (the game's VRTK overrides:
+// teleport compensation, the pointer origin follower, the tunnelling vignette), avatars (a remote god's
 // RemotePlayer from God.OnPhotonInstantiate, the pose stream from Player._serialize, portal, name tag, medal).
-// J102 (personal space) is covered by PlayerTests. No headset: the VRTK/OVR/SteamVR stand-ins are plain, so the
+// Personal space is covered by PlayerTests. No headset: the VRTK/OVR/SteamVR stand-ins are plain, so the
 // rigs are built here as the scene holds them, with the controllers' pointer origins set as VRTK would set them.
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,7 @@ public class VrAndAvatarTests : IDisposable
         m_boot.Dispose();
     }
 
-    // ---- J97: spectator scaled view ----
+    // ---- spectator scaled view ----
 
     [Fact]
     public void ClickingANodeWhileSpectatingZoomsTheDesktopCameraInAndResultsZoomItBackOut()
@@ -138,7 +138,7 @@ public class VrAndAvatarTests : IDisposable
         return (int)Math.Ceiling(seconds / Engine.FrameTime);
     }
 
-    // ---- J99: pointer modes ----
+    // ---- pointer modes ----
 
     [Fact]
     public void HandModeShowsThatHandsBeamFromAnAttachPointAndGazeModeAimsFromTheEye()
@@ -306,7 +306,7 @@ public class VrAndAvatarTests : IDisposable
         Assert.Same(play, rig.Pointers[1].targetListPolicy);
     }
 
-    // ---- J100: VR locomotion and comfort ----
+    // ---- VR locomotion and comfort ----
 
     [Fact]
     public void TeleportsPutTheHeadsetOverTheTargetAndKeepThePlayAreasHeight()
@@ -400,7 +400,7 @@ public class VrAndAvatarTests : IDisposable
         return tunnel;
     }
 
-    // ---- J101: avatars ----
+    // ---- avatars ----
 
     [Fact]
     public void ARemoteGodGetsItsMaskAndANameTagWithItsRank()

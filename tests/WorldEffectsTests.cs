@@ -1,7 +1,7 @@
-// J71 unit rendering and animation (BasicUnitRenderer on a spawned unit, its events from RALRENORAnimationBehaviour,
-// hit flashes; the baked SimpleAnimator from LoadFromStream), J73 visual effect utilities (ObjectPool/ObjectPoolManager,
-// LootShooter.Fire, DelayedActionBehaviour.AddAction, Explosion), J157 ambient creatures (the start's table: pigs turned
-// demonic and a chicken roasted through FireFromSkyManager.OnSpellTriggered) and J158 ambient effects and scene look
+// Unit rendering and animation (BasicUnitRenderer on a spawned unit, its events from RALRENORAnimationBehaviour,
+// hit flashes; the baked SimpleAnimator from LoadFromStream), visual effect utilities (ObjectPool/ObjectPoolManager,
+// LootShooter.Fire, DelayedActionBehaviour.AddAction, Explosion), ambient creatures (the start's table: pigs turned
+// demonic and a chicken roasted through FireFromSkyManager.OnSpellTriggered) and ambient effects and scene look
 // (the start's AmbientEffectManager.Update, TransitionMaskFX.TransitionIn/TransitionOut).
 using System;
 using System.Collections.Generic;
@@ -39,7 +39,7 @@ public class WorldEffectsTests
         return pool;
     }
 
-    // ---- J71 ----
+    // ---- unit rendering and animation ----
 
     [Fact]
     public void AnimatorStateExitEndsTheSpawnThroughTheRendererAndAHitFlashesItRedForAMoment()
@@ -160,7 +160,7 @@ public class WorldEffectsTests
         Assert.Throws<Exception>(() => animator.SetTrigger("Jump"));
     }
 
-    // ---- J73 ----
+    // ---- visual effect utilities ----
 
     [Fact]
     public void PoolFillsOverFramesThenLendsReusesAndGrowsItsObjects()
@@ -248,7 +248,7 @@ public class WorldEffectsTests
         Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Play_Explosion" && e.GameObject == blastGo);
     }
 
-    // ---- J157 ----
+    // ---- ambient creatures ----
 
     // The start's table: two pigs and a chicken in their pen in the no man's land, with their listeners.
     [Fact]
@@ -289,7 +289,7 @@ public class WorldEffectsTests
         Assert.Contains(AkSoundEngine.PostedEvents, e => e.EventName == "Stop_Chickens_Ambience");
     }
 
-    // ---- J158 ----
+    // ---- ambient effects and scene look ----
 
     // The start's realm effects: risen crypt effects at three spawn points, each lasting a few seconds.
     [Fact]

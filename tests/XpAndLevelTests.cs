@@ -1,4 +1,4 @@
-// J126: XP for a match, each destroyed tower and victory; level thresholds and level-up arithmetic.
+// XP for a match, each destroyed tower and victory; level thresholds and level-up arithmetic.
 using RALRENOR;
 using UnityEngine;
 using Xunit;
