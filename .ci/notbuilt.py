@@ -13,7 +13,15 @@ ERR = re.compile(r"^(.*?\.cs)\(\d+,\d+\): error (CS\d+): (.*?)(?: \[.*\])?$")
 def first_commit_files():
     first = subprocess.run(["git", "rev-list", "--max-parents=0", "HEAD"], cwd=ROOT, capture_output=True, text=True).stdout.split()[-1]
     out = subprocess.run(["git", "ls-tree", "-r", "--name-only", first, "src"], cwd=ROOT, capture_output=True, text=True).stdout
-    return sorted(p[len("src/"):] for p in out.split("\n") if p.endswith(".cs"))
+    files = set(p for p in out.split("\n") if p.endswith(".cs"))
+    # a first-commit file moved or renamed since is known by its path now
+    moves = subprocess.run(["git", "diff", "--name-status", "-M", "--diff-filter=R", first, "HEAD", "--", "src"], cwd=ROOT, capture_output=True, text=True).stdout
+    for line in moves.splitlines():
+        old, new = line.split("\t")[1:3]
+        if old in files:
+            files.discard(old)
+            files.add(new)
+    return sorted(p[len("src/"):] for p in files)
 
 def read_props():
     reasons = {}
