@@ -69,24 +69,9 @@ public class SpecialUnitTests
     [Fact]
     public void LichChannelsItsBeamIntoTheEnemyInRangeEachTickAndEndsTheChannelWhenItDies()
     {
-        UnitBattleStats stats = UnitArena.Stats(20f, 0f);
-        stats.UnitAttackMaxRange = stats.UnitEngagementRange = stats.DamageRadius = 3f;
-        stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 4f;
-        stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.5f;
-        stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.5f;
-        stats.MaxTargets = 1;
-        Lich prefab = m_arena.UnitPrefab<Lich>("Lich_Test", stats);
-        prefab.gameObject.AddComponent<PlainUnitRenderer>();
-        m_arena.Arena.Parts(prefab);
-        StatusEffectTower enemyTower = m_arena.TowerPrefab(100f);
-        m_arena.Arena.StartFighting();
-        m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);
-        m_arena.Arena.Spawn(m_arena.Gods(1), enemyTower, new Vector3(15, 0, 15), 1);
-        Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(10f, 0f)), new Vector3(0, 0, 2));
-        Lich lich = m_arena.Spawned(1, prefab, Vector3.zero);
+        Giant enemy;
+        Lich lich = ChannellingLich(out enemy);
 
-        Assert.True(UnitArena.RunUntil(() => lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal, 60));
-        UnitArena.AnimEvent(lich, "onChannelStart");
         Engine.RunFrames(30); // 0.6 s: the first tick
         float afterFirst = enemy.Health;
         Engine.RunFrames(25);
@@ -106,10 +91,25 @@ public class SpecialUnitTests
     [Fact]
     public void LichWhoseTargetDiesBeforeTheFirstTickWaitsForTheChannelEndWithoutErrors()
     {
+        Giant enemy;
+        ChannellingLich(out enemy);
+
+        enemy.TakeDamage(m_arena.Gods(1), Vector3.zero, 50f, false);
+        int errors = Debug.ErrorCount;
+        Engine.RunFrames(60);
+
+        Assert.Equal(errors, Debug.ErrorCount);
+    }
+
+    // A Lich (a tick of 4 every 0.5 s, from 0.5 s) that has begun channelling into a Giant of 10 health in its range.
+    private Lich ChannellingLich(out Giant enemy)
+    {
         UnitBattleStats stats = UnitArena.Stats(20f, 0f);
         stats.UnitAttackMaxRange = stats.UnitEngagementRange = stats.DamageRadius = 3f;
+        stats.UnitAttackStrengthMin = stats.UnitAttackStrengthMax = 4f;
         stats.TimeToFirstAttacksMin = stats.TimeToFirstAttacksMax = 0.5f;
         stats.TimeBetweenAttacksMin = stats.TimeBetweenAttacksMax = 0.5f;
+        stats.MaxTargets = 1;
         Lich prefab = m_arena.UnitPrefab<Lich>("Lich_Test", stats);
         prefab.gameObject.AddComponent<PlainUnitRenderer>();
         m_arena.Arena.Parts(prefab);
@@ -117,16 +117,12 @@ public class SpecialUnitTests
         m_arena.Arena.StartFighting();
         m_arena.Arena.Spawn(m_arena.Gods(0), enemyTower, new Vector3(-15, 0, -15), 0);
         m_arena.Arena.Spawn(m_arena.Gods(1), enemyTower, new Vector3(15, 0, 15), 1);
-        Giant enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(10f, 0f)), new Vector3(0, 0, 2));
+        enemy = m_arena.Spawned(0, m_arena.UnitPrefab<Giant>("Giant_Test", UnitArena.Stats(10f, 0f)), new Vector3(0, 0, 2));
         Lich lich = m_arena.Spawned(1, prefab, Vector3.zero);
 
         Assert.True(UnitArena.RunUntil(() => lich.GetGoalSelector().CurrentGoal is ChanneledAttackEntityGoal, 60));
         UnitArena.AnimEvent(lich, "onChannelStart");
-        enemy.TakeDamage(m_arena.Gods(1), Vector3.zero, 50f, false);
-        int errors = Debug.ErrorCount;
-        Engine.RunFrames(60);
-
-        Assert.Equal(errors, Debug.ErrorCount);
+        return lich;
     }
 
     // The gameplay data the leap's landing reads (the auto-gib distance off the NavMesh), as the boot scene loads it.
