@@ -40,6 +40,8 @@ public class PathfindingAndDataTests
         arena.Arena.StartFighting();
         Giant walker = arena.Spawned(0, walkerPrefab, new Vector3(-2, 0, -3));
         Giant rooted = arena.Spawned(0, rootedPrefab, new Vector3(2, 0, -3));
+        // With no enemy about, each unit's own AI rests (and stops its path) on its load-balancing step, within 1/6 s.
+        Engine.RunFrames(10);
 
         bool walkerGoes = walker.PathMoveTo(new Vector3(-2, 0, 0));
         bool rootedGoes = rooted.PathMoveTo(new Vector3(2, 0, 0));
