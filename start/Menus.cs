@@ -249,9 +249,9 @@ public static partial class Menus
         shop.PageLayout.LocatorList = Enumerable.Range(0, 3).Select(i => MaskLocator(shop.PageLayout.transform, i)).ToList();
         shop.PageLayout.HighlightedItem = Scene.NewObject("HighlightedItem", shop.transform).transform;
         shop.PageLayout.HighlightedItem.localPosition = new Vector3(0f, 0f, 2f);
-        shop.YourItemsTab = TabButton(shop, "YourItemsTab");
-        shop.UnlockablesTab = TabButton(shop, "UnlockablesTab");
-        shop.CompetitionsTab = TabButton(shop, "CompetitionsTab");
+        shop.YourItemsTab = TabButton(shop, "YourItemsTab", "YourItems");
+        shop.UnlockablesTab = TabButton(shop, "UnlockablesTab", "Unlockables");
+        shop.CompetitionsTab = TabButton(shop, "CompetitionsTab", "Competition");
         shop.YourItemsIsolationPanel = Scene.NewObject("YourItemsIsolationPanel", shop.transform);
         shop.YourItemsIsolationText = Pages.UiPart<TextMeshProUGUI>(shop.YourItemsIsolationPanel.transform, "YourItemsIsolationText");
         shop.YourItemsIsolationSelect = Pages.UiPart<Button>(shop.YourItemsIsolationPanel.transform, "YourItemsIsolationSelect");
@@ -287,13 +287,15 @@ public static partial class Menus
         return locator;
     }
 
-    static StoreTabButton TabButton(MaskSelecta shop, string name)
+    // A tab and the page title and description that it shows.
+    static StoreTabButton TabButton(MaskSelecta shop, string name, string term)
     {
         var tab = Pages.UiPart<StoreTabButton>(shop.transform, name);
         tab.gameObject.AddComponent<Image>();
         tab.gameObject.AddComponent<Button>();
         tab.Highlight = Scene.NewObject("Highlight", tab.transform);
-        tab.TitleText = tab.DescriptionText = name;
+        tab.TitleText = term;
+        tab.DescriptionText = "MNU_" + term + "_Description";
         return tab;
     }
 

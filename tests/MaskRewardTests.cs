@@ -1,6 +1,8 @@
-// Masks by unlock level and rank — the level-up reward and the best mask a level allows, prizes excluded.
+// Masks by unlock level and rank — the level-up reward and the best mask a level allows, prizes excluded —
+// and the mask shop's tabs in the realm.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class MaskRewardTests
@@ -23,5 +25,19 @@ public class MaskRewardTests
         Assert.Equal(1, masks.GetHighestRankedMaskForLevel(5).ID);
         Assert.Equal(3, masks.GetHighestRankedMaskForLevel(6).ID);
         Assert.Null(masks.GetHighestRankedMaskForLevel(0));
+    }
+
+    [Fact]
+    public void AShopTabShowsItsOwnTitleAndDescription()
+    {
+        using (new CleanBoot())
+        {
+            CleanBoot.FirstTimeUserToRealm(Scene.Build());
+            var shop = Object.FindObjectOfType<RALRENOR.MaskSelecta>();
+            shop.UnlockablesTab.GetComponent<Button>().onClick.Invoke();
+
+            Assert.Equal("Unlockables", shop.PageTitle.text);
+            Assert.Equal("The masks that levels unlock", shop.PageSubTitle.text);
+        }
     }
 }

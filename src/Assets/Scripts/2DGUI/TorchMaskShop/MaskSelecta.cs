@@ -578,9 +578,6 @@ namespace RALRENOR
 			PageSubTitle.SetLocTerm(newTabButton.DescriptionText);
 			PageIcon.sprite = newTabButton.TitleIcon;
 
-	        PageTitle.SetLocTerm(newTab.ToString());
-	        PageSubTitle.SetLocTerm(newTab.ToString());
-	        
             m_currentTab = newTab;
 
 			_fillItemsForTab(newTab);
