@@ -173,9 +173,9 @@ internal class ProcessPrizeManager : SingletonBehaviour<ProcessPrizeManager>
                     GeneratePlayStreamEvent = true
                 },
                 r => _setPrizesResult(r, playFabID), _setPrizesError);
-
-            m_readyToAdvance = true;
         }
+
+        m_readyToAdvance = true;
     }
 
     private void _getPrizesError(PlayFabError error)
