@@ -577,12 +577,12 @@ public class SpectatorControllerLogic : ControllerLogic
         switch (m_controllerPlatform)
         {
             case ControllerSetup.ControllerPlatform.NonVRKeyboard:
-                if (Input.GetKey(LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveForward)))
+                if (Input.GetKey(LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveLeft)))
                 {
                     deltaMove -= camSpeed;
                     buttonPress = true;
                 }
-                if (Input.GetKey(LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveBackward)))
+                if (Input.GetKey(LocalSettings.KeyMappingData.GetKeyForSemantic(KeyMappingsData.KeySemantic.CamMoveRight)))
                 {
                     deltaMove += camSpeed;
                     buttonPress = true;
